@@ -1,0 +1,27 @@
+using UnityEngine;
+
+/// <summary>
+/// Values count from 0 in order, so inserting members shifts saved values.
+/// </summary>
+public enum FCameraType {
+	Follow,	         
+	Inside,			
+	Fixed, 			
+	Ai,				
+	ScenarioCamera	
+}
+
+public enum CustomSide{
+	Right,
+	Bottom,
+	Left,
+	Top
+}
+
+public enum FCameraTargetType
+{
+	Vehicle,
+	Human,
+	SomethingElse,
+	Player
+}

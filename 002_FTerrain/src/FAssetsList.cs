@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class FAssetsList : MonoBehaviour {
+	public Object[] sharedAssets;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+/// <summary>
+/// This type holds no members.
+/// </summary>
+public class FOVRCameraController
+{
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace FTerrain
+{
+    [System.Serializable]
+    public class CellGrassHandler : CellGraphicsHandlerBase
+    {
+        public CellGrassHandler()
+        {
+        }   
+    }
+}

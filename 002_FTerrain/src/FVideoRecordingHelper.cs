@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members and no behaviour of its own.
+/// </summary>
+public class FVideoRecordingHelper : MonoBehaviour
+{}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty MonoBehaviour with no behaviour.
+/// </summary>
+public class PlayerController : MonoBehaviour {
+
+
+	void Start () {
+	
+	}
+	
+	void Update () {
+	
+	}
+}
