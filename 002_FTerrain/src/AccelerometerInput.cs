@@ -12,5 +12,5 @@ public enum AccelModeX {
 }
 
 public enum AccelModeY {
-	Pitch, Other
+	Pitch, Other, Throttle
 }

@@ -69,7 +69,7 @@ public class BasicServo_LandingGearAnimated : BasicServo_Animated {
 	/// </summary>
 	void ToggleGear_Remote (FNetRPC pk){
 		bool st = false;
-		pk.GetArg<bool>(0, out st);
+		pk.GetArg<bool>(0, ref st);
 		ToggleGear(st);
 	}
 	

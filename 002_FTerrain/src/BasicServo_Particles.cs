@@ -53,9 +53,9 @@ public class BasicServo_Particles : BasicServo {
 	
 	void HandleSmoke_remote (FNetRPC pk){
 		float wi = 0f;
-		pk.GetArg<float>(0, out wi);
+		pk.GetArg<float>(0, ref wi);
 		bool newState = false;
-		pk.GetArg<bool>(1, out newState);
+		pk.GetArg<bool>(1, ref newState);
 		
 		currentStatus = newState;
 		

@@ -11,13 +11,6 @@ public enum FCameraType {
 	ScenarioCamera	
 }
 
-public enum CustomSide{
-	Right,
-	Bottom,
-	Left,
-	Top
-}
-
 public enum FCameraTargetType
 {
 	Vehicle,

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using PathologicalGames;
-using CnControls;
 
 public class EditorSceneStarter : MonoBehaviour {
 

@@ -825,7 +825,7 @@ public abstract class FAccountBase
 		return returnVal;
 	}
 	
-	public string GetString(string key, string defaultValue, int scope = -1)
+	public string GetString(string key, string defaultValue = null, int scope = -1)
 	{
 		LorsaVex.GameDatum datum = GetDatum(key, GDBValueType.String, scope);
 		return datum == null ? defaultValue : datum.value;

@@ -83,7 +83,7 @@ public sealed class FAccountsManager : MonoBehaviour
 		Online  = 2
 	};
 		
-	private const string c_PingHost = "connectivity-check.example";	/* without http */
+	private static string c_PingHost { get { return new Uri(LorsaVexConst.kLoginServerURLBase).Host; } }	/* without http: the cloud server's host (a setting) */
 	private const int c_PingTimeoutMillis = 3000;			/* millis */
 	
 	public string gameIdentifier = string.Empty;
@@ -637,7 +637,7 @@ public sealed class FAccountsManager : MonoBehaviour
 	/// Async connection check with a completition handler.
 	/// Will set status to offline if it is forced offline.
 	/// </summary>
-	public void RefreshConnectionStatus(Action CompletitionHandler, bool fireEvent = true)
+	public void RefreshConnectionStatus(Action CompletitionHandler = null, bool fireEvent = true)
 	{
 		// Concurrent refreshes are merged. Later callers only get their callback after the running
 		// refresh finishes, and their fireEvent value is ignored.

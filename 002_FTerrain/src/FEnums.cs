@@ -63,6 +63,7 @@ public enum FGUIButtonPrototypeType {
 	IGMenuLargeShort,
 	IGMenuGeneral,
 	IGGeneral,
+	None,
 }
 
 public enum FGUIIGSType {
@@ -145,6 +146,7 @@ public enum FGameItemMultiplayerType {
 	Disabled,
 	Both,
 	OnlineOnly,
+	OfflineOnly,
 }
 
 public enum FGameItemType {
@@ -375,6 +377,8 @@ public enum FSceneType {
 	GameScene,
 	LoaderScene,
 	NeutralScene,
+	InvalidScene,
+	Menu = MainMenu,
 }
 
 /// <summary>

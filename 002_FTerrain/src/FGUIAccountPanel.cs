@@ -1,10 +1,6 @@
 using System;
 using UnityEngine;
 
-using LorsaVex = FFrozenCloud.FrozenCloud;
-using LorsaVexConst = FFrozenCloud.FrozenCloudConst;
-using FAccountBase = FFrozenCloud.FrozenAccountBase;
-using FAccount = FFrozenCloud.FrozenAccount;
 
 /// <summary>
 /// Account panel: fills its labels and buttons from the current account each time it is shown and

@@ -11,7 +11,7 @@ public class FGUIMessageConsole : MonoBehaviour
     public string consoleSound = "ConsoleSound";
     public string dynamicMessageSound = "ConsoleSound";
     public float messageLifeTime;
-    public List<FGUIConsoleMessage> messages;
+    public List<FGUIConsoleBase.FGUIConsoleMessage> messages;
     public float messageUpdateRate;
     public dfLabel textDisplay;
     public bool txtShowStatus;
@@ -41,7 +41,7 @@ public class FGUIMessageConsole : MonoBehaviour
 
     public void Setup()
     {
-        messages = new List<FGUIConsoleMessage>();
+        messages = new List<FGUIConsoleBase.FGUIConsoleMessage>();
         SetupDynamicMessagePool();
 
         // Expired lines are swept on this fixed interval rather than every frame, so a line can
@@ -153,7 +153,7 @@ public class FGUIMessageConsole : MonoBehaviour
             ShowTextConsole();
 
         GuiSoundController.PlayClip(consoleSound);
-        FGUIConsoleMessage msg = new FGUIConsoleMessage(str, messageLifeTime);
+        FGUIConsoleBase.FGUIConsoleMessage msg = new FGUIConsoleBase.FGUIConsoleMessage(str, messageLifeTime);
         messages.Add(msg);
         // Appends directly so the new line shows at once; the next rebuild in UpdateConsole uses "
         // - " as prefix, so spacing can change after an expiry.

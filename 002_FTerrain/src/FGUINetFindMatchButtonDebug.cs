@@ -1,5 +1,4 @@
 using UnityEngine;
-using FNet;
 
 /// <summary>
 /// Hides the Find Match button while a search is running or once a remote player has joined, and

@@ -3,8 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-public delegate void FGUIVideoSettingsDelegate();
-
 public class FGUIVideoSettings : FGUIGeneralSubPanel {
 	public class CQualitySettingAssoc {
 		public int qualityId = 0;

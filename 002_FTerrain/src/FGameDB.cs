@@ -172,7 +172,7 @@ public class FGameDB : MonoBehaviour {
 			    System.TimeSpan diff = System.DateTime.UtcNow - datePausedUtc;
 			    // Refreshes only after at least minResumeFetchDelayInMinutes away and only in the
 			    // main menu; with the default of 15, a 10 minute pause does not trigger a fetch.
-			    if (fetchDataOnAppResume && diff.TotalMinutes >= minResumeFetchDelayInMinutes && MainController.actualSceneType == MainController.SceneType.MainMenu) {
+			    if (fetchDataOnAppResume && diff.TotalMinutes >= minResumeFetchDelayInMinutes && MainController.actualSceneType == FSceneType.MainMenu) {
 				    Debug.Log (this + " refreshing data. pausedFor: " + diff + " minResumeFetchDelayInMinutes: " + minResumeFetchDelayInMinutes);
                     FetchAll ();
 			    }

@@ -2,12 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 
-public enum FDataSortType {
-	None,
-	Newest,
-	Priority
-}
-
 [System.Serializable]
 public class FGameItemBase
 {

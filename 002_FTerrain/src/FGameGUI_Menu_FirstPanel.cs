@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using AmplifyColor;
 
 /// <summary>
 /// First menu panel: choosing single or multiplayer, showing the complete-edition purchase button,

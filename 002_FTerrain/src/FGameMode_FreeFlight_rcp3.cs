@@ -1,5 +1,4 @@
 using UnityEngine;
-using ch.sycoforge.Decal;
 
 public class FGameMode_FreeFlight_rcp3 : FGameMode_rcp {
 

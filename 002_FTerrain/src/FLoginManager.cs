@@ -538,7 +538,7 @@ public class FLoginManager : MonoBehaviour
 	{
 		if(actualAccount != null && actualAccount.ConnectionType == FAccountsManager.ConnStatus.Online)
 		{
-			string lastLinkedGCId = actualAccount.GetString(FSocialPlatform.ActiveSocialPlatform.FNSSocialPlatformIdentifier, null, LorsaVex.GameDatumScope.Profile);
+			string lastLinkedGCId = actualAccount.GetString(FSocialPlatform.ActiveSocialPlatform.FNSSocialPlatformIdentifier, null, (int)LorsaVex.GameDatumScope.Profile);
 			
 			if(lastLinkedGCId == null || lastLinkedGCId.Equals(FSocialPlatform.ActiveSocialPlatform.User.Identifier) == false)
 			{

@@ -2,21 +2,6 @@ using UnityEngine;
 
 
 
-public enum FAudioLayer {
-	Effects,
-	Voice,
-	Interface,
-	Music,
-	BackgroundMusic,
-	Ambience,
-	VehicleEngineA,
-	VehicleEngineB,
-	VehicleEffects,
-	VehicleScraping,
-    Nothing,
-    UI
-}
-
 
 
 public struct AudioSourceProps {
@@ -32,9 +17,9 @@ public struct AudioSourceProps {
 	
 	/// <summary>
 	/// clip and pitch are copied from the sound when this is built, so later pitch changes to it
-	/// are not seen. wVolume defaults to 1.
+	/// are not seen. doppler defaults to 0 and wVolume to 1.
 	/// </summary>
-	public AudioSourceProps(FSound sound, Vector3 position, FAudioLayer layer, float doppler, float wVolume = 1f) {
+	public AudioSourceProps(FSound sound, Vector3 position, FAudioLayer layer, float doppler = 0f, float wVolume = 1f) {
 		this.sound = sound;
 		this.clip = sound.clip;
 		this.pitch = sound.pitch;

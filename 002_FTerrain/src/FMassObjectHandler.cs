@@ -310,7 +310,7 @@ public partial class FMassObjectHandler<TObject> : MonoBehaviour where TObject:c
 		return InsertObjectInGrid(item, GetItemPosition(item), priority);
 	}
 
-	public bool InsertObjectInGrid( TObject item, Vector3 worldPosition, int priority )
+	public bool InsertObjectInGrid( TObject item, Vector3 worldPosition, int priority = 0 )
 	{	
 		InitIfNot();
 
@@ -342,7 +342,7 @@ public partial class FMassObjectHandler<TObject> : MonoBehaviour where TObject:c
 		return true;
 	}
 
-	public bool RemoveObjectFromGrid( TObject item, int priority )
+	public bool RemoveObjectFromGrid( TObject item, int priority = 0 )
 	{
 		return RemoveObjectFromGrid(item, GetItemPosition(item), priority);
 	}

@@ -21,7 +21,8 @@ public class FMenuButton
 	{
 		RoundButton,
 		RectButton,
-		AlphaButton
+		AlphaButton,
+		Round = RoundButton
 	}
 	public FButtonType type;
 	GameObject prefabGO;

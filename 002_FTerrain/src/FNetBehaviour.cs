@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using FNet;
 
 /// <summary>
 /// A MonoBehaviour with some friendly methods to use FNet.

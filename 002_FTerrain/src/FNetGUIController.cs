@@ -17,7 +17,7 @@ public class FNetGUIController : MonoBehaviour {
         }
         else
         {
-            FPersistantGUIController gui = MainController.persistantGUI;
+            FGUIPersistantController gui = MainController.persistantGUI;
 
             FGUIWindowDelegate fun = new FGUIWindowDelegate(StartMatchMaking);
 

@@ -54,4 +54,28 @@ public class FNetGameCenterOSXProtocol : FNetProtocol {
 			return true;
 		}
 	}
+
+	/*
+	 * Transport: Game Center is not available here, so it is never connected and sends nothing
+	 */
+	public override float AveragePing {
+		get {
+			return 0f;
+		}
+	}
+
+	public override bool IsConnected {
+		get {
+			return false;
+		}
+	}
+
+	public override void NetworkDisconnect () {
+	}
+
+	public override void NetworkReliableSend (RawBuffer packet) {
+	}
+
+	public override void NetworkUnreliableSend (RawBuffer packet) {
+	}
 }

@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 
 using UnityEngine;
-using FNet;
 
 /// <summary>
 /// Basic serializable packet interface.

@@ -30,8 +30,8 @@ public class FNetPlayerSortTest : MonoBehaviour
 public static class FNetPlayerSortTestEx{
 	public static int TestCompareTo(this FNetPlayer self, FNetPlayer other) {
 		
-		int qsOther = other == null || other.status == FNetProtocol.Status.Disconnected ? -1 : other.qualitySetting;
-		int qsSelf  = self.status == FNetProtocol.Status.Disconnected ? -1 : self.qualitySetting;
+		int qsOther = other == null || other.status == FNetStatus.Disconnected ? -1 : other.qualitySetting;
+		int qsSelf  = self.status == FNetStatus.Disconnected ? -1 : self.qualitySetting;
 		int ret = self.NetCompareTo(other);
 		// Dereferences other.Name although other may be null above, so a null entry throws here.
 		Debug.Log("<color=red>"+self.Name+"</color> qs: "+qsSelf+" srv: "+self.serverOverride+" - <color=red>"+other.Name+"</color> qs: "+qsOther+" srv: "+other.serverOverride+" RET: "+ret);

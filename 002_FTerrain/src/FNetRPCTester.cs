@@ -1,5 +1,4 @@
 using UnityEngine;
-using FNet;
 using FNetExtensions;
 
 /// <summary>
@@ -27,7 +26,7 @@ public class FNetRPCTester : MonoBehaviour
 	}
 
 	void HandleOnUnserialize(RawBuffer packet){
-		packet.Unserialize(out health);
+		packet.Unserialize(ref health);
 	}
 
 	void HandleOnSerialize(RawBuffer packet){

@@ -382,7 +382,7 @@ public class FPlayer : MonoBehaviour, IComparable<FPlayer>
 			Debug.Log(PlayerName + " [Error] Could not set input " + id.ToString());
 	}
 	
-	public void AbandonVehicle(bool destroyIt)
+	public void AbandonVehicle(bool destroyIt = false)
 	{
 		if (actualVehicle == null)
 		{

@@ -36,7 +36,7 @@ public static class FPlayerPrefs
     /// When userRelative and an account exists, the answer comes from the account store only, never
     /// from the "UserID/" local key; otherwise the plain, unprefixed key is checked.
     /// </summary>
-    public static bool HasKey(string saveName, bool userRelative)
+    public static bool HasKey(string saveName, bool userRelative = true)
     {
         if (userRelative && FAccountsManager.sharedManager != null && FAccountsManager.sharedManager.CurrentAccount != null)
         {
@@ -64,7 +64,7 @@ public static class FPlayerPrefs
     /// Writes to the account when CanSet; otherwise falls back to the local "UserID/saveName" key,
     /// which is read back only when CanGet is false.
     /// </summary>
-    public static void SetBool(string saveName, bool vl, bool userRelative, GameDatumMergeCondition mergeCondition = default(GameDatumMergeCondition))
+    public static void SetBool(string saveName, bool vl, bool userRelative = true, GameDatumMergeCondition mergeCondition = default(GameDatumMergeCondition))
     {
         if (userRelative)
         {
@@ -95,7 +95,7 @@ public static class FPlayerPrefs
         }
     }
     
-    public static void SetInt(string saveName, int vl, bool userRelative, GameDatumMergeCondition mergeCondition = default(GameDatumMergeCondition))
+    public static void SetInt(string saveName, int vl, bool userRelative = true, GameDatumMergeCondition mergeCondition = default(GameDatumMergeCondition))
     {
         if (userRelative)
         {
@@ -128,7 +128,7 @@ public static class FPlayerPrefs
         }
     }
 
-    public static void SetFloat(string saveName, float vl, bool userRelative, GameDatumMergeCondition mergeCondition = default(GameDatumMergeCondition))
+    public static void SetFloat(string saveName, float vl, bool userRelative = true, GameDatumMergeCondition mergeCondition = default(GameDatumMergeCondition))
     {
         if (userRelative)
         {
@@ -266,7 +266,7 @@ public static class FPlayerPrefs
         }
     }
 
-    public static int GetInt(string saveName, bool userRelative)
+    public static int GetInt(string saveName, bool userRelative = true)
     {
         int vl = 0;
         if (!HasKey(saveName, userRelative))
@@ -308,7 +308,7 @@ public static class FPlayerPrefs
         }
     }
 
-    public static float GetFloat(string saveName, bool userRelative)
+    public static float GetFloat(string saveName, bool userRelative = true)
     {
         float vl = 0f;
         if (!HasKey(saveName, userRelative))
@@ -348,7 +348,7 @@ public static class FPlayerPrefs
         }
     }
 
-    public static bool GetBool(string saveName, bool userRelative)
+    public static bool GetBool(string saveName, bool userRelative = true)
     {
         bool vl = false;
         if (!HasKey(saveName, userRelative))

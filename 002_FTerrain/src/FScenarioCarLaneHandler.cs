@@ -88,7 +88,7 @@ public class FScenarioCarLaneHandler : MonoBehaviour {
 			lastLaodedRes = carLibrary.GetResource(wantedCarsModels[i]);
 			if (lastLaodedRes != null){
 				
-				lastLaodedRes.LoadAsync(null);
+				lastLaodedRes.LoadAsync();
 				// Waits for the asynchronous load to finish before creating the car.
 				while (lastLaodedRes.loaded == null)
 					yield return null;

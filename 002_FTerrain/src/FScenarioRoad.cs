@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using ch.sycoforge.Decal;
 
 /// <summary>
 /// Serialized data for one road: its segments, the side of the map where chaining starts, and the

@@ -1,3 +1,4 @@
+using AOT;
 using System;
 using System.Text;
 

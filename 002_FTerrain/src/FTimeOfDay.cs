@@ -87,7 +87,7 @@ public class FTimeOfDay : MonoBehaviour
 			dateTime_s = new System.DateTime(year , month , day ) ;
 			FDaytime.weekDay = dateTime_s.DayOfWeek ;
 			
-			dayOfWeek = dateTime_s.DayOfWeek ;
+			dayOfWeek = (DaytimeSpan.WeekDay)dateTime_s.DayOfWeek ;
 			dayOfYear = dateTime_s.DayOfYear;
 					
 					
@@ -113,7 +113,7 @@ public class FTimeOfDay : MonoBehaviour
 			FDaytime.year = year ;
 			
 			dateTime_s = new System.DateTime(year , month , day ) ;
-			dayOfWeek = dateTime_s.DayOfWeek ;
+			dayOfWeek = (DaytimeSpan.WeekDay)dateTime_s.DayOfWeek ;
 			dayOfYear = dateTime_s.DayOfYear;
 					
 					if(todTime != null ) {
@@ -139,7 +139,7 @@ public class FTimeOfDay : MonoBehaviour
 					FDaytime.sunsetTime = sunsetTime;
 			}
 			FDaytime.dayOfYear = dayOfYear ;
-			FDaytime.weekDay = dayOfWeek ;
+			FDaytime.weekDay = (DayOfWeek)dayOfWeek ;
 	}
 
 	public void SetDate(int in_day , int in_month , int in_year = 1984) {

@@ -43,8 +43,8 @@ public class LorsaVexConnection
 	private	static long							s_lRequestCount = 0;
 	private static	DateTime					s_dtNetIOStart;
 
-	// SSL fix
-	private static	bool						m_DisableSSL = false;
+	// SSL fix: plain http is kept when the settings say so (the local server stand-in)
+	private static	bool						m_DisableSSL { get { return LorsaVexConnectionSettings.currentSettings.m_disableSSL; } }
 
 	enum ParseRequestResult {
 		Continue,					// Everything is fine! Continue processing the connection result
@@ -335,7 +335,7 @@ public class LorsaVexConnection
 	/// <param name="callback">Callback.</param>
 	/// <param name="userContext">User context.</param>
 	public IEnumerator RawLogin(string userAlias, string hashedPassword, bool isTemporaryPassword,
-			System.Action<LorsaVexConnection, HashTableResult, object> callback, object userContext)
+			System.Action<LorsaVexConnection, HashTableResult, object> callback, object userContext = null)
 	{
 		if (Debug.isDebugBuild) {
 			Debug.Log(string.Format("LorsaVex Raw Login ({0}, {1})", userAlias, isTemporaryPassword));
@@ -556,7 +556,7 @@ public class LorsaVexConnection
 	/// Asks the server to apply the effects of a promotional code.
 	/// </summary>
 	public static IEnumerator ActivatePromoCode(string userId, string promoCode,
-			System.Action<CloudResult, object> callback, object userContext)
+			System.Action<CloudResult, object> callback, object userContext = null)
 	{
 		WWWForm form		= new WWWForm();
 		form.AddField("u",	EscapeURL(userId));
@@ -599,7 +599,7 @@ public class LorsaVexConnection
 	/// Asks the server to link the user with a Single-Sign-On ID
 	/// </summary>
 	public static IEnumerator LinkToSocialPlatform(string userAlias, string hashedPassword, LorsaVex.IDSignature signature,
-			System.Action<CloudResult, object> callback, object userContext)
+			System.Action<CloudResult, object> callback, object userContext = null)
 	{
 		WWWForm form		= new WWWForm();
 		form.AddField("u",	EscapeURL(userAlias));
@@ -750,7 +750,7 @@ public class LorsaVexConnection
 	/// password hash or the temporary password from which that hash has been built.
 	/// </summary>
 	public static IEnumerator ChangePassword(string userAlias, string hashedPassword, string newHashedPassword, bool isTemporaryPassword,
-			System.Action<CloudResult, object> callback, object userContext)
+			System.Action<CloudResult, object> callback, object userContext = null)
 	{
 		WWWForm form		= new WWWForm();
 		form.AddField("u",	EscapeURL(userAlias));
@@ -798,7 +798,7 @@ public class LorsaVexConnection
 	/// </summary>
 	public static IEnumerator RequestPasswordChange(string userAlias, string hashedPassword,
 			bool isTemporaryPassword, string mailAddressIfAccountHasNone,
-			System.Action<CloudResult, object> callback, object userContext)
+			System.Action<CloudResult, object> callback, object userContext = null)
 	{
 		if (string.IsNullOrEmpty(userAlias) || string.IsNullOrEmpty(hashedPassword)) {
 			if (callback != null)
@@ -946,7 +946,7 @@ public class LorsaVexConnection
 	/// Gets all globals public key-values-pairs from the cloud server
 	/// </summary>
 	public IEnumerator DownloadAllValuesGlobalPublic(string userId, GDBValueType type,
-			System.Action<LorsaVexConnection, GDBValueType, GDBResult, object> callback, object userContext)
+			System.Action<LorsaVexConnection, GDBValueType, GDBResult, object> callback, object userContext = null)
 	{
 		return DownloadAllValues(this.UrlPubUDB, this.GlobalPubToken, "gpub", userId, type, callback, userContext);
 	}
@@ -955,7 +955,7 @@ public class LorsaVexConnection
 	/// Gets all globals private key-values-pairs from the cloud server
 	/// </summary>
 	public IEnumerator DownloadAllValuesGlobalPrivate(string userId, GDBValueType type,
-			System.Action<LorsaVexConnection, GDBValueType, GDBResult, object> callback, object userContext)
+			System.Action<LorsaVexConnection, GDBValueType, GDBResult, object> callback, object userContext = null)
 	{
 		return DownloadAllValues(this.UrlPvtUDB, this.GlobalPvtToken, "gpvt", userId, type, callback, userContext);
 	}
@@ -964,7 +964,7 @@ public class LorsaVexConnection
 	/// Gets all game key-values-pairs from the cloud server
 	/// </summary>
 	public IEnumerator DownloadAllValues(string userId, GDBValueType type,
-			System.Action<LorsaVexConnection, GDBValueType, GDBResult, object> callback, object userContext)
+			System.Action<LorsaVexConnection, GDBValueType, GDBResult, object> callback, object userContext = null)
 	{
 		return DownloadAllValues(this.UrlGameDB, this.AuthToken, this.GameName, userId, type, callback, userContext);
 	}
@@ -1097,7 +1097,7 @@ public class LorsaVexConnection
 	/// Don't use this method, use LorsaVex::User::SetGlobalDataPublic().
 	/// </summary>
 	public IEnumerator UploadValuesGlobalPublic(string userId, List<GameDatum> data,
-			System.Action<LorsaVexConnection, HashTableResult, object> callback, object userContext)
+			System.Action<LorsaVexConnection, HashTableResult, object> callback, object userContext = null)
 	{
 		return UploadValues(this.UrlPubUDB, this.GlobalPubToken, "gpub", this.GameName, userId, data, callback, userContext);
 	}
@@ -1107,7 +1107,7 @@ public class LorsaVexConnection
 	/// Don't use this method, use LorsaVex::User::SetGlobalDataPrivate().
 	/// </summary>
 	public IEnumerator UploadValuesGlobalPrivate(string userId, List<GameDatum> data,
-			System.Action<LorsaVexConnection, HashTableResult, object> callback, object userContext)
+			System.Action<LorsaVexConnection, HashTableResult, object> callback, object userContext = null)
 	{
 		return UploadValues(this.UrlPvtUDB, this.GlobalPvtToken, "gpvt", this.GameName, userId, data, callback, userContext);
 	}
@@ -1117,7 +1117,7 @@ public class LorsaVexConnection
 	/// Don't use this method, use LorsaVex::User::SetLocalData().
 	/// </summary>
 	public IEnumerator UploadValues(string userId, List<GameDatum> data,
-			System.Action<LorsaVexConnection, HashTableResult, object> callback, object userContext)
+			System.Action<LorsaVexConnection, HashTableResult, object> callback, object userContext = null)
 	{
 		return UploadValues(this.UrlGameDB, this.AuthToken, this.GameName, this.GameName, userId, data, callback, userContext);
 	}
@@ -1422,7 +1422,7 @@ public class LorsaVexConnection
 	/// </summary>
 	public IEnumerator GetRanking(string userId, string dbUrl, string key, string value, int entryRange,
 			LDBSortMode sortMode, FDTTimeScope timeScope,
-			System.Action<LorsaVexConnection, string, LDBResult, object> callback, object userContext)
+			System.Action<LorsaVexConnection, string, LDBResult, object> callback, object userContext = null)
 	{
 		// When not connected the callback gets a null result, not a result with an error, so
 		// callers cannot tell this apart from a failed query.

@@ -41,7 +41,7 @@ public class SceneControllerLoader : SceneController
 
         // Setting NextAdTime to the current time makes the first neutral scene eligible to show an
         // ad.
-        FPlayerPrefs.SetFloat("NextAdTime", Time.realtimeSinceStartup, merge_condition : LorsaVex.GameDatumMergeCondition.Always);
+        FPlayerPrefs.SetFloat("NextAdTime", Time.realtimeSinceStartup, mergeCondition : LorsaVex.GameDatumMergeCondition.Always);
 
         if (!externalLoadScene)
             this.Invoke("LoadScene", setupWaitTime);

@@ -193,7 +193,7 @@ public class SceneControllerNeutral : SceneController
 
             if (minInterval > 0)
                 minTimeBetweenAds_seconds = minInterval * 60f;
-            FPlayerPrefs.SetFloat("NextAdTime", Time.realtimeSinceStartup + minTimeBetweenAds_seconds, merge_condition: LorsaVex.GameDatumMergeCondition.Always);
+            FPlayerPrefs.SetFloat("NextAdTime", Time.realtimeSinceStartup + minTimeBetweenAds_seconds, mergeCondition: LorsaVex.GameDatumMergeCondition.Always);
             // After an ad is shown, the next scene waits an extra 3 seconds; when no ad is shown,
             // the extra wait is 4 seconds unless goodFellow is set.
             FMonoTools.FInvoke(LoadNextScene, setupWaitTime + 3.0f);

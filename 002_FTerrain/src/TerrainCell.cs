@@ -587,7 +587,7 @@ public class TerrainCell: MonoBehaviour {
 
 			PoolableDetail patchObj						= patcharray[ptIndex][cellId];
 			if (patchObj == null) {
-				patchObj								= detailsPool.GetInstance() as PoolableDetail;
+				patchObj								= detailsPool.GetInstance(0) as PoolableDetail;
 				patcharray[ptIndex][cellId]				= patchObj;
 			}
 			MeshFilter mf								= patchObj.cachedMeshFilter;

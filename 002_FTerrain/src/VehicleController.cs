@@ -1240,7 +1240,7 @@ public class VehicleController : MonoBehaviour {
 	{
 		int playerId = -1;
 		//player id int 
-		bool success = rpc.GetArg<int>(0, out playerId);
+		bool success = rpc.GetArg<int>(0, ref playerId);
 		
 		if(success)
 		{	

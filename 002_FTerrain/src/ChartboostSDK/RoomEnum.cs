@@ -193,7 +193,8 @@ public enum InputId {
     Chat,
     HideGUI,
     ControlRate,
-    Screeenshot
+    Screeenshot,
+    X = Bank
     // add more inputs above this line!
     }
 
@@ -202,7 +203,8 @@ public enum InputId {
 public enum InputPlatformType {
     Keyboard,
     Joystick,
-    Touch
+    Touch,
+    MobileAccelerometer
 }
 
 
@@ -1328,7 +1330,8 @@ namespace LorsaVex
 		Score = 1,
 		Stat = 2,
 		InApp = 3,
-		Achievement = 4
+		Achievement = 4,
+		AnyUserData = 5
 	}
 }
 
@@ -1404,7 +1407,14 @@ namespace LorsaVex
 		IfBigger = 1,
 	
 		// Only keep the local value if it's smaller than the remote value.
-		IfSmaller = 2
+		IfSmaller = 2,
+
+		// The same rule as Always.
+		AlwaysFromClient = Always,
+
+		Default = 3,
+
+		AlwaysAdd = 4
 	}
 }
 
@@ -1443,6 +1453,8 @@ namespace LorsaVex
 		GlobalPublic = 1,
 	
 		// Private data scope
-		GlobalPrivate = 2
+		GlobalPrivate = 2,
+
+		Profile = 3
 	}
 }

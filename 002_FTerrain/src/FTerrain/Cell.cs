@@ -1640,14 +1640,14 @@ namespace FTerrain
 						{
 							other = (int)(index + resolution.x);
 							if(subCells[other] != null && subCells[other].hasVisibleContents)
-								subCells[index].BlendElevationNormals(subCells[other], FMeshTools.Side.Top);
+								subCells[index].BlendElevationNormals(subCells[other], CustomSide.Top);
 						}
 
 						if(x + 1 < resolution.x)
 						{
 							other = index + 1;
 							if(subCells[other] != null && subCells[other].hasVisibleContents)
-								subCells[index].BlendElevationNormals(subCells[other], FMeshTools.Side.Right);
+								subCells[index].BlendElevationNormals(subCells[other], CustomSide.Right);
 						}
 					}
 				}
@@ -1661,7 +1661,7 @@ namespace FTerrain
 			return new Vector2(positionRel.x/s.x, positionRel.z/s.y);
 		}
 
-		public void BlendElevationNormals(Cell target, FMeshTools.Side side)
+		public void BlendElevationNormals(Cell target, CustomSide side)
 		{
 			meshHandler.BlendNormalsWithTGT(target, side);
 		}
@@ -2763,14 +2763,14 @@ namespace FTerrain
 			
 			if(cell != null)
 			{
-				BlendMapsWithCell(cell, GridMapSide.Top, dirtyMapsOnly);
+				BlendMapsWithCell(cell, CustomSide.Top, dirtyMapsOnly);
 			}
 				
 			cell = rightCell;
 			
 			if(cell != null)
 			{
-				BlendMapsWithCell(cell, GridMapSide.Right, dirtyMapsOnly);
+				BlendMapsWithCell(cell, CustomSide.Right, dirtyMapsOnly);
 			}
 
 			if(allSides)
@@ -2780,14 +2780,14 @@ namespace FTerrain
 
 				if(cell != null)
 				{
-					BlendMapsWithCell(cell, GridMapSide.Bottom, dirtyMapsOnly);
+					BlendMapsWithCell(cell, CustomSide.Bottom, dirtyMapsOnly);
 				}
 
 				cell = leftCell;
 
 				if(cell != null)
 				{
-					BlendMapsWithCell(cell, GridMapSide.Left, dirtyMapsOnly);
+					BlendMapsWithCell(cell, CustomSide.Left, dirtyMapsOnly);
 				}
 			}
 
@@ -2808,7 +2808,7 @@ namespace FTerrain
 		/// </summary>
 		/// <param name="other">Other.</param>
 		/// <param name="side">Side.</param>
-		public void BlendMapsWithCell(Cell other, GridMapSide side, bool dirtyMapsOnly)
+		public void BlendMapsWithCell(Cell other, CustomSide side, bool dirtyMapsOnly)
 		{
 			bool needsLoadingSubMap, needsLoadingSuperMap;
 

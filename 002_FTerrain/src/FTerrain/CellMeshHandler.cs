@@ -67,17 +67,17 @@ namespace FTerrain {
 
             switch (_cell.rootCell.meshCreationMode) {
 
-                case MeshCreationMode.Simple:
+                case FTerrain.MeshCreationMode.Simple:
                 Debug.LogWarning("Cell.MeshCreationMode.Simple not implemented");
                 break;
 
 
-                case MeshCreationMode.Baked:
+                case FTerrain.MeshCreationMode.Baked:
                 Debug.LogWarning("Cell.MeshCreationMode.Baked not implemented");
                 break;
 
 
-                case MeshCreationMode.Runtime:
+                case FTerrain.MeshCreationMode.Runtime:
                 CreateMesh(_cell, true);
                 break;
 
@@ -148,15 +148,15 @@ namespace FTerrain {
             switch (_cell.rootCell.creationMode) {
 
 
-                case CreationMode.Plane:
+                case FTerrain.CreationMode.Plane:
                 break;
 
 
-                case CreationMode.Spheric:
+                case FTerrain.CreationMode.Spheric:
                 break;
 
 
-                case CreationMode.SphericOnOrigin:
+                case FTerrain.CreationMode.SphericOnOrigin:
                 pCell.thisTransform.position = _cell.center;
                 pCell.thisTransform.rotation = _cell.rotationToZero;
                 break;
@@ -276,11 +276,11 @@ namespace FTerrain {
 
                 switch (_cell.rootCell.creationMode) {
 
-                    case CreationMode.Plane:
+                    case FTerrain.CreationMode.Plane:
                     break;
 
-                    case CreationMode.Spheric:
-                    case CreationMode.SphericOnOrigin:
+                    case FTerrain.CreationMode.Spheric:
+                    case FTerrain.CreationMode.SphericOnOrigin:
                     disFunc = _cell.LocalWorldPositionAtUV;
                     break;
 
@@ -338,7 +338,7 @@ namespace FTerrain {
         /// then pushes them to the Unity mesh. Both grids are assumed to have this mesh's
         /// resolution.
         /// </summary>
-        public void BlendNormalsWithTGT(Cell target, FMeshTools.Side side) {
+        public void BlendNormalsWithTGT(Cell target, CustomSide side) {
 
 
             if (pCell == null) {

@@ -29,14 +29,14 @@ namespace FTerrain {
             // mesh + mesh rendering + collider
             switch( _cell.rootCell.meshCreationMode ) {
 
-                case MeshCreationMode.Simple:
+                case FTerrain.MeshCreationMode.Simple:
                     Debug.LogWarning("Cell.MeshCreationMode.Simple not implemented");
                     break;
 
 
 
 
-                case MeshCreationMode.Baked:
+                case FTerrain.MeshCreationMode.Baked:
                     Debug.LogWarning("Cell.MeshCreationMode.Baked not implemented");
 
                     break;
@@ -44,7 +44,7 @@ namespace FTerrain {
 
 
 
-                case MeshCreationMode.Runtime:
+                case FTerrain.MeshCreationMode.Runtime:
                     break;
 
 
@@ -99,11 +99,11 @@ namespace FTerrain {
 
                 switch( _cell.rootCell.creationMode ) {
 
-                    case CreationMode.Plane:
+                    case FTerrain.CreationMode.Plane:
                         break;
 
-                    case CreationMode.Spheric:
-                    case CreationMode.SphericOnOrigin:
+                    case FTerrain.CreationMode.Spheric:
+                    case FTerrain.CreationMode.SphericOnOrigin:
                         disFunc = _cell.LocalWorldPositionAtUV;
                         break;
 

@@ -232,11 +232,11 @@ namespace FTerrain
 
 		}
 
-		protected override void Internal_DoBlend(Color[] data1, int w, int wRes1, int off, GridMapSide side, out bool setDirty, out bool setOtherMapDirty)
+		protected override void Internal_DoBlend(Color[] data1, int w, int wRes1, int off, CustomSide side, out bool setDirty, out bool setOtherMapDirty)
 		{
 			switch (side)
 			{
-				case GridMapSide.Left:
+				case CustomSide.Left:
 					for (int x = 0; x < wRes1; x++)
 					{
 						// Both edges get the average of the two maps, so the shared border becomes
@@ -245,21 +245,21 @@ namespace FTerrain
 						data1[x * w + off] = data[x * w];
 					}
 					break;
-				case GridMapSide.Right:
+				case CustomSide.Right:
 					for(int x=0;x<wRes1;x++)
 					{
 						data[x*w+off] = 0.5f*(data[x*w+off] + data1[x*w]);
 						data1[x*w]    = data[x*w+off];
 					}
 					break;
-				case GridMapSide.Bottom:
+				case CustomSide.Bottom:
 					for (int y = 0; y < wRes1; y++)
 					{
 						data[y] = 0.5f * (data[y] + data1[y + off]);
 						data1[y + off] = data[y];
 					}
 					break;
-				case GridMapSide.Top:
+				case CustomSide.Top:
 					for (int y = 0; y < wRes1; y++)
 					{
 						data[y + off] = 0.5f * (data[y + off] + data1[y]);

@@ -509,7 +509,7 @@ namespace FTerrain
                         if (lodCells[e] != null && lodCells[e].hasVisibleContents)
                         {
 
-                            curCell.BlendElevationNormals(lodCells[e], FMeshTools.Side.Top);
+                            curCell.BlendElevationNormals(lodCells[e], CustomSide.Top);
                         }
                     }
                     if (x + 1 < w)
@@ -518,7 +518,7 @@ namespace FTerrain
                         if (lodCells[e] != null && lodCells[e].hasVisibleContents)
                         {
 
-                            curCell.BlendElevationNormals(lodCells[e], FMeshTools.Side.Right);
+                            curCell.BlendElevationNormals(lodCells[e], CustomSide.Right);
                         }
                     }
 

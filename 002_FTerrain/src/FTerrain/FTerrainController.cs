@@ -333,7 +333,7 @@ namespace FTerrain
 					if (cell != null)
 					{
 						Rect rect = Cell.UvRectFromSuperAndSubRect(trect, cell.rect);
-						cell.LoadMapByType(Cell.MapType.Splat, false);
+						cell.LoadMapByType(Cell.kTerrainMapTypeSplat, false);
 						cell.splatMap.SetDataFromMapSlice(tmw, rect);
 					}
 				}
@@ -361,7 +361,7 @@ namespace FTerrain
 					if (cell != null)
 					{
 						Rect rect = Cell.UvRectFromSuperAndSubRect(trect, cell.rect);
-						cell.LoadMapByType(Cell.MapType.Splat, false);
+						cell.LoadMapByType(Cell.kTerrainMapTypeSplat, false);
 						tmw.SetDataSliceFromMap(cell.splatMap, rect);
 					}
 				}

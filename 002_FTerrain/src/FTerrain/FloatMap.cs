@@ -270,11 +270,11 @@ namespace FTerrain
         /// on both sides. The other map is indexed with this map's width as its row stride, so for
         /// Left and Right both maps must have that width.
         /// </summary>
-        protected override void Internal_DoBlend(float[] data1, int w, int wRes1, int off, GridMapSide side, out bool setDirty, out bool setOtherMapDirty)
+        protected override void Internal_DoBlend(float[] data1, int w, int wRes1, int off, CustomSide side, out bool setDirty, out bool setOtherMapDirty)
         {
             switch (side)
             {
-                case GridMapSide.Left:
+                case CustomSide.Left:
                     // Average our left column with the other map's right column and write it to both.
                     for (int i = 0; i < wRes1; ++i)
                     {
@@ -283,14 +283,14 @@ namespace FTerrain
                         data1[i * w + off] = data[i * w];
                     }
                     break;
-                case GridMapSide.Right:
+                case CustomSide.Right:
                     for (int i = 0; i < wRes1; ++i)
                     {
                         data[i * w + off] = 0.5f * (data[i * w + off] + data1[i * w]);
                         data1[i * w] = data[i * w + off];
                     }
                     break;
-                case GridMapSide.Bottom:
+                case CustomSide.Bottom:
                     for (int i = 0; i < wRes1; ++i)
                     {
                         // Our row 0 meets the other map's last row (off = w * (h - 1)).
@@ -298,7 +298,7 @@ namespace FTerrain
                         data1[i + off] = data[i];
                     }
                     break;
-                case GridMapSide.Top:
+                case CustomSide.Top:
                     for (int i = 0; i < wRes1; ++i)
                     {
                         data[i + off] = 0.5f * (data[i + off] + data1[i]);

@@ -586,7 +586,7 @@ namespace FTerrain
         /// <param name="map"></param>
         /// <param name="side"></param>
         /// <param name="ignoreUnloaded"></param>
-        public void BlendWithMap(GridMap<TData> map, GridMapSide side, bool ignoreUnloaded = false)
+        public void BlendWithMap(GridMap<TData> map, CustomSide side, bool ignoreUnloaded = false)
         {
             if (map == null)
             {
@@ -610,7 +610,7 @@ namespace FTerrain
             int h = this.height;
             int offset = 0;
 
-            if (side == GridMapSide.Right || side == GridMapSide.Left)
+            if (side == CustomSide.Right || side == CustomSide.Left)
             {
                 wRes0 = h;
                 wRes1 = map.height;
@@ -618,7 +618,7 @@ namespace FTerrain
                 // last row for Top and Bottom.
                 offset = w - 1;
             }
-            else if (side == GridMapSide.Top || side == GridMapSide.Bottom)
+            else if (side == CustomSide.Top || side == CustomSide.Bottom)
             {
                 wRes0 = w;
                 wRes1 = map.width;
@@ -647,30 +647,30 @@ namespace FTerrain
         /// The default blend copies the other map's edge into this map only, so only this map is
         /// marked dirty.
         /// </summary>
-        protected virtual void Internal_DoBlend(TData[] data1, int w, int wRes1, int off, GridMapSide side, out bool setDirty, out bool setOtherMapDirty)
+        protected virtual void Internal_DoBlend(TData[] data1, int w, int wRes1, int off, CustomSide side, out bool setDirty, out bool setOtherMapDirty)
         {
             switch (side)
             {
-                case GridMapSide.Left:
+                case CustomSide.Left:
                     // Take the right column of the other map and set it on our left column.
                     for (int i = 0; i < wRes1; ++i)
                     {
                         this.data[i * w] = data1[i * w + off];
                     }
                     break;
-                case GridMapSide.Right:
+                case CustomSide.Right:
                     for (int i = 0; i < wRes1; ++i)
                     {
                         this.data[i * w + off] = data1[i * w];
                     }
                     break;
-                case GridMapSide.Bottom:
+                case CustomSide.Bottom:
                     for (int i = 0; i < wRes1; ++i)
                     {
                         this.data[i] = data1[i + off];       
                     }
                     break;
-                case GridMapSide.Top:
+                case CustomSide.Top:
                     for (int i = 0; i < wRes1; ++i)
                     {
                         this.data[i + off] = data1[i];

@@ -439,7 +439,7 @@ namespace FTerrain
         /// pixel, and the neighbour then copies it back, so both edges end up equal to the
         /// neighbour's original. Both maps must be loaded, and their edge lengths must be equal.
         /// </summary>
-        public void BlendWithMap(TextureMapWrapper map, GridMapSide side, bool ignoreUnloaded = false)
+        public void BlendWithMap(TextureMapWrapper map, CustomSide side, bool ignoreUnloaded = false)
         {
             if (map == null)
             {
@@ -463,13 +463,13 @@ namespace FTerrain
             int width1 = width;
             int height1 = height;
             int edge = 0;
-            if (side == GridMapSide.Left || side == GridMapSide.Right)
+            if (side == CustomSide.Left || side == CustomSide.Right)
             {
                 resA = height1;
                 resB = map.height;
                 edge = width1 - 1;
             }
-            else if (side == GridMapSide.Top || side == GridMapSide.Bottom)
+            else if (side == CustomSide.Top || side == CustomSide.Bottom)
             {
                 resA = width1;
                 resB = map.width;
@@ -480,28 +480,28 @@ namespace FTerrain
 
             switch (side)
             {
-                case GridMapSide.Left:
+                case CustomSide.Left:
                     for (int i = 0; i < resA; i++)
                     {
                         m_Data.SetPixel(0, i * width1, data2.GetPixel(edge, i * width1));
                         data2.SetPixel(edge, i * width1, m_Data.GetPixel(0, i * width1));
                     }
                     break;
-                case GridMapSide.Right:
+                case CustomSide.Right:
                     for (int i = 0; i < resA; i++)
                     {
                         m_Data.SetPixel(edge, i * width1, data2.GetPixel(0, i * width1));
                         data2.SetPixel(0, i * width1, m_Data.GetPixel(edge, i * width1));
                     }
                     break;
-                case GridMapSide.Bottom:
+                case CustomSide.Bottom:
                     for (int i = 0; i < resA; i++)
                     {
                         m_Data.SetPixel(i, 0, data2.GetPixel(i, edge));
                         data2.SetPixel(i, edge, m_Data.GetPixel(i, 0));
                     }
                     break;
-                case GridMapSide.Top:
+                case CustomSide.Top:
                     for (int i = 0; i < resA; i++)
                     {
                         m_Data.SetPixel(i, edge, data2.GetPixel(i, 0));

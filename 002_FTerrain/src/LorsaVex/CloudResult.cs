@@ -237,7 +237,7 @@ namespace LorsaVex {
 			if(ranking == null)
 				ranking = new List<Ranking>();
 			
-			Ranking r = null;
+			Ranking r;
 			foreach(var kv in hashTables)
 			{
 				if( kv.ContainsKey("rank") && kv.ContainsKey("user_id") && kv.ContainsKey("user_alias") && kv.ContainsKey("value") ) {

@@ -541,8 +541,7 @@ namespace LorsaVex
 					return GameDatumMergeResult.Failed;
 
                 // The default picks the losing side for a missing local value: MinValue under
-                // IfBigger and MaxValue under IfSmaller, so any remote number wins. Under Always,
-                // currentLValue stays 0 because no ToLong is called.
+                // Always and IfBigger and MaxValue under IfSmaller, so any remote number wins.
                 if (mergeCondition == GameDatumMergeCondition.AlwaysFromClient)
                 {
                     ToLong(out currentLValue, Int64.MinValue);

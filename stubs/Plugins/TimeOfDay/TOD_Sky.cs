@@ -1,0 +1,57 @@
+// Stand-in for the Time of Day asset's TOD_Sky: keeps the sky state the game sets (date, hour, place); computes sunrise and sunset from them; draws nothing.
+using System;
+using UnityEngine;
+
+[Serializable]
+public class TOD_CycleParameters
+{
+    public float Hour = 12f;
+    public int Day = 1;
+    public int Month = 3;
+    public int Year = 2000;
+}
+
+[Serializable]
+public class TOD_WorldParameters
+{
+    public float Latitude;
+    public float Longitude;
+    public float UTC;
+}
+
+public class TOD_Sky : MonoBehaviour
+{
+    public TOD_CycleParameters Cycle = new TOD_CycleParameters();
+    public TOD_WorldParameters World = new TOD_WorldParameters();
+
+    // Hours in local solar time (solar noon at 12), from the latitude and the day of the year.
+    public float SunriseTime
+    {
+        get { return 12f - HalfDayLength(); }
+    }
+
+    public float SunsetTime
+    {
+        get { return 12f + HalfDayLength(); }
+    }
+
+    float HalfDayLength()
+    {
+        int year = Mathf.Clamp(Cycle.Year, 1, 9999);
+        int month = Mathf.Clamp(Cycle.Month, 1, 12);
+        int day = Mathf.Clamp(Cycle.Day, 1, DateTime.DaysInMonth(year, month));
+        int dayOfYear = new DateTime(year, month, day).DayOfYear;
+        double declination = -23.44 * Math.PI / 180.0 * Math.Cos(2.0 * Math.PI / 365.0 * (dayOfYear + 10));
+        double latitude = Mathf.Clamp(World.Latitude, -90f, 90f) * Math.PI / 180.0;
+        double cosHourAngle = -Math.Tan(latitude) * Math.Tan(declination);
+        if (cosHourAngle >= 1.0)
+        {
+            return 0f;
+        }
+        if (cosHourAngle <= -1.0)
+        {
+            return 12f;
+        }
+        return (float)(Math.Acos(cosHourAngle) * 180.0 / Math.PI / 15.0);
+    }
+}

@@ -1,0 +1,239 @@
+// Stand-in for Unity's AudioSource (UnityEngine): plays nothing; keeps the state the game sets and tracks play state over simulated time.
+namespace UnityEngine
+{
+    public class AudioSource : Behaviour
+    {
+        AudioClip clipValue;
+        float volumeValue = 1f, pitchValue = 1f, panLevelValue = 1f;
+        bool playing, paused;
+        float playStart, startPos, pausedPos, pendingTime, oneShotEnd = -1f;
+
+        public bool loop { get; set; }
+        public bool mute { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public int priority { get; set; } = 128;
+        public float pan { get; set; }
+        public float spread { get; set; }
+        public float dopplerLevel { get; set; } = 1f;
+        public float minDistance { get; set; } = 1f;
+        public float maxDistance { get; set; } = 500f;
+        public AudioRolloffMode rolloffMode { get; set; } = AudioRolloffMode.Logarithmic;
+        public bool bypassEffects { get; set; }
+        public bool bypassListenerEffects { get; set; }
+        public bool bypassReverbZones { get; set; }
+        public bool ignoreListenerPause { get; set; }
+        public bool ignoreListenerVolume { get; set; }
+
+        public AudioClip clip
+        {
+            get { return clipValue; }
+            set
+            {
+                if (!ReferenceEquals(clipValue, value))
+                {
+                    Stop();
+                }
+                clipValue = value;
+            }
+        }
+
+        public float volume
+        {
+            get { return volumeValue; }
+            set { volumeValue = Mathf.Clamp01(value); }
+        }
+
+        public float panLevel
+        {
+            get { return panLevelValue; }
+            set { panLevelValue = Mathf.Clamp01(value); }
+        }
+
+        public float pitch
+        {
+            get { return pitchValue; }
+            set
+            {
+                Rebase();
+                pitchValue = value;
+            }
+        }
+
+        float ClipLength
+        {
+            get { return clipValue != null ? clipValue.length : 0f; }
+        }
+
+        // Position in the clip since the last (re)start, not wrapped.
+        float RawPosition()
+        {
+            float elapsed = Time.time - playStart;
+            return elapsed <= 0f ? startPos : startPos + elapsed * Mathf.Abs(pitchValue);
+        }
+
+        void Rebase()
+        {
+            if (playing && !paused && Time.time > playStart)
+            {
+                startPos = RawPosition();
+                playStart = Time.time;
+            }
+        }
+
+        bool ClipRunning
+        {
+            get
+            {
+                if (!playing || clipValue == null)
+                {
+                    return false;
+                }
+                return paused || loop || RawPosition() < ClipLength;
+            }
+        }
+
+        public bool isPlaying
+        {
+            get
+            {
+                if (!isActiveAndEnabled)
+                {
+                    return false;
+                }
+                return (ClipRunning && !paused) || oneShotEnd > Time.time;
+            }
+        }
+
+        public float time
+        {
+            get
+            {
+                if (!ClipRunning)
+                {
+                    return playing ? 0f : pendingTime;
+                }
+                if (paused)
+                {
+                    return pausedPos;
+                }
+                float pos = RawPosition();
+                return loop && ClipLength > 0f ? pos % ClipLength : pos;
+            }
+            set
+            {
+                float t = Mathf.Clamp(value, 0f, ClipLength);
+                if (!ClipRunning)
+                {
+                    playing = false;
+                    pendingTime = t;
+                }
+                else if (paused)
+                {
+                    pausedPos = t;
+                }
+                else
+                {
+                    startPos = t;
+                    playStart = Mathf.Max(playStart, Time.time);
+                }
+            }
+        }
+
+        public void Play()
+        {
+            PlayDelayed(0f);
+        }
+
+        public void PlayDelayed(float delay)
+        {
+            if (!isActiveAndEnabled)
+            {
+                Debug.LogWarning("Can not play a disabled audio source");
+                return;
+            }
+            if (clipValue == null)
+            {
+                return;
+            }
+            startPos = ClipRunning ? 0f : pendingTime;
+            pendingTime = 0f;
+            playStart = Time.time + Mathf.Max(0f, delay);
+            playing = true;
+            paused = false;
+        }
+
+        public void PlayOneShot(AudioClip oneShot)
+        {
+            PlayOneShot(oneShot, 1f);
+        }
+
+        public void PlayOneShot(AudioClip oneShot, float volumeScale)
+        {
+            if (oneShot != null && isActiveAndEnabled && pitchValue != 0f)
+            {
+                oneShotEnd = Mathf.Max(oneShotEnd, Time.time + oneShot.length / Mathf.Abs(pitchValue));
+            }
+        }
+
+        public void Stop()
+        {
+            playing = false;
+            paused = false;
+            pendingTime = 0f;
+            oneShotEnd = -1f;
+        }
+
+        public void Pause()
+        {
+            if (ClipRunning && !paused)
+            {
+                pausedPos = time;
+                paused = true;
+            }
+        }
+
+        public void UnPause()
+        {
+            if (playing && paused)
+            {
+                paused = false;
+                startPos = pausedPos;
+                playStart = Time.time;
+            }
+        }
+
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
+        {
+            PlayClipAtPoint(clip, position, 1f);
+        }
+
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
+        {
+            if (clip == null)
+            {
+                return;
+            }
+            GameObject go = new GameObject("One shot audio");
+            go.transform.position = position;
+            AudioSource source = go.AddComponent<AudioSource>();
+            source.clip = clip;
+            source.volume = volume;
+            source.Play();
+            Destroy(go, clip.length);
+        }
+
+        // Unity starts a playOnAwake source each time it becomes enabled (first awake included) and stops it when disabled.
+        private void OnEnable()
+        {
+            if (playOnAwake)
+            {
+                Play();
+            }
+        }
+
+        private void OnDisable()
+        {
+            Stop();
+        }
+    }
+}

@@ -1,0 +1,225 @@
+// Stand-in for Unity's Input (UnityEngine): no devices; the host or a test sets keys, buttons, axes, mouse, touches and acceleration, and the game reads them with Unity's getters.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public static class Input
+    {
+        // One pressable thing: a change set during frame N is seen from frame N+1 on, as Unity polls devices at the start of a frame.
+        class Held
+        {
+            public bool current, previous;
+            public int changeFrame = -1;
+
+            // Also effective when the clock was reset (EngineLoop.Reset) after the change.
+            bool Effective
+            {
+                get { return Time.frameCount >= changeFrame || Time.frameCount < changeFrame - 1; }
+            }
+
+            public bool Now
+            {
+                get { return Effective ? current : previous; }
+            }
+
+            public bool Down
+            {
+                get { return Time.frameCount == changeFrame && current && !previous; }
+            }
+
+            public bool Up
+            {
+                get { return Time.frameCount == changeFrame && !current && previous; }
+            }
+
+            public void Set(bool value)
+            {
+                if (Effective)
+                {
+                    previous = current;
+                }
+                current = value;
+                changeFrame = Time.frameCount + 1;
+            }
+        }
+
+        static readonly Dictionary<string, Held> held = new Dictionary<string, Held>();
+        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+        static Touch[] touchList = new Touch[0];
+        static string[] joystickNames = new string[0];
+        static Vector3 accel, mouse;
+        static string typed = "";
+        static int typedFrame = -1;
+
+        static readonly Dictionary<string, KeyCode> keyNames = new Dictionary<string, KeyCode>
+        {
+            { "backspace", KeyCode.Backspace }, { "return", KeyCode.Return }, { "space", KeyCode.Space },
+            { "a", KeyCode.A }, { "d", KeyCode.D }, { "g", KeyCode.G }, { "h", KeyCode.H }, { "s", KeyCode.S }, { "w", KeyCode.W }, { "x", KeyCode.X },
+            { "up", KeyCode.UpArrow }, { "down", KeyCode.DownArrow }, { "right", KeyCode.RightArrow }, { "left", KeyCode.LeftArrow }
+        };
+
+        static Held Get(string id)
+        {
+            Held h;
+            if (!held.TryGetValue(id, out h))
+            {
+                h = new Held();
+                held[id] = h;
+            }
+            return h;
+        }
+
+        static string KeyId(KeyCode key)
+        {
+            return "k" + (int)key;
+        }
+
+        static string KeyId(string name)
+        {
+            KeyCode key;
+            if (name == null || !keyNames.TryGetValue(name.ToLowerInvariant(), out key))
+            {
+                throw new ArgumentException("Input Key named: " + name + " is unknown");
+            }
+            return KeyId(key);
+        }
+
+        // ---- stand-in-only setters ----
+        /// <summary>Presses or releases a key; GetKeyDown/GetKeyUp see the change during the next frame only.</summary>
+        public static void SetKey(KeyCode key, bool pressed) { Get(KeyId(key)).Set(pressed); }
+
+        /// <summary>Presses or releases a virtual button (Input Manager name) for GetButton/GetButtonDown/GetButtonUp.</summary>
+        public static void SetButton(string buttonName, bool pressed) { Get("b" + buttonName).Set(pressed); }
+
+        /// <summary>Presses or releases a mouse button (0 left, 1 right, 2 middle).</summary>
+        public static void SetMouseButton(int button, bool pressed) { Get("m" + button).Set(pressed); }
+
+        /// <summary>Sets the value GetAxis and GetAxisRaw return for an axis name (unset axes read 0).</summary>
+        public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
+
+        /// <summary>Sets the mouse position in pixels.</summary>
+        public static void SetMousePosition(Vector3 position) { mouse = position; }
+
+        /// <summary>Sets the touches the game sees (touchCount, GetTouch, touches).</summary>
+        public static void SetTouches(params Touch[] value) { touchList = value != null ? (Touch[])value.Clone() : new Touch[0]; }
+
+        /// <summary>Sets the accelerometer reading.</summary>
+        public static void SetAcceleration(Vector3 value) { accel = value; }
+
+        /// <summary>Sets the names GetJoystickNames returns (one per connected joystick).</summary>
+        public static void SetJoystickNames(params string[] names) { joystickNames = names != null ? (string[])names.Clone() : new string[0]; }
+
+        /// <summary>Sets the text typed during the next frame (inputString).</summary>
+        public static void SetInputString(string text) { typed = text ?? ""; typedFrame = Time.frameCount + 1; }
+
+        /// <summary>Releases everything and clears all values (between tests).</summary>
+        public static void ResetAll()
+        {
+            held.Clear();
+            axes.Clear();
+            touchList = new Touch[0];
+            joystickNames = new string[0];
+            accel = mouse = Vector3.zero;
+            typed = "";
+            typedFrame = -1;
+        }
+
+        // ---- Unity's getters ----
+        public static bool GetKey(KeyCode key) { return Get(KeyId(key)).Now; }
+        public static bool GetKeyDown(KeyCode key) { return Get(KeyId(key)).Down; }
+        public static bool GetKeyUp(KeyCode key) { return Get(KeyId(key)).Up; }
+        public static bool GetKey(string name) { return Get(KeyId(name)).Now; }
+        public static bool GetKeyDown(string name) { return Get(KeyId(name)).Down; }
+        public static bool GetKeyUp(string name) { return Get(KeyId(name)).Up; }
+        public static bool GetButton(string buttonName) { return Get("b" + buttonName).Now; }
+        public static bool GetButtonDown(string buttonName) { return Get("b" + buttonName).Down; }
+        public static bool GetButtonUp(string buttonName) { return Get("b" + buttonName).Up; }
+        public static bool GetMouseButton(int button) { return Get("m" + button).Now; }
+        public static bool GetMouseButtonDown(int button) { return Get("m" + button).Down; }
+        public static bool GetMouseButtonUp(int button) { return Get("m" + button).Up; }
+
+        public static float GetAxis(string axisName)
+        {
+            float v;
+            return axes.TryGetValue(axisName, out v) ? v : 0f;
+        }
+
+        public static float GetAxisRaw(string axisName)
+        {
+            return GetAxis(axisName);
+        }
+
+        public static bool anyKey
+        {
+            get { return held.Any(p => p.Key[0] != 'b' && p.Value.Now); }
+        }
+
+        public static bool anyKeyDown
+        {
+            get { return held.Any(p => p.Key[0] != 'b' && p.Value.Down); }
+        }
+
+        public static string inputString
+        {
+            get { return typedFrame == Time.frameCount ? typed : ""; }
+        }
+
+        public static Vector3 mousePosition
+        {
+            get { return mouse; }
+        }
+
+        public static Vector3 acceleration
+        {
+            get { return accel; }
+        }
+
+        public static bool multiTouchEnabled { get; set; } = true;
+
+        public static int touchCount
+        {
+            get { return touchList.Length; }
+        }
+
+        public static Touch[] touches
+        {
+            get { return (Touch[])touchList.Clone(); }
+        }
+
+        public static Touch GetTouch(int index)
+        {
+            if (index < 0 || index >= touchList.Length)
+            {
+                throw new ArgumentException("Index out of bounds.");
+            }
+            return touchList[index];
+        }
+
+        public static string[] GetJoystickNames()
+        {
+            return (string[])joystickNames.Clone();
+        }
+    }
+
+    public enum KeyCode
+    {
+        None = 0, Backspace = 8, Return = 13, Space = 32, A = 97, D = 100, G = 103, H = 104, S = 115, W = 119, X = 120, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276
+    }
+
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 deltaPosition { get; set; }
+        public float deltaTime { get; set; }
+        public int tapCount { get; set; }
+        public TouchPhase phase { get; set; }
+    }
+
+    public enum TouchPhase
+    {
+        Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4
+    }
+}

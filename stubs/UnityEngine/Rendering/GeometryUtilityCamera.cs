@@ -1,0 +1,11 @@
+// Stand-in for Unity's GeometryUtility.CalculateFrustumPlanes(Camera) (UnityEngine): the camera's real view-projection planes.
+namespace UnityEngine
+{
+    public static partial class GeometryUtility
+    {
+        public static Plane[] CalculateFrustumPlanes(Camera camera)
+        {
+            return CalculateFrustumPlanes(camera.projectionMatrix * camera.worldToCameraMatrix);
+        }
+    }
+}

@@ -1,0 +1,402 @@
+// Stand-in for Unity's renderers, MeshFilter, LOD groups and the small scene components (UnityEngine): nothing is drawn; materials, meshes, bounds and settings are kept as Unity keeps them.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Renderer : Component
+    {
+        bool rendererEnabled = true;
+        Material[] sharedMats = new Material[0];
+
+        public bool enabled
+        {
+            get { return rendererEnabled; }
+            set { rendererEnabled = value; }
+        }
+
+        // Visible means enabled on an active object; there is no culling here.
+        public bool isVisible
+        {
+            get { return rendererEnabled && gameObject != null && gameObject.activeInHierarchy; }
+        }
+
+        public bool castShadows { get; set; } = true;
+        public bool receiveShadows { get; set; } = true;
+        // 255: no lightmap (Unity 4).
+        public int lightmapIndex { get; set; } = 255;
+        public Vector4 lightmapTilingOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
+
+        public Vector4 lightmapScaleOffset
+        {
+            get { return lightmapTilingOffset; }
+            set { lightmapTilingOffset = value; }
+        }
+
+        public bool useLightProbes { get; set; }
+        public Transform lightProbeAnchor { get; set; }
+
+        public Material sharedMaterial
+        {
+            get { return sharedMats.Length > 0 ? sharedMats[0] : null; }
+            set
+            {
+                Material[] next = sharedMats.Length > 0 ? (Material[])sharedMats.Clone() : new Material[1];
+                next[0] = value;
+                sharedMats = next;
+            }
+        }
+
+        public Material[] sharedMaterials
+        {
+            get { return (Material[])sharedMats.Clone(); }
+            set { sharedMats = value != null ? (Material[])value.Clone() : new Material[0]; }
+        }
+
+        // As in Unity, the first access copies the shared material into an instance that only this renderer uses.
+        public Material material
+        {
+            get
+            {
+                if (sharedMats.Length == 0 || sharedMats[0] == null)
+                {
+                    return null;
+                }
+                Material[] next = (Material[])sharedMats.Clone();
+                next[0] = OwnInstance(next[0]);
+                sharedMats = next;
+                return sharedMats[0];
+            }
+            set { sharedMaterial = value; }
+        }
+
+        public Material[] materials
+        {
+            get
+            {
+                Material[] next = (Material[])sharedMats.Clone();
+                for (int i = 0; i < next.Length; i++)
+                {
+                    if (next[i] != null)
+                    {
+                        next[i] = OwnInstance(next[i]);
+                    }
+                }
+                sharedMats = next;
+                return (Material[])sharedMats.Clone();
+            }
+            set { sharedMaterials = value; }
+        }
+
+        Material OwnInstance(Material m)
+        {
+            if (ReferenceEquals(m.instanceOf, this))
+            {
+                return m;
+            }
+            Material inst = new Material(m);
+            inst.name = m.name + " (Instance)";
+            inst.instanceOf = this;
+            return inst;
+        }
+
+        internal virtual Mesh BoundsMesh()
+        {
+            MeshFilter mf = gameObject != null ? gameObject.GetComponent<MeshFilter>() : null;
+            return mf != null ? mf.sharedMesh : null;
+        }
+
+        // World-space box around the mesh bounds moved by the transform; a unit box at the position when there is no mesh.
+        public Bounds bounds
+        {
+            get
+            {
+                Transform t = transform;
+                Mesh m = BoundsMesh();
+                if (t == null)
+                {
+                    return new Bounds(Vector3.zero, Vector3.one);
+                }
+                if (m == null)
+                {
+                    return new Bounds(t.position, Vector3.one);
+                }
+                return TransformBounds(m.bounds, t.localToWorldMatrix);
+            }
+        }
+
+        internal static Bounds TransformBounds(Bounds local, Matrix4x4 m)
+        {
+            Vector3 c = local.center, e = local.extents;
+            Bounds result = new Bounds(m.MultiplyPoint3x4(c), Vector3.zero);
+            for (int i = 0; i < 8; i++)
+            {
+                Vector3 corner = new Vector3(c.x + ((i & 1) != 0 ? e.x : -e.x), c.y + ((i & 2) != 0 ? e.y : -e.y), c.z + ((i & 4) != 0 ? e.z : -e.z));
+                result.Encapsulate(m.MultiplyPoint3x4(corner));
+            }
+            return result;
+        }
+    }
+
+    public class MeshRenderer : Renderer
+    {
+    }
+
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Mesh sharedMesh { get; set; }
+        public Transform[] bones { get; set; } = new Transform[0];
+        public Transform rootBone { get; set; }
+        public bool updateWhenOffscreen { get; set; }
+
+        internal override Mesh BoundsMesh()
+        {
+            return sharedMesh;
+        }
+    }
+
+    public class TrailRenderer : Renderer
+    {
+        public float time { get; set; } = 5f;
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public bool autodestruct { get; set; }
+    }
+
+    public class LineRenderer : Renderer
+    {
+        Vector3[] positions = new Vector3[2];
+
+        public bool useWorldSpace { get; set; } = true;
+
+        public void SetVertexCount(int count)
+        {
+            Vector3[] next = new Vector3[Math.Max(0, count)];
+            Array.Copy(positions, next, Math.Min(next.Length, positions.Length));
+            positions = next;
+        }
+
+        public void SetPosition(int index, Vector3 position)
+        {
+            if (index < 0 || index >= positions.Length)
+            {
+                Debug.LogError("LineRenderer.SetPosition index out of bounds!");
+                return;
+            }
+            positions[index] = position;
+        }
+
+        public void SetWidth(float start, float end)
+        {
+        }
+
+        public void SetColors(Color start, Color end)
+        {
+        }
+    }
+
+    public class MeshFilter : Component
+    {
+        Mesh meshValue;
+
+        public Mesh sharedMesh
+        {
+            get { return meshValue; }
+            set { meshValue = value; }
+        }
+
+        // As in Unity, the first access copies the shared mesh into one only this filter uses (an empty mesh when there is none).
+        public Mesh mesh
+        {
+            get
+            {
+                if (meshValue == null)
+                {
+                    meshValue = new Mesh();
+                    meshValue.instanceOf = this;
+                }
+                else if (!ReferenceEquals(meshValue.instanceOf, this))
+                {
+                    Mesh copy = Instantiate(meshValue);
+                    copy.name = meshValue.name + " Instance";
+                    copy.instanceOf = this;
+                    meshValue = copy;
+                }
+                return meshValue;
+            }
+            set
+            {
+                meshValue = value;
+                if (value != null)
+                {
+                    value.instanceOf = this;
+                }
+            }
+        }
+    }
+
+    public struct LOD
+    {
+        public float screenRelativeTransitionHeight;
+        public Renderer[] renderers;
+
+        public LOD(float screenRelativeTransitionHeight, Renderer[] renderers)
+        {
+            this.screenRelativeTransitionHeight = screenRelativeTransitionHeight;
+            this.renderers = renderers;
+        }
+    }
+
+    public class LODGroup : Component
+    {
+        LOD[] lods = new LOD[0];
+        float groupSize = 1f;
+
+        public bool enabled { get; set; } = true;
+        public Vector3 localReferencePoint { get; set; }
+
+        public float size
+        {
+            get { return groupSize; }
+            set { groupSize = value; }
+        }
+
+        public int lodCount
+        {
+            get { return lods.Length; }
+        }
+
+        public void SetLODs(LOD[] scriptingLODs)
+        {
+            lods = scriptingLODs != null ? (LOD[])scriptingLODs.Clone() : new LOD[0];
+        }
+
+        public LOD[] GetLODs()
+        {
+            return (LOD[])lods.Clone();
+        }
+
+        // The level ForceLOD chose (-1: none).
+        internal int forcedLevel = -1;
+
+        public void ForceLOD(int index)
+        {
+            forcedLevel = index;
+        }
+
+        // Size and reference point from the world bounds of every renderer in the LODs, in the group's local space.
+        public void RecalculateBounds()
+        {
+            bool any = false;
+            Bounds b = new Bounds();
+            foreach (LOD lod in lods)
+            {
+                if (lod.renderers == null)
+                {
+                    continue;
+                }
+                foreach (Renderer r in lod.renderers)
+                {
+                    if (r == null)
+                    {
+                        continue;
+                    }
+                    if (!any)
+                    {
+                        b = r.bounds;
+                        any = true;
+                    }
+                    else
+                    {
+                        b.Encapsulate(r.bounds);
+                    }
+                }
+            }
+            if (!any)
+            {
+                return;
+            }
+            Vector3 scale = transform.lossyScale;
+            float maxScale = Math.Max(Math.Abs(scale.x), Math.Max(Math.Abs(scale.y), Math.Abs(scale.z)));
+            Vector3 s = b.size;
+            groupSize = Math.Max(s.x, Math.Max(s.y, s.z)) / (maxScale > 0f ? maxScale : 1f);
+            localReferencePoint = transform.InverseTransformPoint(b.center);
+        }
+    }
+
+    public class LightProbeGroup : Component
+    {
+        Vector3[] positions = new Vector3[0];
+
+        public Vector3[] probePositions
+        {
+            get { return (Vector3[])positions.Clone(); }
+            set { positions = value != null ? (Vector3[])value.Clone() : new Vector3[0]; }
+        }
+    }
+
+    public class OcclusionPortal : Component
+    {
+        public bool open { get; set; } = true;
+    }
+
+    public enum TextAlignment
+    {
+        Left = 0, Center = 1, Right = 2
+    }
+
+    public class Font : Object
+    {
+        public Font()
+        {
+        }
+
+        public Font(string name)
+        {
+            this.name = name;
+        }
+
+        public Material material { get; set; }
+    }
+
+    public class TextMesh : Component
+    {
+        public string text { get; set; } = "";
+        public Color color { get; set; } = Color.white;
+        public Font font { get; set; }
+        public int fontSize { get; set; }
+        public float characterSize { get; set; } = 1f;
+        public TextAlignment alignment { get; set; } = TextAlignment.Left;
+    }
+
+    public class Projector : Behaviour
+    {
+        public Material material { get; set; }
+        public float nearClipPlane { get; set; } = 0.1f;
+        public float farClipPlane { get; set; } = 100f;
+        public float fieldOfView { get; set; } = 30f;
+        public float aspectRatio { get; set; } = 1f;
+        public bool orthographic { get; set; }
+        public float orthographicSize { get; set; } = 2f;
+        public int ignoreLayers { get; set; }
+    }
+
+    public class LensFlare : Behaviour
+    {
+        public float brightness { get; set; } = 1f;
+        public Color color { get; set; } = Color.white;
+        public float fadeSpeed { get; set; } = 3f;
+    }
+
+    // Static batching only saves draw calls, so combining changes nothing here.
+    public static class StaticBatchingUtility
+    {
+        public static void Combine(GameObject staticBatchRoot)
+        {
+        }
+
+        public static void Combine(GameObject[] gos, GameObject staticBatchRoot)
+        {
+        }
+    }
+}

@@ -1,0 +1,61 @@
+// Stand-in for Unity's Terrain (UnityEngine): renders nothing; keeps the settings the game sets and samples the TerrainData heightmap.
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class Terrain : Behaviour
+    {
+        public TerrainData terrainData { get; set; }
+        public float detailObjectDistance { get; set; } = 80f;
+        public float detailObjectDensity { get; set; } = 1f;
+        public float treeDistance { get; set; } = 5000f;
+        public float treeBillboardDistance { get; set; } = 50f;
+        public float treeCrossFadeLength { get; set; } = 5f;
+        public int treeMaximumFullLODCount { get; set; } = 50;
+        public float heightmapPixelError { get; set; } = 5f;
+        public int heightmapMaximumLOD { get; set; }
+        public float basemapDistance { get; set; } = 1000f;
+        public bool castShadows { get; set; } = true;
+        public bool drawTreesAndFoliage { get; set; } = true;
+        public Material materialTemplate { get; set; }
+        public int lightmapIndex { get; set; } = -1;
+
+        internal Terrain leftNeighbor, topNeighbor, rightNeighbor, bottomNeighbor;
+
+        public static Terrain activeTerrain
+        {
+            get { return activeTerrains.FirstOrDefault(); }
+        }
+
+        public static Terrain[] activeTerrains
+        {
+            get { return FindObjectsOfType<Terrain>().Where(t => t.enabled).ToArray(); }
+        }
+
+        // Height of the terrain surface under worldPosition, relative to the terrain's position (Unity ignores the terrain's rotation and scale).
+        public float SampleHeight(Vector3 worldPosition)
+        {
+            if (terrainData == null)
+            {
+                return 0f;
+            }
+            Vector3 local = worldPosition - transform.position;
+            Vector3 size = terrainData.size;
+            float u = size.x != 0f ? Mathf.Clamp01(local.x / size.x) : 0f;
+            float v = size.z != 0f ? Mathf.Clamp01(local.z / size.z) : 0f;
+            return terrainData.GetInterpolatedHeight(u, v);
+        }
+
+        public void SetNeighbors(Terrain left, Terrain top, Terrain right, Terrain bottom)
+        {
+            leftNeighbor = left;
+            topNeighbor = top;
+            rightNeighbor = right;
+            bottomNeighbor = bottom;
+        }
+
+        public void Flush()
+        {
+        }
+    }
+}

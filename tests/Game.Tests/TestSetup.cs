@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one static world: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>Gives each test a fresh engine world, its own persistent data folder and a quiet log.</summary>
+    public abstract class EngineTest : IDisposable
+    {
+        protected readonly string dataPath;
+
+        protected EngineTest()
+        {
+            EngineLoop.Reset();
+            Resources.ClearRegistered();
+            dataPath = Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dataPath);
+            Application.persistentDataPath = dataPath;
+            Debug.writeToConsole = false;
+        }
+
+        public virtual void Dispose()
+        {
+            EngineLoop.Reset();
+            try
+            {
+                Directory.Delete(dataPath, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
