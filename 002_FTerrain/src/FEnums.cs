@@ -298,8 +298,8 @@ public enum FNetSocialPlatform {
 }
 
 /// <summary>
-/// Connected is 9, numerically after every match state, so compare statuses by name, not with &lt;
-/// or &gt;.
+/// Lobby and loading states first, then the in-match ones (Connected, ConnectedDataSetup, Ready), so
+/// &gt;= Connected means a networked match is running (FNetworkStatus/NetworkStatus name these thresholds).
 /// </summary>
 public enum FNetStatus {
 	Disconnected,
@@ -312,6 +312,8 @@ public enum FNetStatus {
 	ServerDropped,
 	ReadyToStartMatch,
 	Connected,
+	ConnectedDataSetup,
+	Ready,
 }
 
 public enum FNewsLinkType {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ExtensionMethods;
 
 /// <summary>
 /// Button created at runtime for a vehicle addon, with its input id taken from that addon.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ExtensionMethods;
 
 /// <summary>
 /// Minimap camera; in Follow mode it tracks the target player on X and Z and keeps its own height.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ExtensionMethods;
 
 /// <summary>
 /// Dialog for changing the current account's password; the old-password field is shown only for

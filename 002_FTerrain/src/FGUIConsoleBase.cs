@@ -1,5 +1,4 @@
 using UnityEngine;
-using ExtensionMethods;
 using System.Collections.Generic;
 
 /// <summary>

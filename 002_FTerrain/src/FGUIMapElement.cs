@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 
-using DFHUD;
 
 /// <summary>
 /// One marker on the map panel: holds a scenario UV position and lays out its icon, name label and

@@ -586,7 +586,7 @@ public class FGUIMenuGameModeSelectPanel : FGUIMainMenuDataSelectionPanel
 					if(actualLevel.levelScreenshots != null &&
 						i < actualLevel.levelScreenshots.Length)
 					{
-						actualLevel.levelScreenshots[i].LoadAsync(null);
+						actualLevel.levelScreenshots[i].LoadAsync();
 
 						// Waits one frame at a time until the async screenshot load sets loaded; a
 						// load that never finishes keeps this coroutine waiting.

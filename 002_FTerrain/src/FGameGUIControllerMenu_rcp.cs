@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
 
-using DFHUD;
 
 /// <summary>
 /// Main menu controller: scenario photos, news, quitting, the unsupported-device warning and

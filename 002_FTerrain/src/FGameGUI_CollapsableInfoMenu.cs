@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using DFHUD;
 
 /// <summary>
 /// Plays expand or collapse tweens and flips the button sprite to match the state.

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 
-using DFHUD;
 
 /// <summary>
 /// Game mode picker: shows the poster and leaderboard, chooses between the track and vehicle panel

@@ -146,7 +146,7 @@ public class FGameMode_FpsDebug : FGameMode_rcp {
 
 		if (GameController.sceneGUIController != null && GameController.sceneGUIController.statusBar != null) {
 			GameController.sceneGUIController.SetupStatusBar(types);
-			GameController.sceneGUIController.statusBar.SetupTimer(FGUIStatusDisplayType.TimeRemaining, this.GameController.timer);
+			GameController.sceneGUIController.statusBar.SetupTimer(FGUIStatusDisplayType.TimeRemaining, GameController.timer);
 		}
 	}
 

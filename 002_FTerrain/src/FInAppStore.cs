@@ -433,11 +433,28 @@ public class FInAppStore : MonoBehaviour {
 
     public virtual void LocalPurchase(string id){
         MainController.persistantGUI.ShowStatusPanel("Processing purchase", false, null);
+        StoreStandIn.Purchase(id, StorePurchaseAnswer);
     }
 
     public virtual bool IsItemPurchased(string id){
-        return false;
+        return StoreStandIn.IsPurchased(id);
     }
+
+	/// <summary>
+	/// The platform store's answer: with a receipt (paid) the purchase is recorded on the account
+	/// under the item's fPurchaseId, which the server checks against the receipt, and the item is
+	/// unlocked; without one (not paid) the purchase fails.
+	/// </summary>
+	void StorePurchaseAnswer(string id, string receipt) {
+		FInAppInfo itm = GetItem(id);
+		if(string.IsNullOrEmpty(receipt) || itm == null) {
+			MainController.persistantGUI.HideStatusPanel("Purchase not completed", 3f);
+			TransactionFailed();
+			return;
+		}
+		FAccountsManager.sharedManager.CurrentAccount.BuyItemOSX(itm.fPurchaseId, id, receipt);
+		ItemPurchased(id);
+	}
 
 	/// <summary>
 	/// Clears both pending callbacks so they never fire for a later purchase.
@@ -506,7 +523,9 @@ public class FInAppStore : MonoBehaviour {
         return null;
     }
 
-    public virtual void RestoreTransactions(){}
+    public virtual void RestoreTransactions(){
+        StoreStandIn.RestoreTransactions(StorePurchaseAnswer);
+    }
 
     public virtual void LocalStoreSetup(){}
 

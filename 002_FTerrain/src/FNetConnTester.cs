@@ -12,7 +12,7 @@ public class FNetConnTester : MonoBehaviour
 	public ConnectionTesterStatus connectionStatus { get { return m_connStatus; }}
 
 	public string defaultTesterIp = string.Empty;
-	public string testerHost      = "ct.dorvelin.net";
+	public string testerHost      = "127.0.0.1";
 
 	void Start()
 	{

@@ -12,6 +12,11 @@ using UnityEngine;
 [StructLayout(LayoutKind.Sequential, Pack = 1)]
 public class FNetEvent : FNetPacket
 {
+    // Events any net view handles, whatever its owner.
+    public enum Base {
+        ApplyDamage
+    }
+
     public const int InvalidMethod = -1;
     public const byte GlobalMethodGroup = 255;
 

@@ -27,6 +27,11 @@ public abstract class FNetProtocol : MonoBehaviour
     public abstract bool OverridesServerRole { get; }
     public abstract bool IsConnected { get; }
 
+    /// <summary>
+    /// True when this end of the connection hosts it; peer-to-peer transports have no host end.
+    /// </summary>
+    public virtual bool IsServer { get { return false; } }
+
     public abstract void NetworkDisconnect();
 
     public abstract void NetworkReliableSend(RawBuffer packet);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using DynamicLoading;
 
 /// <summary>
 /// Drives a LodGrid around the player and maps each cell's Chebyshev distance to a LOD level on the

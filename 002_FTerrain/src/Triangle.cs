@@ -22,8 +22,4 @@ public struct Triangle
 
 	public static bool operator ==(Triangle l, Triangle r) { return l.a == r.a && l.b == r.b && l.c == r.c; }
 	public static bool operator !=(Triangle l, Triangle r) { return !(l == r); }
-
-	public override bool Equals(object obj) { return obj is Triangle && this == (Triangle)obj; }
-	public override int GetHashCode() { return a.GetHashCode() ^ (b.GetHashCode() << 2) ^ (c.GetHashCode() >> 2); }
-	public override string ToString() { return string.Format("({0}, {1}, {2})", a, b, c); }
 }

@@ -20,17 +20,9 @@ public struct iRect
 		this.height = height;
 	}
 
-	public Vector2i position
-	{
-		get { return new Vector2i(x, y); }
-		set { x = value.x; y = value.y; }
-	}
+	public Vector2i position { get { return new Vector2i(x, y); } }
 
-	public Vector2i size
-	{
-		get { return new Vector2i(width, height); }
-		set { width = value.x; height = value.y; }
-	}
+	public Vector2i size { get { return new Vector2i(width, height); } }
 
 	/// <summary>
 	/// Setting the center keeps the size and moves the position to center - size/2, so 51 cells
@@ -49,8 +41,4 @@ public struct iRect
 
 	public static bool operator ==(iRect a, iRect b) { return a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height; }
 	public static bool operator !=(iRect a, iRect b) { return !(a == b); }
-
-	public override bool Equals(object obj) { return obj is iRect && this == (iRect)obj; }
-	public override int GetHashCode() { return position.GetHashCode() ^ (size.GetHashCode() << 2); }
-	public override string ToString() { return string.Format("(x:{0}, y:{1}, width:{2}, height:{3})", x, y, width, height); }
 }

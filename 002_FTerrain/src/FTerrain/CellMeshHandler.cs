@@ -198,9 +198,9 @@ namespace FTerrain {
                 // Destroy is deferred and only valid in play mode, so edit mode uses
                 // DestroyImmediate.
                 if (!Application.isPlaying) {
-                    DestroyImmediate(runtimeMaterial);
+                    GameObject.DestroyImmediate(runtimeMaterial);
                 } else {
-                    Destroy(runtimeMaterial);
+                    GameObject.Destroy(runtimeMaterial);
                 }
             }
 
@@ -208,11 +208,11 @@ namespace FTerrain {
             // need to be last 
             if (fMesh != null && fMesh.mesh != null) {
                 if (!Application.isPlaying) {
-                    DestroyImmediate(fMesh.mesh);
-                    DestroyImmediate(fMesh);
+                    GameObject.DestroyImmediate(fMesh.mesh);
+                    GameObject.DestroyImmediate(fMesh);
                 } else {
-                    Destroy(fMesh.mesh);
-                    Destroy(fMesh);
+                    GameObject.Destroy(fMesh.mesh);
+                    GameObject.Destroy(fMesh);
                 }
 
                 fMesh = null;

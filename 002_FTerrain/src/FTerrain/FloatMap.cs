@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace FTerrain
 {
-    using MappingFunctions;
 
     /// <summary>
     /// Float grid whose cells can also be read from textures, files and raw bytes; each value

@@ -136,7 +136,7 @@ namespace FTerrain
 	public class FTDetailPrototypeInfo{
 		public string name;
 		public GameObject prefab;
-		public FTTerrainType fType;
+		public TerrainType fType;
 		
 		public FTerrainPlacementInfo placementInfo;
 		

@@ -52,6 +52,12 @@ namespace UnityEngine
             return owner.CompareTag(t);
         }
 
+        public bool active
+        {
+            get { return owner.active; }
+            set { owner.active = value; }
+        }
+
         public Component GetComponent(Type type) { return owner.GetComponent(type); }
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
         public Component GetComponent(string type) { return owner.GetComponent(type); }

@@ -1,0 +1,122 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// 3D-poster menu panel that browses a list of items of one kind; the chosen item is stored in
+/// FGameData when Next is accepted, unless it is locked or not purchased.
+/// </summary>
+public class FGameGUI_Menu_ItemSelect_rcp : FGameGUI_Menu_base_rcp
+{
+	public FGameDataType type;
+
+	public List<FGameItemBase> itemList;
+	public FGameItemBase actualItem;
+	protected int selectedId;
+
+	public dfLabel itemNameDisp;
+	public dfLabel itemDescription;
+
+	public override void ShowPanel()
+	{
+		if(actualStatus) return;
+
+		base.ShowPanel();
+
+		GetData();
+	}
+
+	public virtual void GetData()
+	{
+		itemList = MainController.gameData.GetDataForType(type);
+
+		HandleData();
+	}
+
+	/// <summary>
+	/// Starts from the item FGameData already holds for this kind, else from the first one, and
+	/// displays it.
+	/// </summary>
+	public virtual void HandleData()
+	{
+		if(itemList == null || itemList.Count == 0)
+		{
+			selectedId = -1;
+			actualItem = null;
+			return;
+		}
+
+		FGameItemBase current = null;
+
+		switch(type)
+		{
+			case FGameDataType.Scenario: current = FGameData.actualScenario; break;
+			case FGameDataType.GameMode: current = FGameData.actualGameMode; break;
+			case FGameDataType.Track: current = FGameData.actualTrack; break;
+			case FGameDataType.Vehicle: current = FGameData.actualVehicle; break;
+		}
+
+		int id = current != null ? itemList.IndexOf(current) : -1;
+
+		SelectItem(id >= 0 ? id : 0);
+	}
+
+	public void SelectItem(int id)
+	{
+		if(itemList == null || id < 0 || id >= itemList.Count) return;
+
+		selectedId = id;
+		actualItem = itemList[id];
+
+		DisplayItem(actualItem);
+	}
+
+	public virtual void NextItem()
+	{
+		if(itemList == null || itemList.Count == 0) return;
+
+		SelectItem(selectedId + 1 >= itemList.Count ? 0 : selectedId + 1);
+	}
+
+	public virtual void PrevItem()
+	{
+		if(itemList == null || itemList.Count == 0) return;
+
+		SelectItem(selectedId - 1 < 0 ? itemList.Count - 1 : selectedId - 1);
+	}
+
+	public virtual void DisplayItem(FGameItemBase item)
+	{
+		if(itemNameDisp != null) itemNameDisp.Text = item.name;
+		if(itemDescription != null) itemDescription.Text = item.description;
+	}
+
+	public virtual void SetDataItem()
+	{
+		MainController.gameData.SetItem(type, actualItem);
+	}
+
+	/// <summary>
+	/// A locked item shows why and an item not bought opens the purchase; neither is stored.
+	/// </summary>
+	public override void Next()
+	{
+		if(actualItem == null) return;
+
+		if(actualItem.gameLock != null && !actualItem.gameLock.IsAvailable())
+		{
+			string msg = string.IsNullOrEmpty(actualItem.gameLock.description) ? "This item needs to be unlocked in-game" : actualItem.gameLock.description;
+			MainController.persistantGUI.ShowAcceptWindow("Item Locked", msg, true);
+			return;
+		}
+
+		if(actualItem.inApp != null && !actualItem.inApp.IsAvailable())
+		{
+			if(FInAppStore.instance != null) FInAppStore.instance.PurchaseItem(actualItem.inApp);
+			return;
+		}
+
+		SetDataItem();
+
+		base.Next();
+	}
+}

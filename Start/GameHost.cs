@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Start
+{
+	/// <summary>
+	/// The part Unity's player plays: a builder for each scene the game loads (the scene's objects,
+	/// made with the game's own components), the prefabs the game loads from Resources, and the first
+	/// scene. Tests call the same builders.
+	/// </summary>
+	public static class GameHost
+	{
+		public const string LoaderScene = "Loader";
+		public const string MenuScene = "MainMenu";
+		public const string NeutralScene = "NeutralScene";
+
+		/// <summary>
+		/// Registers every scene and the prefabs; safe to call again after EngineLoop.Reset.
+		/// </summary>
+		public static void RegisterScenes()
+		{
+			EngineLoop.RegisterScene(LoaderScene, LoaderSceneBuilder.Build);
+			EngineLoop.RegisterScene(MenuScene, MenuSceneBuilder.Build);
+			EngineLoop.RegisterScene(NeutralScene, NeutralSceneBuilder.Build);
+			foreach (string scene in GameCatalogue.GameScenes())
+			{
+				string name = scene;
+				EngineLoop.RegisterScene(name, () => GameSceneBuilder.Build(name));
+			}
+			Prefabs.Register();
+		}
+
+		/// <summary>
+		/// What the player does at launch: the first scene is loaded.
+		/// </summary>
+		public static void Boot()
+		{
+			RegisterScenes();
+			EngineLoop.LoadSceneNow(LoaderScene);
+		}
+
+		// ---- helpers the builders share ----
+
+		public static GameObject Obj(string name, Transform parent = null)
+		{
+			GameObject go = new GameObject(name);
+			if (parent != null)
+			{
+				go.transform.parent = parent;
+			}
+			return go;
+		}
+
+		public static T Add<T>(GameObject go, Action<T> set = null) where T : Component
+		{
+			T c = go.AddComponent<T>();
+			if (set != null)
+			{
+				set(c);
+			}
+			return c;
+		}
+
+		/// <summary>
+		/// A new object under parent with one component.
+		/// </summary>
+		public static T Make<T>(string name, Transform parent, Action<T> set = null) where T : Component
+		{
+			return Add(Obj(name, parent), set);
+		}
+
+		/// <summary>
+		/// A dfGUI control of type T (hidden unless visible), under parent.
+		/// </summary>
+		public static T Control<T>(string name, Transform parent, bool visible = false) where T : dfControl
+		{
+			T c = Make<T>(name, parent);
+			c.IsVisible = visible;
+			return c;
+		}
+
+		/// <summary>
+		/// A panel of the game's type P on its own dfPanel, hidden.
+		/// </summary>
+		public static P Panel<P>(string name, Transform parent, Action<P> set = null) where P : FGUIBasePanel
+		{
+			dfPanel df = Control<dfPanel>(name, parent);
+			return Add(df.gameObject, set);
+		}
+
+		/// <summary>
+		/// A button that sends message to target when clicked (the game's FGUIButton message).
+		/// </summary>
+		public static dfButton Button(string name, Transform parent, GameObject target, string message, bool visible = true)
+		{
+			dfButton b = Control<dfButton>(name, parent, visible);
+			Add<FGUIButton>(b.gameObject, fb =>
+			{
+				fb.message = new FGeneralObjMessage();
+				fb.message.tgtObj = target;
+				fb.message.message = message;
+			});
+			return b;
+		}
+
+		/// <summary>
+		/// A kept root that is never active: the prefabs live under it, as assets outside any scene.
+		/// </summary>
+		static GameObject prefabRoot;
+
+		public static GameObject PrefabRoot
+		{
+			get
+			{
+				if (prefabRoot == null)
+				{
+					prefabRoot = new GameObject("_Prefabs");
+					prefabRoot.SetActive(false);
+					UnityEngine.Object.DontDestroyOnLoad(prefabRoot);
+				}
+				return prefabRoot;
+			}
+		}
+	}
+}

@@ -1,0 +1,141 @@
+using System.Collections.Generic;
+using UnityEngine;
+using static Start.GameHost;
+
+namespace Start
+{
+	/// <summary>
+	/// The first scene: its SceneControllerLoader, and the game's persistent managers, kept alive by
+	/// HighlanderGameObject. A scene opened on its own makes the managers the same way
+	/// (EditorSceneStarter: when MainController.inputController is null).
+	/// </summary>
+	public static class LoaderSceneBuilder
+	{
+		public const string GameIdentifier = "rcplane3";
+
+		public static void Build()
+		{
+			Make<SceneControllerLoader>("SceneController", null, s =>
+			{
+				s.sceneType = FSceneType.LoaderScene;
+				s.sceneSaveSuffix = "ld";
+				s.sceneToLoad = MenuScene;
+				s.setupWaitTime = 0.5f;
+			});
+			Make<Camera>("Main Camera", null);
+			PersistentManagers();
+		}
+
+		/// <summary>
+		/// The managers EditorSceneStarter instantiates when a scene is opened without the main flow.
+		/// </summary>
+		public static void EnsurePersistentManagers()
+		{
+			if (MainController.inputController == null)
+			{
+				PersistentManagers();
+			}
+		}
+
+		public static void PersistentManagers()
+		{
+			GameObject root = Obj("_GameControllers");
+			Add<HighlanderGameObject>(root);
+			Transform r = root.transform;
+
+			// Sets FGameDB.GamePlatform before FGameDB wakes, so the bundled data is read once.
+			Make<FDeviceSetup_pc>("DeviceSetup", r, d =>
+			{
+				d.actualDevice = Data.New<FDeviceInfo>(i => { i.name = "Desktop"; i.canMapInput = true; });
+				d.wantedPlatform = Application.platform;
+				d.wantedGameDBPlatform = FGameDB.Platform.Standalone;
+			});
+			Make<FAccountsManager>("AccountsManager", r, a => a.gameIdentifier = GameIdentifier);
+			Make<FGameDB>("GameDB", r, db =>
+			{
+				db.GameIdentifier = GameIdentifier;
+				db.GameVersion = "1.0";
+				db.mGamePlatform = FGameDB.Platform.Standalone;
+				db.defaultGameInfo = Resources.Load<TextAsset>("GameDB/gameinfo");
+				db.defaultAdInfo = Resources.Load<TextAsset>("GameDB/adinfo");
+				db.defaultNewsInfo = Resources.Load<TextAsset>("GameDB/newsinfo");
+			});
+			Make<FLoginManager>("LoginManager", r);
+			Make<FInAppStore>("InAppStore", r);
+			Make<FAdsManager>("AdsManager", r);
+			Make<FInputControllerRC>("InputController", r, i =>
+			{
+				i.inputType = InputPlatformType.Keyboard;
+				i.localPlayerInputs = true;
+				i.inputs = InputChannels();
+			});
+			Make<FGameData>("GameData", r, g =>
+			{
+				g.currentVersion_s = "1.0";
+				g.scenariosRootPath = GameCatalogue.ScenariosRoot;
+				g.scenarios = GameCatalogue.Scenarios();
+				g.vehiclesRootPath = GameCatalogue.VehiclesRoot;
+				g.vehicles = GameCatalogue.Vehicles();
+				g.addonRootPath = GameCatalogue.AddonsRoot;
+			});
+			Make<FVehicleHandler>("VehicleHandler", r, v => v.resourcePath = GameCatalogue.VehiclesRoot);
+			Make<FGameModeHandler>("GameModeHandler", r);
+			Make<FMainAudioController>("AudioController", r);
+			Make<FGameTips>("GameTips", r, t => t.tips = Tips());
+			PersistentGuiBuilder.Build(r);
+
+			// The local player is a root of its own: it rides in a vehicle's graphics while flying and
+			// is kept across scenes once it leaves it.
+			GameObject player = Obj("LocalPlayer");
+			Add<HighlanderGameObject>(player);
+			Add<FPlayer>(player, p => { p.PlayerName = "Player"; p.isLocal = true; });
+		}
+
+		/// <summary>
+		/// One channel per InputId, in InputId order, from Resources/Input/channels.
+		/// </summary>
+		public static FInputChannel[] InputChannels()
+		{
+			int count = (int)InputId.Screeenshot + 1;
+			FInputChannel[] inputs = new FInputChannel[count];
+			for (int i = 0; i < count; i++)
+			{
+				inputs[i] = Data.New<FInputChannel>(c => { c.inputId = (InputId)i; c.name = ((InputId)i).ToString(); });
+			}
+			foreach (string[] row in Data.Table("Input/channels"))
+			{
+				InputId id;
+				if (!System.Enum.TryParse(row[0], out id) || (int)id >= count)
+				{
+					Debug.LogError("Start: unknown input channel " + row[0]);
+					continue;
+				}
+				FInputChannel c = inputs[(int)id];
+				c.active = true;
+				c.isPlayerInput = row.Length > 1 && row[1] == "player";
+				c.type = row.Length > 2 ? (InputValueType)System.Enum.Parse(typeof(InputValueType), row[2]) : InputValueType.Float;
+				c.positiveOnlyAxis = row.Length > 3 && row[3] == "positive";
+				if (row.Length > 4 && row[4].Length > 0)
+				{
+					c.inputKey = (KeyCode)System.Enum.Parse(typeof(KeyCode), row[4]);
+					c.getKeyOnPc = true;
+				}
+				c.description = row.Length > 5 ? row[5] : "";
+			}
+			return inputs;
+		}
+
+		/// <summary>
+		/// The loading-screen tips, from Resources/Text/tips (title | text).
+		/// </summary>
+		public static FGameTip[] Tips()
+		{
+			List<FGameTip> tips = new List<FGameTip>();
+			foreach (string[] row in Data.Table("Text/tips"))
+			{
+				tips.Add(Data.New<FGameTip>(t => { t.name = row[0]; t.text = row.Length > 1 ? row[1] : ""; }));
+			}
+			return tips.ToArray();
+		}
+	}
+}

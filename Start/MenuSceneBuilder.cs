@@ -1,0 +1,103 @@
+using UnityEngine;
+using static Start.GameHost;
+
+namespace Start
+{
+	/// <summary>
+	/// The main menu: a MainMenu scene controller, the menu camera with its spots, and the rcp menu
+	/// GUI (FGameGUIControllerMenu_rcp) with its panels: single/multiplayer, scenario, game mode,
+	/// level and vehicle, each going on to the next; the vehicle panel's Play loads the game.
+	/// </summary>
+	public static class MenuSceneBuilder
+	{
+		public static void Build()
+		{
+			Make<SceneController>("SceneController", null, s =>
+			{
+				s.sceneType = FSceneType.MainMenu;
+				s.sceneSaveSuffix = "mm";
+			});
+			LoaderSceneBuilder.EnsurePersistentManagers();
+
+			Transform spot = Obj("CameraSpot").transform;
+			spot.position = new Vector3(0f, 2f, -6f);
+			FMenuCamera menuCamera = Make<FMenuCamera>("MenuCamera", null, c => c.startPosition = spot);
+			Add<Camera>(menuCamera.gameObject);
+			FMenuCameraTargetInfo cameraSpot = Data.New<FMenuCameraTargetInfo>(t => t.mainPosition = spot);
+
+			GameObject gui = Obj("MenuGUI");
+			dfGUIManager manager = Make<dfGUIManager>("UI Root", gui.transform);
+			Add<dfInputManager>(manager.gameObject);
+			Add<Camera>(Obj("GUI Camera", manager.transform));
+			Transform ui = manager.transform;
+
+			FGameGUIControllerMenu_rcp menu = Add<FGameGUIControllerMenu_rcp>(gui);
+			menu.defaultScenarioSelection = GameCatalogue.Scenario;
+			menu.menuSectionPanel = Control<dfPanel>("SectionPanel", ui, true);
+			menu.menuSectionLabel = Control<dfLabel>("SectionLabel", menu.menuSectionPanel.transform, true);
+			menu.generalButtonsBar = Control<dfPanel>("GeneralButtons", ui, true);
+			menu.generalNextButton = Button("NextButton", menu.generalButtonsBar.transform, gui, "Next");
+			menu.generalNextButton_label = Control<dfLabel>("Label", menu.generalNextButton.transform, true);
+			menu.generalPrevButton = Button("BackButton", menu.generalButtonsBar.transform, gui, "Prev");
+			Button("QuitButton", menu.generalButtonsBar.transform, gui, "ApplicationQuit");
+			Button("SettingsButton", menu.generalButtonsBar.transform, gui, "SettingsButton");
+
+			FGameGUI_Menu_FirstPanel first = MenuPanel<FGameGUI_Menu_FirstPanel>("FirstPanel", ui, menu, "Play", cameraSpot);
+			first.posterAd_Button = Obj("PosterAdButton", first.transform);
+			Button("SinglePlayerButton", first.transform, first.gameObject, "SinglePlayerButton");
+			Button("MultiplayerButton", first.transform, first.gameObject, "MultiplayerButton");
+
+			FGameGUI_Menu_ItemSelect_rcp scenario = MenuPanel<FGameGUI_Menu_ItemSelect_rcp>("ScenarioPanel", ui, menu, "Scenario", cameraSpot);
+			scenario.type = FGameDataType.Scenario;
+
+			FGameGUI_Menu_GameModeSelect_rcp mode = MenuPanel<FGameGUI_Menu_GameModeSelect_rcp>("GameModePanel", ui, menu, "Game Mode", cameraSpot);
+			mode.type = FGameDataType.GameMode;
+			mode.posterMaterial = new Material(Shader.Find("Diffuse"));
+			mode.leaderboardZoomButton = Obj("LeaderboardZoomButton", mode.transform);
+			mode.withScoreboardCameraPosition = cameraSpot;
+
+			FGameGUI_Menu_TrackSelectPanel_rcp track = MenuPanel<FGameGUI_Menu_TrackSelectPanel_rcp>("TrackPanel", ui, menu, "Level", cameraSpot);
+
+			FGameGUI_Menu_ItemSelect_rcp vehicle = MenuPanel<FGameGUI_Menu_ItemSelect_rcp>("VehiclePanel", ui, menu, "Vehicle", cameraSpot);
+			vehicle.type = FGameDataType.Vehicle;
+			Button("PlayButton", vehicle.transform, gui, "LoadGame");
+
+			Link(first, scenario);
+			Link(scenario, mode);
+			Link(mode, track);
+			Link(track, vehicle);
+			mode.trackPanel = track;
+			mode.vehiclePanel = vehicle;
+			// A game mode with one level goes on to the vehicles; its back button still leads there.
+			vehicle.prevPanel = mode;
+
+			menu.startPanel = first;
+		}
+
+		static P MenuPanel<P>(string name, Transform parent, FGameGUIControllerMenu_rcp menu, string section, FMenuCameraTargetInfo spot) where P : FGameGUI_Menu_base_rcp
+		{
+			P p = Panel<P>(name, parent, x =>
+			{
+				x.menuController = menu;
+				x.sectionName = section;
+				x.menuCameraPosition = spot;
+				x.timeBeforeOtherPanel = 0.2f;
+			});
+			FGameGUI_Menu_ItemSelect_rcp items = p as FGameGUI_Menu_ItemSelect_rcp;
+			if (items != null)
+			{
+				items.itemNameDisp = Control<dfLabel>("ItemName", p.transform, true);
+				items.itemDescription = Control<dfLabel>("ItemDescription", p.transform, true);
+				Button("NextItemButton", p.transform, p.gameObject, "NextItem");
+				Button("PrevItemButton", p.transform, p.gameObject, "PrevItem");
+			}
+			return p;
+		}
+
+		static void Link(FGUIBasePanel from, FGUIBasePanel to)
+		{
+			from.nextPanel = to;
+			to.prevPanel = from;
+		}
+	}
+}
