@@ -1,11 +1,251 @@
+using System;
+using UnityEngine;
+
 namespace Start
 {
+	/// <summary>
+	/// The demo run (--script): plays the user through the start flow with the same clicks a user
+	/// makes (dfGUI DoClick on the scene's buttons) and the input controller's channels for the
+	/// sticks: first-login name, single player, the scenario, game mode, level and vehicle panels,
+	/// Play; in the game the start panel's Play, full throttle and a pull on the elevator; pause,
+	/// back to the menu; quit.
+	/// </summary>
 	public static class DemoScript
 	{
+		public const string PilotName = "Pilot";
+
+		static int budget;
+		static bool answering;
+		static float lastClick;
+
+		/// <summary>
+		/// Runs the steps after GameHost.Boot; false (and why, in the log) when one did not come about.
+		/// </summary>
 		public static bool Run(int frames)
 		{
-			UnityEngine.EngineLoop.Run(frames);
-			return true;
+			Begin(frames);
+			try
+			{
+				Login();
+				ChooseAndPlay();
+				Fly(10f);
+				PauseAndBackToMenu();
+				Quit();
+				Say("done");
+				return true;
+			}
+			catch (DemoFailed e)
+			{
+				Say("stopped: " + e.Message);
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Starts a run of the steps below with this frame budget (each step throws DemoFailed when
+		/// what it waits for does not come about).
+		/// </summary>
+		public static void Begin(int frames)
+		{
+			budget = frames;
+			answering = true;
+			lastClick = -1f;
+		}
+
+		public class DemoFailed : Exception
+		{
+			public DemoFailed(string m) : base(m)
+			{
+			}
+		}
+
+		static void Say(string text)
+		{
+			Debug.Log("[demo] " + text);
+		}
+
+		/// <summary>
+		/// Runs frames until the condition holds; the windows the game opens on the way (errors of an
+		/// unreachable server, tips) are answered with their accept button.
+		/// </summary>
+		static void Wait(string what, Func<bool> condition, float maxSeconds = 60f)
+		{
+			int frames = Mathf.CeilToInt(maxSeconds / EngineLoop.frameDuration);
+			for (int i = 0; i < frames; i++)
+			{
+				if (EngineLoop.quitRequested)
+				{
+					throw new DemoFailed("the game quit while waiting for " + what);
+				}
+				if (condition())
+				{
+					return;
+				}
+				if (--budget < 0)
+				{
+					throw new DemoFailed("frame budget spent while waiting for " + what);
+				}
+				AnswerAcceptWindow();
+				EngineLoop.Step();
+			}
+			throw new DemoFailed("timed out waiting for " + what);
+		}
+
+		static void Frames(float seconds)
+		{
+			EngineLoop.RunFor(seconds);
+			budget -= Mathf.CeilToInt(seconds / EngineLoop.frameDuration);
+		}
+
+		static void AnswerAcceptWindow()
+		{
+			FGUIPersistantController gui = MainController.persistantGUI;
+			if (answering && gui != null && gui.acceptWindow != null && gui.acceptWindow.actualStatus && Ready(gui.acceptWindow.acceptButton))
+			{
+				Say("window '" + gui.acceptWindow.titleLabel.Text + "': " + gui.acceptWindow.mainLabel.Text + " -> " + FGUIButton.GetText(gui.acceptWindow.acceptButton));
+				lastClick = Time.realtimeSinceStartup;
+				gui.acceptWindow.acceptButton.DoClick();
+			}
+		}
+
+		/// <summary>
+		/// A user's clicks are some way apart (FGUIButton drops presses closer than its pressRate).
+		/// </summary>
+		static bool Ready(dfControl button)
+		{
+			return button.AcceptsUserInput && Time.realtimeSinceStartup > lastClick + 0.5f;
+		}
+
+		/// <summary>
+		/// Clicks once the button takes input (the menu locks its input while a poster loads).
+		/// </summary>
+		static void Click(dfControl button)
+		{
+			if (button == null)
+			{
+				throw new DemoFailed("no button to click");
+			}
+			Wait(button.name + " to take input", () => Ready(button), 10f);
+			lastClick = Time.realtimeSinceStartup;
+			if (!button.DoClick())
+			{
+				throw new DemoFailed("cannot click " + button.name);
+			}
+		}
+
+		static dfButton Button(string path)
+		{
+			GameObject go = GameObject.Find(path);
+			dfButton b = go != null ? go.GetComponent<dfButton>() : null;
+			if (b == null)
+			{
+				throw new DemoFailed("no button " + path);
+			}
+			return b;
+		}
+
+		public static void Login()
+		{
+			Wait("the menu scene", () => MainController.actualSceneType == FSceneType.MainMenu && MainController.persistantGUI != null);
+			FGUILoginPanel login = MainController.persistantGUI.loginPanel;
+			Wait("the login", () => login.actualStatus || FAccountsManager.sharedManager.CurrentAccount != null && !FAccountsManager.sharedManager.IsProcessingAccountLogin);
+			if (login.actualStatus && login.first)
+			{
+				Say("first login as " + PilotName);
+				login.usernameFirstTime_textBox.Text = PilotName;
+				Click(login.loginButton);
+			}
+			FGameGUIControllerMenu menu = null;
+			Wait("the main menu", () => (menu = GameController.menuGUIController) != null && menu.startPanel != null && menu.startPanel.actualStatus
+				&& FAccountsManager.sharedManager.CurrentAccount != null && !FAccountsManager.sharedManager.IsProcessingAccountLogin
+				&& (!login.first || !FAccountsManager.sharedManager.CurrentAccount.IsDefaultAccount));
+			Say("main menu up, account '" + FAccountsManager.sharedManager.CurrentAccount.UserAlias + "' (" + FAccountsManager.sharedManager.CurrentAccount.ConnectionType + ")");
+		}
+
+		public static void ChooseAndPlay()
+		{
+			FGameGUIControllerMenu menu = GameController.menuGUIController;
+			Click(Button("MenuGUI/UI Root/FirstPanel/SinglePlayerButton"));
+			FGUIBasePanel shown = menu.startPanel;
+			while (true)
+			{
+				FGUIBasePanel previous = shown;
+				Wait("the next menu panel", () => menu.actualPanel != previous && menu.actualPanel.actualStatus);
+				shown = menu.actualPanel;
+				if (shown.name == "PlayPanel")
+				{
+					break;
+				}
+				FGameGUI_Menu_ItemSelect_rcp items = shown as FGameGUI_Menu_ItemSelect_rcp;
+				Say(shown.name + ": " + (items != null && items.actualItem != null ? items.actualItem.name : "-"));
+				Click(Button("MenuGUI/UI Root/GeneralButtons/NextButton"));
+			}
+			Say("chosen: " + FGameData.actualScenario + " / " + FGameData.actualGameMode + " / " + FGameData.actualTrack + " / " + FGameData.actualVehicle);
+			Click(Button("MenuGUI/UI Root/PlayPanel/PlayButton"));
+		}
+
+		public static void Fly(float seconds)
+		{
+			Wait("the game scene", () => MainController.actualSceneType == FSceneType.GameScene && GameController.sceneGUIController != null);
+			FGUIPauseMenu start = GameController.sceneGUIController.pauseMenu;
+			Wait("the game mode's start panel", () => start.gameModeStartMode && start.actualStatus);
+			Say("game mode " + GameController.gameMode.name + " ready, vehicle " + GameController.localPlayer.actualVehicle.name);
+			Click(start.playButton);
+			Wait("the game mode start", () => GameController.gameMode.gameStarted);
+
+			VehicleController vc = GameController.localPlayer.actualVehicle;
+			FInputController input = MainController.inputController;
+			Vector3 from = vc.this_transform.position;
+			Say("flying from " + from);
+			// The motor arms on a throttle move (the trainer's turn-on mode is Simple).
+			input.SetInput(InputId.Throttle, 0f);
+			Frames(0.5f);
+			input.SetInput(InputId.Throttle, 1f);
+			for (int s = 1; s <= seconds; s++)
+			{
+				input.SetInput(InputId.Pitch, s == 3 ? -0.5f : 0f);
+				Frames(1f);
+				FGameGUIControllerRC hud = GameController.sceneGUIController;
+				Say(string.Format("t+{0}s position {1} speed {2:0.0} engine {3:0.00} battery {4:0.00} | HUD speed {5} {6}, height {7} {8}", s, vc.this_transform.position,
+					vc.thisRigidbodyVelocityMagnitude, vc.actualEnginesPower, vc.battery.normalizedCharge, hud.speedDisplay.timeDisplay_tm.text, hud.speedDisplay.speedUnitDisplay.Text,
+					hud.heightDisplay.heightDisplay.Text, hud.heightDisplay.unitDisplay.Text));
+			}
+			input.SetInput(InputId.Pitch, 0f);
+			Say("flew " + (vc.this_transform.position - from).magnitude.ToString("0") + " units");
+		}
+
+		public static void PauseAndBackToMenu()
+		{
+			FGameGUIControllerRC hud = GameController.sceneGUIController;
+			Click(Button("GameGUI/UI Root/GameGUIPanel/PauseButton"));
+			Wait("the pause menu", () => GameController.gamePaused && hud.pauseMenu.actualStatus);
+			Say("paused, time scale " + Time.timeScale);
+			answering = false;
+			Click(Button("GameGUI/UI Root/PausePanel/MainMenuButton"));
+			FGUIGeneralAcceptWindow window = MainController.persistantGUI.acceptWindow;
+			Wait("the return to menu question", () => window.actualStatus);
+			Say("window '" + window.titleLabel.Text + "': " + window.mainLabel.Text);
+			Click(window.acceptButton);
+			answering = true;
+			Wait("the neutral scene", () => MainController.actualSceneType == FSceneType.NeutralScene);
+			FGameGUIControllerMenu menu = null;
+			Wait("the main menu again", () => (menu = GameController.menuGUIController) != null && menu.startPanel.actualStatus);
+			Say("back in the main menu");
+		}
+
+		public static void Quit()
+		{
+			answering = false;
+			Click(Button("MenuGUI/UI Root/GeneralButtons/QuitButton"));
+			FGUIGeneralAcceptWindow window = MainController.persistantGUI.acceptWindow;
+			Wait("the quit question", () => window.actualStatus);
+			Say("window '" + window.titleLabel.Text + "': " + window.mainLabel.Text);
+			Click(window.acceptButton);
+			EngineLoop.Run(1);
+			if (!EngineLoop.quitRequested)
+			{
+				throw new DemoFailed("the game did not quit");
+			}
 		}
 	}
 }

@@ -12,12 +12,15 @@ namespace Start
 		public const string VehiclesRoot = "Vehicles";
 		public const string AddonsRoot = "Addons";
 		public const string GameModesRoot = "GameModes";
+		public const string PhotosRoot = "Photos";
 
 		public const string Scenario = "Airfield";
 		public const string FreeFlight = "Free Flight";
 		public const string FreeFlightPrefab = "FreeFlight_rcp3";
 		public const string Level = "Morning";
 		public const string Vehicle = "Trainer";
+		public const string Poster = "_poster";
+		public const string Display = "_display";
 
 		public static FScenarioInfo[] Scenarios()
 		{
@@ -27,6 +30,7 @@ namespace Start
 				l.description = "Free flight over the airfield.";
 				l.vehicleType = new FVehicleType[] { FVehicleType.Plane };
 				l.multiplayerType = FGameItemMultiplayerType.Both;
+				l.levelScreenshots = Photos(Level, 2);
 			});
 			FGameModeInfo freeFlight = Data.New<FGameModeInfo>(m =>
 			{
@@ -34,6 +38,7 @@ namespace Start
 				m.description = "Fly where you like, as long as you like.";
 				m.type = FGameItemType.GameMode;
 				m.mainResource.resourceName = FreeFlightPrefab;
+				m.displayResource.resourceName = FreeFlightPrefab + Poster;
 				m.multiplayerType = FGameItemMultiplayerType.Both;
 				m.levels = new FGameModeLevelInfo[] { level };
 			});
@@ -43,6 +48,8 @@ namespace Start
 				s.description = "A grass strip between fields and woods.";
 				s.type = FGameItemType.Scenario;
 				s.scenarioScene = Scenario;
+				s.displayResource.resourceName = Scenario + Poster;
+				s.defaulScenarioPhotos = Photos(Scenario, 2);
 				s.gameModeRootPath = GameModesRoot;
 				s.gameModes = new FGameModeInfo[] { freeFlight };
 			});
@@ -59,9 +66,23 @@ namespace Start
 				v.vehicleType = FVehicleType.Plane;
 				v.vehicleClass = FVehicleClass.Trainer;
 				v.mainResource.resourceName = Vehicle;
+				v.displayResource.resourceName = Vehicle + Display;
 				v.supportedDifficultyModes = new FDifficultyMode[] { FDifficultyMode.Beginner, FDifficultyMode.Medium, FDifficultyMode.Advanced, FDifficultyMode.Pro };
 			});
 			return new FVehicleInfo[] { trainer };
+		}
+
+		/// <summary>
+		/// The photos of a scenario or level on the menu's boards: PhotosRoot/name_1 ... name_count.
+		/// </summary>
+		public static FResource[] Photos(string name, int count)
+		{
+			FResource[] photos = new FResource[count];
+			for (int i = 0; i < count; i++)
+			{
+				photos[i] = Data.New<FResource>(r => { r.resourcePath = PhotosRoot; r.resourceName = name + "_" + (i + 1); });
+			}
+			return photos;
 		}
 
 		/// <summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace Start
@@ -16,10 +15,14 @@ namespace Start
 		public const string NeutralScene = "NeutralScene";
 
 		/// <summary>
-		/// Registers every scene and the prefabs; safe to call again after EngineLoop.Reset.
+		/// Registers every scene and (again) the prefabs; tests call it after EngineLoop.Reset.
 		/// </summary>
 		public static void RegisterScenes()
 		{
+			if (prefabRoot != null)
+			{
+				UnityEngine.Object.DestroyImmediate(prefabRoot);
+			}
 			EngineLoop.RegisterScene(LoaderScene, LoaderSceneBuilder.Build);
 			EngineLoop.RegisterScene(MenuScene, MenuSceneBuilder.Build);
 			EngineLoop.RegisterScene(NeutralScene, NeutralSceneBuilder.Build);

@@ -40,11 +40,11 @@ namespace Start
 			ground.transform.position = new Vector3(0f, -1f, 0f);
 			Add<BoxCollider>(ground, c => c.size = new Vector3(20000f, 2f, 20000f));
 
-			// Vehicles start above the strip, flying.
+			// Vehicles start above the strip, in the air: nothing would hold them on the ground.
 			VehicleHomesController homes = Make<VehicleHomesController>("VehicleHomes", null);
 			FVehicleHome home = Make<FVehicleHome>(StartHome, homes.transform, h => h.vehicleTypes = new FVehicleType[] { FVehicleType.Plane });
 			Transform spawn = Obj("SpawnPosition", home.transform).transform;
-			spawn.position = new Vector3(0f, 60f, 0f);
+			spawn.position = new Vector3(0f, 300f, 0f);
 			home.spawnPosition = spawn;
 			homes.homes = new FVehicleHome[] { home };
 
@@ -73,6 +73,28 @@ namespace Start
 			});
 		}
 
+		static FGUIMessageConsole Console(Transform parent)
+		{
+			FGUIMessageConsole console = Make<FGUIMessageConsole>("MessageConsole", parent, c =>
+			{
+				c.messageLifeTime = 5f;
+				c.messageUpdateRate = 0.5f;
+				c.dynamicPoolSize = 3;
+				c.defaultDynamicDisplayTime = 1f;
+				c.defaultDynamicMessageColor = Color.white;
+			});
+			console.panel = Add<dfPanel>(console.gameObject);
+			console.panelBackground = Control<dfPanel>("Background", console.transform, true);
+			console.textDisplay = Control<dfLabel>("Text", console.transform);
+			console.dynamicMessagePrototype = Make<FGUIDynamicMessage>("DynamicMessage", console.transform, m =>
+			{
+				m.label = Add<dfLabel>(m.gameObject);
+				m.tween = Add<dfTweenVector3>(m.gameObject);
+				m.opacityTween = Add<dfTweenFloat>(m.gameObject);
+			});
+			return console;
+		}
+
 		static void Hud()
 		{
 			GameObject gui = Obj("GameGUI");
@@ -90,9 +112,23 @@ namespace Start
 			Button("ResetButton", game, gui, "ResetVehicle");
 			hud.cameraButton = Control<dfButton>("CameraButton", game, true);
 			hud.navArrow = Make<FGUINavigationArrow>("NavigationArrow", game, n => n.graphicRoot = Obj("Arrow", n.transform));
-			hud.console = Make<FGUIMessageConsole>("MessageConsole", game);
+			hud.console = Console(game);
 			hud.comicBubble = Make<FGUIComicBubbleController>("ComicBubble", game);
 			hud.generalLoadingPanel = Panel<FGUIGeneralLoadingPanel>("GeneralLoadingPanel", ui);
+			hud.speedDisplay = Make<FGUISpeedDisplay>("SpeedDisplay", game, d =>
+			{
+				d.control = Add<dfPanel>(d.gameObject);
+				d.timeDisplay_tm = Make<TextMesh>("Speed", d.transform);
+				d.speedUnitDisplay = Control<dfLabel>("Unit", d.transform, true);
+				d.infoLabel = Control<dfLabel>("Info", d.transform);
+			});
+			hud.heightDisplay = Make<FGUIHeightDisplay>("HeightDisplay", game, d =>
+			{
+				d.control = Add<dfPanel>(d.gameObject);
+				d.heightDisplay = Control<dfLabel>("Height", d.transform, true);
+				d.unitDisplay = Control<dfLabel>("Unit", d.transform, true);
+				d.infoLabel = Control<dfLabel>("Info", d.transform);
+			});
 
 			FGUIPauseMenu pause = Panel<FGUIPauseMenu>("PausePanel", ui);
 			Transform p = pause.transform;

@@ -61,8 +61,22 @@ namespace Start
 				db.defaultNewsInfo = Resources.Load<TextAsset>("GameDB/newsinfo");
 			});
 			Make<FLoginManager>("LoginManager", r);
-			Make<FInAppStore>("InAppStore", r);
-			Make<FAdsManager>("AdsManager", r);
+			// The store knows the complete edition, which the menu's first panel offers.
+			Make<FInAppStore>("InAppStore", r, st =>
+			{
+				st.completeEdition.active = true;
+				st.completeEdition.name = "Complete Edition";
+				st.completeEdition.description = "Every plane, scenario and game mode.";
+				st.completeEdition.purchaseId = "com.rcplane3.complete";
+				st.completeEdition.fPurchaseId = "rcp3_complete";
+				st.completeEdition.localizedPrice = "4.99";
+				st.completeEdition.localizedCurrencySymbol = "$";
+			});
+			// The ad platforms the manager finds among its children; the SDKs never have an ad here.
+			FAdsManager ads = Make<FAdsManager>("AdsManager", r);
+			Make<FAdPlatform_iAd>("iAd", ads.transform);
+			Make<FAdPlatform_ChartBoost>("ChartBoost", ads.transform);
+			Make<FAdPlatform_AdMob_Android>("AdMob", ads.transform);
 			Make<FInputControllerRC>("InputController", r, i =>
 			{
 				i.inputType = InputPlatformType.Keyboard;
@@ -80,7 +94,20 @@ namespace Start
 			});
 			Make<FVehicleHandler>("VehicleHandler", r, v => v.resourcePath = GameCatalogue.VehiclesRoot);
 			Make<FGameModeHandler>("GameModeHandler", r);
-			Make<FMainAudioController>("AudioController", r);
+			// No board yet: the catalogue's free flight keeps no score.
+			Make<FScoreboardManager>("ScoreboardManager", r);
+			Make<FMainAudioController>("AudioController", r, a =>
+			{
+				System.Array layers = System.Enum.GetValues(typeof(FAudioLayer));
+				a.layerPrototypes = new FAudioLayerPrototype[layers.Length];
+				for (int i = 0; i < layers.Length; i++)
+				{
+					a.layerPrototypes[i] = Data.New<FAudioLayerPrototype>(l => l.layer = (FAudioLayer)layers.GetValue(i));
+				}
+			});
+			Make<FConsole>("Console", r);
+			AudioSource music = Make<AudioSource>("MusicController", r, a => a.loop = false);
+			Add<FMusicController>(music.gameObject, m => m.audio_source = music);
 			Make<FGameTips>("GameTips", r, t => t.tips = Tips());
 			PersistentGuiBuilder.Build(r);
 
@@ -115,12 +142,7 @@ namespace Start
 				c.isPlayerInput = row.Length > 1 && row[1] == "player";
 				c.type = row.Length > 2 ? (InputValueType)System.Enum.Parse(typeof(InputValueType), row[2]) : InputValueType.Float;
 				c.positiveOnlyAxis = row.Length > 3 && row[3] == "positive";
-				if (row.Length > 4 && row[4].Length > 0)
-				{
-					c.inputKey = (KeyCode)System.Enum.Parse(typeof(KeyCode), row[4]);
-					c.getKeyOnPc = true;
-				}
-				c.description = row.Length > 5 ? row[5] : "";
+				c.description = row.Length > 4 ? row[4] : "";
 			}
 			return inputs;
 		}

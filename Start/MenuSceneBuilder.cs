@@ -6,7 +6,9 @@ namespace Start
 	/// <summary>
 	/// The main menu: a MainMenu scene controller, the menu camera with its spots, and the rcp menu
 	/// GUI (FGameGUIControllerMenu_rcp) with its panels: single/multiplayer, scenario, game mode,
-	/// level and vehicle, each going on to the next; the vehicle panel's Play loads the game.
+	/// level and vehicle, each going on to the next, and the Play panel that loads the game; the
+	/// boards that show the scenario's and the level's photos; and the series' vehicle showroom
+	/// (FGUIMenuVehicleSelectPanel with the colour selector), which no rcp panel opens.
 	/// </summary>
 	public static class MenuSceneBuilder
 	{
@@ -33,6 +35,11 @@ namespace Start
 
 			FGameGUIControllerMenu_rcp menu = Add<FGameGUIControllerMenu_rcp>(gui);
 			menu.defaultScenarioSelection = GameCatalogue.Scenario;
+			menu.playlistManager = Add<FPlaylistManager>(gui, m =>
+			{
+				m.playlist = new FPlaylist[] { Prefabs.Playlist(Prefabs.MenuPlaylist, Prefabs.MenuTrack) };
+				m.actualPlaylist = Prefabs.MenuPlaylist;
+			});
 			menu.menuSectionPanel = Control<dfPanel>("SectionPanel", ui, true);
 			menu.menuSectionLabel = Control<dfLabel>("SectionLabel", menu.menuSectionPanel.transform, true);
 			menu.generalButtonsBar = Control<dfPanel>("GeneralButtons", ui, true);
@@ -41,11 +48,16 @@ namespace Start
 			menu.generalPrevButton = Button("BackButton", menu.generalButtonsBar.transform, gui, "Prev");
 			Button("QuitButton", menu.generalButtonsBar.transform, gui, "ApplicationQuit");
 			Button("SettingsButton", menu.generalButtonsBar.transform, gui, "SettingsButton");
+			Button("NewsButton", menu.generalButtonsBar.transform, gui, "NewsButton");
+			Button("FAQButton", menu.generalButtonsBar.transform, gui, "FAQButton");
+			menu.photosMaterial = new Material[] { new Material(Shader.Find("Diffuse")), new Material(Shader.Find("Diffuse")) };
+			menu.defaultPhotoTextures = new Texture[menu.photosMaterial.Length];
 
 			FGameGUI_Menu_FirstPanel first = MenuPanel<FGameGUI_Menu_FirstPanel>("FirstPanel", ui, menu, "Play", cameraSpot);
 			first.posterAd_Button = Obj("PosterAdButton", first.transform);
 			Button("SinglePlayerButton", first.transform, first.gameObject, "SinglePlayerButton");
 			Button("MultiplayerButton", first.transform, first.gameObject, "MultiplayerButton");
+			first.completeEditionButton = Button("CompleteEditionButton", first.transform, first.gameObject, "CompleteEditionButton").gameObject;
 
 			FGameGUI_Menu_ItemSelect_rcp scenario = MenuPanel<FGameGUI_Menu_ItemSelect_rcp>("ScenarioPanel", ui, menu, "Scenario", cameraSpot);
 			scenario.type = FGameDataType.Scenario;
@@ -60,18 +72,68 @@ namespace Start
 
 			FGameGUI_Menu_ItemSelect_rcp vehicle = MenuPanel<FGameGUI_Menu_ItemSelect_rcp>("VehiclePanel", ui, menu, "Vehicle", cameraSpot);
 			vehicle.type = FGameDataType.Vehicle;
-			Button("PlayButton", vehicle.transform, gui, "LoadGame");
+
+			// The last step: the choices are stored, Play loads the game.
+			FGameGUI_Menu_base_rcp play = MenuPanel<FGameGUI_Menu_base_rcp>("PlayPanel", ui, menu, "Ready", cameraSpot);
+			Button("PlayButton", play.transform, gui, "LoadGame");
 
 			Link(first, scenario);
 			Link(scenario, mode);
 			Link(mode, track);
 			Link(track, vehicle);
+			Link(vehicle, play);
 			mode.trackPanel = track;
 			mode.vehiclePanel = vehicle;
 			// A game mode with one level goes on to the vehicles; its back button still leads there.
 			vehicle.prevPanel = mode;
 
+			Showroom(ui, menu, cameraSpot).nextPanel = play;
+
 			menu.startPanel = first;
+		}
+
+		public static readonly Color[] VehicleColors = { Color.yellow, Color.red, Color.blue, Color.white };
+
+		static FGUIMenuVehicleSelectPanel Showroom(Transform ui, FGameGUIControllerMenu_rcp menu, FMenuCameraTargetInfo spot)
+		{
+			FGUIMenuVehicleSelectPanel v = Panel<FGUIMenuVehicleSelectPanel>("VehicleSelectPanel", ui, x =>
+			{
+				x.type = FGameDataType.Vehicle;
+				x.menuController = menu;
+				x.menuCameraPosition = spot;
+				x.vehicleZoomPositions = new FMenuCameraTargetInfo[] { spot };
+				x.timeBeforeOtherPanel = 0.2f;
+			});
+			Transform t = v.transform;
+			v.vehicleClassList = Control<dfDropdown>("VehicleClass", t, true);
+			v.itemNameDisp = Control<dfLabel>("ItemName", t, true);
+			v.itemDescription = Control<dfLabel>("ItemDescription", t, true);
+			v.vehicleDisplayPosition = Obj("VehicleDisplayPosition").transform;
+			Button("NextItemButton", t, v.gameObject, "NextItem");
+			Button("PrevItemButton", t, v.gameObject, "PrevItem");
+			Button("NextButton", t, v.gameObject, "Next");
+
+			dfPanel df = Control<dfPanel>("ColorSelector", t, true);
+			FGUIColorSelectorPanel c = Add<FGUIColorSelectorPanel>(df.gameObject, x =>
+			{
+				x.mainVehiclePanel = v;
+				x.defaultColors = VehicleColors;
+			});
+			c.defaultColorButtons = new dfButton[VehicleColors.Length];
+			for (int i = 0; i < VehicleColors.Length; i++)
+			{
+				// Each preset button sends its index (its FGUIButton's message value).
+				c.defaultColorButtons[i] = Button("ColorButton" + i, df.transform, c.gameObject, "ColorButton");
+				c.defaultColorButtons[i].GetComponent<FGUIButton>().SetMessageValue(i);
+			}
+			c.customColorButton = Button("CustomColorButton", df.transform, c.gameObject, "CustomColorButton");
+			c.customColorIcon = Control<dfSprite>("Icon", c.customColorButton.transform, true);
+			c.customColorSlidersPanel = Panel<FGUIBasePanel>("CustomColorSliders", df.transform);
+			c.redSlider = Control<dfSlider>("Red", c.customColorSlidersPanel.transform, true);
+			c.greenSlider = Control<dfSlider>("Green", c.customColorSlidersPanel.transform, true);
+			c.blueSlider = Control<dfSlider>("Blue", c.customColorSlidersPanel.transform, true);
+			v.colorSelector = c;
+			return v;
 		}
 
 		static P MenuPanel<P>(string name, Transform parent, FGameGUIControllerMenu_rcp menu, string section, FMenuCameraTargetInfo spot) where P : FGameGUI_Menu_base_rcp

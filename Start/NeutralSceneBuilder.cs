@@ -4,7 +4,8 @@ using static Start.GameHost;
 namespace Start
 {
 	/// <summary>
-	/// The transit scene between the menu and a game scene: its SceneControllerNeutral and a camera.
+	/// The transit scene between the menu and a game scene: its SceneControllerNeutral, which asks the
+	/// kept ads manager for an interstitial when one is due, and a camera.
 	/// </summary>
 	public static class NeutralSceneBuilder
 	{
@@ -16,6 +17,7 @@ namespace Start
 				s.sceneSaveSuffix = "nt";
 				s.setupWaitTime = 0.5f;
 				s.unloadUnusedAssets = true;
+				s.handleAds = true;
 			});
 			LoaderSceneBuilder.EnsurePersistentManagers();
 			Make<Camera>("Main Camera", null);

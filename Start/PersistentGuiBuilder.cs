@@ -7,8 +7,8 @@ namespace Start
 	/// The persistent GUI (MainController.persistantGUI): FGUIPersistantController on its own dfGUI
 	/// root under the kept managers, with its panels and their buttons (each button sends the panel
 	/// the message its dfGUI binding sends): accept window, status panel, text field, loading screen
-	/// with the tips, logo screen, login/fast-register, first login, keyboard help, background and
-	/// the general settings panel.
+	/// with the tips, logo screen, login/fast-register, first login, account, change of password,
+	/// keyboard help, background and the general settings panel (without its tabs).
 	/// </summary>
 	public static class PersistentGuiBuilder
 	{
@@ -65,6 +65,30 @@ namespace Start
 			Button("OfflineButton", firstLogin.transform, firstLogin.gameObject, "OfflineMode");
 			Button("LoginButton", firstLogin.transform, firstLogin.gameObject, "LoginButton");
 			gui.firstLoginPanel = firstLogin;
+
+			FGUIAccountPanel account = Panel<FGUIAccountPanel>("AccountPanel", ui);
+			Transform a = account.transform;
+			account.usernameDisplay = Control<dfLabel>("Username", a, true);
+			account.lastSyncTimeDisplay = Control<dfLabel>("LastSync", a, true);
+			account.acceptButton = Button("AcceptButton", a, account.gameObject, "AcceptButton");
+			account.logoutButton = Button("LogoutButton", a, account.gameObject, "LogoutButton");
+			account.changePasswordButton = Button("ChangePasswordButton", a, account.gameObject, "ChangePassword");
+			account.bindAccountButton = Button("BindAccountButton", a, account.gameObject, "BindToSocial");
+			account.redeemCodeButton = Button("RedeemCodeButton", a, account.gameObject, "RedeemCodeOpenPanel");
+			account.restoreTransactionsButton = Button("RestoreTransactionsButton", a, account.gameObject, "RestorePurchases");
+			account.socialInviteButton = Button("SocialInviteButton", a, account.gameObject, "FacebookInvite");
+			gui.accountPanel = account;
+
+			FGUIChangeOfPasswordWindow password = Panel<FGUIChangeOfPasswordWindow>("ChangeOfPasswordWindow", ui);
+			Transform w = password.transform;
+			password.titleLabel = Control<dfLabel>("Title", w, true);
+			password.mainLabel = Control<dfLabel>("Text", w, true);
+			password.oldPasswordPanel = Control<dfPanel>("OldPassword", w, true);
+			password.oldPasswordField = Control<dfTextbox>("OldPasswordField", password.oldPasswordPanel.transform, true);
+			password.newPasswordField = Control<dfTextbox>("NewPasswordField", w, true);
+			password.newPasswordVerifyField = Control<dfTextbox>("NewPasswordVerifyField", w, true);
+			Button("AcceptButton", w, password.gameObject, "AcceptButton");
+			Button("CancelButton", w, password.gameObject, "CancelButton");
 
 			gui.keyboardInfoPanel = Panel<FGUIBasePanel>("KeyboardInfoPanel", ui);
 			gui.backgroundPanel = Panel<FGUIBasePanel>("BackgroundPanel", ui);

@@ -7,18 +7,81 @@ namespace Start
 	/// The prefabs the game loads from Resources, built from the game's parts and registered under
 	/// their paths: the vehicle (FVehicleHandler: vehiclesRoot/name), the game mode
 	/// (FGameModeHandler: gameModeRootPath/level or mode resource), the game camera (the scene
-	/// controller's camera loader), and blank art for the menu posters.
+	/// controller's camera loader), the vehicle's display model for the menu's preview, and blank
+	/// art for the menu posters and photos.
 	/// </summary>
 	public static class Prefabs
 	{
 		public const string CamerasRoot = "Cameras";
 		public const string CameraController = "CameraController";
+		public const string MusicRoot = "Music";
+		public const string MenuPlaylist = "Menu";
+		public const string MenuTrack = "menu_theme";
+		public const string FlightPlaylist = "Flight";
+		public const string FlightTrack = "flight_theme";
 
 		public static void Register()
 		{
 			Resources.Register(GameCatalogue.VehiclesRoot + "/" + GameCatalogue.Vehicle, Trainer());
+			Resources.Register(GameCatalogue.VehiclesRoot + "/" + GameCatalogue.Vehicle + GameCatalogue.Display, TrainerDisplay());
 			Resources.Register(GameCatalogue.GameModesRoot + "/" + GameCatalogue.FreeFlightPrefab, FreeFlight());
 			Resources.Register(CamerasRoot + "/" + CameraController, GameCamera());
+			Music(MenuTrack);
+			Music(FlightTrack);
+			foreach (FScenarioInfo s in GameCatalogue.Scenarios())
+			{
+				Poster(GameCatalogue.ScenariosRoot, s);
+				Photos(s.defaulScenarioPhotos);
+				foreach (FGameModeInfo m in s.gameModes)
+				{
+					Poster(s.gameModeRootPath, m);
+					foreach (FGameModeLevelInfo l in m.levels)
+					{
+						Photos(l.levelScreenshots);
+					}
+				}
+			}
+		}
+
+		static void Photos(FResource[] photos)
+		{
+			foreach (FResource photo in photos)
+			{
+				Texture2D t = new Texture2D(2, 2);
+				t.name = photo.resourceName;
+				Resources.Register(photo.resourcePath + "/" + photo.resourceName, t);
+			}
+		}
+
+		/// <summary>
+		/// A silent two-minute track (FMusicController loads Music/name).
+		/// </summary>
+		static void Music(string track)
+		{
+			Resources.Register(MusicRoot + "/" + track, AudioClip.Create(track, 44100 * 120, 2, 44100, false));
+		}
+
+		/// <summary>
+		/// A playlist of one looping track, for the menu's and the game mode's playlist managers.
+		/// </summary>
+		public static FPlaylist Playlist(string name, string track)
+		{
+			return Data.New<FPlaylist>(p =>
+			{
+				p.playlist_name = name;
+				p.ignore_daytime = true;
+				p.playlist_songs = new FMusicTrack[] { Data.New<FMusicTrack>(t => { t.resource_name = track; t.loop = true; t.fade_in_speed = 1f; t.fade_out_speed = 1f; }) };
+			});
+		}
+
+		/// <summary>
+		/// Blank art for an item's menu poster (its display resource).
+		/// </summary>
+		static void Poster(string root, FGameItemBase item)
+		{
+			Texture2D poster = new Texture2D(2, 2);
+			poster.name = item.displayResource.resourceName;
+			Resources.Register(root + "/" + item.displayResource.resourceName, poster);
 		}
 
 		static GameObject Prefab(string name)
@@ -36,29 +99,32 @@ namespace Start
 			GameObject go = Prefab(GameCatalogue.Vehicle);
 			Transform t = go.transform;
 			Rigidbody rb = Add<Rigidbody>(go, r => { r.mass = 2f; r.drag = 0f; r.angularDrag = 0.5f; });
-			Add<BoxCollider>(go, c => c.size = new Vector3(12f, 2f, 9f));
-
 			FVehicleGraphics graphics = Make<FVehicleGraphics>("Graphics", t);
+			// The parts' colliders sit on children (FVehicleCollider handles each as a part).
+			Make<BoxCollider>("Body", t, c => c.size = new Vector3(12f, 2f, 9f));
 
 			FElectricEngine engine = Make<FElectricEngine>("Engine", t, e =>
 			{
 				e.inputId = InputId.Throttle;
-				e.maxForce = 400f;
+				e.maxForce = 300f;
 				e.forceVector = Vector3.forward;
 				e.torqueVector = new Vector3(0f, 0f, 0.0005f);
 				e.energyDrainRate = 0.005f;
 				e.noiseInDb = 90f;
 				e.realisticRotation = Quaternion.identity;
-				e.arcadeRotation = Quaternion.identity;
+				// Arcade physics tilts the thrust a little upward.
+				e.arcadeRotation = Quaternion.Euler(-10f, 0f, 0f);
 			});
 			engine.transform.localPosition = new Vector3(0f, 0f, 4f);
 
-			FAerodynamicVehiclePart wing = AeroPart("Wing", t, new Vector3(0f, 0.8f, 0.3f), 12f, 0.12f);
-			FAerodynamicVehiclePart aileronLeft = AeroPart("AileronLeft", t, new Vector3(-4.5f, 0.8f, -0.2f), 1.2f, 0.05f);
-			FAerodynamicVehiclePart aileronRight = AeroPart("AileronRight", t, new Vector3(4.5f, 0.8f, -0.2f), 1.2f, 0.05f);
-			FAerodynamicVehiclePart elevator = AeroPart("Elevator", t, new Vector3(0f, 0.2f, -4.5f), 2.5f, 0.05f);
-			FAerodynamicVehiclePart fin = AeroPart("Fin", t, new Vector3(0f, 0.8f, -4.6f), 1.5f, 0.05f, FAerodynamicSurface.Orientation.XAxis);
-			FAerodynamicVehiclePart body = AeroPart("Fuselage", t, Vector3.zero, 0f, 0.3f);
+			// Surfaces in scene units (FAerodynamicSurface.size, scaled by the part's sizeMultiplier),
+			// drag coefficients along each surface's normal.
+			FAerodynamicVehiclePart wing = AeroPart("Wing", t, new Vector3(0f, 0.8f, 0.3f), 0.32f, 1f);
+			FAerodynamicVehiclePart aileronLeft = AeroPart("AileronLeft", t, new Vector3(-4.5f, 0.8f, -0.2f), 0.04f, 1f);
+			FAerodynamicVehiclePart aileronRight = AeroPart("AileronRight", t, new Vector3(4.5f, 0.8f, -0.2f), 0.04f, 1f);
+			FAerodynamicVehiclePart elevator = AeroPart("Elevator", t, new Vector3(0f, 0.2f, -4.5f), 0.08f, 1f);
+			FAerodynamicVehiclePart fin = AeroPart("Fin", t, new Vector3(0f, 0.8f, -4.6f), 0.06f, 1f, FAerodynamicSurface.Orientation.XAxis);
+			FAerodynamicVehiclePart body = AeroPart("Fuselage", t, Vector3.zero, 0.3f, 0.15f, FAerodynamicSurface.Orientation.ZAxis);
 			body.surfaces[0].noLift = true;
 
 			BasicServo[] servos =
@@ -84,18 +150,20 @@ namespace Start
 			{
 				a.stabilizer = stabilizer;
 				a.engines = new BasicEngine[] { engine };
-				a.wingspan = 30f;
+				a.enginePowerMultiplier = 0.2f;
+				a.wingspan = 46f;
+				a.betterLift = true;
 				a.regDrag = new Vector3(0.05f, 0.05f, 0.001f);
 				a.drag = a.regDrag;
 				a.stabilizingDrag = new Vector3(0.002f, 0.002f, 0f);
-				a.angDrag = new Vector3(2f, 2f, 2f);
-				a.elevator = 0.0002f;
-				a.rudder = 0.0001f;
-				a.ailerons = 0.0002f;
+				a.angDrag = new Vector3(40f, 40f, 40f);
+				a.elevator = 0.02f;
+				a.rudder = 0.01f;
+				a.ailerons = 0.02f;
 				a.autoElevatorSystem = true;
 			});
 
-			RCPlaneController plane = Add<RCPlaneController>(go, p =>
+			Add<RCPlaneController>(go, p =>
 			{
 				p.type = FVehicleType.Plane;
 				p.name = GameCatalogue.Vehicle;
@@ -114,6 +182,7 @@ namespace Start
 				p.cameraInfos = Data.New<FCameraTarget>(c =>
 				{
 					c.defaultSetting.targetTransform = t;
+					c.defaultSetting.targetRigidbody = rb;
 					c.defaultSetting.distance = 25f;
 					c.defaultSetting.height = 6f;
 				});
@@ -121,19 +190,45 @@ namespace Start
 			return go;
 		}
 
-		static FAerodynamicVehiclePart AeroPart(string name, Transform parent, Vector3 position, float area, float drag, FAerodynamicSurface.Orientation normal = FAerodynamicSurface.Orientation.YAxis)
+		/// <summary>
+		/// The trainer as the menu shows it: the painted body (its colour handler tints an instance of
+		/// the paint), a stand shown in display mode and the propeller blur shown in game mode.
+		/// </summary>
+		public static GameObject TrainerDisplay()
+		{
+			GameObject go = Prefab(GameCatalogue.Vehicle + GameCatalogue.Display);
+			Material paint = new Material(Shader.Find("Diffuse"));
+			paint.name = "Paint";
+			Make<MeshRenderer>("Body", go.transform, r => r.sharedMaterial = paint);
+			GameObject stand = Obj("Stand", go.transform);
+			GameObject blur = Obj("PropellerBlur", go.transform);
+			Add<FCustomColorHandlerVehicle>(go, c =>
+			{
+				c.instanceMaterials = true;
+				c.defaultColor = Color.yellow;
+				c.handledMaterials = new FCustomColorHandlerMaterialInfo[] { Data.New<FCustomColorHandlerMaterialInfo>(m => { m.material = paint; m.changeColor = true; }) };
+			});
+			Add<FDisplayModeObject>(go, d => d.displaySetups = new FDisplayModeSetup[]
+			{
+				Data.New<FDisplayModeSetup>(s => { s.wantedDisplayMode = FObjectDisplayMode.Display; s.gameObjects = new GameObject[] { stand }; s.displayZoom = 0; }),
+				Data.New<FDisplayModeSetup>(s => { s.wantedDisplayMode = FObjectDisplayMode.Game; s.gameObjects = new GameObject[] { blur }; }),
+			});
+			return go;
+		}
+
+		static FAerodynamicVehiclePart AeroPart(string name, Transform parent, Vector3 position, float size, float drag, FAerodynamicSurface.Orientation normal = FAerodynamicSurface.Orientation.YAxis)
 		{
 			FAerodynamicVehiclePart part = Make<FAerodynamicVehiclePart>(name, parent, a =>
 			{
-				a.positiveDragCoeff = new Vector3(drag * 4f, drag * 4f, drag);
+				a.positiveDragCoeff = Vector3.one * drag;
 				a.negativeDragCoeff = a.positiveDragCoeff;
 				a.surfaces = new FAerodynamicSurface[]
 				{
 					Data.New<FAerodynamicSurface>(s =>
 					{
 						s.surfaceNormal = normal;
-						s.normal = normal == FAerodynamicSurface.Orientation.XAxis ? Vector3.right : Vector3.up;
-						s.size = area;
+						s.normal = normal == FAerodynamicSurface.Orientation.XAxis ? Vector3.right : normal == FAerodynamicSurface.Orientation.ZAxis ? Vector3.forward : Vector3.up;
+						s.size = size;
 					}),
 				};
 			});
@@ -168,22 +263,31 @@ namespace Start
 		}
 
 		/// <summary>
-		/// The free-flight game mode of the scenario: starts at the runway home after a short
-		/// countdown, no time limit.
+		/// The free-flight game mode of the scenario: starts at the runway home without a countdown
+		/// (nothing holds the plane up meanwhile), no time limit.
 		/// </summary>
 		public static GameObject FreeFlight()
 		{
 			GameObject go = Prefab(GameCatalogue.FreeFlightPrefab);
+			Add<FNetView>(go);
+			FGameModePlaylistManager music = Add<FGameModePlaylistManager>(go, p =>
+			{
+				p.playlist = new FPlaylist[] { Playlist(FlightPlaylist, FlightTrack) };
+				p.gameplay_playlist = FlightPlaylist;
+				p.playMusicAtStart = true;
+				p.stopMusicAtEnd = true;
+			});
 			Add<FGameMode_FreeFlight_rcp3>(go, m =>
 			{
 				m.name = GameCatalogue.FreeFlight;
 				m.description = "Free flight";
 				m.startPositionName = GameSceneBuilder.StartHome;
-				m.startCountdownTimer = 3f;
+				m.startCountdownTimer = 0f;
 				m.allowScenarioSettings = true;
 				m.allowColdFusionMode = true;
 				m.retryRequiresReload = false;
 				m.saveName = "FF";
+				m.gameModeMusic = music;
 			});
 			return go;
 		}
@@ -194,7 +298,21 @@ namespace Start
 		public static GameObject GameCamera()
 		{
 			GameObject go = Prefab(CameraController);
-			Add<FCameraController>(go);
+			Camera camera = Make<Camera>("FollowCamera", go.transform);
+			Add<AudioListener>(camera.gameObject);
+			Add<Rigidbody>(camera.gameObject, r => { r.isKinematic = true; r.useGravity = false; });
+			FGameCameraFollow follow = Add<FGameCameraFollow>(camera.gameObject, f =>
+			{
+				f.name = "Follow";
+				f.displayName = "Follow";
+				f.type = FCameraType.Follow;
+				f.cameraObject = camera.gameObject;
+				f.mainCamera = new Camera[] { camera };
+				f.canLookBack = true;
+				f.minFOV = 60f;
+				f.maxFov = 60f;
+			});
+			Add<FCameraController>(go, c => c.availableCameras = new FGameCamera[] { follow });
 			return go;
 		}
 	}

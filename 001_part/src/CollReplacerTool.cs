@@ -24,8 +24,8 @@ public class CollReplacerTool : MonoBehaviour
 
         for(int i = 0; i < objs.Length; i++)
         {
-            // get current mesh
-            Mesh msh = objs[i].mesh;
+            // get current mesh (the shared one: .mesh would hand back a copy named "... Instance")
+            Mesh msh = objs[i].sharedMesh;
             // store object name
             string objName = objs[i].name;
             // check for regular objects (suffix _C)

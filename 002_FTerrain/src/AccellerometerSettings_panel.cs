@@ -118,7 +118,7 @@ public class AccellerometerSettings_panel : FGUIGeneralSubPanel
 
 	void AccelSensChange (dfControl cnt, float value)
 	{
-		MainController.inputController.accelHandler.SetSensibility(value);
+		MainController.inputController.accelHandler.SetSensibility(value / 100f);
 	}
 
 	void AccelStatusChange (dfControl cnt, bool st)

@@ -679,6 +679,10 @@ public sealed class FAccountsManager : MonoBehaviour
 	
 	public void StartCheckingConnectionWithInterval(float interval = CONNECTION_CHECK_INTERVAL_SECONDS)
 	{
+		StopCheckingConnection();
+		m_CurrConnCheckInterval = interval;
+		m_ConnCheckProcess = ConnStatusCheckProcess();
+		StartCoroutine(m_ConnCheckProcess);
 	}
 	
 	public void StopCheckingConnection()

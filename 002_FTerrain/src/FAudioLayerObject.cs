@@ -62,9 +62,7 @@ public class FAudioLayerObject
 
     public void UpdateVolume()
     {
-        // This returns unless both source and imposeObj are set. As a result, only the imposeObj
-        // branch below can run.
-        if (source == null || imposeObj == null)
+        if (source == null && imposeObj == null)
         {
             return;
         }

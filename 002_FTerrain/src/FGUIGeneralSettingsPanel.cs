@@ -706,9 +706,11 @@ public class FGUIGeneralSettingsPanel : FGUIPersistantBasePanel {
 	
 	public void LoadVideoSettings()
 	{
+		if(videoSettingsPanel != null) {videoSettingsPanel.Load();}
 	}
 	
 	public void LoadControlsSettings()
 	{
+		if(MainController.inputController != null) {MainController.inputController.LoadUserConfig();}
 	}
 }

@@ -25,11 +25,6 @@ public class FGUIGeneralSubPanel : FGUIBasePanel
 		if(dfPanel == null) dfPanel = GetComponent<dfPanel>();
 	}
 
-	public override void Start()
-	{
-		base.Start();
-	}
-
 	public virtual void OnDestroy()
 	{
 	}

@@ -588,7 +588,7 @@ public class FGUILoginPanel : FGUIPersistantBasePanel {
     
     public void ForgotButton()
     {
-        
+        MainController.persistantGUI.ShowAcceptWindow(choice => { if (choice == (int)YN.yes) ForgotPassword(); else if (choice == (int)YN.other) ForgotUsername(); }, "Forgot", "What did you forget?", "Username", "Password");
     }
     
     public void SocialPlatformButton()
@@ -604,12 +604,17 @@ public class FGUILoginPanel : FGUIPersistantBasePanel {
     
     private void ForgotUsername()
     {
-        
+        MainController.persistantGUI.ShowTextFieldPanel("Forgot Username", "E-mail", "Cancel", "Send", (ok, mail) => { if (ok) StartCoroutine(LorsaVexConnection.ForgotUsername(mail, ForgotResult, "Forgot Username")); });
     }
     
     private void ForgotPassword()
     {
-        
+        StartCoroutine(LorsaVexConnection.ForgotPassword(username_textBox.Text, ForgotResult, "Forgot Password"));
+    }
+    
+    private void ForgotResult(LorsaVex.CloudResult result, object title)
+    {
+        MainController.persistantGUI.ShowAcceptWindow((string)title, result.error == LorsaVex.Error.OperationSuccess ? "We have sent you an e-mail." : LorsaVexConst.GetHumanReadableErrorDescription(result.error), true);
     }
     
     private void LoginCancel()
@@ -635,7 +640,8 @@ public class FGUILoginPanel : FGUIPersistantBasePanel {
     
     private void MakeLogin()
     {
-        
+        HidePanel();
+        FLoginManager.instance.LogInToAccount(actualUsername, actualPassword, rememberMe);
     }
     
     

@@ -23,16 +23,6 @@ public class FGUIMainMenuDataSelectionPanel : FGUIMenuPanelBase
 	public dfSprite dropdownSprite;
 	bool dropdownIsOpen;
 
-	public override void Awake()
-	{
-		base.Awake();
-	}
-
-	public override void Start()
-	{
-		base.Start();
-	}
-
 	public virtual void OnDestroy()
 	{
 	}

@@ -561,6 +561,8 @@ public class FGUIMenuGameModeSelectPanel : FGUIMainMenuDataSelectionPanel
 		
 		//hum, unfortunately, due to the "scenario" oriented FGameData functuons, i can't use the clean generic function
 		MainController.scenarioSettings = ((FGameModeLevelInfo)actualItem).scenarioSettings;
+
+		SaveSelection();
 	}
 
 	//------------

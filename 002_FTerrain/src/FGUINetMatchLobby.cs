@@ -72,6 +72,10 @@ public class FGUINetMatchLobby : FGUIPersistantBasePanel
 		eventRegistered = true;
 
 		txtBox_message.TextSubmitted += TextSubmitted;
+		FNetworkEvents.onPlayerJoin += OnPlayerJoin;
+		FNetworkEvents.onPlayerLeave += OnPlayerLeave;
+		FNetworkEvents.onServerPeerReady += OnServerPeerReady;
+		FNetworkEvents.onAllPeersReadyToStart += OnMatchFound;
 	}
 
 	void DeregisterEvent()
@@ -82,6 +86,10 @@ public class FGUINetMatchLobby : FGUIPersistantBasePanel
 		eventRegistered = false;
 
 		txtBox_message.TextSubmitted -= TextSubmitted;
+		FNetworkEvents.onPlayerJoin -= OnPlayerJoin;
+		FNetworkEvents.onPlayerLeave -= OnPlayerLeave;
+		FNetworkEvents.onServerPeerReady -= OnServerPeerReady;
+		FNetworkEvents.onAllPeersReadyToStart -= OnMatchFound;
 	}
 
 	public override void ShowPanel()

@@ -37,7 +37,7 @@ public class FGUIPersistantController : FGameGUIController
 	public FGUIButtonPrototypeInfo[] buttonPrototypes;
 
 	/// <summary>
-	/// True while a panel that hides the other GUI is open; FGUIOtherGUIHandler objects hide then.
+	/// True when a panel that hides the other GUI opens, false when it closes (FGUIOtherGUIHandler).
 	/// </summary>
 	public event Action<bool> onOtherGUIHide;
 

@@ -120,7 +120,7 @@ public class FGUISettings_General : MonoBehaviour
 
 		// display
 		float ff = FUnitConverter.ConvertMeasureToUser(MainController.groundCameraFovZoomStartDistance, true);
-		groundCamera_fovDistance_display.Text = string.Empty + FTools.RoundFloat(ff, 1) + string.Empty + FUnitConverter.GetMeasureTextExtention(FUnitConverter.measureUnit);
+		groundCamera_fovDistance_display.Text = string.Empty + FTools.RoundFloat(ff, 1) + string.Empty + FUnitConverter.GetMeasureTextExtention(MainController.wantedMeasureUnit);
 	}
 	
 	void HandleValueChanged_FpvFOVSlider (dfControl control, float value)
@@ -239,7 +239,7 @@ public class FGUISettings_General : MonoBehaviour
 			groundCamera_fovDistanceStart_slider.Value = (MainController.groundCameraFovZoomStartDistance - groundCamera_fovStartDistRange.x) / groundCamera_startDistRange;
 			
 			float ff = FUnitConverter.ConvertMeasureToUser(MainController.groundCameraFovZoomStartDistance, true);
-			groundCamera_fovDistance_display.Text = string.Empty + FTools.RoundFloat(ff, 1) +  string.Empty + FUnitConverter.GetMeasureTextExtention(FUnitConverter.measureUnit);
+			groundCamera_fovDistance_display.Text = string.Empty + FTools.RoundFloat(ff, 1) +  string.Empty + FUnitConverter.GetMeasureTextExtention(MainController.wantedMeasureUnit);
 		}
 
 	}

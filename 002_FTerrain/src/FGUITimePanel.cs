@@ -156,7 +156,7 @@ public class FGUITimePanel : FGUIGeneralSubPanel {
     void SetData() {
         // The whole apply step is skipped when the scenario does not allow daytime changes, and
         // all typed edits are discarded.
-        if (!GameController.gameMode.scenarioSettings.allowDaytimeChange) {
+        if (!MainController.scenarioSettings.allowDaytimeChange) {
             Debug.LogError("FGUITimePanel SetData ERROR, game mode doesn't allow it");
             return;
         }

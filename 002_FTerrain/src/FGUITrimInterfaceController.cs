@@ -105,6 +105,7 @@ public class FGUITrimInterfaceController : MonoBehaviour
 	
 	public void SwitchInputRate()
 	{
+		inputController.NextInputRate();
 	}
 	
 	public void SetupAndShow()

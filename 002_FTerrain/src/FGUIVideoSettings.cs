@@ -224,7 +224,8 @@ public class FGUIVideoSettings : FGUIGeneralSubPanel {
 	/// from 0 to 4000. LOD bias ranges from 0.3 to 3 in steps of 0.05. Maximum LOD level ranges
 	/// from 0 to 7.
 	/// </summary>
-	void Awake() {
+	public override void Awake() {
+		base.Awake();
 		shadowDistance_slider.MinValue = MIN_SHADOW_DISTANCE_VALUE;
         shadowDistance_slider.MaxValue = MAX_SHADOW_DISTANCE_VALUE;
         lodBias_slider.MinValue = MIN_LOD_BIAS_VALUE;
@@ -267,9 +268,16 @@ public class FGUIVideoSettings : FGUIGeneralSubPanel {
 	#region OVERRIDES
 	
 	public void Save() {
+		FDeviceSetup_pc pc = FDeviceSetup.instance as FDeviceSetup_pc;
+		if (pc != null) pc.SaveCustomQualitySettings();
 	}
 	
+	/// <summary>
+	/// Applies the saved custom quality values when the custom level is the one in use.
+	/// </summary>
 	public void Load() {
+		FDeviceSetup_pc pc = FDeviceSetup.instance as FDeviceSetup_pc;
+		if (pc != null && pc.wantedQualityId == pc.customQualityId) pc.SetCustomQualitySettings();
 	}
 	
 	/// <summary>
@@ -466,8 +474,8 @@ public class FGUIVideoSettings : FGUIGeneralSubPanel {
 	#region APPLY CHANGES
 	
 	/// <summary>
-	/// Pushes the cached values to the device setup object. The delegate is stored for
-	/// ChangesApplied to run later, and it replaces an earlier one only when it is non-null.
+	/// Pushes the cached values to the device setup object, then finishes with ChangesApplied,
+	/// which runs the stored delegate; a null argument keeps an earlier one.
 	/// Resolution is applied last, after the quality values, and only when full screen or size
 	/// differ from the current state. Assumes deviceInfoPc was set in ShowPanel; a null device
 	/// setup throws here.
@@ -511,7 +519,7 @@ public class FGUIVideoSettings : FGUIGeneralSubPanel {
 			deviceInfoPc.ApplyCustomResolution();
 		}
 		
-		StopLoadingAnimation();
+		ChangesApplied();
 	}
 	
 	/// <summary>

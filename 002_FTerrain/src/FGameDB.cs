@@ -36,7 +36,7 @@ public class FGameDB : MonoBehaviour {
     public const string script_gamedata_info = "gamedata_info.php";
 	public const string script_gamedata_ad = "gamedata_ad.php";
 	public const string script_gamedata_news = "gamedata_news.php";
-    public readonly static string GAMEDATADB_SERVER_URL = string.Format ("{0}/gamedata/", LorsaVexConst.kLoginServerURLBase);
+    public static string GAMEDATADB_SERVER_URL { get { return string.Format ("{0}/gamedata/", LorsaVexConst.kLoginServerURLBase); } }
 	public const string LocalGameDataDirName = "gamedata";
 	public const string LocalGameInfoFileName = "gameinfo.xml";
 	public const string LocalAdInfoFileName = "adinfo.xml";

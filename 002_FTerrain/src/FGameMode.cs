@@ -2991,10 +2991,20 @@ public class FGameMode : MonoBehaviour
     }
 
     /// <summary>
-    /// Unused for now.
+    /// Makes the gathered coins collectable again and restarts their count (a race with
+    /// resetCoinsOnLap, at each new lap).
     /// </summary>
     public void ResetCoins()
     {
+        for(int i=0; i<coins.Count; i++)
+        {
+            coins[i].ResetTrigger();
+        }
+        collectedCoins = 0;
+        if(totalCoins > 0)
+        {
+            GameController.sceneGUIController.coinDisplay.ResetVal(totalCoins);
+        }
     }
 
 

@@ -89,10 +89,9 @@ public class FGameModeHandler : MonoBehaviour
 		if(FGameData.actualGameMode != gm)
 			FGameData.SetGameMode(gm);
 		if(FGameData.actualTrack != lv)
-		{
 			FGameData.SetTrack(lv);
-			MainController.scenarioSettings = lv.scenarioSettings;
-		}
+		// The level's scenario settings are current also when the menu already set the track.
+		MainController.scenarioSettings = lv.scenarioSettings;
 
 		if(actualGameModeLevel == null || actualLevelInfo != lv)
 		{

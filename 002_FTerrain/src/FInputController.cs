@@ -583,14 +583,29 @@ public class FInputController : MonoBehaviour
 
 	}//ConfigurationSelectionGUI
 
+	/// <summary>
+	/// Writes the InputManager's current bindings to UserInputConfig.fiXml in persistentDataPath.
+	/// </summary>
 	public void SaveActualConfiguration()
 	{
-
+		using(FileStream file = File.Create(Application.persistentDataPath + "/UserInputConfig.fiXml"))
+		{
+			new System.Xml.Serialization.XmlSerializer(typeof(List<TeamUtility.IO.AxisConfiguration>)).Serialize(file, TeamUtility.IO.InputManager.CurrentConfiguration.axes);
+		}
 	}
 	
+	/// <summary>
+	/// Puts the bindings saved by SaveActualConfiguration back into the InputManager's current
+	/// configuration; without a saved file the bindings stay as they are.
+	/// </summary>
 	public void LoadUserConfig()
 	{
-
+		string path = Application.persistentDataPath + "/UserInputConfig.fiXml";
+		if(!File.Exists(path)) return;
+		using(FileStream file = File.OpenRead(path))
+		{
+			TeamUtility.IO.InputManager.CurrentConfiguration.axes = (List<TeamUtility.IO.AxisConfiguration>)new System.Xml.Serialization.XmlSerializer(typeof(List<TeamUtility.IO.AxisConfiguration>)).Deserialize(file);
+		}
 	}//devInputConfig
 
 	public void LoadDefaultConfig()
@@ -622,6 +637,7 @@ public class FInputController : MonoBehaviour
 	
 	private void CheckConfigurationValidity()
 	{
+		LoadUserConfig();
 	}
 
 	public void SetInputManagerConfiguration(string config)

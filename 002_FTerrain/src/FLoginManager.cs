@@ -1242,7 +1242,7 @@ public class FLoginManager : MonoBehaviour
 		
 		MainController.persistantGUI.HideStatusPanel();
 		
-		MainController.persistantGUI.ShowAcceptWindow(FSocialPlatform.ActiveSocialPlatform.HumanReadableName, "Login Failed:\n" + error, "Ok");
+		MainController.persistantGUI.ShowAcceptWindow(FSocialPlatform.ActiveSocialPlatform ? FSocialPlatform.ActiveSocialPlatform.HumanReadableName : "Social Login", "Login Failed:\n" + error, "Ok");
 		
 		Debug.LogWarning("Sorry, but login to social platform failed! " + error);
 		

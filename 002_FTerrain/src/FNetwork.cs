@@ -69,9 +69,18 @@ public static class FNetwork
         }
     }
 
+    /// <summary>
+    /// Null on a client until the server's player is known when the transport decides the server.
+    /// </summary>
     public static FNetPlayer ServerPlayer
     {
-        get { return Running ? players[0] : LocalPlayer; }
+        get
+        {
+            if(!Running) return LocalPlayer;
+            FNetProtocol transport = FNetProtocol.ActiveTransport;
+            if(transport.OverridesServerRole && !transport.IsServer) return players.Find(p => p.serverOverride);
+            return players[0];
+        }
     }
 
     /// <summary>
@@ -276,7 +285,8 @@ public static class FNetwork
     {
         FNetPlayer local = LocalPlayer;
         FNetStatus was = local.status;
-        bool wasServer = s_players.Count == 0 || s_players[0] == local;
+        FNetProtocol transport = FNetProtocol.ActiveTransport;
+        bool wasServer = (transport != null && transport.OverridesServerRole) ? local.serverOverride : (s_players.Count == 0 || s_players[0] == local);
         bool requested = s_disconnectRequested;
         s_disconnectRequested = false;
 
@@ -355,7 +365,7 @@ public static class FNetwork
 
     /// <summary>
     /// RPCs go to the other peers (or to rpc.targetPlayer); cached ones are sent again to players
-    /// who join later.
+    /// who join later. High priority only decides whether it may be sent now (FNetView checks that).
     /// </summary>
     public static void Internal_SendRPC(FNetRPC rpc, bool highPriority)
     {

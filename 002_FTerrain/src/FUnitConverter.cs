@@ -134,13 +134,11 @@ public static class FUnitConverter
         return 0;
     }
 
-    /// <summary>
-    /// ms is not listed here, so asking for ms returns 0 instead of the input.
-    /// </summary>
     public static float GeneralSpeedConvertFromMs(float sp, SpeedUnits unit)
     {
         switch (unit)
         {
+            case SpeedUnits.ms: return sp;
             case SpeedUnits.kph: return ConvertSpeedToKPH(sp);
             case SpeedUnits.mph: return ConvertSpeedToMPH(sp);
             case SpeedUnits.knots: return ConvertSpeedToKNOTS(sp);
@@ -152,6 +150,7 @@ public static class FUnitConverter
     {
         switch (unit)
         {
+            case SpeedUnits.ms: return sp;
             case SpeedUnits.kph: return ConvertKphToMs(sp);
             case SpeedUnits.mph: return ConvertMphToMs(sp);
             case SpeedUnits.knots: return ConvertKnotsToMs(sp);

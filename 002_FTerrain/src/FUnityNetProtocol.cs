@@ -245,6 +245,8 @@ public class FUnityNetProtocol : FNetProtocol {
 			return false;
 		}
 		channels.Add(chan);
+		// channels live as long as the connection, across match loads
+		DontDestroyOnLoad(chan.gameObject);
 		if ( chan.chanType == FUNPChannel.ChanType.Reliable ) chan.Recv(this.UNPReliableRecv);
 		else chan.Recv(this.UNPUnreliableRecv);
 		return true;
@@ -264,14 +266,15 @@ public class FUnityNetProtocol : FNetProtocol {
 	}
 
 	private void CreateChannels() {
-		if ( reliableChannel == null && relChanPrefab != null ) {
-			GameObject go = Network.Instantiate(relChanPrefab, Vector3.zero, Quaternion.identity, 0) as GameObject;
-			if ( go ) reliableChannel = go.GetComponent<FUNPChannel>();
-		}
-		if ( unreliableChannel == null && unrelChanPrefab != null ) {
-			GameObject go = Network.Instantiate(unrelChanPrefab, Vector3.zero, Quaternion.identity, 0) as GameObject;
-			if ( go ) unreliableChannel = go.GetComponent<FUNPChannel>();
-		}
+		if ( reliableChannel == null ) reliableChannel = CreateChannel(relChanPrefab);
+		if ( unreliableChannel == null ) unreliableChannel = CreateChannel(unrelChanPrefab);
+	}
+
+	private static FUNPChannel CreateChannel(GameObject prefab) {
+		GameObject go = prefab != null ? Network.Instantiate(prefab, Vector3.zero, Quaternion.identity, 0) as GameObject : null;
+		if ( go == null ) return null;
+		DontDestroyOnLoad(go);
+		return go.GetComponent<FUNPChannel>();
 	}
 
 	private void DestroyChannels() {
@@ -279,6 +282,8 @@ public class FUnityNetProtocol : FNetProtocol {
 		if ( unreliableChannel != null ) Destroy(unreliableChannel.gameObject);
 		reliableChannel = null;
 		unreliableChannel = null;
+		foreach ( FUNPChannel chan in remoteReliableChannels.ToArray() ) if ( chan != null ) Destroy(chan.gameObject);
+		foreach ( FUNPChannel chan in remoteUnreliableChannels.ToArray() ) if ( chan != null ) Destroy(chan.gameObject);
 	}
 	#endregion
 

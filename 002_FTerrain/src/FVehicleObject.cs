@@ -111,11 +111,12 @@ public class FVehicleObject : FNetBehaviour
 	}
 	
 	/// <summary>
-	/// A pooled part is disabled instead of destroyed, so it leaves its vehicle here.
+	/// A pooled part is disabled instead of destroyed: once it is off its vehicle (back in the
+	/// pool) it leaves the vehicle here.
 	/// </summary>
 	protected virtual void OnDisable()
 	{
-		if(isPooled)
+		if(isPooled && (controller == null || !transform.IsChildOf(controller.transform)))
 		{
 			ReleaseFromVehicle();
 		}

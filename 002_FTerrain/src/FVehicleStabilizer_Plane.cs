@@ -5,8 +5,9 @@ using UnityEngine;
 /// Flight stabilizer of the planes. Each physics step it writes every axis into its output
 /// channel: the pilot's input times inputStabilization and, while the pilot leaves that axis
 /// alone, a correction times rotationStabilization: wings back to level, nose back to level and
-/// the yaw rate to zero. Throttle passes through. The parts that read those axes from the player
-/// read the outputs instead; the arcade physics reads them directly.
+/// the yaw rate to zero. Throttle passes through; without settings (before the first reset) all
+/// axes pass through. The parts that read the Pitch, Bank, Yaw and Throttle channels from the
+/// player read the outputs instead; the arcade physics reads them directly.
 /// </summary>
 public class FVehicleStabilizer_Plane : FVehicleStabilizerBase
 {
@@ -46,11 +47,6 @@ public class FVehicleStabilizer_Plane : FVehicleStabilizerBase
 		yawPID.Setup(-maxYawRate, maxYawRate);
 		
 		RouteOutputs(cnt);
-		
-		if(currentSettings == null)
-		{
-			SetDifficultyMode(MainController.actualDifficulty);
-		}
 	}
 	
 	/// <summary>

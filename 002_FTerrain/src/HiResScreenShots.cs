@@ -24,6 +24,10 @@ public class HiResScreenShots : MonoBehaviour
     public void TakeHiResShot() {
         takeHiResShot = true;
     }
+
+    void LateUpdate() {
+        if (takeHiResShot) TakeScreenshot();
+    }
 	
 	[ContextMenu("Take Screenshot")]
     public void TakeScreenshot() {

@@ -12,7 +12,7 @@ public static class LorsaVexConst
 
 	private static string s_LoginServerURLBase;
 
-	/// <summary>Base of every login-server script, without a trailing '/'. Read before FGameDB is first used.</summary>
+	/// <summary>Base of every login-server script, without a trailing '/'.</summary>
 	public static string kLoginServerURLBase
 	{
 		get

@@ -342,7 +342,7 @@ public static class MainController {
 		}
 		else {
 			
-			if(actualDifficulty > FDifficultyMode.None) {
+			if(actualDifficulty < FDifficultyMode.None) {
                 for(int i=(int) actualDifficulty; i >= 0; i--) {
 
                     FDifficultyMode d = (FDifficultyMode) i;

@@ -287,6 +287,7 @@ public class MemoryScavenger : MonoBehaviour
         // About 33 ms between samples, which is roughly 30 samples per second.
         ctx.sleepMs = 33;
 		analyzer = new Thread(Thread_Analyzer);
+		analyzer.IsBackground = true;
 		analyzer.Start(ctx);
 	}
 	
@@ -297,12 +298,9 @@ public class MemoryScavenger : MonoBehaviour
 			ctx.stop = true;
 			if ( analyzer != null )
 			{
-				// The thread gets one second to see the stop flag and exit cleanly before it is
-				// aborted.
-				if ( !analyzer.Join(1000) )
-				{
-					analyzer.Abort();
-				}
+				// The thread gets one second to see the stop flag and exit cleanly; .NET cannot abort
+				// a thread, so one still busy ends itself at its next check of the flag.
+				analyzer.Join(1000);
 			}
 		}
 	}

@@ -11,6 +11,12 @@ using System.Collections.Generic;
 public static class OSMHandler  
 { 
 	/// <summary>
+	/// The XAPI map endpoint the bbox query is sent to: a setting, pointed at a local mirror (or a
+	/// file:// copy of the data); the game first named open.mapquestapi.com's XAPI here.
+	/// </summary>
+	public static string xapiMapUrl = "http://127.0.0.1/xapi/api/0.6/map";
+
+	/// <summary>
 	/// Builds an XAPI bbox query from the two limit pairs, blocks until the download finishes,
 	/// deserializes the XML into OSM_Data and then filters its nodes to the same limits. Returns
 	/// null when nothing could be deserialized.
@@ -19,7 +25,7 @@ public static class OSMHandler
 	{
 		// The bbox order is min longitude, min latitude, max longitude, max latitude, so x of each
 		// limit must be the minimum and y the maximum.
-		string incode = "http://open.mapquestapi.com/xapi/api/0.6/map?bbox="+ longLimits.x + "," + latLimits.x + "," + longLimits.y + "," + latLimits.y;
+		string incode = xapiMapUrl + "?bbox="+ longLimits.x + "," + latLimits.x + "," + longLimits.y + "," + latLimits.y;
 		Debug.Log("Getting Data with request " + incode);
 		OSM_Data results = null;
 		using(WWW www = new WWW(incode)) 

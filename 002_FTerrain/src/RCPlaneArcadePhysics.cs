@@ -98,6 +98,14 @@ public class RCPlaneArcadePhysics : VehicleArcadePhysics{
 	private FInputChannel 	rudderInputCh;
 	
 	private Vector3 defaultStabilizerStabValues;
+	private StabilizationSettings zeroedSettings;
+	
+	void RestoreStabilization(){
+		if(zeroedSettings!=null){
+			zeroedSettings.rotationStabilization=defaultStabilizerStabValues;
+			zeroedSettings=null;
+		}
+	}
 	
 	private float currentWingspan;
 	private Vector3 currentWind;
@@ -185,11 +193,14 @@ public class RCPlaneArcadePhysics : VehicleArcadePhysics{
 		
 		
 		// The stabilizer's own rotation stabilization is stored and zeroed so it does not fight
-		// the arcade forces. DeActivate restores the stored value.
+		// the arcade forces. DeActivate restores the stored value; a re-activation (difficulty
+		// change) first gives the settings zeroed last time their value back.
 		if(disableDefaultStabilization && stabilizer.CurrentSettings!=null)
 		{
+			RestoreStabilization();
 			defaultStabilizerStabValues=stabilizer.CurrentSettings.rotationStabilization;
 			stabilizer.CurrentSettings.rotationStabilization=Vector3.zero;
+			zeroedSettings=stabilizer.CurrentSettings;
 		}
 		
 		Vector3 center=Vector3.zero;
@@ -246,9 +257,8 @@ public class RCPlaneArcadePhysics : VehicleArcadePhysics{
 	{
 		base.DeActivate();
 		
-		// Restores the value saved in Activate. This assumes Activate ran first with the same
-		// settings object.
-		if(disableDefaultStabilization && stabilizer.CurrentSettings!=null)stabilizer.CurrentSettings.rotationStabilization=defaultStabilizerStabValues;
+		// Restores the value saved in Activate to the settings it was taken from.
+		if(disableDefaultStabilization)RestoreStabilization();
 		
 		if(flaps != null) flaps.onAnimationUpdate -= FlapAnimationUpdate;
 		if(landingGear != null) landingGear.onAnimationUpdate -= LandingGearAnimationUpdate;

@@ -881,6 +881,8 @@ public class StreamingArea : MonoBehaviour
 	void Awake()
 	{
 		cameraLayerValue = LayerMask.NameToLayer(cameraLayer);
+		foreach (StreamingAreaObjectBase obj in genericObjects)
+			if (obj != null) obj.AreaSetup();
 	}
 
 	protected void OnEnable()

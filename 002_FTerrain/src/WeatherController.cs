@@ -235,9 +235,8 @@ public class WeatherController : MonoBehaviour
 			WindRandomUpdate ();
 		} else
 		{
-			// Without random updates the target equals the current speed, so the speed holds
-			// steady.
-			wantedWindSpeed = actualWindSpeed;
+			// Without random updates the target is the set speed, without gusts.
+			wantedWindSpeed = windSpeed;
 		}
 		 
 		 //interpolate actual and wanted 

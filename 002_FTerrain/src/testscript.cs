@@ -108,7 +108,30 @@ public class FRoadMap{
 
 
 
+	/// <summary>
+	/// Makes a spline object under roadRoot with one node per map node of the way, placed on the
+	/// cell; each map node keeps its spline node (splineNodes) and the road joins generatedRoads.
+	/// </summary>
 	public void CreateSplineForWay(FUnityTerrainCell cell, OSMN_Way way, Vector2 roadSize, Mesh baseRoadMesh=null, Material roadMat=null, float segmentDensity = 10f){
+		GameObject roadObj = new GameObject("Road_" + way.id);
+		if(roadRoot != null) roadObj.transform.parent = roadRoot.transform;
+		Spline spline = roadObj.AddComponent<Spline>();
+		List<OSMNode_Base> wayNodes = new List<OSMNode_Base>();
+		for(int i = 0; way.nodeRefs != null && i < way.nodeRefs.Length; i++){
+			OSMNode_Base node = mainData.GetNode(way.nodeRefs[i].refId);
+			if(node == null) continue;
+			GameObject sn = spline.AddSplineNode();
+			sn.name = "Node_" + i;
+			sn.transform.position = cell.LocalWorldPositionAtCoords(new Vector2d(node.lon, node.lat));
+			if(node.splineNodes == null) node.splineNodes = new List<UnityEngine.Object>();
+			node.splineNodes.Add(sn);
+			wayNodes.Add(node);
+		}
+		spline.UpdateSpline();
+		FSingleRoadInfo road = new FSingleRoadInfo(way, roadObj, spline);
+		road.nodes = wayNodes.ToArray();
+		if(generatedRoads == null) generatedRoads = new List<FSingleRoadInfo>();
+		generatedRoads.Add(road);
 	}
 
 	public void CreateRoadArchitectRoadForWay(FUnityTerrainCell cell, OSMN_Way way, Vector2 roadSize, Mesh baseRoadMesh=null, Material roadMat=null, float segmentDensity = 3f){

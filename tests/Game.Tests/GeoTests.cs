@@ -1,19 +1,36 @@
+using FTerrain;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-    public class GeoTests
+    /// <summary>
+    /// Geo coordinates (issue 5): a longitude and latitude found in the planet database through its
+    /// GeoGrid, as the terrain reads its elevation.
+    /// </summary>
+    public class GeoTests : EngineTest
     {
+        /// <summary>
+        /// data/world/northsouth.bd: 8 x 4 cells of 45 degrees; the two northern rows stand 1000 m
+        /// high, the southern ones hold -9999.
+        /// </summary>
         [Fact]
-        public void GeoGridFindsTheCellOfACoordinate()
+        public void ElevationDatabaseReadsItsFirstRowsAsNorth()
         {
-            GeoGrid grid = new GeoGrid { size = new Vector2(360, 180), range = new Vector4(-180, 180, 90, -90) };
+            PlanetDatabaseController dbs = EngineLoop.Build(() =>
+            {
+                PlanetDatabaseController c = new GameObject("PlanetDatabase").AddComponent<PlanetDatabaseController>();
+                c.subDatabases = new Database[] { TerrainTests.ElevationDatabase("northsouth", 8, 4) };
+                return c;
+            });
+            Database db = dbs[Database.Type.Elevation];
+            db.OpenStream();
+            float north = db.GetDataAtCoordsBilinear(new Vector2d(20.0, 85.0));
+            float south = db.GetDataAtCoordsBilinear(new Vector2d(20.0, -85.0));
+            db.CloseStream();
 
-            Vector2 cell = grid.CellCoordsAtWorldCoordinates(new Vector2d(10.5, 20.5));
-
-            Assert.Equal(new Vector2(191, 69), cell);
-            Assert.Equal(69L * 360 + 191, grid.CellIdAtWorldCoordinates(new Vector2d(10.5, 20.5)));
+            Assert.Equal(1000f, north);
+            Assert.Equal(0f, south);
         }
     }
 }

@@ -50,6 +50,9 @@ namespace FTerrain
 				Debug.LogWarning("Only one PlanetDatabaseController should be in scene.");
 			}
 			sharedController= this;
+			if (this.subDatabases != null)
+				foreach (Database db in this.subDatabases)
+					if (db != null) db.ProcessSize();
 		}
 		
 		void OnDestroy()

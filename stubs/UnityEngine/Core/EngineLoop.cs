@@ -134,7 +134,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys every object and clears the loop's state and time (between tests).</summary>
+        /// <summary>Destroys every object and clears the loop's state, the registered scenes and time (between tests).</summary>
         public static void Reset()
         {
             foreach (GameObject go in GameObject.all.ToArray())
@@ -154,6 +154,8 @@ namespace UnityEngine
             pendingAwake.Clear();
             pendingSceneOps.Clear();
             pendingScene = null;
+            sceneBuilders.Clear();
+            sceneOrder.Clear();
             buildDepth = 0;
             quitRequested = false;
             loadedScene = "";
@@ -470,7 +472,7 @@ namespace UnityEngine
             foreach (MethodInfo m in candidates)
             {
                 ParameterInfo[] ps = m.GetParameters();
-                if (ps.Length == 1 && withArg && (arg == null ? !ps[0].ParameterType.IsValueType : ps[0].ParameterType.IsInstanceOfType(arg)))
+                if (ps.Length == 1 && withArg && (arg == null ? !ps[0].ParameterType.IsValueType : ps[0].ParameterType.IsInstanceOfType(arg) || IsWidening(arg, ps[0].ParameterType)))
                 {
                     chosen = m;
                     break;
@@ -490,7 +492,7 @@ namespace UnityEngine
             }
             found = true;
             ParameterInfo[] cps = chosen.GetParameters();
-            object[] args = cps.Length == 0 ? null : new[] { withArg ? arg : cps[0].DefaultValue };
+            object[] args = cps.Length == 0 ? null : new[] { withArg ? (IsWidening(arg, cps[0].ParameterType) ? Convert.ChangeType(arg, cps[0].ParameterType) : arg) : cps[0].DefaultValue };
             try
             {
                 return chosen.Invoke(target, args);
@@ -500,6 +502,13 @@ namespace UnityEngine
                 Debug.LogException(e.InnerException ?? e);
                 return null;
             }
+        }
+
+        // Reflection widens a number to a larger number type (an int to a float) when it calls a method, as Unity's SendMessage does.
+        static bool IsWidening(object arg, Type to)
+        {
+            return arg != null && arg.GetType() != to && arg.GetType().IsPrimitive && to.IsPrimitive && arg.GetType() != typeof(bool) && to != typeof(bool)
+                && Type.GetTypeCode(to) > Type.GetTypeCode(arg.GetType()) && to != typeof(char);
         }
 
         // ---- Invoke ----
@@ -744,7 +753,15 @@ namespace UnityEngine
                 Time.LevelLoaded();
             }
             sceneGeneration++;
-            Build(sceneBuilders[name]);
+            Object.loadingScene = true;
+            try
+            {
+                Build(sceneBuilders[name]);
+            }
+            finally
+            {
+                Object.loadingScene = false;
+            }
             if (!additive)
             {
                 int index = SceneIndex(name);

@@ -14,7 +14,9 @@ namespace UnityEngine
 
     public class Object
     {
+        // As in Unity, objects a scene loads get positive ids and objects made at run time negative ones.
         static int nextInstanceId = 1;
+        internal static bool loadingScene;
         // Every live object that is not a GameObject or a Component (assets made at run time), for FindObjectsOfType.
         internal static readonly List<Object> liveAssets = new List<Object>();
 
@@ -24,7 +26,7 @@ namespace UnityEngine
 
         public Object()
         {
-            instanceId = nextInstanceId++;
+            instanceId = loadingScene ? nextInstanceId++ : -nextInstanceId++;
             if (!(this is GameObject) && !(this is Component))
             {
                 liveAssets.Add(this);
@@ -171,7 +173,7 @@ namespace UnityEngine
         internal Object CloneShallow()
         {
             Object copy = (Object)MemberwiseClone();
-            copy.instanceId = nextInstanceId++;
+            copy.instanceId = -nextInstanceId++;
             liveAssets.Add(copy);
             copy.AfterShallowClone();
             return copy;
@@ -214,7 +216,20 @@ namespace UnityEngine
 
         public static Object[] FindObjectsOfType(Type type)
         {
-            return FindAll(type, false).ToArray();
+            return FindTyped(type, false);
+        }
+
+        // As in Unity, the array's own type is the asked type, so callers may cast it.
+        internal static Object[] FindTyped(Type type, bool includeInactive)
+        {
+            Object[] found = FindAll(type, includeInactive).ToArray();
+            if (!typeof(Object).IsAssignableFrom(type))
+            {
+                return found;
+            }
+            Array typed = Array.CreateInstance(type, found.Length);
+            Array.Copy(found, typed, found.Length);
+            return (Object[])typed;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object
@@ -224,12 +239,7 @@ namespace UnityEngine
 
         public static Object[] FindObjectsOfTypeIncludingAssets(Type type)
         {
-            return FindAll(type, true).ToArray();
-        }
-
-        public static Object[] FindObjectsOfTypeAll(Type type)
-        {
-            return FindAll(type, true).ToArray();
+            return FindTyped(type, true);
         }
 
         internal static IEnumerable<Object> FindAll(Type type, bool includeInactive)

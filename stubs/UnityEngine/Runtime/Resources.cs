@@ -152,14 +152,7 @@ namespace UnityEngine
         // The array has the element type asked for, so "as Texture[]" works as in Unity.
         public static Object[] FindObjectsOfTypeAll(Type type)
         {
-            Object[] found = Object.FindAll(type, true).ToArray();
-            if (!typeof(Object).IsAssignableFrom(type))
-            {
-                return found;
-            }
-            Array typed = Array.CreateInstance(type, found.Length);
-            Array.Copy(found, typed, found.Length);
-            return (Object[])typed;
+            return Object.FindTyped(type, true);
         }
 
         public static T[] FindObjectsOfTypeAll<T>() where T : Object

@@ -176,7 +176,8 @@ namespace UnityEngine
                 Uri uri = new Uri(target, UriKind.Absolute);
                 if (uri.IsFile)
                 {
-                    string path = uri.LocalPath;
+                    // Unity reads "file:////path" (as built from an absolute path) as the local path, not a network share.
+                    string path = uri.IsUnc ? Uri.UnescapeDataString(target.Substring("file://".Length)) : uri.LocalPath;
                     if (!File.Exists(path))
                     {
                         Finish(null, "Couldn't open file " + path, null, false);

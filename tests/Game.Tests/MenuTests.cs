@@ -1,0 +1,327 @@
+using System;
+using System.Linq;
+using Start;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The main-menu jobs (JOBS.md B1-B5, B7) in the menu MenuSceneBuilder builds, each driven by the
+    /// click or control change a user makes.
+    /// </summary>
+    public class MenuTests : ProgramTest
+    {
+        const string Root = "MenuGUI/UI Root/";
+
+        public MenuTests()
+        {
+            StoreStandIn.ResetForTests();
+        }
+
+        static dfButton MenuButton(string path)
+        {
+            return Button(Root + path);
+        }
+
+        static T Panel<T>(string name) where T : Component
+        {
+            return GameObject.Find(Root + name).GetComponent<T>();
+        }
+
+        static FGameGUI_Menu_ItemSelect_rcp Shown(string panel)
+        {
+            FGameGUI_Menu_ItemSelect_rcp p = Panel<FGameGUI_Menu_ItemSelect_rcp>(panel);
+            Until(() => p.actualStatus && GameController.menuGUIController.actualPanel == p);
+            return p;
+        }
+
+        static string[] Names(FGameGUI_Menu_ItemSelect_rcp panel)
+        {
+            return panel.itemList.Select(i => i.name).ToArray();
+        }
+
+        static FGameModeLevelInfo Level(string name, FGameItemMultiplayerType multiplayer)
+        {
+            FResource[] photos = GameCatalogue.Photos(name, 2);
+            foreach (FResource photo in photos)
+            {
+                Texture2D t = new Texture2D(2, 2);
+                t.name = photo.resourceName;
+                Resources.Register(photo.resourcePath + "/" + photo.resourceName, t);
+            }
+            return Data.New<FGameModeLevelInfo>(l =>
+            {
+                l.name = name;
+                l.vehicleType = new[] { FVehicleType.Plane };
+                l.multiplayerType = multiplayer;
+                l.levelScreenshots = photos;
+            });
+        }
+
+        static FGameModeInfo Mode(string name, FGameItemMultiplayerType multiplayer, params string[] levels)
+        {
+            return Data.New<FGameModeInfo>(m =>
+            {
+                m.name = name;
+                m.type = FGameItemType.GameMode;
+                m.multiplayerType = multiplayer;
+                m.mainResource.resourceName = GameCatalogue.FreeFlightPrefab;
+                m.displayResource.resourceName = name + GameCatalogue.Poster;
+                m.levels = levels.Select(l => Level(l, multiplayer)).ToArray();
+            });
+        }
+
+        static void AddModes(FGameData data, params FGameModeInfo[] modes)
+        {
+            data.scenarios[0].gameModes = data.scenarios[0].gameModes.Concat(modes).ToArray();
+        }
+
+        static string[] Photos()
+        {
+            return ((FGameGUIControllerMenu_rcp)GameController.menuGUIController).photosMaterial.Select(m => m.mainTexture != null ? m.mainTexture.name : null).ToArray();
+        }
+
+        /// <summary>Single player, the first scenario and game mode (one level): on to the vehicles.</summary>
+        static void ToTheVehicles()
+        {
+            Click(MenuButton("FirstPanel/SinglePlayerButton"));
+            Shown("ScenarioPanel");
+            Click(MenuButton("GeneralButtons/NextButton"));
+            Shown("GameModePanel");
+            Click(MenuButton("GeneralButtons/NextButton"));
+            Shown("VehiclePanel");
+        }
+
+        static FGUIMenuVehicleSelectPanel OpenShowroom()
+        {
+            ToTheVehicles();
+            FGUIMenuVehicleSelectPanel showroom = Panel<FGUIMenuVehicleSelectPanel>("VehicleSelectPanel");
+            showroom.ShowPanel();
+            Until(() => showroom.actualVehicle != null && showroom.dfControl.IsVisible);
+            return showroom;
+        }
+
+        static Color Paint(FGUIMenuVehicleSelectPanel showroom)
+        {
+            return showroom.actualVehicle.GetComponentInChildren<MeshRenderer>().sharedMaterial.color;
+        }
+
+        [Fact]
+        public void SingleOrMultiplayerChoiceFiltersTheGameModeList()
+        {
+            BootAndLogIn(data => AddModes(data, Mode("Solo Race", FGameItemMultiplayerType.OfflineOnly, "Sprint"), Mode("Dogfight", FGameItemMultiplayerType.OnlineOnly, "Arena")));
+
+            Click(MenuButton("FirstPanel/SinglePlayerButton"));
+            Shown("ScenarioPanel");
+            Click(MenuButton("GeneralButtons/NextButton"));
+            Assert.False(MainController.multiplayerMode);
+            Assert.Equal(new[] { GameCatalogue.FreeFlight, "Solo Race" }, Names(Shown("GameModePanel")));
+
+            Click(MenuButton("GeneralButtons/BackButton"));
+            Shown("ScenarioPanel");
+            Click(MenuButton("GeneralButtons/BackButton"));
+            Until(() => Panel<FGUIBasePanel>("FirstPanel").actualStatus);
+            Click(MenuButton("FirstPanel/MultiplayerButton"));
+            Shown("ScenarioPanel");
+            Click(MenuButton("GeneralButtons/NextButton"));
+            Assert.True(MainController.multiplayerMode);
+            Assert.Equal(new[] { GameCatalogue.FreeFlight, "Dogfight" }, Names(Shown("GameModePanel")));
+        }
+
+        [Fact]
+        public void TheCompleteEditionUpsellEndsUnpaidAndStaysOffered()
+        {
+            BootAndLogIn();
+            dfButton upsell = MenuButton("FirstPanel/CompleteEditionButton");
+            Assert.True(upsell.gameObject.activeSelf);
+
+            Click(upsell);
+            Until(() => Gui.acceptWindow.actualStatus);
+            Assert.Equal("Complete Edition", Gui.acceptWindow.titleLabel.Text);
+            Assert.Contains("4.99", Gui.acceptWindow.mainLabel.Text);
+            Click(Gui.acceptWindow.acceptButton);
+
+            Until(() => Gui.statusDisplayPanel.contentDisplay.Text == "Purchase not completed");
+            Assert.False(FInAppStore.instance.completeEdition.IsAvailable());
+            Assert.False(FPlayerPrefs.GetBool(FInAppStore.instance.completeEdition.fPurchaseId, true));
+            Assert.True(upsell.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void AModeWithOneLevelTakesItAndSkipsTheLevelPanelWhileOneWithMoreOffersThem()
+        {
+            BootAndLogIn(data => AddModes(data, Mode("Race", FGameItemMultiplayerType.Both, "Sprint", "Circuit")));
+            ToTheVehicles();
+            Assert.Equal(GameCatalogue.FreeFlight, FGameData.actualGameMode.name);
+            Assert.Equal(GameCatalogue.Level, FGameData.actualTrack.name);
+
+            Click(MenuButton("GeneralButtons/BackButton"));
+            Shown("GameModePanel");
+            Click(MenuButton("GameModePanel/NextItemButton"));
+            Click(MenuButton("GeneralButtons/NextButton"));
+            FGameGUI_Menu_ItemSelect_rcp levels = Shown("TrackPanel");
+            Assert.Equal("Race", FGameData.actualGameMode.name);
+            Assert.Equal(new[] { "Sprint", "Circuit" }, Names(levels));
+
+            Click(MenuButton("TrackPanel/NextItemButton"));
+            Click(MenuButton("GeneralButtons/NextButton"));
+            Shown("VehiclePanel");
+            Assert.Equal("Circuit", FGameData.actualTrack.name);
+        }
+
+        /// <summary>
+        /// The series' dropdown game mode panel (not in the rcp menu), in the menu scene, with the
+        /// blueprint panel it shows for each mode in place of a poster.
+        /// </summary>
+        static FGUIMenuGameModeSelectPanel DropdownModePanel()
+        {
+            return EngineLoop.Build(() =>
+            {
+                Transform ui = GameObject.Find(Root.TrimEnd('/')).transform;
+                GameObject blueprint = GameHost.Control<dfPanel>("Blueprint", GameHost.PrefabRoot.transform, true).gameObject;
+                foreach (FGameModeInfo m in FGameData.actualScenario.gameModes)
+                {
+                    Resources.Register(GameCatalogue.GameModesRoot + "/" + m.displayResource.resourceName, blueprint);
+                }
+                GameHost.Make<FGUIMenuPerspectiveGUIController>("Perspective", ui, c =>
+                {
+                    c.guiManager = ui.GetComponent<dfGUIManager>();
+                    c.mainPanel = GameHost.Control<dfPanel>("Blueprints", c.transform, true);
+                });
+                FGUIMenuGameModeSelectPanel p = GameHost.Panel<FGUIMenuGameModeSelectPanel>("DropdownModePanel", ui, x =>
+                {
+                    x.type = FGameDataType.GameMode;
+                    x.menuController = GameController.menuGUIController;
+                    x.nextPanel = Panel<FGUIBasePanel>("PlayPanel");
+                    x.levelScreenshots = new Material[0];
+                });
+                p.gameModeSelectDropDown = GameHost.Control<dfDropdown>("GameModes", p.transform, true);
+                p.itemNameDisp = GameHost.Control<dfLabel>("ItemName", p.transform, true);
+                p.itemDescription = GameHost.Control<dfLabel>("ItemDescription", p.transform, true);
+                p.settingsButton = GameHost.Control<dfButton>("SettingsButton", p.transform, true);
+                p.leaderboardButton = GameHost.Control<dfButton>("LeaderboardButton", p.transform, true);
+                p.subGMPanel = GameHost.Control<dfPanel>("SubModes", p.transform);
+                GameHost.Button("NextItemButton", p.transform, p.gameObject, "NextItem");
+                GameHost.Button("NextButton", p.transform, p.gameObject, "Next");
+                return p;
+            });
+        }
+
+        [Fact]
+        public void TheDropdownModePanelSavesTheChosenModeAndLevelAndOffersThemAgain()
+        {
+            BootAndLogIn(data => AddModes(data, Mode("Race", FGameItemMultiplayerType.Both, "Sprint", "Circuit")));
+            FGUIMenuGameModeSelectPanel panel = DropdownModePanel();
+            panel.ShowPanel();
+            Until(() => panel.dfControl.IsVisible && panel.itemNameDisp.Text == GameCatalogue.Level);
+
+            panel.gameModeSelectDropDown.SelectedIndex = 1;
+            Click(MenuButton("DropdownModePanel/NextItemButton"));
+            Assert.Equal("Circuit", panel.itemNameDisp.Text);
+            Click(MenuButton("DropdownModePanel/NextButton"));
+            Assert.Equal("Circuit", FGameData.actualTrack.name);
+            Assert.Equal("Race", FPlayerPrefs.GetString("p_GameMode", true));
+            Assert.Equal("Circuit", FPlayerPrefs.GetString("p_GameModeg_Race", true));
+
+            FGameData.actualGameMode = null;
+            panel.HidePanel();
+            EngineLoop.RunFor(1f);
+            panel.ShowPanel();
+            Until(() => panel.actualStatus);
+            Assert.Equal(1, panel.gameModeSelectDropDown.SelectedIndex);
+            Assert.Equal("Circuit", panel.itemNameDisp.Text);
+        }
+
+        [Fact]
+        public void TheChosenScenarioGivesItsModesAndTheBoardsShowItsThenTheLevelsPhotos()
+        {
+            BootAndLogIn(data =>
+            {
+                FScenarioInfo coast = Data.New<FScenarioInfo>(s =>
+                {
+                    s.name = "Coast";
+                    s.type = FGameItemType.Scenario;
+                    s.scenarioScene = GameCatalogue.Scenario;
+                    s.gameModeRootPath = GameCatalogue.GameModesRoot;
+                    s.gameModes = new[] { Mode("Beach Run", FGameItemMultiplayerType.Both, "Evening") };
+                });
+                data.scenarios = data.scenarios.Concat(new[] { coast }).ToArray();
+            });
+            Until(() => Photos().SequenceEqual(new[] { GameCatalogue.Scenario + "_1", GameCatalogue.Scenario + "_2" }));
+
+            Click(MenuButton("FirstPanel/SinglePlayerButton"));
+            Shown("ScenarioPanel");
+            Click(MenuButton("ScenarioPanel/NextItemButton"));
+            Click(MenuButton("GeneralButtons/NextButton"));
+            Assert.Equal("Coast", FGameData.actualScenario.name);
+            Assert.Equal(new[] { "Beach Run" }, Names(Shown("GameModePanel")));
+
+            Click(MenuButton("GeneralButtons/NextButton"));
+            Shown("VehiclePanel");
+            Until(() => Photos().SequenceEqual(new[] { "Evening_1", "Evening_2" }));
+        }
+
+        [Fact]
+        public void TheShowroomPreviewsTheVehicleOfTheChosenClassAndStoresIt()
+        {
+            BootAndLogIn();
+            FGUIMenuVehicleSelectPanel showroom = OpenShowroom();
+            FDisplayModeObject preview = showroom.actualVehicle.GetComponent<FDisplayModeObject>();
+            Assert.Equal(GameCatalogue.Vehicle, showroom.itemNameDisp.Text);
+            Assert.True(preview.transform.Find("Stand").gameObject.activeSelf);
+            Assert.False(preview.transform.Find("PropellerBlur").gameObject.activeSelf);
+
+            showroom.vehicleClassList.SelectedIndex = Array.IndexOf(showroom.vehicleClassList.Items, FVehicleClass.Stunt.ToString());
+            Assert.Equal("No vehicles", showroom.itemNameDisp.Text);
+            showroom.vehicleClassList.SelectedIndex = Array.IndexOf(showroom.vehicleClassList.Items, FVehicleClass.Trainer.ToString());
+            Until(() => showroom.actualVehicle != null && showroom.itemNameDisp.Text == GameCatalogue.Vehicle);
+
+            Assert.Null(FGameData.actualVehicle);
+            Click(MenuButton("VehicleSelectPanel/NextButton"));
+            Assert.Equal(GameCatalogue.Vehicle, FGameData.actualVehicle.name);
+            Until(() => Panel<FGUIBasePanel>("PlayPanel").actualStatus);
+        }
+
+        [Fact]
+        public void AColourPickedInTheShowroomTintsThePreviewAndIsSavedForTheVehicle()
+        {
+            BootAndLogIn();
+            FGUIMenuVehicleSelectPanel showroom = OpenShowroom();
+            Assert.Equal(Color.yellow, Paint(showroom));
+
+            Click(MenuButton("VehicleSelectPanel/ColorSelector/ColorButton1"));
+            Assert.Equal(Color.red, MainController.localPlayer.chosenColor);
+            Assert.Equal(Color.red, Paint(showroom));
+
+            Click(MenuButton("VehicleSelectPanel/ColorSelector/CustomColorButton"));
+            FGUIColorSelectorPanel colours = showroom.colorSelector;
+            Assert.True(colours.customColorSlidersPanel.actualStatus);
+            colours.redSlider.Value = 20f;
+            colours.greenSlider.Value = 40f;
+            colours.blueSlider.Value = 60f;
+            Color custom = new Color(0.2f, 0.4f, 0.6f, 1f);
+            Assert.Equal(custom, Paint(showroom));
+            Assert.False(FPlayerPrefs.GetBool(GameCatalogue.Vehicle + "_cl_st", true));
+
+            Click(MenuButton("VehicleSelectPanel/NextButton"));
+            Assert.True(FPlayerPrefs.GetBool(GameCatalogue.Vehicle + "_cl_st", true));
+            Assert.Equal(custom, FPlayerPrefs.GetColor(GameCatalogue.Vehicle + "_cl_", true));
+        }
+
+        [Fact]
+        public void TheNewsButtonShowsTheFirstNewsAndFaqOpensTheGamesFaqPage()
+        {
+            BootAndLogIn();
+
+            Click(MenuButton("GeneralButtons/NewsButton"));
+            Until(() => Gui.acceptWindow.actualStatus);
+            Assert.Equal("Welcome", Gui.acceptWindow.titleLabel.Text);
+            Assert.StartsWith("Thanks for flying with us.", Gui.acceptWindow.mainLabel.Text);
+            Click(Gui.acceptWindow.acceptButton);
+
+            Click(MenuButton("GeneralButtons/FAQButton"));
+            Assert.Equal(server.BaseUrl + "/gamedata/faq.html", Application.lastOpenedURL);
+        }
+    }
+}

@@ -1,0 +1,711 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Start;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The game scene as the Start program builds it, its free-flight mode started from the start
+    /// panel's Play button, flown through the input controller's channels.
+    /// </summary>
+    internal static class Flight
+    {
+        /// <summary>
+        /// The game's static state as a fresh program has it (the tests share one process), and
+        /// the scenes and prefabs registered.
+        /// </summary>
+        public static void FreshProgram()
+        {
+            FGameData.actualScenario = null;
+            FGameData.actualGameMode = null;
+            FGameData.actualTrack = null;
+            FGameData.actualVehicle = null;
+            GameController.gamePaused = false;
+            GameController.startStatus = FGameStartStatus.NotSetUp;
+            GameController.timer = null;
+            Time.timeScale = 1f;
+            GameHost.RegisterScenes();
+        }
+
+        public static FInputController Sticks
+        {
+            get { return MainController.inputController; }
+        }
+
+        /// <summary>
+        /// The registered vehicle prefab, to add parts before the scene loads it.
+        /// </summary>
+        public static GameObject TrainerPrefab()
+        {
+            return (GameObject)Resources.Load(GameCatalogue.VehiclesRoot + "/" + GameCatalogue.Vehicle);
+        }
+
+        public static void LoadScene()
+        {
+            EngineLoop.LoadSceneNow(GameCatalogue.Scenario);
+        }
+
+        /// <summary>
+        /// Loads the scene (scenes registered before), waits for the start panel, runs ready (the
+        /// player's choices before Play), presses Play and waits for the mode to start.
+        /// </summary>
+        public static VehicleController Play(Action ready = null)
+        {
+            LoadScene();
+            FGUIPauseMenu start = null;
+            Assert.True(EngineLoop.RunUntil(() => GameController.sceneGUIController != null && GameController.localPlayer != null
+                && GameController.localPlayer.actualVehicle != null
+                && (start = GameController.sceneGUIController.pauseMenu).gameModeStartMode && start.actualStatus, 3000));
+            if (ready != null)
+            {
+                ready();
+            }
+            Assert.True(start.playButton.DoClick());
+            Assert.True(EngineLoop.RunUntil(() => GameController.gameMode.gameStarted, 3000));
+            return GameController.localPlayer.actualVehicle;
+        }
+
+        /// <summary>
+        /// The throttle stick: an axis from -1 (idle) to 1 (full); the channel maps it to 0..1.
+        /// </summary>
+        public static void Throttle(float value)
+        {
+            Sticks.SetInput(InputId.Throttle, value * 2f - 1f);
+        }
+
+        /// <summary>
+        /// The trainer's motor arms on a throttle move (turn-on mode Simple): stick down, then up.
+        /// </summary>
+        public static void ArmAndThrottle(float value)
+        {
+            Throttle(0f);
+            EngineLoop.RunFor(0.2f);
+            Throttle(value);
+        }
+
+        public static float Bank(Transform t)
+        {
+            return Mathf.DeltaAngle(0f, t.eulerAngles.z);
+        }
+
+        public static Vector3 HomeSpawn()
+        {
+            return GameController.vehicleHomesController.GetVehicleHome(GameSceneBuilder.StartHome).spawnPosition.position;
+        }
+    }
+
+    /// <summary>
+    /// What the game's own data holds and Start/ does not build yet: the addon loader on the kept
+    /// managers with a gun and a cargo bay, the bullet they fire, the trainer's addon bays and the
+    /// player trigger on its body, and the scene's layer masks (bullets hit every layer).
+    /// </summary>
+    internal static class Rig
+    {
+        public const string Gun = "Gun";
+        public const string CargoBay = "CargoBay";
+        public const string Shell = "Bullets/Shell";
+        public const float ShellDamage = 25f;
+        public const float CollectZ = 300f;
+        public const float DropZ = 900f;
+        public const float ZoneSize = 200f;
+
+        public static void Register(bool pooledGun = false, Action extras = null)
+        {
+            // The pool manager lives for the whole program; a fresh program has not torn it down.
+            typeof(FPoolManager).GetField("s_destroying", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            EngineLoop.RegisterScene(GameCatalogue.Scenario, () =>
+            {
+                GameSceneBuilder.Build(GameCatalogue.Scenario);
+                SceneExtras(pooledGun);
+                if (extras != null)
+                {
+                    extras();
+                }
+            });
+
+            GameObject shell = GameHost.Obj("Shell", GameHost.PrefabRoot.transform);
+            GameHost.Add<FPoolableBehaviour>(shell);
+            GameHost.Add<Rigidbody>(shell, r => { r.useGravity = false; r.mass = 1f; });
+            GameHost.Add<SphereCollider>(shell, c => c.radius = 0.5f);
+            GameHost.Add<FBullet>(shell, b => { b.damage = new FDamage(ShellDamage); b.isRigidbody = true; b.power = 15000f; b.lifeSpan = 2f; });
+            Resources.Register(Shell, shell);
+
+            Resources.Register(GameCatalogue.AddonsRoot + "/" + Gun, GunPrefab());
+            Resources.Register(GameCatalogue.AddonsRoot + "/" + CargoBay, CargoBayPrefab());
+
+            GameObject trainer = Flight.TrainerPrefab();
+            GameHost.Add<FPlayerTrigger>(trainer.transform.Find("Body").gameObject);
+            Transform nose = GameHost.Obj("NoseBay", trainer.transform).transform;
+            nose.localPosition = new Vector3(0f, 0f, 6f);
+            Transform belly = GameHost.Obj("BellyBay", trainer.transform).transform;
+            belly.localPosition = new Vector3(0f, -2f, 0f);
+            FVehicleAddonController bays = GameHost.Add<FVehicleAddonController>(trainer, c => c.addonSlots = new[]
+            {
+                new FVehicleAddonBay { holder = belly },
+                new FVehicleAddonBay { holder = nose },
+            });
+            VehicleController plane = trainer.GetComponent<VehicleController>();
+            plane.addonController = bays;
+            plane.graphics.mainAnimation = DoorAnimation(plane.graphics.transform);
+        }
+
+        static FAnimation DoorAnimation(Transform graphics)
+        {
+            FAnimation doors = GameHost.Make<FAnimation>("BayDoors", graphics);
+            doors.animation = GameHost.Add<Animation>(doors.gameObject);
+            doors.animation.AddClip(new AnimationClip(), "BayDoor");
+            return doors;
+        }
+
+        static GameObject GunPrefab()
+        {
+            GameObject gun = GameHost.Obj(Gun, GameHost.PrefabRoot.transform);
+            GameHost.Add<FPoolableBehaviour>(gun);
+            FVehicleAddonWeapon addon = GameHost.Add<FVehicleAddonWeapon>(gun, a => { a.registerInputDelegate = true; a.inputId = InputId.AddonTrigger; a.actionOnToggle = false; });
+            addon.weapon = GameHost.Make<FWeaponBase>("Weapon", gun.transform, w => w.clips = new List<FClip> { new FClip { bulletResource = Shell, fireRate = 0.2f } });
+            Transform mouth = GameHost.Obj("Mouth", addon.weapon.transform).transform;
+            mouth.localPosition = new Vector3(0f, 0f, 1f);
+            addon.weapon.fireMouths = new[] { mouth };
+            return gun;
+        }
+
+        static GameObject CargoBayPrefab()
+        {
+            GameObject bay = GameHost.Obj(CargoBay, GameHost.PrefabRoot.transform);
+            GameHost.Add<BoxCollider>(bay, c => { c.isTrigger = true; c.size = new Vector3(4f, 2f, 4f); });
+            VehicleCargoBay cargo = GameHost.Add<VehicleCargoBay>(bay, b =>
+            {
+                b.registerInputDelegate = true;
+                b.switchInput = true;
+                b.bayDoorAnimation = "BayDoor";
+                b.aimModeCameraInfos = Data.New<FCameraTarget>();
+                b.actionOnToggle = false;
+            });
+            Transform drop = GameHost.Obj("DropFrom", bay.transform).transform;
+            drop.localPosition = new Vector3(0f, -3f, 0f);
+            cargo.dropFromPosition = drop;
+            return bay;
+        }
+
+        /// <summary>
+        /// The HUD widgets the game's HUD holds besides Start's: the status bar with the elapsed and
+        /// remaining timers, the speed and the height displays.
+        /// </summary>
+        static void HudExtras()
+        {
+            FGameGUIControllerRC hud = UnityEngine.Object.FindObjectOfType<FGameGUIControllerRC>();
+            Transform game = hud.gameGUIMainPanel.transform;
+            FGUIStatusBar bar = GameHost.Make<FGUIStatusBar>("StatusBar", game);
+            bar.mainControl = GameHost.Add<dfPanel>(bar.gameObject);
+            FGUIStatusDisplayType[] kinds = { FGUIStatusDisplayType.TimeElapsed, FGUIStatusDisplayType.TimeRemaining };
+            bar.items = new FGUIStatusBarItem[kinds.Length];
+            bar.timers = new FGUITimer[kinds.Length];
+            for (int i = 0; i < kinds.Length; i++)
+            {
+                FGUIStatusBarItem item = GameHost.Make<FGUIStatusBarItem>(kinds[i].ToString(), bar.transform);
+                item.type = kinds[i];
+                item.control = GameHost.Add<dfPanel>(item.gameObject);
+                bar.items[i] = item;
+                FGUIStatusDisplayType kind = kinds[i];
+                bar.timers[i] = GameHost.Add<FGUITimer>(item.gameObject, t =>
+                {
+                    t.statusType = kind;
+                    t.timeDisplay = GameHost.Control<dfLabel>("Time", t.transform, true);
+                });
+            }
+            hud.statusBar = bar;
+            hud.comicBubble.bubble = GameHost.Control<dfPanel>("Bubble", hud.comicBubble.transform);
+            hud.comicBubble.messageLabel = GameHost.Control<dfLabel>("Message", hud.comicBubble.bubble.transform, true);
+            hud.speedDisplay = GameHost.Make<FGUISpeedDisplay>("SpeedDisplay", game, d =>
+            {
+                d.timeDisplay_tm = GameHost.Add<TextMesh>(d.gameObject);
+                d.speedUnitDisplay = GameHost.Control<dfLabel>("Unit", d.transform, true);
+            });
+            hud.heightDisplay = GameHost.Make<FGUIHeightDisplay>("HeightDisplay", game, d =>
+            {
+                d.heightDisplay = GameHost.Control<dfLabel>("Height", d.transform, true);
+                d.unitDisplay = GameHost.Control<dfLabel>("Unit", d.transform, true);
+            });
+        }
+
+        static void SceneExtras(bool pooledGun)
+        {
+            HudExtras();
+            UnityEngine.Object.FindObjectOfType<SceneControllerGame>().layerMasks = new[] { new FLayerMask { type = FLayerMaskType.BulletHit, mask = ~0 } };
+            if (MainController.addonLoader == null)
+            {
+                GameHost.Make<FAddonResourceHandler>("AddonLoader", GameObject.Find("_GameControllers").transform, h =>
+                {
+                    h.resourceRootPath = GameCatalogue.AddonsRoot;
+                    h.availableAddons = new[]
+                    {
+                        new FAddonResource { name = Gun, resource = Gun, resourceId = 1, usePool = pooledGun, poolSize = 2 },
+                        new FAddonResource { name = CargoBay, resource = CargoBay, resourceId = 2 },
+                    };
+                });
+            }
+        }
+
+        /// <summary>
+        /// A cargo mission in place of free flight: a crate waits in a collect zone ahead of the
+        /// start and the drop zone lies further on (both tall columns across the flight path);
+        /// delivering the crate completes the round. The mode hands the player's vehicle a cargo bay.
+        /// </summary>
+        public static FGameModeMissionCargo CargoMission()
+        {
+            FGameModeMissionCargo mode = ModeInPlaceOfFreeFlight<FGameModeMissionCargo>("Cargo", m =>
+            {
+                m.startTimeoutTime = 300f;
+                m.timeoutBehaviour = true;
+                m.addonResourcesName = new[] { CargoBay };
+                m.scores = new[] { new FGameModeStat("Total Time", 0f) };
+            });
+            GameObject go = mode.gameObject;
+            GameObject crate = GameHost.Obj("Crate", go.transform);
+            GameHost.Add<Rigidbody>(crate, r => r.isKinematic = true);
+            GameHost.Add<CargoPayload>(crate, c =>
+            {
+                c.thisCollider = GameHost.Add<BoxCollider>(crate);
+                c.dropAreaLayer = ~0;
+                c.dropAreaName = "DropZone";
+                c.selfDestroyTime = 0f;
+            });
+            CargoCollectZone collect = Column<CargoCollectZone>("CollectZone", go, CollectZ);
+            crate.transform.position = collect.transform.position;
+            CargoDropZone drop = Column<CargoDropZone>("DropZone", go, DropZ);
+            collect.cargoToLoad = new[] { crate };
+            collect.gameModeController = mode;
+            collect.dropZone = drop;
+            drop.wantedCargos = 1;
+            drop.collectZone = collect;
+            drop.gameModeController = mode;
+            drop.areaObjective = GameHost.Add<FGameModeAreaObjective>(drop.gameObject, a => a.completesGameMode = true);
+            return mode;
+        }
+
+        /// <summary>
+        /// A game mode prefab the scene loads where it loads free flight (the level's resource).
+        /// </summary>
+        public static T ModeInPlaceOfFreeFlight<T>(string name, Action<T> set) where T : FGameMode
+        {
+            GameObject go = GameHost.Obj(GameCatalogue.FreeFlightPrefab, GameHost.PrefabRoot.transform);
+            GameHost.Add<FNetView>(go);
+            T mode = GameHost.Add<T>(go, m =>
+            {
+                m.name = name;
+                m.saveName = name;
+                m.startPositionName = GameSceneBuilder.StartHome;
+                m.startCountdownTimer = 1f;
+                set(m);
+            });
+            Resources.Register(GameCatalogue.GameModesRoot + "/" + GameCatalogue.FreeFlightPrefab, go);
+            return mode;
+        }
+
+        static T Column<T>(string name, GameObject mode, float z) where T : Component
+        {
+            T zone = GameHost.Make<T>(name, mode.transform);
+            zone.transform.position = new Vector3(0f, 0f, z);
+            GameHost.Add<BoxCollider>(zone.gameObject, c => { c.isTrigger = true; c.size = new Vector3(ZoneSize, 1200f, ZoneSize); });
+            return zone;
+        }
+
+        /// <summary>
+        /// The free-flight mode hands its addons to the player's vehicle (addon handling GameMode).
+        /// </summary>
+        public static void ModeAddons(params string[] addons)
+        {
+            ((GameObject)Resources.Load(GameCatalogue.GameModesRoot + "/" + GameCatalogue.FreeFlightPrefab)).GetComponent<FGameMode>().addonResourcesName = addons;
+        }
+
+        /// <summary>
+        /// Another pilot in the round, in the trainer; its vehicle spawns when the mode starts.
+        /// </summary>
+        public static FPlayer Opponent(string name, string team = "default")
+        {
+            FPlayer pilot = GameHost.Make<FPlayer>(name, null, p => { p.PlayerName = name; p.isLocal = false; p.isAi = true; p.wantedTeamIdentifier = team; });
+            GameController.gameMode.AddPlayer(new FGameModePlayer { player = pilot, vehicleName = GameCatalogue.Vehicle });
+            return pilot;
+        }
+
+        /// <summary>
+        /// Holds a vehicle still, level, in the air (no collision solver holds it anywhere).
+        /// </summary>
+        public static void Hold(VehicleController vc, Vector3 position)
+        {
+            vc.this_rigidbody.isKinematic = true;
+            vc.this_transform.rotation = Quaternion.identity;
+            vc.this_transform.position = position;
+            EngineLoop.RunFor(0.1f);
+        }
+
+        /// <summary>
+        /// A pickup (trigger box) at position.
+        /// </summary>
+        public static FVehicleAddonTrigger Pickup(string name, FVehicleAddonTrigger.AddonType type, Vector3 position, Action<FVehicleAddonTrigger> set = null)
+        {
+            FVehicleAddonTrigger pickup = GameHost.Make<FVehicleAddonTrigger>(name, null, t =>
+            {
+                t.powerUpType = type;
+                if (set != null)
+                {
+                    set(t);
+                }
+            });
+            GameHost.Add<BoxCollider>(pickup.gameObject, c => { c.isTrigger = true; c.size = new Vector3(30f, 30f, 30f); });
+            pickup.transform.position = position;
+            return pickup;
+        }
+
+        public static void Press(InputId id)
+        {
+            Flight.Sticks.SetInput(id, 1f);
+            EngineLoop.RunFor(0.1f);
+            Flight.Sticks.SetInput(id, 0f);
+            EngineLoop.RunFor(0.5f);
+        }
+    }
+
+    /// <summary>
+    /// The vehicle jobs (JOBS.md E3, E4, E6, E7, E8, E14) on the Start program's trainer in its game
+    /// scene, and the rules they rest on.
+    /// </summary>
+    public class VehicleTests : EngineTest
+    {
+        public VehicleTests()
+        {
+            Flight.FreshProgram();
+        }
+
+        [Fact]
+        public void TrainerGainsSpeedOnThrottleAndBanksOnTheStick()
+        {
+            VehicleController vc = Flight.Play();
+            float speed0 = Vector3.Dot(vc.this_rigidbody.velocity, vc.this_transform.forward);
+
+            Flight.ArmAndThrottle(1f);
+            EngineLoop.RunFor(2f);
+            float speed = Vector3.Dot(vc.this_rigidbody.velocity, vc.this_transform.forward);
+            Assert.True(speed > speed0 + 30f, "forward speed " + speed0 + " -> " + speed);
+            Assert.True(Mathf.Abs(Flight.Bank(vc.this_transform)) < 2f);
+
+            Flight.Sticks.SetInput(InputId.Bank, 1f);
+            EngineLoop.RunFor(1f);
+            Assert.True(Flight.Bank(vc.this_transform) > 5f, "bank " + Flight.Bank(vc.this_transform));
+        }
+
+        [Fact]
+        public void StabilizerCountersABankMoreTheEasierTheDifficulty()
+        {
+            VehicleController vc = Flight.Play(() =>
+            {
+                MainController.SetArcadePhysics(false);
+                GameController.localPlayer.actualVehicle.this_rigidbody.useGravity = false;
+            });
+            BasicServo aileron = ((RCVehicleController)vc).servos[0];
+            FDifficultyMode[] modes = { FDifficultyMode.Beginner, FDifficultyMode.Medium, FDifficultyMode.Advanced, FDifficultyMode.Pro };
+            float[] deflection = new float[modes.Length];
+            float[] bank = new float[modes.Length];
+            for (int i = 0; i < modes.Length; i++)
+            {
+                MainController.OnDifficultyModeChange(modes[i]);
+                vc.this_transform.rotation = Quaternion.Euler(0f, 0f, 30f);
+                vc.this_rigidbody.angularVelocity = Vector3.zero;
+                vc.this_rigidbody.velocity = vc.this_transform.forward * 60f;
+                EngineLoop.RunFor(0.8f);
+                deflection[i] = Mathf.DeltaAngle(0f, aileron.targetTransform.localEulerAngles.x);
+                bank[i] = Flight.Bank(vc.this_transform);
+            }
+
+            Assert.True(deflection[0] < deflection[1] - 2f && deflection[1] < deflection[2] - 2f && deflection[2] < -1f, string.Join(" ", deflection));
+            Assert.Equal(0f, deflection[3], 1);
+            Assert.True(bank[0] < 29f, "beginner bank " + bank[0]);
+            Assert.True(bank[3] > 29.5f, "pro bank " + bank[3]);
+        }
+
+        [Fact]
+        public void CrashIntoTheGroundRespawnsAtHomeWithHealthAndBatteryRestored()
+        {
+            VehicleController vc = Flight.Play();
+            FAccountBase account = FAccountsManager.sharedManager.CurrentAccount;
+            long deaths = account.GetStat("Dths", 0L);
+            Flight.ArmAndThrottle(1f);
+            EngineLoop.RunFor(2f);
+            Assert.True(vc.battery.charge < vc.battery.capacity);
+
+            Flight.Sticks.SetInput(InputId.Pitch, 1f);
+            EngineLoop.RunFor(1.2f);
+            Flight.Sticks.SetInput(InputId.Pitch, 0f);
+            Assert.True(EngineLoop.RunUntil(() => vc.actualHealth <= 0f, 900), "no crash, at " + vc.this_transform.position);
+            Flight.Throttle(0f);
+            Assert.False(vc.active);
+            Assert.Equal(deaths + 1, account.GetStat("Dths", 0L));
+
+            Assert.True(EngineLoop.RunUntil(() => vc.active, 600));
+            Assert.Same(vc, GameController.localPlayer.actualVehicle);
+            Assert.True((vc.this_transform.position - Flight.HomeSpawn()).magnitude < 1f, "at " + vc.this_transform.position);
+            Assert.Equal(vc.maxHealth, vc.actualHealth);
+            Assert.Equal(vc.battery.capacity, vc.battery.charge, 2);
+        }
+
+        [Fact]
+        public void ResetInputBringsTheVehicleBackToItsHome()
+        {
+            VehicleController vc = Flight.Play();
+            Flight.ArmAndThrottle(1f);
+            EngineLoop.RunFor(2f);
+            Vector3 away = vc.this_transform.position;
+            Assert.True((away - Flight.HomeSpawn()).magnitude > 50f);
+
+            Flight.Sticks.SetInput(InputId.Reset, 1f);
+            EngineLoop.Step();
+            Flight.Sticks.SetInput(InputId.Reset, 0f);
+            Flight.Throttle(0f);
+            Assert.True(EngineLoop.RunUntil(() => !vc.active, 60));
+            Assert.True(EngineLoop.RunUntil(() => vc.active, 600));
+            Assert.True((vc.this_transform.position - Flight.HomeSpawn()).magnitude < 1f, "at " + vc.this_transform.position);
+            Assert.Equal(vc.maxHealth, vc.actualHealth);
+        }
+
+        [Fact]
+        public void BatteryDrainsInFlightAndAChargingPadRechargesIt()
+        {
+            GameObject prefab = Flight.TrainerPrefab();
+            EnergyReceiver receiver = GameHost.Make<EnergyReceiver>("EnergyReceiver", prefab.transform);
+            receiver.gameObject.tag = "EnergyReceiver";
+            GameHost.Add<BoxCollider>(receiver.gameObject, c => c.size = new Vector3(2f, 1f, 2f));
+            prefab.GetComponent<RCVehicleController>().energyReceivers = new[] { receiver };
+
+            VehicleController vc = Flight.Play();
+            Flight.ArmAndThrottle(1f);
+            EngineLoop.RunFor(2f);
+            float drained = vc.battery.charge;
+            Assert.True(drained < vc.battery.capacity - 0.2f, "charge " + drained);
+
+            ChargingPad pad = GameHost.Make<ChargingPad>("ChargingPad", null, p => p.rechargeRate = 1f);
+            pad.transform.position = new Vector3(500f, 40f, 0f);
+            GameHost.Add<BoxCollider>(pad.gameObject, c => c.size = new Vector3(20f, 2f, 20f));
+            Flight.Throttle(0f);
+            vc.this_rigidbody.useGravity = false;
+            vc.this_rigidbody.velocity = Vector3.zero;
+            vc.this_transform.position = pad.transform.position + Vector3.up;
+            EngineLoop.RunFor(1f);
+            Assert.Equal(vc.battery.capacity, vc.battery.charge);
+        }
+
+        [Fact]
+        public void EmptyBatteryStopsTheMotorAndColdFusionKeepsTheCharge()
+        {
+            RCVehicleController prefabPlane = Flight.TrainerPrefab().GetComponent<RCVehicleController>();
+            prefabPlane.battery.capacity = 0.1f;
+            prefabPlane.battery.charge = 0.1f;
+            VehicleController vc = Flight.Play();
+            int depleted = 0;
+            vc.battery.onBatteryDepleted += () => depleted++;
+            BasicEngine motor = vc.engines[0];
+
+            Flight.ArmAndThrottle(1f);
+            EngineLoop.RunFor(0.3f);
+            Assert.True(motor.actualThrottle > 0.5f);
+            EngineLoop.RunFor(1f);
+            Assert.Equal(0f, vc.battery.charge);
+            Assert.Equal(1, depleted);
+            Assert.Equal(0f, motor.actualThrottle);
+
+            GameController.gameMode.ApplyColdFusionMode(true);
+            vc.battery.Recharge(0.1f);
+            EngineLoop.RunFor(1f);
+            Assert.True(motor.actualThrottle > 0.5f);
+            Assert.Equal(0.1f, vc.battery.charge);
+
+            GameController.gameMode.allowColdFusionMode = false;
+            GameController.gameMode.ApplyColdFusionMode(true);
+            EngineLoop.RunFor(1f);
+            Assert.Equal(0f, vc.battery.charge);
+        }
+
+        [Fact]
+        public void GunFiresAShellThatDamagesAnotherPilotsVehicle()
+        {
+            Rig.Register();
+            Rig.ModeAddons(null, Rig.Gun);
+            FPlayer red = null;
+            VehicleController vc = Flight.Play(() => red = Rig.Opponent("Red"));
+            VehicleController target = red.actualVehicle;
+            Assert.NotNull(target);
+            FVehicleAddonWeapon gun = Assert.IsType<FVehicleAddonWeapon>(vc.addonController.currentAddon);
+            Rig.Hold(vc, new Vector3(0f, 200f, 0f));
+            Rig.Hold(target, new Vector3(0f, 200f, 60f));
+            float ammo = gun.weapon.MainClip.ammo;
+
+            Rig.Press(InputId.AddonTrigger);
+            Assert.Equal(target.maxHealth - Rig.ShellDamage, target.actualHealth);
+            Assert.Equal(ammo - 1f, gun.weapon.MainClip.ammo);
+            Assert.Same(GameController.localPlayer, target.lastDamager);
+
+            target.this_transform.position = new Vector3(50f, 200f, 60f);
+            Rig.Press(InputId.AddonTrigger);
+            Assert.Equal(target.maxHealth - Rig.ShellDamage, target.actualHealth);
+        }
+
+        [Fact]
+        public void APickupFitsAPooledGunThatThenFires()
+        {
+            Rig.Register(pooledGun: true);
+            FPlayer red = null;
+            VehicleController vc = Flight.Play(() => red = Rig.Opponent("Red"));
+            Assert.Null(vc.addonController.currentAddon);
+            FVehicleAddonTrigger pickup = Rig.Pickup("GunPickup", FVehicleAddonTrigger.AddonType.RegularAddon, new Vector3(0f, 200f, 0f), t => t.addonName = Rig.Gun);
+            Rig.Hold(vc, new Vector3(0f, 200f, -100f));
+            EngineLoop.RunFor(0.1f);
+            Assert.Null(vc.addonController.currentAddon);
+
+            vc.this_transform.position = pickup.transform.position;
+            EngineLoop.RunFor(0.2f);
+            FVehicleAddonWeapon gun = Assert.IsType<FVehicleAddonWeapon>(vc.addonController.addonSlots[1].addon);
+            Assert.True(gun.isPooled && gun.active);
+            Assert.Same(vc.addonController.addonSlots[1].holder, gun.transform.parent);
+
+            Rig.Hold(red.actualVehicle, vc.this_transform.position + new Vector3(0f, 0f, 60f));
+            Rig.Press(InputId.AddonTrigger);
+            Assert.True(red.actualVehicle.actualHealth < red.actualVehicle.maxHealth);
+        }
+
+        [Fact]
+        public void CargoLoadedInTheCollectZoneIsDroppedOnTheDropZoneAndCompletesTheMission()
+        {
+            Rig.Register();
+            Rig.CargoMission();
+            VehicleController vc = Flight.Play();
+            VehicleCargoBay bay = Assert.IsType<VehicleCargoBay>(vc.addonController.currentAddon);
+            FGameModeMissionCargo mission = (FGameModeMissionCargo)GameController.gameMode;
+            CargoDropZone drop = mission.GetComponentInChildren<CargoDropZone>();
+            float half = Rig.ZoneSize / 2f;
+
+            Flight.ArmAndThrottle(1f);
+            Assert.True(EngineLoop.RunUntil(() => bay.actualCargo.Count == 1, 900));
+            Assert.True(bay.bayDoorStatus);
+            Assert.True(EngineLoop.RunUntil(() => vc.this_transform.position.z > Rig.CollectZ + half + 10f, 900));
+            Assert.False(bay.bayDoorStatus);
+            Rig.Press(InputId.AddonTrigger);
+            Assert.Single(bay.actualCargo);
+            Assert.Equal("Toggle Aim mode to open cargo bay", GameController.sceneGUIController.comicBubble.messageLabel.Text);
+
+            Assert.True(EngineLoop.RunUntil(() => vc.this_transform.position.z > Rig.DropZ - half / 2f, 900));
+            Flight.Sticks.GetInput(InputId.AimMode).type = InputValueType.Switch;
+            Rig.Press(InputId.AimMode);
+            Assert.True(bay.bayDoorStatus);
+            Rig.Press(InputId.AddonTrigger);
+            Assert.Empty(bay.actualCargo);
+            Assert.True(EngineLoop.RunUntil(() => drop.receivedCargo == 1, 120));
+            Assert.True(drop.areaObjective.completed);
+            Assert.True(mission.localGMPlayer.hasCompletedGM);
+            Assert.True(mission.localGMPlayer.GetScore("Total Time").value > 0f);
+        }
+
+        [Fact]
+        public void AGuardHearsTheEngineOnlyUnderPowerAndSeesThePlaneOnlyAhead()
+        {
+            GameObject prefab = Flight.TrainerPrefab();
+            RCVehicleController plane = prefab.GetComponent<RCVehicleController>();
+            plane.engines[0].soundEmitter = GameHost.Add<FSoundEmitter>(plane.engines[0].gameObject);
+            GameHost.Add<FVisionEmitter>(prefab, v => v.visibilityAtOrigin = 100f);
+            FSoundListener ears = null;
+            VisionAwareness eyes = null;
+            EngineLoop.RegisterScene(GameCatalogue.Scenario, () =>
+            {
+                GameSceneBuilder.Build(GameCatalogue.Scenario);
+                GameObject guard = GameHost.Obj("Guard");
+                ears = GameHost.Add<FSoundListener>(guard);
+                FVisionObserver observer = GameHost.Add<FVisionObserver>(guard, o => { o.checkFieldOfView = true; o.fieldOfView = 120f; });
+                eyes = GameHost.Add<VisionAwareness>(guard, a => a.visionObserver = observer);
+            });
+            VehicleController vc = Flight.Play();
+            Transform guardAt = ears.transform;
+            guardAt.position = vc.this_transform.position + new Vector3(0f, -10f, 150f);
+            guardAt.rotation = Quaternion.LookRotation(Vector3.back);
+            FSoundEmitter engine = vc.engines[0].soundEmitter;
+
+            EngineLoop.RunFor(0.2f);
+            Assert.Equal(0f, ears.actualDominantEmitter.actualVolume);
+            Assert.Same(vc.this_transform, eyes.target.tgtTr);
+
+            Flight.ArmAndThrottle(1f);
+            EngineLoop.RunFor(0.5f);
+            Assert.Same(engine, ears.actualDominantEmitter.emitter);
+            Assert.True(ears.actualDominantEmitter.actualVolume > 0f);
+
+            Assert.True(EngineLoop.RunUntil(() => vc.this_transform.position.z > guardAt.position.z + 50f, 900));
+            EngineLoop.RunFor(0.1f);
+            Assert.Null(eyes.target);
+        }
+
+        [Fact]
+        public void ShellsSpareATeammateUnlessFriendlyFireIsOn()
+        {
+            Rig.Register();
+            Rig.ModeInPlaceOfFreeFlight<FGameMode_DeathMatch_rcp3>("Duel", m =>
+            {
+                m.addonResourcesName = new[] { null, Rig.Gun };
+                m.playerTeams = new[]
+                {
+                    new FTeamInfo { name = "Blue", identifier = "default" },
+                    new FTeamInfo { name = "Red", identifier = "red" },
+                };
+                m.scores = new[] { "Kills", "Deaths", "Team Kills", "Team Deaths" }.Select(n => new FGameModeStat(n, 0f)).ToArray();
+            });
+            FPlayer wing = null;
+            FPlayer red = null;
+            VehicleController vc = Flight.Play(() =>
+            {
+                wing = Rig.Opponent("Wing");
+                red = Rig.Opponent("Red", "red");
+            });
+            Rig.Hold(vc, new Vector3(0f, 200f, 0f));
+            Rig.Hold(red.actualVehicle, new Vector3(500f, 200f, 60f));
+            Rig.Hold(wing.actualVehicle, new Vector3(0f, 200f, 60f));
+            Rig.Press(InputId.AddonTrigger);
+            Assert.Equal(wing.actualVehicle.maxHealth, wing.actualVehicle.actualHealth);
+
+            Rig.Hold(wing.actualVehicle, new Vector3(-500f, 200f, 60f));
+            Rig.Hold(red.actualVehicle, new Vector3(0f, 200f, 60f));
+            Rig.Press(InputId.AddonTrigger);
+            Assert.Equal(red.actualVehicle.maxHealth - Rig.ShellDamage, red.actualVehicle.actualHealth);
+
+            ((FGameMode_DeathMatch_rcp3)GameController.gameMode).allowFriendlyFire = true;
+            Rig.Hold(red.actualVehicle, new Vector3(500f, 200f, 60f));
+            Rig.Hold(wing.actualVehicle, new Vector3(0f, 200f, 60f));
+            Rig.Press(InputId.AddonTrigger);
+            Assert.Equal(wing.actualVehicle.maxHealth - Rig.ShellDamage, wing.actualVehicle.actualHealth);
+        }
+
+        [Fact]
+        public void PickupsRechargeAndRepairTheLocalPilotOnly()
+        {
+            Rig.Register();
+            FPlayer red = null;
+            VehicleController vc = Flight.Play(() => red = Rig.Opponent("Red"));
+            VehicleController redPlane = red.actualVehicle;
+            FVehicleAddonTrigger battery = Rig.Pickup("BatteryPickup", FVehicleAddonTrigger.AddonType.SimpleBattery, new Vector3(1000f, 200f, 0f));
+            FVehicleAddonTrigger repair = Rig.Pickup("RepairPickup", FVehicleAddonTrigger.AddonType.SimpleRepair, new Vector3(2000f, 200f, 0f), t => t.multiplierValue = 30f);
+            Flight.ArmAndThrottle(1f);
+            EngineLoop.RunFor(1f);
+            Flight.Throttle(0f);
+            Assert.True(vc.battery.charge < vc.battery.capacity);
+            vc.ApplyDamage(new FDamage(50f) { Owner = red });
+            redPlane.ApplyDamage(new FDamage(50f) { Owner = GameController.localPlayer });
+
+            Rig.Hold(redPlane, repair.transform.position);
+            Assert.Equal(50f, redPlane.actualHealth);
+            Rig.Hold(vc, battery.transform.position);
+            Assert.Equal(vc.battery.capacity, vc.battery.charge);
+            Assert.Equal(50f, vc.actualHealth);
+            Rig.Hold(vc, repair.transform.position);
+            Assert.Equal(80f, vc.actualHealth);
+        }
+    }
+}
