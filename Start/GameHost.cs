@@ -108,6 +108,41 @@ namespace Start
 		}
 
 		/// <summary>
+		/// A button whose FGUIButton sends message with a value (a dfGUI binding with a value).
+		/// </summary>
+		public static dfButton ValueButton(string name, Transform parent, GameObject target, string message, float value)
+		{
+			dfButton b = Button(name, parent, target, message);
+			FGeneralObjMessage m = b.GetComponent<FGUIButton>().message;
+			m.messageType = FGeneralObjMessageType.Value;
+			m.commValue = value;
+			return b;
+		}
+
+		/// <summary>
+		/// The labels, boxes and buttons a panel's prefab binds: each unset public field of a dfControl
+		/// kind (a label, textbox, ...) gets a shown control of that kind under c (blank art).
+		/// </summary>
+		public static void Controls(Component c)
+		{
+			foreach (System.Reflection.FieldInfo f in c.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
+			{
+				if (typeof(dfControl).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(dfControl) && (f.GetValue(c) as UnityEngine.Object) == null)
+				{
+					f.SetValue(c, Obj(f.Name, c.transform).AddComponent(f.FieldType));
+				}
+			}
+		}
+
+		/// <summary>
+		/// A trigger box on go (homes, gates, coins, zones).
+		/// </summary>
+		public static BoxCollider Trigger(GameObject go, Vector3 size, Vector3 center = default(Vector3))
+		{
+			return Add<BoxCollider>(go, c => { c.isTrigger = true; c.size = size; c.center = center; });
+		}
+
+		/// <summary>
 		/// A kept root that is never active: the prefabs live under it, as assets outside any scene.
 		/// </summary>
 		static GameObject prefabRoot;

@@ -1,20 +1,35 @@
+using System.Collections.Generic;
 using UnityEngine;
 using static Start.GameHost;
 
 namespace Start
 {
 	/// <summary>
-	/// A game scene: the rcp3 game scene controller with its input ids and camera loader, the ground,
-	/// the vehicle homes, and the in-game HUD (FGameGUIControllerRC_plane) with its pause/start panel.
+	/// A game scene: the rcp3 game scene controller with its input ids, layer masks, map holder and
+	/// camera loader; the ground; the vehicle homes (the runway, the hangar's landing strip with two
+	/// slots, the helipad), each with its landing trigger; the sky with the time of day and the
+	/// weather with the airfield's wind; the streamed world (the resources streamer and the grid
+	/// streamers' controller, a one-cell terrain, a tree grid, the shadow distance handler); and the
+	/// in-game HUD (FGameGUIControllerRC_plane) with its pause/start and end panels, displays,
+	/// minimap, tips, sticks, trim screens, difficulty buttons, start-location panel and streaming
+	/// settings panel.
 	/// The game mode and the vehicle come from Resources (Prefabs) when the scene controller asks.
 	/// </summary>
 	public static class GameSceneBuilder
 	{
 		public const string StartHome = "Runway";
+		public const string Hangar = "Hangar";
+		public const string Helipad = "Helipad";
+		public const string DoubleTapFireTip = "DoubleTapFire";
 		public const int GroundLayer = 11;
+		public const int IgnoreRaycastLayer = 2;
+		public const float MapHeight = 1500f;
 
 		public static void Build(string scene)
 		{
+			Transform mapHolder = Obj("MapHolder").transform;
+			mapHolder.position = new Vector3(0f, MapHeight, 0f);
+			mapHolder.rotation = Quaternion.Euler(90f, 0f, 0f);
 			Make<SceneControllerGame_rcp3>("SceneController", null, s =>
 			{
 				s.sceneType = FSceneType.GameScene;
@@ -31,6 +46,17 @@ namespace Start
 				s.vResetInputId = InputId.Reset;
 				s.displayInfo.sceneName = scene;
 				s.cameraLoader = CameraLoader(s.transform);
+				// Bullets and cameras see every layer; the ground hides what lies behind it.
+				s.layerMasks = new FLayerMask[]
+				{
+					new FLayerMask { type = FLayerMaskType.MainCamera, mask = ~0 },
+					new FLayerMask { type = FLayerMaskType.BulletHit, mask = ~0 },
+					new FLayerMask { type = FLayerMaskType.DamageOccluders, mask = 1 << GroundLayer },
+					new FLayerMask { type = FLayerMaskType.SightOccluders, mask = 1 << GroundLayer },
+					new FLayerMask { type = FLayerMaskType.FPVCamera, mask = ~0 },
+				};
+				s.mapMode = FGameMapMode.Follow;
+				s.mapCameraHolderPositions = new FGameMapHolderInfo[] { new FGameMapHolderInfo { name = "Follow", holder = mapHolder, type = FGameMapMode.Follow } };
 			});
 			LoaderSceneBuilder.EnsurePersistentManagers();
 
@@ -40,15 +66,125 @@ namespace Start
 			ground.transform.position = new Vector3(0f, -1f, 0f);
 			Add<BoxCollider>(ground, c => c.size = new Vector3(20000f, 2f, 20000f));
 
-			// Vehicles start above the strip, in the air: nothing would hold them on the ground.
-			VehicleHomesController homes = Make<VehicleHomesController>("VehicleHomes", null);
-			FVehicleHome home = Make<FVehicleHome>(StartHome, homes.transform, h => h.vehicleTypes = new FVehicleType[] { FVehicleType.Plane });
-			Transform spawn = Obj("SpawnPosition", home.transform).transform;
-			spawn.position = new Vector3(0f, 300f, 0f);
-			home.spawnPosition = spawn;
-			homes.homes = new FVehicleHome[] { home };
-
+			Homes();
+			Sky();
+			Weather();
+			StreamedWorld();
 			Hud();
+		}
+
+		/// <summary>
+		/// Planes start above their home, in the air (nothing would hold them on the ground); a
+		/// home's trigger registers a landing.
+		/// </summary>
+		static void Homes()
+		{
+			VehicleHomesController homes = Make<VehicleHomesController>("VehicleHomes", null);
+			FVehicleHome runway = Make<FVehicleHome>(StartHome, homes.transform, h => h.vehicleTypes = new FVehicleType[] { FVehicleType.Plane });
+			Trigger(runway.gameObject, new Vector3(60f, 20f, 400f), new Vector3(0f, 10f, 0f));
+			Transform spawn = Obj("SpawnPosition", runway.transform).transform;
+			spawn.position = new Vector3(0f, 300f, 0f);
+			runway.spawnPosition = spawn;
+
+			FVehicleHomeLandingStrip hangar = Make<FVehicleHomeLandingStrip>(Hangar, homes.transform, h => h.vehicleTypes = new FVehicleType[] { FVehicleType.Plane });
+			hangar.transform.position = new Vector3(2000f, 0f, 0f);
+			Trigger(hangar.gameObject, new Vector3(300f, 20f, 300f), new Vector3(0f, 10f, 0f));
+			hangar.spawnPositions_info = new FVehicleHomeLandingStrip.SpawnPositionInfo[] { Slot(hangar.transform, -30f), Slot(hangar.transform, 30f) };
+			hangar.spawnPosition = hangar.spawnPositions_info[0].position;
+
+			FVehicleHome helipad = Make<FVehicleHome>(Helipad, homes.transform, h => h.vehicleTypes = new FVehicleType[] { FVehicleType.Heli });
+			helipad.transform.position = new Vector3(-2000f, 250f, 0f);
+			Trigger(helipad.gameObject, new Vector3(40f, 20f, 40f), new Vector3(0f, 10f, 0f));
+
+			homes.homes = new FVehicleHome[] { runway, hangar, helipad };
+		}
+
+		static FVehicleHomeLandingStrip.SpawnPositionInfo Slot(Transform strip, float x)
+		{
+			Transform t = Obj("Slot", strip).transform;
+			t.localPosition = new Vector3(x, 250f, 0f);
+			return new FVehicleHomeLandingStrip.SpawnPositionInfo { position = t };
+		}
+
+		/// <summary>
+		/// The sky (Time of Day) with the game's time of day.
+		/// </summary>
+		static void Sky()
+		{
+			TOD_Sky sky = Make<TOD_Sky>("Sky", null);
+			Add<TOD_Time>(sky.gameObject);
+			Add<FTimeOfDay>(sky.gameObject, t => { t.todSky = sky; t.getTime_FromTOD = true; t.timeUpdateRate = 0.25f; });
+		}
+
+		/// <summary>
+		/// The weather: calm unless the level or the player sets a wind, which blows at full strength
+		/// over the field from the ground up to 1000 m (a blank white intensity map).
+		/// </summary>
+		public static void Weather()
+		{
+			Make<WeatherController>("Weather", null, w =>
+			{
+				w.windTransform = Obj("WindDirection", w.transform).transform;
+				w.windSettings = Data.New<WeatherController.WindSettings>(s => { s.windSpeed = 0f; s.speedUnit = SpeedUnits.ms; });
+				w.update = true;
+				w.randomUpdate = false;
+				w.lerpSpeed = 5f;
+				w.maxWindSpeedMs = 20f;
+				w.shaderUpdateFrequency = 0.5f;
+				GameObject field = Obj("AirfieldWind", w.transform);
+				field.layer = IgnoreRaycastLayer;
+				Trigger(field, new Vector3(20000f, 2000f, 20000f));
+				Texture2D full = new Texture2D(4, 4);
+				Color32[] white = new Color32[16];
+				for (int i = 0; i < white.Length; i++)
+				{
+					white[i] = new Color32(255, 255, 255, 255);
+				}
+				full.SetPixels32(white);
+				FWindAreaMap area = Add<FWindAreaMap>(field, a =>
+				{
+					a.intensityMap.maps = new FMultidimensionalMapSingleChannel[]
+					{
+						new FMultidimensionalMapSingleChannel { image = full, height = 0f },
+						new FMultidimensionalMapSingleChannel { image = full, height = 1000f },
+					};
+					a.intensityMap.wantedMapChannel = FMapChannel.Red;
+					a.intensityMap.mapMinHeight = -100f;
+					a.intensityMap.mapMaxHeight = 1100f;
+					a.intensityMap.processImagedOnSetup = true;
+				});
+				w.windAreas = new FWindArea[] { area };
+			});
+		}
+
+		/// <summary>
+		/// The streamed world: the resources streamer with the grid streamers' controller, the shadow
+		/// distance handler, a one-cell terrain with its grid streamer and a one-cell grid of trees.
+		/// </summary>
+		static void StreamedWorld()
+		{
+			ResourcesStreamer streaming = Make<ResourcesStreamer>("StreamingSystem", null);
+			Add<FGridStreamerController>(streaming.gameObject);
+			Make<FShadowDistanceHandler>("ShadowDistance", null, h => h.shadowRange = new Vector2(50f, 300f));
+			FUnityTerrainRoot terrain = Make<FUnityTerrainRoot>("Terrain", null, r =>
+			{
+				r.completeTerrainSize = new Vector2(1000f, 1000f);
+				r.cellGridWidth = 1;
+				r.cellGridHeight = 1;
+				r.runtimeLodSettings = new FTerrainRuntimeLODSettings[] { new FTerrainRuntimeLODSettings() };
+				r.cells = new FUnityTerrainCell[] { Make<FUnityTerrainCell>("Cell", r.transform) };
+			});
+			Add<FUnityTerrainGridStreamer>(terrain.gameObject, g => { g.terrainRoot = terrain; g.lodRadius = new int[] { 1, 2 }; });
+			GameObject trees = Obj("TreesCell");
+			trees.SetActive(false);
+			Make<FGridStreamer>("Trees", null, g =>
+			{
+				g.mode = FGridStreamer.Mode.SetActiveState;
+				g.gridSize = new Vector2(1000f, 1000f);
+				g.lodLoadBatchLength = 2;
+				g.cells = new FGridCellList(1);
+				g.cells[0] = new FGridCell(trees);
+			});
 		}
 
 		static FPlatformGOLoader CameraLoader(Transform parent)
@@ -114,6 +250,8 @@ namespace Start
 			hud.navArrow = Make<FGUINavigationArrow>("NavigationArrow", game, n => n.graphicRoot = Obj("Arrow", n.transform));
 			hud.console = Console(game);
 			hud.comicBubble = Make<FGUIComicBubbleController>("ComicBubble", game);
+			hud.comicBubble.bubble = Control<dfPanel>("Bubble", hud.comicBubble.transform);
+			hud.comicBubble.messageLabel = Control<dfLabel>("Message", hud.comicBubble.bubble.transform, true);
 			hud.generalLoadingPanel = Panel<FGUIGeneralLoadingPanel>("GeneralLoadingPanel", ui);
 			hud.speedDisplay = Make<FGUISpeedDisplay>("SpeedDisplay", game, d =>
 			{
@@ -129,7 +267,193 @@ namespace Start
 				d.unitDisplay = Control<dfLabel>("Unit", d.transform, true);
 				d.infoLabel = Control<dfLabel>("Info", d.transform);
 			});
+			hud.coinDisplay = Make<FGUICoinsDisplay>("CoinDisplay", game, c =>
+			{
+				c.coinIcon = Control<dfSprite>("Icon", c.transform, true);
+				c.display = Control<dfLabel>("Coins", c.transform, true);
+			});
+			hud.scoreDisplay = Make<FStatusDisplay>("ScoreDisplay", game, d => d.textDisplay = Control<dfLabel>("Score", d.transform, true));
+			hud.statusBar = StatusBar(game);
+			hud.camera_map = Make<FGUICameraMap>("MapCamera", gui.transform, m =>
+			{
+				m.thisCamera = Add<Camera>(m.gameObject);
+				m.defaultCameraRect = new Rect(0.75f, 0.7f, 0.25f, 0.3f);
+				m.playerSignPrototype = Make<FGUIMapPlayerSign>("PlayerSign", m.transform);
+				m.playerSignPrototype.gameObject.SetActive(false);
+			});
 
+			Make<FGUITipController>("TipController", ui);
+			Make<FGUIPlatformTip>("DoubleTapFireTip", game, t =>
+			{
+				t.name = DoubleTapFireTip;
+				GameObject text = Control<dfLabel>("Text", t.transform).gameObject;
+				text.SetActive(false);
+				t.tips = new FGUIPlatformTip.FGUIPlatformTipSettings[] { new FGUIPlatformTip.FGUIPlatformTipSettings { platforms = new FRuntimePlatformHandler(), objects = new GameObject[] { text } } };
+			});
+
+			hud.controlModeHandler = Sticks(game);
+			TrimScreens(game, hud.controlModeHandler);
+			DifficultySettings_panel difficulty = Panel<DifficultySettings_panel>("DifficultyPanel", game);
+			difficulty.GetComponent<dfPanel>().IsVisible = true;
+			difficulty.dfFlow = Add<dfPanelFlowLayout>(difficulty.gameObject);
+			difficulty.difficultyButtons = new dfButton[4];
+			for (int i = 0; i < 4; i++)
+			{
+				difficulty.difficultyButtons[i] = ValueButton(((FDifficultyMode)i).ToString(), difficulty.transform, difficulty.gameObject, "SetDifficulty", i);
+			}
+
+			FGUIStartLocationPanel start = Panel<FGUIStartLocationPanel>("StartLocationPanel", ui);
+			start.actualHomeNameDisplay = Control<dfLabel>("HomeName", start.transform, true);
+			start.nextButton = Button("NextButton", start.transform, start.gameObject, "NextInList");
+			start.prevButton = Button("PrevButton", start.transform, start.gameObject, "PreviousInList");
+			start.goButton = Button("GoButton", start.transform, start.gameObject, "GoToActualHome");
+
+			StreamingPanel(game);
+			hud.gameEndPanel = EndPanel(ui);
+			hud.pauseMenu = PauseMenu(ui);
+		}
+
+		/// <summary>
+		/// The status bar with the elapsed and remaining timers.
+		/// </summary>
+		static FGUIStatusBar StatusBar(Transform parent)
+		{
+			FGUIStatusBar bar = Make<FGUIStatusBar>("StatusBar", parent);
+			bar.mainControl = Add<dfPanel>(bar.gameObject);
+			FGUIStatusDisplayType[] kinds = { FGUIStatusDisplayType.TimeElapsed, FGUIStatusDisplayType.TimeRemaining };
+			bar.items = new FGUIStatusBarItem[kinds.Length];
+			bar.timers = new FGUITimer[kinds.Length];
+			for (int i = 0; i < kinds.Length; i++)
+			{
+				FGUIStatusDisplayType kind = kinds[i];
+				FGUIStatusBarItem item = Make<FGUIStatusBarItem>(kind.ToString(), bar.transform, x => x.type = kind);
+				item.control = Add<dfPanel>(item.gameObject);
+				bar.items[i] = item;
+				bar.timers[i] = Add<FGUITimer>(item.gameObject, t =>
+				{
+					t.statusType = kind;
+					t.timeDisplay = Control<dfLabel>("Time", t.transform, true);
+				});
+			}
+			return bar;
+		}
+
+		/// <summary>
+		/// The on-screen sticks with their control modes (Mode 1 to 4); on a desktop they only show
+		/// the inputs.
+		/// </summary>
+		static FRCControlModeHandler Sticks(Transform parent)
+		{
+			FRCControlModeHandler handler = Make<FRCControlModeHandler>("ControlModeHandler", parent);
+			handler.leftStick = Make<TouchJoystickArea>("LeftStick", handler.transform, j => { j.is_left = true; j.overrideJoystickGUIPositions = true; });
+			handler.rightStick = Make<TouchJoystickArea>("RightStick", handler.transform, j => j.overrideJoystickGUIPositions = true);
+			handler.leftStick.guiPositions.guiPositions.Add(new FGUIDevicePosition { rect = new Rect(0f, 0f, 0.5f, 0.5f) });
+			handler.rightStick.guiPositions.guiPositions.Add(new FGUIDevicePosition { rect = new Rect(0.5f, 0f, 0.5f, 0.5f) });
+			InputId[,] modes =
+			{
+				{ InputId.Yaw, InputId.Pitch, InputId.Bank, InputId.Throttle },
+				{ InputId.Yaw, InputId.Throttle, InputId.Bank, InputId.Pitch },
+				{ InputId.Bank, InputId.Pitch, InputId.Yaw, InputId.Throttle },
+				{ InputId.Bank, InputId.Throttle, InputId.Yaw, InputId.Pitch },
+			};
+			handler.controlModes = new FRCControlModeSetup[4];
+			for (int i = 0; i < 4; i++)
+			{
+				int m = i;
+				handler.controlModes[i] = Data.New<FRCControlModeSetup>(c =>
+				{
+					c.name = "Mode " + (m + 1);
+					c.id = m;
+					c.leftStick = Data.New<FJoystickConfiguration>(j => { j.xInputId = modes[m, 0]; j.yInputId = modes[m, 1]; j.hasThrottle = modes[m, 1] == InputId.Throttle; });
+					c.rightStick = Data.New<FJoystickConfiguration>(j => { j.xInputId = modes[m, 2]; j.yInputId = modes[m, 3]; j.hasThrottle = modes[m, 3] == InputId.Throttle; });
+				});
+			}
+			handler.SetControlMode(FRCControlMode.Mode2);
+			return handler;
+		}
+
+		/// <summary>
+		/// The trim screens on the sticks, with the trim toggle and the rate button.
+		/// </summary>
+		static void TrimScreens(Transform parent, FRCControlModeHandler sticks)
+		{
+			FGUITrimInterfaceController trims = Make<FGUITrimInterfaceController>("TrimInterface", parent);
+			trims.connectedJoysticks = new TouchJoystickArea[] { sticks.leftStick, sticks.rightStick };
+			trims.statusDisplay = Control<dfLabel>("Status", trims.transform, true);
+			trims.inputRateButton = Button("InputRateButton", trims.transform, trims.gameObject, "SwitchInputRate");
+			Button("TrimButton", trims.transform, trims.gameObject, "Toggle");
+			trims.horizontalTrimScreens = new FGUITrimAxis[] { TrimAxis("LeftHorizontal", trims.transform), TrimAxis("RightHorizontal", trims.transform) };
+			trims.verticalTrimScreens = new FGUITrimAxis[] { TrimAxis("LeftVertical", trims.transform), TrimAxis("RightVertical", trims.transform) };
+		}
+
+		static FGUITrimAxis TrimAxis(string name, Transform parent)
+		{
+			dfPanel panel = Control<dfPanel>(name, parent, true);
+			FGUITrimAxis axis = Add<FGUITrimAxis>(panel.gameObject);
+			Controls(axis);
+			Button("IncreaseButton", axis.transform, axis.gameObject, "Increase");
+			Button("DecreaseButton", axis.transform, axis.gameObject, "Decrease");
+			return axis;
+		}
+
+		/// <summary>
+		/// The streaming debug panel, its open and apply buttons and the row it clones for each grid
+		/// streamer.
+		/// </summary>
+		static void StreamingPanel(Transform game)
+		{
+			FGUI_StreamingSettingsPanel panel = Panel<FGUI_StreamingSettingsPanel>("StreamingSettings", game);
+			panel.streamersPanel = Control<dfPanel>("Streamers", panel.transform, true);
+			Controls(panel);
+			dfPanel row = Control<dfPanel>("StreamerRow", panel.transform, true);
+			row.gameObject.SetActive(false);
+			panel.streamerSettingsPrototype = Add<FGUI_GridStreamer_settings>(row.gameObject, r => r.control = row);
+			Controls(panel.streamerSettingsPrototype);
+			Button("StreamingSettingsButton", game, panel.gameObject, "ShowPanel");
+			Button("ApplyButton", panel.transform, panel.gameObject, "ApplyStreamer");
+		}
+
+		/// <summary>
+		/// The end panel: the result (title, main score, status) first, then the stats with the
+		/// leaderboard, retry, main menu and next buttons.
+		/// </summary>
+		static FGUIGameEndPanel EndPanel(Transform ui)
+		{
+			FGUIGameEndPanel end = Panel<FGUIGameEndPanel>("GameEndPanel", ui);
+			Transform p = end.transform;
+			GameObject go = end.gameObject;
+			end.firstPanel = Control<dfPanel>("FirstPanel", p);
+			end.secondPanel = Control<dfPanel>("SecondPanel", p);
+			end.firstPanelTitle = Control<dfLabel>("Title", end.firstPanel.transform, true);
+			end.firstPanelMainScoreDisp = Control<dfLabel>("MainScore", end.firstPanel.transform, true);
+			end.statusDisplay = Control<dfLabel>("Status", end.firstPanel.transform, true);
+			end.cupHolder = Obj("CupHolder", p).transform;
+			end.firstPanelCupPos = Obj("FirstCupPos", p).transform;
+			end.secondPanelCupPos = Obj("SecondCupPos", p).transform;
+			Transform s = end.secondPanel.transform;
+			end.title_disp = Control<dfLabel>("Title", s, true);
+			end.mainScrollPanel = Control<dfScrollPanel>("Stats", s, true);
+			end.scrollPanelTitleDisp = Control<dfLabel>("StatsTitle", s, true);
+			end.scoreboardButton = Button("LeaderboardButton", s, go, "ShowLeaderboardButton");
+			end.leftButton = Button("RetryButton", s, go, "RetryButton").GetComponent<FGUIButton>();
+			end.centralButton = Button("MainMenuButton", s, go, "MainMenuButton").GetComponent<FGUIButton>();
+			end.rightButton = Button("NextButton", s, go, "NextMissionButton").GetComponent<FGUIButton>();
+			List<FGUIGameModeStatDisplay> stats = new List<FGUIGameModeStatDisplay>();
+			for (int i = 0; i < 6; i++)
+			{
+				stats.Add(Make<FGUIGameModeStatDisplay>("Stat" + i, end.mainScrollPanel.transform, d =>
+				{
+					d.control = Add<dfPanel>(d.gameObject);
+					d.nameLabel = Control<dfLabel>("Name", d.transform, true);
+					d.valueLabel = Control<dfLabel>("Value", d.transform, true);
+				}));
+			}
+			end.statsDisplay = stats.ToArray();
+			return end;
+		}
+
+		static FGUIPauseMenu PauseMenu(Transform ui)
+		{
 			FGUIPauseMenu pause = Panel<FGUIPauseMenu>("PausePanel", ui);
 			Transform p = pause.transform;
 			pause.playButton = Button("PlayButton", p, pause.gameObject, "PlayButton");
@@ -145,7 +469,7 @@ namespace Start
 			pause.scoreLabel = Control<dfLabel>("ScoreLabel", p, true);
 			pause.rankLabel = Control<dfLabel>("RankLabel", p, true);
 			pause.PlayButtonsPanel = Control<dfPanel>("PlayButtons", p, true);
-			hud.pauseMenu = pause;
+			return pause;
 		}
 	}
 }

@@ -6,7 +6,9 @@ namespace Start
 {
 	/// <summary>
 	/// The first scene: its SceneControllerLoader, and the game's persistent managers, kept alive by
-	/// HighlanderGameObject. A scene opened on its own makes the managers the same way
+	/// HighlanderGameObject (among them the store with its bundles, the input controller with its
+	/// rates, the achievements, the pool manager and addon loader, and the networking transport with
+	/// the network controller and match maker). A scene opened on its own makes the managers the same way
 	/// (EditorSceneStarter: when MainController.inputController is null).
 	/// </summary>
 	public static class LoaderSceneBuilder
@@ -48,6 +50,7 @@ namespace Start
 			{
 				d.actualDevice = Data.New<FDeviceInfo>(i => { i.name = "Desktop"; i.canMapInput = true; });
 				d.wantedPlatform = Application.platform;
+				d.hasQualitySettingsPanelEnable = true;
 				d.wantedGameDBPlatform = FGameDB.Platform.Standalone;
 			});
 			Make<FAccountsManager>("AccountsManager", r, a => a.gameIdentifier = GameIdentifier);
@@ -61,7 +64,7 @@ namespace Start
 				db.defaultNewsInfo = Resources.Load<TextAsset>("GameDB/newsinfo");
 			});
 			Make<FLoginManager>("LoginManager", r);
-			// The store knows the complete edition, which the menu's first panel offers.
+			// The store knows the complete edition, which the menu's first panel offers, and the racer's bundle.
 			Make<FInAppStore>("InAppStore", r, st =>
 			{
 				st.completeEdition.active = true;
@@ -71,6 +74,16 @@ namespace Start
 				st.completeEdition.fPurchaseId = "rcp3_complete";
 				st.completeEdition.localizedPrice = "4.99";
 				st.completeEdition.localizedCurrencySymbol = "$";
+				st.bundles = new FInAppInfo_gameItem[] { Data.New<FInAppInfo_gameItem>(b =>
+				{
+					b.active = true;
+					b.name = GameCatalogue.Racer;
+					b.description = "The aerobatic racer.";
+					b.purchaseId = GameCatalogue.RacerStoreId;
+					b.fPurchaseId = GameCatalogue.RacerPurchaseId;
+					b.localizedPrice = "2.99";
+					b.localizedCurrencySymbol = "$";
+				}) };
 			});
 			// The ad platforms the manager finds among its children; the SDKs never have an ad here.
 			FAdsManager ads = Make<FAdsManager>("AdsManager", r);
@@ -82,6 +95,11 @@ namespace Start
 				i.inputType = InputPlatformType.Keyboard;
 				i.localPlayerInputs = true;
 				i.inputs = InputChannels();
+				// The rates the trim screens' rate button goes round: low, medium, high, then the custom one
+				// (the sticks' travel; the throttle always has its full range).
+				i.defaultInputRates = new FInputRCRates[] { Rate(FInputController.InputRateType.Low, 0.7f), Rate(FInputController.InputRateType.Med, 0.85f), Rate(FInputController.InputRateType.High, 1f) };
+				i.defaultCustomInputRate = Rate(FInputController.InputRateType.Custom, 0.8f);
+				i.customInputrate = Rate(FInputController.InputRateType.Custom, 0.8f);
 			});
 			Make<FGameData>("GameData", r, g =>
 			{
@@ -109,6 +127,19 @@ namespace Start
 			AudioSource music = Make<AudioSource>("MusicController", r, a => a.loop = false);
 			Add<FMusicController>(music.gameObject, m => m.audio_source = music);
 			Make<FGameTips>("GameTips", r, t => t.tips = Tips());
+			Make<FAchievement>("Achievements", r, a => a.achievements = Achievements());
+			// The addons the game modes and pickups fit to a vehicle; the pool manager keeps the pooled ones.
+			Make<FPoolManager>("PoolManager", r);
+			Make<FAddonResourceHandler>("AddonLoader", r, h =>
+			{
+				h.resourceRootPath = GameCatalogue.AddonsRoot;
+				h.availableAddons = new FAddonResource[]
+				{
+					new FAddonResource { name = Prefabs.Gun, resource = Prefabs.Gun, resourceId = 1, usePool = true, poolSize = 2 },
+					new FAddonResource { name = Prefabs.CargoBay, resource = Prefabs.CargoBay, resourceId = 2 },
+				};
+			});
+			Networking(r);
 			PersistentGuiBuilder.Build(r);
 
 			// The local player is a root of its own: it rides in a vehicle's graphics while flying and
@@ -116,6 +147,55 @@ namespace Start
 			GameObject player = Obj("LocalPlayer");
 			Add<HighlanderGameObject>(player);
 			Add<FPlayer>(player, p => { p.PlayerName = "Player"; p.isLocal = true; });
+		}
+
+		/// <summary>
+		/// Multiplayer: the legacy-networking transport (its reliable and unreliable channel prefabs),
+		/// the network controller and the programmatic match maker.
+		/// </summary>
+		static void Networking(Transform managers)
+		{
+			RuntimePlatform[] desktop = { RuntimePlatform.WindowsPlayer };
+			GameObject network = Obj("Network", managers);
+			Add<NetworkView>(network);
+			Add<FUnityNetProtocol>(network, p =>
+			{
+				p.supportedPlatforms = desktop;
+				p.relChanPrefab = Channel("ReliableChannel", FUNPChannel.ChanType.Reliable);
+				p.unrelChanPrefab = Channel("UnreliableChannel", FUNPChannel.ChanType.Unreliable);
+			});
+			Add<FNetworkController>(network);
+			Add<FUnityNetMatchMaker>(network, m =>
+			{
+				m.supportedPlatforms = desktop;
+				m.matchMakerType = FNetMatchMaker.MatchMakerType.Programmatic;
+			});
+		}
+
+		static GameObject Channel(string name, FUNPChannel.ChanType type)
+		{
+			GameObject go = Obj(name, PrefabRoot.transform);
+			Add<NetworkView>(go);
+			Add<FUNPChannel>(go, c => c.chanType = type);
+			return go;
+		}
+
+		static FInputRCRates Rate(FInputController.InputRateType type, float rate)
+		{
+			return new FInputRCRates { type = type, pitchRate = rate, rollRate = rate, yawRate = rate, throttleRate = 1f };
+		}
+
+		/// <summary>
+		/// The achievements, from Resources/Text/achievements (id | name).
+		/// </summary>
+		public static List<FAchievementInfo> Achievements()
+		{
+			List<FAchievementInfo> list = new List<FAchievementInfo>();
+			foreach (string[] row in Data.Table("Text/achievements"))
+			{
+				list.Add(new FAchievementInfo { achievementID = row[0], name = row.Length > 1 ? row[1] : row[0] });
+			}
+			return list;
 		}
 
 		/// <summary>

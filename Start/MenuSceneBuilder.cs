@@ -5,10 +5,11 @@ namespace Start
 {
 	/// <summary>
 	/// The main menu: a MainMenu scene controller, the menu camera with its spots, and the rcp menu
-	/// GUI (FGameGUIControllerMenu_rcp) with its panels: single/multiplayer, scenario, game mode,
-	/// level and vehicle, each going on to the next, and the Play panel that loads the game; the
-	/// boards that show the scenario's and the level's photos; and the series' vehicle showroom
-	/// (FGUIMenuVehicleSelectPanel with the colour selector), which no rcp panel opens.
+	/// GUI (FGameGUIControllerMenu_rcp) with its panels: single/multiplayer, scenario, game mode
+	/// (with the arcade and realistic physics buttons), level and vehicle, each going on to the
+	/// next, and the Play panel that loads the game; the boards that show the scenario's and the
+	/// level's photos; and the series' vehicle showroom (FGUIMenuVehicleSelectPanel with the colour
+	/// selector), which no rcp panel opens.
 	/// </summary>
 	public static class MenuSceneBuilder
 	{
@@ -67,6 +68,10 @@ namespace Start
 			mode.posterMaterial = new Material(Shader.Find("Diffuse"));
 			mode.leaderboardZoomButton = Obj("LeaderboardZoomButton", mode.transform);
 			mode.withScoreboardCameraPosition = cameraSpot;
+			mode.arcadeModeButton = Button("ArcadeModeButton", mode.transform, mode.gameObject, "ArcadeModeButton");
+			mode.realisticModeButton = Button("RealisticModeButton", mode.transform, mode.gameObject, "RealisticModeButton");
+			mode.selectedDifficultyPresetsButtonsColor = Color.green;
+			mode.defaultDifficultyPresetsButtonsColor = Color.gray;
 
 			FGameGUI_Menu_TrackSelectPanel_rcp track = MenuPanel<FGameGUI_Menu_TrackSelectPanel_rcp>("TrackPanel", ui, menu, "Level", cameraSpot);
 

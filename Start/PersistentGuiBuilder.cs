@@ -8,7 +8,8 @@ namespace Start
 	/// root under the kept managers, with its panels and their buttons (each button sends the panel
 	/// the message its dfGUI binding sends): accept window, status panel, text field, loading screen
 	/// with the tips, logo screen, login/fast-register, first login, account, change of password,
-	/// keyboard help, background and the general settings panel (without its tabs).
+	/// keyboard help, background, scoreboard, achievements and the general settings panel with its
+	/// tabs.
 	/// </summary>
 	public static class PersistentGuiBuilder
 	{
@@ -68,6 +69,8 @@ namespace Start
 
 			FGUIAccountPanel account = Panel<FGUIAccountPanel>("AccountPanel", ui);
 			Transform a = account.transform;
+			// The server redeems promo codes, so the panel offers them.
+			account.redeemCodeButtonEnable = true;
 			account.usernameDisplay = Control<dfLabel>("Username", a, true);
 			account.lastSyncTimeDisplay = Control<dfLabel>("LastSync", a, true);
 			account.acceptButton = Button("AcceptButton", a, account.gameObject, "AcceptButton");
@@ -77,6 +80,7 @@ namespace Start
 			account.redeemCodeButton = Button("RedeemCodeButton", a, account.gameObject, "RedeemCodeOpenPanel");
 			account.restoreTransactionsButton = Button("RestoreTransactionsButton", a, account.gameObject, "RestorePurchases");
 			account.socialInviteButton = Button("SocialInviteButton", a, account.gameObject, "FacebookInvite");
+			Button("AchievementsButton", a, account.gameObject, "ShowAchievements");
 			gui.accountPanel = account;
 
 			FGUIChangeOfPasswordWindow password = Panel<FGUIChangeOfPasswordWindow>("ChangeOfPasswordWindow", ui);
@@ -92,7 +96,9 @@ namespace Start
 
 			gui.keyboardInfoPanel = Panel<FGUIBasePanel>("KeyboardInfoPanel", ui);
 			gui.backgroundPanel = Panel<FGUIBasePanel>("BackgroundPanel", ui);
-			gui.fGUIGeneralSettingsPanel = Panel<FGUIGeneralSettingsPanel>("GeneralSettingsPanel", ui);
+			gui.scoreboardPanel = Scoreboard(ui);
+			gui.achievementPanel = Achievements(ui);
+			gui.fGUIGeneralSettingsPanel = Settings(ui);
 			return gui;
 		}
 
@@ -124,6 +130,197 @@ namespace Start
 			login.cancelButton = Button("CancelButton", login.bottom_buttons.transform, go, "LoginCancel");
 			login.createButton = Button("CreateButton", login.bottom_buttons.transform, go, "RegisterButton");
 			return login;
+		}
+
+		/// <summary>
+		/// The leaderboards: a button per board (cloned from a prefab), the time scope, the local or
+		/// online switch and a line per score (cloned from a prefab).
+		/// </summary>
+		static FGUIScoreboardPanel Scoreboard(Transform ui)
+		{
+			FGUIScoreboardPanel board = Panel<FGUIScoreboardPanel>("ScoreboardPanel", ui, b => b.timeScopes = new[] { "All time", "This week", "This month" });
+			Transform t = board.transform;
+			board.scoreboardName = Control<dfLabel>("Name", t, true);
+			board.scoreboardModeButton = Button("ModeButton", t, board.gameObject, "ScoreboardModeSelect");
+			board.timeScopeDropdown = Control<dfDropdown>("TimeScope", t, true);
+			board.dropdownSprite = Control<dfSprite>("DropdownArrow", board.timeScopeDropdown.transform, true);
+			board.scoreboardSelection_flow = Add<dfPanelFlowLayout>(Control<dfPanel>("Boards", t, true).gameObject);
+			board.scoreLinesPanel = Control<dfScrollPanel>("Scores", t, true);
+			board.emptyScoreboardsMessage = Control<dfLabel>("Empty", t);
+			board.loadingPanel = Panel<FGUIBasePanel>("Loading", t);
+			Button("CloseButton", t, board.gameObject, "HidePanel");
+
+			// The board buttons get their message (the board's index) from the panel.
+			board.scoreboardSelectionButtonPrefab = Make<dfButton>("BoardButton", PrefabRoot.transform).gameObject;
+			Add<FGUIButton>(board.scoreboardSelectionButtonPrefab);
+			FGUIScoreLine line = Make<FGUIScoreLine>("ScoreLine", PrefabRoot.transform);
+			Add<dfPanel>(line.gameObject);
+			Controls(line);
+			board.scoreLinePrefab = line.gameObject;
+			return board;
+		}
+
+		/// <summary>
+		/// The achievements, a line each (cloned from a prefab), and the social platform's button.
+		/// </summary>
+		static FGUIAchievementPanel Achievements(Transform ui)
+		{
+			FGUIAchievementPanel panel = Panel<FGUIAchievementPanel>("AchievementPanel", ui);
+			Transform t = panel.transform;
+			panel.achievementLinesPanel = Control<dfScrollPanel>("Achievements", t, true);
+			panel.emptyMessage = Control<dfLabel>("Empty", t);
+			panel.loadingPanel = Panel<FGUIBasePanel>("Loading", t);
+			panel.socialPlatformButton = Button("SocialPlatformButton", t, panel.gameObject, "SocialPlatformButton");
+			Button("CloseButton", t, panel.gameObject, "HidePanel");
+
+			FGUIAchievementLine line = Make<FGUIAchievementLine>("AchievementLine", PrefabRoot.transform);
+			Add<dfPanel>(line.gameObject);
+			Controls(line);
+			panel.achievementLinePrefab = line.gameObject;
+			return panel;
+		}
+
+		/// <summary>
+		/// The settings: a tab button per section and the close button; Audio (with the general
+		/// settings), Video, Controls (input map, control modes, accelerometer), Difficulty and
+		/// Scenario (time of day and wind). The Vehicle tab has no section: its vehicle select panel
+		/// (persistantGUI.vehicleSelectPanel) is not built.
+		/// </summary>
+		static FGUIGeneralSettingsPanel Settings(Transform ui)
+		{
+			FGUIGeneralSettingsPanel panel = Panel<FGUIGeneralSettingsPanel>("GeneralSettingsPanel", ui);
+			Transform p = panel.transform;
+			GameObject go = panel.gameObject;
+			panel.Button_Audio = Button("AudioTab", p, go, "ButtonHandler_Audio");
+			panel.Button_Video = Button("VideoTab", p, go, "ButtonHandler_Video");
+			panel.Button_Controls = Button("ControlsTab", p, go, "ButtonHandler_Controls");
+			panel.Button_Difficulty = Button("DifficultyTab", p, go, "ButtonHandler_Difficulty");
+			panel.Button_Scenario = Button("ScenarioTab", p, go, "ButtonHandler_Scenario");
+			panel.Button_Vehicle = Button("VehicleTab", p, go, "ButtonHandler_Vehicle");
+			Button("CloseButton", p, go, "ButtonHandler_Close");
+
+			FGUIAudioSettings audio = Panel<FGUIAudioSettings>("AudioSettings", p);
+			audio.controller = audio.GetComponent<dfPanel>();
+			Controls(audio);
+			panel.audioSettingsPanel = audio;
+
+			FGUISettings_General general = Make<FGUISettings_General>("GeneralSettings", audio.transform, g =>
+			{
+				g.unitSystems = new[] { "Metric", "Imperial" };
+				g.groundCamera_fovRange = new Vector2(20f, 60f);
+				g.groundCamera_fovStartDistRange = new Vector2(50f, 500f);
+			});
+			general.thisControl = Add<dfPanel>(general.gameObject);
+			Controls(general);
+			foreach (dfSlider zeroToOne in new[] { general.groundCamera_fovDistanceStart_slider, general.groundCamera_maxZoom_slider })
+			{
+				zeroToOne.MaxValue = 1f;
+				zeroToOne.StepSize = 0.01f;
+			}
+
+			FGUISettings_Difficulty difficulty = Panel<FGUISettings_Difficulty>("DifficultySettings", p);
+			Controls(difficulty);
+			difficulty.flowLayout = Add<dfPanelFlowLayout>(difficulty.gameObject);
+			difficulty.difficultyPresetsButtons = new dfButton[4];
+			for (int i = 0; i < 4; i++)
+			{
+				difficulty.difficultyPresetsButtons[i] = ValueButton(((FDifficultyMode)i).ToString(), difficulty.transform, difficulty.gameObject, "DifficultyPreset", i);
+			}
+			panel.difficultySettingsPanel = difficulty;
+
+			FGUIVideoSettings video = Panel<FGUIVideoSettings>("VideoSettings", p);
+			video.applyButton = Button("ApplyButton", video.transform, video.gameObject, "ApplyButtonHandler");
+			video.revertButton = Button("RevertButton", video.transform, video.gameObject, "DiscardButtonHandler");
+			video.customSettingsLocker = Control<dfPanel>("CustomLocker", video.transform, true);
+			video.scenarioDetailLevels = new[] { "Low", "Medium", "High" };
+			Controls(video);
+			panel.videoSettingsPanel = video;
+
+			panel.controlsSettingsPanel = ControlsSettings(p);
+
+			FGUISettings_Scenario scenario = Panel<FGUISettings_Scenario>("ScenarioSettings", p);
+			scenario.controller = scenario.GetComponent<dfPanel>();
+			FGUITimePanel time = Panel<FGUITimePanel>("TimePanel", scenario.transform);
+			Controls(time);
+			FGUIGeneralSubPanel wind = Panel<FGUIGeneralSubPanel>("WindPanel", scenario.transform);
+			scenario.windStrengthSlider = Control<dfSlider>("WindStrength", wind.transform, true);
+			scenario.windDirectionSlider = Control<dfSlider>("WindDirection", wind.transform, true);
+			Controls(scenario);
+			scenario.timeOfDayPanel = time;
+			scenario.windSettingsPanel = wind;
+			scenario.subPanels = new FGUIGeneralSubPanel[] { time, wind };
+			panel.scenarioSettingsPanel = scenario;
+			return panel;
+		}
+
+		/// <summary>
+		/// The controls section: the input map (a row for each flight input, opened by its button),
+		/// the control mode buttons (Mode 1 to 4) with the sticks' display, and the accelerometer.
+		/// </summary>
+		static FGUIControlsSettings ControlsSettings(Transform p)
+		{
+			FGUIControlsSettings controls = Panel<FGUIControlsSettings>("ControlsSettings", p);
+			controls.controller = controls.GetComponent<dfPanel>();
+			FGUIInputMapPanel map = Panel<FGUIInputMapPanel>("InputMapPanel", controls.transform);
+			controls.inputMapPanel = map;
+			Button("MapInputsButton", controls.transform, map.gameObject, "ShowPanel");
+			foreach (InputId id in new[] { InputId.Throttle, InputId.Yaw, InputId.Pitch, InputId.Bank })
+			{
+				InputRow(id, map.transform);
+			}
+
+			ControlMode_panel mode = Panel<ControlMode_panel>("ControlModePanel", controls.transform);
+			Controls(mode);
+			mode.leftInputDisplayPanel = Control<dfPanel>("LeftStickDisplay", mode.transform, true);
+			mode.rightInputDisplayPanel = Control<dfPanel>("RightStickDisplay", mode.transform, true);
+			mode.leftInputDisplay_thumb = Control<dfSprite>("Thumb", mode.leftInputDisplayPanel.transform, true);
+			mode.rightInputDisplay_thumb = Control<dfSprite>("Thumb", mode.rightInputDisplayPanel.transform, true);
+			mode.controlModeButtons = new dfButton[4];
+			for (int i = 0; i < 4; i++)
+			{
+				mode.controlModeButtons[i] = ValueButton("Mode" + (i + 1), mode.transform, mode.gameObject, "SetControlMode", i + 1);
+			}
+			controls.controlModePanel = mode;
+
+			AccellerometerSettings_panel tilt = Panel<AccellerometerSettings_panel>("AccelerometerPanel", controls.transform);
+			Controls(tilt);
+			tilt.accelDisplayPanel = Control<dfPanel>("TiltDisplay", tilt.transform, true);
+			tilt.actualAccelDisplayThumb = Control<dfSprite>("Thumb", tilt.accelDisplayPanel.transform, true);
+			Button("CalibrateButton", tilt.transform, tilt.gameObject, "CalibrateButton");
+			controls.accelerometerSettings = tilt;
+			return controls;
+		}
+
+		/// <summary>
+		/// One input's row of the input map: its type panel and the four binding panels, each with its
+		/// scan and joystick buttons.
+		/// </summary>
+		static void InputRow(InputId id, Transform parent)
+		{
+			dfPanel rowPanel = Control<dfPanel>(id + "Row", parent, true);
+			FGUI_SingleInputController row = Add<FGUI_SingleInputController>(rowPanel.gameObject, r => { r.inputId = id; r.dfControl = rowPanel; });
+			Controls(row);
+			dfPanel typePanel = Control<dfPanel>("InputType", row.transform, true);
+			FGUI_SingleInputType type = Add<FGUI_SingleInputType>(typePanel.gameObject, t => { t.controller = row; t.thisPanel = typePanel; });
+			type.axisOptionsPanel = Control<dfPanel>("AxisOptions", type.transform, true);
+			Controls(type);
+			type.simpleButtonMap_panel = InputMap("SimpleButtonMap", type.transform);
+			type.analogAxisMap_panel = InputMap("AnalogAxisMap", type.transform);
+			type.digitalAxisMap_panel = InputMap("DigitalAxisMap", type.transform);
+			type.advancedButtonMap_panel = InputMap("AdvancedButtonMap", type.transform);
+			row.inputTypePanel = type;
+		}
+
+		static FGUI_SingleInputMap InputMap(string name, Transform parent)
+		{
+			dfPanel panel = Control<dfPanel>(name, parent, true);
+			FGUI_SingleInputMap map = Add<FGUI_SingleInputMap>(panel.gameObject, m => m.dfControl = panel);
+			Controls(map);
+			foreach (string message in new[] { "Scan", "ScanPositive", "ScanNegative", "ScanAlternative", "JoystickIdPlus", "JoystickIdMinus" })
+			{
+				Button(message + "Button", map.transform, map.gameObject, message);
+			}
+			return map;
 		}
 	}
 }

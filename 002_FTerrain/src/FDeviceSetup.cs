@@ -57,6 +57,8 @@ public class FDeviceSetup : MonoBehaviour {
 		// Profile values are copied into static MainController fields so the rest of the game
 		// reads them from there.
 		MainController.actualPlatform = wantedPlatform;
+		MainController.hasQualitySettingsPanelEnable = hasQualitySettingsPanelEnable;
+		MainController.hasInAppPurchases = hasInAppPurchases;
 		
 		actualDevice = deviceInfo;
 		MainController.actualDeviceId = deviceInfo.deviceId;

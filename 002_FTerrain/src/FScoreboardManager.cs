@@ -397,7 +397,7 @@ public class FScoreboardManager : MonoBehaviour
 			FAccountsManager.sharedManager.CurrentAccount.GetRanking(scoreIdentifier, scoreValue.ToString(), timeScope, delegate(string scIdE, List<LorsaVex.Ranking> ranking) {
 				// Results for a different id are dropped and the callback is not called.
 				if (scoreIdentifier.CompareTo(scIdE) == 0)
-					callback(scIdE, score, ranking);
+					callback(frozenIdentifier, score, ranking);
 				else
 					Debug.LogError("Received ranking for id: " + scIdE + " instead that for " + scoreIdentifier);
 			}, entryRange, sortMode);

@@ -273,6 +273,8 @@ public class FVehicleHandler : MonoBehaviour {
             if ((int)newDifficultyMode >= 0) {
                 MainController.OnDifficultyModeChange(newDifficultyMode, true);
             }
+            MainController.allowedDifficulties = res.supportedDifficultyModes;
+            MainController.ProcessDifficulty();
         }
     }
 

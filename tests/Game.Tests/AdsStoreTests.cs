@@ -10,37 +10,27 @@ namespace Game.Tests
 {
     /// <summary>
     /// Ads, the in-app store and content gating (JOBS G9-G11), and the video settings with the device
-    /// profile (C3/F8). The program's loader scene builds the kept managers (the ads manager with its
-    /// platforms, the store with the complete edition); the game data gets two more planes here, one
-    /// sold as a store bundle and one locked by progress, as the game's data prefab holds them.
+    /// profile (C3/F8), in the program's kept managers: the ads manager with its platforms, the store
+    /// with the complete edition and the racer's bundle, and the game data with the racer (sold as a
+    /// bundle) and the glider (opened by free-flight progress).
     /// </summary>
-    public class AdsStoreTests : EngineTest
+    public class AdsStoreTests : ProgramTest
     {
-        const string Pilot = "Pilot";
-        const string Racer = "Racer";
-        const string RacerStoreId = "com.rcplane3.racer";
-        const string RacerPurchaseId = "rcp3_racer";
-        const string Glider = "Glider";
-        const string FreeFlightProgress = "FF";
+        const string Racer = GameCatalogue.Racer;
+        const string RacerPurchaseId = GameCatalogue.RacerPurchaseId;
+        const string Glider = GameCatalogue.Glider;
 
-        readonly CloudServer.Server server = new CloudServer.Server();
         int chartboostRequests;
 
         public AdsStoreTests()
         {
-            server.Start(0);
-            LorsaVexConst.kLoginServerURLBase = server.BaseUrl;
             ChartboostSDK.Chartboost.didFailToLoadInterstitial += OnChartboostFailed;
         }
 
         public override void Dispose()
         {
-            server.Stop();
-            LorsaVexConst.kLoginServerURLBase = null;
             ChartboostSDK.Chartboost.didFailToLoadInterstitial -= OnChartboostFailed;
             StoreStandIn.ResetForTests();
-            EngineLoop.RegisterScene(LoaderScene, LoaderSceneBuilder.Build);
-            EngineLoop.RegisterScene(GameCatalogue.Scenario, () => GameSceneBuilder.Build(GameCatalogue.Scenario));
             base.Dispose();
         }
 
@@ -49,77 +39,24 @@ namespace Game.Tests
             chartboostRequests++;
         }
 
-        static void Until(Func<bool> condition, float seconds = 30f)
-        {
-            Assert.True(EngineLoop.RunUntil(condition, Mathf.CeilToInt(seconds / EngineLoop.frameDuration)));
-        }
-
-        static void Click(dfControl button)
-        {
-            EngineLoop.RunFor(0.5f);
-            Until(() => button.AcceptsUserInput);
-            Assert.True(button.DoClick());
-        }
-
-        static FGUIPersistantController Gui
-        {
-            get { return MainController.persistantGUI; }
-        }
-
         static FVehicleInfo Vehicle(string name)
         {
             return Array.Find(MainController.gameData.vehicles, v => v.name == name);
         }
 
         /// <summary>
-        /// The program runs to the menu and the first-start pilot logs in. The data holds two more
-        /// planes: the Racer, sold in the store as a bundle, and the Glider, opened by free-flight
-        /// progress.
+        /// The program runs to the menu and the first-start pilot logs in; configure sees the kept
+        /// managers before they wake.
         /// </summary>
         static void StartInMenu(Action<Transform> configure = null)
         {
-            RegisterScenes();
-            EngineLoop.RegisterScene(LoaderScene, () =>
+            BootAndLogIn(data =>
             {
-                LoaderSceneBuilder.Build();
-                Transform managers = GameObject.Find("_GameControllers").transform;
-                managers.GetComponentInChildren<FInAppStore>().bundles = new[] { Data.New<FInAppInfo_gameItem>(b =>
-                {
-                    b.active = true;
-                    b.name = Racer;
-                    b.description = "The aerobatic racer.";
-                    b.purchaseId = RacerStoreId;
-                    b.fPurchaseId = RacerPurchaseId;
-                    b.localizedPrice = "2.99";
-                    b.localizedCurrencySymbol = "$";
-                }) };
-                FGameData data = managers.GetComponentInChildren<FGameData>();
-                AddPlane(data, Racer, v =>
-                {
-                    v.inApp.isBundle = true;
-                    v.inApp.item.active = true;
-                    v.inApp.item.fPurchaseId = RacerPurchaseId;
-                });
-                AddPlane(data, Glider, v =>
-                {
-                    v.gameLock.lockActive = true;
-                    v.gameLock.type = FGameLockType.Int;
-                    v.gameLock.lockSaveString = FreeFlightProgress;
-                    v.gameLock.requiredInt = 1;
-                    v.gameLock.userRelative = true;
-                    v.gameLock.description = "Complete a free flight to fly the glider.";
-                });
                 if (configure != null)
                 {
-                    configure(managers);
+                    configure(data.transform.parent);
                 }
             });
-            EngineLoop.LoadSceneNow(LoaderScene);
-            Until(() => MainController.persistantGUI != null && MainController.persistantGUI.loginPanel.actualStatus && MainController.persistantGUI.loginPanel.first, 60f);
-            FGUILoginPanel login = MainController.persistantGUI.loginPanel;
-            login.usernameFirstTime_textBox.Text = Pilot;
-            Click(login.loginButton);
-            Until(() => Application.loadedLevelName == MenuScene && FAccountsManager.sharedManager.LoggedInAccount != null && FAccountsManager.sharedManager.LoggedInAccount.UserAlias == Pilot, 60f);
             EngineLoop.RunFor(0.5f);
         }
 
@@ -237,14 +174,6 @@ namespace Game.Tests
         public void AVehicleLockedByProgressOpensOnceItsGameModeIsCompleted()
         {
             StartInMenu();
-            EngineLoop.RegisterScene(GameCatalogue.Scenario, () =>
-            {
-                GameSceneBuilder.Build(GameCatalogue.Scenario);
-                FGameGUIControllerRC hud = GameObject.Find("GameGUI").GetComponent<FGameGUIControllerRC>();
-                hud.gameEndPanel = Panel<FGUIGameEndPanel>("GameEndPanel", GameObject.Find("GameGUI/UI Root").transform);
-                Controls(hud.gameEndPanel);
-            });
-            ((GameObject)Resources.Load(GameCatalogue.GameModesRoot + "/" + GameCatalogue.FreeFlightPrefab)).GetComponent<FGameMode>().completeSaveId = 1;
             FVehicleInfo glider = Vehicle(Glider);
             Assert.False(glider.IsAvailable());
 

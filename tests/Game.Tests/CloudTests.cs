@@ -147,34 +147,10 @@ namespace Game.Tests
             Until(() => LoggedInAs(alias));
         }
 
-        /// <summary>The account panel of the persistent GUI, which the Start program does not build.</summary>
-        static FGUIAccountPanel BuildAccountPanel()
+        /// <summary>The persistent GUI's change-of-password window, which no button of the game opens.</summary>
+        static FGUIChangeOfPasswordWindow ChangeOfPasswordWindow()
         {
-            return EngineLoop.Build(() =>
-            {
-                FGUIAccountPanel p = GameHost.Panel<FGUIAccountPanel>("AccountPanel", Gui.acceptWindow.transform.parent, a => a.redeemCodeButtonEnable = true);
-                p.usernameDisplay = GameHost.Control<dfLabel>("Username", p.transform, true);
-                p.logoutButton = GameHost.Button("LogoutButton", p.transform, p.gameObject, "LogoutButton");
-                p.changePasswordButton = GameHost.Button("ChangePasswordButton", p.transform, p.gameObject, "ChangePassword");
-                p.bindAccountButton = GameHost.Button("BindButton", p.transform, p.gameObject, "BindToSocial");
-                p.redeemCodeButton = GameHost.Button("RedeemButton", p.transform, p.gameObject, "RedeemCodeOpenPanel");
-                Gui.accountPanel = p;
-                return p;
-            });
-        }
-
-        /// <summary>The change-of-password window, which the Start program does not build.</summary>
-        static FGUIChangeOfPasswordWindow BuildChangeOfPasswordWindow()
-        {
-            return EngineLoop.Build(() =>
-            {
-                FGUIChangeOfPasswordWindow w = GameHost.Panel<FGUIChangeOfPasswordWindow>("ChangeOfPasswordWindow", Gui.acceptWindow.transform.parent);
-                w.oldPasswordPanel = GameHost.Control<dfPanel>("OldPassword", w.transform, true);
-                w.oldPasswordField = GameHost.Control<dfTextbox>("OldPasswordField", w.oldPasswordPanel.transform, true);
-                w.newPasswordField = GameHost.Control<dfTextbox>("NewPasswordField", w.transform, true);
-                w.newPasswordVerifyField = GameHost.Control<dfTextbox>("NewPasswordVerifyField", w.transform, true);
-                return w;
-            });
+            return Gui.transform.Find("UI Root/ChangeOfPasswordWindow").GetComponent<FGUIChangeOfPasswordWindow>();
         }
 
         /// <summary>Gives the program's scoreboard manager one higher-is-better board.</summary>
@@ -235,7 +211,7 @@ namespace Game.Tests
             RegisterAndLogIn("pilot1", "secret1");
             Assert.IsType<FAccount>(Accounts.LoggedInAccount);
 
-            FGUIChangeOfPasswordWindow change = BuildChangeOfPasswordWindow();
+            FGUIChangeOfPasswordWindow change = ChangeOfPasswordWindow();
             change.Show();
             change.oldPasswordField.Text = "secret1";
             change.newPasswordField.Text = "secret2";
@@ -243,9 +219,8 @@ namespace Game.Tests
             change.AcceptButton();
             Until(() => Gui.statusDisplayPanel.contentDisplay.Text == "Password changed successfully");
 
-            FGUIAccountPanel account = BuildAccountPanel();
             Gui.ShowAccountPanel();
-            Click(account.logoutButton);
+            Click(Gui.accountPanel.logoutButton);
             Until(() => Gui.firstLoginPanel.actualStatus);
             Assert.Null(Accounts.LoggedInAccount);
 
@@ -320,11 +295,17 @@ namespace Game.Tests
             FastRegister("Pilot");
             AddScoreboardManager("race1");
 
-            new FGameModeStat("Time", 42.5f) { leaderboardId = "race1" }.HandleScoreboard();
+            FGameModeStat time = new FGameModeStat("Time", 42.5f) { leaderboardId = "race1" };
+            time.HandleScoreboard();
             PauseAndResume();
             Until(() => server.Live.StoredValue(Accounts.LoggedInAccount.UserID, Game, FScoreboardManager.MakeScoreId("race1")) == "425000");
 
             Assert.Contains(HighScores("race1", false), r => r.userAlias == "Pilot" && r.score == 425000 && r.rank == 1);
+            Gui.ShowScoreboardPanel("Race", new List<FGameModeStat> { time });
+            Until(() => Gui.scoreboardPanel.scoreLinesPanel.GetComponentsInChildren<FGUIScoreLine>().Length > 0);
+            FGUIScoreLine line = Assert.Single(Gui.scoreboardPanel.scoreLinesPanel.GetComponentsInChildren<FGUIScoreLine>());
+            Assert.Equal("1", line.rankLabel.Text);
+            Assert.Equal("Pilot", line.nameLabel.Text);
         }
 
         [Fact]
@@ -406,6 +387,20 @@ namespace Game.Tests
             Assert.True(AcceptWindowSays("RC Plane 2 Gift"));
             Assert.Null(FInterApp.GetInterAppData("com.dorvelin.rcplane2"));
         }
+
+        [Fact]
+        public void TheAccountPanelsAchievementsButtonListsTheGamesAchievementsByName()
+        {
+            FastRegister("Pilot");
+            Gui.ShowAccountPanel();
+
+            Click(Gui.accountPanel.transform.Find("AchievementsButton").GetComponent<dfButton>());
+
+            FGUIAchievementPanel panel = Gui.achievementPanel;
+            Assert.True(panel.actualStatus);
+            Assert.Equal(new[] { "Hundred coins", "Rodeo rider", "Rodeo star" }, panel.achievementLines.Select(l => l.achievementName.Text));
+            Assert.False(panel.emptyMessage.IsVisible);
+        }
         #endregion
 
         #region rules and error paths
@@ -443,10 +438,9 @@ namespace Game.Tests
         public void APromoCodeTheServerDoesNotKnowIsRefused()
         {
             FastRegister("Pilot");
-            FGUIAccountPanel account = BuildAccountPanel();
             Gui.ShowAccountPanel();
 
-            Click(account.redeemCodeButton);
+            Click(Gui.accountPanel.redeemCodeButton);
             Until(() => Gui.textFieldPanel.actualStatus);
             Gui.textFieldPanel.textBox.Text = "FREEPLANES";
             Click(Gui.textFieldPanel.okButton);

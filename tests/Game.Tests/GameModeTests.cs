@@ -18,19 +18,18 @@ namespace Game.Tests
         const string FreeFlight = GameCatalogue.FreeFlight;
         const string Morning = GameCatalogue.Level;
         const string Runway = GameSceneBuilder.StartHome;
-        const string Hangar = "Hangar";
-        const string Helipad = "Helipad";
-        const string DoubleTapFire = "DoubleTapFire";
-        const string GateRun = "Gate Run";
-        const string Race = "Race";
-        const string Sprint = "Sprint";
-        const string Circuit = "Circuit";
-        const string Marathon = "Marathon";
-        const string Rodeo = "Coin Rodeo";
-        const string Duel = "Death Match";
-        const string CoinRace = "Coin Race";
-        const string RaceSave = "RaceProgress";
-        const float MarathonTime = 5f;
+        const string Hangar = GameSceneBuilder.Hangar;
+        const string DoubleTapFire = GameSceneBuilder.DoubleTapFireTip;
+        const string GateRun = GameCatalogue.GateRun;
+        const string Race = GameCatalogue.Race;
+        const string Sprint = GameCatalogue.Sprint;
+        const string Circuit = GameCatalogue.Circuit;
+        const string Marathon = GameCatalogue.Marathon;
+        const string Rodeo = GameCatalogue.Rodeo;
+        const string Duel = GameCatalogue.Duel;
+        const string CoinRace = GameCatalogue.CoinRace;
+        const string RaceSave = GameCatalogue.RaceSave;
+        const float MarathonTime = GameCatalogue.MarathonTime;
 
         readonly List<int> startStatuses = new List<int>();
 
@@ -61,323 +60,14 @@ namespace Game.Tests
             startStatuses.Add(status);
         }
 
-        #region the program, with the pieces Start/ does not build yet
-
         /// <summary>
-        /// Boots the program to its menu. The loader and game scenes are the Start builders' plus
-        /// the parts SceneExtras and ManagersExtras add.
+        /// The program starts offline (no account server) and comes up in its menu.
         /// </summary>
         static void Boot()
         {
-            GameHost.RegisterScenes();
-            EngineLoop.RegisterScene(GameHost.LoaderScene, () =>
-            {
-                LoaderSceneBuilder.Build();
-                ManagersExtras();
-            });
-            EngineLoop.RegisterScene(Scenario, () =>
-            {
-                GameSceneBuilder.Build(Scenario);
-                SceneExtras();
-            });
-            RegisterPrefabs();
-            EngineLoop.LoadSceneNow(GameHost.LoaderScene);
+            GameHost.Boot();
             Until(() => Application.loadedLevelName == GameHost.MenuScene && FAccountsManager.sharedManager.CurrentAccount != null);
         }
-
-        static FGameModeLevelInfo Level(string name, string resource, Action<FGameModeLevelInfo> set = null)
-        {
-            return Data.New<FGameModeLevelInfo>(l =>
-            {
-                l.name = name;
-                l.mainResource.resourceName = resource;
-                l.vehicleType = new FVehicleType[] { FVehicleType.Plane };
-                l.multiplayerType = FGameItemMultiplayerType.Disabled;
-                if (set != null)
-                {
-                    set(l);
-                }
-            });
-        }
-
-        static FGameModeInfo Mode(string name, params FGameModeLevelInfo[] levels)
-        {
-            for (int i = 0; i < levels.Length; i++)
-            {
-                levels[i].id = i;
-            }
-            return Data.New<FGameModeInfo>(m =>
-            {
-                m.name = name;
-                m.type = FGameItemType.GameMode;
-                m.multiplayerType = FGameItemMultiplayerType.Disabled;
-                m.levels = levels;
-            });
-        }
-
-        static void LockBehind(FGameModeLevelInfo level, int required)
-        {
-            level.gameLock.lockActive = true;
-            level.gameLock.type = FGameLockType.Int;
-            level.gameLock.lockSaveString = RaceSave;
-            level.gameLock.requiredInt = required;
-            level.gameLock.userRelative = true;
-        }
-
-        /// <summary>
-        /// The extra game modes in the game data (level ids as FGameModeInfo.Setup numbers them: an
-        /// offline first start raises no account-data event, so SetupStuff has not run), the
-        /// achievements on the kept managers and the persistent GUI's scoreboard panel.
-        /// </summary>
-        static void ManagersExtras()
-        {
-            FGameData data = UnityEngine.Object.FindObjectOfType<FGameData>();
-            FScenarioInfo airfield = data.scenarios[0];
-            FGameModeInfo freeFlight = airfield.gameModes[0];
-            freeFlight.levels = freeFlight.levels.Concat(new[] { Level(GateRun, "GateRun", l => l.id = 1) }).ToArray();
-            airfield.gameModes = airfield.gameModes.Concat(new[]
-            {
-                Mode(Race,
-                    Level(Sprint, "Race_Sprint"),
-                    Level(Circuit, "Race_Circuit", l => LockBehind(l, 1)),
-                    Level(Marathon, "Race_Marathon", l => LockBehind(l, 3))),
-                Mode(Rodeo, Level("Rodeo", "Rodeo")),
-                Mode(CoinRace, Level(CoinRace, "CoinRace")),
-                Mode(Duel, Level("Duel", "Duel")),
-            }).ToArray();
-
-            Transform managers = data.transform.parent;
-            GameHost.Make<FAchievement>("Achievements", managers, a => a.achievements = new List<FAchievementInfo>
-            {
-                new FAchievementInfo { name = "Hundred coins", achievementID = "ach_coins100" },
-                new FAchievementInfo { name = "Rodeo star", achievementID = "ach_rodeo200k" },
-                new FAchievementInfo { name = "Rodeo rider", achievementID = "ach_rodeo1k" },
-            });
-
-            FGUIPersistantController gui = managers.GetComponentInChildren<FGUIPersistantController>();
-            Transform ui = gui.acceptWindow.transform.parent;
-            FGUIScoreboardPanel board = GameHost.Panel<FGUIScoreboardPanel>("ScoreboardPanel", ui, b => b.timeScopes = new[] { "All time", "This week", "This month" });
-            board.scoreboardName = GameHost.Control<dfLabel>("Name", board.transform, true);
-            board.scoreboardModeButton = GameHost.Button("ModeButton", board.transform, board.gameObject, "ScoreboardModeSelect");
-            board.timeScopeDropdown = GameHost.Control<dfDropdown>("TimeScope", board.transform, true);
-            board.scoreboardSelection_flow = GameHost.Add<dfPanelFlowLayout>(GameHost.Control<dfPanel>("Boards", board.transform, true).gameObject);
-            board.loadingPanel = GameHost.Panel<FGUIBasePanel>("Loading", board.transform);
-            gui.scoreboardPanel = board;
-        }
-
-        /// <summary>
-        /// A second home (a landing strip with two spawn slots in the air and a landing area on
-        /// the ground), and the HUD's end panel, coin and score displays and start-location panel.
-        /// </summary>
-        static void SceneExtras()
-        {
-            VehicleHomesController homes = UnityEngine.Object.FindObjectOfType<VehicleHomesController>();
-            FVehicleHomeLandingStrip strip = GameHost.Make<FVehicleHomeLandingStrip>(Hangar, homes.transform, h => h.vehicleTypes = new FVehicleType[] { FVehicleType.Plane });
-            strip.transform.position = new Vector3(2000f, 0f, 0f);
-            GameHost.Add<BoxCollider>(strip.gameObject, c => { c.isTrigger = true; c.center = new Vector3(0f, 10f, 0f); c.size = new Vector3(300f, 20f, 300f); });
-            strip.spawnPositions_info = new[] { Slot(strip.transform, -30f), Slot(strip.transform, 30f) };
-            strip.spawnPosition = strip.spawnPositions_info[0].position;
-            FVehicleHome helipad = GameHost.Make<FVehicleHome>(Helipad, homes.transform, h => h.vehicleTypes = new FVehicleType[] { FVehicleType.Heli });
-            helipad.transform.position = new Vector3(-2000f, 250f, 0f);
-            homes.homes = homes.homes.Concat(new FVehicleHome[] { strip, helipad }).ToArray();
-
-            FGameGUIControllerRC_plane hud = UnityEngine.Object.FindObjectOfType<FGameGUIControllerRC_plane>();
-            Transform ui = hud.gameGUIMainPanel.transform.parent;
-            Transform game = hud.gameGUIMainPanel.transform;
-            hud.gameEndPanel = BuildEndPanel(ui);
-            hud.coinDisplay = GameHost.Make<FGUICoinsDisplay>("CoinDisplay", game, c =>
-            {
-                c.coinIcon = GameHost.Control<dfSprite>("Icon", c.transform, true);
-                c.display = GameHost.Control<dfLabel>("Coins", c.transform, true);
-            });
-            hud.scoreDisplay = GameHost.Make<FStatusDisplay>("ScoreDisplay", game, d => d.textDisplay = GameHost.Control<dfLabel>("Score", d.transform, true));
-
-            GameHost.Make<FGUITipController>("TipController", ui);
-            GameHost.Make<FGUIPlatformTip>("DoubleTapFireTip", game, t =>
-            {
-                t.name = DoubleTapFire;
-                t.tips = new[] { new FGUIPlatformTip.FGUIPlatformTipSettings { platforms = new FRuntimePlatformHandler(), objects = new[] { GameHost.Control<dfLabel>("Text", t.transform).gameObject } } };
-                t.tips[0].objects[0].SetActive(false);
-            });
-
-            FGUIStartLocationPanel start = GameHost.Panel<FGUIStartLocationPanel>("StartLocationPanel", ui);
-            start.actualHomeNameDisplay = GameHost.Control<dfLabel>("HomeName", start.transform, true);
-            start.nextButton = GameHost.Button("NextButton", start.transform, start.gameObject, "NextInList");
-            start.prevButton = GameHost.Button("PrevButton", start.transform, start.gameObject, "PreviousInList");
-            start.goButton = GameHost.Button("GoButton", start.transform, start.gameObject, "GoToActualHome");
-        }
-
-        static FVehicleHomeLandingStrip.SpawnPositionInfo Slot(Transform strip, float x)
-        {
-            Transform t = GameHost.Obj("Slot", strip).transform;
-            t.localPosition = new Vector3(x, 250f, 0f);
-            return new FVehicleHomeLandingStrip.SpawnPositionInfo { position = t };
-        }
-
-        static FGUIGameEndPanel BuildEndPanel(Transform ui)
-        {
-            FGUIGameEndPanel end = GameHost.Panel<FGUIGameEndPanel>("GameEndPanel", ui);
-            Transform p = end.transform;
-            GameObject go = end.gameObject;
-            end.firstPanel = GameHost.Control<dfPanel>("FirstPanel", p);
-            end.secondPanel = GameHost.Control<dfPanel>("SecondPanel", p);
-            end.firstPanelTitle = GameHost.Control<dfLabel>("Title", end.firstPanel.transform, true);
-            end.firstPanelMainScoreDisp = GameHost.Control<dfLabel>("MainScore", end.firstPanel.transform, true);
-            end.statusDisplay = GameHost.Control<dfLabel>("Status", end.firstPanel.transform, true);
-            end.cupHolder = GameHost.Obj("CupHolder", p).transform;
-            end.firstPanelCupPos = GameHost.Obj("FirstCupPos", p).transform;
-            end.secondPanelCupPos = GameHost.Obj("SecondCupPos", p).transform;
-            Transform s = end.secondPanel.transform;
-            end.title_disp = GameHost.Control<dfLabel>("Title", s, true);
-            end.mainScrollPanel = GameHost.Control<dfScrollPanel>("Stats", s, true);
-            end.scrollPanelTitleDisp = GameHost.Control<dfLabel>("StatsTitle", s, true);
-            end.scoreboardButton = GameHost.Button("LeaderboardButton", s, go, "ShowLeaderboardButton");
-            end.leftButton = GameHost.Button("RetryButton", s, go, "RetryButton").GetComponent<FGUIButton>();
-            end.centralButton = GameHost.Button("MainMenuButton", s, go, "MainMenuButton").GetComponent<FGUIButton>();
-            end.rightButton = GameHost.Button("NextButton", s, go, "NextMissionButton").GetComponent<FGUIButton>();
-            end.statsDisplay = Enumerable.Range(0, 6).Select(i => GameHost.Make<FGUIGameModeStatDisplay>("Stat" + i, end.mainScrollPanel.transform, d =>
-            {
-                d.control = GameHost.Add<dfPanel>(d.gameObject);
-                d.nameLabel = GameHost.Control<dfLabel>("Name", d.transform, true);
-                d.valueLabel = GameHost.Control<dfLabel>("Value", d.transform, true);
-            })).ToArray();
-            return end;
-        }
-
-        static GameObject ModePrefab<T>(string resource, Action<T> set) where T : FGameMode
-        {
-            GameObject go = GameHost.Obj(resource, GameHost.PrefabRoot.transform);
-            GameHost.Add<FNetView>(go);
-            GameHost.Add<T>(go, m =>
-            {
-                m.name = resource;
-                m.saveName = resource;
-                m.startPositionName = Runway;
-                m.startCountdownTimer = 1f;
-                m.endScreenWaitTime = 2f;
-                m.endType = FGameModeEndType.LocalPlayer;
-                set(m);
-            });
-            Resources.Register(GameCatalogue.GameModesRoot + "/" + resource, go);
-            return go;
-        }
-
-        static T Child<T>(GameObject mode, string name, Vector3 position, Action<T> set = null) where T : Component
-        {
-            T c = GameHost.Make<T>(name, mode.transform, set);
-            c.transform.position = position;
-            return c;
-        }
-
-        static FGameModeCheckpoint Gate(GameObject mode, string name, Vector3 position)
-        {
-            FGameModeCheckpoint gate = Child<FGameModeCheckpoint>(mode, name, position, c => c.useTriggererRootRigidbody = true);
-            GameHost.Add<BoxCollider>(gate.gameObject, c => { c.isTrigger = true; c.size = new Vector3(60f, 60f, 20f); });
-            return gate;
-        }
-
-        /// <summary>
-        /// The game modes' prefabs, under the scenario's game mode folder; the trainer's body
-        /// carries the player trigger coins and pickups identify the player by.
-        /// </summary>
-        static void RegisterPrefabs()
-        {
-            GameObject trainer = (GameObject)Resources.Load(GameCatalogue.VehiclesRoot + "/" + GameCatalogue.Vehicle);
-            GameHost.Add<FPlayerTrigger>(trainer.transform.Find("Body").gameObject);
-
-            GameObject gateRun = ModePrefab<FGameMode_FreeFlight_rcp3>("GateRun", m =>
-            {
-                m.completeSaveId = 1;
-                m.recordLastVehicleHome = true;
-                m.requiresLandingForCompletition = true;
-                m.landingBase = Hangar;
-                m.allowNextMission = true;
-            });
-            gateRun.GetComponent<FGameMode>().checkpoints = new List<FGameModeCheckpoint> { Gate(gateRun, "Gate", new Vector3(0f, 250f, 1000f)) };
-
-            RacePrefab("Race_Sprint", 1, 0f);
-            RacePrefab("Race_Circuit", 2, 0f);
-            RacePrefab("Race_Marathon", 3, MarathonTime);
-            GameObject coinRace = RacePrefab("CoinRace", 1, 0f);
-            FGameModeSimpleRace coinRaceMode = coinRace.GetComponent<FGameModeSimpleRace>();
-            coinRaceMode.resetCoinsOnLap = true;
-            coinRaceMode.localPlayerCentric = true;
-            coinRaceMode.gatherCoinsOnAwake = true;
-            FCoin coin = Child<FCoin>(coinRace, "Coin", new Vector3(500f, 250f, 1000f), c => { c.disableAfterTrigger = true; c.useTriggererRootRigidbody = true; });
-            GameHost.Add<BoxCollider>(coin.gameObject, c => { c.isTrigger = true; c.size = new Vector3(40f, 40f, 40f); });
-
-            GameObject rodeo = ModePrefab<FGameMode_CoinRodeo_rcp3>("Rodeo", m =>
-            {
-                m.rodeoCoinScore_name = "Score";
-                m.scores = new[] { new FGameModeStat("Score", 0f) };
-                m.coin_scoreInfos = new[]
-                {
-                    new FGameMode_CoinRodeo_rcp3.FRodeoCoinScoreInfo { coinId = 0, score = 500f },
-                    new FGameMode_CoinRodeo_rcp3.FRodeoCoinScoreInfo { coinId = 1, score = 700f },
-                };
-                m.startTimeoutTime = 5f;
-                m.timeoutBehaviour = true;
-                m.timeoutGameEnd = true;
-                m.hasRodeoAchievements = true;
-            });
-            FGameMode_CoinRodeo_rcp3 rodeoMode = rodeo.GetComponent<FGameMode_CoinRodeo_rcp3>();
-            rodeoMode.rodeoCoins = new[] { Coin(rodeo, 0, new Vector3(0f, 250f, 1000f)), Coin(rodeo, 1, new Vector3(500f, 250f, 1000f)) };
-            rodeoMode.rodeoAchievement = new[] { "ach_coins100", "ach_rodeo200k", "ach_rodeo1k" }
-                .Select((id, i) => GameHost.Make<FAchievementBase>(id, rodeo.transform, a => { a.achievementID = id; a.ID = i; }))
-                .ToArray();
-
-            ModePrefab<FGameMode_DeathMatch_rcp3>("Duel", m =>
-            {
-                m.killsToWin = 2;
-                m.deathsToLoose = 2;
-                m.playerTeams = new[]
-                {
-                    new FTeamInfo { name = "Blue", identifier = "blue" },
-                    new FTeamInfo { name = "Red", identifier = "red", startPositions = new[] { Hangar } },
-                };
-                m.scores = new[] { "Kills", "Deaths", "Team Kills", "Team Deaths" }.Select(n => new FGameModeStat(n, 0f)).ToArray();
-            });
-        }
-
-        static GameObject RacePrefab(string resource, int completeSaveId, float timeLimit)
-        {
-            GameObject race = ModePrefab<FGameModeSimpleRace>(resource, m =>
-            {
-                m.saveName = RaceSave;
-                m.completeSaveId = completeSaveId;
-                m.laps = 1;
-                m.endAtFinalCheckpoint = true;
-                m.allowNextMission = true;
-                m.startTimeoutTime = timeLimit;
-                m.timeoutBehaviour = timeLimit > 0f;
-                m.timeoutGameEnd = timeLimit > 0f;
-                m.scores = new[]
-                {
-                    new FGameModeStat("Total Time", 0f, 0, FGameModeScoreType.Time),
-                    new FGameModeStat("Best Lap", 0f, 0, FGameModeScoreType.Time),
-                    new FGameModeStat("Final Rank", 0f),
-                };
-            });
-            race.GetComponent<FGameMode>().checkpoints = new List<FGameModeCheckpoint>
-            {
-                Gate(race, "Gate0", new Vector3(0f, 250f, 1000f)),
-                Gate(race, "Gate1", new Vector3(1000f, 250f, 1000f)),
-            };
-            return race;
-        }
-
-        static FGameMode_CoinRodeo_coin Coin(GameObject rodeo, int id, Vector3 position)
-        {
-            FGameMode_CoinRodeo_coin coin = Child<FGameMode_CoinRodeo_coin>(rodeo, "Coin" + id, position, c =>
-            {
-                c.coinId = id;
-                c.gameMode = rodeo.GetComponent<FGameMode_CoinRodeo_rcp3>();
-            });
-            GameHost.Add<BoxCollider>(coin.gameObject, c => { c.isTrigger = true; c.size = new Vector3(40f, 40f, 40f); });
-            return coin;
-        }
-
-        #endregion
 
         #region playing
 
@@ -571,7 +261,7 @@ namespace Game.Tests
         public void FreeFlightGateRunEndsWithTheLandingAndShowsTheEndPanel()
         {
             Boot();
-            Play(FreeFlight, GateRun);
+            Play(GateRun, GateRun);
 
             LandAt(Hangar);
             Assert.False(GameMode.gameEnded);
@@ -679,7 +369,7 @@ namespace Game.Tests
         public void StartLocationPanelMovesThePlaneToTheChosenHomeAndTheNextStartKeepsIt()
         {
             Boot();
-            Play(FreeFlight, GateRun);
+            Play(GateRun, GateRun);
             FVehicleHome hangar = GameController.vehicleHomesController.GetVehicleHome(Hangar);
             FGUIStartLocationPanel panel = UnityEngine.Object.FindObjectOfType<FGUIStartLocationPanel>();
 
@@ -695,7 +385,7 @@ namespace Game.Tests
             Assert.Equal(Hangar, FPlayerPrefs.GetString(Scenario + "_GateRun_sp", true));
             Assert.False(panel.goButton.IsVisible);
 
-            LoadGame(FreeFlight, GateRun);
+            LoadGame(GateRun, GateRun);
             Vector3 at = Vehicle.this_transform.position;
             Assert.Equal(hangar.spawnPosition.position.x, at.x, 1);
             Assert.Equal(hangar.spawnPosition.position.z, at.z, 1);
@@ -895,7 +585,7 @@ namespace Game.Tests
         public void StartLocationsListOnlyThePlanesHomesAndTheStripGoesRoundItsSlots()
         {
             Boot();
-            Play(FreeFlight, GateRun);
+            Play(GateRun, GateRun);
             FVehicleHomeLandingStrip hangar = (FVehicleHomeLandingStrip)GameController.vehicleHomesController.GetVehicleHome(Hangar);
             FGUIStartLocationPanel panel = UnityEngine.Object.FindObjectOfType<FGUIStartLocationPanel>();
             FGameGUIControllerRC_plane hud = (FGameGUIControllerRC_plane)GameController.sceneGUIController;

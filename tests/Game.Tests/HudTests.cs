@@ -7,8 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The in-game HUD jobs (JOBS.md E5, E11, E12, E13) on the game scene Start builds, with the
-    /// HUD widgets Rig adds (status bar timers, speed and height displays).
+    /// The in-game HUD jobs (JOBS.md E5, E11, E12, E13) on the game scene Start builds.
     /// </summary>
     public class HudTests : EngineTest
     {
@@ -44,7 +43,6 @@ namespace Game.Tests
         [Fact]
         public void HudShowsTheCountdownSpeedHeightAndMissionTimers()
         {
-            Rig.Register();
             Rig.CargoMission();
             Flight.LoadScene();
             FGUIPauseMenu start = null;
@@ -73,29 +71,6 @@ namespace Game.Tests
             Assert.NotEqual(elapsedBefore, elapsed.timeDisplay.Text);
         }
 
-        /// <summary>
-        /// The HUD's minimap: a map camera following the player from above, its player sign
-        /// prototype, and the scene's follow-mode camera holder.
-        /// </summary>
-        static FGUICameraMap MapExtras()
-        {
-            SceneControllerGame scene = UnityEngine.Object.FindObjectOfType<SceneControllerGame>();
-            Transform holder = GameHost.Obj("MapHolder").transform;
-            holder.position = new Vector3(0f, 1500f, 0f);
-            holder.rotation = Quaternion.Euler(90f, 0f, 0f);
-            scene.mapMode = FGameMapMode.Follow;
-            scene.mapCameraHolderPositions = new[] { new FGameMapHolderInfo { name = "Follow", holder = holder, type = FGameMapMode.Follow } };
-            FGUICameraMap map = GameHost.Make<FGUICameraMap>("MapCamera", UnityEngine.Object.FindObjectOfType<FGameGUIControllerRC>().transform, m =>
-            {
-                m.thisCamera = GameHost.Add<Camera>(m.gameObject);
-                m.defaultCameraRect = new Rect(0.75f, 0.7f, 0.25f, 0.3f);
-                m.playerSignPrototype = GameHost.Make<FGUIMapPlayerSign>("PlayerSign", m.transform);
-                m.playerSignPrototype.gameObject.SetActive(false);
-            });
-            FindHud().camera_map = map;
-            return map;
-        }
-
         static FGameGUIControllerRC FindHud()
         {
             return UnityEngine.Object.FindObjectOfType<FGameGUIControllerRC>();
@@ -109,11 +84,10 @@ namespace Game.Tests
         [Fact]
         public void MapFollowsThePlayerAndSignsEachPilot()
         {
-            FGUICameraMap map = null;
-            Rig.Register(extras: () => map = MapExtras());
             ModePrefab().guiSettings.hasMap = true;
             FPlayer red = null;
             VehicleController vc = Flight.Play(() => red = Rig.Opponent("Red"));
+            FGUICameraMap map = Hud.camera_map;
             Assert.True(map.gameObject.activeInHierarchy);
             FGUIMapPlayerSign mine = map.playerSigns.Single(s => s.player == GameController.localPlayer);
             Assert.Single(map.playerSigns, s => s.player == red);
@@ -126,7 +100,7 @@ namespace Game.Tests
             Assert.Equal(plane.z, mine.transform.position.z, 1);
             Assert.Equal(map.transform.position.y - mine.distanceBelowCamera, mine.transform.position.y, 1);
             Assert.Equal(plane.z, map.transform.position.z, 1);
-            Assert.Equal(1500f, map.transform.position.y, 1);
+            Assert.Equal(GameSceneBuilder.MapHeight, map.transform.position.y, 1);
 
             Hud.ToggleHideGUI(true);
             Assert.False(map.gameObject.activeInHierarchy);
@@ -192,7 +166,11 @@ namespace Game.Tests
             sport.GetComponent<VehicleController>().maxHealth = SportHealth;
             Resources.Register(GameCatalogue.VehiclesRoot + "/" + Sport, sport);
             FGUIVehicleSelectPanel panel = null;
-            Rig.Register(extras: () => panel = VehicleSelectExtras());
+            EngineLoop.RegisterScene(GameCatalogue.Scenario, () =>
+            {
+                GameSceneBuilder.Build(GameCatalogue.Scenario);
+                panel = VehicleSelectExtras();
+            });
             VehicleController trainer = Flight.Play();
             Flight.ArmAndThrottle(1f);
             EngineLoop.RunFor(1f);
@@ -254,7 +232,11 @@ namespace Game.Tests
             sport.GetComponent<VehicleController>().maxHealth = SportHealth;
             Resources.Register(GameCatalogue.VehiclesRoot + "/" + Sport, sport);
             FGUIVehicleSelectPanel panel = null;
-            Rig.Register(extras: () => panel = VehicleSelectExtras());
+            EngineLoop.RegisterScene(GameCatalogue.Scenario, () =>
+            {
+                GameSceneBuilder.Build(GameCatalogue.Scenario);
+                panel = VehicleSelectExtras();
+            });
             VehicleController trainer = Flight.Play();
             FGUIGeneralAcceptWindow window = MainController.persistantGUI.acceptWindow;
             FVehicleInfo sportInfo = MainController.gameData.vehicles.Single(v => v.name == Sport);

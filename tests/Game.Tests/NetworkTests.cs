@@ -8,17 +8,13 @@ using static Start.GameHost;
 namespace Game.Tests
 {
     /// <summary>
-    /// Multiplayer (JOBS G1-G4, G6, G8) through the legacy-networking transport. The Start program's
-    /// scenes carry no networking, so the loader scene is built here with what the game's kept
-    /// managers hold for it: the Unity transport with its two channel prefabs, the network
-    /// controller and the programmatic match maker. The engine stand-in runs one process: a second
-    /// peer is a fake remote player whose packets are handed to FNetProtocol.NetworkReliableRecv.
+    /// Multiplayer (JOBS G1-G4, G6, G8) through the legacy-networking transport the program's kept
+    /// managers hold. The engine stand-in runs one process: a second peer is a fake remote player
+    /// whose packets are handed to FNetProtocol.NetworkReliableRecv.
     /// </summary>
-    public class NetworkTests : EngineTest
+    public class NetworkTests : ProgramTest
     {
-        const string Pilot = "Pilot";
-
-        readonly CloudServer.Server server = new CloudServer.Server();
+        const string Pilot = DemoScript.PilotName;
 
         readonly List<string> status = new List<string>();
         readonly List<FNetStatus> disconnects = new List<FNetStatus>();
@@ -29,8 +25,6 @@ namespace Game.Tests
 
         public NetworkTests()
         {
-            server.Start(0);
-            LorsaVexConst.kLoginServerURLBase = server.BaseUrl;
             FConsole.onStatusLog += OnStatus;
             FNetworkEvents.onDisconnected += OnDisconnected;
             FNetMatchMaker.onFindMatchStart += OnFindMatchStart;
@@ -43,8 +37,6 @@ namespace Game.Tests
 
         public override void Dispose()
         {
-            server.Stop();
-            LorsaVexConst.kLoginServerURLBase = null;
             if (FNetwork.Running)
             {
                 FNetwork.Disconnect();
@@ -57,7 +49,6 @@ namespace Game.Tests
             FUnityNetProtocol.onFailedToConnect -= OnFailedToConnect;
             FNetworkEvents.onPlayerLeave -= OnPlayerLeave;
             FNetworkEvents.onRematch -= OnRematch;
-            EngineLoop.RegisterScene(LoaderScene, LoaderSceneBuilder.Build);
             base.Dispose();
         }
 
@@ -77,68 +68,18 @@ namespace Game.Tests
             }
         }
 
-        static void Until(Func<bool> condition, float seconds = 30f)
-        {
-            Assert.True(EngineLoop.RunUntil(condition, Mathf.CeilToInt(seconds / EngineLoop.frameDuration)));
-        }
-
-        static void Click(dfControl button)
-        {
-            EngineLoop.RunFor(0.5f);
-            Until(() => button.AcceptsUserInput);
-            Assert.True(button.DoClick());
-        }
-
         /// <summary>
-        /// The program starts with the networking part of the kept managers and reaches the menu
-        /// with its account loaded; the menu's default match (scenario, mode, level) is selected.
+        /// The program starts and reaches the menu with the pilot logged in; the menu's default match
+        /// (scenario, mode, level) is selected.
         /// </summary>
         void StartInMenu()
         {
-            RegisterScenes();
-            EngineLoop.RegisterScene(LoaderScene, () =>
-            {
-                LoaderSceneBuilder.Build();
-                network = Networking();
-            });
-            EngineLoop.LoadSceneNow(LoaderScene);
-            Until(() => MainController.persistantGUI != null && MainController.persistantGUI.loginPanel.actualStatus && MainController.persistantGUI.loginPanel.first, 60f);
-            FGUILoginPanel login = MainController.persistantGUI.loginPanel;
-            login.usernameFirstTime_textBox.Text = Pilot;
-            Click(login.loginButton);
-            Until(() => Application.loadedLevelName == MenuScene && FAccountsManager.sharedManager.LoggedInAccount != null && FAccountsManager.sharedManager.LoggedInAccount.UserAlias == Pilot, 60f);
+            BootAndLogIn();
+            network = UnityEngine.Object.FindObjectOfType<FUnityNetProtocol>().gameObject;
             EngineLoop.RunFor(0.5f);
             FGameData.SetScenario(GameCatalogue.Scenario);
             FGameData.SetGameMode(GameCatalogue.FreeFlight);
             FGameData.SetTrack(GameCatalogue.Level);
-        }
-
-        static GameObject Networking()
-        {
-            GameObject root = Obj("Network");
-            Add<HighlanderGameObject>(root);
-            Add<NetworkView>(root);
-            Add<FUnityNetProtocol>(root, p =>
-            {
-                p.supportedPlatforms = new[] { Application.platform };
-                p.relChanPrefab = Channel("ReliableChannel", FUNPChannel.ChanType.Reliable);
-                p.unrelChanPrefab = Channel("UnreliableChannel", FUNPChannel.ChanType.Unreliable);
-            });
-            Add<FNetworkController>(root);
-            Add<FUnityNetMatchMaker>(root, m =>
-            {
-                m.supportedPlatforms = new[] { Application.platform };
-                m.matchMakerType = FNetMatchMaker.MatchMakerType.Programmatic;
-            });
-            return root;
-        }
-
-        static GameObject Channel(string name, FUNPChannel.ChanType type)
-        {
-            GameObject go = Obj(name, PrefabRoot.transform);
-            Add<NetworkView>(go);
-            Add<FUNPChannel>(go, c => c.chanType = type);
-            return go;
         }
 
         FUnityNetHostController HostController(bool advertise)
@@ -431,7 +372,7 @@ namespace Game.Tests
             lobby.playerListElement = PlayerRow();
             lobby.scrollPlayerListPanel = Control<dfScrollPanel>("Players", p, true);
             lobby.txtBox_message = Control<dfTextbox>("Message", p, true);
-            lobby.button_sendMessage = Button("SendButton", p, lobby.gameObject, "SendMessageToConsole");
+            lobby.button_sendMessage = GameHost.Button("SendButton", p, lobby.gameObject, "SendMessageToConsole");
             lobby.button_startGame = Control<dfButton>("StartButton", p, true);
             lobby.panel_countdown = Control<dfPanel>("Countdown", p, true);
             lobby.label_countdown = Control<dfLabel>("CountdownLabel", lobby.panel_countdown.transform, true);

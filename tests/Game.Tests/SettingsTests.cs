@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
-using System.Linq;
-using System.Reflection;
 using Start;
 using UnityEngine;
 using Xunit;
@@ -98,7 +96,6 @@ namespace Game.Tests
         {
             QualitySettings.SetQualityLevel(3);
             Rig s = Rig.InMenu();
-            MainController.hasQualitySettingsPanelEnable = true;
             Rig.Click(s.MenuButton("SettingsButton"));
             Rig.Click(s.panel.Button_Video);
             Assert.True(s.video.actualStatus);
@@ -154,7 +151,7 @@ namespace Game.Tests
         public void ControlModeChosenInTheControlsTabMovesTheSticksAndIsSavedForTheVehicle()
         {
             Rig s = Rig.InGame();
-            FRCControlModeHandler sticks = s.AddStickHandler();
+            FRCControlModeHandler sticks = GameController.sceneGUIController.controlModeHandler;
             s.OpenFromPauseMenu("SettingsButton");
             Rig.Click(s.panel.Button_Controls);
             Assert.True(s.controlMode.actualStatus);
@@ -196,9 +193,10 @@ namespace Game.Tests
         public void TrimsAndACustomRateSetOnTheTrimScreensAreSavedForTheVehicle()
         {
             Rig s = Rig.InGame();
-            FGUITrimInterfaceController trims = s.AddTrimScreens();
+            FGUITrimInterfaceController trims = Rig.Hud<FGUITrimInterfaceController>("TrimInterface");
             dfButton trimButton = trims.transform.Find("TrimButton").GetComponent<dfButton>();
             dfButton pitchUp = trims.verticalTrimScreens[1].transform.Find("IncreaseButton").GetComponent<dfButton>();
+            FInputRCRates low = MainController.inputController.defaultInputRates[0];
 
             Rig.Click(trimButton);
             Rig.Click(pitchUp);
@@ -207,14 +205,14 @@ namespace Game.Tests
             Rig.Click(pitchUp);
 
             Assert.Equal("C", trims.inputRateButton.Text);
-            Assert.Equal(0.55f, MainController.inputController.GetInput(InputId.Pitch).userSensibility, 3);
-            Assert.Equal(0.55f, FPlayerPrefs.GetFloat(GameCatalogue.Vehicle + "_pI_s", true, true), 3);
-            Assert.Equal(0.5f, FPlayerPrefs.GetFloat(GameCatalogue.Vehicle + "_bI_s", true, true), 3);
+            Assert.Equal(low.pitchRate + 0.05f, MainController.inputController.GetInput(InputId.Pitch).userSensibility, 3);
+            Assert.Equal(low.pitchRate + 0.05f, FPlayerPrefs.GetFloat(GameCatalogue.Vehicle + "_pI_s", true, true), 3);
+            Assert.Equal(low.rollRate, FPlayerPrefs.GetFloat(GameCatalogue.Vehicle + "_bI_s", true, true), 3);
             Rig.Click(trimButton);
             Assert.Equal(0.02f, FPlayerPrefs.GetFloat(GameCatalogue.Vehicle + "_pI_t", true, true), 3);
             Rig.Click(trims.inputRateButton);
             Assert.Equal("1", trims.inputRateButton.Text);
-            Assert.Equal(0.5f, MainController.inputController.GetInput(InputId.Pitch).userSensibility, 3);
+            Assert.Equal(low.pitchRate, MainController.inputController.GetInput(InputId.Pitch).userSensibility, 3);
             Assert.Equal(FInputController.InputRateType.Low, (FInputController.InputRateType)FPlayerPrefs.GetInt(GameCatalogue.Vehicle + "_ir_"));
         }
 
@@ -246,7 +244,7 @@ namespace Game.Tests
         public void ArcadeModeSwitchesTheFlightAndGravityAndKeepsTheVehicleDifficultyUnsaved()
         {
             Rig s = Rig.InGame();
-            DifficultySettings_panel difficulty = s.AddDifficultyPanel();
+            DifficultySettings_panel difficulty = Rig.Hud<DifficultySettings_panel>("DifficultyPanel");
             VehicleController plane = GameController.localPlayer.actualVehicle;
             SceneControllerGame scene = UnityEngine.Object.FindObjectOfType<SceneControllerGame>();
 
@@ -285,7 +283,7 @@ namespace Game.Tests
         public void UnitsAndCameraPreferencesAreSavedAndTheDisplaysFollowTheUnits()
         {
             Rig s = Rig.InGame();
-            FGUISpeedDisplay speed = s.AddSpeedDisplay();
+            FGUISpeedDisplay speed = GameController.sceneGUIController.speedDisplay;
             s.OpenFromPauseMenu("SettingsButton");
             FGUISettings_General general = s.general;
 
@@ -309,7 +307,7 @@ namespace Game.Tests
         public void TimeOfDayAndWindSetInTheScenarioTabApplyToTheSkyAndTheWind()
         {
             Rig s = Rig.InGame();
-            TOD_Sky sky = s.AddSkyAndWeather();
+            TOD_Sky sky = UnityEngine.Object.FindObjectOfType<TOD_Sky>();
             s.OpenFromPauseMenu("SettingsButton");
             Rig.Click(s.panel.Button_Scenario);
             Assert.True(s.timePanel.actualStatus);
@@ -330,7 +328,7 @@ namespace Game.Tests
         public void AScenarioThatForbidsDaytimeChangesGraysTheTimePanelAndIgnoresItsEdits()
         {
             Rig s = Rig.InGame();
-            TOD_Sky sky = s.AddSkyAndWeather();
+            TOD_Sky sky = UnityEngine.Object.FindObjectOfType<TOD_Sky>();
             keptScenarioSettings = MainController.scenarioSettings;
             MainController.scenarioSettings = new FScenarioSettings(keptScenarioSettings) { allowDaytimeChange = false };
             int hour = Mathf.FloorToInt(sky.Cycle.Hour);
@@ -348,9 +346,9 @@ namespace Game.Tests
         public void StreamingSettingsEditedInTheDebugPanelApplyToTheStreamers()
         {
             Rig s = Rig.InGame();
-            FUnityTerrainRoot terrain;
-            FGridStreamer trees = Rig.AddStreamedWorld(out terrain);
-            FGUI_StreamingSettingsPanel panel = Rig.StreamingPanel();
+            FUnityTerrainRoot terrain = UnityEngine.Object.FindObjectOfType<FUnityTerrainRoot>();
+            FGridStreamer trees = GameObject.Find("Trees").GetComponent<FGridStreamer>();
+            FGUI_StreamingSettingsPanel panel = Rig.Hud<FGUI_StreamingSettingsPanel>("StreamingSettings");
             Rig.Click(panel.transform.parent.Find("StreamingSettingsButton").GetComponent<dfButton>());
             FGUI_GridStreamer_settings row = Assert.Single(panel.streamersSettings);
             Assert.Equal("1", row.viewDistance_in.Text);
@@ -377,7 +375,6 @@ namespace Game.Tests
         {
             Screen.SetResolution(1280, 720, false);
             Rig s = Rig.InMenu();
-            MainController.hasQualitySettingsPanelEnable = true;
             Rig.Click(s.MenuButton("SettingsButton"));
             Rig.Click(s.panel.Button_Video);
             int current = s.video.resolutionDropdown.SelectedIndex;
@@ -408,6 +405,7 @@ namespace Game.Tests
             s.OpenFromPauseMenu("DifficultyButton");
             Assert.True(s.difficulty.actualStatus);
             Assert.False(s.audio.actualStatus);
+            Assert.True(s.difficulty.difficultyPresetsButtons[(int)FDifficultyMode.Beginner].gameObject.activeSelf);
             Rig.Click(s.panel.Button_Controls);
             Rig.Click(s.close);
             Rig.Click(GameObject.Find("GameGUI/UI Root/PausePanel/SettingsButton").GetComponent<dfButton>());
@@ -439,26 +437,45 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The game started as the Start program starts it, and the general settings panel's tabs built
-        /// on the persistent GUI's settings panel as its prefab would hold them.
+        /// The game started as the Start program starts it, and the parts of the persistent GUI's
+        /// general settings panel the tests use.
         /// </summary>
         sealed class Rig
         {
-            public FGUIGeneralSettingsPanel panel;
-            public dfButton close;
-            public FGUIAudioSettings audio;
-            public FGUISettings_Difficulty difficulty;
-            public FGUIVideoSettings video;
-            public FGUIControlsSettings controls;
-            public dfButton mapInputsButton;
-            public FGUI_SingleInputController row;
-            public FGUI_SingleInputMap scanMap;
-            public dfButton scanButton;
-            public ControlMode_panel controlMode;
-            public AccellerometerSettings_panel accelerometer;
-            public FGUISettings_General general;
-            public FGUISettings_Scenario scenario;
-            public FGUITimePanel timePanel;
+            public readonly FGUIGeneralSettingsPanel panel;
+            public readonly dfButton close;
+            public readonly FGUIAudioSettings audio;
+            public readonly FGUISettings_Difficulty difficulty;
+            public readonly FGUIVideoSettings video;
+            public readonly FGUIControlsSettings controls;
+            public readonly dfButton mapInputsButton;
+            public readonly FGUI_SingleInputController row;
+            public readonly FGUI_SingleInputMap scanMap;
+            public readonly dfButton scanButton;
+            public readonly ControlMode_panel controlMode;
+            public readonly AccellerometerSettings_panel accelerometer;
+            public readonly FGUISettings_General general;
+            public readonly FGUISettings_Scenario scenario;
+            public readonly FGUITimePanel timePanel;
+
+            Rig(FGUIGeneralSettingsPanel panel)
+            {
+                this.panel = panel;
+                close = panel.transform.Find("CloseButton").GetComponent<dfButton>();
+                audio = panel.audioSettingsPanel;
+                general = audio.GetComponentInChildren<FGUISettings_General>();
+                difficulty = panel.difficultySettingsPanel;
+                video = panel.videoSettingsPanel;
+                controls = panel.controlsSettingsPanel;
+                mapInputsButton = controls.transform.Find("MapInputsButton").GetComponent<dfButton>();
+                row = controls.inputMapPanel.transform.Find("ThrottleRow").GetComponent<FGUI_SingleInputController>();
+                scanMap = row.inputTypePanel.advancedButtonMap_panel;
+                scanButton = scanMap.transform.Find("ScanButton").GetComponent<dfButton>();
+                controlMode = controls.controlModePanel;
+                accelerometer = (AccellerometerSettings_panel)controls.accelerometerSettings;
+                scenario = panel.scenarioSettingsPanel;
+                timePanel = (FGUITimePanel)scenario.timeOfDayPanel;
+            }
 
             public static Rig InMenu()
             {
@@ -466,7 +483,7 @@ namespace Game.Tests
                 GameHost.Boot();
                 Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == GameHost.MenuScene && FAccountsManager.sharedManager.CurrentAccount != null, 3000));
                 EngineLoop.RunFor(0.5f);
-                return EngineLoop.Build(() => Build(MainController.persistantGUI.fGUIGeneralSettingsPanel));
+                return new Rig(MainController.persistantGUI.fGUIGeneralSettingsPanel);
             }
 
             /// <summary>
@@ -517,187 +534,11 @@ namespace Game.Tests
             }
 
             /// <summary>
-            /// The HUD's trim screens on the sticks, with the rate button, and the rates the input
-            /// controller prefab holds (low, medium, high and the custom default).
+            /// A part of the game scene's HUD.
             /// </summary>
-            public FGUITrimInterfaceController AddTrimScreens()
+            public static T Hud<T>(string name) where T : Component
             {
-                FInputController input = MainController.inputController;
-                input.defaultInputRates = new[] { Rate(FInputController.InputRateType.Low, 0.5f), Rate(FInputController.InputRateType.Med, 0.75f), Rate(FInputController.InputRateType.High, 1f) };
-                input.defaultCustomInputRate = Rate(FInputController.InputRateType.Custom, 0.8f);
-                input.customInputrate = Rate(FInputController.InputRateType.Custom, 0.8f);
-                FRCControlModeHandler sticks = AddStickHandler();
-                return EngineLoop.Build(() =>
-                {
-                    FGUITrimInterfaceController trims = Make<FGUITrimInterfaceController>("TrimInterface", GameController.sceneGUIController.gameGUIMainPanel.transform);
-                    trims.connectedJoysticks = new[] { sticks.leftStick, sticks.rightStick };
-                    trims.statusDisplay = Control<dfLabel>("Status", trims.transform, true);
-                    trims.inputRateButton = Button("InputRateButton", trims.transform, trims.gameObject, "SwitchInputRate");
-                    Button("TrimButton", trims.transform, trims.gameObject, "Toggle");
-                    trims.horizontalTrimScreens = new[] { TrimAxis("LeftHorizontal", trims.transform), TrimAxis("RightHorizontal", trims.transform) };
-                    trims.verticalTrimScreens = new[] { TrimAxis("LeftVertical", trims.transform), TrimAxis("RightVertical", trims.transform) };
-                    return trims;
-                });
-            }
-
-            static FInputRCRates Rate(FInputController.InputRateType type, float rate)
-            {
-                return new FInputRCRates { type = type, pitchRate = rate, rollRate = rate, yawRate = rate, throttleRate = rate };
-            }
-
-            static FGUITrimAxis TrimAxis(string name, Transform parent)
-            {
-                dfPanel panel = Control<dfPanel>(name, parent, true);
-                FGUITrimAxis axis = Add<FGUITrimAxis>(panel.gameObject);
-                Fill(axis);
-                Button("IncreaseButton", axis.transform, axis.gameObject, "Increase");
-                Button("DecreaseButton", axis.transform, axis.gameObject, "Decrease");
-                return axis;
-            }
-
-            /// <summary>
-            /// The HUD's difficulty buttons (DifficultySettings_panel), one a mode in mode order.
-            /// </summary>
-            public DifficultySettings_panel AddDifficultyPanel()
-            {
-                return EngineLoop.Build(() =>
-                {
-                    DifficultySettings_panel difficulty = Panel<DifficultySettings_panel>("DifficultyPanel", GameController.sceneGUIController.gameGUIMainPanel.transform);
-                    difficulty.GetComponent<dfPanel>().IsVisible = true;
-                    difficulty.dfFlow = Add<dfPanelFlowLayout>(difficulty.gameObject);
-                    difficulty.difficultyButtons = new dfButton[4];
-                    for (int i = 0; i < 4; i++)
-                    {
-                        difficulty.difficultyButtons[i] = ValueButton(((FDifficultyMode)i).ToString(), difficulty.transform, difficulty.gameObject, "SetDifficulty", i);
-                    }
-                    return difficulty;
-                });
-            }
-
-            /// <summary>
-            /// The HUD's speed display (FGameGUIControllerRC.speedDisplay).
-            /// </summary>
-            public FGUISpeedDisplay AddSpeedDisplay()
-            {
-                return EngineLoop.Build(() =>
-                {
-                    FGUISpeedDisplay speed = Make<FGUISpeedDisplay>("SpeedDisplay", GameController.sceneGUIController.gameGUIMainPanel.transform);
-                    speed.timeDisplay_tm = Add<TextMesh>(speed.gameObject);
-                    Fill(speed);
-                    GameController.sceneGUIController.speedDisplay = speed;
-                    return speed;
-                });
-            }
-
-            /// <summary>
-            /// The scenario's sky (Time of Day, with FTimeOfDay) and its weather controller.
-            /// </summary>
-            public TOD_Sky AddSkyAndWeather()
-            {
-                return EngineLoop.Build(() =>
-                {
-                    TOD_Sky sky = Make<TOD_Sky>("Sky", null);
-                    Add<TOD_Time>(sky.gameObject);
-                    Add<FTimeOfDay>(sky.gameObject);
-                    Make<WeatherController>("Weather", null, w => w.windTransform = Obj("Wind", w.transform).transform);
-                    return sky;
-                });
-            }
-
-            /// <summary>
-            /// A streamed world: a one-cell terrain with its grid streamer, a one-cell object grid (trees),
-            /// the shadow distance handler and the resources streamer.
-            /// </summary>
-            public static FGridStreamer AddStreamedWorld(out FUnityTerrainRoot terrain)
-            {
-                FUnityTerrainRoot root = null;
-                FGridStreamer trees = EngineLoop.Build(() =>
-                {
-                    Make<ResourcesStreamer>("StreamingSystem", null);
-                    Make<FShadowDistanceHandler>("ShadowDistance", null, h => h.shadowRange = new Vector2(50f, 300f));
-                    root = Make<FUnityTerrainRoot>("Terrain", null, r =>
-                    {
-                        r.completeTerrainSize = new Vector2(1000f, 1000f);
-                        r.cellGridWidth = 1;
-                        r.cellGridHeight = 1;
-                        r.runtimeLodSettings = new[] { new FTerrainRuntimeLODSettings() };
-                        r.cells = new[] { Make<FUnityTerrainCell>("Cell", r.transform) };
-                    });
-                    Add<FUnityTerrainGridStreamer>(root.gameObject, g => { g.terrainRoot = root; g.lodRadius = new[] { 1, 2 }; });
-                    GameObject cell = Obj("TreesCell");
-                    cell.SetActive(false);
-                    return Make<FGridStreamer>("Trees", null, g =>
-                    {
-                        g.mode = FGridStreamer.Mode.SetActiveState;
-                        g.gridSize = new Vector2(1000f, 1000f);
-                        g.lodLoadBatchLength = 2;
-                        g.cells = new FGridCellList(1);
-                        g.cells[0] = new FGridCell(cell);
-                    });
-                });
-                terrain = root;
-                return trees;
-            }
-
-            /// <summary>
-            /// The streaming debug panel on the HUD, with its open and apply buttons and the row
-            /// prototype it clones for each grid streamer.
-            /// </summary>
-            public static FGUI_StreamingSettingsPanel StreamingPanel()
-            {
-                return EngineLoop.Build(() =>
-                {
-                    Transform hud = GameController.sceneGUIController.gameGUIMainPanel.transform;
-                    FGUI_StreamingSettingsPanel panel = Panel<FGUI_StreamingSettingsPanel>("StreamingSettings", hud);
-                    Fill(panel);
-                    panel.streamersPanel = Control<dfPanel>("Streamers", panel.transform, true);
-                    dfPanel prototype = Control<dfPanel>("StreamerRow", panel.transform, true);
-                    prototype.gameObject.SetActive(false);
-                    panel.streamerSettingsPrototype = Add<FGUI_GridStreamer_settings>(prototype.gameObject, r => r.control = prototype);
-                    Fill(panel.streamerSettingsPrototype);
-                    Button("StreamingSettingsButton", hud, panel.gameObject, "ShowPanel");
-                    Button("ApplyButton", panel.transform, panel.gameObject, "ApplyStreamer");
-                    return panel;
-                });
-            }
-
-            /// <summary>
-            /// The HUD's on-screen sticks with their control modes (Mode 1 to 4), as the HUD prefab holds
-            /// them; on a desktop they only show the inputs.
-            /// </summary>
-            public FRCControlModeHandler AddStickHandler()
-            {
-                return EngineLoop.Build(() =>
-                {
-                    FGameGUIControllerRC hud = GameController.sceneGUIController;
-                    FRCControlModeHandler handler = Make<FRCControlModeHandler>("ControlModeHandler", hud.gameGUIMainPanel.transform);
-                    handler.leftStick = Make<TouchJoystickArea>("LeftStick", handler.transform, j => { j.is_left = true; j.overrideJoystickGUIPositions = true; });
-                    handler.rightStick = Make<TouchJoystickArea>("RightStick", handler.transform, j => j.overrideJoystickGUIPositions = true);
-                    handler.leftStick.guiPositions.guiPositions.Add(new FGUIDevicePosition { rect = new Rect(0f, 0f, 0.5f, 0.5f) });
-                    handler.rightStick.guiPositions.guiPositions.Add(new FGUIDevicePosition { rect = new Rect(0.5f, 0f, 0.5f, 0.5f) });
-                    InputId[,] modes =
-                    {
-                        { InputId.Yaw, InputId.Pitch, InputId.Bank, InputId.Throttle },
-                        { InputId.Yaw, InputId.Throttle, InputId.Bank, InputId.Pitch },
-                        { InputId.Bank, InputId.Pitch, InputId.Yaw, InputId.Throttle },
-                        { InputId.Bank, InputId.Throttle, InputId.Yaw, InputId.Pitch },
-                    };
-                    handler.controlModes = new FRCControlModeSetup[4];
-                    for (int i = 0; i < 4; i++)
-                    {
-                        int m = i;
-                        handler.controlModes[i] = Data.New<FRCControlModeSetup>(c =>
-                        {
-                            c.name = "Mode " + (m + 1);
-                            c.id = m;
-                            c.leftStick = Data.New<FJoystickConfiguration>(j => { j.xInputId = modes[m, 0]; j.yInputId = modes[m, 1]; j.hasThrottle = modes[m, 1] == InputId.Throttle; });
-                            c.rightStick = Data.New<FJoystickConfiguration>(j => { j.xInputId = modes[m, 2]; j.yInputId = modes[m, 3]; j.hasThrottle = modes[m, 3] == InputId.Throttle; });
-                        });
-                    }
-                    handler.SetControlMode(FRCControlMode.Mode2);
-                    hud.controlModeHandler = handler;
-                    return handler;
-                });
+                return GameObject.Find("GameGUI/UI Root/GameGUIPanel/" + name).GetComponent<T>();
             }
 
             /// <summary>
@@ -731,19 +572,11 @@ namespace Game.Tests
             }
 
             /// <summary>
-            /// Single player, then Next until the game mode panel shows, with its arcade and realistic
-            /// buttons as the menu prefab holds them.
+            /// Single player, then Next until the game mode panel shows.
             /// </summary>
             public FGameGUI_Menu_GameModeSelect_rcp ToGameModePanel()
             {
                 FGameGUI_Menu_GameModeSelect_rcp modes = GameObject.Find("MenuGUI/UI Root/GameModePanel").GetComponent<FGameGUI_Menu_GameModeSelect_rcp>();
-                EngineLoop.Build(() =>
-                {
-                    modes.arcadeModeButton = Button("ArcadeModeButton", modes.transform, modes.gameObject, "ArcadeModeButton");
-                    modes.realisticModeButton = Button("RealisticModeButton", modes.transform, modes.gameObject, "RealisticModeButton");
-                    modes.selectedDifficultyPresetsButtonsColor = Color.green;
-                    modes.defaultDifficultyPresetsButtonsColor = Color.gray;
-                });
                 Click(GameObject.Find("MenuGUI/UI Root/FirstPanel/SinglePlayerButton").GetComponent<dfButton>());
                 FGameGUIControllerMenu menu = GameController.menuGUIController;
                 for (int i = 0; i < 5 && !modes.actualStatus; i++)
@@ -767,159 +600,6 @@ namespace Game.Tests
             {
                 EngineLoop.RunFor(0.4f);
                 Assert.True(button.DoClick(), "cannot click " + button.name);
-            }
-
-            static Rig Build(FGUIGeneralSettingsPanel panel)
-            {
-                Rig s = new Rig();
-                s.panel = panel;
-                Transform p = panel.transform;
-                GameObject go = panel.gameObject;
-                panel.Button_Audio = Button("AudioTab", p, go, "ButtonHandler_Audio");
-                panel.Button_Video = Button("VideoTab", p, go, "ButtonHandler_Video");
-                panel.Button_Controls = Button("ControlsTab", p, go, "ButtonHandler_Controls");
-                panel.Button_Difficulty = Button("DifficultyTab", p, go, "ButtonHandler_Difficulty");
-                panel.Button_Scenario = Button("ScenarioTab", p, go, "ButtonHandler_Scenario");
-                panel.Button_Vehicle = Button("VehicleTab", p, go, "ButtonHandler_Vehicle");
-                s.close = Button("CloseButton", p, go, "ButtonHandler_Close");
-
-                s.audio = Panel<FGUIAudioSettings>("AudioSettings", p);
-                s.audio.controller = s.audio.GetComponent<dfPanel>();
-                Fill(s.audio);
-                panel.audioSettingsPanel = s.audio;
-
-                s.general = Make<FGUISettings_General>("GeneralSettings", s.audio.transform);
-                s.general.thisControl = Add<dfPanel>(s.general.gameObject);
-                s.general.unitSystems = new[] { "Metric", "Imperial" };
-                s.general.groundCamera_fovRange = new Vector2(20f, 60f);
-                s.general.groundCamera_fovStartDistRange = new Vector2(50f, 500f);
-                Fill(s.general);
-                foreach (dfSlider zero1 in new[] { s.general.groundCamera_fovDistanceStart_slider, s.general.groundCamera_maxZoom_slider })
-                {
-                    zero1.MaxValue = 1f;
-                    zero1.StepSize = 0.01f;
-                }
-
-                s.difficulty = Panel<FGUISettings_Difficulty>("DifficultySettings", p);
-                Fill(s.difficulty);
-                s.difficulty.flowLayout = Add<dfPanelFlowLayout>(s.difficulty.gameObject);
-                s.difficulty.difficultyPresetsButtons = new dfButton[4];
-                for (int i = 0; i < 4; i++)
-                {
-                    s.difficulty.difficultyPresetsButtons[i] = ValueButton(((FDifficultyMode)i).ToString(), s.difficulty.transform, s.difficulty.gameObject, "DifficultyPreset", i);
-                }
-                panel.difficultySettingsPanel = s.difficulty;
-
-                s.video = Panel<FGUIVideoSettings>("VideoSettings", p);
-                s.video.applyButton = Button("ApplyButton", s.video.transform, s.video.gameObject, "ApplyButtonHandler");
-                s.video.revertButton = Button("RevertButton", s.video.transform, s.video.gameObject, "DiscardButtonHandler");
-                s.video.customSettingsLocker = Control<dfPanel>("CustomLocker", s.video.transform, true);
-                s.video.scenarioDetailLevels = new[] { "Low", "Medium", "High" };
-                Fill(s.video);
-                panel.videoSettingsPanel = s.video;
-
-                s.controls = Panel<FGUIControlsSettings>("ControlsSettings", p);
-                s.controls.controller = s.controls.GetComponent<dfPanel>();
-                FGUIInputMapPanel map = Panel<FGUIInputMapPanel>("InputMapPanel", s.controls.transform);
-                s.controls.inputMapPanel = map;
-                s.mapInputsButton = Button("MapInputsButton", s.controls.transform, map.gameObject, "ShowPanel");
-                s.row = InputRow(InputId.Throttle, map.transform);
-                s.scanMap = s.row.inputTypePanel.advancedButtonMap_panel;
-                s.scanButton = s.scanMap.transform.Find("ScanButton").GetComponent<dfButton>();
-                s.controlMode = Panel<ControlMode_panel>("ControlModePanel", s.controls.transform);
-                Fill(s.controlMode);
-                s.controlMode.leftInputDisplayPanel = Control<dfPanel>("LeftStickDisplay", s.controlMode.transform, true);
-                s.controlMode.rightInputDisplayPanel = Control<dfPanel>("RightStickDisplay", s.controlMode.transform, true);
-                s.controlMode.leftInputDisplay_thumb = Control<dfSprite>("Thumb", s.controlMode.leftInputDisplayPanel.transform, true);
-                s.controlMode.rightInputDisplay_thumb = Control<dfSprite>("Thumb", s.controlMode.rightInputDisplayPanel.transform, true);
-                s.controlMode.controlModeButtons = new dfButton[4];
-                for (int i = 0; i < 4; i++)
-                {
-                    s.controlMode.controlModeButtons[i] = ValueButton("Mode" + (i + 1), s.controlMode.transform, s.controlMode.gameObject, "SetControlMode", i + 1);
-                }
-                s.controls.controlModePanel = s.controlMode;
-
-                s.accelerometer = Panel<AccellerometerSettings_panel>("AccelerometerPanel", s.controls.transform);
-                Fill(s.accelerometer);
-                s.accelerometer.accelDisplayPanel = Control<dfPanel>("TiltDisplay", s.accelerometer.transform, true);
-                s.accelerometer.actualAccelDisplayThumb = Control<dfSprite>("Thumb", s.accelerometer.accelDisplayPanel.transform, true);
-                Button("CalibrateButton", s.accelerometer.transform, s.accelerometer.gameObject, "CalibrateButton");
-                s.controls.accelerometerSettings = s.accelerometer;
-                panel.controlsSettingsPanel = s.controls;
-
-                s.scenario = Panel<FGUISettings_Scenario>("ScenarioSettings", p);
-                s.scenario.controller = s.scenario.GetComponent<dfPanel>();
-                s.timePanel = Panel<FGUITimePanel>("TimePanel", s.scenario.transform);
-                Fill(s.timePanel);
-                FGUIGeneralSubPanel wind = Panel<FGUIGeneralSubPanel>("WindPanel", s.scenario.transform);
-                s.scenario.windStrengthSlider = Control<dfSlider>("WindStrength", wind.transform, true);
-                s.scenario.windDirectionSlider = Control<dfSlider>("WindDirection", wind.transform, true);
-                Fill(s.scenario);
-                s.scenario.timeOfDayPanel = s.timePanel;
-                s.scenario.windSettingsPanel = wind;
-                s.scenario.subPanels = new FGUIGeneralSubPanel[] { s.timePanel, wind };
-                panel.scenarioSettingsPanel = s.scenario;
-                return s;
-            }
-
-            /// <summary>
-            /// One input's row of the input map panel: its type panel and the four binding panels.
-            /// </summary>
-            static FGUI_SingleInputController InputRow(InputId id, Transform parent)
-            {
-                dfPanel rowPanel = Control<dfPanel>(id + "Row", parent, true);
-                FGUI_SingleInputController row = Add<FGUI_SingleInputController>(rowPanel.gameObject, r => { r.inputId = id; r.dfControl = rowPanel; });
-                Fill(row);
-                dfPanel typePanel = Control<dfPanel>("InputType", row.transform, true);
-                FGUI_SingleInputType type = Add<FGUI_SingleInputType>(typePanel.gameObject, t => { t.controller = row; t.thisPanel = typePanel; });
-                type.axisOptionsPanel = Control<dfPanel>("AxisOptions", type.transform, true);
-                Fill(type);
-                type.simpleButtonMap_panel = InputMap("SimpleButtonMap", type.transform);
-                type.analogAxisMap_panel = InputMap("AnalogAxisMap", type.transform);
-                type.digitalAxisMap_panel = InputMap("DigitalAxisMap", type.transform);
-                type.advancedButtonMap_panel = InputMap("AdvancedButtonMap", type.transform);
-                row.inputTypePanel = type;
-                return row;
-            }
-
-            static FGUI_SingleInputMap InputMap(string name, Transform parent)
-            {
-                dfPanel panel = Control<dfPanel>(name, parent, true);
-                FGUI_SingleInputMap map = Add<FGUI_SingleInputMap>(panel.gameObject, m => m.dfControl = panel);
-                Fill(map);
-                foreach (string message in new[] { "Scan", "ScanPositive", "ScanNegative", "ScanAlternative", "JoystickIdPlus", "JoystickIdMinus" })
-                {
-                    Button(message + "Button", map.transform, map.gameObject, message);
-                }
-                return map;
-            }
-
-            /// <summary>
-            /// A button whose FGUIButton sends message with value (the dfGUI binding with a value).
-            /// </summary>
-            public static dfButton ValueButton(string name, Transform parent, GameObject target, string message, float value)
-            {
-                dfButton b = Button(name, parent, target, message);
-                FGUIButton fb = b.GetComponent<FGUIButton>();
-                fb.message.messageType = FGeneralObjMessageType.Value;
-                fb.message.commValue = value;
-                return b;
-            }
-
-            /// <summary>
-            /// The prefab's controls: every unset public dfControl field of c gets a visible control of
-            /// its type under c.
-            /// </summary>
-            public static void Fill(Component c, params string[] skip)
-            {
-                foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-                {
-                    if (typeof(dfControl).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(dfControl) && (f.GetValue(c) as UnityEngine.Object) == null && !skip.Contains(f.Name))
-                    {
-                        GameObject child = Obj(f.Name, c.transform);
-                        f.SetValue(c, child.AddComponent(f.FieldType));
-                    }
-                }
             }
         }
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Start;
 using UnityEngine;
 using Xunit;
@@ -99,156 +98,14 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// What the game's own data holds and Start/ does not build yet: the addon loader on the kept
-    /// managers with a gun and a cargo bay, the bullet they fire, the trainer's addon bays and the
-    /// player trigger on its body, and the scene's layer masks (bullets hit every layer).
+    /// Game modes made for a test in place of free flight, and the pilot's actions: other pilots,
+    /// pickups, holding a plane still, pressing an input.
     /// </summary>
     internal static class Rig
     {
-        public const string Gun = "Gun";
-        public const string CargoBay = "CargoBay";
-        public const string Shell = "Bullets/Shell";
-        public const float ShellDamage = 25f;
         public const float CollectZ = 300f;
         public const float DropZ = 900f;
         public const float ZoneSize = 200f;
-
-        public static void Register(bool pooledGun = false, Action extras = null)
-        {
-            // The pool manager lives for the whole program; a fresh program has not torn it down.
-            typeof(FPoolManager).GetField("s_destroying", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            EngineLoop.RegisterScene(GameCatalogue.Scenario, () =>
-            {
-                GameSceneBuilder.Build(GameCatalogue.Scenario);
-                SceneExtras(pooledGun);
-                if (extras != null)
-                {
-                    extras();
-                }
-            });
-
-            GameObject shell = GameHost.Obj("Shell", GameHost.PrefabRoot.transform);
-            GameHost.Add<FPoolableBehaviour>(shell);
-            GameHost.Add<Rigidbody>(shell, r => { r.useGravity = false; r.mass = 1f; });
-            GameHost.Add<SphereCollider>(shell, c => c.radius = 0.5f);
-            GameHost.Add<FBullet>(shell, b => { b.damage = new FDamage(ShellDamage); b.isRigidbody = true; b.power = 15000f; b.lifeSpan = 2f; });
-            Resources.Register(Shell, shell);
-
-            Resources.Register(GameCatalogue.AddonsRoot + "/" + Gun, GunPrefab());
-            Resources.Register(GameCatalogue.AddonsRoot + "/" + CargoBay, CargoBayPrefab());
-
-            GameObject trainer = Flight.TrainerPrefab();
-            GameHost.Add<FPlayerTrigger>(trainer.transform.Find("Body").gameObject);
-            Transform nose = GameHost.Obj("NoseBay", trainer.transform).transform;
-            nose.localPosition = new Vector3(0f, 0f, 6f);
-            Transform belly = GameHost.Obj("BellyBay", trainer.transform).transform;
-            belly.localPosition = new Vector3(0f, -2f, 0f);
-            FVehicleAddonController bays = GameHost.Add<FVehicleAddonController>(trainer, c => c.addonSlots = new[]
-            {
-                new FVehicleAddonBay { holder = belly },
-                new FVehicleAddonBay { holder = nose },
-            });
-            VehicleController plane = trainer.GetComponent<VehicleController>();
-            plane.addonController = bays;
-            plane.graphics.mainAnimation = DoorAnimation(plane.graphics.transform);
-        }
-
-        static FAnimation DoorAnimation(Transform graphics)
-        {
-            FAnimation doors = GameHost.Make<FAnimation>("BayDoors", graphics);
-            doors.animation = GameHost.Add<Animation>(doors.gameObject);
-            doors.animation.AddClip(new AnimationClip(), "BayDoor");
-            return doors;
-        }
-
-        static GameObject GunPrefab()
-        {
-            GameObject gun = GameHost.Obj(Gun, GameHost.PrefabRoot.transform);
-            GameHost.Add<FPoolableBehaviour>(gun);
-            FVehicleAddonWeapon addon = GameHost.Add<FVehicleAddonWeapon>(gun, a => { a.registerInputDelegate = true; a.inputId = InputId.AddonTrigger; a.actionOnToggle = false; });
-            addon.weapon = GameHost.Make<FWeaponBase>("Weapon", gun.transform, w => w.clips = new List<FClip> { new FClip { bulletResource = Shell, fireRate = 0.2f } });
-            Transform mouth = GameHost.Obj("Mouth", addon.weapon.transform).transform;
-            mouth.localPosition = new Vector3(0f, 0f, 1f);
-            addon.weapon.fireMouths = new[] { mouth };
-            return gun;
-        }
-
-        static GameObject CargoBayPrefab()
-        {
-            GameObject bay = GameHost.Obj(CargoBay, GameHost.PrefabRoot.transform);
-            GameHost.Add<BoxCollider>(bay, c => { c.isTrigger = true; c.size = new Vector3(4f, 2f, 4f); });
-            VehicleCargoBay cargo = GameHost.Add<VehicleCargoBay>(bay, b =>
-            {
-                b.registerInputDelegate = true;
-                b.switchInput = true;
-                b.bayDoorAnimation = "BayDoor";
-                b.aimModeCameraInfos = Data.New<FCameraTarget>();
-                b.actionOnToggle = false;
-            });
-            Transform drop = GameHost.Obj("DropFrom", bay.transform).transform;
-            drop.localPosition = new Vector3(0f, -3f, 0f);
-            cargo.dropFromPosition = drop;
-            return bay;
-        }
-
-        /// <summary>
-        /// The HUD widgets the game's HUD holds besides Start's: the status bar with the elapsed and
-        /// remaining timers, the speed and the height displays.
-        /// </summary>
-        static void HudExtras()
-        {
-            FGameGUIControllerRC hud = UnityEngine.Object.FindObjectOfType<FGameGUIControllerRC>();
-            Transform game = hud.gameGUIMainPanel.transform;
-            FGUIStatusBar bar = GameHost.Make<FGUIStatusBar>("StatusBar", game);
-            bar.mainControl = GameHost.Add<dfPanel>(bar.gameObject);
-            FGUIStatusDisplayType[] kinds = { FGUIStatusDisplayType.TimeElapsed, FGUIStatusDisplayType.TimeRemaining };
-            bar.items = new FGUIStatusBarItem[kinds.Length];
-            bar.timers = new FGUITimer[kinds.Length];
-            for (int i = 0; i < kinds.Length; i++)
-            {
-                FGUIStatusBarItem item = GameHost.Make<FGUIStatusBarItem>(kinds[i].ToString(), bar.transform);
-                item.type = kinds[i];
-                item.control = GameHost.Add<dfPanel>(item.gameObject);
-                bar.items[i] = item;
-                FGUIStatusDisplayType kind = kinds[i];
-                bar.timers[i] = GameHost.Add<FGUITimer>(item.gameObject, t =>
-                {
-                    t.statusType = kind;
-                    t.timeDisplay = GameHost.Control<dfLabel>("Time", t.transform, true);
-                });
-            }
-            hud.statusBar = bar;
-            hud.comicBubble.bubble = GameHost.Control<dfPanel>("Bubble", hud.comicBubble.transform);
-            hud.comicBubble.messageLabel = GameHost.Control<dfLabel>("Message", hud.comicBubble.bubble.transform, true);
-            hud.speedDisplay = GameHost.Make<FGUISpeedDisplay>("SpeedDisplay", game, d =>
-            {
-                d.timeDisplay_tm = GameHost.Add<TextMesh>(d.gameObject);
-                d.speedUnitDisplay = GameHost.Control<dfLabel>("Unit", d.transform, true);
-            });
-            hud.heightDisplay = GameHost.Make<FGUIHeightDisplay>("HeightDisplay", game, d =>
-            {
-                d.heightDisplay = GameHost.Control<dfLabel>("Height", d.transform, true);
-                d.unitDisplay = GameHost.Control<dfLabel>("Unit", d.transform, true);
-            });
-        }
-
-        static void SceneExtras(bool pooledGun)
-        {
-            HudExtras();
-            UnityEngine.Object.FindObjectOfType<SceneControllerGame>().layerMasks = new[] { new FLayerMask { type = FLayerMaskType.BulletHit, mask = ~0 } };
-            if (MainController.addonLoader == null)
-            {
-                GameHost.Make<FAddonResourceHandler>("AddonLoader", GameObject.Find("_GameControllers").transform, h =>
-                {
-                    h.resourceRootPath = GameCatalogue.AddonsRoot;
-                    h.availableAddons = new[]
-                    {
-                        new FAddonResource { name = Gun, resource = Gun, resourceId = 1, usePool = pooledGun, poolSize = 2 },
-                        new FAddonResource { name = CargoBay, resource = CargoBay, resourceId = 2 },
-                    };
-                });
-            }
-        }
 
         /// <summary>
         /// A cargo mission in place of free flight: a crate waits in a collect zone ahead of the
@@ -261,7 +118,7 @@ namespace Game.Tests
             {
                 m.startTimeoutTime = 300f;
                 m.timeoutBehaviour = true;
-                m.addonResourcesName = new[] { CargoBay };
+                m.addonResourcesName = new[] { Prefabs.CargoBay };
                 m.scores = new[] { new FGameModeStat("Total Time", 0f) };
             });
             GameObject go = mode.gameObject;
@@ -531,8 +388,7 @@ namespace Game.Tests
         [Fact]
         public void GunFiresAShellThatDamagesAnotherPilotsVehicle()
         {
-            Rig.Register();
-            Rig.ModeAddons(null, Rig.Gun);
+            Rig.ModeAddons(null, Prefabs.Gun);
             FPlayer red = null;
             VehicleController vc = Flight.Play(() => red = Rig.Opponent("Red"));
             VehicleController target = red.actualVehicle;
@@ -543,23 +399,22 @@ namespace Game.Tests
             float ammo = gun.weapon.MainClip.ammo;
 
             Rig.Press(InputId.AddonTrigger);
-            Assert.Equal(target.maxHealth - Rig.ShellDamage, target.actualHealth);
+            Assert.Equal(target.maxHealth - Prefabs.ShellDamage, target.actualHealth);
             Assert.Equal(ammo - 1f, gun.weapon.MainClip.ammo);
             Assert.Same(GameController.localPlayer, target.lastDamager);
 
             target.this_transform.position = new Vector3(50f, 200f, 60f);
             Rig.Press(InputId.AddonTrigger);
-            Assert.Equal(target.maxHealth - Rig.ShellDamage, target.actualHealth);
+            Assert.Equal(target.maxHealth - Prefabs.ShellDamage, target.actualHealth);
         }
 
         [Fact]
         public void APickupFitsAPooledGunThatThenFires()
         {
-            Rig.Register(pooledGun: true);
             FPlayer red = null;
             VehicleController vc = Flight.Play(() => red = Rig.Opponent("Red"));
             Assert.Null(vc.addonController.currentAddon);
-            FVehicleAddonTrigger pickup = Rig.Pickup("GunPickup", FVehicleAddonTrigger.AddonType.RegularAddon, new Vector3(0f, 200f, 0f), t => t.addonName = Rig.Gun);
+            FVehicleAddonTrigger pickup = Rig.Pickup("GunPickup", FVehicleAddonTrigger.AddonType.RegularAddon, new Vector3(0f, 200f, 0f), t => t.addonName = Prefabs.Gun);
             Rig.Hold(vc, new Vector3(0f, 200f, -100f));
             EngineLoop.RunFor(0.1f);
             Assert.Null(vc.addonController.currentAddon);
@@ -578,7 +433,6 @@ namespace Game.Tests
         [Fact]
         public void CargoLoadedInTheCollectZoneIsDroppedOnTheDropZoneAndCompletesTheMission()
         {
-            Rig.Register();
             Rig.CargoMission();
             VehicleController vc = Flight.Play();
             VehicleCargoBay bay = Assert.IsType<VehicleCargoBay>(vc.addonController.currentAddon);
@@ -596,7 +450,6 @@ namespace Game.Tests
             Assert.Equal("Toggle Aim mode to open cargo bay", GameController.sceneGUIController.comicBubble.messageLabel.Text);
 
             Assert.True(EngineLoop.RunUntil(() => vc.this_transform.position.z > Rig.DropZ - half / 2f, 900));
-            Flight.Sticks.GetInput(InputId.AimMode).type = InputValueType.Switch;
             Rig.Press(InputId.AimMode);
             Assert.True(bay.bayDoorStatus);
             Rig.Press(InputId.AddonTrigger);
@@ -647,10 +500,9 @@ namespace Game.Tests
         [Fact]
         public void ShellsSpareATeammateUnlessFriendlyFireIsOn()
         {
-            Rig.Register();
             Rig.ModeInPlaceOfFreeFlight<FGameMode_DeathMatch_rcp3>("Duel", m =>
             {
-                m.addonResourcesName = new[] { null, Rig.Gun };
+                m.addonResourcesName = new[] { null, Prefabs.Gun };
                 m.playerTeams = new[]
                 {
                     new FTeamInfo { name = "Blue", identifier = "default" },
@@ -674,19 +526,18 @@ namespace Game.Tests
             Rig.Hold(wing.actualVehicle, new Vector3(-500f, 200f, 60f));
             Rig.Hold(red.actualVehicle, new Vector3(0f, 200f, 60f));
             Rig.Press(InputId.AddonTrigger);
-            Assert.Equal(red.actualVehicle.maxHealth - Rig.ShellDamage, red.actualVehicle.actualHealth);
+            Assert.Equal(red.actualVehicle.maxHealth - Prefabs.ShellDamage, red.actualVehicle.actualHealth);
 
             ((FGameMode_DeathMatch_rcp3)GameController.gameMode).allowFriendlyFire = true;
             Rig.Hold(red.actualVehicle, new Vector3(500f, 200f, 60f));
             Rig.Hold(wing.actualVehicle, new Vector3(0f, 200f, 60f));
             Rig.Press(InputId.AddonTrigger);
-            Assert.Equal(wing.actualVehicle.maxHealth - Rig.ShellDamage, wing.actualVehicle.actualHealth);
+            Assert.Equal(wing.actualVehicle.maxHealth - Prefabs.ShellDamage, wing.actualVehicle.actualHealth);
         }
 
         [Fact]
         public void PickupsRechargeAndRepairTheLocalPilotOnly()
         {
-            Rig.Register();
             FPlayer red = null;
             VehicleController vc = Flight.Play(() => red = Rig.Opponent("Red"));
             VehicleController redPlane = red.actualVehicle;

@@ -99,60 +99,14 @@ namespace Game.Tests
                 s.advancedDayTime.minutes = 30;
                 s.advancedDayTime.lengthOfDayInMinutes = 1.44f;
             });
-            TOD_Sky sky = null;
-            StartFlight(level, () =>
-            {
-                sky = new GameObject("Sky").AddComponent<TOD_Sky>();
-                sky.gameObject.AddComponent<TOD_Time>();
-                FTimeOfDay tod = new GameObject("TimeOfDay").AddComponent<FTimeOfDay>();
-                tod.todSky = sky;
-                tod.getTime_FromTOD = true;
-                tod.timeUpdateRate = 0.25f;
-            });
+            StartFlight(level);
+            TOD_Sky sky = UnityEngine.Object.FindObjectOfType<TOD_Sky>();
             float start = sky.Cycle.Hour;
             Assert.InRange(start, 18.5f, 18.75f);
 
             EngineLoop.RunFor(3.6f);
             Assert.InRange(sky.Cycle.Hour - start, 0.99f, 1.01f);
             Assert.InRange((float)FDaytime.TimeOfDaySpan.TotalHours, sky.Cycle.Hour - 0.1f, sky.Cycle.Hour);
-        }
-
-        /// <summary>
-        /// The airfield's wind: a weather controller without random gusts and a wind map covering
-        /// the field at full strength from the ground up to 1000 m.
-        /// </summary>
-        static void Weather()
-        {
-            GameObject go = new GameObject("Weather");
-            WeatherController weather = go.AddComponent<WeatherController>();
-            weather.windTransform = new GameObject("WindDirection").transform;
-            weather.windTransform.parent = go.transform;
-            weather.update = true;
-            weather.randomUpdate = false;
-            weather.lerpSpeed = 5f;
-            weather.maxWindSpeedMs = 20f;
-            weather.shaderUpdateFrequency = 0.5f;
-
-            GameObject areaGo = new GameObject("AirfieldWind");
-            areaGo.AddComponent<BoxCollider>().size = new Vector3(20000f, 2000f, 20000f);
-            FWindAreaMap area = areaGo.AddComponent<FWindAreaMap>();
-            Texture2D full = new Texture2D(4, 4);
-            Color32[] white = new Color32[16];
-            for (int i = 0; i < white.Length; i++)
-            {
-                white[i] = new Color32(255, 255, 255, 255);
-            }
-            full.SetPixels32(white);
-            area.intensityMap.maps = new FMultidimensionalMapSingleChannel[]
-            {
-                new FMultidimensionalMapSingleChannel { image = full, height = 0f },
-                new FMultidimensionalMapSingleChannel { image = full, height = 1000f },
-            };
-            area.intensityMap.wantedMapChannel = FMapChannel.Red;
-            area.intensityMap.mapMinHeight = -100f;
-            area.intensityMap.mapMaxHeight = 1100f;
-            area.intensityMap.processImagedOnSetup = true;
-            weather.windAreas = new FWindArea[] { area };
         }
 
         [Fact]
@@ -168,7 +122,7 @@ namespace Game.Tests
             });
             PersistentManagers();
             MainController.SetArcadePhysics(true);
-            VehicleController plane = StartFlight(level, Weather);
+            VehicleController plane = StartFlight(level);
             float startX = plane.this_transform.position.x;
 
             EngineLoop.RunFor(1.5f);
@@ -213,7 +167,6 @@ namespace Game.Tests
             AudioSource hum = null;
             StartFlight(null, () =>
             {
-                new GameObject("PoolManager").AddComponent<FPoolManager>();
                 GameObject oneShot = new GameObject("OneShotSource");
                 oneShot.SetActive(false);
                 oneShot.AddComponent<AudioSource>();
@@ -273,7 +226,8 @@ namespace Game.Tests
             Assert.True(music.isPlaying);
             Assert.Equal("NightTheme", music.clip.name);
 
-            FDaytime.SetTimeOfDay(6, 5, 0);
+            FTimeOfDay.instance.SetHour(6);
+            FTimeOfDay.instance.SetMinutes(5);
             EngineLoop.RunFor(0.5f);
             Assert.True(music.isPlaying);
             Assert.Equal("DayTheme", music.clip.name);
@@ -319,7 +273,7 @@ namespace Game.Tests
         [Fact]
         public void WindBlowsOnlyInsideItsAreaAndTheSettingsSentToPlayersKeepItsSpeed()
         {
-            EngineLoop.Build(Weather);
+            EngineLoop.Build(GameSceneBuilder.Weather);
             WeatherController.SetWind(new WeatherController.WindSettings { useDefault = false, speedUnit = SpeedUnits.ms, windSpeed = 6f, maxWindSpeed = 20f });
             EngineLoop.RunFor(2f);
             Assert.NotEqual(Vector3.zero, WeatherController.GetWind(new Vector3(0f, 100f, 0f)));

@@ -310,7 +310,8 @@ public class dfCheckbox : dfControl
     }
 }
 
-public class dfListbox : dfControl
+// The item list and selection dfListbox and dfDropdown share.
+public abstract class dfItemListControl : dfControl
 {
     [SerializeField] protected string[] items = new string[0];
     [SerializeField] protected int selectedIndex = -1;
@@ -323,7 +324,7 @@ public class dfListbox : dfControl
         set { base.CanFocus = value; }
     }
 
-    public string[] Items
+    public virtual string[] Items
     {
         get { return items; }
         set { items = value ?? new string[0]; }
@@ -356,25 +357,20 @@ public class dfListbox : dfControl
     }
 }
 
-public class dfDropdown : dfControl
+public class dfListbox : dfItemListControl
+{
+}
+
+public class dfDropdown : dfItemListControl
 {
     public delegate void PopupEventHandler(dfDropdown dropdown, dfListbox popup, ref bool overridden);
 
-    [SerializeField] protected string[] items = new string[0];
-    [SerializeField] protected int selectedIndex = -1;
     dfListbox popup;
 
-    public event PropertyChangedEventHandler<int> SelectedIndexChanged;
     public event PopupEventHandler DropdownOpen;
     public event PopupEventHandler DropdownClose;
 
-    public override bool CanFocus
-    {
-        get { return IsEnabled && IsVisible || base.CanFocus; }
-        set { base.CanFocus = value; }
-    }
-
-    public string[] Items
+    public override string[] Items
     {
         get { return items; }
         set
@@ -391,32 +387,6 @@ public class dfDropdown : dfControl
     public void AddItem(string item)
     {
         items = items.Concat(new[] { item }).ToArray();
-    }
-
-    // Clamped to -1..Items.Length-1; SelectedIndexChanged fires when it changes.
-    public int SelectedIndex
-    {
-        get { return selectedIndex; }
-        set
-        {
-            value = Mathf.Min(items.Length - 1, Mathf.Max(-1, value));
-            if (value == selectedIndex)
-            {
-                return;
-            }
-            selectedIndex = value;
-            Signal("OnSelectedIndexChanged", this, value);
-            if (SelectedIndexChanged != null)
-            {
-                SelectedIndexChanged(this, value);
-            }
-        }
-    }
-
-    public string SelectedValue
-    {
-        get { return selectedIndex >= 0 && selectedIndex < items.Length ? items[selectedIndex] : null; }
-        set { SelectedIndex = Array.IndexOf(items, value); }
     }
 
     /// <summary>Test/host hook: the open popup list, or null.</summary>
