@@ -16,7 +16,7 @@ public static class FrozenMemoryTools
 
 	public static ObjectWithRefs[] FindObjectsOfTypeWithRefsToType(Type targetType, Type refType, bool queryResources, bool searchProps)
 	{
-		return FindReferencers(targetType, queryResources, searchProps, v => v != null && refType != null && refType.IsInstanceOfType(v));
+		return FindReferencers(targetType, queryResources, searchProps, v => refType.IsInstanceOfType(v));
 	}
 
 	public static ObjectWithRefs[] FindObjectsOfTypeWithRefsToObject(Type targetType, Object obj, bool queryResources, bool searchProps)
@@ -27,16 +27,10 @@ public static class FrozenMemoryTools
 	static ObjectWithRefs[] FindReferencers(Type targetType, bool queryResources, bool searchProps, Predicate<object> isRef)
 	{
 		List<ObjectWithRefs> result = new List<ObjectWithRefs>();
-		if (targetType == null)
-			return result.ToArray();
-
 		Object[] objects = queryResources ? Resources.FindObjectsOfTypeAll(targetType) : Object.FindObjectsOfType(targetType);
 		List<VariableInfo> refs = new List<VariableInfo>();
 		foreach (Object o in objects)
 		{
-			if (o == null)
-				continue;
-
 			refs.Clear();
 			foreach (VariableInfo vi in GetVariables(o.GetType(), searchProps))
 			{

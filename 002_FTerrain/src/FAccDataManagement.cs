@@ -35,7 +35,7 @@ public static class FAccDataManagement
 				aes.Key = DeriveKey("enc", name);
 				aes.GenerateIV();
 				iv = aes.IV;
-				cipher = aes.EncryptCbc(Encoding.UTF8.GetBytes(text ?? string.Empty), iv);
+				cipher = aes.EncryptCbc(Encoding.UTF8.GetBytes(text), iv);
 			}
 			byte[] body = new byte[iv.Length + cipher.Length];
 			Buffer.BlockCopy(iv, 0, body, 0, iv.Length);

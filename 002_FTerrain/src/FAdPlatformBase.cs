@@ -57,7 +57,7 @@ public class FAdPlatformBase : MonoBehaviour {
 			CInitialize();
 		}
 
-		float maxWaitTime = FAdsManager.instance != null ? FAdsManager.instance.maxPlatformWaitTime : 2.5f;
+		float maxWaitTime = FAdsManager.instance.maxPlatformWaitTime;
 		float endTime = Time.realtimeSinceStartup + maxWaitTime;
 
 		waitingForResult = true;

@@ -22,7 +22,7 @@ public class FDeviceSetup_android : FDeviceSetup {
 	public override void Awake() {
 		base.Awake();
 
-		if (devices == null || devices.Length == 0) {
+		if (devices.Length == 0) {
 			Debug.LogError("FDeviceSetup_android: no device profiles");
 			return;
 		}
@@ -41,7 +41,7 @@ public class FDeviceSetup_android : FDeviceSetup {
 	/// reloaded to apply it.
 	/// </summary>
 	public bool SetWantedDevice(int id) {
-		if (devices == null || id < 0 || id >= devices.Length || id == currentDeviceId)
+		if (id < 0 || id >= devices.Length || id == currentDeviceId)
 			return false;
 
 		PlayerPrefs.SetInt(kDeviceKey, id);
@@ -55,7 +55,7 @@ public class FDeviceSetup_android : FDeviceSetup {
 	/// Saves the GUI layout; true when it changed, so the scene must be reloaded to apply it.
 	/// </summary>
 	public bool SetWantedGUISetting(int id) {
-		if (id < 0 || actualDevice == null || id == actualDevice.aspectRatioId)
+		if (id < 0 || id == actualDevice.aspectRatioId)
 			return false;
 
 		PlayerPrefs.SetInt(kGUISettingKey, id);
@@ -69,7 +69,7 @@ public class FDeviceSetup_android : FDeviceSetup {
 	/// Renders at a fraction of the native screen size and saves the choice.
 	/// </summary>
 	public void SetCustomResolutionMultiplier(int id) {
-		if (resolutionMultipliers == null || id < 0 || id >= resolutionMultipliers.Length)
+		if (id < 0 || id >= resolutionMultipliers.Length)
 			return;
 
 		currentResolutionMultiplierId = id;

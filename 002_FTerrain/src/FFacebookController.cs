@@ -1,3 +1,4 @@
+// Stand-in: the game's wrapper of the Facebook SDK, which is not here; it never has Facebook to call.
 using UnityEngine;
 
 /// <summary>
