@@ -78,11 +78,6 @@ namespace CloudServer
             lock (gate) { Stat s; return stats.TryGetValue(game + "\n" + key, out s) ? s.Count : 0; }
         }
 
-        public long StatSum(string game, string key)
-        {
-            lock (gate) { Stat s; return stats.TryGetValue(game + "\n" + key, out s) ? s.Sum : 0; }
-        }
-
         public string UserIdOf(string aliasOrMail)
         {
             lock (gate) { Account a = Find(aliasOrMail); return a == null ? null : a.Uid; }

@@ -8,8 +8,4 @@ public class AN_PlusShareResult
 
     public bool IsSucceeded { get; private set; }
 
-    public bool IsFailed
-    {
-        get { return !IsSucceeded; }
-    }
 }

@@ -19,11 +19,6 @@ public class OVRManager : MonoBehaviour
         get { return trackerValue ?? (trackerValue = new OVRTracker()); }
     }
 
-    public static bool isHmdPresent
-    {
-        get { return display.isPresent; }
-    }
-
     public static event Action HMDAcquired;
     public static event Action HMDLost;
     public static event Action HSWDismissed;

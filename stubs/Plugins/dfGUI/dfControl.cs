@@ -475,30 +475,6 @@ public class dfControl : MonoBehaviour
         return true;
     }
 
-    /// <summary>Test/host hook: a key goes down while this control has the keyboard.</summary>
-    public bool DoKeyDown(KeyCode key)
-    {
-        if (!AcceptsUserInput)
-        {
-            return false;
-        }
-        dfKeyEventArgs args = new dfKeyEventArgs(this, key);
-        KeyDownAction(args);
-        Bubble("KeyDown", args);
-        return true;
-    }
-
-    /// <summary>Test/host hook: a key is released while this control has the keyboard.</summary>
-    public bool DoKeyUp(KeyCode key)
-    {
-        if (!AcceptsUserInput)
-        {
-            return false;
-        }
-        Bubble("KeyUp", new dfKeyEventArgs(this, key));
-        return true;
-    }
-
     // What the control itself does with a click or key (toggle a checkbox, open a dropdown, submit a textbox).
     protected virtual void ClickAction()
     {

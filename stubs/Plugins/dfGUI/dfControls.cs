@@ -465,7 +465,6 @@ public class dfPanelFlowLayout : MonoBehaviour
     [SerializeField] protected Vector2 itemSpacing;
 
     public dfControlOrientation Direction { get { return flowDirection; } set { flowDirection = value; } }
-    public Vector2 ItemSpacing { get { return itemSpacing; } set { itemSpacing = value; } }
 
     // Places the panel's visible child controls one after another in Direction, wrapping at the panel's edge.
     public void PerformLayout()

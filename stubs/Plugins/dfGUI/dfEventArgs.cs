@@ -44,10 +44,7 @@ public class dfTouchEventArgs : dfMouseEventArgs
 public class dfKeyEventArgs : dfControlEventArgs
 {
     public KeyCode KeyCode { get; set; }
-    public char Character { get; set; }
     public bool Control { get; set; }
-    public bool Shift { get; set; }
-    public bool Alt { get; set; }
 
     public dfKeyEventArgs(dfControl source, KeyCode key) : base(source)
     {

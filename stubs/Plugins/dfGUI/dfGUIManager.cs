@@ -17,7 +17,6 @@ public class dfGUIManager : MonoBehaviour
     public dfFontBase DefaultFont { get { return defaultFont; } set { defaultFont = value; } }
     public float UIScale { get { return uiScale; } set { uiScale = Mathf.Max(0.0001f, value); } }
     public int FixedHeight { get { return fixedHeight; } set { fixedHeight = value; } }
-    public bool PixelPerfectMode { get { return pixelPerfectMode; } set { pixelPerfectMode = value; } }
 
     // The GUI's size in its own pixels: the screen (pixel-perfect mode) or the screen's aspect at FixedHeight, divided by UIScale.
     public Vector2 GetScreenSize()
@@ -120,6 +119,4 @@ public class dfRenderData
 public class dfGestureBase : MonoBehaviour
 {
     public dfGestureState State { get; protected set; }
-    public Vector2 StartPosition { get; protected set; }
-    public Vector2 CurrentPosition { get; protected set; }
 }

@@ -5,11 +5,6 @@ public class dfList<T> : List<T>, IPoolable
 {
     static readonly Queue<dfList<T>> pool = new Queue<dfList<T>>();
 
-    public static dfList<T> Obtain()
-    {
-        return pool.Count > 0 ? pool.Dequeue() : new dfList<T>();
-    }
-
     public void Release()
     {
         Clear();

@@ -16,8 +16,6 @@ public class dfSprite : dfControl
     public string SpriteName { get { return spriteName; } set { spriteName = value; } }
     public dfSpriteFlip Flip { get { return flip; } set { flip = value; } }
     public float FillAmount { get { return fillAmount; } set { fillAmount = Mathf.Clamp01(value); } }
-    public dfFillDirection FillDirection { get { return fillDirection; } set { fillDirection = value; } }
-    public bool InvertFill { get { return invertFill; } set { invertFill = value; } }
 }
 
 public class dfSlicedSprite : dfSprite

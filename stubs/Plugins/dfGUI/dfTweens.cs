@@ -90,8 +90,6 @@ public abstract class dfTweenComponentBase : dfTweenPlayableBase
     public dfComponentMemberInfo Target { get { return target; } set { target = value; } }
     public float Length { get { return length; } set { length = Mathf.Max(0f, value); } }
     public float StartDelay { get { return delay; } set { delay = Mathf.Max(0f, value); } }
-    public dfTweenLoopType LoopType { get { return loopType; } set { loopType = value; } }
-    public bool AutoRun { get { return autoRun; } set { autoRun = value; } }
     public dfTweenState State { get { return state; } }
 
     public override bool IsPlaying

@@ -17,34 +17,14 @@ namespace UnityEngine
 
     public class AnimationClip : Object
     {
-        readonly List<AnimationCurve> curves = new List<AnimationCurve>();
-        float curveLength;
-
+        // No curves are set on a clip here, so it lasts no time.
         public float length
         {
-            get { return curveLength; }
+            get { return 0f; }
         }
 
-        public float frameRate { get; set; } = 60f;
         public WrapMode wrapMode { get; set; }
         public bool legacy { get; set; }
-
-        // The clip lasts until the last key of its curves; the curves drive nothing here.
-        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
-        {
-            if (curve == null)
-            {
-                return;
-            }
-            curves.Add(curve);
-            foreach (AnimationCurve c in curves)
-            {
-                if (c.length > 0)
-                {
-                    curveLength = Mathf.Max(curveLength, c[c.length - 1].time);
-                }
-            }
-        }
     }
 
     public class AnimationState
@@ -120,11 +100,6 @@ namespace UnityEngine
         {
             AnimationState s = Find(name);
             return s != null && s.enabled;
-        }
-
-        public int GetClipCount()
-        {
-            return states.Count;
         }
 
         public IEnumerator GetEnumerator()

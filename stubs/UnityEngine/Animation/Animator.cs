@@ -21,8 +21,6 @@ namespace UnityEngine
         public bool GetBool(string name) { return Get(name) != 0f; }
         public void SetFloat(string name, float value) { parameters[name] = value; }
         public float GetFloat(string name) { return Get(name); }
-        public void SetInteger(string name, int value) { parameters[name] = value; }
-        public int GetInteger(string name) { return (int)Get(name); }
 
         // A copy made by Instantiate gets its own parameters.
         private void Awake()

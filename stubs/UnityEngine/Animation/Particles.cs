@@ -41,10 +41,6 @@ namespace UnityEngine
             }
         }
 
-        public void ClearParticles()
-        {
-            deaths.Clear();
-        }
     }
 
     public class ParticleAnimator : Component
@@ -70,10 +66,8 @@ namespace UnityEngine
         public bool loop { get; set; } = true;
         public float duration { get; set; } = 5f;
         public bool enableEmission { get; set; } = true;
-        public float emissionRate { get; set; } = 10f;
         public Color startColor { get; set; } = Color.white;
         public float startSize { get; set; } = 1f;
-        public float startSpeed { get; set; } = 5f;
         public float startLifetime { get; set; } = 5f;
 
         // An untouched system plays from the start when playOnAwake is set, as a looping system does in Unity.
@@ -87,16 +81,6 @@ namespace UnityEngine
                 }
                 return state == State.Playing && (loop || Time.time < playStart + duration + startLifetime);
             }
-        }
-
-        public bool isPaused
-        {
-            get { return state == State.Paused; }
-        }
-
-        public bool isStopped
-        {
-            get { return !isPlaying && !isPaused; }
         }
 
         public int particleCount

@@ -52,13 +52,11 @@ namespace UnityEngine
     public class AudioHighPassFilter : Behaviour
     {
         public float cutoffFrequency { get; set; } = 5000f;
-        public float highpassResonanceQ { get; set; } = 1f;
     }
 
     public class AudioLowPassFilter : Behaviour
     {
         public float cutoffFrequency { get; set; } = 5000f;
-        public float lowpassResonanceQ { get; set; } = 1f;
     }
 
     public class AudioReverbFilter : Behaviour

@@ -192,16 +192,6 @@ namespace UnityEngine
             }
         }
 
-        public void UnPause()
-        {
-            if (playing && paused)
-            {
-                paused = false;
-                startPos = pausedPos;
-                playStart = Time.time;
-            }
-        }
-
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
         {
             PlayClipAtPoint(clip, position, 1f);

@@ -146,7 +146,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
 
         public static void print(object message)
         {
@@ -205,11 +204,6 @@ namespace UnityEngine
                 return null;
             }
             return EngineLoop.StartCoroutine(this, routine, methodName);
-        }
-
-        public Coroutine StartCoroutine_Auto(IEnumerator routine)
-        {
-            return StartCoroutine(routine);
         }
 
         public void StopCoroutine(IEnumerator routine)

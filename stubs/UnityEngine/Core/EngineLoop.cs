@@ -58,11 +58,6 @@ namespace UnityEngine
             sceneBuilders[name] = builder;
         }
 
-        public static bool HasScene(string name)
-        {
-            return sceneBuilders.ContainsKey(name);
-        }
-
         /// <summary>Loads a registered scene now (what the player does with the first scene).</summary>
         public static void LoadSceneNow(string name)
         {
@@ -678,11 +673,6 @@ namespace UnityEngine
         internal static string SceneName(int index)
         {
             return index >= 0 && index < sceneOrder.Count ? sceneOrder[index] : null;
-        }
-
-        internal static int SceneCount
-        {
-            get { return sceneOrder.Count; }
         }
 
         internal static void RequestScene(string name, bool additive, AsyncOperation op)

@@ -395,21 +395,6 @@ namespace UnityEngine
             return all.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.name == name);
         }
 
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            return FindGameObjectsWithTag(tag).FirstOrDefault();
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return all.Where(g => !g.destroyed && g.activeInHierarchy && g.tag == tag).ToArray();
-        }
-
         internal override void DestroyNow()
         {
             if (destroyed)

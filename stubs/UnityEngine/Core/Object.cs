@@ -165,11 +165,6 @@ namespace UnityEngine
             obj.DestroyNow();
         }
 
-        public static void DestroyObject(Object obj)
-        {
-            Destroy(obj);
-        }
-
         internal Object CloneShallow()
         {
             Object copy = (Object)MemberwiseClone();

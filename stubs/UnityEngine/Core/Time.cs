@@ -19,7 +19,6 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float smoothDeltaTime { get { return smoothDt; } }
-        public static float timeSinceLevelLoad { get { return scaledTime - levelLoadTime; } }
         public static int frameCount { get { return frames; } }
 
         public static float timeScale

@@ -102,38 +102,6 @@ namespace UnityEngine
             return Children[index];
         }
 
-        public int GetSiblingIndex()
-        {
-            return parentTr != null ? parentTr.Children.IndexOf(this) : 0;
-        }
-
-        public void SetSiblingIndex(int index)
-        {
-            if (parentTr != null)
-            {
-                parentTr.Children.Remove(this);
-                parentTr.Children.Insert(Mathf.Clamp(index, 0, parentTr.Children.Count), this);
-            }
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform c in Children.ToArray())
-            {
-                c.SetParent(null, true);
-            }
-        }
-
         public bool IsChildOf(Transform p)
         {
             for (Transform t = this; t != null; t = t.parentTr)
@@ -301,16 +269,6 @@ namespace UnityEngine
             return InverseTransformDirection(new Vector3(x, y, z));
         }
 
-        public Vector3 TransformVector(Vector3 v)
-        {
-            return TransformPoint(v) - TransformPoint(Vector3.zero);
-        }
-
-        public Vector3 InverseTransformVector(Vector3 v)
-        {
-            return InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
-        }
-
         // ---- movement ----
         public void Translate(Vector3 translation)
         {
@@ -416,10 +374,7 @@ namespace UnityEngine
 
     public sealed class RectTransform : Transform
     {
-        public Vector2 anchoredPosition { get; set; }
         public Vector2 sizeDelta { get; set; }
-        public Vector2 anchorMin { get; set; }
-        public Vector2 anchorMax { get; set; }
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 
         public Rect rect

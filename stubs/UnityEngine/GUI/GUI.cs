@@ -13,7 +13,6 @@ namespace UnityEngine
 
         public static Color color { get; set; } = Color.white;
         public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
         public static int depth { get; set; }
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
@@ -185,8 +184,6 @@ namespace UnityEngine
 
         public static GUILayoutOption Width(float width) { return new GUILayoutOption(GUILayoutOption.Type.FixedWidth, width); }
         public static GUILayoutOption Height(float height) { return new GUILayoutOption(GUILayoutOption.Type.FixedHeight, height); }
-        public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption(GUILayoutOption.Type.StretchWidth, expand ? 1 : 0); }
-        public static GUILayoutOption ExpandHeight(bool expand) { return new GUILayoutOption(GUILayoutOption.Type.StretchHeight, expand ? 1 : 0); }
     }
 
     public sealed class GUILayoutOption

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Input (UnityEngine): no devices; the host or a test sets keys, buttons, axes, mouse, touches and acceleration, and the game reads them with Unity's getters.
+// Stand-in for Unity's Input (UnityEngine): no devices; the host or a test sets keys and acceleration, and the game reads them with Unity's getters.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,8 +50,6 @@ namespace UnityEngine
         static Touch[] touchList = new Touch[0];
         static string[] joystickNames = new string[0];
         static Vector3 accel, mouse;
-        static string typed = "";
-        static int typedFrame = -1;
 
         static readonly Dictionary<string, KeyCode> keyNames = new Dictionary<string, KeyCode>
         {
@@ -90,29 +88,8 @@ namespace UnityEngine
         /// <summary>Presses or releases a key; GetKeyDown/GetKeyUp see the change during the next frame only.</summary>
         public static void SetKey(KeyCode key, bool pressed) { Get(KeyId(key)).Set(pressed); }
 
-        /// <summary>Presses or releases a virtual button (Input Manager name) for GetButton/GetButtonDown/GetButtonUp.</summary>
-        public static void SetButton(string buttonName, bool pressed) { Get("b" + buttonName).Set(pressed); }
-
-        /// <summary>Presses or releases a mouse button (0 left, 1 right, 2 middle).</summary>
-        public static void SetMouseButton(int button, bool pressed) { Get("m" + button).Set(pressed); }
-
-        /// <summary>Sets the value GetAxis and GetAxisRaw return for an axis name (unset axes read 0).</summary>
-        public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
-
-        /// <summary>Sets the mouse position in pixels.</summary>
-        public static void SetMousePosition(Vector3 position) { mouse = position; }
-
-        /// <summary>Sets the touches the game sees (touchCount, GetTouch, touches).</summary>
-        public static void SetTouches(params Touch[] value) { touchList = value != null ? (Touch[])value.Clone() : new Touch[0]; }
-
         /// <summary>Sets the accelerometer reading.</summary>
         public static void SetAcceleration(Vector3 value) { accel = value; }
-
-        /// <summary>Sets the names GetJoystickNames returns (one per connected joystick).</summary>
-        public static void SetJoystickNames(params string[] names) { joystickNames = names != null ? (string[])names.Clone() : new string[0]; }
-
-        /// <summary>Sets the text typed during the next frame (inputString).</summary>
-        public static void SetInputString(string text) { typed = text ?? ""; typedFrame = Time.frameCount + 1; }
 
         /// <summary>Releases everything and clears all values (between tests).</summary>
         public static void ResetAll()
@@ -122,8 +99,6 @@ namespace UnityEngine
             touchList = new Touch[0];
             joystickNames = new string[0];
             accel = mouse = Vector3.zero;
-            typed = "";
-            typedFrame = -1;
         }
 
         // ---- Unity's getters ----
@@ -151,21 +126,6 @@ namespace UnityEngine
             return GetAxis(axisName);
         }
 
-        public static bool anyKey
-        {
-            get { return held.Any(p => p.Key[0] != 'b' && p.Value.Now); }
-        }
-
-        public static bool anyKeyDown
-        {
-            get { return held.Any(p => p.Key[0] != 'b' && p.Value.Down); }
-        }
-
-        public static string inputString
-        {
-            get { return typedFrame == Time.frameCount ? typed : ""; }
-        }
-
         public static Vector3 mousePosition
         {
             get { return mouse; }
@@ -175,8 +135,6 @@ namespace UnityEngine
         {
             get { return accel; }
         }
-
-        public static bool multiTouchEnabled { get; set; } = true;
 
         public static int touchCount
         {

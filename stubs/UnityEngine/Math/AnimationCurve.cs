@@ -156,23 +156,6 @@ namespace UnityEngine
             return index;
         }
 
-        public int MoveKey(int index, Keyframe key)
-        {
-            if (index < 0 || index >= m_Keys.Count)
-            {
-                throw new ArgumentOutOfRangeException("index");
-            }
-            m_Keys.RemoveAt(index);
-            int newIndex = AddKey(key);
-            if (newIndex == -1)
-            {
-                m_Keys.Insert(index, key);
-                SortKeys();
-                newIndex = m_Keys.IndexOf(key);
-            }
-            return newIndex;
-        }
-
         public void RemoveKey(int index)
         {
             if (index >= 0 && index < m_Keys.Count)
@@ -215,11 +198,6 @@ namespace UnityEngine
             return Math.Abs(dx) > 1e-7f ? (b.value - a.value) / dx : 0f;
         }
 
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return Linear(timeStart, value, timeEnd, value);
-        }
-
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             if (timeStart == timeEnd)
@@ -228,15 +206,6 @@ namespace UnityEngine
             }
             float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd)
-            {
-                return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            }
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
 
         public override bool Equals(object o) { return Equals(o as AnimationCurve); }

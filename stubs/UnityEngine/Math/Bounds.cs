@@ -61,8 +61,6 @@ namespace UnityEngine
             return new Vector3(Mathf.Clamp(point.x, lo.x, hi.x), Mathf.Clamp(point.y, lo.y, hi.y), Mathf.Clamp(point.z, lo.z, hi.z));
         }
 
-        public float SqrDistance(Vector3 point) { return (ClosestPoint(point) - point).sqrMagnitude; }
-
         public bool IntersectRay(Ray ray)
         {
             float distance;

@@ -66,9 +66,6 @@ namespace UnityEngine
         public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
         public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
-        public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
-        public float maxColorComponent { get { return Math.Max(Math.Max(r, g), b); } }
-
         public static Color Lerp(Color a, Color b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
 
         public static Color LerpUnclamped(Color a, Color b, float t)

@@ -149,10 +149,6 @@ namespace UnityEngine
             }
             return a + delta * Clamp01(t);
         }
-        public static float InverseLerp(float a, float b, float value)
-        {
-            return a != b ? Clamp01((value - a) / (b - a)) : 0f;
-        }
         public static float MoveTowards(float current, float target, float maxDelta)
         {
             if (Math.Abs(target - current) <= maxDelta)
@@ -160,15 +156,6 @@ namespace UnityEngine
                 return target;
             }
             return current + Sign(target - current) * maxDelta;
-        }
-        public static float MoveTowardsAngle(float current, float target, float maxDelta)
-        {
-            float deltaAngle = DeltaAngle(current, target);
-            if (-maxDelta < deltaAngle && deltaAngle < maxDelta)
-            {
-                return target;
-            }
-            return MoveTowards(current, current + deltaAngle, maxDelta);
         }
         public static float DeltaAngle(float current, float target)
         {
@@ -178,12 +165,6 @@ namespace UnityEngine
                 delta -= 360f;
             }
             return delta;
-        }
-        public static float SmoothStep(float from, float to, float t)
-        {
-            t = Clamp01(t);
-            t = -2f * t * t * t + 3f * t * t;
-            return to * t + from * (1f - t);
         }
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
         {
@@ -293,23 +274,5 @@ namespace UnityEngine
             return ((h & 1) == 0 ? u : -u) + ((h & 2) == 0 ? v : -v);
         }
 
-        public static float PerlinNoise(float x, float y)
-        {
-            float fx = Floor(x);
-            float fy = Floor(y);
-            int xi = (int)((long)fx & 255);
-            int yi = (int)((long)fy & 255);
-            x -= fx;
-            y -= fy;
-            float u = Fade(x);
-            float v = Fade(y);
-            int a = perm[xi] + yi;
-            int b = perm[xi + 1] + yi;
-            float n = LerpUnclamped(
-                LerpUnclamped(Grad(perm[perm[a]], x, y), Grad(perm[perm[b]], x - 1f, y), u),
-                LerpUnclamped(Grad(perm[perm[a + 1]], x, y - 1f), Grad(perm[perm[b + 1]], x - 1f, y - 1f), u),
-                v);
-            return Clamp01((n + 0.69f) / (0.793f + 0.69f));
-        }
     }
 }

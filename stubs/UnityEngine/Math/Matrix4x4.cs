@@ -104,26 +104,8 @@ namespace UnityEngine
             }
         }
 
-        public bool isIdentity { get { return Equals(identity); } }
-
         public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
         public Vector4 GetRow(int index) { return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]); }
-
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x;
-            this[1, index] = column.y;
-            this[2, index] = column.z;
-            this[3, index] = column.w;
-        }
-
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x;
-            this[index, 1] = row.y;
-            this[index, 2] = row.z;
-            this[index, 3] = row.w;
-        }
 
         public Matrix4x4 transpose
         {
@@ -235,7 +217,6 @@ namespace UnityEngine
             return m;
         }
 
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
         public static Matrix4x4 Translate(Vector3 vector) { return TRS(vector, Quaternion.identity, Vector3.one); }
         public static Matrix4x4 Rotate(Quaternion q) { return TRS(Vector3.zero, q, Vector3.one); }
         public static Matrix4x4 Scale(Vector3 vector) { return TRS(Vector3.zero, Quaternion.identity, vector); }

@@ -32,32 +32,14 @@ namespace UnityEngine
         public float distance { get { return m_Distance; } set { m_Distance = value; } }
         public Plane flipped { get { return new Plane(-m_Normal, -m_Distance); } }
 
-        public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint)
-        {
-            m_Normal = inNormal.normalized;
-            m_Distance = -Vector3.Dot(m_Normal, inPoint);
-        }
-
-        public void Set3Points(Vector3 a, Vector3 b, Vector3 c)
-        {
-            m_Normal = Vector3.Normalize(Vector3.Cross(b - a, c - a));
-            m_Distance = -Vector3.Dot(m_Normal, a);
-        }
-
         public void Flip()
         {
             m_Normal = -m_Normal;
             m_Distance = -m_Distance;
         }
 
-        public Vector3 ClosestPointOnPlane(Vector3 point)
-        {
-            return point - m_Normal * (Vector3.Dot(m_Normal, point) + m_Distance);
-        }
-
         public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance; }
         public bool GetSide(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance > 0f; }
-        public bool SameSide(Vector3 inPt0, Vector3 inPt1) { return GetSide(inPt0) == GetSide(inPt1); }
 
         public bool Raycast(Ray ray, out float enter)
         {

@@ -169,8 +169,6 @@ namespace UnityEngine
             return Normalize(new Quaternion(c.x, c.y, c.z, 1f + dot));
         }
 
-        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) { this = FromToRotation(fromDirection, toDirection); }
-
         public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
 
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)

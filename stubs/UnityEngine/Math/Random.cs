@@ -103,6 +103,5 @@ namespace UnityEngine
             }
         }
 
-        public static Quaternion rotationUniform { get { return rotation; } }
     }
 }

@@ -92,7 +92,6 @@ namespace UnityEngine
         public static float SqrMagnitude(Vector2 a) { return a.x * a.x + a.y * a.y; }
         public static Vector2 Min(Vector2 a, Vector2 b) { return new Vector2(Math.Min(a.x, b.x), Math.Min(a.y, b.y)); }
         public static Vector2 Max(Vector2 a, Vector2 b) { return new Vector2(Math.Max(a.x, b.x), Math.Max(a.y, b.y)); }
-        public static Vector2 Perpendicular(Vector2 inDirection) { return new Vector2(-inDirection.y, inDirection.x); }
 
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
         {

@@ -203,11 +203,6 @@ namespace UnityEngine
             return player == Network.player ? 0 : -1;
         }
 
-        public static int GetLastPing(NetworkPlayer player)
-        {
-            return GetAveragePing(player);
-        }
-
         public static bool HavePublicAddress()
         {
             return false;
@@ -228,11 +223,6 @@ namespace UnityEngine
                 return ConnectionTesterStatus.Undetermined;
             }
             return testerStatus;
-        }
-
-        public static ConnectionTesterStatus TestConnectionNAT()
-        {
-            return TestConnection(false);
         }
 
         public static NetworkViewID AllocateViewID()
@@ -307,18 +297,6 @@ namespace UnityEngine
         {
         }
 
-        public static void RemoveRPCsInGroup(int group)
-        {
-        }
-
-        public static void SetSendingEnabled(int group, bool enabled)
-        {
-        }
-
-        public static void SetReceivingEnabled(NetworkPlayer player, int group, bool enabled)
-        {
-        }
-
         /// <summary>Stand-in only: back to a fresh, disconnected state (no host entries, no pending messages) for tests.</summary>
         public static void ResetState()
         {
@@ -374,8 +352,4 @@ namespace UnityEngine
         Server = 0, Others = 1, OthersBuffered = 5, All = 2, AllBuffered = 6
     }
 
-    public enum NetworkStateSynchronization
-    {
-        Off = 0, ReliableDeltaCompressed = 1, Unreliable = 2
-    }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
         bool idSet;
 
         public Component observed { get; set; }
-        public NetworkStateSynchronization stateSynchronization { get; set; } = NetworkStateSynchronization.ReliableDeltaCompressed;
         public int group { get; set; }
 
         // A view that nobody gave an id gets a scene id (owned by the server) when first asked, as scene views do in Unity.
@@ -46,11 +45,6 @@ namespace UnityEngine
         public NetworkPlayer owner
         {
             get { return viewID.owner; }
-        }
-
-        public bool SetScope(NetworkPlayer player, bool relevancy)
-        {
-            return false;
         }
 
         public static NetworkView Find(NetworkViewID viewID)
@@ -265,11 +259,6 @@ namespace UnityEngine
         public string externalIP
         {
             get { return Unassigned; }
-        }
-
-        public int externalPort
-        {
-            get { return 0; }
         }
 
         public override string ToString()

@@ -33,9 +33,6 @@ namespace UnityEngine
         int massPropsStep = -1;
         bool sleeping;
         float stillTime;
-        bool hasMoveTarget, hasRotateTarget;
-        Vector3 moveTarget;
-        Quaternion rotateTarget;
 
         public Rigidbody()
         {
@@ -239,25 +236,6 @@ namespace UnityEngine
             return linearVelocity + Vector3.Cross(angularVel, worldPoint - worldCenterOfMass);
         }
 
-        public Vector3 GetRelativePointVelocity(Vector3 relativePoint)
-        {
-            return GetPointVelocity(transform.TransformPoint(relativePoint));
-        }
-
-        public void MovePosition(Vector3 position)
-        {
-            moveTarget = position;
-            hasMoveTarget = true;
-            WakeUp();
-        }
-
-        public void MoveRotation(Quaternion rot)
-        {
-            rotateTarget = rot;
-            hasRotateTarget = true;
-            WakeUp();
-        }
-
         // ---- sleeping ----
         public void Sleep()
         {
@@ -378,16 +356,6 @@ namespace UnityEngine
         internal void Integrate(float dt)
         {
             Transform t = transform;
-            if (hasMoveTarget)
-            {
-                t.position = moveTarget;
-                hasMoveTarget = false;
-            }
-            if (hasRotateTarget)
-            {
-                t.rotation = rotateTarget;
-                hasRotateTarget = false;
-            }
             if (isKinematic || sleeping)
             {
                 ClearAccumulators();

@@ -98,8 +98,6 @@ namespace UnityEngine
         public Color backgroundColor { get; set; } = new Color(49f / 255f, 77f / 255f, 121f / 255f, 5f / 255f);
         public RenderTexture targetTexture { get; set; }
         public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
-        public bool layerCullSpherical { get; set; }
-        public bool useOcclusionCulling { get; set; } = true;
         public bool hdr { get; set; }
 
         public float[] layerCullDistances
@@ -143,16 +141,6 @@ namespace UnityEngine
             }
         }
 
-        public int pixelWidth
-        {
-            get { return (int)pixelRect.width; }
-        }
-
-        public int pixelHeight
-        {
-            get { return (int)pixelRect.height; }
-        }
-
         // Width over height of the pixel rect unless a script set it.
         public float aspect
         {
@@ -166,11 +154,6 @@ namespace UnityEngine
                 return pr.height > 0f ? pr.width / pr.height : 1f;
             }
             set { aspectOverride = value; }
-        }
-
-        public void ResetAspect()
-        {
-            aspectOverride = null;
         }
 
         // ---- matrices (OpenGL convention, as Unity reports them) ----
@@ -231,11 +214,6 @@ namespace UnityEngine
             set { customWorldToCamera = value; }
         }
 
-        public void ResetWorldToCameraMatrix()
-        {
-            customWorldToCamera = null;
-        }
-
         public Matrix4x4 cameraToWorldMatrix
         {
             get { return worldToCameraMatrix.inverse; }
@@ -282,11 +260,6 @@ namespace UnityEngine
             float dz = b.z - a.z;
             Vector3 view = Math.Abs(dz) > 1e-12f ? a + (b - a) * ((-position.z - a.z) / dz) : a;
             return cameraToWorldMatrix.MultiplyPoint(view);
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(ScreenToViewportPoint(position));
         }
 
         // The ray starts on the near plane and points through the far plane.

@@ -21,8 +21,6 @@ namespace UnityEngine
         public float range { get; set; } = 10f;
         public float spotAngle { get; set; } = 30f;
         public LightShadows shadows { get; set; } = LightShadows.None;
-        public float shadowStrength { get; set; } = 1f;
-        public float shadowBias { get; set; } = 0.05f;
         public int cullingMask { get; set; } = -1;
         public Texture cookie { get; set; }
     }

@@ -66,24 +66,6 @@ namespace UnityEngine
         public static void SetGlobalVector(string propertyName, Vector4 vec) { globalVectors[propertyName] = vec; }
         public static void SetGlobalVector(int nameID, Vector4 vec) { SetGlobalVector(IdToName(nameID) ?? "", vec); }
 
-        public static float GetGlobalFloat(string propertyName)
-        {
-            float f;
-            return globalFloats.TryGetValue(propertyName, out f) ? f : 0f;
-        }
-
-        public static Color GetGlobalColor(string propertyName)
-        {
-            Vector4 v;
-            return globalVectors.TryGetValue(propertyName, out v) ? (Color)v : new Color(0f, 0f, 0f, 0f);
-        }
-
-        public static Vector4 GetGlobalVector(string propertyName)
-        {
-            Vector4 v;
-            return globalVectors.TryGetValue(propertyName, out v) ? v : Vector4.zero;
-        }
-
         public static void WarmupAllShaders()
         {
         }
@@ -168,12 +150,6 @@ namespace UnityEngine
         {
             get { return GetTextureOffset("_MainTex"); }
             set { SetTextureOffset("_MainTex", value); }
-        }
-
-        public Vector2 mainTextureScale
-        {
-            get { return GetTextureScale("_MainTex"); }
-            set { SetTextureScale("_MainTex", value); }
         }
 
         public bool HasProperty(string propertyName)

@@ -46,21 +46,6 @@ namespace UnityEngine
             set { meshBounds = value; }
         }
 
-        public int subMeshCount
-        {
-            get { return subMeshes.Length; }
-            set
-            {
-                int n = Math.Max(1, value);
-                int[][] next = new int[n][];
-                for (int i = 0; i < n; i++)
-                {
-                    next[i] = i < subMeshes.Length ? subMeshes[i] : new int[0];
-                }
-                subMeshes = next;
-            }
-        }
-
         // A new vertex count resizes the other channels that have data, as Unity does.
         public Vector3[] vertices
         {
@@ -164,34 +149,6 @@ namespace UnityEngine
                 subMeshes = new[] { t };
                 RecalculateBounds();
             }
-        }
-
-        public int[] GetTriangles(int submesh)
-        {
-            if (submesh < 0 || submesh >= subMeshes.Length)
-            {
-                Debug.LogError("Failed getting triangles. Submesh index is out of bounds.");
-                return new int[0];
-            }
-            return (int[])subMeshes[submesh].Clone();
-        }
-
-        public void SetTriangles(int[] triangles, int submesh)
-        {
-            if (submesh < 0 || submesh >= subMeshes.Length)
-            {
-                Debug.LogError("Failed setting triangles. Submesh index is out of bounds.");
-                return;
-            }
-            int[] t = triangles != null ? (int[])triangles.Clone() : new int[0];
-            if (!CheckTriangles(t))
-            {
-                return;
-            }
-            int[][] next = (int[][])subMeshes.Clone();
-            next[submesh] = t;
-            subMeshes = next;
-            RecalculateBounds();
         }
 
         bool CheckTriangles(int[] t)

@@ -27,14 +27,7 @@ namespace UnityEngine
         public int lightmapIndex { get; set; } = 255;
         public Vector4 lightmapTilingOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
 
-        public Vector4 lightmapScaleOffset
-        {
-            get { return lightmapTilingOffset; }
-            set { lightmapTilingOffset = value; }
-        }
-
         public bool useLightProbes { get; set; }
-        public Transform lightProbeAnchor { get; set; }
 
         public Material sharedMaterial
         {
@@ -145,9 +138,6 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
-        public bool updateWhenOffscreen { get; set; }
 
         internal override Mesh BoundsMesh()
         {
@@ -158,16 +148,12 @@ namespace UnityEngine
     public class TrailRenderer : Renderer
     {
         public float time { get; set; } = 5f;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
         public bool autodestruct { get; set; }
     }
 
     public class LineRenderer : Renderer
     {
         Vector3[] positions = new Vector3[2];
-
-        public bool useWorldSpace { get; set; } = true;
 
         public void SetVertexCount(int count)
         {
@@ -186,13 +172,6 @@ namespace UnityEngine
             positions[index] = position;
         }
 
-        public void SetWidth(float start, float end)
-        {
-        }
-
-        public void SetColors(Color start, Color end)
-        {
-        }
     }
 
     public class MeshFilter : Component
@@ -269,11 +248,6 @@ namespace UnityEngine
         public void SetLODs(LOD[] scriptingLODs)
         {
             lods = scriptingLODs != null ? (LOD[])scriptingLODs.Clone() : new LOD[0];
-        }
-
-        public LOD[] GetLODs()
-        {
-            return (LOD[])lods.Clone();
         }
 
         // The level ForceLOD chose (-1: none).
@@ -364,8 +338,6 @@ namespace UnityEngine
         public string text { get; set; } = "";
         public Color color { get; set; } = Color.white;
         public Font font { get; set; }
-        public int fontSize { get; set; }
-        public float characterSize { get; set; } = 1f;
         public TextAlignment alignment { get; set; } = TextAlignment.Left;
     }
 
@@ -378,14 +350,12 @@ namespace UnityEngine
         public float aspectRatio { get; set; } = 1f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 2f;
-        public int ignoreLayers { get; set; }
     }
 
     public class LensFlare : Behaviour
     {
         public float brightness { get; set; } = 1f;
         public Color color { get; set; } = Color.white;
-        public float fadeSpeed { get; set; } = 3f;
     }
 
     // Static batching only saves draw calls, so combining changes nothing here.

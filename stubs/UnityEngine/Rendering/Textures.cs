@@ -58,7 +58,6 @@ namespace UnityEngine
 
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public int anisoLevel { get; set; } = 1;
         public float mipMapBias { get; set; }
 
         internal static int MipCount(int w, int h)
@@ -777,11 +776,6 @@ namespace UnityEngine
         {
             created = false;
             pixelBuffer = null;
-        }
-
-        public bool IsCreated()
-        {
-            return created;
         }
 
         public static RenderTexture active

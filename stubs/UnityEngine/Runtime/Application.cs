@@ -73,11 +73,6 @@ namespace UnityEngine
             get { return EngineLoop.SceneIndex(EngineLoop.loadedScene); }
         }
 
-        public static int levelCount
-        {
-            get { return EngineLoop.SceneCount; }
-        }
-
         public static void LoadLevel(string name)
         {
             EngineLoop.RequestScene(name, false, null);

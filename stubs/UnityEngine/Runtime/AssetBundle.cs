@@ -46,11 +46,6 @@ namespace UnityEngine
             return Registered(path);
         }
 
-        public static AssetBundle LoadFromFile(string path)
-        {
-            return Registered(path);
-        }
-
         public bool Contains(string name)
         {
             return assets.Any(a => a.Key == name);

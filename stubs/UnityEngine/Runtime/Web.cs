@@ -145,11 +145,6 @@ namespace UnityEngine
             }
         }
 
-        public float uploadProgress
-        {
-            get { return done ? 1f : 0f; }
-        }
-
         public int bytesDownloaded
         {
             get { return Volatile.Read(ref received); }

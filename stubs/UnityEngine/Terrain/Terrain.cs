@@ -16,16 +16,10 @@ namespace UnityEngine
         public int heightmapMaximumLOD { get; set; }
         public float basemapDistance { get; set; } = 1000f;
         public bool castShadows { get; set; } = true;
-        public bool drawTreesAndFoliage { get; set; } = true;
         public Material materialTemplate { get; set; }
         public int lightmapIndex { get; set; } = -1;
 
         internal Terrain leftNeighbor, topNeighbor, rightNeighbor, bottomNeighbor;
-
-        public static Terrain activeTerrain
-        {
-            get { return activeTerrains.FirstOrDefault(); }
-        }
 
         public static Terrain[] activeTerrains
         {

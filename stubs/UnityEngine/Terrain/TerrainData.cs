@@ -75,12 +75,6 @@ namespace UnityEngine
         }
 
         // Height at a heightmap sample, in world units.
-        public float GetHeight(int x, int y)
-        {
-            x = Mathf.Clamp(x, 0, resolution - 1);
-            y = Mathf.Clamp(y, 0, resolution - 1);
-            return heights[y, x] * scale.y;
-        }
 
         // Bilinear height at normalized coordinates (0..1 across the terrain), in world units.
         public float GetInterpolatedHeight(float x, float y)
