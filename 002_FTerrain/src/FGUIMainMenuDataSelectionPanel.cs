@@ -71,15 +71,7 @@ public class FGUIMainMenuDataSelectionPanel : FGUIMenuPanelBase
 	/// </summary>
 	public virtual void LoadSavedItemId()
 	{
-		FGameItemBase current = null;
-
-		switch(type)
-		{
-			case FGameDataType.Scenario: current = FGameData.actualScenario; break;
-			case FGameDataType.GameMode: current = FGameData.actualGameMode; break;
-			case FGameDataType.Track: current = FGameData.actualTrack; break;
-			case FGameDataType.Vehicle: current = FGameData.actualVehicle; break;
-		}
+		FGameItemBase current = FGameData.GetActualItem(type);
 
 		if(current != null && itemList != null)
 		{

@@ -621,6 +621,21 @@ public class FGameData : MonoBehaviour
 		}
 	}
 	
+	/// <summary>
+	/// The current selection for its kind (what SetItem stored).
+	/// </summary>
+	public static FGameItemBase GetActualItem(FGameDataType type)
+	{
+		switch(type)
+		{
+			case FGameDataType.Scenario: return actualScenario;
+			case FGameDataType.GameMode: return actualGameMode;
+			case FGameDataType.Track: return actualTrack;
+			case FGameDataType.Vehicle: return actualVehicle;
+		}
+		return null;
+	}
+	
 	#region UI GET
 	
 		/// <summary>

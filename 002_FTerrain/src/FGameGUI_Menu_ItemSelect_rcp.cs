@@ -45,15 +45,7 @@ public class FGameGUI_Menu_ItemSelect_rcp : FGameGUI_Menu_base_rcp
 			return;
 		}
 
-		FGameItemBase current = null;
-
-		switch(type)
-		{
-			case FGameDataType.Scenario: current = FGameData.actualScenario; break;
-			case FGameDataType.GameMode: current = FGameData.actualGameMode; break;
-			case FGameDataType.Track: current = FGameData.actualTrack; break;
-			case FGameDataType.Vehicle: current = FGameData.actualVehicle; break;
-		}
+		FGameItemBase current = FGameData.GetActualItem(type);
 
 		int id = current != null ? itemList.IndexOf(current) : -1;
 
