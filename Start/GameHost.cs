@@ -74,6 +74,17 @@ namespace Start
 		}
 
 		/// <summary>
+		/// The dfGUI root under owner, with its input manager and camera; the panels go under it.
+		/// </summary>
+		public static Transform GuiRoot(GameObject owner)
+		{
+			dfGUIManager manager = Make<dfGUIManager>("UI Root", owner.transform);
+			Add<dfInputManager>(manager.gameObject);
+			Add<Camera>(Obj("GUI Camera", manager.transform));
+			return manager.transform;
+		}
+
+		/// <summary>
 		/// A dfGUI control of type T (hidden unless visible), under parent.
 		/// </summary>
 		public static T Control<T>(string name, Transform parent, bool visible = false) where T : dfControl

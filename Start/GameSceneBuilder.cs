@@ -234,10 +234,7 @@ namespace Start
 		static void Hud()
 		{
 			GameObject gui = Obj("GameGUI");
-			dfGUIManager manager = Make<dfGUIManager>("UI Root", gui.transform);
-			Add<dfInputManager>(manager.gameObject);
-			Add<Camera>(Obj("GUI Camera", manager.transform));
-			Transform ui = manager.transform;
+			Transform ui = GuiRoot(gui);
 
 			FGameGUIControllerRC_plane hud = Add<FGameGUIControllerRC_plane>(gui);
 			hud.updateStatuses = true;

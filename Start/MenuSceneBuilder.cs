@@ -29,10 +29,7 @@ namespace Start
 			FMenuCameraTargetInfo cameraSpot = Data.New<FMenuCameraTargetInfo>(t => t.mainPosition = spot);
 
 			GameObject gui = Obj("MenuGUI");
-			dfGUIManager manager = Make<dfGUIManager>("UI Root", gui.transform);
-			Add<dfInputManager>(manager.gameObject);
-			Add<Camera>(Obj("GUI Camera", manager.transform));
-			Transform ui = manager.transform;
+			Transform ui = GuiRoot(gui);
 
 			FGameGUIControllerMenu_rcp menu = Add<FGameGUIControllerMenu_rcp>(gui);
 			menu.defaultScenarioSelection = GameCatalogue.Scenario;

@@ -16,10 +16,7 @@ namespace Start
 		public static FGUIPersistantController Build(Transform managers)
 		{
 			GameObject root = Obj("PersistantGUI", managers);
-			dfGUIManager manager = Make<dfGUIManager>("UI Root", root.transform);
-			Add<dfInputManager>(manager.gameObject);
-			Add<Camera>(Obj("GUI Camera", manager.transform));
-			Transform ui = manager.transform;
+			Transform ui = GuiRoot(root);
 			FGUIPersistantController gui = Add<FGUIPersistantController>(root);
 
 			FGUIGeneralAcceptWindow accept = Panel<FGUIGeneralAcceptWindow>("AcceptWindow", ui);

@@ -159,8 +159,11 @@ namespace Game.Tests
             return panel;
         }
 
-        [Fact]
-        public void VehicleSelectInTheRoundRespawnsThePilotInTheChosenPlane()
+        /// <summary>
+        /// Flies the trainer in a round whose scene also holds the vehicle select panel, with the
+        /// sport plane in the catalogue.
+        /// </summary>
+        static FGUIVehicleSelectPanel PlayWithVehicleSelect(out VehicleController trainer)
         {
             GameObject sport = Prefabs.Trainer();
             sport.GetComponent<VehicleController>().maxHealth = SportHealth;
@@ -171,7 +174,15 @@ namespace Game.Tests
                 GameSceneBuilder.Build(GameCatalogue.Scenario);
                 panel = VehicleSelectExtras();
             });
-            VehicleController trainer = Flight.Play();
+            trainer = Flight.Play();
+            return panel;
+        }
+
+        [Fact]
+        public void VehicleSelectInTheRoundRespawnsThePilotInTheChosenPlane()
+        {
+            VehicleController trainer;
+            FGUIVehicleSelectPanel panel = PlayWithVehicleSelect(out trainer);
             Flight.ArmAndThrottle(1f);
             EngineLoop.RunFor(1f);
 
@@ -228,16 +239,8 @@ namespace Game.Tests
         [Fact]
         public void VehicleSwitchAsksFirstWhereTheScenarioForbidsItAndALockedPlaneIsRefused()
         {
-            GameObject sport = Prefabs.Trainer();
-            sport.GetComponent<VehicleController>().maxHealth = SportHealth;
-            Resources.Register(GameCatalogue.VehiclesRoot + "/" + Sport, sport);
-            FGUIVehicleSelectPanel panel = null;
-            EngineLoop.RegisterScene(GameCatalogue.Scenario, () =>
-            {
-                GameSceneBuilder.Build(GameCatalogue.Scenario);
-                panel = VehicleSelectExtras();
-            });
-            VehicleController trainer = Flight.Play();
+            VehicleController trainer;
+            FGUIVehicleSelectPanel panel = PlayWithVehicleSelect(out trainer);
             FGUIGeneralAcceptWindow window = MainController.persistantGUI.acceptWindow;
             FVehicleInfo sportInfo = MainController.gameData.vehicles.Single(v => v.name == Sport);
 
