@@ -203,11 +203,6 @@ public class FGUIMainMenuDataSelectionPanel : FGUIMenuPanelBase
 		}
 	}
 
-	public void ActivateSubPanel(float idf)
-	{
-		ActivateSubPanel(Mathf.RoundToInt(idf));
-	}
-
 	//dropdown events: the arrow sprite flips once per open/close----
 	protected void DropdownOpen(dfDropdown dropdown, dfListbox popup, ref bool overridden)
 	{

@@ -7,11 +7,4 @@ using System;
 public class HeliStabilizationSettings : StabilizationSettings
 {
 	public FThrottleMode throttleMode;
-	
-	public HeliStabilizationSettings() { }
-	
-	public HeliStabilizationSettings(HeliStabilizationSettings input) : base(input)
-	{
-		throttleMode = input.throttleMode;
-	}
 }

@@ -28,11 +28,6 @@ namespace CloudServer
             return new Reply(code);
         }
 
-        public IReadOnlyList<List<KeyValuePair<string, string>>> Rows
-        {
-            get { return rows; }
-        }
-
         /// <summary>Adds a row from alternating keys and values.</summary>
         public Reply Row(params string[] keysAndValues)
         {

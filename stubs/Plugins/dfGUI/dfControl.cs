@@ -146,11 +146,6 @@ public class dfControl : MonoBehaviour
         return child;
     }
 
-    public T AddControl<T>() where T : dfControl
-    {
-        return (T)AddControl(typeof(T));
-    }
-
     public dfControl AddPrefab(GameObject prefab)
     {
         return AddPrefab(prefab, true);
@@ -239,11 +234,6 @@ public class dfControl : MonoBehaviour
     public void Show()
     {
         IsVisible = true;
-    }
-
-    public void Hide()
-    {
-        IsVisible = false;
     }
 
     public bool IsEnabled
@@ -477,10 +467,6 @@ public class dfControl : MonoBehaviour
 
     // What the control itself does with a click or key (toggle a checkbox, open a dropdown, submit a textbox).
     protected virtual void ClickAction()
-    {
-    }
-
-    protected virtual void KeyDownAction(dfKeyEventArgs args)
     {
     }
 

@@ -153,15 +153,6 @@ public class dfTextbox : dfControl
             TextSubmitted(this, text);
         }
     }
-
-    protected override void KeyDownAction(dfKeyEventArgs args)
-    {
-        if (args.KeyCode == KeyCode.Return)
-        {
-            DoSubmit();
-            args.Use();
-        }
-    }
 }
 
 public class dfSlider : dfControl
@@ -249,7 +240,6 @@ public class dfScrollbar : dfControl
 
     public event PropertyChangedEventHandler<float> ValueChanged;
 
-    public float MinValue { get { return minValue; } set { minValue = value; Value = rawValue; } }
     public float MaxValue { get { return maxValue; } set { maxValue = value; Value = rawValue; } }
     public float ScrollSize { get { return scrollSize; } set { scrollSize = Mathf.Max(0f, value); Value = rawValue; } }
 
@@ -389,12 +379,6 @@ public class dfDropdown : dfItemListControl
         items = items.Concat(new[] { item }).ToArray();
     }
 
-    /// <summary>Test/host hook: the open popup list, or null.</summary>
-    public dfListbox Popup
-    {
-        get { return popup; }
-    }
-
     // Opens the popup list (a dfListbox under the GUI manager holding the items); picking in it selects here and closes it.
     public void OpenPopup()
     {
@@ -463,8 +447,6 @@ public class dfPanelFlowLayout : MonoBehaviour
 {
     [SerializeField] protected dfControlOrientation flowDirection;
     [SerializeField] protected Vector2 itemSpacing;
-
-    public dfControlOrientation Direction { get { return flowDirection; } set { flowDirection = value; } }
 
     // Places the panel's visible child controls one after another in Direction, wrapping at the panel's edge.
     public void PerformLayout()

@@ -10,11 +10,6 @@ public class dfControlEventArgs
     {
         Source = source;
     }
-
-    public void Use()
-    {
-        Used = true;
-    }
 }
 
 public class dfMouseEventArgs : dfControlEventArgs
@@ -44,7 +39,6 @@ public class dfTouchEventArgs : dfMouseEventArgs
 public class dfKeyEventArgs : dfControlEventArgs
 {
     public KeyCode KeyCode { get; set; }
-    public bool Control { get; set; }
 
     public dfKeyEventArgs(dfControl source, KeyCode key) : base(source)
     {
@@ -54,7 +48,6 @@ public class dfKeyEventArgs : dfControlEventArgs
 
 public class dfFocusEventArgs : dfControlEventArgs
 {
-    public dfControl GotFocus { get { return Source; } }
     public dfControl LostFocus { get; private set; }
 
     public dfFocusEventArgs(dfControl gotFocus, dfControl lostFocus) : base(gotFocus)
@@ -65,11 +58,6 @@ public class dfFocusEventArgs : dfControlEventArgs
 
 public class dfDragEventArgs : dfControlEventArgs
 {
-    public dfDragDropState State { get; set; }
-    public object Data { get; set; }
-    public dfControl Target { get; set; }
-    public Vector2 Position { get; set; }
-
     public dfDragEventArgs(dfControl source) : base(source)
     {
     }

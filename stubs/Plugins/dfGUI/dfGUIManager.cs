@@ -7,7 +7,6 @@ public class dfGUIManager : MonoBehaviour
     [SerializeField] protected dfAtlas atlas;
     [SerializeField] protected dfFontBase defaultFont;
     [SerializeField] protected float uiScale = 1f;
-    [SerializeField] protected int fixedWidth = -1;
     [SerializeField] protected int fixedHeight = 600;
     [SerializeField] protected bool pixelPerfectMode;
 
@@ -16,7 +15,6 @@ public class dfGUIManager : MonoBehaviour
     public dfAtlas DefaultAtlas { get { return atlas; } set { atlas = value; } }
     public dfFontBase DefaultFont { get { return defaultFont; } set { defaultFont = value; } }
     public float UIScale { get { return uiScale; } set { uiScale = Mathf.Max(0.0001f, value); } }
-    public int FixedHeight { get { return fixedHeight; } set { fixedHeight = value; } }
 
     // The GUI's size in its own pixels: the screen (pixel-perfect mode) or the screen's aspect at FixedHeight, divided by UIScale.
     public Vector2 GetScreenSize()
@@ -118,5 +116,4 @@ public class dfRenderData
 
 public class dfGestureBase : MonoBehaviour
 {
-    public dfGestureState State { get; protected set; }
 }

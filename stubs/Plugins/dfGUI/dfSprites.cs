@@ -9,8 +9,6 @@ public class dfSprite : dfControl
     [SerializeField] protected string spriteName = "";
     [SerializeField] protected dfSpriteFlip flip;
     [SerializeField] protected float fillAmount = 1f;
-    [SerializeField] protected dfFillDirection fillDirection;
-    [SerializeField] protected bool invertFill;
 
     public dfAtlas Atlas { get { return atlas; } set { atlas = value; } }
     public string SpriteName { get { return spriteName; } set { spriteName = value; } }
@@ -51,9 +49,6 @@ public class dfWebSprite : dfTextureSprite
 public class dfSpriteAnimation : MonoBehaviour
 {
     [SerializeField] protected int frame;
-
-    /// <summary>Test/host hook: the frame last shown by setFrame.</summary>
-    public int Frame { get { return frame; } }
 
     public void setFrame(int index)
     {

@@ -27,12 +27,6 @@ public class dfComponentMemberInfo
         get { return Component.GetType().GetField(MemberName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic); }
     }
 
-    public object GetValue()
-    {
-        PropertyInfo p = Property;
-        return p != null ? p.GetValue(Component, null) : Field.GetValue(Component);
-    }
-
     public void SetValue(object value)
     {
         PropertyInfo p = Property;
@@ -87,10 +81,7 @@ public abstract class dfTweenComponentBase : dfTweenPlayableBase
     protected float elapsed;
     protected bool reversed;
 
-    public dfComponentMemberInfo Target { get { return target; } set { target = value; } }
     public float Length { get { return length; } set { length = Mathf.Max(0f, value); } }
-    public float StartDelay { get { return delay; } set { delay = Mathf.Max(0f, value); } }
-    public dfTweenState State { get { return state; } }
 
     public override bool IsPlaying
     {

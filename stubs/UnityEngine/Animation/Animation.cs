@@ -24,7 +24,6 @@ namespace UnityEngine
         }
 
         public WrapMode wrapMode { get; set; }
-        public bool legacy { get; set; }
     }
 
     public class AnimationState
@@ -96,12 +95,6 @@ namespace UnityEngine
             get { return states.Exists(s => s.enabled); }
         }
 
-        public bool IsPlaying(string name)
-        {
-            AnimationState s = Find(name);
-            return s != null && s.enabled;
-        }
-
         public IEnumerator GetEnumerator()
         {
             return states.ToArray().GetEnumerator();
@@ -134,11 +127,6 @@ namespace UnityEngine
             return s;
         }
 
-        public bool Play()
-        {
-            return clip != null && Play(clip.name);
-        }
-
         public bool Play(string animation)
         {
             AnimationState target = Find(animation);
@@ -159,29 +147,9 @@ namespace UnityEngine
             return true;
         }
 
-        // No blending here: the cross-fade switches at once.
-        public void CrossFade(string animation)
-        {
-            Play(animation);
-        }
-
-        public void CrossFade(string animation, float fadeLength)
-        {
-            Play(animation);
-        }
-
         public void Stop()
         {
             foreach (AnimationState s in states)
-            {
-                StopState(s);
-            }
-        }
-
-        public void Stop(string name)
-        {
-            AnimationState s = Find(name);
-            if (s != null)
             {
                 StopState(s);
             }
@@ -191,23 +159,6 @@ namespace UnityEngine
         {
             s.enabled = false;
             s.time = 0f;
-        }
-
-        public void Rewind()
-        {
-            foreach (AnimationState s in states)
-            {
-                s.time = 0f;
-            }
-        }
-
-        public void Rewind(string name)
-        {
-            AnimationState s = Find(name);
-            if (s != null)
-            {
-                s.time = 0f;
-            }
         }
 
         // Applies the current state of the clips to the object; nothing to apply here.

@@ -12,25 +12,8 @@ namespace UnityEngine
         public float maxEmission { get; set; } = 50f;
         public float minEnergy { get; set; } = 3f;
         public float maxEnergy { get; set; } = 3f;
-        public float minSize { get; set; } = 0.1f;
-        public float maxSize { get; set; } = 0.1f;
         public Vector3 localVelocity { get; set; }
         public Vector3 worldVelocity { get; set; }
-
-        // Particles emitted by Emit() that are still alive; continuous emission while emit is on is not simulated.
-        public int particleCount
-        {
-            get
-            {
-                deaths.RemoveAll(t => t <= Time.time);
-                return deaths.Count;
-            }
-        }
-
-        public void Emit()
-        {
-            Emit(Mathf.RoundToInt(Random.Range(minEmission, maxEmission)));
-        }
 
         public void Emit(int count)
         {
@@ -46,9 +29,6 @@ namespace UnityEngine
     public class ParticleAnimator : Component
     {
         public Vector3 rndForce { get; set; }
-        public Vector3 force { get; set; }
-        public float damping { get; set; } = 1f;
-        public bool autodestruct { get; set; }
     }
 
     public class ParticleSystem : Component
@@ -67,7 +47,6 @@ namespace UnityEngine
         public float duration { get; set; } = 5f;
         public bool enableEmission { get; set; } = true;
         public Color startColor { get; set; } = Color.white;
-        public float startSize { get; set; } = 1f;
         public float startLifetime { get; set; } = 5f;
 
         // An untouched system plays from the start when playOnAwake is set, as a looping system does in Unity.
@@ -80,15 +59,6 @@ namespace UnityEngine
                     return playOnAwake && loop;
                 }
                 return state == State.Playing && (loop || Time.time < playStart + duration + startLifetime);
-            }
-        }
-
-        public int particleCount
-        {
-            get
-            {
-                deaths.RemoveAll(t => t <= Time.time);
-                return deaths.Count;
             }
         }
 
@@ -116,11 +86,6 @@ namespace UnityEngine
         {
             state = State.Stopped;
             ForChildren(withChildren, p => p.Stop(false));
-        }
-
-        public void Pause()
-        {
-            Pause(true);
         }
 
         public void Pause(bool withChildren)

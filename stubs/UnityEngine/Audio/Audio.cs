@@ -3,36 +3,16 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        int sampleCount, channelCount = 1, sampleRate = 44100;
+        int sampleCount, sampleRate = 44100;
 
         public float length
         {
             get { return sampleRate > 0 ? (float)sampleCount / sampleRate : 0f; }
         }
 
-        public int samples
-        {
-            get { return sampleCount; }
-        }
-
-        public int channels
-        {
-            get { return channelCount; }
-        }
-
-        public int frequency
-        {
-            get { return sampleRate; }
-        }
-
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip { name = name, sampleCount = lengthSamples, channelCount = channels, sampleRate = frequency };
-        }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool _3D, bool stream)
-        {
-            return Create(name, lengthSamples, channels, frequency, stream);
+            return new AudioClip { name = name, sampleCount = lengthSamples, sampleRate = frequency };
         }
     }
 
@@ -56,7 +36,6 @@ namespace UnityEngine
 
     public class AudioLowPassFilter : Behaviour
     {
-        public float cutoffFrequency { get; set; } = 5000f;
     }
 
     public class AudioReverbFilter : Behaviour
@@ -88,11 +67,6 @@ namespace UnityEngine
     // No capture device: nothing is listed and nothing records.
     public static class Microphone
     {
-        public static string[] devices
-        {
-            get { return new string[0]; }
-        }
-
         public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
         {
             return null;

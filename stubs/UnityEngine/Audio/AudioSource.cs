@@ -162,34 +162,12 @@ namespace UnityEngine
             paused = false;
         }
 
-        public void PlayOneShot(AudioClip oneShot)
-        {
-            PlayOneShot(oneShot, 1f);
-        }
-
-        public void PlayOneShot(AudioClip oneShot, float volumeScale)
-        {
-            if (oneShot != null && isActiveAndEnabled && pitchValue != 0f)
-            {
-                oneShotEnd = Mathf.Max(oneShotEnd, Time.time + oneShot.length / Mathf.Abs(pitchValue));
-            }
-        }
-
         public void Stop()
         {
             playing = false;
             paused = false;
             pendingTime = 0f;
             oneShotEnd = -1f;
-        }
-
-        public void Pause()
-        {
-            if (ClipRunning && !paused)
-            {
-                pausedPos = time;
-                paused = true;
-            }
         }
 
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position)

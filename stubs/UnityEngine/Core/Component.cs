@@ -41,17 +41,6 @@ namespace UnityEngine
             }
         }
 
-        public string tag
-        {
-            get { return owner.tag; }
-            set { owner.tag = value; }
-        }
-
-        public bool CompareTag(string t)
-        {
-            return owner.CompareTag(t);
-        }
-
         public bool active
         {
             get { return owner.active; }
@@ -61,31 +50,14 @@ namespace UnityEngine
         public Component GetComponent(Type type) { return owner.GetComponent(type); }
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
         public Component GetComponent(string type) { return owner.GetComponent(type); }
-        public Component[] GetComponents(Type type) { return owner.GetComponents(type); }
         public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
-        public void GetComponents<T>(List<T> results) { owner.GetComponents(results); }
-        public Component GetComponentInChildren(Type type) { return owner.GetComponentInChildren(type); }
         public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
-        public Component[] GetComponentsInChildren(Type type) { return owner.GetComponentsInChildren(type); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return owner.GetComponentsInChildren(type, includeInactive); }
         public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { owner.GetComponentsInChildren(includeInactive, results); }
-        public Component GetComponentInParent(Type type) { return owner.GetComponentInParent(type); }
         public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
-        public T[] GetComponentsInParent<T>() { return owner.GetComponentsInParent<T>(); }
-        public T[] GetComponentsInParent<T>(bool includeInactive) { return owner.GetComponentsInParent<T>(includeInactive); }
 
         public void SendMessage(string methodName) { owner.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
         public void SendMessage(string methodName, SendMessageOptions options) { owner.SendMessage(methodName, options); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { owner.SendMessage(methodName, value, options); }
-        public void BroadcastMessage(string methodName) { owner.BroadcastMessage(methodName); }
-        public void BroadcastMessage(string methodName, object parameter) { owner.BroadcastMessage(methodName, parameter); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { owner.BroadcastMessage(methodName, options); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { owner.BroadcastMessage(methodName, parameter, options); }
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { owner.SendMessageUpwards(methodName, value, options); }
 
         internal override void DestroyNow()
         {
@@ -110,11 +82,7 @@ namespace UnityEngine
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
         public Camera camera { get { return GetComponent<Camera>(); } }
         public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-        public Light light { get { return GetComponent<Light>(); } }
-        public Animation animation { get { return GetComponent<Animation>(); } }
         public NetworkView networkView { get { return GetComponent<NetworkView>(); } }
-        public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
-        public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
     }
 
     public class Behaviour : Component

@@ -101,13 +101,7 @@ namespace UnityEngine
             get { return isDoneValue; }
         }
 
-        public float progress
-        {
-            get { return progressValue; }
-        }
-
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
 
         internal void SetProgress(float p)
         {

@@ -198,12 +198,6 @@ namespace UnityEngine
             return GetComponents(typeof(T)).Cast<T>().ToArray();
         }
 
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponents<T>());
-        }
-
         internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy)
@@ -224,11 +218,6 @@ namespace UnityEngine
             }
         }
 
-        public Component GetComponentInChildren(Type type)
-        {
-            return GetComponentInChildren(type, false);
-        }
-
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             return GetComponentsInChildren(type, includeInactive).FirstOrDefault();
@@ -237,16 +226,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>()
         {
             return (T)(object)GetComponentInChildren(typeof(T), false);
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-        }
-
-        public Component[] GetComponentsInChildren(Type type)
-        {
-            return GetComponentsInChildren(type, false);
         }
 
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
@@ -262,12 +241,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
-        }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponentsInChildren<T>(includeInactive));
         }
 
         internal IEnumerable<GameObject> SelfAndAncestors()
@@ -291,11 +264,6 @@ namespace UnityEngine
         public Component[] GetComponentsInParent(Type type, bool includeInactive)
         {
             return SelfAndAncestors().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents(type)).ToArray();
-        }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            return GetComponentsInParent<T>(false);
         }
 
         public T[] GetComponentsInParent<T>(bool includeInactive)
@@ -335,40 +303,12 @@ namespace UnityEngine
             }
         }
 
-        public void BroadcastMessage(string methodName)
-        {
-            BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter)
-        {
-            BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options)
-        {
-            BroadcastMessage(methodName, null, options);
-        }
-
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
         {
             foreach (GameObject g in SelfAndDescendants(false).ToArray())
             {
                 g.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
             }
-        }
-
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-        {
-            foreach (GameObject g in SelfAndAncestors().ToArray())
-            {
-                g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-            }
-        }
-
-        public void SendMessageUpwards(string methodName, SendMessageOptions options)
-        {
-            SendMessageUpwards(methodName, null, options);
         }
 
         // ---- find ----
@@ -427,14 +367,8 @@ namespace UnityEngine
 
         // ---- legacy component accessors (Unity 4) ----
         public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
-        public Collider collider { get { return GetComponent<Collider>(); } }
-        public Renderer renderer { get { return GetComponent<Renderer>(); } }
         public Camera camera { get { return GetComponent<Camera>(); } }
         public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-        public Light light { get { return GetComponent<Light>(); } }
-        public Animation animation { get { return GetComponent<Animation>(); } }
         public NetworkView networkView { get { return GetComponent<NetworkView>(); } }
-        public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
-        public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
     }
 }

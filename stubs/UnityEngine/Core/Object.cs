@@ -106,21 +106,6 @@ namespace UnityEngine
             return Cloner.Clone(original, position, rotation, null, false);
         }
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return Cloner.Clone(original, position, rotation, parent, false);
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Cloner.Clone(original, null, null, parent, false);
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return Cloner.Clone(original, null, null, parent, instantiateInWorldSpace);
-        }
-
         public static T Instantiate<T>(T original) where T : Object
         {
             return (T)Cloner.Clone(original, null, null, null, false);
@@ -129,11 +114,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return (T)Cloner.Clone(original, position, rotation, null, false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, null, null, parent, false);
         }
 
         // ---- Destroy ----

@@ -244,19 +244,9 @@ namespace UnityEngine
             return new Vector3(Div(v.x, localScl.x), Div(v.y, localScl.y), Div(v.z, localScl.z));
         }
 
-        public Vector3 InverseTransformPoint(float x, float y, float z)
-        {
-            return InverseTransformPoint(new Vector3(x, y, z));
-        }
-
         public Vector3 TransformDirection(Vector3 d)
         {
             return rotation * d;
-        }
-
-        public Vector3 TransformDirection(float x, float y, float z)
-        {
-            return TransformDirection(new Vector3(x, y, z));
         }
 
         public Vector3 InverseTransformDirection(Vector3 d)
@@ -264,35 +254,9 @@ namespace UnityEngine
             return Quaternion.Inverse(rotation) * d;
         }
 
-        public Vector3 InverseTransformDirection(float x, float y, float z)
-        {
-            return InverseTransformDirection(new Vector3(x, y, z));
-        }
-
-        // ---- movement ----
-        public void Translate(Vector3 translation)
-        {
-            Translate(translation, Space.Self);
-        }
-
         public void Translate(Vector3 translation, Space relativeTo)
         {
             position += relativeTo == Space.World ? translation : TransformDirection(translation);
-        }
-
-        public void Translate(float x, float y, float z)
-        {
-            Translate(new Vector3(x, y, z), Space.Self);
-        }
-
-        public void Translate(float x, float y, float z, Space relativeTo)
-        {
-            Translate(new Vector3(x, y, z), relativeTo);
-        }
-
-        public void Translate(Vector3 translation, Transform relativeTo)
-        {
-            position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation;
         }
 
         public void Rotate(Vector3 eulers)
@@ -311,16 +275,6 @@ namespace UnityEngine
             {
                 rotation = q * rotation;
             }
-        }
-
-        public void Rotate(float x, float y, float z)
-        {
-            Rotate(new Vector3(x, y, z), Space.Self);
-        }
-
-        public void Rotate(float x, float y, float z, Space relativeTo)
-        {
-            Rotate(new Vector3(x, y, z), relativeTo);
         }
 
         public void Rotate(Vector3 axis, float angle)
@@ -352,11 +306,6 @@ namespace UnityEngine
             LookAt(target.position, Vector3.up);
         }
 
-        public void LookAt(Transform target, Vector3 worldUp)
-        {
-            LookAt(target.position, worldUp);
-        }
-
         public void LookAt(Vector3 worldPosition)
         {
             LookAt(worldPosition, Vector3.up);
@@ -374,12 +323,5 @@ namespace UnityEngine
 
     public sealed class RectTransform : Transform
     {
-        public Vector2 sizeDelta { get; set; }
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-
-        public Rect rect
-        {
-            get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); }
-        }
     }
 }

@@ -12,10 +12,7 @@ namespace UnityEngine
         static readonly List<string> clicks = new List<string>();
 
         public static Color color { get; set; } = Color.white;
-        public static Color backgroundColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
-        public static int depth { get; set; }
-        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
         /// <summary>Texts of the labels (GUI and GUILayout) drawn since this frame's Repaint event began.</summary>
         public static IList<string> drawnLabels
@@ -82,11 +79,6 @@ namespace UnityEngine
             return value;
         }
 
-        public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect)
-        {
-            return scrollPosition;
-        }
-
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical)
         {
             return scrollPosition;
@@ -96,20 +88,7 @@ namespace UnityEngine
         {
         }
 
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
-        {
-            if (func != null)
-            {
-                func(id);
-            }
-            return clientRect;
-        }
-
         public static void DragWindow()
-        {
-        }
-
-        public static void DragWindow(Rect position)
         {
         }
     }
@@ -211,31 +190,10 @@ namespace UnityEngine
         {
         }
 
-        public GUIStyle(GUIStyle other)
-        {
-            name = other != null ? other.name : "";
-        }
-
         // Unity looks the name up in the current skin; here the style only carries the name.
         public static implicit operator GUIStyle(string str)
         {
             return new GUIStyle { name = str ?? "" };
-        }
-    }
-
-    public class GUIContent
-    {
-        public string text { get; set; } = "";
-        public Texture image { get; set; }
-        public string tooltip { get; set; } = "";
-
-        public GUIContent()
-        {
-        }
-
-        public GUIContent(string text)
-        {
-            this.text = text ?? "";
         }
     }
 

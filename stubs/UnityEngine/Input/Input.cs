@@ -107,10 +107,7 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) { return Get(KeyId(key)).Up; }
         public static bool GetKey(string name) { return Get(KeyId(name)).Now; }
         public static bool GetKeyDown(string name) { return Get(KeyId(name)).Down; }
-        public static bool GetKeyUp(string name) { return Get(KeyId(name)).Up; }
-        public static bool GetButton(string buttonName) { return Get("b" + buttonName).Now; }
         public static bool GetButtonDown(string buttonName) { return Get("b" + buttonName).Down; }
-        public static bool GetButtonUp(string buttonName) { return Get("b" + buttonName).Up; }
         public static bool GetMouseButton(int button) { return Get("m" + button).Now; }
         public static bool GetMouseButtonDown(int button) { return Get("m" + button).Down; }
         public static bool GetMouseButtonUp(int button) { return Get("m" + button).Up; }
@@ -141,11 +138,6 @@ namespace UnityEngine
             get { return touchList.Length; }
         }
 
-        public static Touch[] touches
-        {
-            get { return (Touch[])touchList.Clone(); }
-        }
-
         public static Touch GetTouch(int index)
         {
             if (index < 0 || index >= touchList.Length)
@@ -171,8 +163,6 @@ namespace UnityEngine
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
-        public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
     }
 

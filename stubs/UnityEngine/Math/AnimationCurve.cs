@@ -60,8 +60,6 @@ namespace UnityEngine
             }
         }
 
-        public Keyframe this[int index] { get { return m_Keys[index]; } }
-
         public int length { get { return m_Keys.Count; } }
 
         private void SortKeys()
@@ -145,67 +143,12 @@ namespace UnityEngine
             return index;
         }
 
-        // Adds a key with smooth tangents computed from its neighbours, as Unity does.
-        public int AddKey(float time, float value)
-        {
-            int index = AddKey(new Keyframe(time, value));
-            if (index != -1)
-            {
-                SmoothTangents(index, 0f);
-            }
-            return index;
-        }
-
         public void RemoveKey(int index)
         {
             if (index >= 0 && index < m_Keys.Count)
             {
                 m_Keys.RemoveAt(index);
             }
-        }
-
-        public void SmoothTangents(int index, float weight)
-        {
-            int count = m_Keys.Count;
-            if (count < 2 || index < 0 || index >= count)
-            {
-                return;
-            }
-            float m;
-            if (index == 0)
-            {
-                m = Slope(m_Keys[0], m_Keys[1]);
-            }
-            else if (index == count - 1)
-            {
-                m = Slope(m_Keys[index - 1], m_Keys[index]);
-            }
-            else
-            {
-                float m1 = Slope(m_Keys[index - 1], m_Keys[index]);
-                float m2 = Slope(m_Keys[index], m_Keys[index + 1]);
-                m = (1f + weight) * 0.5f * m1 + (1f - weight) * 0.5f * m2;
-            }
-            Keyframe k = m_Keys[index];
-            k.inTangent = m;
-            k.outTangent = m;
-            m_Keys[index] = k;
-        }
-
-        private static float Slope(Keyframe a, Keyframe b)
-        {
-            float dx = b.time - a.time;
-            return Math.Abs(dx) > 1e-7f ? (b.value - a.value) / dx : 0f;
-        }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd)
-            {
-                return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            }
-            float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
         }
 
         public override bool Equals(object o) { return Equals(o as AnimationCurve); }

@@ -29,19 +29,11 @@ namespace UnityEngine
 
         public void Encapsulate(Vector3 point) { SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point)); }
 
-        public void Encapsulate(Bounds bounds)
-        {
-            Encapsulate(bounds.center - bounds.extents);
-            Encapsulate(bounds.center + bounds.extents);
-        }
-
         public void Expand(float amount)
         {
             amount *= 0.5f;
             extents += new Vector3(amount, amount, amount);
         }
-
-        public void Expand(Vector3 amount) { extents += amount * 0.5f; }
 
         public bool Intersects(Bounds bounds)
         {
@@ -59,12 +51,6 @@ namespace UnityEngine
         {
             Vector3 lo = min, hi = max;
             return new Vector3(Mathf.Clamp(point.x, lo.x, hi.x), Mathf.Clamp(point.y, lo.y, hi.y), Mathf.Clamp(point.z, lo.z, hi.z));
-        }
-
-        public bool IntersectRay(Ray ray)
-        {
-            float distance;
-            return IntersectRay(ray, out distance);
         }
 
         // Slab test; the distance is negative when the ray starts inside the box.
@@ -112,6 +98,5 @@ namespace UnityEngine
         public override int GetHashCode() { return center.GetHashCode() ^ (extents.GetHashCode() << 2); }
 
         public override string ToString() { return "Center: " + m_Center + ", Extents: " + m_Extents; }
-        public string ToString(string format) { return "Center: " + m_Center.ToString(format) + ", Extents: " + m_Extents.ToString(format); }
     }
 }

@@ -62,24 +62,6 @@ namespace UnityEngine
             return -1;
         }
 
-        public static int GetMask(params string[] layerNames)
-        {
-            if (layerNames == null)
-            {
-                throw new ArgumentNullException("layerNames");
-            }
-            int mask = 0;
-            foreach (string name in layerNames)
-            {
-                int layer = NameToLayer(name);
-                if (layer != -1)
-                {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
-        }
-
         // Not in Unity: stands in for the project's Tags and Layers settings (user layers 8..31).
         public static void SetLayerName(int layer, string layerName)
         {

@@ -25,14 +25,6 @@ namespace UnityEngine
         public float m23;
         public float m33;
 
-        public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
-        {
-            m00 = column0.x; m01 = column1.x; m02 = column2.x; m03 = column3.x;
-            m10 = column0.y; m11 = column1.y; m12 = column2.y; m13 = column3.y;
-            m20 = column0.z; m21 = column1.z; m22 = column2.z; m23 = column3.z;
-            m30 = column0.w; m31 = column1.w; m32 = column2.w; m33 = column3.w;
-        }
-
         public float this[int row, int column]
         {
             get { return this[row + column * 4]; }
@@ -123,15 +115,6 @@ namespace UnityEngine
             }
         }
 
-        public float determinant
-        {
-            get
-            {
-                double[] inv;
-                return (float)Invert(out inv);
-            }
-        }
-
         // General inverse by cofactors (in double); a singular matrix gives the zero matrix, as in Unity.
         public Matrix4x4 inverse
         {
@@ -217,8 +200,6 @@ namespace UnityEngine
             return m;
         }
 
-        public static Matrix4x4 Translate(Vector3 vector) { return TRS(vector, Quaternion.identity, Vector3.one); }
-        public static Matrix4x4 Rotate(Quaternion q) { return TRS(Vector3.zero, q, Vector3.one); }
         public static Matrix4x4 Scale(Vector3 vector) { return TRS(Vector3.zero, Quaternion.identity, vector); }
 
         public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)

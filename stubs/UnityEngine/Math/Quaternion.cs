@@ -22,41 +22,7 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-        }
-
         public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
-
-        public void Set(float newX, float newY, float newZ, float newW)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-            w = newW;
-        }
 
         // Unity's order: rotate about Z, then X, then Y (q = qY * qX * qZ); angles in degrees.
         public static Quaternion Euler(float x, float y, float z)
@@ -267,7 +233,6 @@ namespace UnityEngine
         }
 
         public void Normalize() { this = Normalize(this); }
-        public Quaternion normalized { get { return Normalize(this); } }
 
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
 

@@ -92,16 +92,5 @@ namespace UnityEngine
             }
         }
 
-        // Uniformly distributed rotation (Shoemake's method).
-        public static Quaternion rotation
-        {
-            get
-            {
-                double u1 = value, u2 = value * 2.0 * Math.PI, u3 = value * 2.0 * Math.PI;
-                double a = Math.Sqrt(1.0 - u1), b = Math.Sqrt(u1);
-                return new Quaternion((float)(a * Math.Sin(u2)), (float)(a * Math.Cos(u2)), (float)(b * Math.Sin(u3)), (float)(b * Math.Cos(u3)));
-            }
-        }
-
     }
 }

@@ -21,6 +21,5 @@ namespace UnityEngine
         public Vector3 GetPoint(float distance) { return m_Origin + m_Direction * distance; }
 
         public override string ToString() { return "Origin: " + m_Origin + ", Dir: " + m_Direction; }
-        public string ToString(string format) { return "Origin: " + m_Origin.ToString(format) + ", Dir: " + m_Direction.ToString(format); }
     }
 }

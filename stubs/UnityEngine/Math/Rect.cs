@@ -20,35 +20,9 @@ namespace UnityEngine
             m_Height = height;
         }
 
-        public Rect(Vector2 position, Vector2 size)
-        {
-            m_XMin = position.x;
-            m_YMin = position.y;
-            m_Width = size.x;
-            m_Height = size.y;
-        }
-
-        public Rect(Rect source)
-        {
-            m_XMin = source.m_XMin;
-            m_YMin = source.m_YMin;
-            m_Width = source.m_Width;
-            m_Height = source.m_Height;
-        }
-
-        public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
-
         public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax)
         {
             return new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
-        }
-
-        public void Set(float x, float y, float width, float height)
-        {
-            m_XMin = x;
-            m_YMin = y;
-            m_Width = width;
-            m_Height = height;
         }
 
         public float x { get { return m_XMin; } set { m_XMin = value; } }
@@ -56,28 +30,10 @@ namespace UnityEngine
         public float width { get { return m_Width; } set { m_Width = value; } }
         public float height { get { return m_Height; } set { m_Height = value; } }
 
-        public Vector2 position
-        {
-            get { return new Vector2(m_XMin, m_YMin); }
-            set { m_XMin = value.x; m_YMin = value.y; }
-        }
-
         public Vector2 center
         {
             get { return new Vector2(x + m_Width / 2f, y + m_Height / 2f); }
             set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
-        }
-
-        public Vector2 min
-        {
-            get { return new Vector2(xMin, yMin); }
-            set { xMin = value.x; yMin = value.y; }
-        }
-
-        public Vector2 max
-        {
-            get { return new Vector2(xMax, yMax); }
-            set { xMax = value.x; yMax = value.y; }
         }
 
         public Vector2 size
@@ -113,22 +69,6 @@ namespace UnityEngine
         public bool Contains(Vector2 point)
         {
             return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
-
-        public bool Contains(Vector3 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
-
-        public bool Contains(Vector3 point, bool allowInverse)
-        {
-            if (!allowInverse)
-            {
-                return Contains(point);
-            }
-            bool xAxis = (width < 0f && point.x <= xMin && point.x > xMax) || (width >= 0f && point.x >= xMin && point.x < xMax);
-            bool yAxis = (height < 0f && point.y <= yMin && point.y > yMax) || (height >= 0f && point.y >= yMin && point.y < yMax);
-            return xAxis && yAxis;
         }
 
         private static Rect OrderMinMax(Rect rect)

@@ -8,7 +8,6 @@ namespace UnityEngine
     public struct Vector2 : IEquatable<Vector2>
     {
         public const float kEpsilon = 0.00001f;
-        public const float kEpsilonNormalSqrt = 1e-15f;
 
         public float x;
         public float y;
@@ -19,34 +18,8 @@ namespace UnityEngine
             this.y = y;
         }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
-                }
-            }
-        }
-
         public static Vector2 zero { get { return new Vector2(0f, 0f); } }
         public static Vector2 one { get { return new Vector2(1f, 1f); } }
-        public static Vector2 up { get { return new Vector2(0f, 1f); } }
-        public static Vector2 down { get { return new Vector2(0f, -1f); } }
-        public static Vector2 left { get { return new Vector2(-1f, 0f); } }
-        public static Vector2 right { get { return new Vector2(1f, 0f); } }
 
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
         public float sqrMagnitude { get { return x * x + y * y; } }
@@ -80,77 +53,12 @@ namespace UnityEngine
             }
         }
 
-        public void Scale(Vector2 scale)
-        {
-            x *= scale.x;
-            y *= scale.y;
-        }
-
         public static Vector2 Scale(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
         public static float Dot(Vector2 lhs, Vector2 rhs) { return lhs.x * rhs.x + lhs.y * rhs.y; }
-        public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
-        public static float SqrMagnitude(Vector2 a) { return a.x * a.x + a.y * a.y; }
-        public static Vector2 Min(Vector2 a, Vector2 b) { return new Vector2(Math.Min(a.x, b.x), Math.Min(a.y, b.y)); }
         public static Vector2 Max(Vector2 a, Vector2 b) { return new Vector2(Math.Max(a.x, b.x), Math.Max(a.y, b.y)); }
-
-        public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-        }
-
-        public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t)
-        {
-            return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-        }
-
-        public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
-        {
-            Vector2 d = target - current;
-            float sqDist = d.sqrMagnitude;
-            if (sqDist == 0f || (maxDistanceDelta >= 0f && sqDist <= maxDistanceDelta * maxDistanceDelta))
-            {
-                return target;
-            }
-            return current + d / (float)Math.Sqrt(sqDist) * maxDistanceDelta;
-        }
-
-        public static Vector2 Reflect(Vector2 inDirection, Vector2 inNormal)
-        {
-            return -2f * Dot(inNormal, inDirection) * inNormal + inDirection;
-        }
-
-        public static float Angle(Vector2 from, Vector2 to)
-        {
-            float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (denominator < kEpsilonNormalSqrt)
-            {
-                return 0f;
-            }
-            float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
-            return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-        }
-
-        public static float SignedAngle(Vector2 from, Vector2 to)
-        {
-            float sign = Mathf.Sign(from.x * to.y - from.y * to.x);
-            return Angle(from, to) * sign;
-        }
-
-        public static Vector2 ClampMagnitude(Vector2 vector, float maxLength)
-        {
-            float sqr = vector.sqrMagnitude;
-            if (sqr > maxLength * maxLength)
-            {
-                return vector / (float)Math.Sqrt(sqr) * maxLength;
-            }
-            return vector;
-        }
 
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-        public static Vector2 operator *(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
-        public static Vector2 operator /(Vector2 a, Vector2 b) { return new Vector2(a.x / b.x, a.y / b.y); }
         public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
         public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
         public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }

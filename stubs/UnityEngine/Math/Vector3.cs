@@ -55,8 +55,6 @@ namespace UnityEngine
         public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
         public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
         public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
-        public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
-        public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
         public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
         public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
         public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
@@ -74,13 +72,6 @@ namespace UnityEngine
 
         public void Normalize() { this = Normalize(this); }
 
-        public void Scale(Vector3 scale)
-        {
-            x *= scale.x;
-            y *= scale.y;
-            z *= scale.z;
-        }
-
         public static Vector3 Normalize(Vector3 value)
         {
             float mag = Magnitude(value);
@@ -88,7 +79,6 @@ namespace UnityEngine
         }
 
         public static float Magnitude(Vector3 v) { return (float)Math.Sqrt(v.x * v.x + v.y * v.y + v.z * v.z); }
-        public static float SqrMagnitude(Vector3 v) { return v.x * v.x + v.y * v.y + v.z * v.z; }
         public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
         public static float Dot(Vector3 lhs, Vector3 rhs) { return lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z; }
 
@@ -180,11 +170,6 @@ namespace UnityEngine
             return SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
         }
 
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-        }
-
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
             smoothTime = Math.Max(0.0001f, smoothTime);
@@ -221,11 +206,6 @@ namespace UnityEngine
             return onNormal * (Dot(vector, onNormal) / sqrMag);
         }
 
-        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
-        {
-            return -2f * Dot(inNormal, inDirection) * inNormal + inDirection;
-        }
-
         public static float Angle(Vector3 from, Vector3 to)
         {
             float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
@@ -235,22 +215,6 @@ namespace UnityEngine
             }
             float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
             return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-        }
-
-        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-        {
-            float angle = Angle(from, to);
-            return Dot(axis, Cross(from, to)) < 0f ? -angle : angle;
-        }
-
-        public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-        {
-            float sqr = vector.sqrMagnitude;
-            if (sqr > maxLength * maxLength)
-            {
-                return vector / (float)Math.Sqrt(sqr) * maxLength;
-            }
-            return vector;
         }
 
         private static Vector3 RotateAround(Vector3 v, Vector3 axis, float radians)

@@ -17,13 +17,6 @@ namespace UnityEngine
             writing = true;
         }
 
-        /// <summary>Stand-in only: a stream that reads these bytes (e.g. another stream's ToArray()).</summary>
-        public BitStream(byte[] bytes)
-        {
-            data = new List<byte>(bytes ?? new byte[0]);
-            writing = false;
-        }
-
         public bool isWriting
         {
             get { return writing; }
@@ -32,12 +25,6 @@ namespace UnityEngine
         public bool isReading
         {
             get { return !writing; }
-        }
-
-        /// <summary>Stand-in only: the bytes written so far.</summary>
-        public byte[] ToArray()
-        {
-            return data.ToArray();
         }
 
         bool Move(byte[] buf)
@@ -54,15 +41,6 @@ namespace UnityEngine
             data.CopyTo(readPos, buf, 0, buf.Length);
             readPos += buf.Length;
             return true;
-        }
-
-        public void Serialize(ref bool value)
-        {
-            byte[] b = { (byte)(value ? 1 : 0) };
-            if (Move(b) && !writing)
-            {
-                value = b[0] != 0;
-            }
         }
 
         // Unity sends a char as one byte.
@@ -90,76 +68,6 @@ namespace UnityEngine
             if (Move(b) && !writing)
             {
                 value = BitConverter.ToInt32(b, 0);
-            }
-        }
-
-        public void Serialize(ref float value)
-        {
-            Serialize(ref value, 0.00001f);
-        }
-
-        public void Serialize(ref float value, float maxDelta)
-        {
-            byte[] b = BitConverter.GetBytes(value);
-            if (Move(b) && !writing)
-            {
-                value = BitConverter.ToSingle(b, 0);
-            }
-        }
-
-        public void Serialize(ref Vector3 value)
-        {
-            Serialize(ref value, 0.00001f);
-        }
-
-        public void Serialize(ref Vector3 value, float maxDelta)
-        {
-            float x = value.x, y = value.y, z = value.z;
-            if (!writing && readPos + 12 > data.Count)
-            {
-                return;
-            }
-            Serialize(ref x);
-            Serialize(ref y);
-            Serialize(ref z);
-            value = new Vector3(x, y, z);
-        }
-
-        public void Serialize(ref Quaternion value)
-        {
-            Serialize(ref value, 0.00001f);
-        }
-
-        public void Serialize(ref Quaternion value, float maxDelta)
-        {
-            float x = value.x, y = value.y, z = value.z, w = value.w;
-            if (!writing && readPos + 16 > data.Count)
-            {
-                return;
-            }
-            Serialize(ref x);
-            Serialize(ref y);
-            Serialize(ref z);
-            Serialize(ref w);
-            value = new Quaternion(x, y, z, w);
-        }
-
-        public void Serialize(ref NetworkPlayer value)
-        {
-            int index = value.Index;
-            byte[] b = BitConverter.GetBytes(index);
-            if (Move(b) && !writing)
-            {
-                value = new NetworkPlayer(BitConverter.ToInt32(b, 0));
-            }
-        }
-
-        public void Serialize(ref NetworkViewID value)
-        {
-            byte[] b = value.ToBytes();
-            if (Move(b) && !writing)
-            {
-                value = NetworkViewID.FromBytes(b);
             }
         }
     }

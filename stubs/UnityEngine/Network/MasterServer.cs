@@ -13,13 +13,7 @@ namespace UnityEngine
 
         public static string ipAddress { get; set; } = "127.0.0.1";
         public static int port { get; set; } = 23466;
-        public static int updateRate { get; set; } = 60;
         public static bool dedicatedServer { get; set; }
-
-        public static void RegisterHost(string gameTypeName, string gameName)
-        {
-            RegisterHost(gameTypeName, gameName, "");
-        }
 
         public static void RegisterHost(string gameTypeName, string gameName, string comment)
         {

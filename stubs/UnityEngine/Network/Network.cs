@@ -18,7 +18,6 @@ namespace UnityEngine
         public static string incomingPassword { get; set; } = "";
         public static float sendRate { get; set; } = 15f;
         public static int maxConnections { get; set; }
-        public static bool isMessageQueueRunning { get; set; } = true;
         public static bool useProxy { get; set; }
         public static string proxyIP { get; set; } = "";
         public static int proxyPort { get; set; }
@@ -69,11 +68,6 @@ namespace UnityEngine
             get { return serverUsesNat; }
         }
 
-        public static NetworkConnectionError InitializeServer(int connections, int listenPort)
-        {
-            return InitializeServer(connections, listenPort, false);
-        }
-
         public static NetworkConnectionError InitializeServer(int connections, int listenPort, bool useNat)
         {
             if (peer != NetworkPeerType.Disconnected)
@@ -103,35 +97,10 @@ namespace UnityEngine
         {
         }
 
-        public static NetworkConnectionError Connect(string IP, int remotePort)
-        {
-            return Connect(IP, remotePort, "");
-        }
-
-        public static NetworkConnectionError Connect(string IP, int remotePort, string password)
-        {
-            return StartConnect(IP + ":" + remotePort, string.IsNullOrEmpty(IP));
-        }
-
-        public static NetworkConnectionError Connect(string[] IPs, int remotePort)
-        {
-            return Connect(IPs, remotePort, "");
-        }
-
         public static NetworkConnectionError Connect(string[] IPs, int remotePort, string password)
         {
             bool empty = IPs == null || IPs.Length == 0;
             return StartConnect(empty ? "" : string.Join(",", IPs) + ":" + remotePort, empty);
-        }
-
-        public static NetworkConnectionError Connect(string GUID)
-        {
-            return Connect(GUID, "");
-        }
-
-        public static NetworkConnectionError Connect(string GUID, string password)
-        {
-            return StartConnect(GUID, string.IsNullOrEmpty(GUID));
         }
 
         public static NetworkConnectionError Connect(HostData hostData)
@@ -262,15 +231,6 @@ namespace UnityEngine
             Object.Destroy(gameObject);
         }
 
-        public static void Destroy(NetworkViewID viewID)
-        {
-            NetworkView view = NetworkView.Find(viewID);
-            if (view != null)
-            {
-                Object.Destroy(view.gameObject);
-            }
-        }
-
         // Objects this player made with Network.Instantiate (allocated view ids it owns).
         public static void DestroyPlayerObjects(NetworkPlayer playerID)
         {
@@ -286,10 +246,6 @@ namespace UnityEngine
 
         // Buffered RPCs only matter to peers that join later; none can join, so nothing is kept to remove.
         public static void RemoveRPCs(NetworkPlayer playerID)
-        {
-        }
-
-        public static void RemoveRPCs(NetworkPlayer playerID, int group)
         {
         }
 

@@ -15,7 +15,6 @@ namespace UnityEngine
         NetworkViewID id;
         bool idSet;
 
-        public Component observed { get; set; }
         public int group { get; set; }
 
         // A view that nobody gave an id gets a scene id (owned by the server) when first asked, as scene views do in Unity.
@@ -45,11 +44,6 @@ namespace UnityEngine
         public NetworkPlayer owner
         {
             get { return viewID.owner; }
-        }
-
-        public static NetworkView Find(NetworkViewID viewID)
-        {
-            return All().FirstOrDefault(v => v.viewID == viewID);
         }
 
         internal static IEnumerable<NetworkView> All()
@@ -219,11 +213,6 @@ namespace UnityEngine
             this.index = index;
         }
 
-        internal int Index
-        {
-            get { return index; }
-        }
-
         bool IsLocal
         {
             get { return index == LocalIndex; }
@@ -310,20 +299,6 @@ namespace UnityEngine
             get { return scene; }
         }
 
-        internal byte[] ToBytes()
-        {
-            byte[] b = new byte[9];
-            BitConverter.GetBytes(id).CopyTo(b, 0);
-            BitConverter.GetBytes(ownerIndex).CopyTo(b, 4);
-            b[8] = (byte)(scene ? 1 : 0);
-            return b;
-        }
-
-        internal static NetworkViewID FromBytes(byte[] b)
-        {
-            return new NetworkViewID(BitConverter.ToInt32(b, 0), BitConverter.ToInt32(b, 4), b[8] != 0);
-        }
-
         public bool isMine
         {
             get { return ownerIndex == NetworkPlayer.LocalIndex; }
@@ -381,11 +356,6 @@ namespace UnityEngine
         public double timestamp
         {
             get { return timestampValue; }
-        }
-
-        public NetworkView networkView
-        {
-            get { return viewValue; }
         }
     }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         bool enabledValue = true;
         PhysicMaterial sharedMaterialValue;
-        PhysicMaterial materialInstance;
 
         public Collider()
         {
@@ -25,32 +24,7 @@ namespace UnityEngine
         public PhysicMaterial sharedMaterial
         {
             get { return sharedMaterialValue; }
-            set
-            {
-                sharedMaterialValue = value;
-                materialInstance = null;
-            }
-        }
-
-        // As in Unity: the first read clones the shared material for this collider.
-        public PhysicMaterial material
-        {
-            get
-            {
-                if (materialInstance == null)
-                {
-                    PhysicMaterial copy = sharedMaterialValue != null ? (PhysicMaterial)Instantiate(sharedMaterialValue) : new PhysicMaterial();
-                    copy.name = (sharedMaterialValue != null ? sharedMaterialValue.name : "Default") + " (Instance)";
-                    materialInstance = copy;
-                    sharedMaterialValue = copy;
-                }
-                return materialInstance;
-            }
-            set
-            {
-                sharedMaterialValue = value;
-                materialInstance = value;
-            }
+            set { sharedMaterialValue = value; }
         }
 
         public Rigidbody attachedRigidbody

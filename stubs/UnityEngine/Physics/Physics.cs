@@ -196,38 +196,14 @@ namespace UnityEngine
             return found;
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            RaycastHit hit;
-            return RaycastCore(origin, direction, maxDistance, layerMask, true, null, out hit, null);
-        }
-
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             return RaycastCore(origin, direction, maxDistance, layerMask, true, null, out hitInfo, null);
         }
 
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            return Raycast(ray.origin, ray.direction, maxDistance, layerMask);
-        }
-
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             return RaycastCore(ray.origin, ray.direction, maxDistance, layerMask, true, null, out hitInfo, null);
-        }
-
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            List<RaycastHit> all = new List<RaycastHit>();
-            RaycastHit hit;
-            RaycastCore(origin, direction, maxDistance, layerMask, true, null, out hit, all);
-            return all.ToArray();
-        }
-
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            return RaycastAll(ray.origin, ray.direction, maxDistance, layerMask);
         }
 
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers)

@@ -153,21 +153,6 @@ namespace UnityEngine
             WakeIf(force != Vector3.zero);
         }
 
-        public void AddForce(float x, float y, float z)
-        {
-            AddForce(new Vector3(x, y, z), ForceMode.Force);
-        }
-
-        public void AddForce(float x, float y, float z, ForceMode mode)
-        {
-            AddForce(new Vector3(x, y, z), mode);
-        }
-
-        public void AddRelativeForce(Vector3 force)
-        {
-            AddForce(transform.rotation * force, ForceMode.Force);
-        }
-
         public void AddRelativeForce(Vector3 force, ForceMode mode)
         {
             AddForce(transform.rotation * force, mode);
@@ -176,11 +161,6 @@ namespace UnityEngine
         public void AddRelativeForce(float x, float y, float z)
         {
             AddRelativeForce(new Vector3(x, y, z), ForceMode.Force);
-        }
-
-        public void AddRelativeForce(float x, float y, float z, ForceMode mode)
-        {
-            AddRelativeForce(new Vector3(x, y, z), mode);
         }
 
         public void AddTorque(Vector3 torque)
@@ -203,16 +183,6 @@ namespace UnityEngine
                 case ForceMode.VelocityChange: angularImpulseSum += ScaleByInertia(torque); break;
             }
             WakeIf(torque != Vector3.zero);
-        }
-
-        public void AddRelativeTorque(Vector3 torque)
-        {
-            AddTorque(transform.rotation * torque, ForceMode.Force);
-        }
-
-        public void AddRelativeTorque(Vector3 torque, ForceMode mode)
-        {
-            AddTorque(transform.rotation * torque, mode);
         }
 
         public void AddForceAtPosition(Vector3 force, Vector3 position)

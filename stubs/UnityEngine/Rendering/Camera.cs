@@ -98,7 +98,6 @@ namespace UnityEngine
         public Color backgroundColor { get; set; } = new Color(49f / 255f, 77f / 255f, 121f / 255f, 5f / 255f);
         public RenderTexture targetTexture { get; set; }
         public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
-        public bool hdr { get; set; }
 
         public float[] layerCullDistances
         {
@@ -168,11 +167,6 @@ namespace UnityEngine
                 return orthographic ? Ortho(orthographicSize, aspect, near, far) : Perspective(fov, aspect, near, far);
             }
             set { customProjection = value; }
-        }
-
-        public void ResetProjectionMatrix()
-        {
-            customProjection = null;
         }
 
         internal static Matrix4x4 Perspective(float fovY, float aspect, float zNear, float zFar)
@@ -299,41 +293,6 @@ namespace UnityEngine
             {
                 currentCam = previous;
             }
-        }
-
-        public bool RenderToCubemap(Cubemap cubemap)
-        {
-            return RenderToCubemap(cubemap, 63);
-        }
-
-        public bool RenderToCubemap(Cubemap cubemap, int faceMask)
-        {
-            if (cubemap == null)
-            {
-                return false;
-            }
-            if (Clears)
-            {
-                int n = cubemap.width * cubemap.width;
-                Color[] fill = new Color[n];
-                for (int i = 0; i < n; i++)
-                {
-                    fill[i] = backgroundColor;
-                }
-                for (int f = 0; f < 6; f++)
-                {
-                    if ((faceMask & (1 << f)) != 0)
-                    {
-                        cubemap.SetPixels(fill, (CubemapFace)f);
-                    }
-                }
-            }
-            return true;
-        }
-
-        public bool RenderToCubemap(RenderTexture cubemap)
-        {
-            return RenderToCubemap(cubemap, 63);
         }
 
         // False unless the texture is a cubemap render texture, as in Unity.

@@ -3,9 +3,5 @@ namespace UnityEngine
 {
     public static partial class GeometryUtility
     {
-        public static Plane[] CalculateFrustumPlanes(Camera camera)
-        {
-            return CalculateFrustumPlanes(camera.projectionMatrix * camera.worldToCameraMatrix);
-        }
     }
 }

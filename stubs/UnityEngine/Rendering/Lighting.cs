@@ -16,13 +16,9 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public LightType type { get; set; } = LightType.Point;
-        public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public float spotAngle { get; set; } = 30f;
         public LightShadows shadows { get; set; } = LightShadows.None;
-        public int cullingMask { get; set; } = -1;
-        public Texture cookie { get; set; }
     }
 
     public class LightmapData
@@ -66,17 +62,6 @@ namespace UnityEngine
 
         internal LightProbes()
         {
-        }
-
-        /// <summary>Stand-in only: probes at these points, for the host and tests (Unity makes them only by baking).</summary>
-        public LightProbes(Vector3[] positions)
-        {
-            probePositions = positions != null ? (Vector3[])positions.Clone() : new Vector3[0];
-        }
-
-        public Vector3[] positions
-        {
-            get { return (Vector3[])probePositions.Clone(); }
         }
 
         public int count

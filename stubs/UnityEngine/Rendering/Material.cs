@@ -19,8 +19,6 @@ namespace UnityEngine
 
         public static int globalMaximumLOD { get; set; } = int.MaxValue;
 
-        public int maximumLOD { get; set; } = int.MaxValue;
-
         public bool isSupported
         {
             get { return true; }
@@ -60,11 +58,8 @@ namespace UnityEngine
         }
 
         public static void SetGlobalFloat(string propertyName, float value) { globalFloats[propertyName] = value; }
-        public static void SetGlobalFloat(int nameID, float value) { SetGlobalFloat(IdToName(nameID) ?? "", value); }
         public static void SetGlobalColor(string propertyName, Color color) { globalVectors[propertyName] = color; }
-        public static void SetGlobalColor(int nameID, Color color) { SetGlobalColor(IdToName(nameID) ?? "", color); }
         public static void SetGlobalVector(string propertyName, Vector4 vec) { globalVectors[propertyName] = vec; }
-        public static void SetGlobalVector(int nameID, Vector4 vec) { SetGlobalVector(IdToName(nameID) ?? "", vec); }
 
         public static void WarmupAllShaders()
         {
@@ -165,11 +160,7 @@ namespace UnityEngine
         public bool HasProperty(int nameID) { return HasProperty(Shader.IdToName(nameID)); }
 
         public void SetFloat(string propertyName, float value) { floats[propertyName] = value; }
-        public void SetFloat(int nameID, float value) { SetFloat(Shader.IdToName(nameID) ?? "", value); }
         public void SetInt(string propertyName, int value) { SetFloat(propertyName, value); }
-        public void SetInt(int nameID, int value) { SetFloat(nameID, value); }
-        public int GetInt(string propertyName) { return (int)GetFloat(propertyName); }
-        public int GetInt(int nameID) { return (int)GetFloat(nameID); }
 
         public float GetFloat(string propertyName)
         {
@@ -180,7 +171,6 @@ namespace UnityEngine
         public float GetFloat(int nameID) { return GetFloat(Shader.IdToName(nameID)); }
 
         public void SetColor(string propertyName, Color color) { vectors[propertyName] = color; }
-        public void SetColor(int nameID, Color color) { SetColor(Shader.IdToName(nameID) ?? "", color); }
 
         // An unset _Color reads white, the default of Unity's built-in shaders; other unset colors read (0,0,0,0).
         public Color GetColor(string propertyName)
@@ -196,20 +186,15 @@ namespace UnityEngine
         public Color GetColor(int nameID) { return GetColor(Shader.IdToName(nameID)); }
 
         public void SetVector(string propertyName, Vector4 vector) { vectors[propertyName] = vector; }
-        public void SetVector(int nameID, Vector4 vector) { SetVector(Shader.IdToName(nameID) ?? "", vector); }
         public Vector4 GetVector(string propertyName) { return GetColor(propertyName); }
-        public Vector4 GetVector(int nameID) { return GetColor(nameID); }
 
         public void SetTexture(string propertyName, Texture texture) { textures[propertyName] = texture; }
-        public void SetTexture(int nameID, Texture texture) { SetTexture(Shader.IdToName(nameID) ?? "", texture); }
 
         public Texture GetTexture(string propertyName)
         {
             Texture t;
             return propertyName != null && textures.TryGetValue(propertyName, out t) ? t : null;
         }
-
-        public Texture GetTexture(int nameID) { return GetTexture(Shader.IdToName(nameID)); }
 
         public void SetTextureOffset(string propertyName, Vector2 offset) { offsets[propertyName] = offset; }
 

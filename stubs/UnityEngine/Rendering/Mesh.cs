@@ -277,11 +277,6 @@ namespace UnityEngine
             CombineMeshes(combine, true, true);
         }
 
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes)
-        {
-            CombineMeshes(combine, mergeSubMeshes, true);
-        }
-
         // Appends every instance's vertices (moved by its matrix when useMatrices) and its submesh's triangles, offset by the vertices before it.
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
         {

@@ -15,12 +15,6 @@ namespace UnityEngine
             set { rendererEnabled = value; }
         }
 
-        // Visible means enabled on an active object; there is no culling here.
-        public bool isVisible
-        {
-            get { return rendererEnabled && gameObject != null && gameObject.activeInHierarchy; }
-        }
-
         public bool castShadows { get; set; } = true;
         public bool receiveShadows { get; set; } = true;
         // 255: no lightmap (Unity 4).
@@ -61,24 +55,6 @@ namespace UnityEngine
                 return sharedMats[0];
             }
             set { sharedMaterial = value; }
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                Material[] next = (Material[])sharedMats.Clone();
-                for (int i = 0; i < next.Length; i++)
-                {
-                    if (next[i] != null)
-                    {
-                        next[i] = OwnInstance(next[i]);
-                    }
-                }
-                sharedMats = next;
-                return (Material[])sharedMats.Clone();
-            }
-            set { sharedMaterials = value; }
         }
 
         Material OwnInstance(Material m)
@@ -148,7 +124,6 @@ namespace UnityEngine
     public class TrailRenderer : Renderer
     {
         public float time { get; set; } = 5f;
-        public bool autodestruct { get; set; }
     }
 
     public class LineRenderer : Renderer
@@ -171,7 +146,6 @@ namespace UnityEngine
             }
             positions[index] = position;
         }
-
     }
 
     public class MeshFilter : Component
@@ -182,35 +156,6 @@ namespace UnityEngine
         {
             get { return meshValue; }
             set { meshValue = value; }
-        }
-
-        // As in Unity, the first access copies the shared mesh into one only this filter uses (an empty mesh when there is none).
-        public Mesh mesh
-        {
-            get
-            {
-                if (meshValue == null)
-                {
-                    meshValue = new Mesh();
-                    meshValue.instanceOf = this;
-                }
-                else if (!ReferenceEquals(meshValue.instanceOf, this))
-                {
-                    Mesh copy = Instantiate(meshValue);
-                    copy.name = meshValue.name + " Instance";
-                    copy.instanceOf = this;
-                    meshValue = copy;
-                }
-                return meshValue;
-            }
-            set
-            {
-                meshValue = value;
-                if (value != null)
-                {
-                    value.instanceOf = this;
-                }
-            }
         }
     }
 
@@ -231,9 +176,6 @@ namespace UnityEngine
         LOD[] lods = new LOD[0];
         float groupSize = 1f;
 
-        public bool enabled { get; set; } = true;
-        public Vector3 localReferencePoint { get; set; }
-
         public float size
         {
             get { return groupSize; }
@@ -243,58 +185,6 @@ namespace UnityEngine
         public int lodCount
         {
             get { return lods.Length; }
-        }
-
-        public void SetLODs(LOD[] scriptingLODs)
-        {
-            lods = scriptingLODs != null ? (LOD[])scriptingLODs.Clone() : new LOD[0];
-        }
-
-        // The level ForceLOD chose (-1: none).
-        internal int forcedLevel = -1;
-
-        public void ForceLOD(int index)
-        {
-            forcedLevel = index;
-        }
-
-        // Size and reference point from the world bounds of every renderer in the LODs, in the group's local space.
-        public void RecalculateBounds()
-        {
-            bool any = false;
-            Bounds b = new Bounds();
-            foreach (LOD lod in lods)
-            {
-                if (lod.renderers == null)
-                {
-                    continue;
-                }
-                foreach (Renderer r in lod.renderers)
-                {
-                    if (r == null)
-                    {
-                        continue;
-                    }
-                    if (!any)
-                    {
-                        b = r.bounds;
-                        any = true;
-                    }
-                    else
-                    {
-                        b.Encapsulate(r.bounds);
-                    }
-                }
-            }
-            if (!any)
-            {
-                return;
-            }
-            Vector3 scale = transform.lossyScale;
-            float maxScale = Math.Max(Math.Abs(scale.x), Math.Max(Math.Abs(scale.y), Math.Abs(scale.z)));
-            Vector3 s = b.size;
-            groupSize = Math.Max(s.x, Math.Max(s.y, s.z)) / (maxScale > 0f ? maxScale : 1f);
-            localReferencePoint = transform.InverseTransformPoint(b.center);
         }
     }
 
@@ -329,42 +219,24 @@ namespace UnityEngine
         {
             this.name = name;
         }
-
-        public Material material { get; set; }
     }
 
     public class TextMesh : Component
     {
         public string text { get; set; } = "";
-        public Color color { get; set; } = Color.white;
-        public Font font { get; set; }
-        public TextAlignment alignment { get; set; } = TextAlignment.Left;
     }
 
     public class Projector : Behaviour
     {
-        public Material material { get; set; }
-        public float nearClipPlane { get; set; } = 0.1f;
-        public float farClipPlane { get; set; } = 100f;
-        public float fieldOfView { get; set; } = 30f;
-        public float aspectRatio { get; set; } = 1f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 2f;
     }
 
     public class LensFlare : Behaviour
     {
-        public float brightness { get; set; } = 1f;
-        public Color color { get; set; } = Color.white;
     }
 
     // Static batching only saves draw calls, so combining changes nothing here.
     public static class StaticBatchingUtility
     {
-        public static void Combine(GameObject staticBatchRoot)
-        {
-        }
-
         public static void Combine(GameObject[] gos, GameObject staticBatchRoot)
         {
         }

@@ -266,9 +266,5 @@ namespace UnityEngine
         public static void DrawRay(Vector3 from, Vector3 direction)
         {
         }
-
-        public static void DrawRay(Ray r)
-        {
-        }
     }
 }

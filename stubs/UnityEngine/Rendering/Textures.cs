@@ -1,4 +1,4 @@
-// Stand-in for Unity's textures (UnityEngine): Texture2D and Cubemap keep real 8-bit pixels (PNG encode/decode included); RenderTexture keeps its settings and a pixel buffer a camera can clear.
+// Stand-in for Unity's textures (UnityEngine): Texture2D keeps real 8-bit pixels (PNG encode/decode included); a Cubemap keeps its size and format; RenderTexture keeps its settings and a pixel buffer a camera can clear.
 using System;
 using System.Collections.Generic;
 
@@ -372,11 +372,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
-        {
-            SetPixels32(x, y, blockWidth, blockHeight, colors, 0);
-        }
-
         public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors, int miplevel)
         {
             CheckReadable();
@@ -404,11 +399,6 @@ namespace UnityEngine
             Apply(true, false);
         }
 
-        public void Apply(bool updateMipmaps)
-        {
-            Apply(updateMipmaps, false);
-        }
-
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
         {
             CheckReadable();
@@ -416,27 +406,6 @@ namespace UnityEngine
             {
                 readable = false;
             }
-        }
-
-        // The contents are undefined after a resize in Unity; here they are cleared.
-        public bool Resize(int width, int height)
-        {
-            return Resize(width, height, fmt, hasMipmaps);
-        }
-
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            CheckReadable();
-            if (width < 0 || height < 0)
-            {
-                return false;
-            }
-            texWidth = width;
-            texHeight = height;
-            fmt = format;
-            hasMipmaps = hasMipMap;
-            pixels = Blank(width * height);
-            return true;
         }
 
         // Decodes a PNG (8-bit, not interlaced); the texture takes its size and becomes ARGB32. Anything else (JPG too) returns false and leaves the texture as it was.
@@ -510,11 +479,6 @@ namespace UnityEngine
             return EncodeToPNG();
         }
 
-        public byte[] EncodeToJPG(int quality)
-        {
-            return EncodeToPNG();
-        }
-
         // There is no frame buffer: pixels come from RenderTexture.active when it holds any (a camera cleared it), else they read black.
         public void ReadPixels(Rect source, int destX, int destY)
         {
@@ -552,131 +516,18 @@ namespace UnityEngine
 
     public class Cubemap : Texture
     {
-        Color32[][] faces;
         TextureFormat fmt;
-        bool hasMipmaps;
 
         public Cubemap(int size, TextureFormat format, bool mipmap)
         {
             texWidth = texHeight = Math.Max(0, size);
             fmt = format;
-            hasMipmaps = mipmap;
-            faces = new Color32[6][];
-            for (int i = 0; i < 6; i++)
-            {
-                faces[i] = new Color32[texWidth * texWidth];
-            }
             name = "";
-        }
-
-        internal override void AfterShallowClone()
-        {
-            Color32[][] copy = new Color32[6][];
-            for (int i = 0; i < 6; i++)
-            {
-                copy[i] = (Color32[])faces[i].Clone();
-            }
-            faces = copy;
         }
 
         public TextureFormat format
         {
             get { return fmt; }
-        }
-
-        public int mipmapCount
-        {
-            get { return hasMipmaps ? MipCount(texWidth, texHeight) : 1; }
-        }
-
-        Color32[] Face(CubemapFace face)
-        {
-            if ((int)face < 0 || (int)face > 5)
-            {
-                throw new ArgumentException("Invalid cubemap face " + face);
-            }
-            return faces[(int)face];
-        }
-
-        public Color GetPixel(CubemapFace face, int x, int y)
-        {
-            int s = texWidth;
-            if (s == 0)
-            {
-                return new Color(0f, 0f, 0f, 0f);
-            }
-            return Face(face)[Mathf.Clamp(y, 0, s - 1) * s + Mathf.Clamp(x, 0, s - 1)];
-        }
-
-        public void SetPixel(CubemapFace face, int x, int y, Color color)
-        {
-            int s = texWidth;
-            if (x < 0 || y < 0 || x >= s || y >= s)
-            {
-                return;
-            }
-            Color32 c = color;
-            if (!FormatHasAlpha(fmt))
-            {
-                c.a = 255;
-            }
-            Face(face)[y * s + x] = c;
-        }
-
-        public Color[] GetPixels(CubemapFace face)
-        {
-            return GetPixels(face, 0);
-        }
-
-        public Color[] GetPixels(CubemapFace face, int miplevel)
-        {
-            int w, h;
-            Color32[] src = Downsample(Face(face), texWidth, texHeight, miplevel, out w, out h);
-            Color[] result = new Color[src.Length];
-            for (int i = 0; i < src.Length; i++)
-            {
-                result[i] = src[i];
-            }
-            return result;
-        }
-
-        public void SetPixels(Color[] colors, CubemapFace face)
-        {
-            SetPixels(colors, face, 0);
-        }
-
-        public void SetPixels(Color[] colors, CubemapFace face, int miplevel)
-        {
-            if (miplevel != 0)
-            {
-                return;
-            }
-            Color32[] dst = Face(face);
-            if (colors == null || colors.Length < dst.Length)
-            {
-                throw new ArgumentException("Array size must be at least width*height");
-            }
-            for (int i = 0; i < dst.Length; i++)
-            {
-                Color32 c = colors[i];
-                if (!FormatHasAlpha(fmt))
-                {
-                    c.a = 255;
-                }
-                dst[i] = c;
-            }
-        }
-
-        public void Apply()
-        {
-        }
-
-        public void Apply(bool updateMipmaps)
-        {
-        }
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
-        {
         }
     }
 
@@ -749,12 +600,6 @@ namespace UnityEngine
             set { depthBits = value; }
         }
 
-        public RenderTextureFormat format
-        {
-            get { return fmt; }
-            set { fmt = value; }
-        }
-
         public bool isCubemap { get; set; }
         public bool useMipMap { get; set; }
         public bool generateMips { get; set; } = true;
@@ -770,12 +615,6 @@ namespace UnityEngine
         {
             created = true;
             return true;
-        }
-
-        public void Release()
-        {
-            created = false;
-            pixelBuffer = null;
         }
 
         public static RenderTexture active

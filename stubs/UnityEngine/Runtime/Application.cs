@@ -90,11 +90,6 @@ namespace UnityEngine
             return op;
         }
 
-        public static AsyncOperation LoadLevelAsync(int index)
-        {
-            return LoadLevelAsync(EngineLoop.SceneName(index));
-        }
-
         public static AsyncOperation LoadLevelAdditiveAsync(string name)
         {
             AsyncOperation op = new AsyncOperation();

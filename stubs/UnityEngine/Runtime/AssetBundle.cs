@@ -41,16 +41,6 @@ namespace UnityEngine
             return urlOrPath != null && byLocation.TryGetValue(urlOrPath, out b) && b ? b : null;
         }
 
-        public static AssetBundle CreateFromFile(string path)
-        {
-            return Registered(path);
-        }
-
-        public bool Contains(string name)
-        {
-            return assets.Any(a => a.Key == name);
-        }
-
         public Object Load(string name)
         {
             return Load(name, typeof(Object));

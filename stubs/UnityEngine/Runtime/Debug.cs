@@ -27,17 +27,9 @@ namespace UnityEngine
             Write(LogType.Exception, exception);
         }
 
-        public static void LogException(Exception exception, Object context)
-        {
-            Write(LogType.Exception, exception);
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
 
         public static void Break()
         {

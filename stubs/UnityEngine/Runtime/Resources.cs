@@ -57,12 +57,6 @@ namespace UnityEngine
             registered[Normalize(path)] = asset;
         }
 
-        /// <summary>Stand-in only: forgets an object given to Register.</summary>
-        public static void Unregister(string path)
-        {
-            registered.Remove(Normalize(path));
-        }
-
         /// <summary>Stand-in only: forgets every registered object and every loaded asset.</summary>
         public static void ClearRegistered()
         {
@@ -115,11 +109,6 @@ namespace UnityEngine
         public static ResourceRequest LoadAsync(string path)
         {
             return LoadAsync(path, typeof(Object));
-        }
-
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object
-        {
-            return LoadAsync(path, typeof(T));
         }
 
         // Completes at the next frame, like a small asset in Unity.
@@ -245,12 +234,6 @@ namespace UnityEngine
             content = new byte[0];
         }
 
-        /// <summary>Text asset holding this text (UTF-8), as in later Unity versions; for the host and tests.</summary>
-        public TextAsset(string text)
-        {
-            content = Encoding.UTF8.GetBytes(text ?? "");
-        }
-
         internal TextAsset(byte[] bytes)
         {
             content = bytes;
@@ -263,11 +246,6 @@ namespace UnityEngine
                 string s = Encoding.UTF8.GetString(content);
                 return s.Length > 0 && s[0] == '\uFEFF' ? s.Substring(1) : s;
             }
-        }
-
-        public byte[] bytes
-        {
-            get { return (byte[])content.Clone(); }
         }
 
         public override string ToString()

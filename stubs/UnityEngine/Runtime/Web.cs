@@ -60,11 +60,6 @@ namespace UnityEngine
             return new WWW(url);
         }
 
-        public static WWW LoadFromCacheOrDownload(string url, int version, uint crc)
-        {
-            return new WWW(url);
-        }
-
         public string url
         {
             get { return urlValue; }
@@ -83,11 +78,6 @@ namespace UnityEngine
         public byte[] bytes
         {
             get { return done ? (byte[])body.Clone() : new byte[0]; }
-        }
-
-        public int size
-        {
-            get { return done ? body.Length : 0; }
         }
 
         // Decoded with the charset the server named, UTF-8 otherwise; a byte order mark is dropped.
@@ -355,11 +345,7 @@ namespace UnityEngine
     {
         readonly List<string> names = new List<string>();
         readonly List<byte[]> values = new List<byte[]>();
-        readonly List<string> fileNames = new List<string>();
-        readonly List<string> types = new List<string>();
-        readonly string boundary = Guid.NewGuid().ToString("N");
         readonly Dictionary<string, string> extraHeaders = new Dictionary<string, string>();
-        bool containsFiles;
 
         public void AddField(string fieldName, string value)
         {
@@ -370,8 +356,6 @@ namespace UnityEngine
         {
             names.Add(fieldName);
             values.Add(e.GetBytes(value ?? ""));
-            fileNames.Add(null);
-            types.Add("text/plain; charset=\"" + e.WebName + "\"");
         }
 
         public void AddField(string fieldName, int i)
@@ -379,34 +363,13 @@ namespace UnityEngine
             AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
-        public void AddBinaryData(string fieldName, byte[] contents)
-        {
-            AddBinaryData(fieldName, contents, null, null);
-        }
-
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName)
-        {
-            AddBinaryData(fieldName, contents, fileName, null);
-        }
-
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
-        {
-            containsFiles = true;
-            names.Add(fieldName);
-            values.Add(contents ?? new byte[0]);
-            fileNames.Add(fileName ?? fieldName + ".dat");
-            types.Add(mimeType ?? "application/octet-stream");
-        }
-
-        // The headers the request is sent with: Content-Type for the form's encoding, plus what the game adds here.
+        // The headers the request is sent with: the form's Content-Type, plus what the game adds here.
         // (Unity returns a fresh copy each time, so additions are lost there; here they are kept and sent.)
         public Dictionary<string, string> headers
         {
             get
             {
-                extraHeaders["Content-Type"] = containsFiles
-                    ? "multipart/form-data; boundary=\"" + boundary + "\""
-                    : "application/x-www-form-urlencoded";
+                extraHeaders["Content-Type"] = "application/x-www-form-urlencoded";
                 return extraHeaders;
             }
         }
@@ -416,46 +379,20 @@ namespace UnityEngine
             get
             {
                 MemoryStream ms = new MemoryStream();
-                if (containsFiles)
+                for (int i = 0; i < names.Count; i++)
                 {
-                    for (int i = 0; i < names.Count; i++)
+                    if (i > 0)
                     {
-                        Write(ms, "--" + boundary + "\r\n");
-                        Write(ms, "Content-Type: " + types[i] + "\r\n");
-                        Write(ms, "Content-disposition: form-data; name=\"" + names[i] + "\"");
-                        if (fileNames[i] != null)
-                        {
-                            Write(ms, "; filename=\"" + fileNames[i] + "\"");
-                        }
-                        Write(ms, "\r\n\r\n");
-                        ms.Write(values[i], 0, values[i].Length);
-                        Write(ms, "\r\n");
+                        ms.WriteByte((byte)'&');
                     }
-                    Write(ms, "--" + boundary + "--\r\n");
-                }
-                else
-                {
-                    for (int i = 0; i < names.Count; i++)
-                    {
-                        if (i > 0)
-                        {
-                            ms.WriteByte((byte)'&');
-                        }
-                        byte[] n = WWW.UrlEncode(Encoding.UTF8.GetBytes(names[i]));
-                        byte[] v = WWW.UrlEncode(values[i]);
-                        ms.Write(n, 0, n.Length);
-                        ms.WriteByte((byte)'=');
-                        ms.Write(v, 0, v.Length);
-                    }
+                    byte[] n = WWW.UrlEncode(Encoding.UTF8.GetBytes(names[i]));
+                    byte[] v = WWW.UrlEncode(values[i]);
+                    ms.Write(n, 0, n.Length);
+                    ms.WriteByte((byte)'=');
+                    ms.Write(v, 0, v.Length);
                 }
                 return ms.ToArray();
             }
-        }
-
-        static void Write(MemoryStream ms, string s)
-        {
-            byte[] b = Encoding.UTF8.GetBytes(s);
-            ms.Write(b, 0, b.Length);
         }
     }
 }

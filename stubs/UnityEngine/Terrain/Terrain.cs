@@ -8,16 +8,7 @@ namespace UnityEngine
         public TerrainData terrainData { get; set; }
         public float detailObjectDistance { get; set; } = 80f;
         public float detailObjectDensity { get; set; } = 1f;
-        public float treeDistance { get; set; } = 5000f;
-        public float treeBillboardDistance { get; set; } = 50f;
-        public float treeCrossFadeLength { get; set; } = 5f;
-        public int treeMaximumFullLODCount { get; set; } = 50;
-        public float heightmapPixelError { get; set; } = 5f;
-        public int heightmapMaximumLOD { get; set; }
-        public float basemapDistance { get; set; } = 1000f;
         public bool castShadows { get; set; } = true;
-        public Material materialTemplate { get; set; }
-        public int lightmapIndex { get; set; } = -1;
 
         internal Terrain leftNeighbor, topNeighbor, rightNeighbor, bottomNeighbor;
 
@@ -46,10 +37,6 @@ namespace UnityEngine
             topNeighbor = top;
             rightNeighbor = right;
             bottomNeighbor = bottom;
-        }
-
-        public void Flush()
-        {
         }
     }
 }
