@@ -216,18 +216,9 @@ public class dfControl : MonoBehaviour
                 bool now = c.IsVisible;
                 if (now != before[c])
                 {
-                    c.RaiseIsVisibleChanged(now);
+                    c.SignalChange("OnIsVisibleChanged", c.IsVisibleChanged, now);
                 }
             }
-        }
-    }
-
-    void RaiseIsVisibleChanged(bool value)
-    {
-        Signal("OnIsVisibleChanged", this, value);
-        if (IsVisibleChanged != null)
-        {
-            IsVisibleChanged(this, value);
         }
     }
 
@@ -282,11 +273,7 @@ public class dfControl : MonoBehaviour
                 return;
             }
             size = value;
-            Signal("OnSizeChanged", this, size);
-            if (SizeChanged != null)
-            {
-                SizeChanged(this, size);
-            }
+            SignalChange("OnSizeChanged", SizeChanged, size);
         }
     }
 
@@ -492,6 +479,16 @@ public class dfControl : MonoBehaviour
     }
 
     // ---- messages to the GameObject's scripts ----
+    // A property change: first the scripts' On... message, then the event's handlers.
+    protected void SignalChange<T>(string eventName, PropertyChangedEventHandler<T> handler, T value)
+    {
+        Signal(eventName, this, value);
+        if (handler != null)
+        {
+            handler(this, value);
+        }
+    }
+
     static readonly Dictionary<(Type, string), MethodInfo[]> signalCache = new Dictionary<(Type, string), MethodInfo[]>();
 
     // Calls the method named eventName on each enabled MonoBehaviour of this GameObject (but this control): one taking these arguments, else one taking none. True if any was found.

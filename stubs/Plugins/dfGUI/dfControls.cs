@@ -91,11 +91,7 @@ public class dfScrollPanel : dfControl
                 return;
             }
             scrollPosition = value;
-            Signal("OnScrollPositionChanged", this, value);
-            if (ScrollPositionChanged != null)
-            {
-                ScrollPositionChanged(this, value);
-            }
+            SignalChange("OnScrollPositionChanged", ScrollPositionChanged, value);
         }
     }
 
@@ -136,22 +132,14 @@ public class dfTextbox : dfControl
                 return;
             }
             text = value;
-            Signal("OnTextChanged", this, text);
-            if (TextChanged != null)
-            {
-                TextChanged(this, text);
-            }
+            SignalChange("OnTextChanged", TextChanged, text);
         }
     }
 
     /// <summary>Test/host hook: the user submits the text (Return in the box).</summary>
     public void DoSubmit()
     {
-        Signal("OnTextSubmitted", this, text);
-        if (TextSubmitted != null)
-        {
-            TextSubmitted(this, text);
-        }
+        SignalChange("OnTextSubmitted", TextSubmitted, text);
     }
 }
 
@@ -222,11 +210,7 @@ public class dfSlider : dfControl
                 return;
             }
             rawValue = value;
-            Signal("OnValueChanged", this, value);
-            if (ValueChanged != null)
-            {
-                ValueChanged(this, value);
-            }
+            SignalChange("OnValueChanged", ValueChanged, value);
         }
     }
 }
@@ -255,11 +239,7 @@ public class dfScrollbar : dfControl
                 return;
             }
             rawValue = value;
-            Signal("OnValueChanged", this, value);
-            if (ValueChanged != null)
-            {
-                ValueChanged(this, value);
-            }
+            SignalChange("OnValueChanged", ValueChanged, value);
         }
     }
 }
@@ -286,11 +266,7 @@ public class dfCheckbox : dfControl
                 return;
             }
             isChecked = value;
-            Signal("OnCheckChanged", this, value);
-            if (CheckChanged != null)
-            {
-                CheckChanged(this, value);
-            }
+            SignalChange("OnCheckChanged", CheckChanged, value);
         }
     }
 
@@ -332,11 +308,7 @@ public abstract class dfItemListControl : dfControl
                 return;
             }
             selectedIndex = value;
-            Signal("OnSelectedIndexChanged", this, value);
-            if (SelectedIndexChanged != null)
-            {
-                SelectedIndexChanged(this, value);
-            }
+            SignalChange("OnSelectedIndexChanged", SelectedIndexChanged, value);
         }
     }
 
