@@ -340,23 +340,7 @@ namespace UnityEngine
 
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors, int miplevel)
         {
-            CheckReadable();
-            if (miplevel != 0)
-            {
-                return;
-            }
-            CheckRect(x, y, blockWidth, blockHeight, texWidth, texHeight);
-            if (colors == null || colors.Length < blockWidth * blockHeight)
-            {
-                throw new ArgumentException("Array size must be at least width*height");
-            }
-            for (int j = 0; j < blockHeight; j++)
-            {
-                for (int i = 0; i < blockWidth; i++)
-                {
-                    pixels[(y + j) * texWidth + x + i] = Store(colors[j * blockWidth + i]);
-                }
-            }
+            SetPixels32(x, y, blockWidth, blockHeight, colors == null ? null : Array.ConvertAll(colors, c => (Color32)c), miplevel);
         }
 
         public void SetPixels32(Color32[] colors)
