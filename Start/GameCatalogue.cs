@@ -6,7 +6,7 @@ namespace Start
 	/// FGameData's entries as the game's data prefab holds them: the scenarios with their game modes
 	/// and levels, and the vehicles. Resource names are the prefabs Prefabs registers.
 	/// </summary>
-	public static class GameCatalogue
+	public static partial class GameCatalogue
 	{
 		public const string ScenariosRoot = "Scenarios";
 		public const string VehiclesRoot = "Vehicles";

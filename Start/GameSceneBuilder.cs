@@ -15,7 +15,7 @@ namespace Start
 	/// settings panel.
 	/// The game mode and the vehicle come from Resources (Prefabs) when the scene controller asks.
 	/// </summary>
-	public static class GameSceneBuilder
+	public static partial class GameSceneBuilder
 	{
 		public const string StartHome = "Runway";
 		public const string Hangar = "Hangar";

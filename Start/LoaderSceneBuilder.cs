@@ -11,7 +11,7 @@ namespace Start
 	/// the network controller and match maker). A scene opened on its own makes the managers the same way
 	/// (EditorSceneStarter: when MainController.inputController is null).
 	/// </summary>
-	public static class LoaderSceneBuilder
+	public static partial class LoaderSceneBuilder
 	{
 		public const string GameIdentifier = "rcplane3";
 

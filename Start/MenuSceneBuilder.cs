@@ -11,7 +11,7 @@ namespace Start
 	/// level's photos; and the series' vehicle showroom (FGUIMenuVehicleSelectPanel with the colour
 	/// selector), which no rcp panel opens.
 	/// </summary>
-	public static class MenuSceneBuilder
+	public static partial class MenuSceneBuilder
 	{
 		public static void Build()
 		{

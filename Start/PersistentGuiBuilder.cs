@@ -11,7 +11,7 @@ namespace Start
 	/// keyboard help, background, scoreboard, achievements and the general settings panel with its
 	/// tabs.
 	/// </summary>
-	public static class PersistentGuiBuilder
+	public static partial class PersistentGuiBuilder
 	{
 		public static FGUIPersistantController Build(Transform managers)
 		{

@@ -11,7 +11,7 @@ namespace Start
 	/// controller's camera loader), the vehicle's display model for the menu's preview, and blank
 	/// art for the menu posters and photos.
 	/// </summary>
-	public static class Prefabs
+	public static partial class Prefabs
 	{
 		public const string CamerasRoot = "Cameras";
 		public const string CameraController = "CameraController";
