@@ -8,7 +8,7 @@ namespace Start
 	/// makes (dfGUI DoClick on the scene's buttons) and the input controller's channels for the
 	/// sticks: first-login name, single player, the scenario, game mode, level and vehicle panels,
 	/// Play; in the game the start panel's Play, full throttle and a pull on the elevator; pause,
-	/// back to the menu; quit.
+	/// back to the menu; a second round the same way; quit.
 	/// </summary>
 	public static class DemoScript
 	{
@@ -29,6 +29,10 @@ namespace Start
 				Login();
 				ChooseAndPlay();
 				Fly(10f);
+				PauseAndBackToMenu();
+				Say("second round");
+				ChooseAndPlay();
+				Fly(5f);
 				PauseAndBackToMenu();
 				Quit();
 				Say("done");

@@ -201,6 +201,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ARoundAfterTheMenuAndAnInGameReloadStillReachTheStartPanelAndFly()
+        {
+            Flying();
+            FPlayer pilot = GameController.localPlayer;
+            DemoScript.PauseAndBackToMenu();
+            Assert.Same(pilot, GameController.localPlayer);
+
+            DemoScript.ChooseAndPlay();
+            Until(StartPanelShown);
+            Click(GameController.sceneGUIController.pauseMenu.playButton);
+            Until(() => GameController.gameMode.gameStarted);
+            Assert.Same(pilot.actualVehicle, GameController.localPlayer.actualVehicle);
+
+            MainController.ReloadScene();
+            Until(() => MainController.actualSceneType == FSceneType.NeutralScene);
+            Until(StartPanelShown);
+            Assert.Equal(GameCatalogue.Scenario, Application.loadedLevelName);
+            Assert.NotNull(pilot.actualVehicle);
+        }
+
+        [Fact]
         public void TheQuitButtonAsksAndEndsTheFrameLoopOnlyWhenConfirmed()
         {
             BootAndLogIn();

@@ -51,7 +51,6 @@ namespace UnityEngine
             if (p != null)
             {
                 p.Children.Add(this);
-                gameObject.keepOnLoad = false;
             }
             if (worldPositionStays)
             {
