@@ -12,7 +12,8 @@ namespace Start
 	/// streamers' controller, a one-cell terrain, a tree grid, the shadow distance handler); and the
 	/// in-game HUD (FGameGUIControllerRC_plane) with its pause/start and end panels, displays,
 	/// minimap, tips, sticks, trim screens, difficulty buttons, start-location panel and streaming
-	/// settings panel.
+	/// settings panel; and the in-game parts (GameParts: limits, map, TV cameras, doors, traffic,
+	/// guard, tips).
 	/// The game mode and the vehicle come from Resources (Prefabs) when the scene controller asks.
 	/// </summary>
 	public static partial class GameSceneBuilder
@@ -71,6 +72,7 @@ namespace Start
 			Weather();
 			StreamedWorld();
 			Hud();
+			InGameParts(scene);
 		}
 
 		/// <summary>
@@ -280,13 +282,7 @@ namespace Start
 			});
 
 			Make<FGUITipController>("TipController", ui);
-			Make<FGUIPlatformTip>("DoubleTapFireTip", game, t =>
-			{
-				t.name = DoubleTapFireTip;
-				GameObject text = Control<dfLabel>("Text", t.transform).gameObject;
-				text.SetActive(false);
-				t.tips = new FGUIPlatformTip.FGUIPlatformTipSettings[] { new FGUIPlatformTip.FGUIPlatformTipSettings { platforms = new FRuntimePlatformHandler(), objects = new GameObject[] { text } } };
-			});
+			PlatformTip(DoubleTapFireTip, game);
 
 			hud.controlModeHandler = Sticks(game);
 			TrimScreens(game, hud.controlModeHandler);
@@ -308,6 +304,7 @@ namespace Start
 			StreamingPanel(game);
 			hud.gameEndPanel = EndPanel(ui);
 			hud.pauseMenu = PauseMenu(ui);
+			HudParts(hud, ui, game);
 		}
 
 		/// <summary>

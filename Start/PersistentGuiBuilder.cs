@@ -8,8 +8,8 @@ namespace Start
 	/// root under the kept managers, with its panels and their buttons (each button sends the panel
 	/// the message its dfGUI binding sends): accept window, status panel, text field, loading screen
 	/// with the tips, logo screen, login/fast-register, first login, account, change of password,
-	/// keyboard help, background, scoreboard, achievements and the general settings panel with its
-	/// tabs.
+	/// keyboard help, background, scoreboard, achievements, the general settings panel with its
+	/// tabs and the vehicle select panel.
 	/// </summary>
 	public static partial class PersistentGuiBuilder
 	{
@@ -96,6 +96,7 @@ namespace Start
 			gui.scoreboardPanel = Scoreboard(ui);
 			gui.achievementPanel = Achievements(ui);
 			gui.fGUIGeneralSettingsPanel = Settings(ui);
+			gui.vehicleSelectPanel = VehicleSelect(ui).gameObject;
 			return gui;
 		}
 
@@ -179,9 +180,8 @@ namespace Start
 
 		/// <summary>
 		/// The settings: a tab button per section and the close button; Audio (with the general
-		/// settings), Video, Controls (input map, control modes, accelerometer), Difficulty and
-		/// Scenario (time of day and wind). The Vehicle tab has no section: its vehicle select panel
-		/// (persistantGUI.vehicleSelectPanel) is not built.
+		/// settings), Video, Controls (input map, control modes, accelerometer), Difficulty, Scenario
+		/// (time of day and wind) and Vehicle (it shows persistantGUI.vehicleSelectPanel).
 		/// </summary>
 		static FGUIGeneralSettingsPanel Settings(Transform ui)
 		{
@@ -247,6 +247,7 @@ namespace Start
 			scenario.windSettingsPanel = wind;
 			scenario.subPanels = new FGUIGeneralSubPanel[] { time, wind };
 			panel.scenarioSettingsPanel = scenario;
+			panel.vehicleSettingsPanel = Panel<FGUISettings_Vehicle>("VehicleSettings", p);
 			return panel;
 		}
 

@@ -36,6 +36,7 @@ namespace Start
 			Resources.Register(GameCatalogue.AddonsRoot + "/" + Gun, GunPrefab());
 			Resources.Register(GameCatalogue.AddonsRoot + "/" + CargoBay, CargoBayPrefab());
 			Resources.Register(CamerasRoot + "/" + CameraController, GameCamera());
+			ActorPrefabs();
 			Music(MenuTrack);
 			Music(FlightTrack);
 			foreach (FScenarioInfo s in GameCatalogue.Scenarios())
@@ -144,6 +145,9 @@ namespace Start
 				e.arcadeRotation = Quaternion.Euler(-10f, 0f, 0f);
 			});
 			engine.transform.localPosition = new Vector3(0f, 0f, 4f);
+			// What the guards hear (the engine, by its power) and see.
+			engine.soundEmitter = Add<FSoundEmitter>(engine.gameObject);
+			Add<FVisionEmitter>(go, v => v.visibilityAtOrigin = 100f);
 
 			// Surfaces in scene units (FAerodynamicSurface.size, scaled by the part's sizeMultiplier),
 			// drag coefficients along each surface's normal.
@@ -323,6 +327,7 @@ namespace Start
 				m.completeSaveId = 1;
 				m.recordLastVehicleHome = true;
 				m.gameModeMusic = music;
+				m.guiSettings.hasMap = true;
 			});
 			return go;
 		}
@@ -521,30 +526,6 @@ namespace Start
 			drop.localPosition = new Vector3(0f, -3f, 0f);
 			cargo.dropFromPosition = drop;
 			return bay;
-		}
-
-		/// <summary>
-		/// The game camera controller with one follow camera.
-		/// </summary>
-		public static GameObject GameCamera()
-		{
-			GameObject go = Prefab(CameraController);
-			Camera camera = Make<Camera>("FollowCamera", go.transform);
-			Add<AudioListener>(camera.gameObject);
-			Add<Rigidbody>(camera.gameObject, r => { r.isKinematic = true; r.useGravity = false; });
-			FGameCameraFollow follow = Add<FGameCameraFollow>(camera.gameObject, f =>
-			{
-				f.name = "Follow";
-				f.displayName = "Follow";
-				f.type = FCameraType.Follow;
-				f.cameraObject = camera.gameObject;
-				f.mainCamera = new Camera[] { camera };
-				f.canLookBack = true;
-				f.minFOV = 60f;
-				f.maxFov = 60f;
-			});
-			Add<FCameraController>(go, c => c.availableCameras = new FGameCamera[] { follow });
-			return go;
 		}
 	}
 }

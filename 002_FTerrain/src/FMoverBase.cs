@@ -16,6 +16,11 @@ public class FMoverBase : MonoBehaviour {
 		
 	}
 	
+	// Unity moves the mover each frame.
+	void Update() {
+		UpdateMover();
+	}
+	
 	public virtual void MoverOff() {
 		
 	}

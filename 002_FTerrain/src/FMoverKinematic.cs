@@ -108,7 +108,7 @@ public class FMoverKinematic : FMoverBase {
 				(_calculatedLinearDot < steeringDot ? maxDeceleration : maxAcceleration) *
 				deltaTimeSquared);
 			//Set the new velocity
-			this.currentVelocity = _tmpForwardNoY * (steeringDot * velocityMagnitude) * Time.deltaTime;
+			this.currentVelocity = _tmpForwardNoY * (steeringDot * velocityMagnitude);
 			//Apply Linear Movement
 			transformToMove.position += currentVelocity* Time.deltaTime;
 		} else {

@@ -17,6 +17,17 @@ public class FPathPlannerWaypoints : FPathPlannerBase {
 	}
 	
 	/// <summary>
+	/// Lane traffic (FScenarioCarLaneHandler) sends each car it spawns the lane's end: it becomes the
+	/// waypoint to drive to.
+	/// </summary>
+	public void SetTarget(Transform target) {
+		FWaypoint _end = new FWaypoint();
+		_end.transform = target;
+		this.waypoints = new FWaypoint[] { _end };
+		this.currentWaypointIndex = 0;
+	}
+	
+	/// <summary>
 	/// Without cycling the index runs past the end, CurrentWaypoint becomes null and the mover
 	/// stops.
 	/// </summary>

@@ -97,10 +97,13 @@ public class FSoundListener : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Replaces the whole list, so any entries added before this call are dropped.
+	/// Replaces the whole list, so any entries added before this call are dropped; with no emitter
+	/// in the scene yet the list stays as it is.
 	/// </summary>
 	public void GetAllEmitters() {
 		tmpE = GameController.GetSoundEmitters();
+		if(tmpE == null)
+			return;
 		actualEmitters = new List<FRelativeSoundEmitterInfo>();
 		for(i=0; i<tmpE.Count; i++) {
 			actualEmitters.Add(new FRelativeSoundEmitterInfo(tmpE[i]));

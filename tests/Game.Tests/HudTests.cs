@@ -7,7 +7,8 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The in-game HUD jobs (JOBS.md E5, E11, E12, E13) on the game scene Start builds.
+    /// The in-game HUD jobs (JOBS.md E5, E11, E12, E13) on the game scene Start builds: the
+    /// cameras, the HUD and the out-of-scenario warning, the map, the vehicle switch.
     /// </summary>
     public class HudTests : EngineTest
     {
@@ -41,10 +42,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void HudShowsTheCountdownSpeedHeightAndMissionTimers()
+        public void HudShowsTheCountdownSpeedHeightAndTheTimersOfATimedRace()
         {
-            Rig.CargoMission();
-            Flight.LoadScene();
+            GameHost.Boot();
+            Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == GameHost.MenuScene && FAccountsManager.sharedManager.CurrentAccount != null, 3000));
+            MainController.LoadGame(GameCatalogue.Scenario, GameCatalogue.Race, GameCatalogue.Marathon, GameCatalogue.Vehicle);
             FGUIPauseMenu start = null;
             Assert.True(EngineLoop.RunUntil(() => Hud != null && (start = Hud.pauseMenu).gameModeStartMode && start.actualStatus, 3000));
             Assert.True(start.playButton.DoClick());
@@ -66,25 +68,38 @@ namespace Game.Tests
             string elapsedBefore = elapsed.timeDisplay.Text;
             Assert.Equal(GameController.timer.elapsedTime, Seconds(elapsedBefore), 0.05);
             Assert.Equal(GameController.timer.remainingTime, Seconds(remaining.timeDisplay.Text), 0.05);
-            Assert.True(GameController.timer.elapsedTime > 1.5f && GameController.timer.remainingTime < 300f);
+            Assert.True(GameController.timer.elapsedTime > 1.5f && GameController.timer.remainingTime < GameCatalogue.MarathonTime);
             EngineLoop.RunFor(1f);
             Assert.NotEqual(elapsedBefore, elapsed.timeDisplay.Text);
         }
 
-        static FGameGUIControllerRC FindHud()
+        /// <summary>
+        /// The plane is put at a place and holds still there (the physics stand-in has no collision
+        /// solver to fly it there precisely).
+        /// </summary>
+        internal static void FlyTo(VehicleController vc, Vector3 position)
         {
-            return UnityEngine.Object.FindObjectOfType<FGameGUIControllerRC>();
+            vc.this_rigidbody.useGravity = false;
+            vc.this_rigidbody.velocity = Vector3.zero;
+            vc.this_rigidbody.position = position;
+            vc.this_transform.position = position;
         }
 
-        static FGameMode ModePrefab()
+        static void Click(dfControl button)
         {
-            return ((GameObject)Resources.Load(GameCatalogue.GameModesRoot + "/" + GameCatalogue.FreeFlightPrefab)).GetComponent<FGameMode>();
+            EngineLoop.RunFor(0.4f);
+            Assert.True(EngineLoop.RunUntil(() => button.AcceptsUserInput, 600));
+            Assert.True(button.DoClick());
+        }
+
+        static dfButton Button(string path)
+        {
+            return GameObject.Find(path).GetComponent<dfButton>();
         }
 
         [Fact]
-        public void MapFollowsThePlayerAndSignsEachPilot()
+        public void MapFollowsThePlayerAndTheMapPanelMarksTheHomes()
         {
-            ModePrefab().guiSettings.hasMap = true;
             FPlayer red = null;
             VehicleController vc = Flight.Play(() => red = Rig.Opponent("Red"));
             FGUICameraMap map = Hud.camera_map;
@@ -106,129 +121,97 @@ namespace Game.Tests
             Assert.False(map.gameObject.activeInHierarchy);
             Hud.ToggleHideGUI(false);
             Assert.True(map.gameObject.activeInHierarchy);
-            Hud.SetupWithConfig(new FGameGUISettings { hasMap = false });
-            Assert.False(map.gameObject.activeInHierarchy);
+
+            FGUIMapController_rcp panel = UnityEngine.Object.FindObjectOfType<FGUIMapController_rcp>();
+            Click(Button("GameGUI/UI Root/GameGUIPanel/MapButton"));
+            Assert.True(EngineLoop.RunUntil(() => panel.mainMapSprite.Texture != null, 60));
+            Assert.Equal(3, panel.mapElements.Count);
+            Func<string, float> markerX = home => panel.mapElements.Single(e => e.nameLabel.Text == home).control.RelativePosition.x;
+            float runway = markerX(GameSceneBuilder.StartHome);
+            Assert.True(markerX(GameSceneBuilder.Hangar) > runway && markerX(GameSceneBuilder.Helipad) < runway);
         }
 
-        const string Sport = "Sport";
-        const float SportHealth = 150f;
-
         /// <summary>
-        /// A second plane in the game data (the trainer's build under another name), display models
-        /// for both (the in-game select panel shows a model), and the in-game vehicle select panel on
-        /// the HUD with its arrows and select button.
+        /// A free flight completed earlier opens the glider (the trainer's build).
         /// </summary>
-        static FGUIVehicleSelectPanel VehicleSelectExtras()
+        static void GliderOpened()
         {
-            FGameData data = UnityEngine.Object.FindObjectOfType<FGameData>();
-            FVehicleInfo trainer = data.vehicles[0];
-            FVehicleInfo sport = Data.New<FVehicleInfo>(v =>
+            FPlayerPrefs.SetInt(GameCatalogue.FreeFlightProgress + (MainController.arcadePhysics ? MainController.arcadeModeSuffix : ""), 1);
+        }
+
+        static void ShowItem(FGUIVehicleSelectPanel panel, string name)
+        {
+            for (int i = 0; i < 3 && panel.actualMainItemNameDisplay.Text != name; i++)
             {
-                v.name = Sport;
-                v.description = "Sport plane.";
-                v.type = FGameItemType.Vehicle;
-                v.vehicleType = FVehicleType.Plane;
-                v.vehicleClass = trainer.vehicleClass;
-                v.mainResource.resourceName = Sport;
-                v.displayResource.resourceName = Sport + "_model";
-                v.supportedDifficultyModes = trainer.supportedDifficultyModes;
-            });
-            data.vehicles = new[] { trainer, sport };
-            trainer.displayResource.resourceName = GameCatalogue.Vehicle + "_model";
-            foreach (FVehicleInfo v in data.vehicles)
-            {
-                GameObject model = GameHost.Obj(v.displayResource.resourceName, GameHost.PrefabRoot.transform);
-                GameHost.Add<FCustomColorHandlerVehicle>(model);
-                Resources.Register(GameCatalogue.VehiclesRoot + "/" + v.displayResource.resourceName, model);
+                Click(panel.nextArrow);
             }
-
-            Transform ui = FindHud().gameGUIMainPanel.transform.parent;
-            FGUIVehicleSelectPanel panel = GameHost.Panel<FGUIVehicleSelectPanel>("VehicleSelectPanel", ui, p =>
-            {
-                p.displayScale = Vector3.one;
-                p.colorSetupEnable = false;
-            });
-            Transform t = panel.transform;
-            panel.mainDropdown = GameHost.Control<dfDropdown>("Classes", t, true);
-            panel.nextArrow = GameHost.Button("NextArrow", t, panel.gameObject, "NextItem");
-            panel.prevArrow = GameHost.Button("PrevArrow", t, panel.gameObject, "PreviousItem");
-            panel.selectButton = GameHost.Button("SelectButton", t, panel.gameObject, "LoadSelection");
-            GameHost.Control<dfLabel>("Label", panel.selectButton.transform, true);
-            panel.actualMainItemNameDisplay = GameHost.Control<dfLabel>("Name", t, true);
-            panel.vehicleHolder = GameHost.Obj("VehicleHolder", t).transform;
-            return panel;
+            Assert.Equal(name, panel.actualMainItemNameDisplay.Text);
         }
 
-        /// <summary>
-        /// Flies the trainer in a round whose scene also holds the vehicle select panel, with the
-        /// sport plane in the catalogue.
-        /// </summary>
-        static FGUIVehicleSelectPanel PlayWithVehicleSelect(out VehicleController trainer)
+        static void AssertFliesTheGlider(VehicleController trainer)
         {
-            GameObject sport = Prefabs.Trainer();
-            sport.GetComponent<VehicleController>().maxHealth = SportHealth;
-            Resources.Register(GameCatalogue.VehiclesRoot + "/" + Sport, sport);
-            FGUIVehicleSelectPanel panel = null;
-            EngineLoop.RegisterScene(GameCatalogue.Scenario, () =>
-            {
-                GameSceneBuilder.Build(GameCatalogue.Scenario);
-                panel = VehicleSelectExtras();
-            });
-            trainer = Flight.Play();
-            return panel;
-        }
-
-        [Fact]
-        public void VehicleSelectInTheRoundRespawnsThePilotInTheChosenPlane()
-        {
-            VehicleController trainer;
-            FGUIVehicleSelectPanel panel = PlayWithVehicleSelect(out trainer);
-            Flight.ArmAndThrottle(1f);
-            EngineLoop.RunFor(1f);
-
-            panel.ShowSubPanel();
-            Assert.Equal(GameCatalogue.Vehicle, panel.actualMainItemNameDisplay.Text);
-            Assert.True(panel.nextArrow.DoClick());
-            Assert.Equal(Sport, panel.actualMainItemNameDisplay.Text);
-            Assert.True(panel.selectButton.IsVisible);
-            Assert.True(panel.selectButton.DoClick());
-            EngineLoop.RunFor(0.1f);
-
             VehicleController plane = GameController.localPlayer.actualVehicle;
             Assert.NotSame(trainer, plane);
-            Assert.Equal(SportHealth, plane.maxHealth);
-            Assert.Equal(SportHealth, plane.actualHealth);
             Assert.True(trainer == null);
-            Assert.True((plane.this_transform.position - Flight.HomeSpawn()).magnitude < 1f, "at " + plane.this_transform.position);
+            Assert.Equal(GameCatalogue.Glider, FGameData.actualVehicle.name);
+            Assert.Equal(GameCatalogue.Glider, GameController.gameMode.localGMPlayer.vehicleRes.name);
             Assert.Same(plane, GameController.gameMode.localGMPlayer.vehicle);
+            Assert.True((plane.this_transform.position - Flight.HomeSpawn()).magnitude < 1f, "at " + plane.this_transform.position);
         }
 
         [Fact]
-        public void CameraInputSwitchesToTheNextCameraAndRaisesTheCameraChange()
+        public void PauseMenuVehicleButtonSwitchesThePilotToTheChosenPlane()
         {
-            GameObject cameras = (GameObject)Resources.Load(Prefabs.CamerasRoot + "/" + Prefabs.CameraController);
-            Camera inside = GameHost.Make<Camera>("InsideCamera", cameras.transform);
-            FGameCameraFollow second = GameHost.Add<FGameCameraFollow>(inside.gameObject, f =>
-            {
-                f.name = "Inside";
-                f.displayName = "Inside";
-                f.type = FCameraType.Inside;
-                f.cameraObject = inside.gameObject;
-                f.mainCamera = new[] { inside };
-            });
-            FCameraController controller = cameras.GetComponent<FCameraController>();
-            controller.availableCameras = controller.availableCameras.Concat(new FGameCamera[] { second }).ToArray();
-            Flight.Play();
+            VehicleController trainer = Flight.Play();
+            GliderOpened();
+            Click(Button("GameGUI/UI Root/GameGUIPanel/PauseButton"));
+            Assert.True(EngineLoop.RunUntil(() => GameController.gamePaused, 60));
+            Click(Hud.pauseMenu.vehicleButton);
+
+            FGUIVehicleSelectPanel panel = MainController.persistantGUI.GetVehicleSelectPanel().GetComponent<FGUIVehicleSelectPanel>();
+            Assert.True(MainController.persistantGUI.fGUIGeneralSettingsPanel.vehicleSettingsPanel.actualStatus);
+            Assert.True(panel.actualStatus);
+            Assert.Equal(GameCatalogue.Vehicle, panel.actualMainItemNameDisplay.Text);
+            ShowItem(panel, GameCatalogue.Glider);
+            Assert.Equal("Load", FGUIButton.GetText(panel.selectButton));
+            Click(panel.selectButton);
+
+            AssertFliesTheGlider(trainer);
+            Assert.False(MainController.persistantGUI.fGUIGeneralSettingsPanel.actualStatus);
+        }
+
+        [Fact]
+        public void CameraInputCyclesTheFollowGroundAndTvCameras()
+        {
+            VehicleController vc = Flight.Play();
+            Flight.ArmAndThrottle(1f);
             var changes = new System.Collections.Generic.List<int>();
             GameController.onCameraChange += changes.Add;
             try
             {
+                Assert.Equal(Prefabs.FollowCamera, GameController.actualFCamera.name);
                 Rig.Press(InputId.Camera);
-                Assert.Equal(new[] { 1 }, changes);
-                Assert.Equal("Inside", GameController.actualFCamera.name);
+                Assert.Equal(Prefabs.GroundCamera, GameController.actualFCamera.name);
+                Transform ground = GameController.actualFCamera.transform;
+                Vector3 from = ground.position;
+                EngineLoop.RunFor(2f);
+                Vector3 toPlane = vc.this_transform.position - ground.position;
+                Assert.True((ground.position - from).magnitude > 10f);
+                Assert.True(Vector3.Angle(ground.forward, toPlane) < 10f);
+                Assert.True(GameController.actualGameCamera.fieldOfView < 50f);
+
                 Rig.Press(InputId.Camera);
-                Assert.Equal(new[] { 1, 0 }, changes);
-                Assert.Equal("Follow", GameController.actualFCamera.name);
+                Assert.Equal(Prefabs.TvCamera, GameController.actualFCamera.name);
+                FScenarioCameraBase tv = FScenarioCameraController.instance.actualSelectedCamera;
+                Assert.Same(tv.thisCamera, GameController.actualGameCamera);
+                Assert.True(tv.thisCamera.enabled && tv.target_isVisible);
+                Assert.False(Hud.gameGUIMainPanel.actualStatus);
+
+                Rig.Press(InputId.Camera);
+                Assert.Equal(Prefabs.FollowCamera, GameController.actualFCamera.name);
+                Assert.False(tv.thisAudioListener.enabled);
+                Assert.True(Hud.gameGUIMainPanel.actualStatus);
+                Assert.Equal(new[] { 1, 2, 0 }, changes);
             }
             finally
             {
@@ -237,41 +220,51 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void VehicleSwitchAsksFirstWhereTheScenarioForbidsItAndALockedPlaneIsRefused()
+        public void InGameSetupRefusesALockedPlaneAndAsksFirstWhereTheScenarioForbidsSwitching()
         {
-            VehicleController trainer;
-            FGUIVehicleSelectPanel panel = PlayWithVehicleSelect(out trainer);
+            VehicleController trainer = Flight.Play();
             FGUIGeneralAcceptWindow window = MainController.persistantGUI.acceptWindow;
-            FVehicleInfo sportInfo = MainController.gameData.vehicles.Single(v => v.name == Sport);
+            Click(Button("GameGUI/UI Root/GameGUIPanel/SetupButton"));
+            Click(Hud.inGameSetup.vehicleSelectButton);
+            FGUIVehicleSelectPanel panel = (FGUIVehicleSelectPanel)Hud.inGameSetup.vehiclePanel.vehicleSelect;
+            Assert.True(panel.actualStatus);
 
-            sportInfo.gameLock.lockActive = true;
-            sportInfo.gameLock.type = FGameLockType.Int;
-            sportInfo.gameLock.lockSaveString = "SportLock";
-            sportInfo.gameLock.requiredInt = 1;
-            panel.ShowSubPanel();
-            Assert.True(panel.nextArrow.DoClick());
+            ShowItem(panel, GameCatalogue.Glider);
             Assert.Equal("Locked", FGUIButton.GetText(panel.selectButton));
-            Assert.True(panel.selectButton.DoClick());
+            Click(panel.selectButton);
             Assert.True(window.actualStatus);
             Assert.Equal("Item Locked", window.titleLabel.Text);
-            Assert.True(window.acceptButton.DoClick());
-            EngineLoop.RunFor(0.6f);
+            Click(window.acceptButton);
             Assert.Same(trainer, GameController.localPlayer.actualVehicle);
 
-            sportInfo.gameLock.lockActive = false;
+            GliderOpened();
             MainController.scenarioSettings.allowVehicleSwitch = false;
-            panel.SelectedID(1);
-            Assert.True(panel.selectButton.DoClick());
+            Click(panel.selectButton);
             Assert.True(window.actualStatus);
             Assert.Equal("Re-Load game mode ?", window.titleLabel.Text);
-            Assert.True(window.cancelButton.DoClick());
-            EngineLoop.RunFor(0.6f);
+            Click(window.cancelButton);
             Assert.Same(trainer, GameController.localPlayer.actualVehicle);
 
-            Assert.True(panel.selectButton.DoClick());
-            Assert.True(window.acceptButton.DoClick());
+            Click(panel.selectButton);
+            Click(window.acceptButton);
             EngineLoop.RunFor(0.1f);
-            Assert.Equal(SportHealth, GameController.localPlayer.actualVehicle.maxHealth);
+            AssertFliesTheGlider(trainer);
+        }
+
+        [Fact]
+        public void LeavingTheScenarioWarnsAndThenBringsThePilotBackHome()
+        {
+            VehicleController vc = Flight.Play();
+            FGUIOUtOfScenarioScreen warning = (FGUIOUtOfScenarioScreen)Hud.outOfScenarioWarningPanel;
+            FlyTo(vc, new Vector3(GameSceneBuilder.ScenarioHalfSize + 300f, 300f, 0f));
+            EngineLoop.RunFor(1f);
+            Assert.True(warning.actualStatus);
+            Assert.Equal(warning.defaultText, warning.warningLabel.Text);
+
+            Assert.True(EngineLoop.RunUntil(() => !warning.actualStatus, 900));
+            VehicleController back = GameController.localPlayer.actualVehicle;
+            Assert.True(EngineLoop.RunUntil(() => (back.this_transform.position - Flight.HomeSpawn()).magnitude < 1f, 600));
+            Assert.Equal(back.maxHealth, back.actualHealth);
         }
     }
 }

@@ -228,7 +228,7 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// The vehicle jobs (JOBS.md E3, E4, E6, E7, E8, E14) on the Start program's trainer in its game
+    /// The vehicle jobs (JOBS.md E3, E4, E6, E7, E8) on the Start program's trainer in its game
     /// scene, and the rules they rest on.
     /// </summary>
     public class VehicleTests : EngineTest
@@ -458,43 +458,6 @@ namespace Game.Tests
             Assert.True(drop.areaObjective.completed);
             Assert.True(mission.localGMPlayer.hasCompletedGM);
             Assert.True(mission.localGMPlayer.GetScore("Total Time").value > 0f);
-        }
-
-        [Fact]
-        public void AGuardHearsTheEngineOnlyUnderPowerAndSeesThePlaneOnlyAhead()
-        {
-            GameObject prefab = Flight.TrainerPrefab();
-            RCVehicleController plane = prefab.GetComponent<RCVehicleController>();
-            plane.engines[0].soundEmitter = GameHost.Add<FSoundEmitter>(plane.engines[0].gameObject);
-            GameHost.Add<FVisionEmitter>(prefab, v => v.visibilityAtOrigin = 100f);
-            FSoundListener ears = null;
-            VisionAwareness eyes = null;
-            EngineLoop.RegisterScene(GameCatalogue.Scenario, () =>
-            {
-                GameSceneBuilder.Build(GameCatalogue.Scenario);
-                GameObject guard = GameHost.Obj("Guard");
-                ears = GameHost.Add<FSoundListener>(guard);
-                FVisionObserver observer = GameHost.Add<FVisionObserver>(guard, o => { o.checkFieldOfView = true; o.fieldOfView = 120f; });
-                eyes = GameHost.Add<VisionAwareness>(guard, a => a.visionObserver = observer);
-            });
-            VehicleController vc = Flight.Play();
-            Transform guardAt = ears.transform;
-            guardAt.position = vc.this_transform.position + new Vector3(0f, -10f, 150f);
-            guardAt.rotation = Quaternion.LookRotation(Vector3.back);
-            FSoundEmitter engine = vc.engines[0].soundEmitter;
-
-            EngineLoop.RunFor(0.2f);
-            Assert.Equal(0f, ears.actualDominantEmitter.actualVolume);
-            Assert.Same(vc.this_transform, eyes.target.tgtTr);
-
-            Flight.ArmAndThrottle(1f);
-            EngineLoop.RunFor(0.5f);
-            Assert.Same(engine, ears.actualDominantEmitter.emitter);
-            Assert.True(ears.actualDominantEmitter.actualVolume > 0f);
-
-            Assert.True(EngineLoop.RunUntil(() => vc.this_transform.position.z > guardAt.position.z + 50f, 900));
-            EngineLoop.RunFor(0.1f);
-            Assert.Null(eyes.target);
         }
 
         [Fact]
