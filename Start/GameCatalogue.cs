@@ -38,14 +38,31 @@ namespace Start
 		public const string Duel = "Death Match";
 		public const string DuelLevel = "Duel";
 		public const string DuelPrefab = "Duel";
+		public const string FlightSchool = "Flight School";
+		public const string Lesson1 = "Lesson 1";
+		public const string Lesson2 = "Lesson 2";
+		public const string Lesson3 = "Lesson 3";
+		public const string Lesson1Prefab = "Tutorial1";
+		public const string Lesson2Prefab = "Tutorial2";
+		public const string Lesson3Prefab = "FlightSchoolLesson1";
+		/// <summary>The flight school's progress: each lesson completed opens the next, the first one the glider.</summary>
+		public const string SchoolSave = "FlightSchool";
+		public const string Airbus = "Airbus";
+		public const string AirbusPrefab = "Airbus";
+		public const string RoadRunner = "Road Runner";
+		public const string RoadRunnerPrefab = "RoadRunner";
+		public const string Cargo = "Cargo";
+		public const string CargoPrefab = "Cargo";
+		public const string RocketLaunch = "Rocket Launch";
+		public const string RocketLaunchPrefab = "RocketLaunch";
+		public const string Formation = "Formation Flight";
+		public const string FormationPrefab = "FreeFlightMultiplayer_rcp3";
 
 		public const string Vehicle = "Trainer";
 		public const string Racer = "Racer";
 		public const string Glider = "Glider";
 		public const string RacerStoreId = "com.rcplane3.racer";
 		public const string RacerPurchaseId = "rcp3_racer";
-		/// <summary>Free flight's progress (its saveName), which opens the glider.</summary>
-		public const string FreeFlightProgress = "FF";
 		public const string Poster = "_poster";
 		public const string Display = "_display";
 
@@ -57,6 +74,7 @@ namespace Start
 				l.description = "Free flight over the airfield.";
 				l.vehicleType = new FVehicleType[] { FVehicleType.Plane };
 				l.multiplayerType = FGameItemMultiplayerType.Both;
+				l.availableInMultiplayer = true;
 				l.levelScreenshots = Photos(Level, 2);
 			});
 			FGameModeInfo freeFlight = Data.New<FGameModeInfo>(m =>
@@ -69,10 +87,15 @@ namespace Start
 				m.multiplayerType = FGameItemMultiplayerType.Both;
 				m.levels = new FGameModeLevelInfo[] { level };
 			});
-			FGameModeLevelInfo circuit = NewLevel(Circuit, CircuitPrefab);
-			FGameModeLevelInfo marathon = NewLevel(Marathon, MarathonPrefab);
-			LockBehind(circuit, 1);
-			LockBehind(marathon, 3);
+			FGameModeLevelInfo circuit = LockBehind(NewLevel(Circuit, CircuitPrefab), RaceSave, 1);
+			FGameModeLevelInfo marathon = LockBehind(NewLevel(Marathon, MarathonPrefab), RaceSave, 2);
+			FGameModeLevelInfo lesson2 = LockBehind(NewLevel(Lesson2, Lesson2Prefab), SchoolSave, 1);
+			FGameModeLevelInfo lesson3 = LockBehind(NewLevel(Lesson3, Lesson3Prefab), SchoolSave, 2);
+			// The third lesson teaches the sticks of any vehicle (bank "on vehicles that support it").
+			lesson3.vehicleType = new FVehicleType[] { FVehicleType.Plane, FVehicleType.Heli };
+			// The launch mission's pilot flies a helicopter (FGameModeMissionRocketLaunch.BalmerShootScene).
+			FGameModeLevelInfo rocketLaunch = NewLevel(RocketLaunch, RocketLaunchPrefab);
+			rocketLaunch.vehicleType = new FVehicleType[] { FVehicleType.Heli };
 			FScenarioInfo airfield = Data.New<FScenarioInfo>(s =>
 			{
 				s.name = Scenario;
@@ -85,11 +108,18 @@ namespace Start
 				s.gameModes = new FGameModeInfo[]
 				{
 					freeFlight,
-					Mode(GateRun, "Fly through the gate, then land at the hangar.", NewLevel(GateRun, GateRunPrefab)),
-					Mode(Race, "Three gates races, each opening the next.", NewLevel(Sprint, SprintPrefab), circuit, marathon),
-					Mode(Rodeo, "Each coin scores once before the time is up.", NewLevel(RodeoLevel, RodeoPrefab)),
-					Mode(CoinRace, "A lap through the gates; the coin comes back each lap.", NewLevel(CoinRace, CoinRacePrefab)),
-					Mode(Duel, "Two kills win, two deaths lose.", NewLevel(DuelLevel, DuelPrefab)),
+					Mode(FlightSchool, "Three lessons, each opening the next: the sticks, the first flight and landing, the sticks in Mode 2.", Offline,
+						NewLevel(Lesson1, Lesson1Prefab), lesson2, lesson3),
+					Mode(GateRun, "Fly through the gate, then land at the hangar.", Offline, NewLevel(GateRun, GateRunPrefab)),
+					Mode(Race, "Three gates races, each opening the next.", FGameItemMultiplayerType.Both, NewLevel(Sprint, SprintPrefab), circuit, marathon),
+					Mode(Rodeo, "Each coin scores once before the time is up.", Offline, NewLevel(RodeoLevel, RodeoPrefab)),
+					Mode(CoinRace, "A lap through the gates; the coin comes back each lap.", Offline, NewLevel(CoinRace, CoinRacePrefab)),
+					Mode(Airbus, "Land on each strip in turn before the time is up.", Offline, NewLevel(Airbus, AirbusPrefab)),
+					Mode(RoadRunner, "Fly low and fast over the road; the run ends once you stay off it too long.", Offline, NewLevel(RoadRunner, RoadRunnerPrefab)),
+					Mode(Cargo, "Load the crate at the barn and drop it on the field.", Offline, NewLevel(Cargo, CargoPrefab)),
+					Mode(RocketLaunch, "Launch the rocket, then fetch its payload.", Offline, rocketLaunch),
+					Mode(Formation, "Free flight with other pilots; fly close together to earn the formation badges.", Online, NewLevel(Formation, FormationPrefab)),
+					Mode(Duel, "Two kills win, two deaths lose.", Online, NewLevel(DuelLevel, DuelPrefab)),
 				};
 			});
 			return new FScenarioInfo[] { airfield };
@@ -99,7 +129,7 @@ namespace Start
 		{
 			FVehicleInfo trainer = Plane(Vehicle, "High wing electric trainer.", v => { });
 			// Two more planes (the trainer's build for now): the racer, sold in the store as a bundle,
-			// and the glider, opened by free-flight progress.
+			// and the glider, opened by the flight school.
 			FVehicleInfo racer = Plane(Racer, "The aerobatic racer.", v =>
 			{
 				v.inApp.isBundle = true;
@@ -108,12 +138,8 @@ namespace Start
 			});
 			FVehicleInfo glider = Plane(Glider, "A slow and forgiving glider.", v =>
 			{
-				v.gameLock.lockActive = true;
-				v.gameLock.type = FGameLockType.Int;
-				v.gameLock.lockSaveString = FreeFlightProgress;
-				v.gameLock.requiredInt = 1;
-				v.gameLock.userRelative = true;
-				v.gameLock.description = "Complete a free flight to fly the glider.";
+				LockBehind(v, SchoolSave, 1);
+				v.gameLock.description = "Complete the first flight lesson to fly the glider.";
 			});
 			return new FVehicleInfo[] { trainer, racer, glider };
 		}
@@ -136,7 +162,7 @@ namespace Start
 		}
 
 		/// <summary>
-		/// A single-player level whose game mode is the prefab GameModesRoot/resource.
+		/// A plane level whose game mode is the prefab GameModesRoot/resource.
 		/// </summary>
 		static FGameModeLevelInfo NewLevel(string name, string resource)
 		{
@@ -145,33 +171,47 @@ namespace Start
 				l.name = name;
 				l.mainResource.resourceName = resource;
 				l.vehicleType = new FVehicleType[] { FVehicleType.Plane };
-				l.multiplayerType = FGameItemMultiplayerType.Disabled;
 			});
 		}
 
-		static FGameModeInfo Mode(string name, string description, params FGameModeLevelInfo[] levels)
+		const FGameItemMultiplayerType Offline = FGameItemMultiplayerType.OfflineOnly;
+		const FGameItemMultiplayerType Online = FGameItemMultiplayerType.OnlineOnly;
+
+		/// <summary>
+		/// A game mode listed for single player (OfflineOnly), multiplayer (OnlineOnly) or both. The
+		/// levels of a mode listed for multiplayer start at Play like free flight's, the pause menu
+		/// finding the match (an OnlineOnly level would find it on Play instead of starting).
+		/// </summary>
+		static FGameModeInfo Mode(string name, string description, FGameItemMultiplayerType multiplayer, params FGameModeLevelInfo[] levels)
 		{
+			foreach (FGameModeLevelInfo l in levels)
+			{
+				l.multiplayerType = multiplayer == Offline ? Offline : FGameItemMultiplayerType.Both;
+				l.availableInMultiplayer = multiplayer != Offline;
+			}
 			return Data.New<FGameModeInfo>(m =>
 			{
 				m.name = name;
 				m.description = description;
 				m.type = FGameItemType.GameMode;
 				m.displayResource.resourceName = name + Poster;
-				m.multiplayerType = FGameItemMultiplayerType.Disabled;
+				m.multiplayerType = multiplayer;
 				m.levels = levels;
 			});
 		}
 
 		/// <summary>
-		/// The level opens once the races' progress reaches required (per player).
+		/// The item opens once the progress saved under save reaches required (per player), as the
+		/// game modes' UnlockProgress writes it.
 		/// </summary>
-		static void LockBehind(FGameModeLevelInfo level, int required)
+		static T LockBehind<T>(T item, string save, int required) where T : FGameItemBase
 		{
-			level.gameLock.lockActive = true;
-			level.gameLock.type = FGameLockType.Int;
-			level.gameLock.lockSaveString = RaceSave;
-			level.gameLock.requiredInt = required;
-			level.gameLock.userRelative = true;
+			item.gameLock.lockActive = true;
+			item.gameLock.type = FGameLockType.Int;
+			item.gameLock.lockSaveString = save;
+			item.gameLock.requiredInt = required;
+			item.gameLock.userRelative = true;
+			return item;
 		}
 
 		/// <summary>

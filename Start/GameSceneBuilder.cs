@@ -67,6 +67,7 @@ namespace Start
 			Add<BoxCollider>(ground, c => c.size = new Vector3(20000f, 2f, 20000f));
 
 			Homes();
+			ModeScenery();
 			Sky();
 			Weather();
 			StreamedWorld();
@@ -238,7 +239,8 @@ namespace Start
 
 			FGameGUIControllerRC_plane hud = Add<FGameGUIControllerRC_plane>(gui);
 			hud.updateStatuses = true;
-			hud.gameGUIMainPanel = Panel<FGUIBasePanel>("GameGUIPanel", ui);
+			FGUI_GameGUIPanel gamePanel = GameGuiPanel(ui);
+			hud.gameGUIMainPanel = gamePanel;
 			hud.missionGUIMainPanel = Panel<FGUIBasePanel>("MissionGUIPanel", ui);
 			Transform game = hud.gameGUIMainPanel.transform;
 			Button("PauseButton", game, gui, "PauseButton");
@@ -246,9 +248,7 @@ namespace Start
 			hud.cameraButton = Control<dfButton>("CameraButton", game, true);
 			hud.navArrow = Make<FGUINavigationArrow>("NavigationArrow", game, n => n.graphicRoot = Obj("Arrow", n.transform));
 			hud.console = Console(game);
-			hud.comicBubble = Make<FGUIComicBubbleController>("ComicBubble", game);
-			hud.comicBubble.bubble = Control<dfPanel>("Bubble", hud.comicBubble.transform);
-			hud.comicBubble.messageLabel = Control<dfLabel>("Message", hud.comicBubble.bubble.transform, true);
+			hud.comicBubble = ComicBubble(game);
 			hud.generalLoadingPanel = Panel<FGUIGeneralLoadingPanel>("GeneralLoadingPanel", ui);
 			hud.speedDisplay = Make<FGUISpeedDisplay>("SpeedDisplay", game, d =>
 			{
@@ -289,6 +289,8 @@ namespace Start
 			});
 
 			hud.controlModeHandler = Sticks(game);
+			gamePanel.leftStick = hud.controlModeHandler.leftStick;
+			gamePanel.rightStick = hud.controlModeHandler.rightStick;
 			TrimScreens(game, hud.controlModeHandler);
 			DifficultySettings_panel difficulty = Panel<DifficultySettings_panel>("DifficultyPanel", game);
 			difficulty.GetComponent<dfPanel>().IsVisible = true;

@@ -208,7 +208,7 @@ namespace Start
 				p.arcadePhysicsCnt = arcade;
 				p.maxHealth = 100f;
 				p.collisionThreshold = 30f;
-				p.groundHeightLayerMask = 1 << GameSceneBuilder.GroundLayer;
+				p.groundHeightLayerMask = (1 << GameSceneBuilder.GroundLayer) | (1 << GameSceneBuilder.RoadLayer);
 				// The air moves with the wind in realistic physics too.
 				p.addWind = true;
 				p.defaultControlMode = FRCControlMode.Mode2;
@@ -303,13 +303,7 @@ namespace Start
 		{
 			GameObject go = Prefab(GameCatalogue.FreeFlightPrefab);
 			Add<FNetView>(go);
-			FGameModePlaylistManager music = Add<FGameModePlaylistManager>(go, p =>
-			{
-				p.playlist = new FPlaylist[] { Playlist(FlightPlaylist, FlightTrack) };
-				p.gameplay_playlist = FlightPlaylist;
-				p.playMusicAtStart = true;
-				p.stopMusicAtEnd = true;
-			});
+			FGameModePlaylistManager music = ModeMusic(go);
 			Add<FGameMode_FreeFlight_rcp3>(go, m =>
 			{
 				m.name = GameCatalogue.FreeFlight;
@@ -325,152 +319,6 @@ namespace Start
 				m.gameModeMusic = music;
 			});
 			return go;
-		}
-
-		/// <summary>
-		/// The other levels' game modes (GameCatalogue): the gate run, three races (the last one
-		/// timed), a race whose coins come back each lap, the coin rodeo and the death match.
-		/// </summary>
-		static void ModePrefabs()
-		{
-			GameObject gateRun = ModePrefab<FGameMode_FreeFlight_rcp3>(GameCatalogue.GateRunPrefab, m =>
-			{
-				m.completeSaveId = 1;
-				m.recordLastVehicleHome = true;
-				m.requiresLandingForCompletition = true;
-				m.landingBase = GameSceneBuilder.Hangar;
-				m.allowNextMission = true;
-			});
-			gateRun.GetComponent<FGameMode>().checkpoints = new System.Collections.Generic.List<FGameModeCheckpoint> { Gate(gateRun, "Gate", new Vector3(0f, 250f, 1000f)) };
-
-			RacePrefab(GameCatalogue.SprintPrefab, 1, 0f);
-			RacePrefab(GameCatalogue.CircuitPrefab, 2, 0f);
-			RacePrefab(GameCatalogue.MarathonPrefab, 3, GameCatalogue.MarathonTime);
-			FGameModeSimpleRace coinRace = RacePrefab(GameCatalogue.CoinRacePrefab, 1, 0f).GetComponent<FGameModeSimpleRace>();
-			coinRace.resetCoinsOnLap = true;
-			coinRace.localPlayerCentric = true;
-			coinRace.gatherCoinsOnAwake = true;
-			FCoin coin = Child<FCoin>(coinRace.gameObject, "Coin", new Vector3(500f, 250f, 1000f), c => { c.disableAfterTrigger = true; c.useTriggererRootRigidbody = true; });
-			Trigger(coin.gameObject, new Vector3(40f, 40f, 40f));
-
-			GameObject rodeo = ModePrefab<FGameMode_CoinRodeo_rcp3>(GameCatalogue.RodeoPrefab, m =>
-			{
-				m.rodeoCoinScore_name = "Score";
-				m.scores = new FGameModeStat[] { new FGameModeStat("Score", 0f) };
-				m.coin_scoreInfos = new FGameMode_CoinRodeo_rcp3.FRodeoCoinScoreInfo[]
-				{
-					new FGameMode_CoinRodeo_rcp3.FRodeoCoinScoreInfo { coinId = 0, score = 500f },
-					new FGameMode_CoinRodeo_rcp3.FRodeoCoinScoreInfo { coinId = 1, score = 700f },
-				};
-				m.startTimeoutTime = 5f;
-				m.timeoutBehaviour = true;
-				m.timeoutGameEnd = true;
-				m.hasRodeoAchievements = true;
-			});
-			FGameMode_CoinRodeo_rcp3 rodeoMode = rodeo.GetComponent<FGameMode_CoinRodeo_rcp3>();
-			rodeoMode.rodeoCoins = new FGameMode_CoinRodeo_coin[] { RodeoCoin(rodeoMode, 0, new Vector3(0f, 250f, 1000f)), RodeoCoin(rodeoMode, 1, new Vector3(500f, 250f, 1000f)) };
-			string[] achievements = { "ach_coins100", "ach_rodeo200k", "ach_rodeo1k" };
-			rodeoMode.rodeoAchievement = new FAchievementBase[achievements.Length];
-			for (int i = 0; i < achievements.Length; i++)
-			{
-				int id = i;
-				rodeoMode.rodeoAchievement[i] = Make<FAchievementBase>(achievements[i], rodeo.transform, a => { a.achievementID = achievements[id]; a.ID = id; });
-			}
-
-			ModePrefab<FGameMode_DeathMatch_rcp3>(GameCatalogue.DuelPrefab, m =>
-			{
-				m.killsToWin = 2;
-				m.deathsToLoose = 2;
-				m.playerTeams = new FTeamInfo[]
-				{
-					new FTeamInfo { name = "Blue", identifier = "blue" },
-					new FTeamInfo { name = "Red", identifier = "red", startPositions = new string[] { GameSceneBuilder.Hangar } },
-				};
-				m.scores = Stats("Kills", "Deaths", "Team Kills", "Team Deaths");
-			});
-		}
-
-		static FGameModeStat[] Stats(params string[] names)
-		{
-			FGameModeStat[] stats = new FGameModeStat[names.Length];
-			for (int i = 0; i < names.Length; i++)
-			{
-				stats[i] = new FGameModeStat(names[i], 0f);
-			}
-			return stats;
-		}
-
-		/// <summary>
-		/// A game mode prefab under the game modes' folder, starting at the runway after a second's
-		/// countdown; its round ends for the local player.
-		/// </summary>
-		static GameObject ModePrefab<T>(string resource, System.Action<T> set) where T : FGameMode
-		{
-			GameObject go = Prefab(resource);
-			Add<FNetView>(go);
-			Add<T>(go, m =>
-			{
-				m.name = resource;
-				m.saveName = resource;
-				m.startPositionName = GameSceneBuilder.StartHome;
-				m.startCountdownTimer = 1f;
-				m.endScreenWaitTime = 2f;
-				m.endType = FGameModeEndType.LocalPlayer;
-				set(m);
-			});
-			Resources.Register(GameCatalogue.GameModesRoot + "/" + resource, go);
-			return go;
-		}
-
-		/// <summary>
-		/// A race of one lap through two gates, sharing the races' progress; a time limit fails it.
-		/// </summary>
-		static GameObject RacePrefab(string resource, int completeSaveId, float timeLimit)
-		{
-			GameObject race = ModePrefab<FGameModeSimpleRace>(resource, m =>
-			{
-				m.saveName = GameCatalogue.RaceSave;
-				m.completeSaveId = completeSaveId;
-				m.laps = 1;
-				m.endAtFinalCheckpoint = true;
-				m.allowNextMission = true;
-				m.startTimeoutTime = timeLimit;
-				m.timeoutBehaviour = timeLimit > 0f;
-				m.timeoutGameEnd = timeLimit > 0f;
-				m.scores = new FGameModeStat[]
-				{
-					new FGameModeStat("Total Time", 0f, 0, FGameModeScoreType.Time),
-					new FGameModeStat("Best Lap", 0f, 0, FGameModeScoreType.Time),
-					new FGameModeStat("Final Rank", 0f),
-				};
-			});
-			race.GetComponent<FGameMode>().checkpoints = new System.Collections.Generic.List<FGameModeCheckpoint>
-			{
-				Gate(race, "Gate0", new Vector3(0f, 250f, 1000f)),
-				Gate(race, "Gate1", new Vector3(1000f, 250f, 1000f)),
-			};
-			return race;
-		}
-
-		static T Child<T>(GameObject mode, string name, Vector3 position, System.Action<T> set = null) where T : Component
-		{
-			T c = Make<T>(name, mode.transform, set);
-			c.transform.position = position;
-			return c;
-		}
-
-		static FGameModeCheckpoint Gate(GameObject mode, string name, Vector3 position)
-		{
-			FGameModeCheckpoint gate = Child<FGameModeCheckpoint>(mode, name, position, c => c.useTriggererRootRigidbody = true);
-			Trigger(gate.gameObject, new Vector3(60f, 60f, 20f));
-			return gate;
-		}
-
-		static FGameMode_CoinRodeo_coin RodeoCoin(FGameMode_CoinRodeo_rcp3 rodeo, int id, Vector3 position)
-		{
-			FGameMode_CoinRodeo_coin coin = Child<FGameMode_CoinRodeo_coin>(rodeo.gameObject, "Coin" + id, position, c => { c.coinId = id; c.gameMode = rodeo; });
-			Trigger(coin.gameObject, new Vector3(40f, 40f, 40f));
-			return coin;
 		}
 
 		/// <summary>

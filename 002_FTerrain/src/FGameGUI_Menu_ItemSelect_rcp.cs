@@ -33,7 +33,8 @@ public class FGameGUI_Menu_ItemSelect_rcp : FGameGUI_Menu_base_rcp
 	}
 
 	/// <summary>
-	/// Starts from the item FGameData already holds for this kind, else from the first one, and
+	/// Starts from the item last chosen on this panel (saved by SetDataItem, also across starts),
+	/// else from the item FGameData already holds for this kind, else from the first one, and
 	/// displays it.
 	/// </summary>
 	public virtual void HandleData()
@@ -45,11 +46,27 @@ public class FGameGUI_Menu_ItemSelect_rcp : FGameGUI_Menu_base_rcp
 			return;
 		}
 
+		string saved = FPlayerPrefs.GetString(SaveKey(), true);
+		int id = itemList.FindIndex(i => i.name == saved);
+
 		FGameItemBase current = FGameData.GetActualItem(type);
 
-		int id = current != null ? itemList.IndexOf(current) : -1;
+		if(id < 0 && current != null)
+			id = itemList.IndexOf(current);
 
 		SelectItem(id >= 0 ? id : 0);
+	}
+
+	/// <summary>
+	/// "p_" and the kind, as the menu panels save a choice; a level's key also names its game mode
+	/// ("p_Trackg_" and the mode), so each mode keeps its own level.
+	/// </summary>
+	string SaveKey()
+	{
+		if(type == FGameDataType.Track && FGameData.actualGameMode != null)
+			return "p_" + type.ToString() + "g_" + FGameData.actualGameMode.name;
+
+		return "p_" + type.ToString();
 	}
 
 	public void SelectItem(int id)
@@ -85,6 +102,8 @@ public class FGameGUI_Menu_ItemSelect_rcp : FGameGUI_Menu_base_rcp
 	public virtual void SetDataItem()
 	{
 		MainController.gameData.SetItem(type, actualItem);
+
+		FPlayerPrefs.SetString(SaveKey(), actualItem.name, true);
 	}
 
 	/// <summary>

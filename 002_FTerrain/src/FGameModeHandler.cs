@@ -6,8 +6,8 @@ using UnityEngine;
 /// level (SceneControllerGame.HandleGameMode); the level's prefab (its main resource, else the
 /// mode's) is loaded from the scenario's gameModeRootPath and instantiated as actualGameModeLevel,
 /// its game timer's timeout is tied to GameModeTimeExpired, and the scene controller's
-/// SetupGameModeStarter runs its MainSetup. Asking again for the same level (retry, restart) sets up
-/// the instance already loaded. NextLevel goes on to the next level of the mode.
+/// SetupGameModeStarter runs its MainSetup. Asking again for the same level (retry, restart) loads a
+/// fresh instance, a new round. NextLevel goes on to the next level of the mode.
 /// </summary>
 public class FGameModeHandler : MonoBehaviour
 {
@@ -93,24 +93,21 @@ public class FGameModeHandler : MonoBehaviour
 		// The level's scenario settings are current also when the menu already set the track.
 		MainController.scenarioSettings = lv.scenarioSettings;
 
-		if(actualGameModeLevel == null || actualLevelInfo != lv)
+		UnloadActual();
+
+		FGameMode mode = InstantiateMode(sc, gm, lv);
+		if(mode == null)
 		{
-			UnloadActual();
-
-			FGameMode mode = InstantiateMode(sc, gm, lv);
-			if(mode == null)
-			{
-				Debug.LogError("FGameModeHandler LoadGameMode: could not load game mode " + gameModeName + " level " + lv.name);
-				return null;
-			}
-
-			actualGameModeLevel = mode;
-			actualLevelInfo = lv;
-
-			if(mode.gameTimer == null)
-				mode.gameTimer = new FTimer();
-			mode.gameTimer.SetTimeoutAction(mode.GameModeTimeExpired);
+			Debug.LogError("FGameModeHandler LoadGameMode: could not load game mode " + gameModeName + " level " + lv.name);
+			return null;
 		}
+
+		actualGameModeLevel = mode;
+		actualLevelInfo = lv;
+
+		if(mode.gameTimer == null)
+			mode.gameTimer = new FTimer();
+		mode.gameTimer.SetTimeoutAction(mode.GameModeTimeExpired);
 
 		StartGameMode();
 

@@ -12,13 +12,12 @@ namespace Game.Tests
     /// Ads, the in-app store and content gating (JOBS G9-G11), and the video settings with the device
     /// profile (C3/F8), in the program's kept managers: the ads manager with its platforms, the store
     /// with the complete edition and the racer's bundle, and the game data with the racer (sold as a
-    /// bundle) and the glider (opened by free-flight progress).
+    /// bundle); the glider opened by the flight school is in GameModeTests.
     /// </summary>
     public class AdsStoreTests : ProgramTest
     {
         const string Racer = GameCatalogue.Racer;
         const string RacerPurchaseId = GameCatalogue.RacerPurchaseId;
-        const string Glider = GameCatalogue.Glider;
 
         int chartboostRequests;
 
@@ -168,26 +167,6 @@ namespace Game.Tests
             Assert.True(racer.IsAvailable());
             Click(MenuButton("GeneralButtons/NextButton"));
             Assert.Same(racer, FGameData.actualVehicle);
-        }
-
-        [Fact]
-        public void AVehicleLockedByProgressOpensOnceItsGameModeIsCompleted()
-        {
-            StartInMenu();
-            FVehicleInfo glider = Vehicle(Glider);
-            Assert.False(glider.IsAvailable());
-
-            MainController.LoadGame();
-            Until(() => Application.loadedLevelName == GameCatalogue.Scenario && GameController.localPlayer != null && GameController.localPlayer.actualVehicle != null, 120f);
-            FGUIPauseMenu start = GameController.sceneGUIController.pauseMenu;
-            Until(() => start.gameModeStartMode && start.actualStatus);
-            Click(start.playButton);
-            Until(() => GameController.gameMode.gameStarted);
-            Assert.False(glider.IsAvailable());
-
-            GameController.gameMode.GameModeCompletedBy(GameController.localPlayer);
-
-            Assert.True(glider.IsAvailable());
         }
 
         [Fact]

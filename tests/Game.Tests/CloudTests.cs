@@ -398,7 +398,7 @@ namespace Game.Tests
 
             FGUIAchievementPanel panel = Gui.achievementPanel;
             Assert.True(panel.actualStatus);
-            Assert.Equal(new[] { "Hundred coins", "Rodeo rider", "Rodeo star" }, panel.achievementLines.Select(l => l.achievementName.Text));
+            Assert.Equal(new[] { "Diamond", "Hundred coins", "Rodeo rider", "Rodeo star", "Three-ship", "Wingman" }, panel.achievementLines.Select(l => l.achievementName.Text));
             Assert.False(panel.emptyMessage.IsVisible);
         }
         #endregion

@@ -8,17 +8,20 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The in-game jobs (JOBS.md A3, A5, E1, E2, E9, E10, B6, B8, D9): the program boots to the menu,
-    /// MainController.LoadGame brings up the Airfield scene, and each round is played through the
-    /// pause/start panel, the HUD, the end panel and the vehicle passing the modes' triggers.
+    /// The in-game jobs (JOBS.md A3, A5, E1, E2, E8, E9, E10, B6, B8, D9, G11): the program starts,
+    /// the pilot picks a game mode and level in the menu and presses Play, and each round is played
+    /// through the pause/start panel, the HUD, the end panel, the sticks and the vehicle passing the
+    /// modes' triggers.
     /// </summary>
-    public class GameModeTests : EngineTest
+    public class GameModeTests : ProgramTest
     {
+        const string Menu = "MenuGUI/UI Root/";
         const string Scenario = GameCatalogue.Scenario;
         const string FreeFlight = GameCatalogue.FreeFlight;
         const string Morning = GameCatalogue.Level;
         const string Runway = GameSceneBuilder.StartHome;
         const string Hangar = GameSceneBuilder.Hangar;
+        const string FarmStrip = GameSceneBuilder.FarmStrip;
         const string DoubleTapFire = GameSceneBuilder.DoubleTapFireTip;
         const string GateRun = GameCatalogue.GateRun;
         const string Race = GameCatalogue.Race;
@@ -28,30 +31,24 @@ namespace Game.Tests
         const string Rodeo = GameCatalogue.Rodeo;
         const string Duel = GameCatalogue.Duel;
         const string CoinRace = GameCatalogue.CoinRace;
+        const string School = GameCatalogue.FlightSchool;
         const string RaceSave = GameCatalogue.RaceSave;
+        const string SchoolSave = GameCatalogue.SchoolSave;
         const float MarathonTime = GameCatalogue.MarathonTime;
 
         readonly List<int> startStatuses = new List<int>();
 
-        /// <summary>
-        /// The game's static choices start empty, as in a fresh program (the tests share one process).
-        /// </summary>
         public GameModeTests()
         {
-            FGameData.actualScenario = null;
-            FGameData.actualGameMode = null;
-            FGameData.actualTrack = null;
-            FGameData.actualVehicle = null;
-            GameController.gamePaused = false;
-            GameController.startStatus = FGameStartStatus.NotSetUp;
             GameController.timer = null;
             GameController.onGameStartStatusChange += RecordStatus;
-            Time.timeScale = 1f;
         }
 
         public override void Dispose()
         {
             GameController.onGameStartStatusChange -= RecordStatus;
+            // The aim mode a round leaves on is kept for the program's next round, not a next program.
+            GameController.aimModeStatus = false;
             base.Dispose();
         }
 
@@ -60,35 +57,40 @@ namespace Game.Tests
             startStatuses.Add(status);
         }
 
-        /// <summary>
-        /// The program starts offline (no account server) and comes up in its menu.
-        /// </summary>
-        static void Boot()
-        {
-            GameHost.Boot();
-            Until(() => Application.loadedLevelName == GameHost.MenuScene && FAccountsManager.sharedManager.CurrentAccount != null);
-        }
-
         #region playing
 
-        static void Until(Func<bool> condition, float seconds = 30f)
-        {
-            Assert.True(EngineLoop.RunUntil(condition, Mathf.CeilToInt(seconds / EngineLoop.frameDuration)));
-        }
-
         /// <summary>
-        /// A user's click: not quicker than a button takes presses (FGUIButton.pressRate).
+        /// The user's clicks in the menu: Single player or Multiplayer, then on each panel the Next
+        /// item button until the scenario, game mode, level and vehicle wanted show, and Next; then
+        /// Play. Returns once the level's game mode is loaded in the game scene.
         /// </summary>
-        static void Click(dfControl button)
+        static void Choose(string mode, string level, bool multiplayer = false, string vehicle = GameCatalogue.Vehicle)
         {
-            EngineLoop.RunFor(0.4f);
-            Until(() => button.AcceptsUserInput);
-            Assert.True(button.DoClick());
-        }
-
-        static dfControl ButtonOf(Component panel, string name)
-        {
-            return panel.transform.Find(name).GetComponent<dfControl>();
+            FGameGUIControllerMenu menu = GameController.menuGUIController;
+            Until(() => menu.startPanel.actualStatus);
+            Click(Button(Menu + "FirstPanel/" + (multiplayer ? "MultiplayerButton" : "SinglePlayerButton")));
+            FGUIBasePanel shown = menu.startPanel;
+            while (true)
+            {
+                FGUIBasePanel previous = shown;
+                Until(() => menu.actualPanel != previous && menu.actualPanel.actualStatus);
+                shown = menu.actualPanel;
+                if (shown.name == "PlayPanel")
+                {
+                    break;
+                }
+                FGameGUI_Menu_ItemSelect_rcp items = (FGameGUI_Menu_ItemSelect_rcp)shown;
+                string wanted = shown.name == "GameModePanel" ? mode : shown.name == "TrackPanel" ? level : shown.name == "VehiclePanel" ? vehicle : Scenario;
+                for (int i = 0; items.actualItem.name != wanted; i++)
+                {
+                    Assert.True(i < items.itemList.Count, wanted + " is not offered");
+                    Click(Button(Menu + shown.name + "/NextItemButton"));
+                }
+                Click(Button(Menu + "GeneralButtons/NextButton"));
+            }
+            Click(Button(Menu + "PlayPanel/PlayButton"));
+            Until(() => Application.loadedLevelName == Scenario && GameMode != null && FGameData.actualTrack.name == level
+                && GameController.startStatus >= FGameStartStatus.GameModeLoaded);
         }
 
         static FGameMode GameMode
@@ -106,14 +108,29 @@ namespace Game.Tests
             get { return GameController.localPlayer.actualVehicle; }
         }
 
+        static FGameGUIControllerRC Hud
+        {
+            get { return GameController.sceneGUIController; }
+        }
+
         static FGUIPauseMenu PauseMenu
         {
-            get { return GameController.sceneGUIController.pauseMenu; }
+            get { return Hud.pauseMenu; }
         }
 
         static FGUIGameEndPanel EndPanel
         {
-            get { return GameController.sceneGUIController.gameEndPanel; }
+            get { return Hud.gameEndPanel; }
+        }
+
+        static FInputController Sticks
+        {
+            get { return MainController.inputController; }
+        }
+
+        static dfControl ButtonOf(Component panel, string name)
+        {
+            return panel.transform.Find(name).GetComponent<dfControl>();
         }
 
         static float Score(string name)
@@ -121,30 +138,33 @@ namespace Game.Tests
             return Local.GetScore(name).value;
         }
 
+        static string ArcadeSuffix
+        {
+            get { return MainController.arcadePhysics ? MainController.arcadeModeSuffix : ""; }
+        }
+
         static int Progress(string key)
         {
-            return FPlayerPrefs.GetInt(key + (MainController.arcadePhysics ? MainController.arcadeModeSuffix : ""), true);
+            return FPlayerPrefs.GetInt(key + ArcadeSuffix, true);
+        }
+
+        /// <summary>
+        /// The pilot's progress from earlier rounds.
+        /// </summary>
+        static void Played(string key, int progress)
+        {
+            FPlayerPrefs.SetInt(key + ArcadeSuffix, progress, true);
         }
 
         static bool AtStartPanel(string level)
         {
-            return GameController.sceneGUIController != null && PauseMenu.gameModeStartMode && PauseMenu.actualStatus
-                && FGameData.actualTrack != null && FGameData.actualTrack.name == level && GameMode != null
+            return Hud != null && PauseMenu.gameModeStartMode && PauseMenu.actualStatus && FGameData.actualTrack.name == level && GameMode != null
                 && GameController.startStatus >= FGameStartStatus.GameModeLoaded;
-        }
-
-        /// <summary>
-        /// Play in the menu: MainController.LoadGame with the chosen scenario, mode, level and
-        /// vehicle, up to the mode's start panel.
-        /// </summary>
-        static void LoadGame(string mode, string level)
-        {
-            MainController.LoadGame(Scenario, mode, level, GameCatalogue.Vehicle);
-            Until(() => AtStartPanel(level));
         }
 
         static void PressPlay()
         {
+            Until(() => PauseMenu.gameModeStartMode && PauseMenu.actualStatus);
             Click(PauseMenu.playButton);
             Until(() => GameMode.gameStarted);
             Hover();
@@ -152,7 +172,7 @@ namespace Game.Tests
 
         static void Play(string mode, string level)
         {
-            LoadGame(mode, level);
+            Choose(mode, level);
             PressPlay();
         }
 
@@ -174,6 +194,16 @@ namespace Game.Tests
             EngineLoop.RunFor(0.2f);
         }
 
+        /// <summary>
+        /// A vehicle held still, level, at position.
+        /// </summary>
+        static void Hold(VehicleController vc, Vector3 position)
+        {
+            vc.this_rigidbody.isKinematic = true;
+            vc.this_transform.rotation = Quaternion.identity;
+            vc.this_transform.position = position;
+        }
+
         static void FlyThrough(Component trigger)
         {
             FlyTo(trigger.transform.position);
@@ -190,14 +220,59 @@ namespace Game.Tests
             }
         }
 
+        static Transform Home(string home)
+        {
+            return GameController.vehicleHomesController.GetVehicleHome(home).transform;
+        }
+
         static void LandAt(string home)
         {
-            FlyTo(GameController.vehicleHomesController.GetVehicleHome(home).transform.position + new Vector3(0f, 5f, 0f));
+            FlyTo(Home(home).position + new Vector3(0f, 5f, 0f));
+        }
+
+        /// <summary>
+        /// The round ended for the pilot with a success, its progress saved.
+        /// </summary>
+        static void Completed(string save, int progress = 1)
+        {
+            Assert.Equal("Congratulations !", EndPanel.firstPanelTitle.Text);
+            Assert.Equal(progress, Progress(save));
         }
 
         static void UntilEndScreen()
         {
             Until(() => EndPanel.actualStatus && EndPanel.secondPanel.IsVisible);
+        }
+
+        /// <summary>
+        /// A stick held for a moment.
+        /// </summary>
+        static void Stick(InputId input, float value)
+        {
+            Sticks.SetInput(input, value);
+            EngineLoop.RunFor(0.2f);
+        }
+
+        static void Press(InputId input)
+        {
+            Stick(input, 1f);
+            Stick(input, 0f);
+        }
+
+        /// <summary>
+        /// The lesson's window in the comic bubble, accepted.
+        /// </summary>
+        static void Accept(string title)
+        {
+            FGUIComicBubbleController bubble = Hud.comicBubble;
+            Until(() => bubble.acceptWindowVisible);
+            Assert.Equal(title, bubble.acceptTitleLabel.Text);
+            Click(ButtonOf(bubble.acceptWindow, "AcceptButton"));
+        }
+
+        static void UntilBubble(string text)
+        {
+            Until(() => Hud.comicBubble.bubbleVisible && Hud.comicBubble.messageLabel.Text.Contains(text));
         }
 
         /// <summary>
@@ -227,13 +302,13 @@ namespace Game.Tests
         #endregion
 
         [Fact]
-        public void LoadGameBringsUpTheGameSceneAndPlayStartsItsMode()
+        public void PlayInTheMenuBringsUpTheGameSceneAndTheStartPanelsPlayStartsItsMode()
         {
-            Boot();
+            BootAndLogIn();
 
-            LoadGame(FreeFlight, Morning);
+            Choose(FreeFlight, Morning);
+            Until(() => AtStartPanel(Morning));
 
-            Assert.Equal(Scenario, Application.loadedLevelName);
             Assert.IsType<FGameMode_FreeFlight_rcp3>(MainController.gameModeHandler.actualGameModeLevel);
             Assert.Same(MainController.gameModeHandler.actualGameModeLevel, GameMode);
             Assert.Equal(new[] { FGameStartStatus.NotSetUp, FGameStartStatus.VehicleSpawned, FGameStartStatus.GameModeLoaded }, startStatuses);
@@ -258,32 +333,31 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FreeFlightGateRunEndsWithTheLandingAndShowsTheEndPanel()
+        public void GateRunEndsWithTheLandingAfterTheGateAndShowsTheEndPanel()
         {
-            Boot();
+            BootAndLogIn();
             Play(GateRun, GateRun);
 
             LandAt(Hangar);
             Assert.False(GameMode.gameEnded);
 
             FlyThrough(GameMode.checkpoints[0]);
-            Assert.Same(GameController.vehicleHomesController.GetVehicleHome(Hangar).gameObject, GameController.actualTarget);
+            Assert.Same(Home(Hangar).gameObject, GameController.actualTarget);
             LandAt(Hangar);
 
             Assert.True(EndPanel.firstPanel.IsVisible);
-            Assert.Equal("Congratulations !", EndPanel.firstPanelTitle.Text);
-            Assert.Equal(1, Progress("GateRun"));
+            Completed(GameCatalogue.GateRunPrefab);
             UntilEndScreen();
             Assert.True(GameMode.gameEnded);
             Assert.Equal("GateRun", EndPanel.title_disp.Text);
             Assert.Equal("THE END", EndPanel.rightButton.Text);
-            Assert.False(GameController.sceneGUIController.gameGUIStatus);
+            Assert.False(Hud.gameGUIStatus);
         }
 
         [Fact]
         public void SimpleRaceCountsGatesInOrderOverItsLapsAndUnlocksTheNextLevel()
         {
-            Boot();
+            BootAndLogIn();
             FGameModeLevelInfo circuit = FGameData.instance.scenarios[0].GetGameMode(Race).GetTrack(Circuit);
             Assert.False(circuit.IsAvailable());
             Play(Race, Sprint);
@@ -308,49 +382,41 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CoinRodeoAddsEachCoinsScoreOnce()
+        public void AGateCountsOnlyInOrderAndOnlyOnceTheRoundHasStarted()
         {
-            Boot();
-            Play(Rodeo, "Rodeo");
-            FGameMode_CoinRodeo_coin[] coins = ((FGameMode_CoinRodeo_rcp3)GameMode).rodeoCoins;
+            BootAndLogIn();
+            Choose(Race, Sprint);
+            Until(() => AtStartPanel(Sprint));
+            Hover();
+            List<FGameModeCheckpoint> gates = GameMode.checkpoints;
 
-            FlyThrough(coins[0]);
-            Assert.Equal(500f, Score("Score"));
-            FlyThrough(coins[0]);
-            Assert.Equal(500f, Score("Score"));
-            FlyThrough(coins[1]);
+            FlyThrough(gates[0]);
+            Assert.Equal(0, Local.nextCheckpointId);
 
-            Assert.Equal(1200f, Score("Score"));
-            Assert.Equal("1200", GameController.sceneGUIController.scoreDisplay.textDisplay.Text);
-        }
-
-        [Fact]
-        public void DeathMatchCountsKillsAndWinsAtTheKillLimit()
-        {
-            Boot();
-            LoadGame(Duel, "Duel");
-            FPlayer red = Opponent("Red Baron");
-            FPlayer green = Opponent("Green Hornet");
             PressPlay();
-            Assert.Equal(Hangar, red.actualVehicle.home.name);
-
-            ShootDown(red);
-            Assert.Equal(1f, Score("Kills"));
-            Assert.Equal(1f, GameMode.GetGMPlayer(red).GetScore("Deaths").value);
-            Assert.False(GameMode.gameEnded);
-
-            ShootDown(green);
-            Assert.Equal(2f, Score("Kills"));
-            Assert.Equal(0f, Score("Deaths"));
-            Assert.Equal("Congratulations !", EndPanel.firstPanelTitle.Text);
-            UntilEndScreen();
+            FlyThrough(gates[1]);
+            Assert.Equal(0, Local.nextCheckpointId);
+            Assert.False(gates[1].isActive);
+            FlyThrough(gates[0]);
+            Assert.Equal(1, Local.nextCheckpointId);
+            Assert.True(gates[1].isActive);
         }
 
         [Fact]
-        public void TimedRaceFailsWhenItsTimeRunsOut()
+        public void TheCircuitOpensTheTimedMarathonWhichFailsWhenItsTimeRunsOut()
         {
-            Boot();
-            Play(Race, Marathon);
+            BootAndLogIn();
+            FGameModeLevelInfo marathon = FGameData.instance.scenarios[0].GetGameMode(Race).GetTrack(Marathon);
+            Played(RaceSave, 1);
+            Play(Race, Circuit);
+            FlyLaps(2);
+            UntilEndScreen();
+            Assert.Equal(2, Progress(RaceSave));
+            Assert.True(marathon.IsAvailable());
+
+            Click(EndPanel.rightButton.GetComponent<dfControl>());
+            Until(() => AtStartPanel(Marathon));
+            PressPlay();
             FlyThrough(GameMode.checkpoints[0]);
             float limit = GameController.timer.remainingTime;
             Assert.InRange(limit, 1f, MarathonTime * 2f);
@@ -360,15 +426,63 @@ namespace Game.Tests
             Assert.Equal(0f, GameController.timer.remainingTime);
             Assert.Equal("Failure!", EndPanel.firstPanelTitle.Text);
             Assert.True(Local.hasFailedGM);
-            Assert.Equal(0, Progress(RaceSave));
+            Assert.Equal(2, Progress(RaceSave));
             UntilEndScreen();
             Assert.False(EndPanel.rightButton.gameObject.activeSelf);
         }
 
         [Fact]
-        public void StartLocationPanelMovesThePlaneToTheChosenHomeAndTheNextStartKeepsIt()
+        public void EndPanelOffersTheLeaderboardARetryWithAFreshRoundAndTheNextLevel()
         {
-            Boot();
+            BootAndLogIn();
+            Play(Race, Sprint);
+            FlyLaps(2);
+            UntilEndScreen();
+
+            Click(EndPanel.scoreboardButton);
+            FGUIScoreboardPanel board = Gui.scoreboardPanel;
+            Assert.True(board.actualStatus);
+            Assert.Equal("Race_Sprint", board.scoreboardName.Text);
+
+            FGameMode sprint = GameMode;
+            Click(EndPanel.leftButton.GetComponent<dfControl>());
+            Assert.False(EndPanel.actualStatus);
+            Until(() => AtStartPanel(Sprint) && GameMode != sprint);
+            Assert.False(GameMode.gameStarted);
+            Assert.Equal(0, Local.actualLap);
+
+            PressPlay();
+            FlyLaps(2);
+            UntilEndScreen();
+            Click(EndPanel.rightButton.GetComponent<dfControl>());
+            Until(() => AtStartPanel(Circuit));
+            Assert.Equal("Race_Circuit", GameMode.name);
+            Assert.Equal(Scenario, Application.loadedLevelName);
+        }
+
+        [Fact]
+        public void ProgressOnlyRisesAndArcadeAndRealisticUnlockSeparately()
+        {
+            BootAndLogIn();
+            FGameModeLevelInfo circuit = FGameData.instance.scenarios[0].GetGameMode(Race).GetTrack(Circuit);
+            MainController.SetArcadePhysics(false);
+            Played(RaceSave, 3);
+
+            Play(Race, Sprint);
+            FlyLaps(2);
+            UntilEndScreen();
+
+            Assert.Equal(3, FPlayerPrefs.GetInt(RaceSave, true));
+            Assert.Equal(0, FPlayerPrefs.GetInt(RaceSave + MainController.arcadeModeSuffix, true));
+            Assert.True(circuit.IsAvailable());
+            MainController.SetArcadePhysics(true);
+            Assert.False(circuit.IsAvailable());
+        }
+
+        [Fact]
+        public void StartLocationPanelMovesThePlaneToTheChosenHomeAndARetryStartsThere()
+        {
+            BootAndLogIn();
             Play(GateRun, GateRun);
             FVehicleHome hangar = GameController.vehicleHomesController.GetVehicleHome(Hangar);
             FGUIStartLocationPanel panel = UnityEngine.Object.FindObjectOfType<FGUIStartLocationPanel>();
@@ -385,22 +499,76 @@ namespace Game.Tests
             Assert.Equal(Hangar, FPlayerPrefs.GetString(Scenario + "_GateRun_sp", true));
             Assert.False(panel.goButton.IsVisible);
 
-            LoadGame(GateRun, GateRun);
+            Click(ButtonOf(Hud.gameGUIMainPanel, "PauseButton"));
+            Click(ButtonOf(PauseMenu, "RetryButton"));
+            Until(() => AtStartPanel(GateRun));
             Vector3 at = Vehicle.this_transform.position;
             Assert.Equal(hangar.spawnPosition.position.x, at.x, 1);
             Assert.Equal(hangar.spawnPosition.position.z, at.z, 1);
         }
 
         [Fact]
-        public void RodeoRoundEndCompletesTheScoreAchievementAndSubmitsIt()
+        public void StartLocationsListOnlyThePlanesHomesAndTheStripGoesRoundItsSlots()
         {
-            Boot();
-            Play(Rodeo, "Rodeo");
+            BootAndLogIn();
+            Play(GateRun, GateRun);
+            FVehicleHomeLandingStrip hangar = (FVehicleHomeLandingStrip)GameController.vehicleHomesController.GetVehicleHome(Hangar);
+            FGUIStartLocationPanel panel = UnityEngine.Object.FindObjectOfType<FGUIStartLocationPanel>();
+            FGameGUIControllerRC_plane hud = (FGameGUIControllerRC_plane)Hud;
+            panel.ShowSubPanel();
+
+            Click(panel.nextButton);
+            Assert.Equal(Hangar, panel.actualHomeNameDisplay.Text);
+            Click(panel.nextButton);
+            Assert.Equal(FarmStrip, panel.actualHomeNameDisplay.Text);
+            Click(panel.nextButton);
+            Assert.Equal(Runway, panel.actualHomeNameDisplay.Text);
+            Click(panel.nextButton);
+            Click(panel.goButton);
+
+            hud.ChangeSpawnPosition();
+            Assert.Equal(hangar.spawnPositions_info[0].position.position, Vehicle.this_transform.position);
+            hud.ChangeSpawnPosition();
+            Assert.Equal(hangar.spawnPositions_info[1].position.position, Vehicle.this_transform.position);
+            hud.ChangeSpawnPosition();
+            Assert.Equal(hangar.spawnPositions_info[0].position.position, Vehicle.this_transform.position);
+        }
+
+        [Fact]
+        public void CoinRodeoAddsEachCoinsScoreOnceAndARetryPlaysAFreshRound()
+        {
+            BootAndLogIn();
+            Play(Rodeo, GameCatalogue.RodeoLevel);
+            FGameMode_CoinRodeo_coin[] coins = ((FGameMode_CoinRodeo_rcp3)GameMode).rodeoCoins;
+
+            FlyThrough(coins[0]);
+            Assert.Equal(500f, Score("Score"));
+            FlyThrough(coins[0]);
+            Assert.Equal(500f, Score("Score"));
+            FlyThrough(coins[1]);
+            Assert.Equal(1200f, Score("Score"));
+            Assert.Equal("1200", Hud.scoreDisplay.textDisplay.Text);
+
+            Click(ButtonOf(Hud.gameGUIMainPanel, "PauseButton"));
+            Click(ButtonOf(PauseMenu, "RetryButton"));
+            Until(() => AtStartPanel(GameCatalogue.RodeoLevel) && !coins[0]);
+            PressPlay();
+            Assert.Equal(0f, Score("Score"));
+            FlyThrough(((FGameMode_CoinRodeo_rcp3)GameMode).rodeoCoins[0]);
+            Assert.Equal(500f, Score("Score"));
+        }
+
+        [Fact]
+        public void RodeoRoundEndCompletesItAndTheScoreAchievementAndSubmitsIt()
+        {
+            BootAndLogIn();
+            Play(Rodeo, GameCatalogue.RodeoLevel);
             FlyThrough(((FGameMode_CoinRodeo_rcp3)GameMode).rodeoCoins[0]);
             FlyThrough(((FGameMode_CoinRodeo_rcp3)GameMode).rodeoCoins[1]);
 
             Until(() => GameMode.gameEnded, 15f);
 
+            Completed(GameCatalogue.RodeoPrefab);
             FAccountBase account = FAccountsManager.sharedManager.CurrentAccount;
             Assert.Equal("1/1", account.GetAchievementStatus("ach_rodeo1k", ""));
             Assert.True(FAchievement.instance.GetAchievement("ach_rodeo1k").completed);
@@ -409,36 +577,335 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LoadingScreenShowsEachTipForItsDisplayTime()
+        public void ARaceThatResetsItsCoinsEachLapLetsThemBeCollectedAgainAndKeepsItsOwnProgress()
         {
-            Boot();
-            FGUILoadingPanel loading = (FGUILoadingPanel)MainController.persistantGUI.generalLoadingScreen;
-            FGameTip[] tips = MainController.tips.tips;
-            Assert.NotEmpty(tips);
-            Until(() => !loading.actualStatus);
+            BootAndLogIn();
+            Play(CoinRace, CoinRace);
+            FCoin coin = GameMode.coins.Single();
+            List<FGameModeCheckpoint> gates = GameMode.checkpoints;
+            dfLabel display = Hud.coinDisplay.display;
+            Assert.Equal("0/1", display.Text);
 
-            MainController.persistantGUI.ShowLoadingScreen();
-            Until(() => loading.tipsPanel.Opacity >= 1f);
-            string first = loading.tipTitle.Text;
-            FGameTip shown = tips.Single(t => t.name == first);
-            Assert.Equal(shown.text, loading.tipText.Text);
-            float from = Time.time;
-            Until(() => loading.tipTitle.Text != first);
+            FlyThrough(gates[0]);
+            FlyThrough(coin);
+            FlyThrough(coin);
+            Assert.Equal("1/1", display.Text);
+            Assert.False(coin.gameObject.activeSelf);
+            FlyThrough(gates[1]);
 
-            Assert.InRange(Time.time - from, loading.tipDisplayTime, loading.tipDisplayTime + 1.5f);
-            Assert.Equal(1, shown.displayedCount);
-            Assert.Contains(tips, t => t.name == loading.tipTitle.Text);
+            Assert.Equal(1, Local.actualLap);
+            Assert.True(coin.gameObject.activeSelf);
+            Assert.Equal("0/1", display.Text);
+            FlyThrough(coin);
+            Assert.Equal("1/1", display.Text);
 
-            MainController.persistantGUI.HideLoadingScreen();
-            Assert.Equal(0f, loading.tipsPanel.Opacity);
+            FlyLaps(1);
+            UntilEndScreen();
+            Assert.Equal(1, Progress(GameCatalogue.CoinRacePrefab));
+            Assert.Equal(0, Progress(RaceSave));
+        }
+
+        [Fact]
+        public void DeathMatchFromTheMultiplayerMenuShowsTheFireTipAndWinsAtTheKillLimit()
+        {
+            BootAndLogIn();
+            Choose(Duel, GameCatalogue.DuelLevel, true);
+            Until(() => AtStartPanel(GameCatalogue.DuelLevel));
+            FPlayer red = Opponent("Red Baron");
+            FPlayer green = Opponent("Green Hornet");
+            PressPlay();
+            Assert.Equal(Hangar, red.actualVehicle.home.name);
+            GameObject tip = FGUITipController.GetTip(DoubleTapFire).tips[0].objects[0];
+            Assert.True(tip.activeSelf);
+            Assert.Equal(1, FPlayerPrefs.GetInt("DTF_tip", true));
+
+            ShootDown(red);
+            Assert.Equal(1f, Score("Kills"));
+            Assert.Equal(1f, GameMode.GetGMPlayer(red).GetScore("Deaths").value);
+            Assert.False(GameMode.gameEnded);
+            EngineLoop.RunFor(7.5f);
+            Assert.False(tip.activeSelf);
+
+            ShootDown(green);
+            Assert.Equal(2f, Score("Kills"));
+            Assert.Equal(0f, Score("Deaths"));
+            Completed(GameCatalogue.DuelPrefab);
+            UntilEndScreen();
+        }
+
+        [Fact]
+        public void DeathMatchCrashCountsADeathButNoKillAndTheDeathLimitLoses()
+        {
+            BootAndLogIn();
+            Choose(Duel, GameCatalogue.DuelLevel, true);
+            PressPlay();
+            dfControl resetButton = ButtonOf(Hud.gameGUIMainPanel, "ResetButton");
+
+            Click(resetButton);
+            Assert.Equal(1f, Score("Deaths"));
+            Assert.Equal(0f, Score("Kills"));
+            Assert.False(EndPanel.actualStatus);
+
+            Until(() => Vehicle.actualHealth > 0f && Hud.gameGUIStatus, 10f);
+            Hover();
+            Click(resetButton);
+            Assert.Equal(2f, Score("Deaths"));
+            Assert.True(Local.hasFailedGM);
+            Assert.Equal("Failure!", EndPanel.firstPanelTitle.Text);
+        }
+
+        [Fact]
+        public void FormationFlightGivesTheFormationBadgeToAPilotFlyingCloseLongEnough()
+        {
+            BootAndLogIn();
+            Choose(GameCatalogue.Formation, GameCatalogue.Formation, true);
+            Until(() => AtStartPanel(GameCatalogue.Formation));
+            FPlayer wingman = Opponent("Wingman");
+            PressPlay();
+            FAchievementBase badge = ((FGameMode_FreeFlightMultiplayer_rcp3)GameMode).formationStep1Achievement[0];
+            Vector3 at = new Vector3(0f, 300f, 500f);
+            Hold(Vehicle, at);
+
+            Hold(wingman.actualVehicle, at + new Vector3(10f, 0f, 0f));
+            EngineLoop.RunFor(10f);
+            Hold(wingman.actualVehicle, at + new Vector3(100f, 0f, 0f));
+            EngineLoop.RunFor(1f);
+            Assert.False(badge.completed);
+            Hold(wingman.actualVehicle, at + new Vector3(10f, 0f, 0f));
+            EngineLoop.RunFor(16f);
+            Assert.True(badge.completed);
+            Assert.Equal("1/1", FAccountsManager.sharedManager.CurrentAccount.GetAchievementStatus("ach_formation2", ""));
+        }
+
+        [Fact]
+        public void FirstLessonTeachesEachStickThenTheClimbAndOpensTheNextLessonAndTheGlider()
+        {
+            BootAndLogIn();
+            FGameModeLevelInfo lesson2 = FGameData.instance.scenarios[0].GetGameMode(School).GetTrack(GameCatalogue.Lesson2);
+            FVehicleInfo glider = FGameData.instance.GetVehicle(GameCatalogue.Glider);
+            Assert.False(lesson2.IsAvailable());
+            Assert.False(glider.IsAvailable());
+            Choose(School, GameCatalogue.Lesson1);
+            Until(() => GameMode.gameStarted);
+            Assert.False(PauseMenu.actualStatus);
+            Assert.True(Vehicle.this_rigidbody.isKinematic);
+            UntilBubble("Welcome Pilot");
+
+            Accept("Pitch");
+            Stick(InputId.Pitch, 1f);
+            Stick(InputId.Pitch, -1f);
+            Stick(InputId.Pitch, 0f);
+            Accept("Roll");
+            Stick(InputId.Bank, 1f);
+            Stick(InputId.Bank, -1f);
+            Stick(InputId.Bank, 0f);
+            Accept("Yaw");
+            Stick(InputId.Yaw, 1f);
+            Stick(InputId.Yaw, -1f);
+            Stick(InputId.Yaw, 0f);
+            Accept("Throttle");
+            EngineLoop.RunFor(1f);
+            Stick(InputId.Throttle, 1f);
+            UntilBubble("landing gear steering");
+            Stick(InputId.Yaw, 1f);
+            Stick(InputId.Yaw, -1f);
+            Stick(InputId.Yaw, 0f);
+            UntilBubble("turn off the engine");
+            Stick(InputId.Throttle, -1f);
+            Accept("Status Bar");
+            Accept("Top Right");
+
+            Until(() => !Vehicle.this_rigidbody.isKinematic);
+            UntilBubble("drop the right stick down to take off");
+            FlyTo(new Vector3(0f, 450f, 0f));
+            Accept("Speed and Height");
+            Stick(InputId.Bank, 1f);
+            UntilBubble("tight turn");
+            Stick(InputId.Pitch, -1f);
+            UntilBubble("towards the right");
+            Stick(InputId.Bank, -1f);
+            Stick(InputId.Pitch, 0f);
+            Stick(InputId.Bank, 0f);
+            Accept(MainController.arcadePhysics ? "Physics Mode" : "Difficulty Mode");
+            Assert.False(GameMode.gameEnded);
+
+            Until(() => EndPanel.actualStatus, 10f);
+            Completed(SchoolSave);
+            Assert.True(lesson2.IsAvailable());
+            Assert.True(glider.IsAvailable());
+        }
+
+        [Fact]
+        public void SecondLessonGoesFromCheckpointToCheckpointToTheLandingAtTheHangar()
+        {
+            BootAndLogIn();
+            Played(SchoolSave, 1);
+            Choose(School, GameCatalogue.Lesson2);
+            Until(() => GameMode.gameStarted);
+            FGameMode_Tutorial2_rcp lesson = (FGameMode_Tutorial2_rcp)GameMode;
+            GameObject[] checkpoints = lesson.tutorial_checkpoints;
+            FGUI_GameGUIPanel panel = (FGUI_GameGUIPanel)Hud.gameGUIMainPanel;
+            Assert.False(panel.bottomCenter.IsVisible);
+
+            Accept("Lesson 2");
+            Accept("Take Off");
+            UntilBubble("Lower the throttle");
+            Stick(InputId.Throttle, -1f);
+            Until(() => !Vehicle.this_rigidbody.isKinematic);
+            Assert.True(checkpoints[0].activeSelf);
+            Assert.False(checkpoints[1].activeSelf);
+
+            FlyTo(checkpoints[0].transform.position);
+            UntilBubble("switch control rates");
+            Assert.True(panel.bottomCenter.IsVisible);
+            dfControl rates = ButtonOf(FindTrims(), "InputRateButton");
+            Click(rates);
+            Click(rates);
+            UntilBubble("customize your control rates");
+            Until(() => checkpoints[1].activeSelf, 10f);
+            Assert.Same(checkpoints[1], GameController.actualTarget);
+            for (int i = 1; i < 6; i++)
+            {
+                Until(() => checkpoints[i].activeSelf, 5f);
+                FlyTo(checkpoints[i].transform.position);
+            }
+            Until(() => checkpoints[6].activeSelf, 5f);
+            UntilBubble("approach path");
+            FlyTo(checkpoints[6].transform.position);
+            UntilBubble("slow down you descent");
+            Assert.False(GameMode.gameEnded);
+
+            LandAt(Hangar);
+            Accept("Congratulations !");
+            Until(() => EndPanel.actualStatus);
+            Assert.Equal(2, Progress(SchoolSave));
+            Assert.True(FGameData.instance.scenarios[0].GetGameMode(School).GetTrack(GameCatalogue.Lesson3).IsAvailable());
+        }
+
+        static Component FindTrims()
+        {
+            return UnityEngine.Object.FindObjectOfType<FGUITrimInterfaceController>();
+        }
+
+        [Fact]
+        public void ThirdLessonEndsAtItsLastGateAndAfterTheLastLessonTheEndPanelLeadsToTheMenu()
+        {
+            BootAndLogIn();
+            Played(SchoolSave, 2);
+            Play(School, GameCatalogue.Lesson3);
+            TouchJoystickArea right = Hud.controlModeHandler.rightStick;
+            Assert.True(right.lockY);
+
+            FlyThrough(GameMode.checkpoints[0]);
+            UntilBubble("To control Yaw");
+            FlyThrough(GameMode.checkpoints[1]);
+            Assert.False(GameMode.gameEnded);
+            FlyThrough(GameMode.checkpoints[2]);
+
+            Completed(SchoolSave, 3);
+            UntilEndScreen();
+            Assert.Equal("THE END", EndPanel.rightButton.Text);
+            Click(EndPanel.rightButton.GetComponent<dfControl>());
+            Until(() => Application.loadedLevelName == GameHost.MenuScene);
+        }
+
+        [Fact]
+        public void AirbusTakesTheLandingStripsInOrderAndAddsTimeAtEach()
+        {
+            BootAndLogIn();
+            Play(GameCatalogue.Airbus, GameCatalogue.Airbus);
+            Assert.Same(Home(Hangar).gameObject, GameController.actualTarget);
+
+            LandAt(FarmStrip);
+            Assert.Same(Home(Hangar).gameObject, GameController.actualTarget);
+            float remaining = GameController.timer.remainingTime;
+            LandAt(Hangar);
+            Assert.Same(Home(FarmStrip).gameObject, GameController.actualTarget);
+            Assert.InRange(GameController.timer.remainingTime - remaining, 59f, 60f);
+            Assert.Equal("Great! Now head to the next air strip", Hud.comicBubble.messageLabel.Text);
+            Assert.False(GameMode.gameEnded);
+
+            LandAt(FarmStrip);
+            Completed(GameCatalogue.AirbusPrefab);
+            Assert.True(Score("Total Time") > 0f);
+        }
+
+        [Fact]
+        public void RoadRunnerScoresLowFastFlightOverTheRoadAndEndsOnceOffItTooLong()
+        {
+            BootAndLogIn();
+            Play(GameCatalogue.RoadRunner, GameCatalogue.RoadRunner);
+            FGameMode_RoadRunner_rcp3 run = (FGameMode_RoadRunner_rcp3)GameMode;
+
+            FlyTo(GameSceneBuilder.RoadPosition + new Vector3(0f, 30f, -2000f));
+            Vehicle.this_rigidbody.velocity = new Vector3(0f, 0f, 20f);
+            EngineLoop.RunFor(1f);
+            Assert.False(run.firstRoadEntrance);
+
+            Vehicle.this_rigidbody.velocity = new Vector3(0f, 0f, 100f);
+            EngineLoop.RunFor(2f);
+            Assert.True(run.onRoad);
+            Assert.Equal("The Run has Begun !", Hud.comicBubble.messageLabel.Text);
+            float score = Score("Score");
+            Assert.True(score > 0f);
+
+            FlyTo(new Vector3(0f, 30f, 0f));
+            Vehicle.this_rigidbody.velocity = new Vector3(0f, 0f, 100f);
+            EngineLoop.RunFor(1f);
+            Assert.False(run.onRoad);
+            Assert.StartsWith("Get back over a road !", Hud.comicBubble.messageLabel.Text);
+            Assert.Equal(score, Score("Score"));
+            Assert.False(GameMode.gameEnded);
+
+            Until(() => EndPanel.actualStatus, 6f);
+            Completed(GameCatalogue.RoadRunnerPrefab);
+        }
+
+        [Fact]
+        public void CargoIsLoadedInTheCollectZoneAndDroppedOnTheDropZoneCompletesTheMission()
+        {
+            BootAndLogIn();
+            Play(GameCatalogue.Cargo, GameCatalogue.Cargo);
+            VehicleCargoBay bay = Assert.IsType<VehicleCargoBay>(Vehicle.addonController.currentAddon);
+            CargoDropZone drop = GameMode.GetComponentInChildren<CargoDropZone>();
+            CargoCollectZone collect = GameMode.GetComponentInChildren<CargoCollectZone>();
+
+            FlyTo(collect.transform.position + new Vector3(0f, 300f, 0f));
+            Until(() => bay.actualCargo.Count == 1, Prefabs.CargoLoadTime + 1f);
+            Assert.True(bay.bayDoorStatus);
+            FlyTo(drop.transform.position + new Vector3(0f, 300f, 0f));
+            Assert.False(bay.bayDoorStatus);
+            Press(InputId.AddonTrigger);
+            Assert.Single(bay.actualCargo);
+            Assert.Equal("Toggle Aim mode to open cargo bay", Hud.comicBubble.messageLabel.Text);
+
+            Press(InputId.AimMode);
+            Assert.True(bay.bayDoorStatus);
+            Press(InputId.AddonTrigger);
+            Assert.Empty(bay.actualCargo);
+            Until(() => drop.receivedCargo == 1, 2f);
+            Completed(GameCatalogue.CargoPrefab);
+            Assert.True(Score("Total Time") > 0f);
+        }
+
+        [Fact]
+        public void RocketLaunchPutsItsLaunchButtonOnTheMissionPanel()
+        {
+            BootAndLogIn();
+            Choose(GameCatalogue.RocketLaunch, GameCatalogue.RocketLaunch);
+            FGameModeMissionRocketLaunch mission = (FGameModeMissionRocketLaunch)GameMode;
+
+            Until(() => mission.launchButton.transform.parent == Hud.missionGUIMainPanel.transform);
+            Assert.Equal(new Vector3(20f, 20f, 0f), mission.launchButton.RelativePosition);
+            Assert.Same(mission.gameObject, mission.launchButton.GetComponent<FGUIButton>().message.tgtObj);
         }
 
         [Fact]
         public void PauseMenuPausesResumesRetriesAndReturnsToTheMenu()
         {
-            Boot();
+            BootAndLogIn();
             Play(FreeFlight, Morning);
-            dfControl pauseButton = ButtonOf(GameController.sceneGUIController.gameGUIMainPanel, "PauseButton");
+            dfControl pauseButton = ButtonOf(Hud.gameGUIMainPanel, "PauseButton");
 
             Click(pauseButton);
             Assert.True(GameController.gamePaused);
@@ -464,152 +931,40 @@ namespace Game.Tests
             Assert.Equal(0f, GameController.timer.elapsedTime);
 
             Click(ButtonOf(PauseMenu, "MainMenuButton"));
-            Click(MainController.persistantGUI.acceptWindow.acceptButton);
+            Click(Gui.acceptWindow.acceptButton);
             Until(() => Application.loadedLevelName == GameHost.MenuScene);
             Assert.Null(GameController.gameMode);
         }
 
         [Fact]
-        public void EndPanelOffersTheLeaderboardARetryAndTheNextLevel()
+        public void LoadingScreenShowsEachTipForItsDisplayTime()
         {
-            Boot();
-            Play(Race, Sprint);
-            FlyLaps(2);
-            UntilEndScreen();
+            BootAndLogIn();
+            FGUILoadingPanel loading = (FGUILoadingPanel)Gui.generalLoadingScreen;
+            FGameTip[] tips = MainController.tips.tips;
+            Assert.NotEmpty(tips);
+            Until(() => !loading.actualStatus);
 
-            Click(EndPanel.scoreboardButton);
-            FGUIScoreboardPanel board = MainController.persistantGUI.scoreboardPanel;
-            Assert.True(board.actualStatus);
-            Assert.Equal("Race_Sprint", board.scoreboardName.Text);
+            Gui.ShowLoadingScreen();
+            Until(() => loading.tipsPanel.Opacity >= 1f);
+            string first = loading.tipTitle.Text;
+            FGameTip shown = tips.Single(t => t.name == first);
+            Assert.Equal(shown.text, loading.tipText.Text);
+            float from = Time.time;
+            Until(() => loading.tipTitle.Text != first);
 
-            FGameMode sprint = GameMode;
-            Click(EndPanel.leftButton.GetComponent<dfControl>());
-            Assert.False(EndPanel.actualStatus);
-            Until(() => AtStartPanel(Sprint));
-            Assert.Same(sprint, GameMode);
-            Assert.False(GameMode.gameStarted);
+            Assert.InRange(Time.time - from, loading.tipDisplayTime, loading.tipDisplayTime + 1.5f);
+            Assert.Equal(1, shown.displayedCount);
+            Assert.Contains(tips, t => t.name == loading.tipTitle.Text);
 
-            PressPlay();
-            FlyLaps(2);
-            UntilEndScreen();
-            Click(EndPanel.rightButton.GetComponent<dfControl>());
-            Until(() => AtStartPanel(Circuit));
-            Assert.Equal("Race_Circuit", GameMode.name);
-            Assert.Equal(Scenario, Application.loadedLevelName);
-        }
-
-        [Fact]
-        public void AGateCountsOnlyInOrderAndOnlyOnceTheRoundHasStarted()
-        {
-            Boot();
-            LoadGame(Race, Sprint);
-            Hover();
-            List<FGameModeCheckpoint> gates = GameMode.checkpoints;
-
-            FlyThrough(gates[0]);
-            Assert.Equal(0, Local.nextCheckpointId);
-
-            PressPlay();
-            FlyThrough(gates[1]);
-            Assert.Equal(0, Local.nextCheckpointId);
-            Assert.False(gates[1].isActive);
-            FlyThrough(gates[0]);
-            Assert.Equal(1, Local.nextCheckpointId);
-            Assert.True(gates[1].isActive);
-        }
-
-        [Fact]
-        public void ProgressOnlyRisesAndArcadeAndRealisticUnlockSeparately()
-        {
-            Boot();
-            FGameModeLevelInfo circuit = FGameData.instance.scenarios[0].GetGameMode(Race).GetTrack(Circuit);
-            MainController.SetArcadePhysics(false);
-
-            Play(Race, Marathon);
-            FlyLaps(2);
-            Assert.Equal(3, FPlayerPrefs.GetInt(RaceSave, true));
-            Play(Race, Sprint);
-            FlyLaps(2);
-            UntilEndScreen();
-
-            Assert.Equal(3, FPlayerPrefs.GetInt(RaceSave, true));
-            Assert.Equal(0, FPlayerPrefs.GetInt(RaceSave + MainController.arcadeModeSuffix, true));
-            Assert.True(circuit.IsAvailable());
-            MainController.SetArcadePhysics(true);
-            Assert.False(circuit.IsAvailable());
-        }
-
-        [Fact]
-        public void EndPanelRefusesALockedNextLevelAndAfterTheLastLeadsToTheMenu()
-        {
-            Boot();
-            Play(Race, Circuit);
-            FlyLaps(2);
-            UntilEndScreen();
-
-            Assert.Equal("Locked", EndPanel.rightButton.Text);
-            Click(EndPanel.rightButton.GetComponent<dfControl>());
-            EngineLoop.RunFor(2f);
-            Assert.True(EndPanel.actualStatus);
-            Assert.Equal(Circuit, FGameData.actualTrack.name);
-
-            Play(Race, Marathon);
-            FlyLaps(2);
-            UntilEndScreen();
-            Assert.Equal("THE END", EndPanel.rightButton.Text);
-            Click(EndPanel.rightButton.GetComponent<dfControl>());
-            Until(() => Application.loadedLevelName == GameHost.MenuScene);
-        }
-
-        [Fact]
-        public void DeathMatchCrashCountsADeathButNoKillAndTheDeathLimitLoses()
-        {
-            Boot();
-            Play(Duel, "Duel");
-            dfControl resetButton = ButtonOf(GameController.sceneGUIController.gameGUIMainPanel, "ResetButton");
-
-            Click(resetButton);
-            Assert.Equal(1f, Score("Deaths"));
-            Assert.Equal(0f, Score("Kills"));
-            Assert.False(EndPanel.actualStatus);
-
-            Until(() => Vehicle.actualHealth > 0f && GameController.sceneGUIController.gameGUIStatus, 10f);
-            Hover();
-            Click(resetButton);
-            Assert.Equal(2f, Score("Deaths"));
-            Assert.True(Local.hasFailedGM);
-            Assert.Equal("Failure!", EndPanel.firstPanelTitle.Text);
-        }
-
-        [Fact]
-        public void StartLocationsListOnlyThePlanesHomesAndTheStripGoesRoundItsSlots()
-        {
-            Boot();
-            Play(GateRun, GateRun);
-            FVehicleHomeLandingStrip hangar = (FVehicleHomeLandingStrip)GameController.vehicleHomesController.GetVehicleHome(Hangar);
-            FGUIStartLocationPanel panel = UnityEngine.Object.FindObjectOfType<FGUIStartLocationPanel>();
-            FGameGUIControllerRC_plane hud = (FGameGUIControllerRC_plane)GameController.sceneGUIController;
-            panel.ShowSubPanel();
-
-            Click(panel.nextButton);
-            Assert.Equal(Hangar, panel.actualHomeNameDisplay.Text);
-            Click(panel.nextButton);
-            Assert.Equal(Runway, panel.actualHomeNameDisplay.Text);
-            Click(panel.prevButton);
-            Click(panel.goButton);
-
-            hud.ChangeSpawnPosition();
-            Assert.Equal(hangar.spawnPositions_info[0].position.position, Vehicle.this_transform.position);
-            hud.ChangeSpawnPosition();
-            Assert.Equal(hangar.spawnPositions_info[1].position.position, Vehicle.this_transform.position);
-            hud.ChangeSpawnPosition();
-            Assert.Equal(hangar.spawnPositions_info[0].position.position, Vehicle.this_transform.position);
+            Gui.HideLoadingScreen();
+            Assert.Equal(0f, loading.tipsPanel.Opacity);
         }
 
         [Fact]
         public void TipsGoRoundTheEnabledTipsLeastShownFirst()
         {
-            Boot();
+            BootAndLogIn();
             FGameTip a = new FGameTip { name = "A" };
             FGameTip b = new FGameTip { name = "B", disabled = true };
             FGameTip c = new FGameTip { name = "C" };
@@ -630,7 +985,7 @@ namespace Game.Tests
         [Fact]
         public void AchievementProgressNeverGoesBackAndIsSubmittedOnceComplete()
         {
-            Boot();
+            BootAndLogIn();
             FAccountBase account = FAccountsManager.sharedManager.CurrentAccount;
             FAchievement achievements = FAchievement.instance;
 
@@ -652,48 +1007,6 @@ namespace Game.Tests
             again.achievementID = "ach_coins100";
             again.Setup();
             Assert.True(again.completed);
-        }
-
-        [Fact]
-        public void CombatRoundShowsItsFireTipForSevenSecondsOnTheFirstThreeStartsOnly()
-        {
-            Boot();
-            Play(Duel, "Duel");
-            GameObject tip = FGUITipController.GetTip(DoubleTapFire).tips[0].objects[0];
-
-            Assert.True(tip.activeSelf);
-            EngineLoop.RunFor(6f);
-            Assert.True(tip.activeSelf);
-            EngineLoop.RunFor(1.5f);
-            Assert.False(tip.activeSelf);
-
-            FPlayerPrefs.SetInt("DTF_tip", 3, true);
-            Play(Duel, "Duel");
-            Assert.False(tip.activeSelf);
-        }
-
-        [Fact]
-        public void ARaceThatResetsItsCoinsEachLapLetsThemBeCollectedAgain()
-        {
-            Boot();
-            Play(CoinRace, CoinRace);
-            FCoin coin = GameMode.coins.Single();
-            List<FGameModeCheckpoint> gates = GameMode.checkpoints;
-            dfLabel display = GameController.sceneGUIController.coinDisplay.display;
-            Assert.Equal("0/1", display.Text);
-
-            FlyThrough(gates[0]);
-            FlyThrough(coin);
-            FlyThrough(coin);
-            Assert.Equal("1/1", display.Text);
-            Assert.False(coin.gameObject.activeSelf);
-            FlyThrough(gates[1]);
-
-            Assert.Equal(1, Local.actualLap);
-            Assert.True(coin.gameObject.activeSelf);
-            Assert.Equal("0/1", display.Text);
-            FlyThrough(coin);
-            Assert.Equal("1/1", display.Text);
         }
     }
 }

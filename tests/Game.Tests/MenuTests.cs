@@ -72,11 +72,6 @@ namespace Game.Tests
             });
         }
 
-        static void AddModes(FGameData data, params FGameModeInfo[] modes)
-        {
-            data.scenarios[0].gameModes = data.scenarios[0].gameModes.Concat(modes).ToArray();
-        }
-
         static string[] Photos()
         {
             return ((FGameGUIControllerMenu_rcp)GameController.menuGUIController).photosMaterial.Select(m => m.mainTexture != null ? m.mainTexture.name : null).ToArray();
@@ -107,16 +102,32 @@ namespace Game.Tests
             return showroom.actualVehicle.GetComponentInChildren<MeshRenderer>().sharedMaterial.color;
         }
 
-        [Fact]
-        public void SingleOrMultiplayerChoiceFiltersTheGameModeList()
+        /// <summary>
+        /// The game mode panel's list, each mode's poster shown as the Next item button goes round it.
+        /// </summary>
+        static string[] ModesAndPosters()
         {
-            BootAndLogIn(data => AddModes(data, Mode("Solo Race", FGameItemMultiplayerType.OfflineOnly, "Sprint"), Mode("Dogfight", FGameItemMultiplayerType.OnlineOnly, "Arena")));
+            FGameGUI_Menu_GameModeSelect_rcp panel = (FGameGUI_Menu_GameModeSelect_rcp)Shown("GameModePanel");
+            foreach (FGameItemBase mode in panel.itemList)
+            {
+                Until(() => panel.posterMaterial.mainTexture != null && panel.actualItem == mode);
+                Assert.Equal(mode.displayResource.resourceName, panel.posterMaterial.mainTexture.name);
+                Click(MenuButton("GameModePanel/NextItemButton"));
+            }
+            return Names(panel);
+        }
+
+        [Fact]
+        public void SingleOrMultiplayerChoiceFiltersTheGameModeListWithItsPostersAndMultiplayerGoesOnToPlay()
+        {
+            BootAndLogIn();
 
             Click(MenuButton("FirstPanel/SinglePlayerButton"));
             Shown("ScenarioPanel");
             Click(MenuButton("GeneralButtons/NextButton"));
             Assert.False(MainController.multiplayerMode);
-            Assert.Equal(new[] { GameCatalogue.FreeFlight, "Solo Race" }, Names(Shown("GameModePanel")));
+            Assert.Equal(new[] { GameCatalogue.FreeFlight, GameCatalogue.FlightSchool, GameCatalogue.GateRun, GameCatalogue.Race, GameCatalogue.Rodeo, GameCatalogue.CoinRace,
+                GameCatalogue.Airbus, GameCatalogue.RoadRunner, GameCatalogue.Cargo, GameCatalogue.RocketLaunch }, ModesAndPosters());
 
             Click(MenuButton("GeneralButtons/BackButton"));
             Shown("ScenarioPanel");
@@ -126,7 +137,54 @@ namespace Game.Tests
             Shown("ScenarioPanel");
             Click(MenuButton("GeneralButtons/NextButton"));
             Assert.True(MainController.multiplayerMode);
-            Assert.Equal(new[] { GameCatalogue.FreeFlight, "Dogfight" }, Names(Shown("GameModePanel")));
+            Assert.Equal(new[] { GameCatalogue.FreeFlight, GameCatalogue.Race, GameCatalogue.Formation, GameCatalogue.Duel }, ModesAndPosters());
+
+            Click(MenuButton("GeneralButtons/NextButton"));
+            Shown("VehiclePanel");
+            Assert.Equal(GameCatalogue.Level, FGameData.actualTrack.name);
+            Click(MenuButton("GeneralButtons/NextButton"));
+            Until(() => Panel<FGUIBasePanel>("PlayPanel").actualStatus);
+        }
+
+        [Fact]
+        public void TheLastScenarioModeLevelAndVehicleChosenComeBackAtTheNextStart()
+        {
+            BootAndLogIn();
+            string arcade = MainController.arcadePhysics ? MainController.arcadeModeSuffix : "";
+            FPlayerPrefs.SetInt(GameCatalogue.RaceSave + arcade, 1, true);
+            FPlayerPrefs.SetInt(GameCatalogue.SchoolSave + arcade, 1, true);
+            Click(MenuButton("FirstPanel/SinglePlayerButton"));
+            Shown("ScenarioPanel");
+            Click(MenuButton("GeneralButtons/NextButton"));
+            FGameGUI_Menu_ItemSelect_rcp modes = Shown("GameModePanel");
+            while (modes.actualItem.name != GameCatalogue.Race)
+            {
+                Click(MenuButton("GameModePanel/NextItemButton"));
+            }
+            Click(MenuButton("GeneralButtons/NextButton"));
+            Shown("TrackPanel");
+            Click(MenuButton("TrackPanel/NextItemButton"));
+            Click(MenuButton("GeneralButtons/NextButton"));
+            Shown("VehiclePanel");
+            Click(MenuButton("VehiclePanel/PrevItemButton"));
+            Click(MenuButton("GeneralButtons/NextButton"));
+            Until(() => Panel<FGUIBasePanel>("PlayPanel").actualStatus);
+            Assert.Equal(GameCatalogue.Glider, FGameData.actualVehicle.name);
+
+            EngineLoop.Reset();
+            FGameData.actualScenario = null;
+            FGameData.actualGameMode = null;
+            FGameData.actualTrack = null;
+            FGameData.actualVehicle = null;
+            BootAndLogIn();
+            Click(MenuButton("FirstPanel/SinglePlayerButton"));
+            Assert.Equal(GameCatalogue.Scenario, Shown("ScenarioPanel").actualItem.name);
+            Click(MenuButton("GeneralButtons/NextButton"));
+            Assert.Equal(GameCatalogue.Race, Shown("GameModePanel").actualItem.name);
+            Click(MenuButton("GeneralButtons/NextButton"));
+            Assert.Equal(GameCatalogue.Circuit, Shown("TrackPanel").actualItem.name);
+            Click(MenuButton("GeneralButtons/NextButton"));
+            Assert.Equal(GameCatalogue.Glider, Shown("VehiclePanel").actualItem.name);
         }
 
         [Fact]
@@ -149,25 +207,35 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AModeWithOneLevelTakesItAndSkipsTheLevelPanelWhileOneWithMoreOffersThem()
+        public void AModeWithOneLevelTakesItAndSkipsTheLevelPanelWhileOneWithMoreOffersThemAndRefusesALockedOne()
         {
-            BootAndLogIn(data => AddModes(data, Mode("Race", FGameItemMultiplayerType.Both, "Sprint", "Circuit")));
+            BootAndLogIn();
             ToTheVehicles();
             Assert.Equal(GameCatalogue.FreeFlight, FGameData.actualGameMode.name);
             Assert.Equal(GameCatalogue.Level, FGameData.actualTrack.name);
 
             Click(MenuButton("GeneralButtons/BackButton"));
-            Shown("GameModePanel");
-            Click(MenuButton("GameModePanel/NextItemButton"));
+            FGameGUI_Menu_ItemSelect_rcp modes = Shown("GameModePanel");
+            while (modes.actualItem.name != GameCatalogue.Race)
+            {
+                Click(MenuButton("GameModePanel/NextItemButton"));
+            }
             Click(MenuButton("GeneralButtons/NextButton"));
             FGameGUI_Menu_ItemSelect_rcp levels = Shown("TrackPanel");
-            Assert.Equal("Race", FGameData.actualGameMode.name);
-            Assert.Equal(new[] { "Sprint", "Circuit" }, Names(levels));
+            Assert.Equal(GameCatalogue.Race, FGameData.actualGameMode.name);
+            Assert.Equal(new[] { GameCatalogue.Sprint, GameCatalogue.Circuit, GameCatalogue.Marathon }, Names(levels));
 
             Click(MenuButton("TrackPanel/NextItemButton"));
             Click(MenuButton("GeneralButtons/NextButton"));
+            Until(() => Gui.acceptWindow.actualStatus);
+            Assert.Equal("Item Locked", Gui.acceptWindow.titleLabel.Text);
+            Click(Gui.acceptWindow.acceptButton);
+            Assert.Same(levels, GameController.menuGUIController.actualPanel);
+
+            Click(MenuButton("TrackPanel/PrevItemButton"));
+            Click(MenuButton("GeneralButtons/NextButton"));
             Shown("VehiclePanel");
-            Assert.Equal("Circuit", FGameData.actualTrack.name);
+            Assert.Equal(GameCatalogue.Sprint, FGameData.actualTrack.name);
         }
 
         /// <summary>
@@ -211,26 +279,28 @@ namespace Game.Tests
         [Fact]
         public void TheDropdownModePanelSavesTheChosenModeAndLevelAndOffersThemAgain()
         {
-            BootAndLogIn(data => AddModes(data, Mode("Race", FGameItemMultiplayerType.Both, "Sprint", "Circuit")));
+            BootAndLogIn();
+            FPlayerPrefs.SetInt(GameCatalogue.RaceSave + (MainController.arcadePhysics ? MainController.arcadeModeSuffix : ""), 1, true);
             FGUIMenuGameModeSelectPanel panel = DropdownModePanel();
             panel.ShowPanel();
             Until(() => panel.dfControl.IsVisible && panel.itemNameDisp.Text == GameCatalogue.Level);
 
-            panel.gameModeSelectDropDown.SelectedIndex = 1;
+            int race = Array.IndexOf(panel.gameModeSelectDropDown.Items, GameCatalogue.Race);
+            panel.gameModeSelectDropDown.SelectedIndex = race;
             Click(MenuButton("DropdownModePanel/NextItemButton"));
-            Assert.Equal("Circuit", panel.itemNameDisp.Text);
+            Assert.Equal(GameCatalogue.Circuit, panel.itemNameDisp.Text);
             Click(MenuButton("DropdownModePanel/NextButton"));
-            Assert.Equal("Circuit", FGameData.actualTrack.name);
-            Assert.Equal("Race", FPlayerPrefs.GetString("p_GameMode", true));
-            Assert.Equal("Circuit", FPlayerPrefs.GetString("p_GameModeg_Race", true));
+            Assert.Equal(GameCatalogue.Circuit, FGameData.actualTrack.name);
+            Assert.Equal(GameCatalogue.Race, FPlayerPrefs.GetString("p_GameMode", true));
+            Assert.Equal(GameCatalogue.Circuit, FPlayerPrefs.GetString("p_GameModeg_Race", true));
 
             FGameData.actualGameMode = null;
             panel.HidePanel();
             EngineLoop.RunFor(1f);
             panel.ShowPanel();
             Until(() => panel.actualStatus);
-            Assert.Equal(1, panel.gameModeSelectDropDown.SelectedIndex);
-            Assert.Equal("Circuit", panel.itemNameDisp.Text);
+            Assert.Equal(race, panel.gameModeSelectDropDown.SelectedIndex);
+            Assert.Equal(GameCatalogue.Circuit, panel.itemNameDisp.Text);
         }
 
         [Fact]
