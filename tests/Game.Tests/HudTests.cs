@@ -132,11 +132,11 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A free flight completed earlier opens the glider (the trainer's build).
+        /// The first flight lesson completed earlier opens the glider (the trainer's build).
         /// </summary>
         static void GliderOpened()
         {
-            FPlayerPrefs.SetInt(GameCatalogue.FreeFlightProgress + (MainController.arcadePhysics ? MainController.arcadeModeSuffix : ""), 1);
+            FPlayerPrefs.SetInt(GameCatalogue.SchoolSave + (MainController.arcadePhysics ? MainController.arcadeModeSuffix : ""), 1);
         }
 
         static void ShowItem(FGUIVehicleSelectPanel panel, string name)
