@@ -55,7 +55,8 @@ namespace Start
 			{
 				l.name = Level;
 				l.description = "Free flight over the airfield.";
-				l.vehicleType = new FVehicleType[] { FVehicleType.Plane };
+				l.vehicleType = new FVehicleType[] { FVehicleType.Plane, FVehicleType.Heli };
+				l.scenarioSettings.startingHeliPad = GameSceneBuilder.Helipad;
 				l.multiplayerType = FGameItemMultiplayerType.Both;
 				l.levelScreenshots = Photos(Level, 2);
 			});
@@ -115,7 +116,7 @@ namespace Start
 				v.gameLock.userRelative = true;
 				v.gameLock.description = "Complete a free flight to fly the glider.";
 			});
-			return new FVehicleInfo[] { trainer, racer, glider };
+			return new FVehicleInfo[] { trainer, racer, glider, Helicopter() };
 		}
 
 		static FVehicleInfo Plane(string name, string description, System.Action<FVehicleInfo> set)

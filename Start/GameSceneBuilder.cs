@@ -6,8 +6,8 @@ namespace Start
 {
 	/// <summary>
 	/// A game scene: the rcp3 game scene controller with its input ids, layer masks, map holder and
-	/// camera loader; the ground; the vehicle homes (the runway, the hangar's landing strip with two
-	/// slots, the helipad), each with its landing trigger; the sky with the time of day and the
+	/// camera loader; the ground; the vehicle homes on it (the runway, the hangar's landing strip with
+	/// two slots, the helipad with its charging pad), each with its landing trigger; the sky with the time of day and the
 	/// weather with the airfield's wind; the streamed world (the resources streamer and the grid
 	/// streamers' controller, a one-cell terrain, a tree grid, the shadow distance handler); and the
 	/// in-game HUD (FGameGUIControllerRC_plane) with its pause/start and end panels, displays,
@@ -24,6 +24,9 @@ namespace Start
 		public const int GroundLayer = 11;
 		public const int IgnoreRaycastLayer = 2;
 		public const float MapHeight = 1500f;
+		public static readonly Vector3 HelipadPosition = new Vector3(-100f, 0f, 0f);
+		/// <summary>What the charging pad gives a touching energy receiver each physics step (a battery holds 100).</summary>
+		public const float ChargingRate = 0.5f;
 
 		public static void Build(string scene)
 		{
@@ -60,11 +63,12 @@ namespace Start
 			});
 			LoaderSceneBuilder.EnsurePersistentManagers();
 
-			// The ground: raycasts (ground height) and collisions see it; nothing pushes back.
+			// The ground, its top at y = 0: raycasts (ground height, spawn points) see it, vehicles
+			// rest, roll and crash on it.
 			GameObject ground = Obj("Ground");
 			ground.layer = GroundLayer;
-			ground.transform.position = new Vector3(0f, -1f, 0f);
-			Add<BoxCollider>(ground, c => c.size = new Vector3(20000f, 2f, 20000f));
+			ground.transform.position = new Vector3(0f, -10f, 0f);
+			Add<BoxCollider>(ground, c => c.size = new Vector3(20000f, 20f, 20000f));
 
 			Homes();
 			Sky();
@@ -74,17 +78,17 @@ namespace Start
 		}
 
 		/// <summary>
-		/// Planes start above their home, in the air (nothing would hold them on the ground); a
-		/// home's trigger registers a landing.
+		/// The homes on the ground: the runway (120 m; planes start at its near end), the hangar's landing
+		/// strip with two slots, and the helipad beside the runway (helicopters start on it), whose
+		/// pad is a charging pad flush with the ground. A home's trigger registers a landing and
+		/// tells the landing gear it is on a pad.
 		/// </summary>
 		static void Homes()
 		{
 			VehicleHomesController homes = Make<VehicleHomesController>("VehicleHomes", null);
 			FVehicleHome runway = Make<FVehicleHome>(StartHome, homes.transform, h => h.vehicleTypes = new FVehicleType[] { FVehicleType.Plane });
-			Trigger(runway.gameObject, new Vector3(60f, 20f, 400f), new Vector3(0f, 10f, 0f));
-			Transform spawn = Obj("SpawnPosition", runway.transform).transform;
-			spawn.position = new Vector3(0f, 300f, 0f);
-			runway.spawnPosition = spawn;
+			Trigger(runway.gameObject, new Vector3(60f, 20f, 1200f), new Vector3(0f, 10f, 500f));
+			runway.spawnPosition = Obj("SpawnPosition", runway.transform).transform;
 
 			FVehicleHomeLandingStrip hangar = Make<FVehicleHomeLandingStrip>(Hangar, homes.transform, h => h.vehicleTypes = new FVehicleType[] { FVehicleType.Plane });
 			hangar.transform.position = new Vector3(2000f, 0f, 0f);
@@ -93,8 +97,12 @@ namespace Start
 			hangar.spawnPosition = hangar.spawnPositions_info[0].position;
 
 			FVehicleHome helipad = Make<FVehicleHome>(Helipad, homes.transform, h => h.vehicleTypes = new FVehicleType[] { FVehicleType.Heli });
-			helipad.transform.position = new Vector3(-2000f, 250f, 0f);
+			helipad.transform.position = HelipadPosition;
 			Trigger(helipad.gameObject, new Vector3(40f, 20f, 40f), new Vector3(0f, 10f, 0f));
+			ChargingPad pad = Make<ChargingPad>("ChargingPad", helipad.transform, p => p.rechargeRate = ChargingRate);
+			pad.transform.localPosition = Vector3.zero;
+			pad.gameObject.layer = GroundLayer;
+			Add<BoxCollider>(pad.gameObject, c => { c.size = new Vector3(30f, 2f, 30f); c.center = new Vector3(0f, -1f, 0f); });
 
 			homes.homes = new FVehicleHome[] { runway, hangar, helipad };
 		}
@@ -102,7 +110,7 @@ namespace Start
 		static FVehicleHomeLandingStrip.SpawnPositionInfo Slot(Transform strip, float x)
 		{
 			Transform t = Obj("Slot", strip).transform;
-			t.localPosition = new Vector3(x, 250f, 0f);
+			t.localPosition = new Vector3(x, 0f, 0f);
 			return new FVehicleHomeLandingStrip.SpawnPositionInfo { position = t };
 		}
 

@@ -690,6 +690,11 @@ public class FGameMode : MonoBehaviour
 
         if(MainController.scenarioSettings != null)
         {
+            // A helicopter starts at the level's helipad.
+            if(!string.IsNullOrEmpty(MainController.scenarioSettings.startingHeliPad) && FGameData.actualVehicle != null && FGameData.actualVehicle.vehicleType == FVehicleType.Heli)
+            {
+                startPositionName = MainController.scenarioSettings.startingHeliPad;
+            }
             MainController.scenarioSettings.ApplyDaytime();
             MainController.scenarioSettings.ApplyWeatherSettings();
 

@@ -325,8 +325,9 @@ public class FGameMode_rcp : FGameMode
             if(Debug.isDebugBuild)
                 Debug.Log("FGameMode HandleVehicleHomeRecordLoading   lastAirstripName =" + lastAirstripName);
 
-            // A saved name is used only if that home still exists in the scene.
-            if (lastAirstripName != null && GameController.vehicleHomesController.GetVehicleHome(lastAirstripName) != null)
+            // A saved name is used only if that home still exists in the scene and takes the vehicle.
+            FVehicleHome last = lastAirstripName != null ? GameController.vehicleHomesController.GetVehicleHome(lastAirstripName) : null;
+            if (last != null && (FGameData.actualVehicle == null || last.CheckVehicle(FGameData.actualVehicle.vehicleType)))
             {
                 startPositionName = lastAirstripName;
                 localGMPlayer.startPositionName = lastAirstripName;

@@ -381,7 +381,7 @@ namespace Game.Tests
             Click(panel.goButton);
 
             Assert.Same(hangar, GameController.actualPlayerHome);
-            Assert.Equal(hangar.spawnPosition.position, Vehicle.this_transform.position);
+            Assert.Equal(hangar.spawnPosition.position, Vehicle.spawnTransform.position);
             Assert.Equal(Hangar, FPlayerPrefs.GetString(Scenario + "_GateRun_sp", true));
             Assert.False(panel.goButton.IsVisible);
 
@@ -599,11 +599,11 @@ namespace Game.Tests
             Click(panel.goButton);
 
             hud.ChangeSpawnPosition();
-            Assert.Equal(hangar.spawnPositions_info[0].position.position, Vehicle.this_transform.position);
+            Assert.Equal(hangar.spawnPositions_info[0].position.position, Vehicle.spawnTransform.position);
             hud.ChangeSpawnPosition();
-            Assert.Equal(hangar.spawnPositions_info[1].position.position, Vehicle.this_transform.position);
+            Assert.Equal(hangar.spawnPositions_info[1].position.position, Vehicle.spawnTransform.position);
             hud.ChangeSpawnPosition();
-            Assert.Equal(hangar.spawnPositions_info[0].position.position, Vehicle.this_transform.position);
+            Assert.Equal(hangar.spawnPositions_info[0].position.position, Vehicle.spawnTransform.position);
         }
 
         [Fact]

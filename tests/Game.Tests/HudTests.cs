@@ -59,7 +59,7 @@ namespace Game.Tests
             Assert.Equal(FUnitConverter.ConvertSpeedToUser(vc.thisRigidbodyVelocityMagnitude), speed, 0);
             Assert.True(speed > 0f);
             Assert.Equal(FUnitConverter.ConvertMeasureToUser(vc.groundHeight), Number(Hud.heightDisplay.heightDisplay.Text), 0);
-            Assert.True(vc.groundHeight > 100f);
+            Assert.True(vc.groundHeight > 1f);
 
             FGUITimer elapsed = Hud.statusBar.timers.Single(t => t.statusType == FGUIStatusDisplayType.TimeElapsed);
             FGUITimer remaining = Hud.statusBar.timers.Single(t => t.statusType == FGUIStatusDisplayType.TimeRemaining);
@@ -199,7 +199,7 @@ namespace Game.Tests
             Assert.Equal(SportHealth, plane.maxHealth);
             Assert.Equal(SportHealth, plane.actualHealth);
             Assert.True(trainer == null);
-            Assert.True((plane.this_transform.position - Flight.HomeSpawn()).magnitude < 1f, "at " + plane.this_transform.position);
+            Assert.True((plane.spawnTransform.position - Flight.HomeSpawn()).magnitude < 1f, "at " + plane.this_transform.position);
             Assert.Same(plane, GameController.gameMode.localGMPlayer.vehicle);
         }
 

@@ -162,6 +162,8 @@ namespace Game.Tests
             FInputController input = MainController.inputController;
             FGUISpeedDisplay speedDisplay = GameController.sceneGUIController.speedDisplay;
             Assert.Equal(0f, plane.actualEnginesPower);
+            WheelCollider[] wheels = plane.GetComponentsInChildren<WheelCollider>();
+            Assert.True(Array.TrueForAll(wheels, w => w.isGrounded));
 
             input.SetInput(InputId.Throttle, 0f);
             EngineLoop.RunFor(0.5f);
@@ -177,6 +179,7 @@ namespace Game.Tests
             input.SetInput(InputId.Pitch, 0f);
             EngineLoop.RunFor(3f);
             Assert.True(plane.this_transform.position.y > level + 30f);
+            Assert.False(Array.Exists(wheels, w => w.isGrounded));
         }
 
         [Fact]

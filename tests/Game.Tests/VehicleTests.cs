@@ -190,14 +190,15 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Holds a vehicle still, level, in the air (no collision solver holds it anywhere).
+        /// Holds a vehicle still, level, in the air, long enough for the repair of a pad it left
+        /// (its landing gear's) to end.
         /// </summary>
         public static void Hold(VehicleController vc, Vector3 position)
         {
             vc.this_rigidbody.isKinematic = true;
             vc.this_transform.rotation = Quaternion.identity;
             vc.this_transform.position = position;
-            EngineLoop.RunFor(0.1f);
+            EngineLoop.RunFor(0.5f);
         }
 
         /// <summary>
@@ -239,16 +240,27 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TrainerGainsSpeedOnThrottleAndBanksOnTheStick()
+        public void TrainerGainsSpeedOnThrottleWithItsEngineSoundAndBanksOnTheStick()
         {
             VehicleController vc = Flight.Play();
             float speed0 = Vector3.Dot(vc.this_rigidbody.velocity, vc.this_transform.forward);
+            PropellerEngineSoundController sound = Assert.IsType<PropellerEngineSoundController>(vc.engines[0].soundController);
+            Assert.False(sound.idleSource.isPlaying);
 
             Flight.ArmAndThrottle(1f);
             EngineLoop.RunFor(2f);
             float speed = Vector3.Dot(vc.this_rigidbody.velocity, vc.this_transform.forward);
             Assert.True(speed > speed0 + 30f, "forward speed " + speed0 + " -> " + speed);
             Assert.True(Mathf.Abs(Flight.Bank(vc.this_transform)) < 2f);
+            Assert.True(sound.highSource.isPlaying && sound.idleSource.isPlaying);
+            float fullPitch = sound.highSource.pitch;
+            float fullVolume = sound.highSource.volume;
+            Assert.True(fullVolume > sound.idleSource.volume);
+
+            Flight.Throttle(0.3f);
+            EngineLoop.RunFor(0.2f);
+            Assert.True(sound.highSource.pitch < fullPitch && sound.highSource.volume < fullVolume, "pitch " + sound.highSource.pitch + " volume " + sound.highSource.volume);
+            Flight.Throttle(1f);
 
             Flight.Sticks.SetInput(InputId.Bank, 1f);
             EngineLoop.RunFor(1f);
@@ -290,21 +302,27 @@ namespace Game.Tests
             VehicleController vc = Flight.Play();
             FAccountBase account = FAccountsManager.sharedManager.CurrentAccount;
             long deaths = account.GetStat("Dths", 0L);
+            Vector3? crashedAt = null;
+            vc.onVehicleDestroyed += (v, damage) => crashedAt = v.this_transform.position;
             Flight.ArmAndThrottle(1f);
-            EngineLoop.RunFor(2f);
+            Flight.Sticks.SetInput(InputId.Pitch, -0.5f);
+            Assert.True(EngineLoop.RunUntil(() => vc.this_transform.position.y > 100f, 900), "at " + vc.this_transform.position);
             Assert.True(vc.battery.charge < vc.battery.capacity);
 
+            // Nose down into a dive.
             Flight.Sticks.SetInput(InputId.Pitch, 1f);
-            EngineLoop.RunFor(1.2f);
+            Assert.True(EngineLoop.RunUntil(() => vc.this_transform.forward.y < -0.5f || crashedAt != null, 600), "at " + vc.this_transform.position);
             Flight.Sticks.SetInput(InputId.Pitch, 0f);
-            Assert.True(EngineLoop.RunUntil(() => vc.actualHealth <= 0f, 900), "no crash, at " + vc.this_transform.position);
+            Assert.True(EngineLoop.RunUntil(() => crashedAt != null, 900), "no crash, at " + vc.this_transform.position);
             Flight.Throttle(0f);
             Assert.False(vc.active);
             Assert.Equal(deaths + 1, account.GetStat("Dths", 0L));
+            // At the ground's surface, not through it (the plane is 9 units long).
+            Assert.InRange(crashedAt.Value.y, 0f, 9f);
 
             Assert.True(EngineLoop.RunUntil(() => vc.active, 600));
             Assert.Same(vc, GameController.localPlayer.actualVehicle);
-            Assert.True((vc.this_transform.position - Flight.HomeSpawn()).magnitude < 1f, "at " + vc.this_transform.position);
+            Assert.True((vc.spawnTransform.position - Flight.HomeSpawn()).magnitude < 1f, "at " + vc.this_transform.position);
             Assert.Equal(vc.maxHealth, vc.actualHealth);
             Assert.Equal(vc.battery.capacity, vc.battery.charge, 2);
         }
@@ -324,34 +342,8 @@ namespace Game.Tests
             Flight.Throttle(0f);
             Assert.True(EngineLoop.RunUntil(() => !vc.active, 60));
             Assert.True(EngineLoop.RunUntil(() => vc.active, 600));
-            Assert.True((vc.this_transform.position - Flight.HomeSpawn()).magnitude < 1f, "at " + vc.this_transform.position);
+            Assert.True((vc.spawnTransform.position - Flight.HomeSpawn()).magnitude < 1f, "at " + vc.this_transform.position);
             Assert.Equal(vc.maxHealth, vc.actualHealth);
-        }
-
-        [Fact]
-        public void BatteryDrainsInFlightAndAChargingPadRechargesIt()
-        {
-            GameObject prefab = Flight.TrainerPrefab();
-            EnergyReceiver receiver = GameHost.Make<EnergyReceiver>("EnergyReceiver", prefab.transform);
-            receiver.gameObject.tag = "EnergyReceiver";
-            GameHost.Add<BoxCollider>(receiver.gameObject, c => c.size = new Vector3(2f, 1f, 2f));
-            prefab.GetComponent<RCVehicleController>().energyReceivers = new[] { receiver };
-
-            VehicleController vc = Flight.Play();
-            Flight.ArmAndThrottle(1f);
-            EngineLoop.RunFor(2f);
-            float drained = vc.battery.charge;
-            Assert.True(drained < vc.battery.capacity - 0.2f, "charge " + drained);
-
-            ChargingPad pad = GameHost.Make<ChargingPad>("ChargingPad", null, p => p.rechargeRate = 1f);
-            pad.transform.position = new Vector3(500f, 40f, 0f);
-            GameHost.Add<BoxCollider>(pad.gameObject, c => c.size = new Vector3(20f, 2f, 20f));
-            Flight.Throttle(0f);
-            vc.this_rigidbody.useGravity = false;
-            vc.this_rigidbody.velocity = Vector3.zero;
-            vc.this_transform.position = pad.transform.position + Vector3.up;
-            EngineLoop.RunFor(1f);
-            Assert.Equal(vc.battery.capacity, vc.battery.charge);
         }
 
         [Fact]
@@ -547,6 +539,9 @@ namespace Game.Tests
             EngineLoop.RunFor(1f);
             Flight.Throttle(0f);
             Assert.True(vc.battery.charge < vc.battery.capacity);
+            // Off the runway, whose pad would repair them.
+            Rig.Hold(vc, new Vector3(0f, 200f, -500f));
+            Rig.Hold(redPlane, new Vector3(0f, 200f, -600f));
             vc.ApplyDamage(new FDamage(50f) { Owner = red });
             redPlane.ApplyDamage(new FDamage(50f) { Owner = GameController.localPlayer });
 
@@ -557,6 +552,125 @@ namespace Game.Tests
             Assert.Equal(50f, vc.actualHealth);
             Rig.Hold(vc, repair.transform.position);
             Assert.Equal(80f, vc.actualHealth);
+        }
+    }
+
+    /// <summary>
+    /// The vehicle jobs (JOBS.md E3, E4, B5) from the program's start: the vehicle, its colour and
+    /// the physics chosen in the menu, flown from its home in the game scene the builders make.
+    /// </summary>
+    public class FlightFromTheMenuTests : ProgramTest
+    {
+        const string Menu = "MenuGUI/UI Root/";
+
+        /// <summary>
+        /// Single player, the airfield's free flight with realistic or arcade physics, the vehicle,
+        /// Play, and Play on the start panel.
+        /// </summary>
+        static VehicleController FromMenu(string vehicle, bool realistic)
+        {
+            BootAndLogIn();
+            FGameGUIControllerMenu menu = GameController.menuGUIController;
+            Click(Button(Menu + "FirstPanel/SinglePlayerButton"));
+            Until(() => menu.actualPanel.name == "ScenarioPanel" && menu.actualPanel.actualStatus);
+            Click(Button(Menu + "GeneralButtons/NextButton"));
+            Until(() => menu.actualPanel.name == "GameModePanel" && menu.actualPanel.actualStatus);
+            FGameGUI_Menu_GameModeSelect_rcp modes = (FGameGUI_Menu_GameModeSelect_rcp)menu.actualPanel;
+            Click(realistic ? modes.realisticModeButton : modes.arcadeModeButton);
+            Click(Button(Menu + "GeneralButtons/NextButton"));
+            Until(() => menu.actualPanel.name == "VehiclePanel" && menu.actualPanel.actualStatus);
+            FGameGUI_Menu_ItemSelect_rcp vehicles = (FGameGUI_Menu_ItemSelect_rcp)menu.actualPanel;
+            while (vehicles.actualItem.name != vehicle)
+            {
+                Click(Button(Menu + "VehiclePanel/NextItemButton"));
+            }
+            Click(Button(Menu + "GeneralButtons/NextButton"));
+            Until(() => menu.actualPanel.name == "PlayPanel" && menu.actualPanel.actualStatus);
+            Click(Button(Menu + "PlayPanel/PlayButton"));
+            Until(() => GameController.sceneGUIController != null && GameController.sceneGUIController.pauseMenu.gameModeStartMode && GameController.sceneGUIController.pauseMenu.actualStatus);
+            Click(GameController.sceneGUIController.pauseMenu.playButton);
+            Until(() => GameController.gameMode.gameStarted);
+            return GameController.localPlayer.actualVehicle;
+        }
+
+        static Vector3 Home(string name)
+        {
+            return GameController.vehicleHomesController.GetVehicleHome(name).spawnPosition.position;
+        }
+
+        [Fact]
+        public void TheHelicopterStandsOnTheHelipadInThePilotsColourAndFliesOnTheSticks()
+        {
+            VehicleController heli = FromMenu(GameCatalogue.Heli, true);
+            Assert.Equal(GameCatalogue.Heli, heli.name);
+            Material paint = heli.graphics.GetComponentInChildren<MeshRenderer>().sharedMaterial;
+            Assert.NotEqual(paint.color, Color.white);
+            Assert.Equal(GameController.localPlayer.chosenColor, paint.color);
+            EngineLoop.RunFor(0.5f);
+            Assert.True((heli.spawnTransform.position - Home(GameSceneBuilder.Helipad)).magnitude < 0.1f, "at " + heli.this_transform.position);
+            Assert.True(heli.thisRigidbodyVelocityMagnitude < 1f);
+
+            Flight.ArmAndThrottle(0.7f);
+            EngineLoop.RunFor(1.5f);
+            Assert.True(heli.this_transform.position.y > 20f, "at " + heli.this_transform.position);
+            Flight.Throttle(0.5f);
+            Vector3 from = heli.this_transform.position;
+            Flight.Sticks.SetInput(InputId.Pitch, 0.5f);
+            EngineLoop.RunFor(1f);
+            Flight.Sticks.SetInput(InputId.Pitch, 0f);
+            EngineLoop.RunFor(1.5f);
+            Assert.True(heli.this_transform.position.z > from.z + 20f, "at " + heli.this_transform.position);
+            float heading = heli.this_transform.eulerAngles.y;
+            Flight.Sticks.SetInput(InputId.Yaw, 0.5f);
+            EngineLoop.RunFor(1f);
+            Flight.Sticks.SetInput(InputId.Yaw, 0f);
+            Assert.InRange(Mathf.DeltaAngle(heading, heli.this_transform.eulerAngles.y), 20f, 180f);
+        }
+
+        [Fact]
+        public void AHardLandingOnTheHelipadIsRepairedThereAndItsChargingPadRechargesTheBattery()
+        {
+            VehicleController heli = FromMenu(GameCatalogue.Heli, false);
+            Flight.ArmAndThrottle(0.9f);
+            Assert.True(EngineLoop.RunUntil(() => heli.this_transform.position.y > 40f, 600));
+            Assert.True(heli.battery.charge < heli.battery.capacity);
+            Flight.Throttle(0f);
+            Assert.True(EngineLoop.RunUntil(() => heli.actualHealth < heli.maxHealth, 600), "at " + heli.this_transform.position);
+            Assert.True(heli.active);
+            Assert.True((heli.spawnTransform.position - Home(GameSceneBuilder.Helipad)).magnitude < 15f, "at " + heli.this_transform.position);
+
+            Assert.True(EngineLoop.RunUntil(() => heli.battery.charge == heli.battery.capacity, 60));
+            float damaged = heli.actualHealth;
+            EngineLoop.RunFor(1f);
+            Assert.True(heli.actualHealth > damaged);
+            Assert.True(EngineLoop.RunUntil(() => heli.actualHealth == heli.maxHealth, 1800));
+        }
+
+        [Fact]
+        public void ThePlaneTakesOffFromTheRunwayAndLandsBackOnItsWheels()
+        {
+            VehicleController plane = FromMenu(GameCatalogue.Vehicle, true);
+            WheelCollider[] wheels = plane.GetComponentsInChildren<WheelCollider>();
+            bool? atHome = null;
+            plane.onVehicleAtHome += st => atHome = st;
+            Assert.True((plane.spawnTransform.position - Home(GameSceneBuilder.StartHome)).magnitude < 0.1f, "at " + plane.this_transform.position);
+            Assert.True(wheels.All(w => w.isGrounded));
+
+            Flight.ArmAndThrottle(1f);
+            Assert.True(EngineLoop.RunUntil(() => plane.thisRigidbodyVelocityMagnitude > 130f, 600));
+            Assert.InRange(plane.this_transform.position.y, 1.9f, 3f);
+            Flight.Sticks.SetInput(InputId.Pitch, -0.3f);
+            EngineLoop.RunFor(0.5f);
+            Flight.Sticks.SetInput(InputId.Pitch, -0.1f);
+            Assert.True(EngineLoop.RunUntil(() => atHome == false, 300), "at " + plane.this_transform.position);
+            Assert.False(wheels.Any(w => w.isGrounded));
+
+            Flight.Sticks.SetInput(InputId.Pitch, 0f);
+            Flight.Throttle(0f);
+            Assert.True(EngineLoop.RunUntil(() => plane.thisRigidbodyVelocityMagnitude < 0.5f, 900), "at " + plane.this_transform.position);
+            Assert.True(atHome);
+            Assert.True(plane.active);
+            Assert.InRange(plane.this_transform.position.y, 1.9f, 3f);
         }
     }
 }

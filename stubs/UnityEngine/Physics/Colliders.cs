@@ -1,4 +1,4 @@
-// Stand-in for Unity's colliders and PhysicMaterial (UnityEngine): simple shapes (box, sphere, capsule, mesh bounds, terrain heightfield) for queries, triggers and contacts.
+// Stand-in for Unity's colliders and PhysicMaterial (UnityEngine): simple shapes (box, sphere, capsule, mesh bounds, terrain heightfield, wheel) for queries, triggers and contacts.
 using System;
 
 namespace UnityEngine
@@ -98,6 +98,19 @@ namespace UnityEngine
         {
             PhysShape s;
             return GetShape(out s) && PhysShape.Overlap(s, other);
+        }
+
+        // Whether p lies inside the shape, and the way out of it (the nearest surface) with its depth.
+        internal virtual bool Inside(Vector3 p, out Vector3 normal, out float depth)
+        {
+            PhysShape s;
+            if (GetShape(out s))
+            {
+                return s.Penetration(p, out normal, out depth);
+            }
+            normal = Vector3.zero;
+            depth = 0f;
+            return false;
         }
 
         internal virtual bool Overlaps(Collider other)
@@ -236,9 +249,11 @@ namespace UnityEngine
         }
     }
 
-    // State holder for the wheel settings; isGrounded casts a ray down the suspension. Wheels take no part in raycasts or contacts.
+    // A wheel: a ball of its radius at its center that holds its body on the static colliders (Physics.Move), grounded while it touches one, braking along it with brakeTorque; no suspension. Wheels take no part in raycasts, triggers or collision messages.
     public class WheelCollider : Collider
     {
+        internal int groundedStep = -1;
+
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float suspensionDistance { get; set; } = 0.3f;
@@ -246,22 +261,12 @@ namespace UnityEngine
 
         public bool isGrounded
         {
-            get
-            {
-                if (!IsLive)
-                {
-                    return false;
-                }
-                Transform t = transform;
-                RaycastHit hit;
-                return Physics.RaycastCore(t.TransformPoint(center), -t.up, suspensionDistance + radius, Physics.AllLayers, false, attachedRigidbody, out hit, null);
-            }
+            get { return IsLive && groundedStep == Physics.stepCount; }
         }
 
-        internal override bool GetBounds(out Bounds b)
+        internal override bool GetShape(out PhysShape shape)
         {
-            Transform t = transform;
-            b = new Bounds(t.TransformPoint(center), Vector3.one * (radius * 2f));
+            shape = PhysShape.Box(transform.TransformPoint(center), Quaternion.identity, Vector3.one * radius);
             return true;
         }
     }
@@ -419,6 +424,20 @@ namespace UnityEngine
             }
             Vector3 c = b.ClosestPoint(ob.center);
             return ob.min.y <= HeightAt(terrainData, transform.position, c.x, c.z);
+        }
+
+        internal override bool Inside(Vector3 p, out Vector3 normal, out float depth)
+        {
+            Bounds b;
+            normal = Vector3.up;
+            depth = 0f;
+            if (!GetBounds(out b) || p.x < b.min.x || p.x > b.max.x || p.z < b.min.z || p.z > b.max.z || p.y < b.min.y)
+            {
+                return false;
+            }
+            depth = HeightAt(terrainData, transform.position, p.x, p.z) - p.y;
+            normal = NormalAt(p.x, p.z);
+            return depth >= 0f;
         }
 
         internal override bool Overlaps(Collider other)

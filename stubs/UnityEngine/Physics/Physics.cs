@@ -1,4 +1,4 @@
-// Stand-in for Unity's Physics (UnityEngine): gravity, raycasts and overlaps against the colliders the game made, the fixed-step simulation of rigidbodies and joints, and trigger/collision messages (no collision response).
+// Stand-in for Unity's Physics (UnityEngine): gravity, raycasts and overlaps against the colliders the game made, the fixed-step simulation of rigidbodies and joints, the plain contact with static colliders (Contacts.cs), and trigger/collision messages.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -80,7 +80,7 @@ namespace UnityEngine
         }
     }
 
-    public static class Physics
+    public static partial class Physics
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
@@ -99,6 +99,9 @@ namespace UnityEngine
             public Collider first, second;
             public bool trigger;
             public Vector3 point, normal;
+            // A contact a moving body made (Contacts.cs): its velocity before the contact.
+            public Rigidbody sweptBody;
+            public Vector3 impact;
         }
 
         public static Vector3 gravity { get; set; } = defaultGravity;
@@ -153,7 +156,7 @@ namespace UnityEngine
         }
 
         // ---- queries (rays hit triggers too, as Unity's default; a ray that starts inside a collider does not hit it) ----
-        internal static bool RaycastCore(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, bool hitTriggers, Rigidbody ignoreBody,
+        internal static bool RaycastCore(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, bool hitTriggers,
             out RaycastHit hit, List<RaycastHit> all)
         {
             hit = new RaycastHit();
@@ -168,10 +171,6 @@ namespace UnityEngine
             foreach (Collider c in LiveColliders())
             {
                 if ((layerMask & (1 << c.gameObject.layer)) == 0 || (c.isTrigger && !hitTriggers) || c is WheelCollider)
-                {
-                    continue;
-                }
-                if (ignoreBody != null && c.attachedRigidbody == ignoreBody)
                 {
                     continue;
                 }
@@ -198,12 +197,12 @@ namespace UnityEngine
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return RaycastCore(origin, direction, maxDistance, layerMask, true, null, out hitInfo, null);
+            return RaycastCore(origin, direction, maxDistance, layerMask, true, out hitInfo, null);
         }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            return RaycastCore(ray.origin, ray.direction, maxDistance, layerMask, true, null, out hitInfo, null);
+            return RaycastCore(ray.origin, ray.direction, maxDistance, layerMask, true, out hitInfo, null);
         }
 
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers)
@@ -215,7 +214,7 @@ namespace UnityEngine
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers)
         {
             Vector3 d = end - start;
-            return RaycastCore(start, d, d.magnitude, layerMask, true, null, out hitInfo, null);
+            return RaycastCore(start, d, d.magnitude, layerMask, true, out hitInfo, null);
         }
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers)
@@ -226,7 +225,7 @@ namespace UnityEngine
             foreach (Collider c in LiveColliders())
             {
                 Bounds b;
-                if ((layerMask & (1 << c.gameObject.layer)) != 0 && c.GetBounds(out b) && b.Intersects(sb) && c.OverlapsShape(sphere))
+                if ((layerMask & (1 << c.gameObject.layer)) != 0 && !(c is WheelCollider) && c.GetBounds(out b) && b.Intersects(sb) && c.OverlapsShape(sphere))
                 {
                     result.Add(c);
                 }
@@ -240,6 +239,7 @@ namespace UnityEngine
             stepCount++;
             bodies.RemoveAll(b => b.destroyed);
             joints.RemoveAll(j => j.destroyed);
+            CollectStatics(LiveColliders());
             Joint[] liveJoints = joints.ToArray();
             foreach (Joint j in liveJoints)
             {
@@ -369,6 +369,11 @@ namespace UnityEngine
                     now[(first.GetInstanceID(), second.GetInstanceID(), trigger)] = info;
                 }
             }
+            foreach (ContactInfo touch in touches)
+            {
+                now[(touch.first.GetInstanceID(), touch.second.GetInstanceID(), false)] = touch;
+            }
+            touches.Clear();
             Dictionary<(int, int, bool), ContactInfo> before = contacts;
             contacts = now;
             List<Action> messages = new List<Action>();
@@ -423,8 +428,8 @@ namespace UnityEngine
             }
             else
             {
-                messages.Add(() => SendCollision(a, b, info.point, info.normal, "OnCollision" + phase));
-                messages.Add(() => SendCollision(b, a, info.point, -info.normal, "OnCollision" + phase));
+                messages.Add(() => SendCollision(a, b, info.point, info.normal, "OnCollision" + phase, info));
+                messages.Add(() => SendCollision(b, a, info.point, -info.normal, "OnCollision" + phase, info));
             }
         }
 
@@ -445,7 +450,7 @@ namespace UnityEngine
         }
 
         // Collision messages go to the rigidbody's GameObject (or the collider's, without one).
-        static void SendCollision(Collider self, Collider other, Vector3 point, Vector3 normal, string method)
+        static void SendCollision(Collider self, Collider other, Vector3 point, Vector3 normal, string method, ContactInfo info)
         {
             if (self.destroyed || other.destroyed)
             {
@@ -454,6 +459,11 @@ namespace UnityEngine
             Rigidbody mine = self.attachedRigidbody, theirs = other.attachedRigidbody;
             Vector3 vMine = mine != null ? mine.GetPointVelocity(point) : Vector3.zero;
             Vector3 vTheirs = theirs != null ? theirs.GetPointVelocity(point) : Vector3.zero;
+            if (info.sweptBody != null)
+            {
+                vMine = mine == info.sweptBody ? info.impact : Vector3.zero;
+                vTheirs = theirs == info.sweptBody ? info.impact : Vector3.zero;
+            }
             Collision collision = new Collision
             {
                 m_Collider = other,
@@ -492,6 +502,8 @@ namespace UnityEngine
             joints.Clear();
             ignoredPairs.Clear();
             contacts = new Dictionary<(int, int, bool), ContactInfo>();
+            statics.Clear();
+            touches.Clear();
             gravity = defaultGravity;
             stepCount = 0;
         }

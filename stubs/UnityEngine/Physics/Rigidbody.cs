@@ -1,4 +1,4 @@
-// Stand-in for Unity's Rigidbody (UnityEngine): integrates forces, torques, gravity and drag on the fixed step (semi-implicit Euler); no collision response.
+// Stand-in for Unity's Rigidbody (UnityEngine): integrates forces, torques, gravity and drag on the fixed step (semi-implicit Euler); a static collider on its way stops it (Physics.Move).
 using System;
 
 namespace UnityEngine
@@ -282,7 +282,7 @@ namespace UnityEngine
             foreach (Collider c in gameObject.GetComponentsInChildren<Collider>())
             {
                 PhysShape s;
-                if (c.isTrigger || !c.IsLive || !(c.attachedRigidbody == this) || !c.GetShape(out s))
+                if (c.isTrigger || c is WheelCollider || !c.IsLive || !(c.attachedRigidbody == this) || !c.GetShape(out s))
                 {
                     continue;
                 }
@@ -354,13 +354,15 @@ namespace UnityEngine
             Quaternion rot = t.rotation;
             Vector3 com = centerOfMass;
             Vector3 worldCom = t.position + rot * com;
-            worldCom += linearVelocity * dt;
             if (w > 0f)
             {
                 rot = Quaternion.Normalize(Quaternion.AngleAxis(w * dt * Mathf.Rad2Deg, angularVel / w) * rot);
                 t.rotation = rot;
             }
-            t.position = worldCom - rot * com;
+            // Turned about the center of mass, then moved, stopping at the static colliders on the way.
+            Vector3 from = worldCom - rot * com;
+            t.position = from;
+            t.position = Physics.Move(this, from, from + linearVelocity * dt, ref linearVelocity, dt);
 
             // Unity puts a body to sleep once it has been nearly still, with nothing pushing it, for a while.
             float energy = 0.5f * (linearVelocity.sqrMagnitude + angularVel.sqrMagnitude);

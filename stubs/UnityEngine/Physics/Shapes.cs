@@ -96,6 +96,40 @@ namespace UnityEngine
             return (ClosestOnSegment(p0, p1, p) - p).sqrMagnitude <= radius * radius;
         }
 
+        // Inside: the way out through the nearest face (box) or from the segment (capsule), and how deep p is.
+        public bool Penetration(Vector3 p, out Vector3 normal, out float depth)
+        {
+            normal = Vector3.up;
+            depth = 0f;
+            if (!Contains(p))
+            {
+                return false;
+            }
+            if (isBox)
+            {
+                Vector3 l = ToLocal(p);
+                depth = float.PositiveInfinity;
+                for (int i = 0; i < 3; i++)
+                {
+                    float d = half[i] - Math.Abs(l[i]);
+                    if (d < depth)
+                    {
+                        depth = d;
+                        normal = Axis(i) * (l[i] < 0f ? -1f : 1f);
+                    }
+                }
+                return true;
+            }
+            Vector3 q = ClosestOnSegment(p0, p1, p);
+            float m = (p - q).magnitude;
+            if (m > 1e-6f)
+            {
+                normal = (p - q) / m;
+            }
+            depth = radius - m;
+            return true;
+        }
+
         // The point of the shape nearest to p (p itself when inside).
         public Vector3 ClosestPoint(Vector3 p)
         {
