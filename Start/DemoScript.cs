@@ -8,7 +8,7 @@ namespace Start
 	/// makes (dfGUI DoClick on the scene's buttons) and the input controller's channels for the
 	/// sticks: first-login name, single player, the scenario, game mode, level and vehicle panels,
 	/// Play; in the game the start panel's Play, full throttle and a pull on the elevator; pause,
-	/// back to the menu; a second round the same way; quit.
+	/// back to the menu; a second round in another game mode; quit.
 	/// </summary>
 	public static class DemoScript
 	{
@@ -31,7 +31,7 @@ namespace Start
 				Fly(10f);
 				PauseAndBackToMenu();
 				Say("second round");
-				ChooseAndPlay();
+				ChooseAndPlay(GameCatalogue.GateRun);
 				Fly(5f);
 				PauseAndBackToMenu();
 				Quit();
@@ -166,7 +166,11 @@ namespace Start
 			Say("main menu up, account '" + FAccountsManager.sharedManager.CurrentAccount.UserAlias + "' (" + FAccountsManager.sharedManager.CurrentAccount.ConnectionType + ")");
 		}
 
-		public static void ChooseAndPlay()
+		/// <summary>
+		/// Goes through the menu's panels to Play: single player, the airfield, the game mode named
+		/// (its first level) and the trainer, each shown with the panel's arrow buttons.
+		/// </summary>
+		public static void ChooseAndPlay(string mode = GameCatalogue.FreeFlight)
 		{
 			FGameGUIControllerMenu menu = GameController.menuGUIController;
 			Click(Button("MenuGUI/UI Root/FirstPanel/SinglePlayerButton"));
@@ -181,11 +185,31 @@ namespace Start
 					break;
 				}
 				FGameGUI_Menu_ItemSelect_rcp items = shown as FGameGUI_Menu_ItemSelect_rcp;
+				if (items != null && items.type != FGameDataType.Track)
+				{
+					Show(items, items.type == FGameDataType.Scenario ? GameCatalogue.Scenario : items.type == FGameDataType.GameMode ? mode : GameCatalogue.Vehicle);
+				}
 				Say(shown.name + ": " + (items != null && items.actualItem != null ? items.actualItem.name : "-"));
 				Click(Button("MenuGUI/UI Root/GeneralButtons/NextButton"));
 			}
 			Say("chosen: " + FGameData.actualScenario + " / " + FGameData.actualGameMode + " / " + FGameData.actualTrack + " / " + FGameData.actualVehicle);
 			Click(Button("MenuGUI/UI Root/PlayPanel/PlayButton"));
+		}
+
+		/// <summary>
+		/// Clicks the panel's next-item arrow until the item named shows (the menu starts from the
+		/// last choice).
+		/// </summary>
+		static void Show(FGameGUI_Menu_ItemSelect_rcp items, string name)
+		{
+			for (int i = 0; i < 20 && (items.actualItem == null || items.actualItem.name != name); i++)
+			{
+				Click(Button("MenuGUI/UI Root/" + items.name + "/NextItemButton"));
+			}
+			if (items.actualItem == null || items.actualItem.name != name)
+			{
+				throw new DemoFailed(items.name + " does not offer " + name);
+			}
 		}
 
 		public static void Fly(float seconds)

@@ -72,7 +72,8 @@ namespace Start
 			{
 				l.name = Level;
 				l.description = "Free flight over the airfield.";
-				l.vehicleType = new FVehicleType[] { FVehicleType.Plane };
+				l.vehicleType = new FVehicleType[] { FVehicleType.Plane, FVehicleType.Heli };
+				l.scenarioSettings.startingHeliPad = GameSceneBuilder.Helipad;
 				l.multiplayerType = FGameItemMultiplayerType.Both;
 				l.availableInMultiplayer = true;
 				l.levelScreenshots = Photos(Level, 2);
@@ -141,7 +142,7 @@ namespace Start
 				LockBehind(v, SchoolSave, 1);
 				v.gameLock.description = "Complete the first flight lesson to fly the glider.";
 			});
-			return new FVehicleInfo[] { trainer, racer, glider };
+			return new FVehicleInfo[] { trainer, racer, glider, Helicopter() };
 		}
 
 		static FVehicleInfo Plane(string name, string description, System.Action<FVehicleInfo> set)

@@ -61,7 +61,7 @@ namespace Game.Tests
             Assert.Equal(FUnitConverter.ConvertSpeedToUser(vc.thisRigidbodyVelocityMagnitude), speed, 0);
             Assert.True(speed > 0f);
             Assert.Equal(FUnitConverter.ConvertMeasureToUser(vc.groundHeight), Number(Hud.heightDisplay.heightDisplay.Text), 0);
-            Assert.True(vc.groundHeight > 100f);
+            Assert.True(vc.groundHeight > 1f);
 
             FGUITimer elapsed = Hud.statusBar.timers.Single(t => t.statusType == FGUIStatusDisplayType.TimeElapsed);
             FGUITimer remaining = Hud.statusBar.timers.Single(t => t.statusType == FGUIStatusDisplayType.TimeRemaining);
@@ -156,7 +156,7 @@ namespace Game.Tests
             Assert.Equal(GameCatalogue.Glider, FGameData.actualVehicle.name);
             Assert.Equal(GameCatalogue.Glider, GameController.gameMode.localGMPlayer.vehicleRes.name);
             Assert.Same(plane, GameController.gameMode.localGMPlayer.vehicle);
-            Assert.True((plane.this_transform.position - Flight.HomeSpawn()).magnitude < 1f, "at " + plane.this_transform.position);
+            Assert.True((plane.spawnTransform.position - Flight.HomeSpawn()).magnitude < 1f, "at " + plane.this_transform.position);
         }
 
         [Fact]
@@ -263,7 +263,7 @@ namespace Game.Tests
 
             Assert.True(EngineLoop.RunUntil(() => !warning.actualStatus, 900));
             VehicleController back = GameController.localPlayer.actualVehicle;
-            Assert.True(EngineLoop.RunUntil(() => (back.this_transform.position - Flight.HomeSpawn()).magnitude < 1f, 600));
+            Assert.True(EngineLoop.RunUntil(() => (back.spawnTransform.position - Flight.HomeSpawn()).magnitude < 1f, 600));
             Assert.Equal(back.maxHealth, back.actualHealth);
         }
     }

@@ -165,8 +165,11 @@ namespace Game.Tests
             Shown("TrackPanel");
             Click(MenuButton("TrackPanel/NextItemButton"));
             Click(MenuButton("GeneralButtons/NextButton"));
-            Shown("VehiclePanel");
-            Click(MenuButton("VehiclePanel/PrevItemButton"));
+            FGameGUI_Menu_ItemSelect_rcp vehicles = Shown("VehiclePanel");
+            while (vehicles.actualItem.name != GameCatalogue.Glider)
+            {
+                Click(MenuButton("VehiclePanel/PrevItemButton"));
+            }
             Click(MenuButton("GeneralButtons/NextButton"));
             Until(() => Panel<FGUIBasePanel>("PlayPanel").actualStatus);
             Assert.Equal(GameCatalogue.Glider, FGameData.actualVehicle.name);
