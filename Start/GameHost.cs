@@ -23,9 +23,10 @@ namespace Start
 			{
 				UnityEngine.Object.DestroyImmediate(prefabRoot);
 			}
+			// In the game's build order: the neutral scene is build index 1 (FDebugSceneLauncher loads it by index).
 			EngineLoop.RegisterScene(LoaderScene, LoaderSceneBuilder.Build);
-			EngineLoop.RegisterScene(MenuScene, MenuSceneBuilder.Build);
 			EngineLoop.RegisterScene(NeutralScene, NeutralSceneBuilder.Build);
+			EngineLoop.RegisterScene(MenuScene, MenuSceneBuilder.Build);
 			foreach (string scene in GameCatalogue.GameScenes())
 			{
 				string name = scene;

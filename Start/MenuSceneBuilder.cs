@@ -92,6 +92,17 @@ namespace Start
 			Showroom(ui, menu, cameraSpot).nextPanel = play;
 
 			menu.startPanel = first;
+
+			// A development build lays the debug scene launcher over the menu: a button for each game
+			// scene, keeping the persistent managers and the player.
+			if (Debug.isDebugBuild)
+			{
+				Make<FDebugSceneLauncher>("DebugSceneLauncher", null, l =>
+				{
+					l.availableScenes = GameCatalogue.GameScenes().ToArray();
+					l.toSaveObjects.AddRange(Object.FindObjectsOfType<HighlanderGameObject>());
+				});
+			}
 		}
 
 		public static readonly Color[] VehicleColors = { Color.yellow, Color.red, Color.blue, Color.white };

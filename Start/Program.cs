@@ -6,7 +6,7 @@ namespace Start
 	/// <summary>
 	/// Starts the game as Unity's player would: loads the first scene and runs the frame loop until
 	/// Application.Quit or the frame budget (first argument). --script plays the demo run
-	/// (DemoScript) instead of waiting for input.
+	/// (DemoScript) instead of waiting for input; --development makes a development build.
 	/// </summary>
 	public static class Program
 	{
@@ -21,13 +21,18 @@ namespace Start
 				{
 					script = true;
 				}
+				else if (a == "--development")
+				{
+					// A development build (Unity's Development Build): Debug.isDebugBuild is true.
+					Debug.isDebugBuild = true;
+				}
 				else if (int.TryParse(a, out n) && n > 0)
 				{
 					frames = n;
 				}
 				else
 				{
-					Console.Error.WriteLine("usage: Start [frames] [--script]");
+					Console.Error.WriteLine("usage: Start [frames] [--script] [--development]");
 					return 2;
 				}
 			}

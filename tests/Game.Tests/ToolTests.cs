@@ -49,6 +49,61 @@ namespace Game.Tests
             Assert.Equal(new[] { "throttle 0.5" }, GUI.drawnLabels);
         }
 
+        // ---- H2, H3 in a development build (Start's --development) ----
+
+        [Fact]
+        public void ADevelopmentBuildsSceneLauncherLoadsItsSceneThroughTheNeutralScene()
+        {
+            Debug.isDebugBuild = true;
+            try
+            {
+                Start.GameHost.Boot();
+                Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == Start.GameHost.MenuScene && GameController.menuGUIController != null, 3000));
+                EngineLoop.Step();
+                Assert.Contains(Start.GameCatalogue.Scenario, GUI.drawnButtons);
+
+                GUI.Click(Start.GameCatalogue.Scenario);
+                Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == Start.GameHost.NeutralScene, 300));
+                Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == Start.GameCatalogue.Scenario && GameController.gameMode != null, 3000));
+                Assert.NotNull(MainController.persistantGUI);
+            }
+            finally
+            {
+                Debug.isDebugBuild = false;
+            }
+        }
+
+        [Fact]
+        public void InADevelopmentBuildTheMemoryScavengerLogsEachFrameAndSnapshotsAJump()
+        {
+            Debug.isDebugBuild = true;
+            try
+            {
+                EngineLoop.RegisterScene("Hangar", () => new GameObject("HangarFloor"));
+                EngineLoop.LoadSceneNow("Hangar");
+                MemoryScavenger scavenger = new GameObject("Scavenger").AddComponent<MemoryScavenger>();
+                scavenger.automaticObjectSnapshotting = true;
+                scavenger.aosMemDeltaLimitKB = 1024;
+                EngineLoop.RunFor(0.5f);
+                byte[] jump = new byte[8 << 20];
+                EngineLoop.Step();
+                GC.KeepAlive(jump);
+                scavenger.enabled = false;
+
+                string log = Directory.GetFiles(Path.Combine(dataPath, "mem.scavenger"), "memlog_memory_curve_*.csv").Single();
+                string[] lines = File.ReadAllLines(log);
+                Assert.StartsWith("Time; dT; Mono Used", lines[0]);
+                Assert.True(lines.Length > 20);
+                Assert.NotEmpty(Directory.GetFiles(dataPath, "obj_msnap_Hangar_*.csv"));
+                EngineLoop.RunFor(0.5f);
+                Assert.Equal(lines.Length, File.ReadAllLines(log).Length);
+            }
+            finally
+            {
+                Debug.isDebugBuild = false;
+            }
+        }
+
         // ---- H3: memory profiling ----
 
         [Fact]

@@ -13,7 +13,8 @@ namespace UnityEngine
         /// <summary>Whether the log is written to the console (the host prints it; tests may turn it off).</summary>
         public static bool writeToConsole = true;
 
-        public static bool isDebugBuild { get { return false; } }
+        /// <summary>A development build: off, as in a release player, unless the host sets it (Start's --development).</summary>
+        public static bool isDebugBuild { get; set; }
 
         public static void Log(object message) { Write(LogType.Log, message); }
         public static void Log(object message, Object context) { Write(LogType.Log, message); }
