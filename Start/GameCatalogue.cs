@@ -55,6 +55,7 @@ namespace Start
 			{
 				l.name = Level;
 				l.description = "Free flight over the airfield.";
+				l.scenarioSettings.dayTime = GameSceneBuilder.Morning;
 				l.vehicleType = new FVehicleType[] { FVehicleType.Plane };
 				l.multiplayerType = FGameItemMultiplayerType.Both;
 				l.levelScreenshots = Photos(Level, 2);
@@ -92,7 +93,7 @@ namespace Start
 					Mode(Duel, "Two kills win, two deaths lose.", NewLevel(DuelLevel, DuelPrefab)),
 				};
 			});
-			return new FScenarioInfo[] { airfield };
+			return new FScenarioInfo[] { airfield, PlanetScenario(freeFlight) };
 		}
 
 		public static FVehicleInfo[] Vehicles()

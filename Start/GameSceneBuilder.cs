@@ -7,9 +7,8 @@ namespace Start
 	/// <summary>
 	/// A game scene: the rcp3 game scene controller with its input ids, layer masks, map holder and
 	/// camera loader; the ground; the vehicle homes (the runway, the hangar's landing strip with two
-	/// slots, the helipad), each with its landing trigger; the sky with the time of day and the
-	/// weather with the airfield's wind; the streamed world (the resources streamer and the grid
-	/// streamers' controller, a one-cell terrain, a tree grid, the shadow distance handler); and the
+	/// slots, the helipad), each with its landing trigger; the world (WorldBuilder: sky, weather,
+	/// sounds, streamed terrain and objects, streaming areas, platform settings); and the
 	/// in-game HUD (FGameGUIControllerRC_plane) with its pause/start and end panels, displays,
 	/// minimap, tips, sticks, trim screens, difficulty buttons, start-location panel and streaming
 	/// settings panel.
@@ -30,7 +29,7 @@ namespace Start
 			Transform mapHolder = Obj("MapHolder").transform;
 			mapHolder.position = new Vector3(0f, MapHeight, 0f);
 			mapHolder.rotation = Quaternion.Euler(90f, 0f, 0f);
-			Make<SceneControllerGame_rcp3>("SceneController", null, s =>
+			SceneControllerGame_rcp3 controller = Make<SceneControllerGame_rcp3>("SceneController", null, s =>
 			{
 				s.sceneType = FSceneType.GameScene;
 				s.sceneSaveSuffix = scene;
@@ -67,10 +66,9 @@ namespace Start
 			Add<BoxCollider>(ground, c => c.size = new Vector3(20000f, 2f, 20000f));
 
 			Homes();
-			Sky();
-			Weather();
-			StreamedWorld();
+			World(scene, controller);
 			Hud();
+			GuiPlacements();
 		}
 
 		/// <summary>
@@ -104,87 +102,6 @@ namespace Start
 			Transform t = Obj("Slot", strip).transform;
 			t.localPosition = new Vector3(x, 250f, 0f);
 			return new FVehicleHomeLandingStrip.SpawnPositionInfo { position = t };
-		}
-
-		/// <summary>
-		/// The sky (Time of Day) with the game's time of day.
-		/// </summary>
-		static void Sky()
-		{
-			TOD_Sky sky = Make<TOD_Sky>("Sky", null);
-			Add<TOD_Time>(sky.gameObject);
-			Add<FTimeOfDay>(sky.gameObject, t => { t.todSky = sky; t.getTime_FromTOD = true; t.timeUpdateRate = 0.25f; });
-		}
-
-		/// <summary>
-		/// The weather: calm unless the level or the player sets a wind, which blows at full strength
-		/// over the field from the ground up to 1000 m (a blank white intensity map).
-		/// </summary>
-		public static void Weather()
-		{
-			Make<WeatherController>("Weather", null, w =>
-			{
-				w.windTransform = Obj("WindDirection", w.transform).transform;
-				w.windSettings = Data.New<WeatherController.WindSettings>(s => { s.windSpeed = 0f; s.speedUnit = SpeedUnits.ms; });
-				w.update = true;
-				w.randomUpdate = false;
-				w.lerpSpeed = 5f;
-				w.maxWindSpeedMs = 20f;
-				w.shaderUpdateFrequency = 0.5f;
-				GameObject field = Obj("AirfieldWind", w.transform);
-				field.layer = IgnoreRaycastLayer;
-				Trigger(field, new Vector3(20000f, 2000f, 20000f));
-				Texture2D full = new Texture2D(4, 4);
-				Color32[] white = new Color32[16];
-				for (int i = 0; i < white.Length; i++)
-				{
-					white[i] = new Color32(255, 255, 255, 255);
-				}
-				full.SetPixels32(white);
-				FWindAreaMap area = Add<FWindAreaMap>(field, a =>
-				{
-					a.intensityMap.maps = new FMultidimensionalMapSingleChannel[]
-					{
-						new FMultidimensionalMapSingleChannel { image = full, height = 0f },
-						new FMultidimensionalMapSingleChannel { image = full, height = 1000f },
-					};
-					a.intensityMap.wantedMapChannel = FMapChannel.Red;
-					a.intensityMap.mapMinHeight = -100f;
-					a.intensityMap.mapMaxHeight = 1100f;
-					a.intensityMap.processImagedOnSetup = true;
-				});
-				w.windAreas = new FWindArea[] { area };
-			});
-		}
-
-		/// <summary>
-		/// The streamed world: the resources streamer with the grid streamers' controller, the shadow
-		/// distance handler, a one-cell terrain with its grid streamer and a one-cell grid of trees.
-		/// </summary>
-		static void StreamedWorld()
-		{
-			ResourcesStreamer streaming = Make<ResourcesStreamer>("StreamingSystem", null);
-			Add<FGridStreamerController>(streaming.gameObject);
-			Make<FShadowDistanceHandler>("ShadowDistance", null, h => h.shadowRange = new Vector2(50f, 300f));
-			FUnityTerrainRoot terrain = Make<FUnityTerrainRoot>("Terrain", null, r =>
-			{
-				r.completeTerrainSize = new Vector2(1000f, 1000f);
-				r.cellGridWidth = 1;
-				r.cellGridHeight = 1;
-				r.runtimeLodSettings = new FTerrainRuntimeLODSettings[] { new FTerrainRuntimeLODSettings() };
-				r.cells = new FUnityTerrainCell[] { Make<FUnityTerrainCell>("Cell", r.transform) };
-			});
-			Add<FUnityTerrainGridStreamer>(terrain.gameObject, g => { g.terrainRoot = terrain; g.lodRadius = new int[] { 1, 2 }; });
-			GameObject trees = Obj("TreesCell");
-			trees.SetActive(false);
-			Make<FGridStreamer>("Trees", null, g =>
-			{
-				g.mode = FGridStreamer.Mode.SetActiveState;
-				g.gridSize = new Vector2(1000f, 1000f);
-				g.lodLoadBatchLength = 2;
-				g.cells = new FGridCellList(1);
-				g.cells[0] = new FGridCell(trees);
-			});
 		}
 
 		static FPlatformGOLoader CameraLoader(Transform parent)

@@ -36,6 +36,7 @@ namespace Start
 			Resources.Register(GameCatalogue.AddonsRoot + "/" + Gun, GunPrefab());
 			Resources.Register(GameCatalogue.AddonsRoot + "/" + CargoBay, CargoBayPrefab());
 			Resources.Register(CamerasRoot + "/" + CameraController, GameCamera());
+			World();
 			Music(MenuTrack);
 			Music(FlightTrack);
 			foreach (FScenarioInfo s in GameCatalogue.Scenarios())
@@ -220,6 +221,8 @@ namespace Start
 					c.defaultSetting.height = 6f;
 				});
 			});
+			// The plane moves with the origin when the planet terrain moves it back to the camera.
+			Add<FScenarioOffsetObject>(go);
 			return go;
 		}
 
@@ -532,6 +535,9 @@ namespace Start
 			Camera camera = Make<Camera>("FollowCamera", go.transform);
 			Add<AudioListener>(camera.gameObject);
 			Add<Rigidbody>(camera.gameObject, r => { r.isKinematic = true; r.useGravity = false; });
+			// The camera's trigger on the Camera layer loads the streaming areas it enters.
+			camera.gameObject.layer = GameSceneBuilder.CameraLayer;
+			Add<SphereCollider>(camera.gameObject, c => { c.isTrigger = true; c.radius = 1f; });
 			FGameCameraFollow follow = Add<FGameCameraFollow>(camera.gameObject, f =>
 			{
 				f.name = "Follow";

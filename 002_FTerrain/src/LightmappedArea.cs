@@ -222,7 +222,7 @@ public class LightmappedArea : MonoBehaviour {
             isLoading = true;
 
             // Avoid asking for probes invalidation if this is the owner and the loaded probes are valid
-            if (clamProbesOwnership || (lightProbesOwner == this && hasLoadedProbes)) {
+            if (clamProbesOwnership || (lightProbesOwner == this && !hasLoadedProbes)) {
                 ie = Internal_BecomeProbesOwner();
                 while (ie.MoveNext()) yield return ie.Current;
             }

@@ -316,12 +316,9 @@ namespace Game.Tests
                 Assert.Equal(1600, Screen.width);
                 Assert.Equal(900, Screen.height);
 
-                MainController.LoadGame();
-                Until(() => Application.loadedLevelName == GameCatalogue.Scenario && GameController.cameraController != null && GameController.cameraController.availableCameras.Length > 0, 120f);
-                EngineLoop.RunFor(1f);
-                Camera camera = GameController.cameraController.availableCameras[0].mainCamera[0];
-                Assert.Equal(2000f, camera.farClipPlane);
-                Assert.Equal(400f, camera.layerCullDistances[LayerMask.NameToLayer("Water")]);
+                // The game scene's own platform settings then decide its camera's (WorldSceneTests).
+                Assert.Equal(2000f, MainController.mainCameraViewDistance);
+                Assert.Equal(400f, Array.Find(MainController.layerCullInfos, l => l.layerName == "Water").maxViewDistance);
             }
             finally
             {

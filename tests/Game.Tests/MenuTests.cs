@@ -246,7 +246,7 @@ namespace Game.Tests
                     s.gameModeRootPath = GameCatalogue.GameModesRoot;
                     s.gameModes = new[] { Mode("Beach Run", FGameItemMultiplayerType.Both, "Evening") };
                 });
-                data.scenarios = data.scenarios.Concat(new[] { coast }).ToArray();
+                data.scenarios = new[] { data.scenarios[0], coast }.Concat(data.scenarios.Skip(1)).ToArray();
             });
             Until(() => Photos().SequenceEqual(new[] { GameCatalogue.Scenario + "_1", GameCatalogue.Scenario + "_2" }));
 

@@ -347,7 +347,7 @@ namespace Game.Tests
         {
             Rig s = Rig.InGame();
             FUnityTerrainRoot terrain = UnityEngine.Object.FindObjectOfType<FUnityTerrainRoot>();
-            FGridStreamer trees = GameObject.Find("Trees").GetComponent<FGridStreamer>();
+            FGridStreamer trees = FGridStreamer.GetStreamer(GameSceneBuilder.MainStreamer);
             FGUI_StreamingSettingsPanel panel = Rig.Hud<FGUI_StreamingSettingsPanel>("StreamingSettings");
             Rig.Click(panel.transform.parent.Find("StreamingSettingsButton").GetComponent<dfButton>());
             FGUI_GridStreamer_settings row = Assert.Single(panel.streamersSettings);

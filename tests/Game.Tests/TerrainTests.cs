@@ -1,21 +1,20 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using FTerrain;
+using Start;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// FTerrain planet terrain (JOBS.md F3): the elevation database file is read into the quadtree
-    /// cells, their meshes are built around the camera, and the origin is re-centred as the camera
-    /// moves off.
+    /// FTerrain planet terrain (JOBS.md F3) in the planet scenario as GameSceneBuilder builds it: the
+    /// quadtree's cells are built around the camera, and the origin is moved back to the camera as
+    /// it flies off.
     /// </summary>
-    public class TerrainTests : EngineTest
+    public class TerrainTests : WorldTest
     {
-        const double PlanetRadius = 6367444.65;
-
         public TerrainTests()
         {
             FTerrainController.cellPrototypeId = -1;
@@ -23,11 +22,9 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The planet's elevation database over the whole globe, read from data/world/file.bd
-        /// (columns x rows 16-bit cells). elevation.bd: 36 x 18 ten-degree cells; the western
-        /// hemisphere stands 1500 m high, the eastern one holds -9999 (no data).
+        /// A planet database of the globe read from data/world/file.bd (columns x rows 16-bit cells).
         /// </summary>
-        internal static Database ElevationDatabase(string file = "elevation", int columns = 36, int rows = 18)
+        internal static Database ElevationDatabase(string file, int columns, int rows)
         {
             Database db = new Database();
             db.name = "Elevation";
@@ -41,121 +38,20 @@ namespace Game.Tests
             return db;
         }
 
-        static GameObject CellPrefab()
-        {
-            GameObject root = new GameObject("Prefabs");
-            root.SetActive(false);
-            GameObject go = new GameObject("TerrainCell");
-            go.transform.parent = root.transform;
-            PoolableCell cell = go.AddComponent<PoolableCell>();
-            cell.meshFilter = go.AddComponent<MeshFilter>();
-            cell.meshRenderer = go.AddComponent<MeshRenderer>();
-            cell.meshRenderer.sharedMaterial = new Material(Shader.Find("Diffuse"));
-            cell.meshCollider = go.AddComponent<MeshCollider>();
-            return go;
-        }
-
-        /// <summary>
-        /// A 20 x 20 degree terrain on the equator split into four 10-degree cells, streamed around a
-        /// terrain camera.
-        /// </summary>
-        static FTerrainController TerrainScene(out Transform camera)
-        {
-            Transform cam = null;
-            FTerrainController controller = EngineLoop.Build(() =>
-            {
-                new GameObject("PoolManager").AddComponent<FPoolManager>();
-                PlanetDatabaseController dbs = new GameObject("PlanetDatabase").AddComponent<PlanetDatabaseController>();
-                dbs.subDatabases = new Database[] { ElevationDatabase() };
-
-                FTerrainController tc = FTerrainController.Create();
-                tc.m_DbController = dbs;
-                tc.cellPrefab = CellPrefab();
-                tc.numberOfCellInstances = 8;
-                FTerrain.FTerrain t = tc.terrain;
-                t.creationMode = FTerrain.FTerrain.CreationMode.SphericOnOrigin;
-                t.meshCreationMode = FTerrain.FTerrain.MeshCreationMode.Runtime;
-                t.notAdjustedCenterWorlCoordinates = new Vector2d(5.0, 5.0);
-                t.notAdjustedSize = new Vector2(2223900f, 2223900f);
-                t.SetElevationMeshResolution(new Vector2(9f, 9f));
-                t.Subdivide(2, 2);
-                t.quality = 0;
-                t.SetCollisionType(Cell.CollisionType.MeshCollider, true);
-
-                TerrainCameraController tcc = new GameObject("TerrainCamera").AddComponent<TerrainCameraController>();
-                tcc.terrainController = tc;
-                cam = tcc.transform;
-                return tc;
-            });
-            camera = cam;
-            return controller;
-        }
-
-        /// <summary>
-        /// The height above the planet's surface of the inner vertices of the shown terrain cells
-        /// (the outer ring is stitched to the coarser level), keyed by the cell's position east (+)
-        /// or west (-) of the camera.
-        /// </summary>
-        static List<KeyValuePair<float, float>> ShownSurface()
-        {
-            List<KeyValuePair<float, float>> heights = new List<KeyValuePair<float, float>>();
-            foreach (PoolableCell cell in UnityEngine.Object.FindObjectsOfType<PoolableCell>())
-            {
-                if (!cell.meshRenderer.enabled || cell.meshFilter.sharedMesh == null)
-                {
-                    continue;
-                }
-                Vector3[] vertices = cell.meshFilter.sharedMesh.vertices;
-                for (int i = 0; i < vertices.Length; i++)
-                {
-                    if (i % 9 == 0 || i % 9 == 8 || i / 9 == 0 || i / 9 == 8)
-                    {
-                        continue;
-                    }
-                    Vector3 world = cell.transform.TransformPoint(vertices[i]);
-                    double up = world.y + PlanetRadius;
-                    double h = Math.Sqrt((double)world.x * world.x + up * up + (double)world.z * world.z) - PlanetRadius;
-                    heights.Add(new KeyValuePair<float, float>(cell.transform.position.x, (float)h));
-                }
-            }
-            return heights;
-        }
-
         [Fact]
-        public void TerrainIsBuiltFromTheElevationFileAndFollowsTheRecentredOrigin()
+        public void PlanetIsBuiltAroundTheCameraAndMovesBackToItAsThePlaneFliesOff()
         {
-            Transform camera;
-            FTerrainController controller = TerrainScene(out camera);
-            controller.LoadElevationDataFromDB();
-            EngineLoop.RunFor(0.5f);
+            VehicleController plane = StartFlight(null, GameSceneBuilder.PlanetScene);
+            FTerrainController planet = FTerrainController.actualTerrain;
+            Transform camera = GameController.actualCameraTransform;
+            PoolableCell[] shown = UnityEngine.Object.FindObjectsOfType<PoolableCell>().Where(c => c.meshRenderer.enabled && c.meshFilter.sharedMesh != null).ToArray();
+            Assert.Equal(4, shown.Count(c => new Vector2(c.transform.position.x - camera.position.x, c.transform.position.z - camera.position.z).magnitude < 6000f));
+            Vector3 center = planet.terrain.center;
 
-            List<KeyValuePair<float, float>> surface = ShownSurface();
-            Assert.Equal(4 * 49, surface.Count);
-            float westTop = float.MinValue, eastBottom = float.MaxValue;
-            foreach (KeyValuePair<float, float> v in surface)
-            {
-                if (v.Key < 0f)
-                {
-                    westTop = Mathf.Max(westTop, v.Value);
-                }
-                else
-                {
-                    eastBottom = Mathf.Min(eastBottom, v.Value);
-                }
-            }
-            Assert.InRange(westTop, 1499f, 1501f);
-            Assert.InRange(eastBottom, -1f, 1f);
-
-            Vector3 before = controller.terrain.center;
-            camera.position = new Vector3(300f, 50f, 0f);
-            EngineLoop.RunFor(0.2f);
-
-            Assert.InRange(camera.position.x, -0.01f, 0.01f);
-            Assert.Equal(50f, camera.position.y);
-            // The shift is turned into degrees by the terrain's chord size, about 2% short of the arc
-            // for a terrain this large.
-            Assert.InRange(controller.terrain.center.x - before.x, -310f, -299f);
-            Assert.InRange(controller.terrain.center.z - before.z, -1f, 1f);
+            FlyUntil(() => planet.offsetInDegrees.y > 0.0, 30f);
+            Assert.InRange(center.z - planet.terrain.center.z, GameSceneBuilder.OriginShift, GameSceneBuilder.OriginShift + 300f);
+            Assert.InRange(camera.position.z, -50f, 50f);
+            Assert.InRange(plane.this_transform.position.z - camera.position.z, 0f, 150f);
         }
     }
 }

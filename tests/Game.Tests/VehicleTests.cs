@@ -295,9 +295,8 @@ namespace Game.Tests
             Assert.True(vc.battery.charge < vc.battery.capacity);
 
             Flight.Sticks.SetInput(InputId.Pitch, 1f);
-            EngineLoop.RunFor(1.2f);
-            Flight.Sticks.SetInput(InputId.Pitch, 0f);
             Assert.True(EngineLoop.RunUntil(() => vc.actualHealth <= 0f, 900), "no crash, at " + vc.this_transform.position);
+            Flight.Sticks.SetInput(InputId.Pitch, 0f);
             Flight.Throttle(0f);
             Assert.False(vc.active);
             Assert.Equal(deaths + 1, account.GetStat("Dths", 0L));

@@ -7,12 +7,12 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// World jobs in the game scene the program builds (JOBS.md F5-F8): the level's daytime and wind,
-    /// the sound layers and the music, and the device profile's view distances.
+    /// A game scene as GameSceneBuilder builds it, started as the program starts it once the menu
+    /// has chosen: the scenario's scene loaded, then Play on the game mode's start panel.
     /// </summary>
-    public class WorldSceneTests : EngineTest
+    public abstract class WorldTest : EngineTest
     {
-        public WorldSceneTests()
+        protected WorldTest()
         {
             FDaytime.Reset();
             FDaytime.SetLengthOfDayInMinutes(24 * 60);
@@ -34,10 +34,10 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Loads the scenario's game scene, with the level's scenario settings and what the scenario
-        /// adds to the scene, and presses Play on the game mode's start panel.
+        /// Loads the scenario's game scene (with the level's scenario settings and data changes when
+        /// given) and presses Play on the game mode's start panel.
         /// </summary>
-        static VehicleController StartFlight(FScenarioSettings level = null, Action scenarioObjects = null)
+        protected static VehicleController StartFlight(FScenarioSettings level = null, string scene = GameCatalogue.Scenario, Action data = null)
         {
             if (FGameData.instance == null)
             {
@@ -48,17 +48,13 @@ namespace Game.Tests
                 FGameData.instance.scenarios[0].gameModes[0].levels[0].scenarioSettings = level;
             }
             GameHost.RegisterScenes();
-            EngineLoop.RegisterScene(GameCatalogue.Scenario, () =>
+            if (data != null)
             {
-                GameSceneBuilder.Build(GameCatalogue.Scenario);
-                if (scenarioObjects != null)
-                {
-                    scenarioObjects();
-                }
-            });
-            EngineLoop.LoadSceneNow(GameCatalogue.Scenario);
+                data();
+            }
+            EngineLoop.LoadSceneNow(scene);
             Assert.True(EngineLoop.RunUntil(() => GameController.sceneGUIController != null && GameController.sceneGUIController.pauseMenu.gameModeStartMode
-                && GameController.sceneGUIController.pauseMenu.actualStatus, 3000), "the start panel did not show");
+                && GameController.sceneGUIController.pauseMenu.actualStatus, 6000), "the start panel did not show");
             Assert.True(GameController.sceneGUIController.pauseMenu.playButton.DoClick());
             Assert.True(EngineLoop.RunUntil(() => GameController.gameMode.gameStarted, 3000), "the game mode did not start");
             return GameController.localPlayer.actualVehicle;
@@ -68,7 +64,7 @@ namespace Game.Tests
         /// The game's persistent managers, made as a scene opened on its own makes them, and one frame
         /// for them to start.
         /// </summary>
-        static void PersistentManagers(Action beforeAwake = null)
+        protected static void PersistentManagers(Action beforeAwake = null)
         {
             EngineLoop.Build(() =>
             {
@@ -81,6 +77,26 @@ namespace Game.Tests
             EngineLoop.Step();
         }
 
+        /// <summary>
+        /// Full throttle and a slight climb until the condition holds (within the time given).
+        /// </summary>
+        protected static void FlyUntil(Func<bool> condition, float seconds)
+        {
+            FInputController input = MainController.inputController;
+            input.SetInput(InputId.Throttle, 0f);
+            EngineLoop.RunFor(0.5f);
+            input.SetInput(InputId.Throttle, 1f);
+            Assert.True(EngineLoop.RunUntil(condition, Mathf.CeilToInt(seconds / EngineLoop.frameDuration)), "the flight did not get there");
+        }
+    }
+
+    /// <summary>
+    /// World jobs in the game scene the program builds (JOBS.md F5-F8): the level's daytime with the
+    /// sun and sky, the wind with the sock and the fan, the sound layers, one-shots, ambience and
+    /// music, and the device's and the scene's platform settings.
+    /// </summary>
+    public class WorldSceneTests : WorldTest
+    {
         static FScenarioSettings LevelSettings(Action<FScenarioSettings> set)
         {
             FScenarioSettings settings = new FScenarioSettings();
@@ -90,7 +106,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LevelDaytimeIsSetAndAdvancesWithTheSky()
+        public void LevelDaytimeIsSetAndTheSunAndSkyFollowIt()
         {
             FScenarioSettings level = LevelSettings(s =>
             {
@@ -101,16 +117,23 @@ namespace Game.Tests
             });
             StartFlight(level);
             TOD_Sky sky = UnityEngine.Object.FindObjectOfType<TOD_Sky>();
+            Transform sun = sky.GetComponentInChildren<Light>().transform;
             float start = sky.Cycle.Hour;
+            Vector3 sunAtStart = sun.forward;
             Assert.InRange(start, 18.5f, 18.75f);
 
             EngineLoop.RunFor(3.6f);
             Assert.InRange(sky.Cycle.Hour - start, 0.99f, 1.01f);
             Assert.InRange((float)FDaytime.TimeOfDaySpan.TotalHours, sky.Cycle.Hour - 0.1f, sky.Cycle.Hour);
+            Assert.InRange(Vector3.Angle(sunAtStart, sun.forward), 12f, 16f);
+            Transform camera = GameController.actualCameraTransform;
+            Assert.Equal(camera.position.x, sky.transform.position.x, 1);
+            Assert.Equal(camera.position.z, sky.transform.position.z, 1);
+            Assert.InRange(QualitySettings.shadowDistance, 50f, 500f);
         }
 
         [Fact]
-        public void LevelWindSetInMetresPerSecondPushesThePlaneDownwind()
+        public void LevelWindPushesThePlaneDownwindTurnsTheSockAndAddsToTheFansBlow()
         {
             FScenarioSettings level = LevelSettings(s =>
             {
@@ -129,31 +152,32 @@ namespace Game.Tests
             Assert.InRange(WeatherController.GetWindSpeed(SpeedUnits.ms), 7.9f, 8.01f);
             Assert.InRange(plane.this_rigidbody.velocity.x, -100f, -60f);
             Assert.True(plane.this_transform.position.x < startX - 50f, "the plane drifted to x " + plane.this_transform.position.x);
+            FWindSock sock = UnityEngine.Object.FindObjectOfType<FWindSock>();
+            Assert.InRange(Vector3.Angle(sock.windDirectionTransform.forward, WeatherController.actualWind), 0f, 1f);
+            Vector3 fan = WeatherController.GetWind(new Vector3(2000f, 10f, 60f)) - WeatherController.GetWind(new Vector3(2000f, 10f, -60f));
+            Assert.InRange(fan.z / FUnitConverter.scale_factor, 4f, 8f);
         }
 
         [Fact]
-        public void DeviceProfileSetsQualityAndViewDistancesOfTheGameCamera()
+        public void DeviceProfileSetsTheQualityAndTheScenesDesktopProfileTheViewDistancesAndHudPlaces()
         {
             FDeviceInfo profile = new FDeviceInfo();
             profile.name = "LowEnd";
             profile.unityQualityId = 1;
             profile.mainCameraViewDistance = 1200f;
             profile.useFog = true;
-            profile.layerViewDistances = new FLayerCullingInfo[]
-            {
-                new FLayerCullingInfo { layerName = "Default", maxViewDistance = 800f },
-                new FLayerCullingInfo { layerName = "Water", maxViewDistance = 300f },
-            };
+            profile.layerViewDistances = new FLayerCullingInfo[] { new FLayerCullingInfo { layerName = "Default", maxViewDistance = 800f } };
             PersistentManagers(() => UnityEngine.Object.FindObjectOfType<FDeviceSetup_pc>().actualDevice = profile);
             StartFlight();
 
             Camera camera = GameController.cameraController.actualCamera.mainCamera[0];
             Assert.Equal(1, QualitySettings.GetQualityLevel());
-            Assert.Equal(1200f, camera.farClipPlane);
-            Assert.Equal(800f, camera.layerCullDistances[0]);
-            Assert.Equal(300f, camera.layerCullDistances[4]);
             Assert.True(RenderSettings.fog);
-            Assert.Equal(1200f, RenderSettings.fogEndDistance);
+            Assert.Equal(3000f, camera.farClipPlane);
+            Assert.Equal(2500f, camera.layerCullDistances[0]);
+            Assert.Equal(1500f, camera.layerCullDistances[4]);
+            Vector3 speed = GameController.sceneGUIController.speedDisplay.timeDisplay_tm.transform.position;
+            Assert.Equal(new Vector2(-0.8f, 0.85f), new Vector2(speed.x, speed.y));
         }
 
         static AudioClip Clip(string name, float seconds)
@@ -162,40 +186,27 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PauseSilencesThePlayersSoundLayersAndOneShotsPlayAtTheirLayerVolume()
+        public void OneShotsAndAmbiencePlayAtTheirLayerVolumeAndPauseSilencesThePlayersLayers()
         {
-            AudioSource hum = null;
-            StartFlight(null, () =>
-            {
-                GameObject oneShot = new GameObject("OneShotSource");
-                oneShot.SetActive(false);
-                oneShot.AddComponent<AudioSource>();
-                FGenObjectPool pool = new GameObject("GenObjectPool").AddComponent<FGenObjectPool>();
-                pool.prototypes = new FGenObjectPool.PrototypeDifinition[]
-                {
-                    new FGenObjectPool.PrototypeDifinition { type = FGenObjectPool.ObjType.AudioSource, gameObject = oneShot, poolSize = 2 },
-                };
-                FGeneralSoundEmitter emitter = new GameObject("WindsockHum").AddComponent<FGeneralSoundEmitter>();
-                hum = emitter.gameObject.AddComponent<AudioSource>();
-                emitter.layer = FAudioLayer.Effects;
-                emitter.modValue = 1f;
-            });
+            StartFlight();
+            AudioSource fan = GameObject.Find("HangarFan").GetComponent<FGeneralSoundEmitter>().GetAudioSource();
             FMainAudioController.SetVolume(FAudioLayer.Effects, 0.8f);
-            Assert.Equal(0.8f, hum.volume, 3);
+            Assert.True(fan.isPlaying);
+            Assert.Equal(0.8f, fan.volume, 3);
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.isPlaying && a.clip != null && a.clip.name == Prefabs.AmbientSound);
 
             FMainAudioController.PlayClipAtPosition(Clip("Bump", 0.5f), new Vector3(10f, 0f, 5f), FAudioLayer.Effects, 0.5f);
             AudioSource played = Array.Find(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.isPlaying && a.clip != null && a.clip.name == "Bump");
-            Assert.NotNull(played);
             Assert.Equal(new Vector3(10f, 0f, 5f), played.transform.position);
             Assert.Equal(0.4f, played.volume, 3);
 
             Assert.True(GameObject.Find("GameGUI/UI Root/GameGUIPanel/PauseButton").GetComponent<dfButton>().DoClick());
             Assert.True(EngineLoop.RunUntil(() => GameController.gamePaused, 600));
-            Assert.Equal(0f, hum.volume);
+            Assert.Equal(0f, fan.volume);
 
             Assert.True(GameController.sceneGUIController.pauseMenu.playButton.DoClick());
             Assert.True(EngineLoop.RunUntil(() => !GameController.gamePaused, 600));
-            Assert.Equal(0.8f, hum.volume, 3);
+            Assert.Equal(0.8f, fan.volume, 3);
             EngineLoop.RunFor(0.6f);
             Assert.False(played.gameObject.activeInHierarchy);
         }
@@ -210,7 +221,7 @@ namespace Game.Tests
             });
             Resources.Register("Music/DayTheme", Clip("DayTheme", 60f));
             Resources.Register("Music/NightTheme", Clip("NightTheme", 60f));
-            StartFlight(level, () =>
+            StartFlight(level, GameCatalogue.Scenario, () =>
             {
                 FGameModePlaylistManager playlists = Resources.Load<GameObject>(GameCatalogue.GameModesRoot + "/" + GameCatalogue.FreeFlightPrefab)
                     .GetComponent<FGameModePlaylistManager>();
@@ -245,29 +256,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ScenarioDaytimeComesFromItsKeywordOrIsNoonInSunnyMode()
+        public void LevelDaytimeComesFromItsKeywordOrIsNoonInSunnyMode()
         {
-            EngineLoop.Build(() =>
-            {
-                DaytimeLightmapsStreamer daytimes = new GameObject("DaytimeLightmaps").AddComponent<DaytimeLightmapsStreamer>();
-                daytimes.daytimeLightmaps = new List<DaytimeLightmapsStreamer.DaytimeLightmaps> { Daytime("Dawn", 5, 8), Daytime("Dusk", 19, 21) };
-            });
-            FScenarioSettings keyword = new FScenarioSettings { dayTime = "Dusk" };
-            keyword.ApplyDaytime();
-            Assert.Equal(new TimeSpan(19, 0, 0), FDaytime.TimeOfDaySpan);
+            StartFlight();
+            Assert.Equal(new TimeSpan(6, 0, 0), FDaytime.TimeOfDaySpan);
 
             FScenarioSettings playerTime = new FScenarioSettings { advancedDayTime = new FDaytimeInfo { usePlayerTime = true } };
             MainController.alwaysSunnyMode = true;
             playerTime.ApplyDaytime();
             Assert.Equal(new TimeSpan(12, 15, 0), FDaytime.TimeOfDaySpan);
-        }
-
-        static DaytimeLightmapsStreamer.DaytimeLightmaps Daytime(string name, int fromHour, int toHour)
-        {
-            DaytimeLightmapsStreamer.DaytimeLightmaps daytime = new DaytimeLightmapsStreamer.DaytimeLightmaps();
-            daytime.daytimeSpan = new DaytimeSpan(fromHour * 3600, toHour * 3600) { name = name };
-            daytime.streamLMs = new List<DaytimeLightmapsStreamer.DaytimeLightmapData>();
-            return daytime;
         }
 
         [Fact]

@@ -244,8 +244,8 @@ namespace FTerrain {
             }
 
             meshRenderer.enabled = true;
-            // If the collision type was NoCollision, meshCollider stays null here.
-            meshCollider.enabled = true;
+            // With NoCollision there is no meshCollider.
+            if (meshCollider != null) meshCollider.enabled = true;
         }
 
         protected override void OnDisable(Cell _cell) {
@@ -256,7 +256,7 @@ namespace FTerrain {
             }
 
             meshRenderer.enabled = false;
-            meshCollider.enabled = false;
+            if (meshCollider != null) meshCollider.enabled = false;
         }
 
 

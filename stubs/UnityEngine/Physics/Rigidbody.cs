@@ -78,10 +78,20 @@ namespace UnityEngine
             }
         }
 
+        // Like Unity 4, a place set on the body reaches the transform at the next physics step,
+        // unless the transform is moved first (then the transform's place stands).
+        Vector3 movedTo, movedFrom;
+        bool moving;
+
         public Vector3 position
         {
-            get { return transform.position; }
-            set { transform.position = value; }
+            get { return moving ? movedTo : transform.position; }
+            set
+            {
+                movedTo = value;
+                movedFrom = transform.position;
+                moving = true;
+            }
         }
 
         public Quaternion rotation
@@ -326,6 +336,14 @@ namespace UnityEngine
         internal void Integrate(float dt)
         {
             Transform t = transform;
+            if (moving)
+            {
+                moving = false;
+                if (t.position == movedFrom)
+                {
+                    t.position = movedTo;
+                }
+            }
             if (isKinematic || sleeping)
             {
                 ClearAccumulators();

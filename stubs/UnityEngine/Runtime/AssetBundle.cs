@@ -1,4 +1,4 @@
-// Stand-in for Unity's AssetBundle and AssetBundleRequest (UnityEngine): no real bundles; only bundles the host registered for a URL or path, holding what it put in.
+// Stand-in for Unity's AssetBundle and AssetBundleRequest (UnityEngine): no real bundles; only bundles the host registered for a URL or path, holding what it put in. Each load of a registered bundle is a new bundle holding the registered objects, which stand for the file's content: unloading it leaves them for the next load.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +12,9 @@ namespace UnityEngine
         readonly List<KeyValuePair<string, Object>> assets = new List<KeyValuePair<string, Object>>();
 
         public Object mainAsset { get; private set; }
+
+        // Loaded from a registered location: its objects are the registered ones.
+        bool loadedFromRegistration;
 
         /// <summary>Stand-in only: WWW(url).assetBundle and AssetBundle.CreateFromFile(path) return this bundle for that URL or path.</summary>
         public static void Register(string urlOrPath, AssetBundle bundle)
@@ -35,10 +38,23 @@ namespace UnityEngine
             }
         }
 
-        internal static AssetBundle Registered(string urlOrPath)
+        internal static bool IsRegistered(string urlOrPath)
         {
             AssetBundle b;
-            return urlOrPath != null && byLocation.TryGetValue(urlOrPath, out b) && b ? b : null;
+            return urlOrPath != null && byLocation.TryGetValue(urlOrPath, out b) && b;
+        }
+
+        // A new load of the bundle registered for this URL or path.
+        internal static AssetBundle Registered(string urlOrPath)
+        {
+            if (!IsRegistered(urlOrPath))
+            {
+                return null;
+            }
+            AssetBundle registered = byLocation[urlOrPath];
+            AssetBundle loaded = new AssetBundle { loadedFromRegistration = true, mainAsset = registered.mainAsset };
+            loaded.assets.AddRange(registered.assets);
+            return loaded;
         }
 
         public Object Load(string name)
@@ -83,7 +99,7 @@ namespace UnityEngine
         // The bundle is gone afterwards; with unloadAllLoadedObjects its objects are destroyed too.
         public void Unload(bool unloadAllLoadedObjects)
         {
-            if (unloadAllLoadedObjects)
+            if (unloadAllLoadedObjects && !loadedFromRegistration)
             {
                 foreach (KeyValuePair<string, Object> a in assets)
                 {

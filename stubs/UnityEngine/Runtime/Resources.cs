@@ -212,6 +212,10 @@ namespace UnityEngine
             {
                 made = AudioClip.Create(key, 0, 1, 44100, false);
             }
+            else if (type == typeof(LightProbes))
+            {
+                made = new LightProbes();
+            }
             if (made != null)
             {
                 made.name = Path.GetFileName(key);

@@ -51,6 +51,12 @@ namespace UnityEngine
             threadPriority = ThreadPriority.Normal;
             Interlocked.Increment(ref inFlight);
             counted = true;
+            if (AssetBundle.IsRegistered(url))
+            {
+                // A bundle the host registered stands for the file at its URL.
+                Finish(new byte[0], null, new Dictionary<string, string>(), false);
+                return;
+            }
             Dictionary<string, string> sendHeaders = headers == null ? new Dictionary<string, string>() : new Dictionary<string, string>(headers);
             Task.Run(() => Fetch(url, postData, sendHeaders));
         }
