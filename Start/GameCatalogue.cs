@@ -72,6 +72,7 @@ namespace Start
 			{
 				l.name = Level;
 				l.description = "Free flight over the airfield.";
+				l.scenarioSettings.dayTime = GameSceneBuilder.Morning;
 				l.vehicleType = new FVehicleType[] { FVehicleType.Plane, FVehicleType.Heli };
 				l.scenarioSettings.startingHeliPad = GameSceneBuilder.Helipad;
 				l.multiplayerType = FGameItemMultiplayerType.Both;
@@ -123,7 +124,7 @@ namespace Start
 					Mode(Duel, "Two kills win, two deaths lose.", Online, NewLevel(DuelLevel, DuelPrefab)),
 				};
 			});
-			return new FScenarioInfo[] { airfield };
+			return new FScenarioInfo[] { airfield, PlanetScenario(freeFlight) };
 		}
 
 		public static FVehicleInfo[] Vehicles()

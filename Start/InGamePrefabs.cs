@@ -32,6 +32,9 @@ namespace Start
 				f.maxFov = 60f;
 			});
 			Add<Rigidbody>(follow.gameObject, r => { r.isKinematic = true; r.useGravity = false; });
+			// The camera's trigger on the Camera layer loads the streaming areas it enters.
+			follow.gameObject.layer = GameSceneBuilder.CameraLayer;
+			Add<SphereCollider>(follow.gameObject, c => { c.isTrigger = true; c.radius = 1f; });
 
 			FGameCameraAiFollow ground = GameCameraOn<FGameCameraAiFollow>(go, "GroundCamera", GroundCamera, FCameraType.Ai, g =>
 			{

@@ -36,6 +36,7 @@ namespace Start
 			Resources.Register(GameCatalogue.AddonsRoot + "/" + CargoBay, CargoBayPrefab());
 			Resources.Register(CamerasRoot + "/" + CameraController, GameCamera());
 			ActorPrefabs();
+			World();
 			Music(MenuTrack);
 			Music(FlightTrack);
 			foreach (FScenarioInfo s in GameCatalogue.Scenarios())

@@ -263,6 +263,8 @@ namespace Start
 			c.groundHeightLayerMask = (1 << GameSceneBuilder.GroundLayer) | (1 << GameSceneBuilder.RoadLayer);
 			// The air moves with the wind in realistic physics too.
 			c.addWind = true;
+			// The vehicle moves with the origin when the planet terrain moves it back to the camera.
+			Add<FScenarioOffsetObject>(c.gameObject);
 			c.spawnTransform = Obj("SpawnPoint", t).transform;
 			c.spawnTransform.localPosition = new Vector3(0f, bottom, 0f);
 			c.cameraInfos = Data.New<FCameraTarget>(i =>

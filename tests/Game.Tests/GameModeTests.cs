@@ -498,6 +498,8 @@ namespace Game.Tests
             Assert.Equal(hangar.spawnPosition.position, Vehicle.spawnTransform.position);
             Assert.Equal(Hangar, FPlayerPrefs.GetString(Scenario + "_GateRun_sp", true));
             Assert.False(panel.goButton.IsVisible);
+            // The HUD comes back once the hangar's streaming area has loaded.
+            Until(() => ButtonOf(Hud.gameGUIMainPanel, "PauseButton").AcceptsUserInput, 30f);
 
             Click(ButtonOf(Hud.gameGUIMainPanel, "PauseButton"));
             Click(ButtonOf(PauseMenu, "RetryButton"));

@@ -311,9 +311,10 @@ namespace Game.Tests
 
             // Nose down into a dive.
             Flight.Sticks.SetInput(InputId.Pitch, 1f);
-            Assert.True(EngineLoop.RunUntil(() => vc.this_transform.forward.y < -0.5f || crashedAt != null, 600), "at " + vc.this_transform.position);
-            Flight.Sticks.SetInput(InputId.Pitch, 0f);
+            Assert.True(EngineLoop.RunUntil(() => vc.this_transform.forward.y < -0.7f || crashedAt != null, 600), "at " + vc.this_transform.position);
+            Flight.Sticks.SetInput(InputId.Pitch, 0.3f);
             Assert.True(EngineLoop.RunUntil(() => crashedAt != null, 900), "no crash, at " + vc.this_transform.position);
+            Flight.Sticks.SetInput(InputId.Pitch, 0f);
             Flight.Throttle(0f);
             Assert.False(vc.active);
             Assert.Equal(deaths + 1, account.GetStat("Dths", 0L));
