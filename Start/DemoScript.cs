@@ -10,7 +10,7 @@ namespace Start
 	/// Play; in the game the start panel's Play, full throttle and a pull on the elevator; pause,
 	/// back to the menu; a second round the same way; quit.
 	/// </summary>
-	public static class DemoScript
+	public static partial class DemoScript
 	{
 		public const string PilotName = "Pilot";
 
@@ -23,8 +23,7 @@ namespace Start
 		/// </summary>
 		public static bool Run(int frames)
 		{
-			Begin(frames);
-			try
+			return RunSteps(frames, () =>
 			{
 				Login();
 				ChooseAndPlay();
@@ -33,6 +32,19 @@ namespace Start
 				Say("second round");
 				ChooseAndPlay();
 				Fly(5f);
+			});
+		}
+
+		/// <summary>
+		/// Runs the steps, then back to the menu and quit; false (and why, in the log) when one did not
+		/// come about.
+		/// </summary>
+		static bool RunSteps(int frames, Action steps)
+		{
+			Begin(frames);
+			try
+			{
+				steps();
 				PauseAndBackToMenu();
 				Quit();
 				Say("done");
@@ -148,15 +160,15 @@ namespace Start
 			return b;
 		}
 
-		public static void Login()
+		public static void Login(string name = PilotName)
 		{
 			Wait("the menu scene", () => MainController.actualSceneType == FSceneType.MainMenu && MainController.persistantGUI != null);
 			FGUILoginPanel login = MainController.persistantGUI.loginPanel;
 			Wait("the login", () => login.actualStatus || FAccountsManager.sharedManager.CurrentAccount != null && !FAccountsManager.sharedManager.IsProcessingAccountLogin);
 			if (login.actualStatus && login.first)
 			{
-				Say("first login as " + PilotName);
-				login.usernameFirstTime_textBox.Text = PilotName;
+				Say("first login as " + name);
+				login.usernameFirstTime_textBox.Text = name;
 				Click(login.loginButton);
 			}
 			FGameGUIControllerMenu menu = null;
@@ -166,10 +178,10 @@ namespace Start
 			Say("main menu up, account '" + FAccountsManager.sharedManager.CurrentAccount.UserAlias + "' (" + FAccountsManager.sharedManager.CurrentAccount.ConnectionType + ")");
 		}
 
-		public static void ChooseAndPlay()
+		public static void ChooseAndPlay(string playersButton = "SinglePlayerButton")
 		{
 			FGameGUIControllerMenu menu = GameController.menuGUIController;
-			Click(Button("MenuGUI/UI Root/FirstPanel/SinglePlayerButton"));
+			Click(Button("MenuGUI/UI Root/FirstPanel/" + playersButton));
 			FGUIBasePanel shown = menu.startPanel;
 			while (true)
 			{

@@ -57,6 +57,7 @@ namespace Start
 				l.description = "Free flight over the airfield.";
 				l.vehicleType = new FVehicleType[] { FVehicleType.Plane };
 				l.multiplayerType = FGameItemMultiplayerType.Both;
+				l.availableInMultiplayer = true;
 				l.levelScreenshots = Photos(Level, 2);
 			});
 			FGameModeInfo freeFlight = Data.New<FGameModeInfo>(m =>

@@ -245,6 +245,7 @@ namespace Start
 			Transform game = hud.gameGUIMainPanel.transform;
 			Button("PauseButton", game, gui, "PauseButton");
 			Button("ResetButton", game, gui, "ResetVehicle");
+			FindMatchButton(game, gui);
 			hud.cameraButton = Control<dfButton>("CameraButton", game, true);
 			hud.navArrow = Make<FGUINavigationArrow>("NavigationArrow", game, n => n.graphicRoot = Obj("Arrow", n.transform));
 			hud.console = Console(game);
@@ -463,6 +464,7 @@ namespace Start
 			pause.scoreLabel = Control<dfLabel>("ScoreLabel", p, true);
 			pause.rankLabel = Control<dfLabel>("RankLabel", p, true);
 			pause.PlayButtonsPanel = Control<dfPanel>("PlayButtons", p, true);
+			MultiplayerButtons(pause);
 			return pause;
 		}
 	}

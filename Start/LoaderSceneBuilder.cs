@@ -146,6 +146,7 @@ namespace Start
 			// is kept across scenes once it leaves it.
 			GameObject player = Obj("LocalPlayer");
 			Add<HighlanderGameObject>(player);
+			PlayerView(player);
 			Add<FPlayer>(player, p => { p.PlayerName = "Player"; p.isLocal = true; });
 		}
 
@@ -163,6 +164,7 @@ namespace Start
 				p.supportedPlatforms = desktop;
 				p.relChanPrefab = Channel("ReliableChannel", FUNPChannel.ChanType.Reliable);
 				p.unrelChanPrefab = Channel("UnreliableChannel", FUNPChannel.ChanType.Unreliable);
+				NetworkSettings(p);
 			});
 			Add<FNetworkController>(network);
 			Add<FUnityNetMatchMaker>(network, m =>
@@ -170,6 +172,7 @@ namespace Start
 				m.supportedPlatforms = desktop;
 				m.matchMakerType = FNetMatchMaker.MatchMakerType.Programmatic;
 			});
+			Voice(network.transform);
 		}
 
 		static GameObject Channel(string name, FUNPChannel.ChanType type)

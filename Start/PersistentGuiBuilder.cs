@@ -97,6 +97,7 @@ namespace Start
 			gui.achievementPanel = Achievements(ui);
 			gui.fGUIGeneralSettingsPanel = Settings(ui);
 			gui.vehicleSelectPanel = VehicleSelect(ui).gameObject;
+			NetworkPanels(ui);
 			return gui;
 		}
 

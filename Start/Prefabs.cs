@@ -37,6 +37,7 @@ namespace Start
 			Resources.Register(GameCatalogue.AddonsRoot + "/" + CargoBay, CargoBayPrefab());
 			Resources.Register(CamerasRoot + "/" + CameraController, GameCamera());
 			ActorPrefabs();
+			NetworkPrefabs();
 			Music(MenuTrack);
 			Music(FlightTrack);
 			foreach (FScenarioInfo s in GameCatalogue.Scenarios())

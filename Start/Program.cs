@@ -6,7 +6,8 @@ namespace Start
 	/// <summary>
 	/// Starts the game as Unity's player would: loads the first scene and runs the frame loop until
 	/// Application.Quit or the frame budget (first argument). --script plays the demo run
-	/// (DemoScript) instead of waiting for input.
+	/// (DemoScript) instead of waiting for input; with --host or --join (--advanced: through the
+	/// server list) it plays one of the two programs of a multiplayer match.
 	/// </summary>
 	public static class Program
 	{
@@ -14,6 +15,8 @@ namespace Start
 		{
 			int frames = int.MaxValue;
 			bool script = false;
+			string peer = null;
+			bool advanced = false;
 			foreach (string a in args)
 			{
 				int n;
@@ -21,13 +24,21 @@ namespace Start
 				{
 					script = true;
 				}
+				else if (a == "--host" || a == "--join")
+				{
+					peer = a;
+				}
+				else if (a == "--advanced")
+				{
+					advanced = true;
+				}
 				else if (int.TryParse(a, out n) && n > 0)
 				{
 					frames = n;
 				}
 				else
 				{
-					Console.Error.WriteLine("usage: Start [frames] [--script]");
+					Console.Error.WriteLine("usage: Start [frames] [--script [--host | --join [--advanced]]]");
 					return 2;
 				}
 			}
@@ -35,7 +46,8 @@ namespace Start
 			GameHost.Boot();
 			if (script)
 			{
-				return DemoScript.Run(frames) ? 0 : 1;
+				bool done = peer == "--host" ? DemoScript.RunHost(frames) : peer == "--join" ? DemoScript.RunJoin(frames, advanced) : DemoScript.Run(frames);
+				return done ? 0 : 1;
 			}
 			EngineLoop.Run(frames);
 			return 0;

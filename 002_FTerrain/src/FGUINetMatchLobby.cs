@@ -76,6 +76,9 @@ public class FGUINetMatchLobby : FGUIPersistantBasePanel
 		FNetworkEvents.onPlayerLeave += OnPlayerLeave;
 		FNetworkEvents.onServerPeerReady += OnServerPeerReady;
 		FNetworkEvents.onAllPeersReadyToStart += OnMatchFound;
+		FNetworkEvents.onConnected += ShowPanel;
+		FNetworkEvents.onWillLoadMatch += LeaveLobby;
+		FNetworkEvents.onDisconnected += LeaveLobby;
 	}
 
 	void DeregisterEvent()
@@ -90,6 +93,17 @@ public class FGUINetMatchLobby : FGUIPersistantBasePanel
 		FNetworkEvents.onPlayerLeave -= OnPlayerLeave;
 		FNetworkEvents.onServerPeerReady -= OnServerPeerReady;
 		FNetworkEvents.onAllPeersReadyToStart -= OnMatchFound;
+		FNetworkEvents.onConnected -= ShowPanel;
+		FNetworkEvents.onWillLoadMatch -= LeaveLobby;
+		FNetworkEvents.onDisconnected -= LeaveLobby;
+	}
+
+	// The lobby is open from hosting or joining until the match loads or the session ends.
+	void LeaveLobby<T>(T reason)
+	{
+		if (actualStatus) {
+			HidePanel();
+		}
 	}
 
 	public override void ShowPanel()

@@ -38,6 +38,8 @@ public static class FNetwork
     static bool s_disconnectRequested;
     static bool s_sendingEnabled = true;
     static long s_syncToken;
+    static int s_syncWaiting;
+    static bool s_syncHold;
     static float s_nextStateSend;
     static float s_nextAliveCheck;
 
@@ -237,6 +239,8 @@ public static class FNetwork
 
     /// <summary>
     /// Barrier: completes when every player has reached the same Sync call, or after the timeout.
+    /// The packets that come after the one completing it wait for the next frame, so what the
+    /// other players send once past it reaches this one past it too.
     /// </summary>
     public static IEnumerator Sync(Action<long, bool> onSynced)
     {
@@ -246,11 +250,13 @@ public static class FNetwork
         s_localDirty = true;
 
         float timeout = s_config.timeout;
+        s_syncWaiting++;
         while(Running && !AllPlayersSynced && timeout > 0f)
         {
             yield return null;
             timeout -= Time.unscaledDeltaTime;
         }
+        s_syncWaiting--;
         if(onSynced != null) onSynced(token, Running && AllPlayersSynced);
     }
 
@@ -751,6 +757,18 @@ public static class FNetwork
         Process(packet, false);
     }
 
+    static void ProcessReliable(RawBuffer packet)
+    {
+        if(s_syncHold)
+        {
+            s_reliableIn.Enqueue(packet);
+            return;
+        }
+        bool synced = AllPlayersSynced;
+        Process(packet, false);
+        s_syncHold = s_syncWaiting > 0 && !synced && AllPlayersSynced;
+    }
+
     static void EnqueueLoopback(RawBuffer packet, float delay)
     {
         EnsureRunner();
@@ -793,7 +811,8 @@ public static class FNetwork
         float now = Time.realtimeSinceStartup;
         if(isMessageQueueRunning)
         {
-            s_reliableIn.Receive(ProcessReceived);
+            s_syncHold = false;
+            s_reliableIn.Receive(ProcessReliable);
             s_unreliableIn.Receive(ProcessReceived);
             RunLoopback(now);
         }

@@ -500,7 +500,7 @@ public class FPlayer : MonoBehaviour, IComparable<FPlayer>
 			{
 				PlayerName = vs.playerName;
 				if (FNetwork.IsServer)
-					id = FNetwork.players.IndexOf(spawnEvent.OriginatingPlayer);
+					SetID(FNetwork.players.IndexOf(spawnEvent.OriginatingPlayer));
 				else
 					if (netView.BelongsToServer)
 						id = vs.id;

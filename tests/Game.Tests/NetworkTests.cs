@@ -1,5 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
 using Start;
 using UnityEngine;
 using Xunit;
@@ -8,9 +13,10 @@ using static Start.GameHost;
 namespace Game.Tests
 {
     /// <summary>
-    /// Multiplayer (JOBS G1-G4, G6, G8) through the legacy-networking transport the program's kept
-    /// managers hold. The engine stand-in runs one process: a second peer is a fake remote player
-    /// whose packets are handed to FNetProtocol.NetworkReliableRecv.
+    /// Multiplayer (JOBS G1-G8) through the legacy-networking transport the program's kept managers
+    /// hold, with the master server stand-in started for each test. One test runs a second program
+    /// as the host; the others make up the second peer, whose packets are handed to
+    /// FNetProtocol.NetworkReliableRecv.
     /// </summary>
     public class NetworkTests : ProgramTest
     {
@@ -23,8 +29,14 @@ namespace Game.Tests
         NetworkConnectionError? failedToConnect;
         GameObject network;
 
+        readonly MasterServerStandIn.Server masterServer = new MasterServerStandIn.Server();
+
         public NetworkTests()
         {
+            masterServer.Start(0);
+            Environment.SetEnvironmentVariable("MASTER_SERVER_PORT", masterServer.Port.ToString());
+            Environment.SetEnvironmentVariable("GAME_SERVER_PORT", "0");
+            Network.keepToWallClock = false;
             FConsole.onStatusLog += OnStatus;
             FNetworkEvents.onDisconnected += OnDisconnected;
             FNetMatchMaker.onFindMatchStart += OnFindMatchStart;
@@ -50,6 +62,10 @@ namespace Game.Tests
             FNetworkEvents.onPlayerLeave -= OnPlayerLeave;
             FNetworkEvents.onRematch -= OnRematch;
             base.Dispose();
+            Network.keepToWallClock = true;
+            Environment.SetEnvironmentVariable("MASTER_SERVER_PORT", null);
+            Environment.SetEnvironmentVariable("GAME_SERVER_PORT", null);
+            masterServer.Stop();
         }
 
         void OnStatus(string s) { status.Add(s); }
@@ -72,9 +88,9 @@ namespace Game.Tests
         /// The program starts and reaches the menu with the pilot logged in; the menu's default match
         /// (scenario, mode, level) is selected.
         /// </summary>
-        void StartInMenu()
+        void StartInMenu(string pilot = Pilot)
         {
-            BootAndLogIn();
+            BootAndLogIn(null, pilot);
             network = UnityEngine.Object.FindObjectOfType<FUnityNetProtocol>().gameObject;
             EngineLoop.RunFor(0.5f);
             FGameData.SetScenario(GameCatalogue.Scenario);
@@ -96,6 +112,65 @@ namespace Game.Tests
             FUnityNetProtocol.RequestHostList(0, 0, null);
             Until(() => hostLists > before);
             return FUnityNetProtocol.PollHostList();
+        }
+
+        /// <summary>
+        /// The second program (Start --script --host) chooses Multiplayer, finds no match and hosts;
+        /// this one, as the wingman, sees it on the server list (Advanced), then joins it with Fast.
+        /// In the lobby both players are listed and each sees the other's chat line; Ready loads the
+        /// host's match here; the host's vehicle, under its pilot's name, flies, and its microphone
+        /// (a tone) comes out of the voice speaker. The wingman leaves; the host, alone, finishes.
+        /// </summary>
+        [Fact]
+        public void TwoProgramsOnThisMachineFindEachOtherPlayTogetherAndPartWays()
+        {
+            Network.keepToWallClock = true;
+            using (SecondProgram host = new SecondProgram(dataPath, server.BaseUrl, "--host"))
+            {
+                StartInMenu(DemoScript.WingmanName);
+                host.Until("hosting", () => masterServer.HostCount == 1);
+                DemoScript.ChooseAndPlay("MultiplayerButton");
+
+                FUnityNetServerList servers = UnityEngine.Object.FindObjectOfType<FUnityNetServerList>();
+                Click(DemoScript.StartPanel().multiplayerConnectButton);
+                Click(Gui.acceptWindow.generalButton);
+                Until(() => servers.hostList.Items.Length > 0, 10f);
+                Assert.Equal(new[] { Pilot + " - " + GameCatalogue.FreeFlight + " " + GameCatalogue.Level + " (1/8)" }, servers.hostList.Items);
+                Click(servers.transform.Find("CancelButton").GetComponent<dfButton>());
+                Assert.False(servers.panel.IsVisible);
+
+                DemoScript.JoinMatch(false);
+                Until(() => DemoScript.LobbyRows().Length == 2, 30f);
+                Assert.Equal(new[] { Pilot + " [Host]|Hosting", DemoScript.WingmanName + "|Connected" }, DemoScript.LobbyRows());
+                DemoScript.Lobby("hello from the wingman", Pilot);
+                Assert.Contains(Pilot + ": hello from " + Pilot, DemoScript.MatchLobby.fGUIConsoleBase.textDisplay.Text);
+                Assert.Equal(GameCatalogue.Scenario, Application.loadedLevelName);
+                Assert.Equal(GameCatalogue.FreeFlight, FGameData.actualGameMode.name);
+                Assert.Equal(GameCatalogue.Level, FGameData.actualTrack.name);
+
+                DemoScript.WatchOther(Pilot, 1f);
+                FPlayer remote = GameController.players.Find(p => p != null && !p.isLocal && p.PlayerName == Pilot);
+                Vector3 from = remote.actualVehicle.this_transform.position;
+                AudioSource speaker = UnityEngine.Object.FindObjectOfType<FNetVoipSpeaker>().GetComponent<AudioSource>();
+                float[] heard = new float[1024];
+                float loudest = 0f;
+                for (int i = 0; i < 30; i++)
+                {
+                    EngineLoop.RunFor(0.1f);
+                    speaker.GetOutputData(heard, 0);
+                    loudest = Mathf.Max(loudest, heard.Max(Mathf.Abs));
+                }
+                Assert.True((remote.actualVehicle.this_transform.position - from).magnitude > 50f);
+                Assert.InRange(loudest, 0.4f, 0.6f);
+
+                DemoScript.Leave();
+                Assert.False(FNetwork.Running);
+                Assert.Equal(new[] { DemoScript.WingmanName }, FNetwork.players.ConvertAll(p => p.Name));
+                Assert.Equal(0, host.Exit());
+                Assert.Contains("[demo] lobby console:", host.Output);
+                Assert.Contains(DemoScript.WingmanName + ": hello from the wingman", host.Output);
+                Assert.Contains("[demo] alone in the match", host.Output);
+            }
         }
 
         [Fact]
@@ -153,18 +228,18 @@ namespace Game.Tests
         public void LobbyListsThePlayersShowsTheChatAndCountsDownOnceTheHostIsReady()
         {
             StartInMenu();
-            FGUINetMatchLobby lobby = EngineLoop.Build(() => Lobby(MainController.persistantGUI.acceptWindow.transform.parent));
+            FGUINetMatchLobby lobby = DemoScript.MatchLobby;
             FNetMatchMaker.SelectActiveMatchMaker(FNetMatchMaker.MatchMakerType.Programmatic);
             FNetMatchMaker.ActiveMatchMaker.FindMatch();
             Until(() => FNetwork.Running && hostLists > 0);
             EngineLoop.RunFor(0.5f);
-            lobby.ShowPanel();
+            Assert.True(lobby.actualStatus);
 
             RemotePeer beta = new RemotePeer("Beta");
             beta.Announce();
             EngineLoop.RunFor(1.2f);
 
-            Assert.Equal(new[] { Pilot + " [Host]|Hosting", "Beta|Connected" }, Rows(lobby));
+            Assert.Equal(new[] { Pilot + " [Host]|Hosting", "Beta|Connected" }, DemoScript.LobbyRows());
             Assert.Equal("Start", lobby.button_startGame.Text);
             string console = lobby.fGUIConsoleBase.textDisplay.Text;
             Assert.Contains("Beta joined.", console);
@@ -179,44 +254,7 @@ namespace Game.Tests
             Assert.Equal(FNetStatus.PeerReady, FNetwork.Status);
             Assert.Equal("Match start in 30 seconds", lobby.label_countdown.Text);
             UntilWith(beta, () => lobby.label_countdown.Text == "Match start in 20 seconds", 11f);
-            Assert.Equal("Beta|Connected", Rows(lobby)[1]);
-        }
-
-        [Fact]
-        public void ARemotePlayersSpawnEventAndItsRpcReachTheLocalPeer()
-        {
-            StartInMenu();
-            Resources.Register("Players/NetPlayer", NetPlayerPrefab("Players/NetPlayer"));
-            FUnityNetHostController host = HostController(false);
-            host.HostGame();
-            Until(() => host.IsHosting);
-            RemotePeer beta = new RemotePeer("Beta");
-            beta.Announce();
-            EngineLoop.Step();
-
-            FNetViewID viewId = FNetwork.AllocateViewID(beta.player);
-            FNetSpawnEvent spawn = new FNetSpawnEvent(beta.player.NetworkId)
-            {
-                resource = "Players/NetPlayer",
-                position = new Vector3(5f, 20f, 0f),
-                rotation = Quaternion.identity,
-                replicationId = 1,
-                viewIDs = new[] { viewId },
-                Args = new FNetPacket[] { new FVehicleSetup { playerName = "Beta", chosenColor = Color.red } }
-            };
-            beta.Send(FNetPacketType.NetworkInstantiateEvent, spawn.SerializedLength, spawn.Serialize);
-            EngineLoop.Step();
-
-            FPlayer remote = GameController.players.Find(p => p != null && p.PlayerName == "Beta");
-            Assert.NotNull(remote);
-            Assert.False(remote.isNetworkLocal);
-            Assert.Equal(Color.red, remote.chosenColor);
-            Assert.Equal(new Vector3(5f, 20f, 0f), remote.transform.position);
-            Assert.Same(FNetwork.PlayerByNetworkID(beta.player.NetworkId), remote.netView.Owner);
-
-            beta.Rpc(viewId, "RemoteSetPlayerName", "Beta Two");
-            EngineLoop.Step();
-            Assert.Equal("Beta Two", remote.PlayerName);
+            Assert.Equal("Beta|Connected", DemoScript.LobbyRows()[1]);
         }
 
         [Fact]
@@ -354,61 +392,96 @@ namespace Game.Tests
             }
         }
 
-        static string[] Rows(FGUINetMatchLobby lobby)
+        /// <summary>
+        /// The Start program built beside the tests, playing one peer's demo steps (--script and the
+        /// peer's flag) against this test's master server and account server; its microphone hears
+        /// a 440 Hz tone at half scale. Killed if still running when disposed.
+        /// </summary>
+        sealed class SecondProgram : IDisposable
         {
-            List<string> rows = new List<string>();
-            foreach (FGUINetMatchLobbyPlayerListElement row in lobby.scrollPlayerListPanel.GetComponentsInChildren<FGUINetMatchLobbyPlayerListElement>())
+            readonly Process process;
+            readonly StringBuilder output = new StringBuilder();
+
+            public SecondProgram(string dataPath, string accountServer, string peer)
             {
-                rows.Add(row.label_name.Text + "|" + row.label_status.Text);
+                string wav = Path.Combine(dataPath, "tone.wav");
+                WriteTone(wav);
+                ProcessStartInfo start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+                {
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                    UseShellExecute = false,
+                };
+                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Start.dll"));
+                start.ArgumentList.Add("--script");
+                start.ArgumentList.Add(peer);
+                start.Environment["MASTER_SERVER_PORT"] = Environment.GetEnvironmentVariable("MASTER_SERVER_PORT");
+                start.Environment["GAME_SERVER_PORT"] = "0";
+                start.Environment["MICROPHONE_WAV"] = wav;
+                start.Environment["PERSISTENT_DATA_PATH"] = Path.Combine(dataPath, "second");
+                start.Environment["LORSAVEX_SERVER_URL"] = accountServer;
+                process = Process.Start(start);
+                process.OutputDataReceived += (s, e) => { lock (output) { output.AppendLine(e.Data); } };
+                process.ErrorDataReceived += (s, e) => { lock (output) { output.AppendLine(e.Data); } };
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
             }
-            return rows.ToArray();
-        }
 
-        /// <summary>The lobby panel on the persistent GUI, with the controls its prefab binds.</summary>
-        static FGUINetMatchLobby Lobby(Transform ui)
-        {
-            FGUINetMatchLobby lobby = Panel<FGUINetMatchLobby>("MatchLobby", ui);
-            Transform p = lobby.transform;
-            lobby.playerListElement = PlayerRow();
-            lobby.scrollPlayerListPanel = Control<dfScrollPanel>("Players", p, true);
-            lobby.txtBox_message = Control<dfTextbox>("Message", p, true);
-            lobby.button_sendMessage = GameHost.Button("SendButton", p, lobby.gameObject, "SendMessageToConsole");
-            lobby.button_startGame = Control<dfButton>("StartButton", p, true);
-            lobby.panel_countdown = Control<dfPanel>("Countdown", p, true);
-            lobby.label_countdown = Control<dfLabel>("CountdownLabel", lobby.panel_countdown.transform, true);
-            lobby.fGUIConsoleBase = Make<FGUIConsoleBase>("Console", p);
-            lobby.fGUIConsoleBase.textDisplay = Control<dfLabel>("Text", lobby.fGUIConsoleBase.transform, true);
-            lobby.fGUIConsoleBase.panelBackground = Control<dfPanel>("Background", lobby.fGUIConsoleBase.transform, true);
-            lobby.fGUIConsoleBase.messageSettings = new[] { ConsoleLine(FConsole.MessageType.Chat), ConsoleLine(FConsole.MessageType.Status) };
-            lobby.fGUINetMatchMaking = Add<FGUINetMatchMaking>(lobby.gameObject);
-            lobby.fGUIMatchLobbyFilter = Panel<FGUINetMatchLobbyFilter>("Filter", p);
-            return lobby;
-        }
+            public string Output
+            {
+                get { lock (output) { return output.ToString(); } }
+            }
 
-        static FGUIConsoleBase.FGUIFConsoleMessageTypeSettings ConsoleLine(FConsole.MessageType type)
-        {
-            FGUIConsoleBase.FGUIFConsoleMessageTypeSettings line = new FGUIConsoleBase.FGUIFConsoleMessageTypeSettings();
-            line.wantedType = type;
-            line.lifeTime = 120f;
-            return line;
-        }
+            /// <summary>Waits (wall clock, a minute at most) while the program runs.</summary>
+            public void Until(string what, Func<bool> condition)
+            {
+                Stopwatch wait = Stopwatch.StartNew();
+                while (!condition())
+                {
+                    Assert.False(process.HasExited || wait.Elapsed.TotalSeconds > 60, "the second program is not " + what + ":\n" + Output);
+                    Thread.Sleep(100);
+                }
+            }
 
-        static GameObject PlayerRow()
-        {
-            FGUINetMatchLobbyPlayerListElement row = Panel<FGUINetMatchLobbyPlayerListElement>("PlayerRow", PrefabRoot.transform);
-            row.panel_this = row.GetComponent<dfPanel>();
-            row.label_name = Control<dfLabel>("Name", row.transform, true);
-            row.label_status = Control<dfLabel>("Status", row.transform, true);
-            return row.gameObject;
-        }
+            public int Exit()
+            {
+                Assert.True(process.WaitForExit(60000), "the second program did not finish:\n" + Output);
+                process.WaitForExit();
+                return process.ExitCode;
+            }
 
-        /// <summary>The player prefab a peer replicates: the game's FPlayer on a view that names its resource.</summary>
-        static GameObject NetPlayerPrefab(string resource)
-        {
-            GameObject go = Obj("NetPlayer", PrefabRoot.transform);
-            Add<FNetView>(go, v => v.resourcePath = resource);
-            Add<FPlayer>(go);
-            return go;
+            public void Dispose()
+            {
+                if (!process.HasExited)
+                {
+                    process.Kill();
+                }
+                process.Dispose();
+            }
+
+            static void WriteTone(string path)
+            {
+                const int rate = 44100;
+                using (BinaryWriter w = new BinaryWriter(File.Create(path)))
+                {
+                    w.Write(Encoding.ASCII.GetBytes("RIFF"));
+                    w.Write(36 + rate * 2);
+                    w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+                    w.Write(16);
+                    w.Write((short)1);
+                    w.Write((short)1);
+                    w.Write(rate);
+                    w.Write(rate * 2);
+                    w.Write((short)2);
+                    w.Write((short)16);
+                    w.Write(Encoding.ASCII.GetBytes("data"));
+                    w.Write(rate * 2);
+                    for (int i = 0; i < rate; i++)
+                    {
+                        w.Write((short)(16384 * Math.Sin(2 * Math.PI * 440 * i / rate)));
+                    }
+                }
+            }
         }
 
         /// <summary>A second peer: its packets arrive as the transport hands received packets on.</summary>

@@ -68,7 +68,7 @@ namespace Game.Tests
         }
 
         /// <summary>The program starts (its loader scene as GameHost builds it, then data changes) and the pilot logs in.</summary>
-        protected static void BootAndLogIn(Action<FGameData> data = null)
+        protected static void BootAndLogIn(Action<FGameData> data = null, string pilot = DemoScript.PilotName)
         {
             GameHost.RegisterScenes();
             EngineLoop.RegisterScene(GameHost.LoaderScene, () =>
@@ -81,7 +81,7 @@ namespace Game.Tests
             });
             EngineLoop.LoadSceneNow(GameHost.LoaderScene);
             DemoScript.Begin(int.MaxValue);
-            DemoScript.Login();
+            DemoScript.Login(pilot);
         }
     }
 

@@ -1,9 +1,22 @@
-// Stand-in for Unity's AudioSource (UnityEngine): plays nothing; keeps the state the game sets and tracks play state over simulated time.
+// Stand-in for Unity's AudioSource (UnityEngine): plays nothing to a device; keeps the state the game sets and tracks play state over
+// simulated time. While it plays, the scripts on its object with OnAudioFilterRead get its output a buffer at a time (1024 frames,
+// stereo, at the output rate): the clip's samples (silence for a clip without any), or nothing for a source with no clip, whose
+// filter makes the sound; what they leave is the source's output (GetOutputData).
+using System.Linq;
+using System.Reflection;
+
 namespace UnityEngine
 {
     public class AudioSource : Behaviour
     {
+        const int FilterFrames = 1024, FilterChannels = 2;
+
         AudioClip clipValue;
+        float filterPending;
+        long filterCursor;
+        float[] output = new float[FilterFrames * FilterChannels];
+        MonoBehaviour[] filters;
+        int filtersOf;
         float volumeValue = 1f, pitchValue = 1f, panLevelValue = 1f;
         bool playing, paused;
         float playStart, startPos, pausedPos, pendingTime, oneShotEnd = -1f;
@@ -100,7 +113,7 @@ namespace UnityEngine
                 {
                     return false;
                 }
-                return (ClipRunning && !paused) || oneShotEnd > Time.time;
+                return ((ClipRunning || (playing && clipValue == null)) && !paused) || oneShotEnd > Time.time;
             }
         }
 
@@ -151,11 +164,12 @@ namespace UnityEngine
                 Debug.LogWarning("Can not play a disabled audio source");
                 return;
             }
-            if (clipValue == null)
+            if (clipValue == null && Filters().Length == 0)
             {
                 return;
             }
             startPos = ClipRunning ? 0f : pendingTime;
+            filterCursor = (long)(startPos * (clipValue != null ? clipValue.frequency : AudioSettings.outputSampleRate));
             pendingTime = 0f;
             playStart = Time.time + Mathf.Max(0f, delay);
             playing = true;
@@ -188,6 +202,81 @@ namespace UnityEngine
             source.volume = volume;
             source.Play();
             Destroy(go, clip.length);
+        }
+
+        /// <summary>The last buffer the source put out, one channel of it.</summary>
+        public void GetOutputData(float[] samples, int channel)
+        {
+            for (int i = 0; i < samples.Length; i++)
+            {
+                int frame = FilterFrames - samples.Length + i;
+                samples[i] = frame >= 0 ? output[frame * FilterChannels + channel] : 0f;
+            }
+        }
+
+        // The scripts with OnAudioFilterRead, looked up again when the object's components change.
+        MonoBehaviour[] Filters()
+        {
+            if (filters == null || filtersOf != gameObject.components.Count)
+            {
+                filters = GetComponents<MonoBehaviour>().Where(m => FilterMethod(m) != null).ToArray();
+                filtersOf = gameObject.components.Count;
+            }
+            return filters.Where(m => m && m.enabled).ToArray();
+        }
+
+        static readonly System.Collections.Generic.Dictionary<System.Type, MethodInfo> filterMethods = new System.Collections.Generic.Dictionary<System.Type, MethodInfo>();
+
+        static MethodInfo FilterMethod(MonoBehaviour m)
+        {
+            MethodInfo found;
+            if (!filterMethods.TryGetValue(m.GetType(), out found))
+            {
+                found = m.GetType().GetMethod("OnAudioFilterRead", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(float[]), typeof(int) }, null);
+                filterMethods[m.GetType()] = found;
+            }
+            return found;
+        }
+
+        // Audio runs on the wall clock's time, whatever the time scale.
+        private void Update()
+        {
+            if (!isPlaying)
+            {
+                return;
+            }
+            MonoBehaviour[] filters = Filters();
+            if (filters.Length == 0)
+            {
+                return;
+            }
+            filterPending += Time.unscaledDeltaTime * AudioSettings.outputSampleRate;
+            while (filterPending >= FilterFrames)
+            {
+                filterPending -= FilterFrames;
+                float[] data = new float[FilterFrames * FilterChannels];
+                float[] samples = clipValue != null ? clipValue.samples : null;
+                for (int i = 0; samples != null && i < FilterFrames; i++)
+                {
+                    long at = filterCursor + i;
+                    float v = loop || at < samples.Length ? samples[at % samples.Length] * volumeValue : 0f;
+                    data[i * FilterChannels] = v;
+                    data[i * FilterChannels + 1] = v;
+                }
+                filterCursor += FilterFrames;
+                foreach (MonoBehaviour f in filters)
+                {
+                    try
+                    {
+                        FilterMethod(f).Invoke(f, new object[] { data, FilterChannels });
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        Debug.LogException(e.InnerException ?? e);
+                    }
+                }
+                output = data;
+            }
         }
 
         // Unity starts a playOnAwake source each time it becomes enabled (first awake included) and stops it when disabled.

@@ -68,6 +68,11 @@ namespace UnityEngine
             waitEndOfFrame = y is WaitForEndOfFrame;
         }
 
+        internal bool WaitsOn(Coroutine other)
+        {
+            return !done && ReferenceEquals(waitingOn, other);
+        }
+
         internal bool IsWaiting()
         {
             if (waitingOn is WaitForSeconds)

@@ -162,12 +162,13 @@ namespace UnityEngine
 
         public static void Step()
         {
-            if (WWW.inFlight > 0)
+            if (WWW.inFlight > 0 || Network.PacesFrames)
             {
                 Time.PaceRealTime();
             }
             Time.BeginFrame(frameDuration);
             RunStarts();
+            Network.Pump();
             float fixedDt = Time.fixedDeltaTime;
             while (Time.timeScale > 0f && Time.fixedTime + fixedDt <= Time.time + 1e-6f)
             {
@@ -625,6 +626,11 @@ namespace UnityEngine
                     coroutines.Remove(c);
                     return;
                 }
+                if (c.done)
+                {
+                    // stopped from inside its own step
+                    return;
+                }
                 if (!moved)
                 {
                     c.stack.Pop();
@@ -641,6 +647,14 @@ namespace UnityEngine
             }
             c.Finish();
             coroutines.Remove(c);
+            // As in Unity, a coroutine that yielded on this one goes on in the same frame.
+            foreach (Coroutine waiter in coroutines.ToArray())
+            {
+                if (waiter.WaitsOn(c) && !waiter.owner.destroyed)
+                {
+                    Advance(waiter);
+                }
+            }
         }
 
         // ---- destroy ----

@@ -6,7 +6,7 @@ namespace UnityEngine
     public static class Time
     {
         static float scaledTime, unscaled, dt, unscaledDt, fixedT, scale = 1f, levelLoadTime, smoothDt;
-        static int frames;
+        static int frames, lastPacedFrame = -2;
         static readonly Stopwatch wall = Stopwatch.StartNew();
         static double wallOffset;
 
@@ -47,9 +47,15 @@ namespace UnityEngine
             levelLoadTime = scaledTime;
         }
 
-        // Waits until the wall clock has caught up with the simulated clock (used while network requests are in flight).
+        // Waits until the wall clock has caught up with the simulated clock (used while network requests are in flight); pacing
+        // that starts again after frames run freely starts from the present.
         internal static void PaceRealTime()
         {
+            if (lastPacedFrame != frames)
+            {
+                wallOffset = wall.Elapsed.TotalSeconds - unscaled;
+            }
+            lastPacedFrame = frames + 1;
             double ahead = unscaled - (wall.Elapsed.TotalSeconds - wallOffset);
             if (ahead > 0)
             {
@@ -65,6 +71,7 @@ namespace UnityEngine
         {
             scaledTime = unscaled = dt = unscaledDt = fixedT = levelLoadTime = smoothDt = 0f;
             frames = 0;
+            lastPacedFrame = -2;
             scale = 1f;
             fixedDeltaTime = 0.02f;
             wallOffset = wall.Elapsed.TotalSeconds;

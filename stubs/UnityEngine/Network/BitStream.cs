@@ -1,4 +1,5 @@
 // Stand-in for Unity's BitStream (UnityEngine): a real in-memory stream; writing appends, reading consumes (a read past the end leaves the value as it was).
+// The network stand-in sends what OnSerializeNetworkView wrote and reads it back on the peers.
 using System;
 using System.Collections.Generic;
 
@@ -10,11 +11,21 @@ namespace UnityEngine
         readonly bool writing;
         int readPos;
 
-        /// <summary>Stand-in only: an empty stream that is being written.</summary>
-        public BitStream()
+        internal BitStream()
         {
             data = new List<byte>();
             writing = true;
+        }
+
+        internal BitStream(byte[] received)
+        {
+            data = new List<byte>(received);
+            writing = false;
+        }
+
+        internal byte[] ToArray()
+        {
+            return data.ToArray();
         }
 
         public bool isWriting

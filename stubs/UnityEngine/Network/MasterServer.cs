@@ -1,70 +1,70 @@
-// Stand-in for Unity's MasterServer, HostData and MasterServerEvent (UnityEngine): an in-process host list; replies arrive at the next frame.
-using System;
+// Stand-in for Unity's MasterServer, HostData and MasterServerEvent (UnityEngine): talks to the master server stand-in program
+// (stubs/MasterServer) at ipAddress:port over one connection, pumped by the frame loop. A registered host stays listed while that
+// connection lasts; its player count is sent again when players come and go. Replies arrive as OnMasterServerEvent, a master
+// server that does not answer as OnFailedToConnectToMasterServer.
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 
 namespace UnityEngine
 {
     public static class MasterServer
     {
-        // The entries registered in this process (one at most: a process hosts one server).
-        static readonly List<HostData> registered = new List<HostData>();
+        const byte Register = 1, Unregister = 2, List = 3, HostList = 4, Update = 5;
+
+        static NetLink link;
         static HostData[] received = new HostData[0];
+        static string[] registration;
+        static int pendingLists;
 
         public static string ipAddress { get; set; } = "127.0.0.1";
         public static int port { get; set; } = 23466;
-        public static bool dedicatedServer { get; set; }
 
         public static void RegisterHost(string gameTypeName, string gameName, string comment)
         {
-            MasterServerEvent result;
             if (!Network.isServer)
             {
-                result = MasterServerEvent.RegistrationFailedNoServer;
+                NextFrame.Post(() => Network.SendToAll("OnMasterServerEvent", MasterServerEvent.RegistrationFailedNoServer));
+                return;
             }
-            else if (string.IsNullOrEmpty(gameTypeName))
+            registration = new[] { gameTypeName ?? "", gameName ?? "", comment ?? "" };
+            SendRegistration(Register);
+        }
+
+        // Register is answered; Update (new player count) is not.
+        static void SendRegistration(byte kind)
+        {
+            Send(NetLink.Message(w =>
             {
-                result = MasterServerEvent.RegistrationFailedGameType;
-            }
-            else if (string.IsNullOrEmpty(gameName))
-            {
-                result = MasterServerEvent.RegistrationFailedGameName;
-            }
-            else
-            {
-                result = MasterServerEvent.RegistrationSucceeded;
-                registered.Clear();
-                int self = dedicatedServer ? 0 : 1;
-                registered.Add(new HostData
-                {
-                    useNat = Network.ServerUsesNat,
-                    gameType = gameTypeName,
-                    gameName = gameName,
-                    connectedPlayers = Network.connections.Length + self,
-                    playerLimit = Network.maxConnections + self,
-                    ip = new[] { Network.player.ipAddress },
-                    port = Network.player.port,
-                    passwordProtected = !string.IsNullOrEmpty(Network.incomingPassword),
-                    comment = comment ?? "",
-                    guid = Network.player.guid
-                });
-            }
-            NextFrame.Post(() => Network.SendToAll("OnMasterServerEvent", result));
+                w.Write(kind);
+                w.Write(registration[0]);
+                w.Write(registration[1]);
+                w.Write(registration[2]);
+                w.Write(Network.connections.Length + 1);
+                w.Write(Network.maxConnections + 1);
+                w.Write(Network.player.port);
+                w.Write(!string.IsNullOrEmpty(Network.incomingPassword));
+                w.Write(Network.ServerUsesNat);
+                w.Write(Network.player.guid);
+            }));
         }
 
         public static void UnregisterHost()
         {
-            registered.Clear();
+            if (registration != null && link != null)
+            {
+                link.Send(NetLink.Message(w => w.Write(Unregister)));
+            }
+            registration = null;
         }
 
         public static void RequestHostList(string gameTypeName)
         {
-            HostData[] snapshot = registered.Where(h => h.gameType == gameTypeName).Select(h => h.Copy()).ToArray();
-            NextFrame.Post(() =>
+            if (Send(NetLink.Message(w => { w.Write(List); w.Write(gameTypeName ?? ""); })))
             {
-                received = snapshot;
-                Network.SendToAll("OnMasterServerEvent", MasterServerEvent.HostListReceived);
-            });
+                pendingLists++;
+            }
         }
 
         public static HostData[] PollHostList()
@@ -77,15 +77,100 @@ namespace UnityEngine
             received = new HostData[0];
         }
 
-        // A server that stops is dropped from the list, as the master server does when the connection to it closes.
+        static bool Send(byte[] message)
+        {
+            if (link == null || link.Closed)
+            {
+                try
+                {
+                    link = NetLink.Connect(ipAddress, port);
+                }
+                catch (SocketException)
+                {
+                    link = null;
+                    registration = null;
+                    NextFrame.Post(() => Network.SendToAll("OnFailedToConnectToMasterServer", NetworkConnectionError.ConnectionFailed));
+                    return false;
+                }
+            }
+            link.Send(message);
+            return true;
+        }
+
+        /// <summary>True while an answer is awaited (the frame loop then keeps to the wall clock).</summary>
+        internal static bool Waiting
+        {
+            get { return pendingLists > 0; }
+        }
+
+        internal static void Pump()
+        {
+            if (link == null)
+            {
+                return;
+            }
+            foreach (byte[] m in link.Receive())
+            {
+                BinaryReader r = new BinaryReader(new MemoryStream(m));
+                if (r.ReadByte() == HostList)
+                {
+                    pendingLists = System.Math.Max(0, pendingLists - 1);
+                    received = Enumerable.Range(0, r.ReadInt32()).Select(i => new HostData
+                    {
+                        gameType = r.ReadString(),
+                        gameName = r.ReadString(),
+                        comment = r.ReadString(),
+                        connectedPlayers = r.ReadInt32(),
+                        playerLimit = r.ReadInt32(),
+                        ip = new[] { r.ReadString() },
+                        port = r.ReadInt32(),
+                        passwordProtected = r.ReadBoolean(),
+                        useNat = r.ReadBoolean(),
+                        guid = r.ReadString()
+                    }).ToArray();
+                    Network.SendToAll("OnMasterServerEvent", MasterServerEvent.HostListReceived);
+                }
+                else
+                {
+                    Network.SendToAll("OnMasterServerEvent", (MasterServerEvent)r.ReadInt32());
+                }
+            }
+            if (link.Closed)
+            {
+                link = null;
+                registration = null;
+                if (pendingLists > 0)
+                {
+                    pendingLists = 0;
+                    Network.SendToAll("OnFailedToConnectToMasterServer", NetworkConnectionError.ConnectionFailed);
+                }
+            }
+        }
+
+        // The listed host's player count follows its connections.
+        internal static void PlayersChanged()
+        {
+            if (registration != null)
+            {
+                SendRegistration(Update);
+            }
+        }
+
+        // A server that stops is no longer listed.
         internal static void ServerClosed()
         {
-            registered.Clear();
+            UnregisterHost();
         }
 
         internal static void ResetState()
         {
-            registered.Clear();
+            if (link != null)
+            {
+                link.Close();
+            }
+            link = null;
+            registration = null;
+            pendingLists = 0;
             received = new HostData[0];
         }
     }
@@ -107,12 +192,5 @@ namespace UnityEngine
         public bool passwordProtected { get; set; }
         public string comment { get; set; }
         public string guid { get; set; }
-
-        internal HostData Copy()
-        {
-            HostData h = (HostData)MemberwiseClone();
-            h.ip = ip == null ? null : (string[])ip.Clone();
-            return h;
-        }
     }
 }

@@ -1,7 +1,9 @@
-// Stand-in for Unity's NetworkView, NetworkPlayer, NetworkViewID and NetworkMessageInfo (UnityEngine): RPCs reach this process's own views at the next frame.
+// Stand-in for Unity's NetworkView, NetworkPlayer, NetworkViewID and NetworkMessageInfo (UnityEngine): an RPC goes out through the
+// network stand-in and is called, with its arguments, on the view with the same id in the programs its mode names.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 
@@ -9,22 +11,28 @@ namespace UnityEngine
 {
     public class NetworkView : Behaviour
     {
-        static int nextSceneId = 1;
         static readonly Dictionary<(Type, string), MethodInfo[]> rpcCache = new Dictionary<(Type, string), MethodInfo[]>();
+
+        internal sealed class Call
+        {
+            public string name;
+            public object[] args;
+        }
 
         NetworkViewID id;
         bool idSet;
 
         public int group { get; set; }
 
-        // A view that nobody gave an id gets a scene id (owned by the server) when first asked, as scene views do in Unity.
+        // A view that nobody gave an id is a scene view (owned by the server): its id comes from its place in the scene, which
+        // is the same in every program that builds the scene.
         public NetworkViewID viewID
         {
             get
             {
                 if (!idSet)
                 {
-                    id = new NetworkViewID(nextSceneId++, 0, true);
+                    id = new NetworkViewID(SceneId(transform), 0, true);
                     idSet = true;
                 }
                 return id;
@@ -46,40 +54,49 @@ namespace UnityEngine
             get { return viewID.owner; }
         }
 
-        internal static IEnumerable<NetworkView> All()
+        static int SceneId(Transform t)
         {
-            return FindAll(typeof(NetworkView), true).Cast<NetworkView>();
+            int hash = 17;
+            for (; t != null; t = t.parent)
+            {
+                foreach (char c in t.name)
+                {
+                    hash = hash * 31 + c;
+                }
+                hash = hash * 31 + '/';
+            }
+            return hash & 0x7fffffff;
         }
 
-        // All/AllBuffered include the sender, which is the only process there is; Others/OthersBuffered reach no peer;
-        // Server reaches the server only when the sender is not the server, so nobody here.
+        internal static IEnumerable<NetworkView> Live()
+        {
+            return FindAll(typeof(NetworkView), false).Cast<NetworkView>();
+        }
+
+        internal static NetworkView Find(NetworkViewID id)
+        {
+            return Live().FirstOrDefault(v => v.viewID == id);
+        }
+
         public void RPC(string name, RPCMode mode, params object[] args)
         {
-            if (!CanSend())
+            if (CanSend())
             {
-                return;
-            }
-            if (mode == RPCMode.All || mode == RPCMode.AllBuffered)
-            {
-                PostDelivery(name, args);
+                Network.SendRpc(this, name, mode, -1, args);
             }
         }
 
         public void RPC(string name, NetworkPlayer target, params object[] args)
         {
-            if (!CanSend())
+            if (CanSend())
             {
-                return;
-            }
-            if (target == Network.player)
-            {
-                PostDelivery(name, args);
+                Network.SendRpc(this, name, RPCMode.Server, target.Index, args);
             }
         }
 
         static bool CanSend()
         {
-            if (Network.peerType != NetworkPeerType.Server && Network.peerType != NetworkPeerType.Client)
+            if (!Network.isServer && !Network.isClient)
             {
                 Debug.LogError("Can't send RPC function since no connection was started.");
                 return false;
@@ -87,33 +104,61 @@ namespace UnityEngine
             return true;
         }
 
-        void PostDelivery(string name, object[] args)
+        // Calls the scripts' OnSerializeNetworkView with the stream; false when none has one.
+        internal bool Serialize(BitStream stream, NetworkPlayer sender)
         {
-            NetworkViewID target = viewID;
-            object[] copy = args == null ? new object[] { null } : (object[])args.Clone();
-            NetworkMessageInfo info = new NetworkMessageInfo(Network.player, Network.time, this);
-            NextFrame.Post(() =>
+            bool found = false;
+            NetworkMessageInfo info = new NetworkMessageInfo(sender, Network.time, this);
+            foreach (MonoBehaviour mb in gameObject.GetComponents<MonoBehaviour>())
             {
-                foreach (NetworkView v in All().Where(v => v.viewID == target).ToArray())
+                MethodInfo m = StreamMethod(mb.GetType());
+                if (mb.enabled && m != null)
                 {
-                    v.Deliver(name, copy, new NetworkMessageInfo(info.sender, info.timestamp, v));
+                    found = true;
+                    try
+                    {
+                        m.Invoke(mb, m.GetParameters().Length == 2 ? new object[] { stream, info } : new object[] { stream });
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        Debug.LogException(e.InnerException ?? e);
+                    }
                 }
-            });
+            }
+            return found;
         }
 
-        void Deliver(string name, object[] args, NetworkMessageInfo info)
+        static MethodInfo StreamMethod(Type type)
+        {
+            MethodInfo[] found;
+            if (!rpcCache.TryGetValue((type, "OnSerializeNetworkView"), out found))
+            {
+                MethodInfo m = null;
+                for (Type t = type; t != null && t != typeof(MonoBehaviour) && m == null; t = t.BaseType)
+                {
+                    m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .FirstOrDefault(x => x.Name == "OnSerializeNetworkView" && x.GetParameters().Length > 0 && x.GetParameters()[0].ParameterType == typeof(BitStream));
+                }
+                found = m == null ? new MethodInfo[0] : new[] { m };
+                rpcCache[(type, "OnSerializeNetworkView")] = found;
+            }
+            return found.FirstOrDefault();
+        }
+
+        internal void Deliver(Call call, int sender)
         {
             if (!this || gameObject == null)
             {
                 return;
             }
+            NetworkMessageInfo info = new NetworkMessageInfo(new NetworkPlayer(sender), Network.time, this);
             bool found = false;
             foreach (MonoBehaviour mb in gameObject.GetComponents<MonoBehaviour>())
             {
-                foreach (MethodInfo m in RpcMethods(mb.GetType(), name))
+                foreach (MethodInfo m in RpcMethods(mb.GetType(), call.name))
                 {
                     object[] callArgs;
-                    if (!BindArgs(m, args, info, out callArgs))
+                    if (!BindArgs(m, call.args, info, out callArgs))
                     {
                         continue;
                     }
@@ -131,7 +176,7 @@ namespace UnityEngine
             }
             if (!found)
             {
-                Debug.LogError("RPC call failed because the function '" + name + "' does not exist in any script attached to'" + gameObject.name + "'");
+                Debug.LogError("RPC call failed because the function '" + call.name + "' does not exist in any script attached to'" + gameObject.name + "'");
             }
         }
 
@@ -169,27 +214,11 @@ namespace UnityEngine
             object[] result = new object[ps.Length];
             for (int i = 0; i < args.Length; i++)
             {
-                Type pt = ps[i].ParameterType;
-                object a = args[i];
-                if (a == null ? pt.IsValueType : !pt.IsInstanceOfType(a))
+                if (!ps[i].ParameterType.IsInstanceOfType(args[i]))
                 {
-                    if (a is IConvertible && (pt.IsPrimitive || pt == typeof(string)))
-                    {
-                        try
-                        {
-                            a = Convert.ChangeType(a, pt, CultureInfo.InvariantCulture);
-                        }
-                        catch (Exception)
-                        {
-                            return false;
-                        }
-                    }
-                    else
-                    {
-                        return false;
-                    }
+                    return false;
                 }
-                result[i] = a;
+                result[i] = args[i];
             }
             if (withInfo)
             {
@@ -202,7 +231,6 @@ namespace UnityEngine
 
     public struct NetworkPlayer
     {
-        internal const int LocalIndex = 0;
         const string Unassigned = "UNASSIGNED_SYSTEM_ADDRESS";
         static string processGuid;
 
@@ -213,29 +241,15 @@ namespace UnityEngine
             this.index = index;
         }
 
-        bool IsLocal
+        internal int Index
         {
-            get { return index == LocalIndex; }
+            get { return index; }
         }
 
-        public string ipAddress
-        {
-            get { return IsLocal ? "127.0.0.1" : Unassigned; }
-        }
-
-        public int port
-        {
-            get { return IsLocal ? Network.ServerPort : 0; }
-        }
-
-        public string guid
+        internal static string ProcessGuid
         {
             get
             {
-                if (!IsLocal)
-                {
-                    return ulong.MaxValue.ToString(CultureInfo.InvariantCulture);
-                }
                 if (processGuid == null)
                 {
                     processGuid = ((ulong)new System.Random().NextInt64(1, long.MaxValue)).ToString(CultureInfo.InvariantCulture);
@@ -244,7 +258,28 @@ namespace UnityEngine
             }
         }
 
-        // Unity learns the external address from a facilitator or master server connection; none is ever made here.
+        bool IsLocal
+        {
+            get { return index == Network.LocalIndex; }
+        }
+
+        // Every peer is on this machine; this program has its address once it hosts or has joined.
+        public string ipAddress
+        {
+            get { return IsLocal && !Network.Linked ? Unassigned : "127.0.0.1"; }
+        }
+
+        public int port
+        {
+            get { return Network.PortOf(index); }
+        }
+
+        public string guid
+        {
+            get { return IsLocal ? ProcessGuid : Network.GuidOf(index) ?? ulong.MaxValue.ToString(CultureInfo.InvariantCulture); }
+        }
+
+        // Unity learns the external address from a facilitator or master server connection; none is rebuilt here.
         public string externalIP
         {
             get { return Unassigned; }
@@ -301,12 +336,24 @@ namespace UnityEngine
 
         public bool isMine
         {
-            get { return ownerIndex == NetworkPlayer.LocalIndex; }
+            get { return ownerIndex == Network.LocalIndex; }
         }
 
         public NetworkPlayer owner
         {
             get { return new NetworkPlayer(ownerIndex); }
+        }
+
+        internal void Write(BinaryWriter w)
+        {
+            w.Write(id);
+            w.Write(ownerIndex);
+            w.Write(scene);
+        }
+
+        internal static NetworkViewID Read(BinaryReader r)
+        {
+            return new NetworkViewID(r.ReadInt32(), r.ReadInt32(), r.ReadBoolean());
         }
 
         public override string ToString()

@@ -45,7 +45,8 @@ namespace UnityEngine
             {
                 if (persistentPath == null)
                 {
-                    persistentPath = Path.Combine(Path.GetTempPath(), "GamePlayerData");
+                    // A second program on this machine keeps its player's data apart with the setting PERSISTENT_DATA_PATH.
+                    persistentPath = Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH") ?? Path.Combine(Path.GetTempPath(), "GamePlayerData");
                 }
                 Directory.CreateDirectory(persistentPath);
                 return persistentPath;
@@ -121,9 +122,10 @@ namespace UnityEngine
             File.WriteAllBytes(path, tex.EncodeToPNG());
         }
 
+        // The one microphone is authorised (the desktop player asks nothing); no webcam is present.
         public static bool HasUserAuthorization(UserAuthorization mode)
         {
-            return false;
+            return mode == UserAuthorization.Microphone;
         }
 
         public static AsyncOperation RequestUserAuthorization(UserAuthorization mode)
