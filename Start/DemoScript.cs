@@ -10,7 +10,7 @@ namespace Start
 	/// Play; in the game the start panel's Play, full throttle and a pull on the elevator; pause,
 	/// back to the menu; a second round in another game mode; quit.
 	/// </summary>
-	public static class DemoScript
+	public static partial class DemoScript
 	{
 		public const string PilotName = "Pilot";
 
@@ -23,8 +23,7 @@ namespace Start
 		/// </summary>
 		public static bool Run(int frames)
 		{
-			Begin(frames);
-			try
+			return RunSteps(frames, () =>
 			{
 				Login();
 				ChooseAndPlay();
@@ -33,6 +32,19 @@ namespace Start
 				Say("second round");
 				ChooseAndPlay(GameCatalogue.GateRun);
 				Fly(5f);
+			});
+		}
+
+		/// <summary>
+		/// Runs the steps, then back to the menu and quit; false (and why, in the log) when one did not
+		/// come about.
+		/// </summary>
+		static bool RunSteps(int frames, Action steps)
+		{
+			Begin(frames);
+			try
+			{
+				steps();
 				PauseAndBackToMenu();
 				Quit();
 				Say("done");
@@ -148,15 +160,15 @@ namespace Start
 			return b;
 		}
 
-		public static void Login()
+		public static void Login(string name = PilotName)
 		{
 			Wait("the menu scene", () => MainController.actualSceneType == FSceneType.MainMenu && MainController.persistantGUI != null);
 			FGUILoginPanel login = MainController.persistantGUI.loginPanel;
 			Wait("the login", () => login.actualStatus || FAccountsManager.sharedManager.CurrentAccount != null && !FAccountsManager.sharedManager.IsProcessingAccountLogin);
 			if (login.actualStatus && login.first)
 			{
-				Say("first login as " + PilotName);
-				login.usernameFirstTime_textBox.Text = PilotName;
+				Say("first login as " + name);
+				login.usernameFirstTime_textBox.Text = name;
 				Click(login.loginButton);
 			}
 			FGameGUIControllerMenu menu = null;
@@ -167,13 +179,14 @@ namespace Start
 		}
 
 		/// <summary>
-		/// Goes through the menu's panels to Play: single player, the airfield, the game mode named
-		/// (its first level) and the trainer, each shown with the panel's arrow buttons.
+		/// Goes through the menu's panels to Play: single player (or the players' button named), the
+		/// airfield, the game mode named (its first level) and the trainer, each shown with the
+		/// panel's arrow buttons.
 		/// </summary>
-		public static void ChooseAndPlay(string mode = GameCatalogue.FreeFlight)
+		public static void ChooseAndPlay(string mode = GameCatalogue.FreeFlight, string playersButton = "SinglePlayerButton")
 		{
 			FGameGUIControllerMenu menu = GameController.menuGUIController;
-			Click(Button("MenuGUI/UI Root/FirstPanel/SinglePlayerButton"));
+			Click(Button("MenuGUI/UI Root/FirstPanel/" + playersButton));
 			FGUIBasePanel shown = menu.startPanel;
 			while (true)
 			{

@@ -37,6 +37,7 @@ namespace Start
 			Resources.Register(CamerasRoot + "/" + CameraController, GameCamera());
 			ActorPrefabs();
 			World();
+			NetworkPrefabs();
 			Music(MenuTrack);
 			Music(FlightTrack);
 			foreach (FScenarioInfo s in GameCatalogue.Scenarios())

@@ -848,14 +848,15 @@ namespace Game.Tests
             EngineLoop.RunFor(2f);
             Assert.True(run.onRoad);
             Assert.Equal("The Run has Begun !", Hud.comicBubble.messageLabel.Text);
-            float score = Score("Score");
-            Assert.True(score > 0f);
+            Assert.True(Score("Score") > 0f);
 
             FlyTo(new Vector3(0f, 30f, 0f));
             Vehicle.this_rigidbody.velocity = new Vector3(0f, 0f, 100f);
             EngineLoop.RunFor(1f);
             Assert.False(run.onRoad);
             Assert.StartsWith("Get back over a road !", Hud.comicBubble.messageLabel.Text);
+            float score = Score("Score");
+            EngineLoop.RunFor(1f);
             Assert.Equal(score, Score("Score"));
             Assert.False(GameMode.gameEnded);
 

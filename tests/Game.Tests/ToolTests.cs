@@ -85,6 +85,9 @@ namespace Game.Tests
                 scavenger.automaticObjectSnapshotting = true;
                 scavenger.aosMemDeltaLimitKB = 1024;
                 EngineLoop.RunFor(0.5f);
+                // A frame whose memory falls, then one that jumps by 8 MB.
+                GC.Collect();
+                EngineLoop.Step();
                 byte[] jump = new byte[8 << 20];
                 EngineLoop.Step();
                 GC.KeepAlive(jump);
