@@ -30,6 +30,8 @@ namespace Start
 		/// <summary>The races' progress: the last race completed (its completeSaveId) opens the next.</summary>
 		public const string RaceSave = "RaceProgress";
 		public const float MarathonTime = 5f;
+		public const string RotorRace = "Rotor Race";
+		public const string RotorRacePrefab = "Race_Rotor";
 		public const string Rodeo = "Coin Rodeo";
 		public const string RodeoLevel = "Rodeo";
 		public const string RodeoPrefab = "Rodeo";
@@ -97,6 +99,7 @@ namespace Start
 			// The launch mission's pilot flies a helicopter (FGameModeMissionRocketLaunch.BalmerShootScene).
 			FGameModeLevelInfo rocketLaunch = NewLevel(RocketLaunch, RocketLaunchPrefab);
 			rocketLaunch.vehicleType = new FVehicleType[] { FVehicleType.Heli };
+			rocketLaunch.scenarioSettings.startingHeliPad = GameSceneBuilder.Helipad;
 			FScenarioInfo airfield = Data.New<FScenarioInfo>(s =>
 			{
 				s.name = Scenario;
@@ -112,7 +115,8 @@ namespace Start
 					Mode(FlightSchool, "Three lessons, each opening the next: the sticks, the first flight and landing, the sticks in Mode 2.", Offline,
 						NewLevel(Lesson1, Lesson1Prefab), lesson2, lesson3),
 					Mode(GateRun, "Fly through the gate, then land at the hangar.", Offline, NewLevel(GateRun, GateRunPrefab)),
-					Mode(Race, "Three gates races, each opening the next.", FGameItemMultiplayerType.Both, NewLevel(Sprint, SprintPrefab), circuit, marathon),
+					Mode(Race, "Three gates races, each opening the next, and the gates against an AI helicopter.", FGameItemMultiplayerType.Both,
+						NewLevel(Sprint, SprintPrefab), circuit, marathon, NewLevel(RotorRace, RotorRacePrefab)),
 					Mode(Rodeo, "Each coin scores once before the time is up.", Offline, NewLevel(RodeoLevel, RodeoPrefab)),
 					Mode(CoinRace, "A lap through the gates; the coin comes back each lap.", Offline, NewLevel(CoinRace, CoinRacePrefab)),
 					Mode(Airbus, "Land on each strip in turn before the time is up.", Offline, NewLevel(Airbus, AirbusPrefab)),

@@ -7,8 +7,9 @@ namespace Start
 	/// The game scene's in-game parts beside the world: the scenario's limits, its map (bounds, art
 	/// and the homes' markers), the TV cameras, the hangar door, the lane traffic on the field road,
 	/// a tractor working a field, the spectators at the hangar, a guard on the control tower who
-	/// hears and watches the vehicles, and the hangar approach's landing tip; on the HUD the
-	/// out-of-scenario warning, the briefing, the map panel, the in-game setup and the tips.
+	/// hears and watches the vehicles, the hangar approach's landing tip and the pickups over the
+	/// tractor's field; on the HUD the out-of-scenario warning, the briefing, the map panel, the
+	/// in-game setup and the tips.
 	/// </summary>
 	public static partial class GameSceneBuilder
 	{
@@ -16,6 +17,9 @@ namespace Start
 		public const string HangarDoor = "HangarDoor";
 		public const string LandingTip = "LandingTip";
 		public const float RoadX = -600f;
+		public const string GunPickup = "GunPickup";
+		public const string BatteryPickup = "BatteryPickup";
+		public const string RepairPickup = "RepairPickup";
 
 		static void InGameParts(string scene)
 		{
@@ -28,6 +32,7 @@ namespace Start
 			Spectators();
 			Guard();
 			LandingTipTrigger();
+			Pickups();
 		}
 
 		static Transform Home(string name)
@@ -189,7 +194,7 @@ namespace Start
 		static void Guard()
 		{
 			GameObject guard = Obj("Guard");
-			guard.transform.position = new Vector3(60f, 280f, 500f);
+			guard.transform.position = new Vector3(60f, 60f, 500f);
 			guard.transform.rotation = Quaternion.LookRotation(Vector3.back);
 			Add<FSoundListener>(guard, l => l.soundCollisionMask = 1 << GroundLayer);
 			FVisionObserver eyes = Add<FVisionObserver>(guard, o =>
@@ -215,8 +220,35 @@ namespace Start
 		}
 
 		/// <summary>
+		/// The pickups in the air over the tractor's field, for the local pilot flying into them: a
+		/// gun fitted in the nose bay, a battery that recharges and a kit that repairs 30 health. A
+		/// pickup hides once taken and comes back after ten seconds.
+		/// </summary>
+		static void Pickups()
+		{
+			Pickup(GunPickup, FVehicleAddonTrigger.AddonType.RegularAddon, new Vector3(300f, 200f, 800f), p => p.addonName = Prefabs.Gun);
+			Pickup(BatteryPickup, FVehicleAddonTrigger.AddonType.SimpleBattery, new Vector3(300f, 200f, 1000f), p => { });
+			Pickup(RepairPickup, FVehicleAddonTrigger.AddonType.SimpleRepair, new Vector3(300f, 200f, 1200f), p => p.multiplierValue = 30f);
+		}
+
+		static void Pickup(string name, FVehicleAddonTrigger.AddonType type, Vector3 position, System.Action<FVehicleAddonTrigger> set)
+		{
+			FVehicleAddonTrigger pickup = Make<FVehicleAddonTrigger>(name, null, p =>
+			{
+				p.powerUpType = type;
+				p.disableAfterTrigger = true;
+				p.reactivateTime = 10f;
+				set(p);
+			});
+			pickup.gameObject.layer = IgnoreRaycastLayer;
+			pickup.transform.position = position;
+			Trigger(pickup.gameObject, new Vector3(30f, 30f, 30f));
+			pickup.toDisableGOs = new GameObject[] { Obj("Crate", pickup.transform) };
+		}
+
+		/// <summary>
 		/// The HUD's parts: the out-of-scenario warning with the black and white fades, the mission
-		/// panel (the pause menu's too), the map panel with its button and the pause menu's map, the
+		/// panel (in the pause menu's panel), the map panel with its button and the pause menu's map, the
 		/// in-game setup panel with its vehicle tab, and the landing tip.
 		/// </summary>
 		static void HudParts(FGameGUIControllerRC hud, Transform ui, Transform game)
@@ -228,7 +260,8 @@ namespace Start
 			hud.blackFade = Fade("BlackFade", ui);
 			hud.whiteFade = Fade("WhiteFade", ui);
 
-			FGUIMissionPanel mission = Panel<FGUIMissionPanel>("MissionPanel", ui);
+			// The briefing is the start panel's: it goes when the pause/start panel does.
+			FGUIMissionPanel mission = Panel<FGUIMissionPanel>("MissionPanel", hud.pauseMenu.transform);
 			mission.title = Control<dfLabel>("Title", mission.transform, true);
 			mission.displayPanel = Control<dfScrollPanel>("Pages", mission.transform, true);
 			mission.prevButton = Button("PrevButton", mission.transform, mission.gameObject, "Previous");

@@ -8,14 +8,18 @@ namespace Start
 	/// The game mode prefabs of the catalogue's levels (GameCatalogue), registered under the game
 	/// modes' folder, each with the objects its rules use: the flight school's lessons (camera spots
 	/// and overlays, checkpoints sending the lesson's steps, gates), the gate run, three races (the
-	/// last one timed), a race whose coins come back each lap, the coin rodeo, the airbus route over
-	/// the scene's landing strips, the road runner (the scene's road), the cargo mission (its collect
-	/// and drop zones and crate, a cargo bay handed to the vehicle), the rocket launch (its launch
-	/// button and cinematic spots), the multiplayer free flight and the death match.
+	/// last one timed) and the race against an AI helicopter (AiRace), a race whose coins come back
+	/// each lap, the coin rodeo, the airbus route over the scene's landing strips, the road runner
+	/// (the scene's road), the cargo mission (its briefing, collect and drop zones and crate, a
+	/// cargo bay handed to the vehicle), the rocket launch (its briefing, launch button, payload,
+	/// the shooter's property and cinematic spots), the multiplayer free flight and the death match
+	/// (its pilots armed with the gun).
 	/// </summary>
 	public static partial class Prefabs
 	{
 		public const float CargoLoadTime = 1f;
+		static readonly Vector3 PayloadField = new Vector3(-100f, 0f, 2500f);
+		static readonly Vector3 ShooterProperty = new Vector3(-100f, 0f, 1250f);
 
 		static void ModePrefabs()
 		{
@@ -34,6 +38,7 @@ namespace Start
 			RacePrefab(GameCatalogue.SprintPrefab, GameCatalogue.RaceSave, 1, 0f);
 			RacePrefab(GameCatalogue.CircuitPrefab, GameCatalogue.RaceSave, 2, 0f);
 			RacePrefab(GameCatalogue.MarathonPrefab, GameCatalogue.RaceSave, 3, GameCatalogue.MarathonTime);
+			AiRace();
 			FGameModeSimpleRace coinRace = RacePrefab(GameCatalogue.CoinRacePrefab, GameCatalogue.CoinRacePrefab, 1, 0f).GetComponent<FGameModeSimpleRace>();
 			coinRace.resetCoinsOnLap = true;
 			coinRace.localPlayerCentric = true;
@@ -104,6 +109,8 @@ namespace Start
 					new FTeamInfo { name = "Red", identifier = "red", startPositions = new string[] { GameSceneBuilder.Hangar } },
 				};
 				m.scores = Stats("Kills", "Deaths", "Team Kills", "Team Deaths");
+				// The gun in the nose bay (the addon trigger fires it).
+				m.addonResourcesName = new string[] { null, Gun };
 			});
 		}
 
@@ -168,15 +175,18 @@ namespace Start
 
 		static void SchoolLesson(FGameMode m, int lesson)
 		{
+			// The lessons keep the screen to their overlays and sticks.
+			m.guiSettings.hasMap = false;
 			m.saveName = GameCatalogue.SchoolSave;
 			m.completeSaveId = lesson;
 			m.allowNextMission = true;
 		}
 
 		/// <summary>
-		/// The cargo mission: the crate waits in the collect zone; loaded into the cargo bay the mode
-		/// hands the vehicle, it is dropped over the drop zone, whose objective completes the round;
-		/// the time limit fails it.
+		/// The cargo mission, with its briefing (the round starts once it is read, or on Play): the
+		/// crate waits in the collect zone; loaded into the cargo bay the mode hands the vehicle, it
+		/// is dropped over the drop zone, whose objective completes the round; the time limit fails
+		/// it.
 		/// </summary>
 		static void CargoMission()
 		{
@@ -189,8 +199,11 @@ namespace Start
 				m.timeoutBehaviour = true;
 				m.timeoutGameEnd = true;
 				m.scores = new FGameModeStat[] { new FGameModeStat("Total Time", 0f, 0, FGameModeScoreType.Time) };
+				m.startAfterMissionInfos = true;
 			});
 			FGameModeMissionCargo mode = go.GetComponent<FGameModeMissionCargo>();
+			mode.missionInfos = Briefing(go, "A crate waits at the barn north of the runway: fly into its zone and hold there while the bay loads it.",
+				"Fly on north to the field, open the bay (aim mode) over it and drop the crate (addon trigger) before the time is up.");
 			CargoCollectZone collect = Zone<CargoCollectZone>(go, "CollectZone", new Vector3(0f, 0f, 1500f));
 			CargoDropZone drop = Zone<CargoDropZone>(go, "DropZone", new Vector3(0f, 0f, 3000f));
 			GameObject crate = Obj("Crate", go.transform);
@@ -223,9 +236,12 @@ namespace Start
 		}
 
 		/// <summary>
-		/// The rocket launch mission: the launch button the mode puts on the mission panel (it starts
-		/// the gameplay), the rocket on its pad with the launch camera's spot, where the payload
-		/// comes down, and the cinematic's spots, shooter and explosion.
+		/// The rocket launch mission for a helicopter: its briefing, read on the start panel, leads
+		/// to the launch view (the cinematic camera on the rocket and the launch button the mode
+		/// puts on the mission panel, which starts the gameplay). The payload comes down in the north
+		/// field, where the cargo bay the mode hands the helicopter loads it; loaded, it opens the
+		/// shooter's property on the way home to the helipad, and flying into it plays the ending:
+		/// the cinematic of the shooter, the explosion and the end of the round.
 		/// </summary>
 		static void RocketLaunch()
 		{
@@ -233,21 +249,73 @@ namespace Start
 			{
 				m.completeSaveId = 1;
 				m.launchButtonGUIPosition = new Vector2(20f, 20f);
+				m.addonResourcesName = new string[] { CargoBay };
 			});
 			FGameModeMissionRocketLaunch mode = go.GetComponent<FGameModeMissionRocketLaunch>();
+			mode.missionInfos = Briefing(go, "The rocket stands on its pad east of the runway. Read on, then press Launch.",
+				"Its payload comes down in the north field: load it into the cargo bay and bring it home to the helipad.");
 			mode.launchButton = Button("LaunchButton", go.transform, go, "GameplayStart");
 			Transform rocket = Spot(go, "Rocket", new Vector3(400f, 0f, 400f));
 			mode.cameraLaunchPosition = Spot(go, "LaunchCameraSpot", new Vector3(300f, 50f, 0f));
 			mode.launchCameraTarget = Data.New<FCameraTargetInfo>(c => c.targetTransform = rocket);
-			mode.payloadTarget = Spot(go, "PayloadLanding", new Vector3(1500f, 0f, 1500f));
-			Transform shooter = Spot(go, "Shooter", new Vector3(-1500f, 0f, 1500f));
+			mode.payloadTarget = Spot(go, "PayloadLanding", PayloadField);
+			Transform shooter = Spot(go, "Shooter", ShooterProperty + new Vector3(-300f, 0f, 0f));
 			mode.balmerMessageReceiver = shooter.gameObject;
 			mode.balmerCameraTarget = Data.New<FCameraTargetInfo>(c => c.targetTransform = shooter);
-			mode.balmerShootingCameraPosition = Spot(go, "ShooterCameraSpot", new Vector3(-1450f, 20f, 1450f));
+			mode.balmerShootingCameraPosition = Spot(go, "ShooterCameraSpot", shooter.position + new Vector3(50f, 20f, -50f));
 			mode.heliExplosion = Obj("HeliExplosion", go.transform);
+			AudioSource bang = Add<AudioSource>(mode.heliExplosion, a => { a.playOnAwake = false; a.clip = AudioClip.Create("explosion", 44100, 1, 44100, false); });
+			Add<FGeneralSoundEmitter>(mode.heliExplosion, e => e.audioSource = bang);
 			mode.heliExplosion.SetActive(false);
 			mode.finalHeliCameraTarget = Data.New<FCameraTargetInfo>();
-			mode.finalHeliCameraPos = Spot(go, "FinalCameraSpot", new Vector3(-1400f, 60f, 1400f));
+			mode.finalHeliCameraPos = Spot(go, "FinalCameraSpot", shooter.position + new Vector3(100f, 60f, -100f));
+
+			// The shooter's property across the way home, shut until the payload is loaded.
+			GameObject property = Obj("ShooterProperty", go.transform);
+			property.layer = GameSceneBuilder.IgnoreRaycastLayer;
+			property.transform.position = ShooterProperty;
+			Trigger(property, new Vector3(1200f, 2000f, 200f), new Vector3(0f, 1000f, 0f));
+			Add<FTrigger>(property, t =>
+			{
+				t.useTriggererRootRigidbody = true;
+				t.disableAfterTrigger = true;
+				t.messages.messages = new FGeneralObjMessage[] { new FGeneralObjMessage { tgtObj = go, message = "BalmerShootScene" } };
+			});
+			property.SetActive(false);
+
+			CargoCollectZone field = Zone<CargoCollectZone>(go, "PayloadField", PayloadField);
+			GameObject payload = Obj("Payload", go.transform);
+			payload.transform.position = PayloadField + new Vector3(0f, 2f, 0f);
+			Add<Rigidbody>(payload, r => { r.isKinematic = true; r.mass = 1f; });
+			Add<CargoPayload>(payload, c =>
+			{
+				c.thisCollider = Add<BoxCollider>(payload, b => b.size = new Vector3(4f, 4f, 4f));
+				// Loaded (a copy in the bay, whose messages go out before its Start), it tells the
+				// mode and opens the property.
+				c.onHookedMessage.messages = new FGeneralObjMessage[]
+				{
+					new FGeneralObjMessage { tgtObj = go, message = "CargoHooked", ready = true },
+					new FGeneralObjMessage { tgtObj = property, targetGOAction = FGeneralGOHandling.Activate, ready = true },
+				};
+			});
+			field.cargoToLoad = new GameObject[] { payload };
+			field.loadTime = CargoLoadTime;
+			// Home, where the navigation arrow points once the payload is loaded.
+			field.dropZone = Child<CargoDropZone>(go, "Home", GameSceneBuilder.HelipadPosition, d => d.collectZone = field);
+		}
+
+		/// <summary>
+		/// A mode's briefing: a page (hidden, the mission panel shows it) with each text.
+		/// </summary>
+		static dfPanel[] Briefing(GameObject mode, params string[] texts)
+		{
+			dfPanel[] pages = new dfPanel[texts.Length];
+			for (int i = 0; i < texts.Length; i++)
+			{
+				pages[i] = Control<dfPanel>("BriefingPage" + i, mode.transform);
+				Control<dfLabel>("Text", pages[i].transform, true).Text = texts[i];
+			}
+			return pages;
 		}
 
 		static FAchievementBase[] Achievements(GameObject mode, params string[] ids)
@@ -286,8 +354,8 @@ namespace Start
 		}
 
 		/// <summary>
-		/// A game mode prefab under the game modes' folder with its music, starting at the runway
-		/// after a second's countdown; its round ends for the local player.
+		/// A game mode prefab under the game modes' folder with its music and the map, starting at
+		/// the runway after a second's countdown; its round ends for the local player.
 		/// </summary>
 		static GameObject ModePrefab<T>(string resource, System.Action<T> set) where T : FGameMode
 		{
@@ -303,18 +371,24 @@ namespace Start
 				m.endScreenWaitTime = 2f;
 				m.endType = FGameModeEndType.LocalPlayer;
 				m.gameModeMusic = music;
+				m.guiSettings.hasMap = true;
 				set(m);
 			});
 			Resources.Register(GameCatalogue.GameModesRoot + "/" + resource, go);
 			return go;
 		}
 
+		static GameObject RacePrefab(string resource, string save, int completeSaveId, float timeLimit)
+		{
+			return RacePrefab<FGameModeSimpleRace>(resource, save, completeSaveId, timeLimit, new Vector3(0f, 250f, 1000f), new Vector3(1000f, 250f, 1000f));
+		}
+
 		/// <summary>
 		/// A race of one lap through two gates, saving its progress under save; a time limit fails it.
 		/// </summary>
-		static GameObject RacePrefab(string resource, string save, int completeSaveId, float timeLimit)
+		static GameObject RacePrefab<T>(string resource, string save, int completeSaveId, float timeLimit, Vector3 gate0, Vector3 gate1) where T : FGameModeSimpleRace
 		{
-			GameObject race = ModePrefab<FGameModeSimpleRace>(resource, m =>
+			GameObject race = ModePrefab<T>(resource, m =>
 			{
 				m.saveName = save;
 				m.completeSaveId = completeSaveId;
@@ -333,8 +407,8 @@ namespace Start
 			});
 			race.GetComponent<FGameMode>().checkpoints = new List<FGameModeCheckpoint>
 			{
-				Gate(race, "Gate0", new Vector3(0f, 250f, 1000f)),
-				Gate(race, "Gate1", new Vector3(1000f, 250f, 1000f)),
+				Gate(race, "Gate0", gate0),
+				Gate(race, "Gate1", gate1),
 			};
 			return race;
 		}

@@ -149,7 +149,8 @@ namespace Start
 		/// <summary>
 		/// An electric fixed-pitch helicopter of 0.8 kg and 0.65 m length on skids: the main rotor on
 		/// the battery (1.6 kgf: it hovers at half throttle) tilted by the pitch and roll servos, the
-		/// tail rotor, the electronic stabilizer and the airframe's drags (some 12 m/s flat out).
+		/// tail rotor, the electronic stabilizer, the airframe's drags (some 12 m/s flat out) and an
+		/// addon bay.
 		/// </summary>
 		public static GameObject Helicopter()
 		{
@@ -162,6 +163,10 @@ namespace Start
 			Add<FPlayerTrigger>(bodyBox.gameObject);
 			Gear(t, new Vector3(0f, -1.6f, 0f), new Vector3(2.8f, 0.2f, 3.6f), 0f);
 			Transform centerOfMass = Obj("CenterOfMass", t).transform;
+			// An addon bay between the skids (the cargo bay).
+			Transform belly = Obj("BellyBay", t).transform;
+			belly.localPosition = new Vector3(0f, -1.4f, 0f);
+			FVehicleAddonController bays = Add<FVehicleAddonController>(go, c => c.addonSlots = new FVehicleAddonBay[] { new FVehicleAddonBay { holder = belly } });
 
 			// The rotor head: the pitch servo tilts it about x, the roll servo the swashplate in it about z.
 			Transform head = Obj("RotorHead", t).transform;
@@ -229,6 +234,7 @@ namespace Start
 			Add<ElectricHeliController>(go, h =>
 			{
 				h.centerOfMass = centerOfMass;
+				h.addonController = bays;
 				// The airframe's drags in both physics models (VehicleController.ApplyDrag).
 				h.useCustomDrags = true;
 				h.useCustomDragInArcadeMode = true;

@@ -209,7 +209,8 @@ public class FGUIMissionPanel : FGUIBasePanel
             prevButton.IsVisible = true;
         }
 
-        if (pages.Length == 1 || isLast)
+        // On the last page Next stays while the start delegate waits: it starts the mission.
+        if ((pages.Length == 1 || isLast) && onStartDelegate == null)
         {
             nextButton.IsVisible = false;
         }

@@ -732,6 +732,15 @@ public class FGUIPauseMenu : FGUIBasePanel
 						playButton.Show();
 				}
 				
+				// Read on the start panel, the briefing starts the round as Play does, through the
+				// mode's MissionInfosRead (its start after the briefing, or its own start view).
+				if(gameModeStartMode)
+				{
+						LeaveStartMode();
+						GameController.sceneGUIController.SetGUIStatus(FGameGUIControllerRC.GUIStatus.GameGUI);
+						GameController.sceneGUIController.ToggleGameGUI(true);
+						GameController.gameMode.MissionInfosRead();
+				}
 		}
 		
 		protected virtual void UpdateMissionPanel()
@@ -859,12 +868,8 @@ public class FGUIPauseMenu : FGUIBasePanel
 				
 				if(gameModeStartMode)
 				{
-						
-						HidePanel();
-						GameController.sceneGUIController.OnPauseGUI(false);
-						gameModeStartMode = false;
+						LeaveStartMode();
 						StartCoroutine(GameController.gameMode.PreGameModeStart());
-						
 				}
 				else if(GameController.gamePaused )
 				{
@@ -879,6 +884,13 @@ public class FGUIPauseMenu : FGUIBasePanel
 				GameController.sceneGUIController.SetGUIStatus(FGameGUIControllerRC.GUIStatus.GameGUI);
 				
 				GameController.sceneGUIController.ToggleGameGUI(true);
+		}
+		
+		void LeaveStartMode()
+		{
+				HidePanel();
+				GameController.sceneGUIController.OnPauseGUI(false);
+				gameModeStartMode = false;
 		}
 		
 		/// <summary>

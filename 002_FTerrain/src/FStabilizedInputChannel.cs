@@ -13,14 +13,6 @@ public class FStabilizedInputChannel
 	public FInputChannel output;
 	
 	/// <summary>
-	/// Reads the local input controller's channel.
-	/// </summary>
-	public void Setup()
-	{
-		Setup(null);
-	}
-	
-	/// <summary>
 	/// Reads the player's channel, or the local input controller's without a player. Without any
 	/// channel the input stays at zero.
 	/// </summary>

@@ -36,10 +36,10 @@ public class RCHeliElectronicStabilizer : FVehicleStabilizerBase {
 	protected override void Internal_Setup (Rigidbody _rigidbody, VehicleController cnt) {
 		base.Internal_Setup (_rigidbody, cnt);
 		
-		pitch.Setup();
-		roll.Setup();
-		yaw.Setup();
-		throttle.Setup();
+		pitch.Setup(cnt.player);
+		roll.Setup(cnt.player);
+		yaw.Setup(cnt.player);
+		throttle.Setup(cnt.player);
 		
 		switch(heliType)
 			{

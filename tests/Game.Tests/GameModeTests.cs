@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The in-game jobs (JOBS.md A3, A5, E1, E2, E8, E9, E10, B6, B8, D9, G11): the program starts,
+    /// The in-game jobs (JOBS.md A3, A5, E1, E2, E6, E8-E11, E14, B6, B8, D9, G11): the program starts,
     /// the pilot picks a game mode and level in the menu and presses Play, and each round is played
     /// through the pause/start panel, the HUD, the end panel, the sticks and the vehicle passing the
     /// modes' triggers.
@@ -382,6 +382,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RotorRaceAiHelicopterTakesOffAndLeadsThePlayerThroughTheFirstGate()
+        {
+            BootAndLogIn();
+            Play(Race, GameCatalogue.RotorRace);
+            FGameModePlayer ai = GameMode.players.Single(p => p.player.isAi);
+            Assert.Equal(GameCatalogue.Heli, ai.vehicle.name);
+
+            // Its autopilot flies the track's waypoints, the first gate on the way.
+            Until(() => ai.nextCheckpointId == 1, 45f);
+            Until(() => ai.rank == 1 && Local.rank == 2, 1f);
+        }
+
+        [Fact]
         public void AGateCountsOnlyInOrderAndOnlyOnceTheRoundHasStarted()
         {
             BootAndLogIn();
@@ -606,7 +619,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DeathMatchFromTheMultiplayerMenuShowsTheFireTipAndWinsAtTheKillLimit()
+        public void DeathMatchFromTheMultiplayerMenuShowsTheFireTipItsGunShootsDownAndTheKillLimitWins()
         {
             BootAndLogIn();
             Choose(Duel, GameCatalogue.DuelLevel, true);
@@ -619,7 +632,17 @@ namespace Game.Tests
             Assert.True(tip.activeSelf);
             Assert.Equal(1, FPlayerPrefs.GetInt("DTF_tip", true));
 
-            ShootDown(red);
+            // The gun the mode fits in the nose bay, fired on the addon trigger at the red plane ahead:
+            // a shell a press, three in a clip, then the clip reloads; four shoot it down.
+            Assert.IsType<FVehicleAddonWeapon>(Vehicle.addonController.currentAddon);
+            Hold(Vehicle, new Vector3(0f, 300f, 0f));
+            Hold(red.actualVehicle, new Vector3(0f, 300f, 60f));
+            Press(InputId.AddonTrigger);
+            Assert.Equal(red.actualVehicle.maxHealth - Prefabs.ShellDamage, red.actualVehicle.actualHealth);
+            for (int i = 0; i < 10 && Score("Kills") == 0f; i++)
+            {
+                Press(InputId.AddonTrigger);
+            }
             Assert.Equal(1f, Score("Kills"));
             Assert.Equal(1f, GameMode.GetGMPlayer(red).GetScore("Deaths").value);
             Assert.False(GameMode.gameEnded);
@@ -862,10 +885,19 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CargoIsLoadedInTheCollectZoneAndDroppedOnTheDropZoneCompletesTheMission()
+        public void CargoBriefingStartsTheRoundAndTheCrateLoadedInTheCollectZoneAndDroppedOnTheDropZoneCompletesIt()
         {
             BootAndLogIn();
-            Play(GameCatalogue.Cargo, GameCatalogue.Cargo);
+            Choose(GameCatalogue.Cargo, GameCatalogue.Cargo);
+            // Its briefing on the start panel: the last page's Next starts the round.
+            Until(() => AtStartPanel(GameCatalogue.Cargo));
+            FGUIMissionPanel briefing = PauseMenu.missionPanel;
+            Click(briefing.nextButton);
+            Click(briefing.nextButton);
+            Assert.False(PauseMenu.actualStatus);
+            Until(() => GameMode.gameStarted);
+            Hover();
+            Assert.True(Hud.gameModeHasMap);
             VehicleCargoBay bay = Assert.IsType<VehicleCargoBay>(Vehicle.addonController.currentAddon);
             CargoDropZone drop = GameMode.GetComponentInChildren<CargoDropZone>();
             CargoCollectZone collect = GameMode.GetComponentInChildren<CargoCollectZone>();
@@ -889,15 +921,38 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RocketLaunchPutsItsLaunchButtonOnTheMissionPanel()
+        public void RocketLaunchBriefingLeadsToTheLaunchAndThePayloadFlownHomePlaysTheEnding()
         {
             BootAndLogIn();
-            Choose(GameCatalogue.RocketLaunch, GameCatalogue.RocketLaunch);
+            Choose(GameCatalogue.RocketLaunch, GameCatalogue.RocketLaunch, false, GameCatalogue.Heli);
+            Until(() => AtStartPanel(GameCatalogue.RocketLaunch));
             FGameModeMissionRocketLaunch mission = (FGameModeMissionRocketLaunch)GameMode;
+            FGUIMissionPanel briefing = PauseMenu.missionPanel;
+            Assert.True(briefing.actualStatus);
+            Click(briefing.nextButton);
+            Assert.Equal(1, briefing.actualPageId);
+            Click(briefing.nextButton);
 
-            Until(() => mission.launchButton.transform.parent == Hud.missionGUIMainPanel.transform);
-            Assert.Equal(new Vector3(20f, 20f, 0f), mission.launchButton.RelativePosition);
-            Assert.Same(mission.gameObject, mission.launchButton.GetComponent<FGUIButton>().message.tgtObj);
+            // The launch view: the cinematic camera on the rocket, the launch button on the mission panel.
+            Assert.False(PauseMenu.actualStatus);
+            Assert.False(briefing.GetComponent<dfPanel>().IsVisible);
+            Assert.Same(GameController.cameraController.cinematicCamera, GameController.cameraController.actualCamera);
+            Assert.Same(Hud.missionGUIMainPanel.transform, mission.launchButton.transform.parent);
+            Assert.False(GameMode.gameStarted);
+            Click(mission.launchButton);
+            Until(() => GameMode.gameStarted, 5f);
+            Assert.NotSame(GameController.cameraController.cinematicCamera, GameController.cameraController.actualCamera);
+
+            VehicleCargoBay bay = Assert.IsType<VehicleCargoBay>(Vehicle.addonController.currentAddon);
+            GameObject property = mission.transform.Find("ShooterProperty").gameObject;
+            FlyTo(mission.payloadTarget.position + new Vector3(0f, 100f, 0f));
+            Until(() => bay.actualCargo.Count == 1, Prefabs.CargoLoadTime + 1f);
+            Assert.True(property.activeSelf);
+
+            FlyTo(property.transform.position + new Vector3(0f, 100f, 0f));
+            Until(() => Hud.comicBubble.bubbleVisible && Hud.comicBubble.messageLabel.Text == "OUT of my property !!!", 5f);
+            Until(() => EndPanel.actualStatus, 30f);
+            Assert.True(mission.heliExplosion.activeSelf);
         }
 
         [Fact]

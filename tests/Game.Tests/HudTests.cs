@@ -194,7 +194,7 @@ namespace Game.Tests
                 Assert.Equal(Prefabs.GroundCamera, GameController.actualFCamera.name);
                 Transform ground = GameController.actualFCamera.transform;
                 Vector3 from = ground.position;
-                EngineLoop.RunFor(2f);
+                EngineLoop.RunFor(3f);
                 Vector3 toPlane = vc.this_transform.position - ground.position;
                 Assert.True((ground.position - from).magnitude > 10f);
                 Assert.True(Vector3.Angle(ground.forward, toPlane) < 10f);

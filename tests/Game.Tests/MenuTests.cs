@@ -226,7 +226,7 @@ namespace Game.Tests
             Click(MenuButton("GeneralButtons/NextButton"));
             FGameGUI_Menu_ItemSelect_rcp levels = Shown("TrackPanel");
             Assert.Equal(GameCatalogue.Race, FGameData.actualGameMode.name);
-            Assert.Equal(new[] { GameCatalogue.Sprint, GameCatalogue.Circuit, GameCatalogue.Marathon }, Names(levels));
+            Assert.Equal(new[] { GameCatalogue.Sprint, GameCatalogue.Circuit, GameCatalogue.Marathon, GameCatalogue.RotorRace }, Names(levels));
 
             Click(MenuButton("TrackPanel/NextItemButton"));
             Click(MenuButton("GeneralButtons/NextButton"));

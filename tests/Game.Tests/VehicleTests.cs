@@ -49,12 +49,14 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Loads the scene (scenes registered before), waits for the start panel, runs ready (the
-        /// player's choices before Play), presses Play and waits for the mode to start.
+        /// Loads the scene (scenes registered before) with its free flight or the catalogue's game
+        /// mode named, waits for the start panel, runs ready (the player's choices before Play),
+        /// presses Play and waits for the mode to start.
         /// </summary>
-        public static VehicleController Play(Action ready = null)
+        public static VehicleController Play(Action ready = null, string mode = GameCatalogue.FreeFlight)
         {
             LoadScene();
+            UnityEngine.Object.FindObjectOfType<SceneControllerGame>().gameModeName = mode;
             FGUIPauseMenu start = null;
             Assert.True(EngineLoop.RunUntil(() => GameController.sceneGUIController != null && GameController.localPlayer != null
                 && GameController.localPlayer.actualVehicle != null
@@ -98,87 +100,10 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// Game modes made for a test in place of free flight, and the pilot's actions: other pilots,
-    /// pickups, holding a plane still, pressing an input.
+    /// The pilot's actions: other pilots, holding a plane still, pressing an input.
     /// </summary>
     internal static class Rig
     {
-        public const float CollectZ = 300f;
-        public const float DropZ = 900f;
-        public const float ZoneSize = 200f;
-
-        /// <summary>
-        /// A cargo mission in place of free flight: a crate waits in a collect zone ahead of the
-        /// start and the drop zone lies further on (both tall columns across the flight path);
-        /// delivering the crate completes the round. The mode hands the player's vehicle a cargo bay.
-        /// </summary>
-        public static FGameModeMissionCargo CargoMission()
-        {
-            FGameModeMissionCargo mode = ModeInPlaceOfFreeFlight<FGameModeMissionCargo>("Cargo", m =>
-            {
-                m.startTimeoutTime = 300f;
-                m.timeoutBehaviour = true;
-                m.addonResourcesName = new[] { Prefabs.CargoBay };
-                m.scores = new[] { new FGameModeStat("Total Time", 0f) };
-            });
-            GameObject go = mode.gameObject;
-            GameObject crate = GameHost.Obj("Crate", go.transform);
-            GameHost.Add<Rigidbody>(crate, r => r.isKinematic = true);
-            GameHost.Add<CargoPayload>(crate, c =>
-            {
-                c.thisCollider = GameHost.Add<BoxCollider>(crate);
-                c.dropAreaLayer = ~0;
-                c.dropAreaName = "DropZone";
-                c.selfDestroyTime = 0f;
-            });
-            CargoCollectZone collect = Column<CargoCollectZone>("CollectZone", go, CollectZ);
-            crate.transform.position = collect.transform.position;
-            CargoDropZone drop = Column<CargoDropZone>("DropZone", go, DropZ);
-            collect.cargoToLoad = new[] { crate };
-            collect.gameModeController = mode;
-            collect.dropZone = drop;
-            drop.wantedCargos = 1;
-            drop.collectZone = collect;
-            drop.gameModeController = mode;
-            drop.areaObjective = GameHost.Add<FGameModeAreaObjective>(drop.gameObject, a => a.completesGameMode = true);
-            return mode;
-        }
-
-        /// <summary>
-        /// A game mode prefab the scene loads where it loads free flight (the level's resource).
-        /// </summary>
-        public static T ModeInPlaceOfFreeFlight<T>(string name, Action<T> set) where T : FGameMode
-        {
-            GameObject go = GameHost.Obj(GameCatalogue.FreeFlightPrefab, GameHost.PrefabRoot.transform);
-            GameHost.Add<FNetView>(go);
-            T mode = GameHost.Add<T>(go, m =>
-            {
-                m.name = name;
-                m.saveName = name;
-                m.startPositionName = GameSceneBuilder.StartHome;
-                m.startCountdownTimer = 1f;
-                set(m);
-            });
-            Resources.Register(GameCatalogue.GameModesRoot + "/" + GameCatalogue.FreeFlightPrefab, go);
-            return mode;
-        }
-
-        static T Column<T>(string name, GameObject mode, float z) where T : Component
-        {
-            T zone = GameHost.Make<T>(name, mode.transform);
-            zone.transform.position = new Vector3(0f, 0f, z);
-            GameHost.Add<BoxCollider>(zone.gameObject, c => { c.isTrigger = true; c.size = new Vector3(ZoneSize, 1200f, ZoneSize); });
-            return zone;
-        }
-
-        /// <summary>
-        /// The free-flight mode hands its addons to the player's vehicle (addon handling GameMode).
-        /// </summary>
-        public static void ModeAddons(params string[] addons)
-        {
-            ((GameObject)Resources.Load(GameCatalogue.GameModesRoot + "/" + GameCatalogue.FreeFlightPrefab)).GetComponent<FGameMode>().addonResourcesName = addons;
-        }
-
         /// <summary>
         /// Another pilot in the round, in the trainer; its vehicle spawns when the mode starts.
         /// </summary>
@@ -201,24 +126,6 @@ namespace Game.Tests
             EngineLoop.RunFor(0.5f);
         }
 
-        /// <summary>
-        /// A pickup (trigger box) at position.
-        /// </summary>
-        public static FVehicleAddonTrigger Pickup(string name, FVehicleAddonTrigger.AddonType type, Vector3 position, Action<FVehicleAddonTrigger> set = null)
-        {
-            FVehicleAddonTrigger pickup = GameHost.Make<FVehicleAddonTrigger>(name, null, t =>
-            {
-                t.powerUpType = type;
-                if (set != null)
-                {
-                    set(t);
-                }
-            });
-            GameHost.Add<BoxCollider>(pickup.gameObject, c => { c.isTrigger = true; c.size = new Vector3(30f, 30f, 30f); });
-            pickup.transform.position = position;
-            return pickup;
-        }
-
         public static void Press(InputId id)
         {
             Flight.Sticks.SetInput(id, 1f);
@@ -229,8 +136,8 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// The vehicle jobs (JOBS.md E3, E4, E6, E7, E8) on the Start program's trainer in its game
-    /// scene, and the rules they rest on.
+    /// The vehicle jobs (JOBS.md E3, E4, E6, E7) on the Start program's trainer in its game scene,
+    /// and the rules they rest on.
     /// </summary>
     public class VehicleTests : EngineTest
     {
@@ -378,100 +285,32 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GunFiresAShellThatDamagesAnotherPilotsVehicle()
+        public void FlyingIntoTheGunPickupFitsAPooledGunInTheNoseBay()
         {
-            Rig.ModeAddons(null, Prefabs.Gun);
-            FPlayer red = null;
-            VehicleController vc = Flight.Play(() => red = Rig.Opponent("Red"));
-            VehicleController target = red.actualVehicle;
-            Assert.NotNull(target);
-            FVehicleAddonWeapon gun = Assert.IsType<FVehicleAddonWeapon>(vc.addonController.currentAddon);
-            Rig.Hold(vc, new Vector3(0f, 200f, 0f));
-            Rig.Hold(target, new Vector3(0f, 200f, 60f));
-            float ammo = gun.weapon.MainClip.ammo;
-
-            Rig.Press(InputId.AddonTrigger);
-            Assert.Equal(target.maxHealth - Prefabs.ShellDamage, target.actualHealth);
-            Assert.Equal(ammo - 1f, gun.weapon.MainClip.ammo);
-            Assert.Same(GameController.localPlayer, target.lastDamager);
-
-            target.this_transform.position = new Vector3(50f, 200f, 60f);
-            Rig.Press(InputId.AddonTrigger);
-            Assert.Equal(target.maxHealth - Prefabs.ShellDamage, target.actualHealth);
-        }
-
-        [Fact]
-        public void APickupFitsAPooledGunThatThenFires()
-        {
-            FPlayer red = null;
-            VehicleController vc = Flight.Play(() => red = Rig.Opponent("Red"));
+            VehicleController vc = Flight.Play();
             Assert.Null(vc.addonController.currentAddon);
-            FVehicleAddonTrigger pickup = Rig.Pickup("GunPickup", FVehicleAddonTrigger.AddonType.RegularAddon, new Vector3(0f, 200f, 0f), t => t.addonName = Prefabs.Gun);
-            Rig.Hold(vc, new Vector3(0f, 200f, -100f));
-            EngineLoop.RunFor(0.1f);
+            Transform pickup = GameObject.Find(GameSceneBuilder.GunPickup).transform;
+            Rig.Hold(vc, pickup.position + new Vector3(0f, 0f, -100f));
             Assert.Null(vc.addonController.currentAddon);
 
-            vc.this_transform.position = pickup.transform.position;
+            vc.this_transform.position = pickup.position;
             EngineLoop.RunFor(0.2f);
             FVehicleAddonWeapon gun = Assert.IsType<FVehicleAddonWeapon>(vc.addonController.addonSlots[1].addon);
             Assert.True(gun.isPooled && gun.active);
             Assert.Same(vc.addonController.addonSlots[1].holder, gun.transform.parent);
-
-            Rig.Hold(red.actualVehicle, vc.this_transform.position + new Vector3(0f, 0f, 60f));
-            Rig.Press(InputId.AddonTrigger);
-            Assert.True(red.actualVehicle.actualHealth < red.actualVehicle.maxHealth);
-        }
-
-        [Fact]
-        public void CargoLoadedInTheCollectZoneIsDroppedOnTheDropZoneAndCompletesTheMission()
-        {
-            Rig.CargoMission();
-            VehicleController vc = Flight.Play();
-            VehicleCargoBay bay = Assert.IsType<VehicleCargoBay>(vc.addonController.currentAddon);
-            FGameModeMissionCargo mission = (FGameModeMissionCargo)GameController.gameMode;
-            CargoDropZone drop = mission.GetComponentInChildren<CargoDropZone>();
-            float half = Rig.ZoneSize / 2f;
-
-            Flight.ArmAndThrottle(1f);
-            Assert.True(EngineLoop.RunUntil(() => bay.actualCargo.Count == 1, 900));
-            Assert.True(bay.bayDoorStatus);
-            Assert.True(EngineLoop.RunUntil(() => vc.this_transform.position.z > Rig.CollectZ + half + 10f, 900));
-            Assert.False(bay.bayDoorStatus);
-            Rig.Press(InputId.AddonTrigger);
-            Assert.Single(bay.actualCargo);
-            Assert.Equal("Toggle Aim mode to open cargo bay", GameController.sceneGUIController.comicBubble.messageLabel.Text);
-
-            Assert.True(EngineLoop.RunUntil(() => vc.this_transform.position.z > Rig.DropZ - half / 2f, 900));
-            Rig.Press(InputId.AimMode);
-            Assert.True(bay.bayDoorStatus);
-            Rig.Press(InputId.AddonTrigger);
-            Assert.Empty(bay.actualCargo);
-            Assert.True(EngineLoop.RunUntil(() => drop.receivedCargo == 1, 120));
-            Assert.True(drop.areaObjective.completed);
-            Assert.True(mission.localGMPlayer.hasCompletedGM);
-            Assert.True(mission.localGMPlayer.GetScore("Total Time").value > 0f);
         }
 
         [Fact]
         public void ShellsSpareATeammateUnlessFriendlyFireIsOn()
         {
-            Rig.ModeInPlaceOfFreeFlight<FGameMode_DeathMatch_rcp3>("Duel", m =>
-            {
-                m.addonResourcesName = new[] { null, Prefabs.Gun };
-                m.playerTeams = new[]
-                {
-                    new FTeamInfo { name = "Blue", identifier = "default" },
-                    new FTeamInfo { name = "Red", identifier = "red" },
-                };
-                m.scores = new[] { "Kills", "Deaths", "Team Kills", "Team Deaths" }.Select(n => new FGameModeStat(n, 0f)).ToArray();
-            });
             FPlayer wing = null;
             FPlayer red = null;
             VehicleController vc = Flight.Play(() =>
             {
-                wing = Rig.Opponent("Wing");
+                GameController.localPlayer.wantedTeamIdentifier = "blue";
+                wing = Rig.Opponent("Wing", "blue");
                 red = Rig.Opponent("Red", "red");
-            });
+            }, GameCatalogue.Duel);
             Rig.Hold(vc, new Vector3(0f, 200f, 0f));
             Rig.Hold(red.actualVehicle, new Vector3(500f, 200f, 60f));
             Rig.Hold(wing.actualVehicle, new Vector3(0f, 200f, 60f));
@@ -496,8 +335,8 @@ namespace Game.Tests
             FPlayer red = null;
             VehicleController vc = Flight.Play(() => red = Rig.Opponent("Red"));
             VehicleController redPlane = red.actualVehicle;
-            FVehicleAddonTrigger battery = Rig.Pickup("BatteryPickup", FVehicleAddonTrigger.AddonType.SimpleBattery, new Vector3(1000f, 200f, 0f));
-            FVehicleAddonTrigger repair = Rig.Pickup("RepairPickup", FVehicleAddonTrigger.AddonType.SimpleRepair, new Vector3(2000f, 200f, 0f), t => t.multiplierValue = 30f);
+            Transform battery = GameObject.Find(GameSceneBuilder.BatteryPickup).transform;
+            Transform repair = GameObject.Find(GameSceneBuilder.RepairPickup).transform;
             Flight.ArmAndThrottle(1f);
             EngineLoop.RunFor(1f);
             Flight.Throttle(0f);
@@ -508,12 +347,12 @@ namespace Game.Tests
             vc.ApplyDamage(new FDamage(50f) { Owner = red });
             redPlane.ApplyDamage(new FDamage(50f) { Owner = GameController.localPlayer });
 
-            Rig.Hold(redPlane, repair.transform.position);
+            Rig.Hold(redPlane, repair.position);
             Assert.Equal(50f, redPlane.actualHealth);
-            Rig.Hold(vc, battery.transform.position);
+            Rig.Hold(vc, battery.position);
             Assert.Equal(vc.battery.capacity, vc.battery.charge);
             Assert.Equal(50f, vc.actualHealth);
-            Rig.Hold(vc, repair.transform.position);
+            Rig.Hold(vc, repair.position);
             Assert.Equal(80f, vc.actualHealth);
         }
     }

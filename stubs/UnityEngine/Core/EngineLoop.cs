@@ -441,9 +441,16 @@ namespace UnityEngine
             return InvokeMessage(target, method, null, false);
         }
 
+        /// <summary>Sends a message (SendMessage, OnLevelWasLoaded, ...); as in Unity, a method that is a coroutine starts as one.</summary>
         internal static bool InvokeMessage(object target, string method, object arg)
         {
-            return InvokeMessage(target, method, arg, true);
+            bool found;
+            IEnumerator routine = InvokeCore(target, method, arg, true, out found) as IEnumerator;
+            if (routine != null && target is MonoBehaviour)
+            {
+                StartCoroutine((MonoBehaviour)target, routine, method);
+            }
+            return found;
         }
 
         static bool InvokeMessage(object target, string method, object arg, bool withArg)
