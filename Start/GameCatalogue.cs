@@ -74,6 +74,7 @@ namespace Start
 				l.description = "Free flight over the airfield.";
 				l.vehicleType = new FVehicleType[] { FVehicleType.Plane, FVehicleType.Heli };
 				l.scenarioSettings.startingHeliPad = GameSceneBuilder.Helipad;
+				l.scenarioSettings.allowVehicleHomeChange = true;
 				l.multiplayerType = FGameItemMultiplayerType.Both;
 				l.availableInMultiplayer = true;
 				l.levelScreenshots = Photos(Level, 2);
@@ -122,6 +123,7 @@ namespace Start
 					Mode(Formation, "Free flight with other pilots; fly close together to earn the formation badges.", Online, NewLevel(Formation, FormationPrefab)),
 					Mode(Duel, "Two kills win, two deaths lose.", Online, NewLevel(DuelLevel, DuelPrefab)),
 				};
+				ModeScoreboards(s.gameModes);
 			});
 			return new FScenarioInfo[] { airfield };
 		}

@@ -314,6 +314,7 @@ namespace Start
 			StreamingPanel(game);
 			hud.gameEndPanel = EndPanel(ui);
 			hud.pauseMenu = PauseMenu(ui);
+			Entries(hud, ui);
 			HudParts(hud, ui, game);
 		}
 

@@ -112,8 +112,7 @@ namespace Start
 			});
 			Make<FVehicleHandler>("VehicleHandler", r, v => v.resourcePath = GameCatalogue.VehiclesRoot);
 			Make<FGameModeHandler>("GameModeHandler", r);
-			// No board yet: the catalogue's free flight keeps no score.
-			Make<FScoreboardManager>("ScoreboardManager", r);
+			Make<FScoreboardManager>("ScoreboardManager", r, Scoreboards);
 			Make<FMainAudioController>("AudioController", r, a =>
 			{
 				System.Array layers = System.Enum.GetValues(typeof(FAudioLayer));

@@ -9,7 +9,7 @@ namespace Start
 	/// (with the arcade and realistic physics buttons), level and vehicle, each going on to the
 	/// next, and the Play panel that loads the game; the boards that show the scenario's and the
 	/// level's photos; and the series' vehicle showroom (FGUIMenuVehicleSelectPanel with the colour
-	/// selector), which no rcp panel opens.
+	/// selector), opened from the vehicle panel (MenuEntries).
 	/// </summary>
 	public static partial class MenuSceneBuilder
 	{
@@ -89,7 +89,9 @@ namespace Start
 			// A game mode with one level goes on to the vehicles; its back button still leads there.
 			vehicle.prevPanel = mode;
 
-			Showroom(ui, menu, cameraSpot).nextPanel = play;
+			FGUIMenuVehicleSelectPanel showroom = Showroom(ui, menu, cameraSpot);
+			showroom.nextPanel = play;
+			Entries(ui, menu, first, mode, vehicle, showroom, cameraSpot);
 
 			menu.startPanel = first;
 		}
@@ -102,6 +104,7 @@ namespace Start
 			{
 				x.type = FGameDataType.Vehicle;
 				x.menuController = menu;
+				x.setMenuCamera = true;
 				x.menuCameraPosition = spot;
 				x.vehicleZoomPositions = new FMenuCameraTargetInfo[] { spot };
 				x.timeBeforeOtherPanel = 0.2f;
@@ -144,6 +147,7 @@ namespace Start
 			{
 				x.menuController = menu;
 				x.sectionName = section;
+				x.setMenuCamera = true;
 				x.menuCameraPosition = spot;
 				x.timeBeforeOtherPanel = 0.2f;
 			});

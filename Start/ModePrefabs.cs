@@ -45,7 +45,7 @@ namespace Start
 			{
 				m.completeSaveId = 1;
 				m.rodeoCoinScore_name = "Score";
-				m.scores = new FGameModeStat[] { new FGameModeStat("Score", 0f) };
+				m.scores = new FGameModeStat[] { new FGameModeStat("Score", 0f) { leaderboardId = GameCatalogue.RodeoBoard } };
 				m.coin_scoreInfos = new FGameMode_CoinRodeo_rcp3.FRodeoCoinScoreInfo[]
 				{
 					new FGameMode_CoinRodeo_rcp3.FRodeoCoinScoreInfo { coinId = 0, score = 500f },
@@ -104,6 +104,7 @@ namespace Start
 					new FTeamInfo { name = "Red", identifier = "red", startPositions = new string[] { GameSceneBuilder.Hangar } },
 				};
 				m.scores = Stats("Kills", "Deaths", "Team Kills", "Team Deaths");
+				m.scores[0].leaderboardId = GameCatalogue.DuelBoard;
 			});
 		}
 
@@ -326,7 +327,7 @@ namespace Start
 				m.timeoutGameEnd = timeLimit > 0f;
 				m.scores = new FGameModeStat[]
 				{
-					new FGameModeStat("Total Time", 0f, 0, FGameModeScoreType.Time),
+					new FGameModeStat("Total Time", 0f, 0, FGameModeScoreType.Time) { leaderboardId = GameCatalogue.TimeBoard(resource) },
 					new FGameModeStat("Best Lap", 0f, 0, FGameModeScoreType.Time),
 					new FGameModeStat("Final Rank", 0f),
 				};

@@ -8,7 +8,7 @@ namespace Start
 	/// root under the kept managers, with its panels and their buttons (each button sends the panel
 	/// the message its dfGUI binding sends): accept window, status panel, text field, loading screen
 	/// with the tips, logo screen, login/fast-register, first login, account, change of password,
-	/// keyboard help, background, scoreboard, achievements, the general settings panel with its
+	/// keyboard help, background, scoreboard, achievements with their pop-up, the general settings panel with its
 	/// tabs and the vehicle select panel.
 	/// </summary>
 	public static partial class PersistentGuiBuilder
@@ -95,6 +95,7 @@ namespace Start
 			gui.backgroundPanel = Panel<FGUIBasePanel>("BackgroundPanel", ui);
 			gui.scoreboardPanel = Scoreboard(ui);
 			gui.achievementPanel = Achievements(ui);
+			gui.achievementPopUp = AchievementPopUp(ui);
 			gui.fGUIGeneralSettingsPanel = Settings(ui);
 			gui.vehicleSelectPanel = VehicleSelect(ui).gameObject;
 			return gui;
@@ -181,7 +182,7 @@ namespace Start
 		/// <summary>
 		/// The settings: a tab button per section and the close button; Audio (with the general
 		/// settings), Video, Controls (input map, control modes, accelerometer), Difficulty, Scenario
-		/// (time of day and wind) and Vehicle (it shows persistantGUI.vehicleSelectPanel).
+		/// (time of day, wind and start location) and Vehicle (it shows persistantGUI.vehicleSelectPanel).
 		/// </summary>
 		static FGUIGeneralSettingsPanel Settings(Transform ui)
 		{
@@ -209,11 +210,11 @@ namespace Start
 			});
 			general.thisControl = Add<dfPanel>(general.gameObject);
 			Controls(general);
-			foreach (dfSlider zeroToOne in new[] { general.groundCamera_fovDistanceStart_slider, general.groundCamera_maxZoom_slider })
-			{
-				zeroToOne.MaxValue = 1f;
-				zeroToOne.StepSize = 0.01f;
-			}
+			Fraction(general.groundCamera_fovDistanceStart_slider);
+			Fraction(general.groundCamera_maxZoom_slider);
+			// The first-person camera's field of view in degrees (110 at first).
+			general.fpvFov_slider.MinValue = 60f;
+			general.fpvFov_slider.MaxValue = 120f;
 
 			FGUISettings_Difficulty difficulty = Panel<FGUISettings_Difficulty>("DifficultySettings", p);
 			Controls(difficulty);
@@ -230,6 +231,7 @@ namespace Start
 			video.revertButton = Button("RevertButton", video.transform, video.gameObject, "DiscardButtonHandler");
 			video.customSettingsLocker = Control<dfPanel>("CustomLocker", video.transform, true);
 			video.scenarioDetailLevels = new[] { "Low", "Medium", "High" };
+			VideoStepButtons(video);
 			Controls(video);
 			panel.videoSettingsPanel = video;
 
@@ -245,7 +247,8 @@ namespace Start
 			Controls(scenario);
 			scenario.timeOfDayPanel = time;
 			scenario.windSettingsPanel = wind;
-			scenario.subPanels = new FGUIGeneralSubPanel[] { time, wind };
+			StartLocation(scenario);
+			scenario.subPanels = new FGUIGeneralSubPanel[] { time, wind, scenario.startLocationPanel };
 			panel.scenarioSettingsPanel = scenario;
 			panel.vehicleSettingsPanel = Panel<FGUISettings_Vehicle>("VehicleSettings", p);
 			return panel;
@@ -314,6 +317,7 @@ namespace Start
 			dfPanel panel = Control<dfPanel>(name, parent, true);
 			FGUI_SingleInputMap map = Add<FGUI_SingleInputMap>(panel.gameObject, m => m.dfControl = panel);
 			Controls(map);
+			Fraction(map.deadZoneSlider);
 			foreach (string message in new[] { "Scan", "ScanPositive", "ScanNegative", "ScanAlternative", "JoystickIdPlus", "JoystickIdMinus" })
 			{
 				Button(message + "Button", map.transform, map.gameObject, message);

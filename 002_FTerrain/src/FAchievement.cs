@@ -6,7 +6,8 @@ using System.Collections.Generic;
 /// The game's achievements (FAchievement.instance, one per game, kept with the persistent managers).
 /// Progress reported by the game modes' FAchievementBase is stored on the current account as
 /// "actual/total" (FAccountBase.SubmitAchievement) and sent to the social platform as a percentage;
-/// the progress is read back from the account when its data loads.
+/// the progress is read back from the account when its data loads. A completed achievement shows
+/// the persistent GUI's pop-up.
 /// </summary>
 public class FAchievement : MonoBehaviour
 {
@@ -129,6 +130,9 @@ public class FAchievement : MonoBehaviour
 
 		if(onAchievementProgressUpdate != null)
 			onAchievementProgressUpdate(info, info.actual, info.total);
+
+		if(info.completed && MainController.persistantGUI != null && MainController.persistantGUI.achievementPopUp != null)
+			MainController.persistantGUI.achievementPopUp.ShowPopUp("Achievement unlocked: " + info.name);
 
 		return true;
 	}

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 /// <summary>
@@ -20,6 +21,7 @@ public class FGUIPersistantController : FGameGUIController
 	public FGUIAccountPanel accountPanel;
 	public FGUIScoreboardPanel scoreboardPanel;
 	public FGUIAchievementPanel achievementPanel;
+	public FGUIAchievementPopUp achievementPopUp;
 	public FGUIGeneralSettingsPanel fGUIGeneralSettingsPanel;
 	public FGUIBasePanel keyboardInfoPanel;
 
@@ -44,6 +46,7 @@ public class FGUIPersistantController : FGameGUIController
 	List<FGUIBasePanel> viewCounter = new List<FGUIBasePanel>();
 
 	FNews shownNews;
+	int newsShown;
 
 	//unity---------------------------------------------------------
 	public override void Awake()
@@ -255,19 +258,21 @@ public class FGUIPersistantController : FGameGUIController
 	}
 
 	/// <summary>
-	/// Shows the first news (lowest order); a news with a link offers to open it.
+	/// Shows the news in turn (lowest order first), one more at each call, round again after the
+	/// last; a news with a link offers to open it, and its image is cached on the device.
 	/// </summary>
 	public void ShowNewsPanel()
 	{
 		if(FGameDB.sharedDB == null || FGameDB.sharedDB.newsList == null || FGameDB.sharedDB.newsList.Count == 0) return;
 
-		shownNews = null;
-		foreach(FNews n in FGameDB.sharedDB.newsList)
-		{
-			if(n != null && (shownNews == null || n.order < shownNews.order)) shownNews = n;
-		}
+		List<FNews> news = FGameDB.sharedDB.newsList.FindAll(n => n != null);
+		if(news.Count == 0) return;
 
-		if(shownNews == null) return;
+		news.Sort((a, b) => a.order.CompareTo(b.order));
+		shownNews = news[newsShown++ % news.Count];
+
+		if(!string.IsNullOrEmpty(shownNews.imageUrl) && (string.IsNullOrEmpty(shownNews.localImagePath) || !System.IO.File.Exists(shownNews.localImagePath)))
+			StartCoroutine(CacheNewsImage(shownNews));
 
 		bool hasLink = shownNews.linkType == FNewsLinkType.Url && !string.IsNullOrEmpty(shownNews.externalUrl);
 
@@ -276,6 +281,22 @@ public class FGUIPersistantController : FGameGUIController
 			                  string.IsNullOrEmpty(shownNews.buttonText) ? "Open" : shownNews.buttonText, "Close");
 		else
 			acceptWindow.Show(null, shownNews.title, shownNews.mainContent, true, null, "Ok");
+	}
+
+	/// <summary>
+	/// Downloads the news' image, saves it beside the game's data and keeps its path with the news.
+	/// </summary>
+	IEnumerator CacheNewsImage(FNews news)
+	{
+		using(WWW www = new WWW(news.imageUrl))
+		{
+			yield return www;
+
+			if(!string.IsNullOrEmpty(www.error)) yield break;
+
+			news.SaveImage(www.texture);
+			FGameDB.sharedDB.SaveNews();
+		}
 	}
 
 	void NewsWindowResult(int vl)

@@ -294,7 +294,7 @@ public class FGUIVideoSettings : FGUIGeneralSubPanel {
 		StartResolutionChangeCheckCoroutine();
 		
 		// The argument is ignored; the caches are always reloaded from deviceInfoPc and the live
-		// screen state.
+		// screen and quality state.
 		InitializeCachedVariables(-1);
 		InitializeGUI();
 		
@@ -513,6 +513,10 @@ public class FGUIVideoSettings : FGUIGeneralSubPanel {
 
 			deviceInfoPc.SaveCustomQualitySettings();
 			deviceInfoPc.SetCustomQualitySettings();
+			QualitySettings.anisotropicFiltering = cached_anisotropicFiltering;
+			QualitySettings.shadowProjection = cached_shadowProjection;
+			QualitySettings.shadowCascades = cached_shadowCascades;
+			QualitySettings.blendWeights = cached_blendWeights;
 		}
 		
 		if (shouldChangeResolution) {
@@ -597,7 +601,10 @@ public class FGUIVideoSettings : FGUIGeneralSubPanel {
 		cached_shadowDistance = deviceInfoPc.customShadowDist;
 		cached_vSyncCount = deviceInfoPc.customVSyncCount;
 		cached_lodBias = deviceInfoPc.customLodBias;
-
+		cached_anisotropicFiltering = QualitySettings.anisotropicFiltering;
+		cached_shadowProjection = QualitySettings.shadowProjection;
+		cached_shadowCascades = QualitySettings.shadowCascades;
+		cached_blendWeights = QualitySettings.blendWeights;
 
 		cached_fullScreen = Screen.fullScreen;
 		

@@ -8,23 +8,24 @@ using System.Collections;
 public static class FTools
 {
 	/// <summary>
-	/// Waits the given game (scaled) time, checked once per frame; run it with StartCoroutine.
-	/// A paused game (timeScale 0) holds the wait.
+	/// Waits the given real (unscaled) time, checked once per frame; run it with StartCoroutine.
+	/// It runs on while the game is paused (timeScale 0), so the GUI's delayed steps
+	/// (FMonoTools.FInvoke) still happen in the pause menu.
 	/// </summary>
 	public static IEnumerator FWaitForSeconds(float time)
 	{
-		float endTime = Time.time + time;
-		while( Time.time < endTime )
+		float endTime = Time.realtimeSinceStartup + time;
+		while( Time.realtimeSinceStartup < endTime )
 			yield return null;
 	}
 
 	/// <summary>
-	/// Waits the given real (unscaled) time, checked once per frame; it runs on while the game is paused.
+	/// Waits the given game (scaled) time, as Unity's WaitForSeconds; a paused game holds the wait.
 	/// </summary>
 	public static IEnumerator FWaitForSecondsRegular(float time)
 	{
-		float endTime = Time.realtimeSinceStartup + time;
-		while( Time.realtimeSinceStartup < endTime )
+		float endTime = Time.time + time;
+		while( Time.time < endTime )
 			yield return null;
 	}
 

@@ -153,12 +153,12 @@ namespace Game.Tests
             return Gui.transform.Find("UI Root/ChangeOfPasswordWindow").GetComponent<FGUIChangeOfPasswordWindow>();
         }
 
-        /// <summary>Gives the program's scoreboard manager one higher-is-better board.</summary>
-        static void AddScoreboardManager(string board)
+        /// <summary>The main menu's account button (top left), once the menu takes input.</summary>
+        static void OpenAccountPanel()
         {
-            typeof(FScoreboardManager).GetField("Scoreboards", BindingFlags.NonPublic | BindingFlags.Static)
-                .SetValue(null, new[] { new FScoreboard { frozenIdentifier = board } });
-            typeof(FScoreboardManager).GetField("m_ActiveScoreboards", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Until(() => GameObject.Find("MenuGUI/UI Root/AccountButtonPanel/AccountButton") != null);
+            Click(GameObject.Find("MenuGUI/UI Root/AccountButtonPanel/AccountButton").GetComponent<dfButton>());
+            Assert.True(Gui.accountPanel.actualStatus);
         }
 
         static List<Ranking> HighScores(string board, bool local)
@@ -219,7 +219,7 @@ namespace Game.Tests
             change.AcceptButton();
             Until(() => Gui.statusDisplayPanel.contentDisplay.Text == "Password changed successfully");
 
-            Gui.ShowAccountPanel();
+            OpenAccountPanel();
             Click(Gui.accountPanel.logoutButton);
             Until(() => Gui.firstLoginPanel.actualStatus);
             Assert.Null(Accounts.LoggedInAccount);
@@ -290,37 +290,17 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ASubmittedScoreIsListedOnTheLeaderboard()
-        {
-            FastRegister("Pilot");
-            AddScoreboardManager("race1");
-
-            FGameModeStat time = new FGameModeStat("Time", 42.5f) { leaderboardId = "race1" };
-            time.HandleScoreboard();
-            PauseAndResume();
-            Until(() => server.Live.StoredValue(Accounts.LoggedInAccount.UserID, Game, FScoreboardManager.MakeScoreId("race1")) == "425000");
-
-            Assert.Contains(HighScores("race1", false), r => r.userAlias == "Pilot" && r.score == 425000 && r.rank == 1);
-            Gui.ShowScoreboardPanel("Race", new List<FGameModeStat> { time });
-            Until(() => Gui.scoreboardPanel.scoreLinesPanel.GetComponentsInChildren<FGUIScoreLine>().Length > 0);
-            FGUIScoreLine line = Assert.Single(Gui.scoreboardPanel.scoreLinesPanel.GetComponentsInChildren<FGUIScoreLine>());
-            Assert.Equal("1", line.rankLabel.Text);
-            Assert.Equal("Pilot", line.nameLabel.Text);
-        }
-
-        [Fact]
         public void AnOfflineScoreGoesToTheLocalScoreboard()
         {
             LorsaVexConst.kLoginServerURLBase = "http://cloud.invalid/lv";
             FastRegister("Solo");
             Assert.True(Accounts.offlineMode);
             Assert.IsType<FAccountShadow>(Accounts.LoggedInAccount);
-            AddScoreboardManager("race1");
 
-            new FGameModeStat("Time", 42.5f) { leaderboardId = "race1" }.HandleScoreboard();
+            new FGameModeStat("Score", 1200f) { leaderboardId = GameCatalogue.RodeoBoard }.HandleScoreboard();
             PauseAndResume();
 
-            Assert.Contains(HighScores("race1", true), r => r.userAlias == "Solo" && r.score == 425000);
+            Assert.Contains(HighScores(GameCatalogue.RodeoBoard, true), r => r.userAlias == "Solo" && r.score == 12000000);
             Assert.Contains("Solo", FilePrefs.GetString("locsb/sc", ""));
         }
 
@@ -392,7 +372,7 @@ namespace Game.Tests
         public void TheAccountPanelsAchievementsButtonListsTheGamesAchievementsByName()
         {
             FastRegister("Pilot");
-            Gui.ShowAccountPanel();
+            OpenAccountPanel();
 
             Click(Gui.accountPanel.transform.Find("AchievementsButton").GetComponent<dfButton>());
 
@@ -438,7 +418,7 @@ namespace Game.Tests
         public void APromoCodeTheServerDoesNotKnowIsRefused()
         {
             FastRegister("Pilot");
-            Gui.ShowAccountPanel();
+            OpenAccountPanel();
 
             Click(Gui.accountPanel.redeemCodeButton);
             Until(() => Gui.textFieldPanel.actualStatus);

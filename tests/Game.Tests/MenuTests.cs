@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Start;
 using UnityEngine;
@@ -92,7 +93,7 @@ namespace Game.Tests
         {
             ToTheVehicles();
             FGUIMenuVehicleSelectPanel showroom = Panel<FGUIMenuVehicleSelectPanel>("VehicleSelectPanel");
-            showroom.ShowPanel();
+            Click(MenuButton("VehiclePanel/ShowroomButton"));
             Until(() => showroom.actualVehicle != null && showroom.dfControl.IsVisible);
             return showroom;
         }
@@ -350,6 +351,14 @@ namespace Game.Tests
             showroom.vehicleClassList.SelectedIndex = Array.IndexOf(showroom.vehicleClassList.Items, FVehicleClass.Trainer.ToString());
             Until(() => showroom.actualVehicle != null && showroom.itemNameDisp.Text == GameCatalogue.Vehicle);
 
+            Assert.False(Panel<FGUIBasePanel>("VehiclePanel").actualStatus);
+            Assert.False(Panel<dfControl>("GeneralButtons").IsVisible);
+            Click(MenuButton("VehicleSelectPanel/BackButton"));
+            Shown("VehiclePanel");
+            Assert.True(Panel<dfControl>("GeneralButtons").IsVisible);
+            Click(MenuButton("VehiclePanel/ShowroomButton"));
+            Until(() => showroom.actualVehicle != null && showroom.dfControl.IsVisible);
+
             Assert.Null(FGameData.actualVehicle);
             Click(MenuButton("VehicleSelectPanel/NextButton"));
             Assert.Equal(GameCatalogue.Vehicle, FGameData.actualVehicle.name);
@@ -383,15 +392,21 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheNewsButtonShowsTheFirstNewsAndFaqOpensTheGamesFaqPage()
+        public void TheNewsButtonShowsEachNewsInTurnAndCachesItsImageAndFaqOpensTheGamesFaqPage()
         {
             BootAndLogIn();
 
-            Click(MenuButton("GeneralButtons/NewsButton"));
-            Until(() => Gui.acceptWindow.actualStatus);
-            Assert.Equal("Welcome", Gui.acceptWindow.titleLabel.Text);
-            Assert.StartsWith("Thanks for flying with us.", Gui.acceptWindow.mainLabel.Text);
-            Click(Gui.acceptWindow.acceptButton);
+            foreach (string title in new[] { "Welcome", "Leaderboards", "Welcome" })
+            {
+                Click(MenuButton("GeneralButtons/NewsButton"));
+                Until(() => Gui.acceptWindow.actualStatus);
+                Assert.Equal(title, Gui.acceptWindow.titleLabel.Text);
+                Click(Gui.acceptWindow.acceptButton);
+            }
+            FNews welcome = FGameDB.sharedDB.newsList.Single(n => n.title == "Welcome");
+            Until(() => File.Exists(welcome.localImagePath));
+            Assert.StartsWith(Application.persistentDataPath, welcome.localImagePath);
+            Assert.Contains(welcome.localImagePath, File.ReadAllText(FGameDB.LocalNewsInfoPath(FGameDB.sharedDB.mGamePlatform)));
 
             Click(MenuButton("GeneralButtons/FAQButton"));
             Assert.Equal(server.BaseUrl + "/gamedata/faq.html", Application.lastOpenedURL);

@@ -1,5 +1,6 @@
-// Stand-in for dfGUI's sprites (dfSprite, dfSlicedSprite, dfTiledSprite, dfTextureSprite, dfWebSprite), dfSpriteAnimation, dfAtlas and dfFontBase: keep what is shown; draw and load nothing.
+// Stand-in for dfGUI's sprites (dfSprite, dfSlicedSprite, dfTiledSprite, dfTextureSprite, dfWebSprite), dfSpriteAnimation, dfAtlas and dfFontBase: keep what is shown and draw nothing; the web sprite downloads its image.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -34,7 +35,7 @@ public class dfTextureSprite : dfControl
     public Texture Texture { get { return texture; } set { texture = value; } }
 }
 
-// Keeps the URL; LoadImage downloads nothing, so no download-complete message follows.
+// LoadImage downloads the URL's image into the sprite's texture, then sends its scripts OnDownloadComplete.
 public class dfWebSprite : dfTextureSprite
 {
     [SerializeField] protected string url = "";
@@ -43,6 +44,20 @@ public class dfWebSprite : dfTextureSprite
 
     public void LoadImage()
     {
+        StartCoroutine(Download(url));
+    }
+
+    IEnumerator Download(string from)
+    {
+        using (WWW www = new WWW(from))
+        {
+            yield return www;
+            if (string.IsNullOrEmpty(www.error))
+            {
+                Texture = www.texture;
+                Signal("OnDownloadComplete", this, Texture);
+            }
+        }
     }
 }
 

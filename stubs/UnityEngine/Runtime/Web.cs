@@ -142,6 +142,21 @@ namespace UnityEngine
 
         public ThreadPriority threadPriority { get; set; }
 
+        // A new texture of the downloaded image (PNG); other bytes leave it blank, as Unity's error image.
+        public Texture2D texture
+        {
+            get
+            {
+                if (!done)
+                {
+                    return null;
+                }
+                Texture2D t = new Texture2D(2, 2);
+                t.LoadImage(body);
+                return t;
+            }
+        }
+
         // There are no real bundles: the downloaded bytes are not one. A bundle the host registered for this URL is returned instead.
         public AssetBundle assetBundle
         {

@@ -1,0 +1,69 @@
+using UnityEngine;
+using static Start.GameHost;
+
+namespace Start
+{
+	/// <summary>
+	/// The persistent GUI's achievement pop-up, and the settings' entries: the video tab's step
+	/// buttons (each sends its FGUIVideoSettings handler), the start location panel of the scenario
+	/// tab, and the range of the sliders whose values are fractions of 1.
+	/// </summary>
+	public static partial class PersistentGuiBuilder
+	{
+		static FGUIAchievementPopUp AchievementPopUp(Transform ui)
+		{
+			FGUIAchievementPopUp popUp = Panel<FGUIAchievementPopUp>("AchievementPopUp", ui);
+			popUp.icon = Control<dfTextureSprite>("Icon", popUp.transform, true);
+			popUp.label = Control<dfLabel>("Text", popUp.transform, true);
+			return popUp;
+		}
+
+		/// <summary>
+		/// A button on each side of each quality value: one step down, one step up.
+		/// </summary>
+		static void VideoStepButtons(FGUIVideoSettings video)
+		{
+			Transform t = video.transform;
+			GameObject go = video.gameObject;
+			video.masterTextureLimit_decrementButton = Button("TextureDecrement", t, go, "DecrementMasterTextureLimit");
+			video.masterTextureLimit_incrementButton = Button("TextureIncrement", t, go, "IncrementMasterTextureLimit");
+			video.anisotropicFiltering_decrementButton = Button("AnisotropicDecrement", t, go, "DecrementAnisotropicFiltering");
+			video.anisotropicFiltering_incrementButton = Button("AnisotropicIncrement", t, go, "IncrementAnisotropicFiltering");
+			video.antiAliasing_decrementButton = Button("AntiAliasingDecrement", t, go, "DecrementAntiAliasing");
+			video.antiAliasing_incrementButton = Button("AntiAliasingIncrement", t, go, "IncrementAntiAliasing");
+			video.shadowProjection_decrementButton = Button("ShadowProjectionDecrement", t, go, "DecrementShadowProjection");
+			video.shadowProjection_incrementButton = Button("ShadowProjectionIncrement", t, go, "IncrementShadowProjection");
+			video.shadowCascade_decrementButton = Button("ShadowCascadeDecrement", t, go, "DecrementShadowCascade");
+			video.shadowCascade_incrementButton = Button("ShadowCascadeIncrement", t, go, "IncrementShadowCascade");
+			video.blendWeights_decrementButton = Button("BlendWeightsDecrement", t, go, "DecrementBlendWeights");
+			video.blendWeights_incrementButton = Button("BlendWeightsIncrement", t, go, "IncrementBlendWeights");
+			video.vSync_decrementButton = Button("VSyncDecrement", t, go, "DecrementVSync");
+			video.vSync_incrementButton = Button("VSyncIncrement", t, go, "IncrementVSync");
+		}
+
+		/// <summary>
+		/// The scenario tab's start location panel: the home's name, the arrows going round the
+		/// homes the pilot may start from and the button that moves there. It stays off until the
+		/// tab finds the level allows a home change.
+		/// </summary>
+		static void StartLocation(FGUISettings_Scenario scenario)
+		{
+			FGUIStartLocationPanel start = Panel<FGUIStartLocationPanel>("StartLocationPanel", scenario.transform);
+			start.gameObject.SetActive(false);
+			start.actualHomeNameDisplay = Control<dfLabel>("HomeName", start.transform, true);
+			start.nextButton = Button("NextButton", start.transform, start.gameObject, "NextInList");
+			start.prevButton = Button("PrevButton", start.transform, start.gameObject, "PreviousInList");
+			start.goButton = Button("GoButton", start.transform, start.gameObject, "GoToActualHome");
+			scenario.startLocationPanel = start;
+		}
+
+		/// <summary>
+		/// A slider from 0 to 1 in hundredths (a joystick's dead zone, the camera's zoom).
+		/// </summary>
+		static void Fraction(dfSlider slider)
+		{
+			slider.MaxValue = 1f;
+			slider.StepSize = 0.01f;
+		}
+	}
+}

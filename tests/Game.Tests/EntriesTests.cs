@@ -1,0 +1,326 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using Start;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The entries a user clicks to reach the account panel (D4, D5), the leaderboards (D8), the
+    /// achievement pop-up (D9), the video step buttons and slider ranges (C3, C4), the start
+    /// location (B6), the menu camera's zoom (B1) and the web banner (G9), from the program's start.
+    /// </summary>
+    public class EntriesTests : ProgramTest
+    {
+        const string Menu = "MenuGUI/UI Root/";
+        const string Pause = "GameGUI/UI Root/PausePanel/";
+
+        static FGameGUIControllerRC Hud
+        {
+            get { return GameController.sceneGUIController; }
+        }
+
+        static VehicleController Vehicle
+        {
+            get { return GameController.localPlayer.actualVehicle; }
+        }
+
+        /// <summary>Single player (from the first panel), then the general Next until the panel named shows, the game mode panel's Next item button going round to the mode wanted.</summary>
+        static void ChooseUntil(string panel, string mode)
+        {
+            FGameGUIControllerMenu menu = GameController.menuGUIController;
+            if (menu.actualPanel == menu.startPanel)
+            {
+                Click(Button(Menu + "FirstPanel/SinglePlayerButton"));
+            }
+            while (true)
+            {
+                Until(() => menu.actualPanel != menu.startPanel && menu.actualPanel.actualStatus);
+                FGameGUI_Menu_ItemSelect_rcp items = menu.actualPanel as FGameGUI_Menu_ItemSelect_rcp;
+                if (items != null && items.type == FGameDataType.GameMode)
+                {
+                    while (items.actualItem.name != mode)
+                    {
+                        Click(Button(Menu + items.name + "/NextItemButton"));
+                    }
+                }
+                if (menu.actualPanel.name == panel)
+                {
+                    return;
+                }
+                FGUIBasePanel shown = menu.actualPanel;
+                Click(Button(Menu + "GeneralButtons/NextButton"));
+                Until(() => menu.actualPanel != shown);
+            }
+        }
+
+        /// <summary>The game mode chosen, Play, and the start panel's Play.</summary>
+        static void Play(string mode)
+        {
+            ChooseUntil("PlayPanel", mode);
+            Click(Button(Menu + "PlayPanel/PlayButton"));
+            Until(() => MainController.actualSceneType == FSceneType.GameScene && Hud != null && Hud.pauseMenu.gameModeStartMode && Hud.pauseMenu.actualStatus);
+            Click(Hud.pauseMenu.playButton);
+            Until(() => GameController.gameMode.gameStarted);
+        }
+
+        static void PauseMenu(string button)
+        {
+            Click(Button("GameGUI/UI Root/GameGUIPanel/PauseButton"));
+            Until(() => GameController.gamePaused && Hud.pauseMenu.actualStatus);
+            Click(Button(Pause + button));
+        }
+
+        /// <summary>The plane put at a place, held still there (the physics stand-in has no collision solver).</summary>
+        static void FlyTo(Vector3 position)
+        {
+            Vehicle.this_rigidbody.useGravity = false;
+            Vehicle.this_rigidbody.velocity = Vector3.zero;
+            Vehicle.this_rigidbody.position = position;
+            Vehicle.this_transform.position = position;
+            EngineLoop.RunFor(0.2f);
+        }
+
+        /// <summary>The rodeo's coins flown through, the first or both (500 and 700 points).</summary>
+        static void CollectCoins(int count)
+        {
+            FGameMode_CoinRodeo_coin[] coins = ((FGameMode_CoinRodeo_rcp3)GameController.gameMode).rodeoCoins;
+            for (int i = 0; i < count; i++)
+            {
+                FlyTo(coins[i].transform.position);
+                FlyTo(coins[i].transform.position + new Vector3(0f, 200f, 0f));
+            }
+        }
+
+        static string[] Board()
+        {
+            FGUIScoreboardPanel board = Gui.scoreboardPanel;
+            EngineLoop.RunFor(1f);
+            Until(() => board.actualStatus && !board.loadingPanel.actualStatus && board.scoreLinesPanel.GetComponentsInChildren<FGUIScoreLine>().Length > 0);
+            return board.scoreLinesPanel.GetComponentsInChildren<FGUIScoreLine>().Select(l => l.rankLabel.Text + " " + l.nameLabel.Text + " " + l.scoreLabel.Text).ToArray();
+        }
+
+        /// <summary>A second pilot: the account panel's logout, then the login panel's register (the server's form, filled in the browser) and login.</summary>
+        static void SwitchToNewAccount(string alias, string password)
+        {
+            Click(Button(Menu + "AccountButtonPanel/AccountButton"));
+            Click(Gui.accountPanel.logoutButton);
+            Until(() => Gui.firstLoginPanel.actualStatus);
+            Click(Gui.firstLoginPanel.transform.Find("LoginButton").GetComponent<dfButton>());
+            FGUILoginPanel login = Gui.loginPanel;
+            Until(() => login.actualStatus && !login.first);
+            Click(login.createButton);
+            using (HttpClient browser = new HttpClient())
+            {
+                FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { { "u", alias }, { "m", alias + "@example.com" }, { "p", password } });
+                Assert.Contains("Account created", browser.PostAsync(Application.lastOpenedURL, form).Result.Content.ReadAsStringAsync().Result);
+            }
+            login.username_textBox.Text = alias;
+            login.password_textBox.Text = password;
+            Click(login.loginButton);
+            Until(() => FAccountsManager.sharedManager.LoggedInAccount is FAccount && FAccountsManager.sharedManager.LoggedInAccount.UserAlias == alias
+                && !FAccountsManager.sharedManager.IsProcessingAccountLogin);
+        }
+
+        [Fact]
+        public void TheAccountPanelOpensFromTheMenusAccountButtonAndFromThePauseMenu()
+        {
+            BootAndLogIn();
+            FGUIAccountButtonPanel button = GameObject.Find(Menu + "AccountButtonPanel").GetComponent<FGUIAccountButtonPanel>();
+            Until(() => button.dfControl.IsVisible);
+            Assert.Equal(DemoScript.PilotName, button.userNameField.Text);
+            Assert.Equal(Color.green, (Color)button.userIcon.Color);
+
+            Click(Button(Menu + "AccountButtonPanel/AccountButton"));
+            Assert.True(Gui.accountPanel.actualStatus);
+            Assert.Equal(DemoScript.PilotName, Gui.accountPanel.usernameDisplay.Text);
+            Click(Gui.accountPanel.acceptButton);
+            Until(() => !Gui.accountPanel.actualStatus);
+
+            Play(GameCatalogue.FreeFlight);
+            PauseMenu("AccountButton");
+            Assert.True(Gui.accountPanel.actualStatus);
+            Assert.Equal(DemoScript.PilotName, Gui.accountPanel.usernameDisplay.Text);
+        }
+
+        [Fact]
+        public void ARodeoScoreIsRankedWithASecondPilotsOnTheMenuPosterTheEndPanelAndThePauseMenu()
+        {
+            BootAndLogIn();
+            Play(GameCatalogue.Rodeo);
+            CollectCoins(2);
+            Until(() => Hud.gameEndPanel.actualStatus && Hud.gameEndPanel.secondPanel.IsVisible);
+            Click(Button("GameGUI/UI Root/GameEndPanel/SecondPanel/MainMenuButton"));
+            Until(() => GameController.menuGUIController != null && GameController.menuGUIController.startPanel.actualStatus);
+            Until(() => Button(Menu + "FirstPanel/SinglePlayerButton").AcceptsUserInput);
+
+            ChooseUntil("GameModePanel", GameCatalogue.Rodeo);
+            dfLabel top = GameObject.Find(Menu + "GameModePanel/LeaderboardPoster").GetComponent<FGameGUI_Menu_ULeaderboardPanel_rcp>().scoreLines[0];
+            Until(() => top.Text == "1. " + DemoScript.PilotName + "  1200");
+
+            SwitchToNewAccount("Rival", "secret1");
+            Play(GameCatalogue.Rodeo);
+            CollectCoins(1);
+            Until(() => Hud.gameEndPanel.actualStatus && Hud.gameEndPanel.secondPanel.IsVisible);
+
+            Click(Hud.gameEndPanel.scoreboardButton);
+            string[] ranked = { "1 " + DemoScript.PilotName + " 1200", "2 Rival 500" };
+            Assert.Equal(ranked, Board());
+            Click(Gui.scoreboardPanel.transform.Find("CloseButton").GetComponent<dfButton>());
+
+            Click(Button("GameGUI/UI Root/GameEndPanel/SecondPanel/RetryButton"));
+            Until(() => Hud.pauseMenu.gameModeStartMode && Hud.pauseMenu.actualStatus);
+            Click(Hud.pauseMenu.playButton);
+            Until(() => GameController.gameMode.gameStarted);
+            PauseMenu("ScoreboardButton");
+            Assert.Equal(ranked, Board());
+        }
+
+        [Fact]
+        public void AnAchievementCompletedInTheRodeoPopsUp()
+        {
+            BootAndLogIn();
+            Play(GameCatalogue.Rodeo);
+            FGUIAchievementPopUp popUp = Gui.achievementPopUp;
+            CollectCoins(1);
+            Assert.False(popUp.actualStatus);
+
+            CollectCoins(2);
+            Until(() => popUp.actualStatus && popUp.dfControl.Opacity == 1f);
+            Assert.Equal("Achievement unlocked: Rodeo rider", popUp.label.Text);
+            Until(() => !popUp.actualStatus, 10f);
+        }
+
+        static FGUIGeneralSettingsPanel Settings
+        {
+            get { return Gui.fGUIGeneralSettingsPanel; }
+        }
+
+        [Fact]
+        public void EachVideoStepButtonChangesItsSettingAndApplySetsTheQualityOnes()
+        {
+            BootAndLogIn();
+            Click(Button(Menu + "GeneralButtons/SettingsButton"));
+            Click(Settings.Button_Video);
+            FGUIVideoSettings video = Settings.videoSettingsPanel;
+            object[] before = Quality();
+
+            foreach (string setting in new[] { "MasterTextureLimit", "AnisotropicFiltering", "AntiAliasing", "ShadowProjection", "ShadowCascade", "BlendWeights", "VSync" })
+            {
+                string field = char.ToLower(setting[0]) + setting.Substring(1);
+                dfLabel label = (dfLabel)typeof(FGUIVideoSettings).GetField(field + "_label").GetValue(video);
+                dfButton up = (dfButton)typeof(FGUIVideoSettings).GetField(field + "_incrementButton").GetValue(video);
+                dfButton down = (dfButton)typeof(FGUIVideoSettings).GetField(field + "_decrementButton").GetValue(video);
+                string shown = label.Text;
+                Click(up.IsVisible ? up : down);
+                Assert.NotEqual(shown, label.Text);
+            }
+            Click(video.applyButton);
+            Until(() => Gui.acceptWindow.actualStatus);
+            Click(Gui.acceptWindow.acceptButton);
+
+            object[] after = Quality();
+            for (int i = 0; i < before.Length; i++)
+            {
+                Assert.NotEqual(before[i], after[i]);
+            }
+        }
+
+        static object[] Quality()
+        {
+            return new object[] { QualitySettings.masterTextureLimit, QualitySettings.anisotropicFiltering, QualitySettings.antiAliasing, QualitySettings.shadowProjection,
+                QualitySettings.shadowCascades, QualitySettings.blendWeights, QualitySettings.vSyncCount };
+        }
+
+        [Fact]
+        public void AJoystickDeadZoneOfFiveHundredthsIsKeptAndTheFieldOfViewKeepsItsDegrees()
+        {
+            BootAndLogIn();
+            Play(GameCatalogue.FreeFlight);
+            PauseMenu("SettingsButton");
+            Assert.Equal(110f, Settings.audioSettingsPanel.GetComponentInChildren<FGUISettings_General>().fpvFov_slider.Value);
+            Assert.Equal(110f, MainController.fpvCameraFov);
+
+            Click(Settings.Button_Controls);
+            Click(Settings.controlsSettingsPanel.transform.Find("MapInputsButton").GetComponent<dfButton>());
+            FGUI_SingleInputType throttle = Settings.controlsSettingsPanel.inputMapPanel.transform.Find("ThrottleRow").GetComponent<FGUI_SingleInputController>().inputTypePanel;
+            Click(throttle.analogAxis_checkox);
+            FGUI_SingleInputMap axis = throttle.advancedButtonMap_panel;
+            Assert.Equal(0.1f, axis.actualConfig.deadZone, 3);
+            Assert.Equal("0.1", axis.deadZoneDisplay.Text);
+
+            axis.deadZoneSlider.Value = throttle.defJoyDeadZone;
+            Assert.Equal(0.05f, axis.actualConfig.deadZone, 3);
+            Assert.Equal("0.05", axis.deadZoneDisplay.Text);
+        }
+
+        [Fact]
+        public void TheStartLocationChosenInTheScenarioTabMovesThePlaneAndTheStripsButtonGoesRoundItsSlots()
+        {
+            BootAndLogIn();
+            Play(GameCatalogue.FreeFlight);
+            FVehicleHomeLandingStrip hangar = (FVehicleHomeLandingStrip)GameController.vehicleHomesController.GetVehicleHome(GameSceneBuilder.Hangar);
+            PauseMenu("SettingsButton");
+            Click(Settings.Button_Scenario);
+            FGUIStartLocationPanel start = (FGUIStartLocationPanel)Settings.scenarioSettingsPanel.startLocationPanel;
+            Until(() => start.actualStatus);
+            Assert.Equal(GameSceneBuilder.StartHome, start.actualHomeNameDisplay.Text);
+            while (start.actualHomeNameDisplay.Text != GameSceneBuilder.Hangar)
+            {
+                Click(start.nextButton);
+            }
+            Click(start.goButton);
+            Assert.Same(hangar, GameController.actualPlayerHome);
+            Assert.Equal(hangar.spawnPosition.position, Vehicle.spawnTransform.position);
+            Click(Settings.transform.Find("CloseButton").GetComponent<dfButton>());
+            Click(Hud.pauseMenu.playButton);
+            Until(() => !GameController.gamePaused);
+
+            FGameGUIControllerRC_plane hud = (FGameGUIControllerRC_plane)Hud;
+            Until(() => hud.onLandingStripPanel.actualStatus);
+            Vector3[] slots = hangar.spawnPositions_info.Select(i => i.position.position).ToArray();
+            dfButton change = hud.onLandingStripPanel.transform.Find("ChangeSpawnPositionButton").GetComponent<dfButton>();
+            Click(change);
+            Vector3 first = Vehicle.spawnTransform.position;
+            Click(change);
+            Assert.Contains(first, slots);
+            Assert.Contains(Vehicle.spawnTransform.position, slots);
+            Assert.NotEqual(first, Vehicle.spawnTransform.position);
+        }
+
+        [Fact]
+        public void TheFirstPanelsZoomButtonsTurnTheMenuCameraToTheirPosterAndBack()
+        {
+            BootAndLogIn();
+            FMenuCamera camera = MainController.mainMenuCamera;
+            FMenuCameraTargetInfo spot = GameController.menuGUIController.startPanel.GetComponent<FGameGUI_Menu_FirstPanel>().menuCameraPosition;
+            Assert.Same(spot, camera.actualTarget);
+            GameObject posterButton = GameController.menuGUIController.startPanel.GetComponent<FGameGUI_Menu_FirstPanel>().posterAd_Button;
+
+            Click(Button(Menu + "FirstPanel/ZoomButton1"));
+            EngineLoop.RunFor(3f);
+            Assert.True((camera.transform.position - spot.zoomInPositions[1].position).magnitude < 0.1f);
+            Assert.True(posterButton.activeSelf);
+
+            Click(Button(Menu + "FirstPanel/ZoomButton1"));
+            EngineLoop.RunFor(3f);
+            Assert.True((camera.transform.position - spot.mainPosition.position).magnitude < 0.1f);
+            Assert.False(posterButton.activeSelf);
+        }
+
+        [Fact]
+        public void TheWebBannerShowsTheServersAdAndOpensItsLink()
+        {
+            BootAndLogIn();
+            dfWebSprite banner = GameObject.Find(Menu + "AdBanner").GetComponent<dfWebSprite>();
+            Until(() => banner.IsVisible && banner.Texture != null);
+            Assert.Equal(server.BaseUrl + "/gamedata/banner.png", banner.URL);
+            Assert.True(banner.Texture.width > 2);
+
+            Click(banner);
+            Assert.Equal(server.BaseUrl + "/gamedata/faq.html", Application.lastOpenedURL);
+        }
+    }
+}
