@@ -50,7 +50,7 @@ namespace Start
 			{
 				m.completeSaveId = 1;
 				m.rodeoCoinScore_name = "Score";
-				m.scores = new FGameModeStat[] { new FGameModeStat("Score", 0f) };
+				m.scores = new FGameModeStat[] { new FGameModeStat("Score", 0f) { leaderboardId = GameCatalogue.RodeoBoard } };
 				m.coin_scoreInfos = new FGameMode_CoinRodeo_rcp3.FRodeoCoinScoreInfo[]
 				{
 					new FGameMode_CoinRodeo_rcp3.FRodeoCoinScoreInfo { coinId = 0, score = 500f },
@@ -111,6 +111,7 @@ namespace Start
 				m.scores = Stats("Kills", "Deaths", "Team Kills", "Team Deaths");
 				// The gun in the nose bay (the addon trigger fires it).
 				m.addonResourcesName = new string[] { null, Gun };
+				m.scores[0].leaderboardId = GameCatalogue.DuelBoard;
 			});
 		}
 
@@ -400,7 +401,7 @@ namespace Start
 				m.timeoutGameEnd = timeLimit > 0f;
 				m.scores = new FGameModeStat[]
 				{
-					new FGameModeStat("Total Time", 0f, 0, FGameModeScoreType.Time),
+					new FGameModeStat("Total Time", 0f, 0, FGameModeScoreType.Time) { leaderboardId = GameCatalogue.TimeBoard(resource) },
 					new FGameModeStat("Best Lap", 0f, 0, FGameModeScoreType.Time),
 					new FGameModeStat("Final Rank", 0f),
 				};
