@@ -189,7 +189,7 @@ namespace Start
 		static void Guard()
 		{
 			GameObject guard = Obj("Guard");
-			guard.transform.position = new Vector3(60f, 280f, 500f);
+			guard.transform.position = new Vector3(60f, 20f, 500f);
 			guard.transform.rotation = Quaternion.LookRotation(Vector3.back);
 			Add<FSoundListener>(guard, l => l.soundCollisionMask = 1 << GroundLayer);
 			FVisionObserver eyes = Add<FVisionObserver>(guard, o =>

@@ -5,12 +5,14 @@ namespace Start
 {
 	/// <summary>
 	/// The demo run of two programs on this machine (--script --host, then --script --join, with the
-	/// master server stand-in running): each chooses Multiplayer and the level and plays; on the
-	/// start panel the host connects with Fast and, finding no match, hosts; the other connects with
-	/// Fast (or --advanced: the server list) and joins. In the lobby each sees both players and the
-	/// other's chat line, and presses Start/Ready; the match loads on both, both play; the host flies
-	/// while the other watches its vehicle and hears its microphone; the other leaves, the host finds
-	/// itself alone; both go back to the menu and quit.
+	/// master server stand-in running): each chooses Multiplayer, the Death Match and its level and
+	/// plays; on the start panel the host connects with Fast and, finding no match, hosts; the other
+	/// connects with Fast (or --advanced: the server list) and joins. In the lobby each sees both
+	/// players and the other's chat line, and presses Start/Ready; the match loads on both, both
+	/// play; the host flies while the other watches its vehicle and hears its microphone; the other
+	/// crashes twice, loses and asks for a rematch with the end panel's Retry, which drops the session
+	/// on both and starts a fresh round on each (--advanced: it leaves, the host finds itself alone);
+	/// both go back to the menu and quit.
 	/// </summary>
 	public static partial class DemoScript
 	{
@@ -21,12 +23,22 @@ namespace Start
 			return RunSteps(frames, () =>
 			{
 				Login();
-				ChooseAndPlay(playersButton: "MultiplayerButton");
+				ChooseAndPlay(GameCatalogue.Duel, "MultiplayerButton");
 				HostMatch();
 				Lobby("hello from " + PilotName, WingmanName);
+				bool rematch = false;
+				FNetworkEvents.onRematch += () => rematch = true;
 				Fly(10f);
-				Wait("the other player to leave", () => FNetwork.players.Count == 1, 300f);
-				Say("alone in the match");
+				FGameMode match = GameController.gameMode;
+				Wait("the other player to leave or ask for a rematch", () => rematch || FNetwork.players.Count == 1, 300f);
+				if (rematch)
+				{
+					FreshRound(match, "rematch answered");
+				}
+				else
+				{
+					Say("alone in the match");
+				}
 			});
 		}
 
@@ -35,11 +47,18 @@ namespace Start
 			return RunSteps(frames, () =>
 			{
 				Login(WingmanName);
-				ChooseAndPlay(playersButton: "MultiplayerButton");
+				ChooseAndPlay(GameCatalogue.Duel, "MultiplayerButton");
 				JoinMatch(advanced);
 				Lobby("hello from " + WingmanName, PilotName);
 				WatchOther(PilotName, 8f);
-				Leave();
+				if (advanced)
+				{
+					Leave();
+				}
+				else
+				{
+					AskRematch();
+				}
 			});
 		}
 
@@ -136,6 +155,38 @@ namespace Start
 				loudest = Mathf.Max(loudest, heard.Max(Mathf.Abs));
 				Say(string.Format("t+{0}s {1} at {2}, score {3}, colour {4}; voice level {5:0.00}", s, remote.PlayerName, remote.actualVehicle.this_transform.position, remote.score, remote.chosenColor, loudest));
 			}
+		}
+
+		/// <summary>
+		/// Loses the Death Match by crashing twice (the HUD's reset button), then asks for a rematch
+		/// with the end panel's Retry.
+		/// </summary>
+		public static void AskRematch()
+		{
+			FGameMode match = GameController.gameMode;
+			FGameModeStat deaths = match.GetGMPlayer(GameController.localPlayer).GetScore("Deaths");
+			for (int i = 0; i < 2; i++)
+			{
+				Wait("the vehicle ready", () => GameController.localPlayer.actualVehicle.actualHealth > 0f && GameController.sceneGUIController.gameGUIStatus, 10f);
+				Click(Button("GameGUI/UI Root/GameGUIPanel/ResetButton"));
+			}
+			FGUIGameEndPanel end = GameController.sceneGUIController.gameEndPanel;
+			Wait("the end panel", () => end.actualStatus && end.secondPanel.IsVisible, 30f);
+			Say("end panel '" + end.firstPanelTitle.Text + "', deaths " + deaths.value);
+			Click(end.leftButton.GetComponent<dfControl>());
+			FreshRound(match, "rematch asked");
+		}
+
+		/// <summary>
+		/// A rematch drops the session; the game mode starts a fresh round at its start panel.
+		/// </summary>
+		static void FreshRound(FGameMode match, string what)
+		{
+			FGUIPauseMenu start = GameController.sceneGUIController.pauseMenu;
+			Wait("a fresh round", () => !FNetwork.Running && GameController.gameMode != match && start.gameModeStartMode && start.actualStatus, 60f);
+			Say(what + ": the session is dropped, a fresh round of " + GameController.gameMode.name);
+			Click(start.playButton);
+			Wait("the fresh round's start", () => GameController.gameMode.gameStarted);
 		}
 
 		/// <summary>

@@ -162,8 +162,9 @@ public class FGameModeHandler : MonoBehaviour
 
 	void UnloadActual()
 	{
+		// At once: the fresh copy's network view takes the mode's id, which a view still held keeps.
 		if(actualGameModeLevel != null)
-			Destroy(actualGameModeLevel.gameObject);
+			DestroyImmediate(actualGameModeLevel.gameObject);
 
 		actualGameModeLevel = null;
 		actualLevelInfo = null;

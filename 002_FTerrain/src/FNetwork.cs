@@ -42,6 +42,7 @@ public static class FNetwork
     static bool s_syncHold;
     static float s_nextStateSend;
     static float s_nextAliveCheck;
+    static float s_rematchDropTime;
 
     /// <summary>
     /// Received packets are dispatched only while this is true (false while a match loads).
@@ -224,17 +225,20 @@ public static class FNetwork
     /// <summary>
     /// Asks every peer for a rematch: an external handler takes it over if one is registered,
     /// otherwise each peer raises onRematch and drops the session, and the game mode retries.
+    /// A peer drops the session a state send later (at once when alone): the asking peer's
+    /// channels stream the request out first, and a peer that received it is past its dispatch.
     /// </summary>
     public static void Rematch()
     {
-        if(Running && !FNetworkEvents.hasCustomRematchListener)
+        bool others = Running && players.Count > 1;
+        if(others && !FNetworkEvents.hasCustomRematchListener)
         {
             RawBuffer packet = AllocPacketOfSize(sizeof(byte));
             packet.Serialize(kStartRematch);
             WriteHeader(packet, FNetPacketType.NetworkStart, 0UL);
             Send(packet, true, 0UL);
         }
-        RematchRequested();
+        RematchRequested(others ? 2f * s_config.sendRate : 0f);
     }
 
     /// <summary>
@@ -485,6 +489,7 @@ public static class FNetwork
         s_loopback.Clear();
         s_rpcCache.Clear();
         s_localDirty = false;
+        s_rematchDropTime = 0f;
     }
 
     static FNetView FindView(ulong guid)
@@ -543,7 +548,7 @@ public static class FNetwork
         if(Running && Status == FNetStatus.LoadingMatch) SetStatus(FNetStatus.ConnectedDataSetup);
     }
 
-    static void RematchRequested()
+    static void RematchRequested(float dropDelay)
     {
         if(FNetworkEvents.hasCustomRematchListener)
         {
@@ -552,7 +557,8 @@ public static class FNetwork
         else
         {
             FNetworkEvents.OnRematch();
-            Disconnect();
+            if(dropDelay > 0f) s_rematchDropTime = Time.realtimeSinceStartup + dropDelay;
+            else Disconnect();
         }
     }
 
@@ -712,7 +718,7 @@ public static class FNetwork
                 packet.Unserialize(ref command);
                 if(command == kStartRematch)
                 {
-                    RematchRequested();
+                    RematchRequested(s_config.sendRate);
                 }
                 else
                 {
@@ -817,6 +823,7 @@ public static class FNetwork
             RunLoopback(now);
         }
         if(!Running) return;
+        if(s_rematchDropTime > 0f && now >= s_rematchDropTime) { s_rematchDropTime = 0f; Disconnect(); }
 
         if(now >= s_nextAliveCheck)
         {

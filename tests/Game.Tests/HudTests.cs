@@ -194,7 +194,8 @@ namespace Game.Tests
                 Assert.Equal(Prefabs.GroundCamera, GameController.actualFCamera.name);
                 Transform ground = GameController.actualFCamera.transform;
                 Vector3 from = ground.position;
-                EngineLoop.RunFor(2f);
+                // The plane takes off from the runway: a few seconds take it far enough to zoom on.
+                EngineLoop.RunFor(4f);
                 Vector3 toPlane = vc.this_transform.position - ground.position;
                 Assert.True((ground.position - from).magnitude > 10f);
                 Assert.True(Vector3.Angle(ground.forward, toPlane) < 10f);

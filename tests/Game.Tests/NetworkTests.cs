@@ -118,8 +118,9 @@ namespace Game.Tests
         /// The second program (Start --script --host) chooses Multiplayer, finds no match and hosts;
         /// this one, as the wingman, sees it on the server list (Advanced), then joins it with Fast.
         /// In the lobby both players are listed and each sees the other's chat line; Ready loads the
-        /// host's match here; the host's vehicle, under its pilot's name, flies, and its microphone
-        /// (a tone) comes out of the voice speaker. The wingman leaves; the host, alone, finishes.
+        /// host's Death Match here; the host's vehicle, under its pilot's name, flies, and its
+        /// microphone (a tone) comes out of the voice speaker. The wingman crashes twice, loses and
+        /// asks for a rematch; the host answers it: the session drops and each plays a fresh round.
         /// </summary>
         [Fact]
         public void TwoProgramsOnThisMachineFindEachOtherPlayTogetherAndPartWays()
@@ -129,13 +130,13 @@ namespace Game.Tests
             {
                 StartInMenu(DemoScript.WingmanName);
                 host.Until("hosting", () => masterServer.HostCount == 1);
-                DemoScript.ChooseAndPlay(playersButton: "MultiplayerButton");
+                DemoScript.ChooseAndPlay(GameCatalogue.Duel, "MultiplayerButton");
 
                 FUnityNetServerList servers = UnityEngine.Object.FindObjectOfType<FUnityNetServerList>();
                 Click(DemoScript.StartPanel().multiplayerConnectButton);
                 Click(Gui.acceptWindow.generalButton);
                 Until(() => servers.hostList.Items.Length > 0, 10f);
-                Assert.Equal(new[] { Pilot + " - " + GameCatalogue.FreeFlight + " " + GameCatalogue.Level + " (1/8)" }, servers.hostList.Items);
+                Assert.Equal(new[] { Pilot + " - " + GameCatalogue.Duel + " " + GameCatalogue.DuelLevel + " (1/8)" }, servers.hostList.Items);
                 Click(servers.transform.Find("CancelButton").GetComponent<dfButton>());
                 Assert.False(servers.panel.IsVisible);
 
@@ -145,8 +146,8 @@ namespace Game.Tests
                 DemoScript.Lobby("hello from the wingman", Pilot);
                 Assert.Contains(Pilot + ": hello from " + Pilot, DemoScript.MatchLobby.fGUIConsoleBase.textDisplay.Text);
                 Assert.Equal(GameCatalogue.Scenario, Application.loadedLevelName);
-                Assert.Equal(GameCatalogue.FreeFlight, FGameData.actualGameMode.name);
-                Assert.Equal(GameCatalogue.Level, FGameData.actualTrack.name);
+                Assert.Equal(GameCatalogue.Duel, FGameData.actualGameMode.name);
+                Assert.Equal(GameCatalogue.DuelLevel, FGameData.actualTrack.name);
 
                 DemoScript.WatchOther(Pilot, 1f);
                 FPlayer remote = GameController.players.Find(p => p != null && !p.isLocal && p.PlayerName == Pilot);
@@ -163,13 +164,13 @@ namespace Game.Tests
                 Assert.True((remote.actualVehicle.this_transform.position - from).magnitude > 50f);
                 Assert.InRange(loudest, 0.4f, 0.6f);
 
-                DemoScript.Leave();
+                DemoScript.AskRematch();
                 Assert.False(FNetwork.Running);
                 Assert.Equal(new[] { DemoScript.WingmanName }, FNetwork.players.ConvertAll(p => p.Name));
                 Assert.Equal(0, host.Exit());
                 Assert.Contains("[demo] lobby console:", host.Output);
                 Assert.Contains(DemoScript.WingmanName + ": hello from the wingman", host.Output);
-                Assert.Contains("[demo] alone in the match", host.Output);
+                Assert.Contains("[demo] rematch answered", host.Output);
             }
         }
 
@@ -231,7 +232,8 @@ namespace Game.Tests
             FGUINetMatchLobby lobby = DemoScript.MatchLobby;
             FNetMatchMaker.SelectActiveMatchMaker(FNetMatchMaker.MatchMakerType.Programmatic);
             FNetMatchMaker.ActiveMatchMaker.FindMatch();
-            Until(() => FNetwork.Running && hostLists > 0);
+            FUnityNetHostController host = UnityEngine.Object.FindObjectOfType<FUnityNetHostController>();
+            Until(() => host.IsHosting);
             EngineLoop.RunFor(0.5f);
             Assert.True(lobby.actualStatus);
 
