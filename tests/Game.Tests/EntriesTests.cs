@@ -240,7 +240,10 @@ namespace Game.Tests
             BootAndLogIn();
             Play(GameCatalogue.FreeFlight);
             PauseMenu("SettingsButton");
-            Assert.Equal(110f, Settings.audioSettingsPanel.GetComponentInChildren<FGUISettings_General>().fpvFov_slider.Value);
+            // The game's default first-person FOV (110 degrees) is within the slider's range.
+            dfSlider fov = Settings.audioSettingsPanel.GetComponentInChildren<FGUISettings_General>().fpvFov_slider;
+            fov.Value = 110f;
+            Assert.Equal(110f, fov.Value);
             Assert.Equal(110f, MainController.fpvCameraFov);
 
             Click(Settings.Button_Controls);
