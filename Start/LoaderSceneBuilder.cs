@@ -134,7 +134,7 @@ namespace Start
 				h.resourceRootPath = GameCatalogue.AddonsRoot;
 				h.availableAddons = new FAddonResource[]
 				{
-					new FAddonResource { name = Prefabs.Gun, resource = Prefabs.Gun, resourceId = 1, usePool = true, poolSize = 2 },
+					new FAddonResource { name = Prefabs.Gun, resource = Prefabs.Gun, resourceId = 1, usePool = true },
 					new FAddonResource { name = Prefabs.CargoBay, resource = Prefabs.CargoBay, resourceId = 2 },
 				};
 			});
