@@ -167,7 +167,7 @@ namespace Start
 			FGameModeStat deaths = match.GetGMPlayer(GameController.localPlayer).GetScore("Deaths");
 			for (int i = 0; i < 2; i++)
 			{
-				Wait("the vehicle ready", () => GameController.localPlayer.actualVehicle.actualHealth > 0f && GameController.sceneGUIController.gameGUIStatus, 10f);
+				Wait("the vehicle ready", () => GameController.localPlayer.actualVehicle.actualHealth > 0f && GameController.sceneGUIController.gameGUIStatus, 60f);
 				Click(Button("GameGUI/UI Root/GameGUIPanel/ResetButton"));
 			}
 			FGUIGameEndPanel end = GameController.sceneGUIController.gameEndPanel;

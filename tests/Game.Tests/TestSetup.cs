@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -16,6 +17,9 @@ namespace Game.Tests
         protected EngineTest()
         {
             EngineLoop.Reset();
+            // Each test is a fresh program: the task manager a finished test took down (as a quitting
+            // program does) may be made again.
+            typeof(YieldableTaskManager).GetField("s_destroying", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             Resources.ClearRegistered();
             dataPath = Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dataPath);
