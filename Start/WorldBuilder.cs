@@ -383,7 +383,8 @@ namespace Start
 		/// <summary>
 		/// A streaming area of 1 km around the runway or the hangar: its box and the portal on the way
 		/// in from the other area, its probe area, its per-daytime lightmaps, light probes and
-		/// reflection cubemaps, and its building (a streamable LOD group; the hangar's collision mesh
+		/// reflection cubemaps, and its building (a streamable LOD group set up as the editor leaves
+		/// it: a block from afar, its painted walls once seen up close; the hangar's collision mesh
 		/// streams with it and its props stream in on their own), whose paint takes the area's
 		/// cubemap, as the HUD does; the runway's tower also reflects the live cubemap.
 		/// </summary>
@@ -416,7 +417,8 @@ namespace Start
 
 			GameObject building = Obj(name + "Building", go.transform);
 			building.transform.position = new Vector3(x, 0f, 300f);
-			MeshRenderer walls = Make<MeshRenderer>("Walls", building.transform, r => r.sharedMaterial = new Material(Shader.Find("Reflective/Diffuse")) { name = name + "Paint" });
+			MeshRenderer walls = Make<MeshRenderer>("Walls", building.transform, r => { r.sharedMaterial = new Material(Shader.Find("Reflective/Diffuse")) { name = name + "Paint" }; r.enabled = false; });
+			MeshRenderer block = Make<MeshRenderer>("Block", building.transform);
 			Add<FStaticCubemapHandler>(walls.gameObject, h =>
 			{
 				h.cubemapStreamer = cubes;
@@ -430,8 +432,13 @@ namespace Start
 				{
 					g.LODCollider = HangarCollider(building.transform);
 				}
-				g.SetLODs(new StreamableLODGroup.MyLOD[] { new StreamableLODGroup.MyLOD(building.transform, 0.1f, new Renderer[] { walls }) });
+				g.SetLODs(new StreamableLODGroup.MyLOD[]
+				{
+					new StreamableLODGroup.MyLOD(building.transform, 0.1f, new Renderer[] { walls }),
+					new StreamableLODGroup.MyLOD(building.transform, 0.01f, new Renderer[] { block }),
+				});
 				g.SetupDummyRenderer();
+				g.PostProcessSetup();
 			});
 			area.AddLodObject(group);
 			if (hangar)

@@ -9,7 +9,8 @@ namespace Game.Tests
     /// <summary>
     /// World streaming (JOBS.md F1, F2) in the airfield as GameSceneBuilder builds it: the terrain
     /// cells change level and unload, and the object grid's cells (trees and pooled bushes) load and
-    /// unload, around the plane as it flies.
+    /// unload, around the plane as it flies; a streaming area's building shows its detail when seen
+    /// up close.
     /// </summary>
     public class WorldStreamingTests : WorldTest
     {
@@ -50,6 +51,27 @@ namespace Game.Tests
             int row = Mathf.FloorToInt(plane.this_transform.position.z / CellSize + GridCells * 0.5f);
             GameObject under = FGridStreamer.GetStreamer(MainStreamer).cells[2 + row * GridCells].streamer.m_Root;
             Assert.True(under.transform.Find("Trees/Tree").GetComponent<MeshRenderer>().enabled);
+        }
+
+        [Fact]
+        public void TheHangarSeenUpCloseShowsItsDetailedLevelAndKeepsItsCollisionMesh()
+        {
+            VehicleController plane = StartFlight();
+            StreamableLODGroup hangar = GameObject.Find(HangarArea + "/" + HangarArea + "Building").GetComponent<StreamableLODGroup>();
+            Renderer walls = hangar.transform.Find("Walls").GetComponent<Renderer>();
+            Assert.False(walls.enabled);
+
+            FGUIStartLocationPanel homes = Object.FindObjectOfType<FGUIStartLocationPanel>();
+            homes.ShowSubPanel();
+            EngineLoop.RunFor(0.4f);
+            Assert.True(homes.nextButton.DoClick());
+            EngineLoop.RunFor(0.4f);
+            Assert.True(homes.goButton.DoClick());
+            FlyUntil(() => walls.enabled, 10f);
+            Assert.InRange(plane.this_transform.position.z, 0f, 400f);
+            Assert.False(hangar.transform.Find("Block").GetComponent<Renderer>().enabled);
+            MeshCollider shape = (MeshCollider)hangar.LODCollider.GetComponent<Collider>();
+            Assert.True(shape.gameObject.activeInHierarchy && shape.sharedMesh != null && shape.sharedMesh.name == HangarMesh, "the hangar lost its collision mesh");
         }
     }
 }

@@ -189,6 +189,7 @@ namespace UnityEngine
             RunInvokes();
             ResumeCoroutines(c => c.waitFixed == false && c.waitEndOfFrame == false);
             ForEachActive("LateUpdate");
+            Renderer.SendVisibility();
             Event.current = new Event { type = EventType.Repaint };
             ForEachActive("OnGUI");
             ResumeCoroutines(c => c.waitEndOfFrame);

@@ -58,6 +58,13 @@ namespace UnityEngine
             }
         }
 
+        // The enabled cameras on active objects (those that render each frame).
+        internal static List<Camera> Enabled()
+        {
+            allCams.RemoveAll(c => c == null);
+            return allCams.FindAll(c => c.isActiveAndEnabled);
+        }
+
         // Set only while Render/RenderToCubemap runs.
         public static Camera current
         {

@@ -1,4 +1,4 @@
-// Stand-in for Unity's renderers, MeshFilter, LOD groups and the small scene components (UnityEngine): nothing is drawn; materials, meshes, bounds and settings are kept as Unity keeps them.
+// Stand-in for Unity's renderers, MeshFilter, LOD groups and the small scene components (UnityEngine): nothing is drawn; materials, meshes, bounds and settings are kept as Unity keeps them, and a renderer entering or leaving the cameras' view gets OnBecameVisible/OnBecameInvisible.
 using System;
 using System.Collections.Generic;
 
@@ -6,8 +6,56 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
+        static readonly List<Renderer> all = new List<Renderer>();
+        static readonly HashSet<Renderer> seen = new HashSet<Renderer>(ReferenceEqualityComparer.Instance);
         bool rendererEnabled = true;
         Material[] sharedMats = new Material[0];
+
+        public Renderer()
+        {
+            all.Add(this);
+        }
+
+        // Once a frame, where Unity culls: an enabled renderer on an active object whose bounds are in an enabled
+        // camera's view (frustum and culling mask) gets OnBecameVisible when it comes into view, and OnBecameInvisible
+        // when no camera sees it any more or it is disabled.
+        internal static void SendVisibility()
+        {
+            List<Camera> cameras = Camera.Enabled();
+            List<Plane[]> views = cameras.ConvertAll(c => GeometryUtility.CalculateFrustumPlanes(c.projectionMatrix * c.worldToCameraMatrix));
+            for (int n = 0; n < all.Count; n++)
+            {
+                Renderer r = all[n];
+                if (r == null)
+                {
+                    seen.Remove(r);
+                    all.RemoveAt(n--);
+                    continue;
+                }
+                GameObject go = r.gameObject;
+                bool visible = false;
+                if (go != null && r.enabled && go.activeInHierarchy)
+                {
+                    Bounds box = r.bounds;
+                    for (int i = 0; i < cameras.Count && !visible; i++)
+                    {
+                        visible = (cameras[i].cullingMask & (1 << go.layer)) != 0 && GeometryUtility.TestPlanesAABB(views[i], box);
+                    }
+                }
+                if (visible != seen.Contains(r))
+                {
+                    if (visible)
+                    {
+                        seen.Add(r);
+                    }
+                    else
+                    {
+                        seen.Remove(r);
+                    }
+                    go.SendMessage(visible ? "OnBecameVisible" : "OnBecameInvisible", SendMessageOptions.DontRequireReceiver);
+                }
+            }
+        }
 
         public bool enabled
         {
