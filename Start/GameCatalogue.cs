@@ -130,7 +130,13 @@ namespace Start
 				};
 				ModeScoreboards(s.gameModes);
 			});
-			return new FScenarioInfo[] { airfield, PlanetScenario(freeFlight) };
+			FScenarioInfo[] scenarios = { airfield, PlanetScenario(freeFlight) };
+			foreach (FScenarioInfo s in scenarios)
+			{
+				// The series' scenario select panel loads the poster from the resource's own path.
+				s.displayResource.resourcePath = ScenariosRoot;
+			}
+			return scenarios;
 		}
 
 		public static FVehicleInfo[] Vehicles()

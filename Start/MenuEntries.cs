@@ -6,20 +6,22 @@ namespace Start
 	/// <summary>
 	/// The menu's entries to the panels beside the rcp flow: the account button (top left), the
 	/// first panel's camera zoom on its two posters, the game mode panel's leaderboard poster, the
-	/// web ad banner (FWebAdController on its dfWebSprite), and the showroom opened from the
-	/// vehicle panel, with the livery panel of its colour selector.
+	/// web ad banner (FWebAdController on its dfWebSprite), the scenario select panel opened from
+	/// the scenario panel, and the showroom opened from the vehicle panel, with the livery panel of
+	/// its colour selector.
 	/// </summary>
 	public static partial class MenuSceneBuilder
 	{
 		public const int PosterScoreLines = 5;
 
-		static void Entries(Transform ui, FGameGUIControllerMenu_rcp menu, FGameGUI_Menu_FirstPanel first, FGameGUI_Menu_GameModeSelect_rcp mode,
-			FGameGUI_Menu_ItemSelect_rcp vehicle, FGUIMenuVehicleSelectPanel showroom, FMenuCameraTargetInfo spot)
+		static void Entries(Transform ui, FGameGUIControllerMenu_rcp menu, FGameGUI_Menu_FirstPanel first, FGameGUI_Menu_ItemSelect_rcp scenario,
+			FGameGUI_Menu_GameModeSelect_rcp mode, FGameGUI_Menu_ItemSelect_rcp vehicle, FGUIMenuVehicleSelectPanel showroom, FMenuCameraTargetInfo spot)
 		{
 			AccountButton(ui);
 			CameraZoom(first, spot);
 			mode.scoreboardPoster = ScoreboardPoster(mode.transform);
 			WebAd(ui, menu);
+			ScenarioSelectEntry(ui, menu, scenario, mode, spot);
 			ShowroomEntry(menu, vehicle, showroom);
 		}
 
@@ -85,23 +87,43 @@ namespace Start
 		}
 
 		/// <summary>
-		/// The vehicle panel's showroom button: the showroom takes the vehicle panel's place (and the
-		/// general buttons') until its Next goes on to Play or its Back returns. Its colour selector
-		/// shows the livery panel for a vehicle that has liveries.
+		/// The scenario panel's button to the series' scenario select panel, which shows each
+		/// scenario's poster on its image; its Next goes on to the game modes of the scenario shown.
+		/// </summary>
+		static void ScenarioSelectEntry(Transform ui, FGameGUIControllerMenu_rcp menu, FGameGUI_Menu_ItemSelect_rcp scenario, FGameGUI_Menu_GameModeSelect_rcp mode, FMenuCameraTargetInfo spot)
+		{
+			FGUIMenuScenarioSelectionPanel select = SelectPanel<FGUIMenuScenarioSelectionPanel>("ScenarioSelectPanel", ui, menu, FGameDataType.Scenario, spot);
+			select.scenarioDisplay = Make<UnityEngine.UI.RawImage>("ScenarioDisplay", select.transform);
+			select.nextPanel = mode;
+			InPlaceOf(select, scenario, menu, "ScenarioSelectButton");
+		}
+
+		/// <summary>
+		/// The vehicle panel's showroom button: the showroom's Next goes on to Play. Its colour
+		/// selector shows the livery panel for a vehicle that has liveries.
 		/// </summary>
 		static void ShowroomEntry(FGameGUIControllerMenu_rcp menu, FGameGUI_Menu_ItemSelect_rcp vehicle, FGUIMenuVehicleSelectPanel showroom)
 		{
-			Button("ShowroomButton", vehicle.transform, showroom.gameObject, "ShowPanel");
-			showroom.onShowMessages.messages = new FGeneralObjMessage[] { new FGeneralObjMessage { tgtObj = vehicle.gameObject, message = "HidePanel", ready = true } };
-			showroom.toDisableOnShow = new dfControl[] { menu.generalButtonsBar };
-			showroom.prevPanel = vehicle;
-			Button("BackButton", showroom.transform, showroom.gameObject, "Prev");
+			InPlaceOf(showroom, vehicle, menu, "ShowroomButton");
 
 			FGUILiverySelectPanel livery = Panel<FGUILiverySelectPanel>("LiveryPanel", showroom.colorSelector.transform, l => l.gmPanel = showroom);
 			livery.liveryNameLabel = Control<dfLabel>("LiveryName", livery.transform, true);
 			livery.nextLiveryButton = Button("NextLiveryButton", livery.transform, livery.gameObject, "NextLivery");
 			livery.prevLiveryButton = Button("PrevLiveryButton", livery.transform, livery.gameObject, "PrevLivery");
 			showroom.colorSelector.liveryPanel = livery;
+		}
+
+		/// <summary>
+		/// A series' panel opened by a button on an rcp panel: it takes that panel's place (and the
+		/// general buttons') until its Next goes on or its Back returns there.
+		/// </summary>
+		static void InPlaceOf(FGUIBasePanel panel, FGUIBasePanel rcpPanel, FGameGUIControllerMenu_rcp menu, string button)
+		{
+			Button(button, rcpPanel.transform, panel.gameObject, "ShowPanel");
+			panel.onShowMessages.messages = new FGeneralObjMessage[] { new FGeneralObjMessage { tgtObj = rcpPanel.gameObject, message = "HidePanel", ready = true } };
+			panel.toDisableOnShow = new dfControl[] { menu.generalButtonsBar };
+			panel.prevPanel = rcpPanel;
+			Button("BackButton", panel.transform, panel.gameObject, "Prev");
 		}
 	}
 }

@@ -8,8 +8,9 @@ namespace Start
 	/// GUI (FGameGUIControllerMenu_rcp) with its panels: single/multiplayer, scenario, game mode
 	/// (with the arcade and realistic physics buttons), level and vehicle, each going on to the
 	/// next, and the Play panel that loads the game; the boards that show the scenario's and the
-	/// level's photos; and the series' vehicle showroom (FGUIMenuVehicleSelectPanel with the colour
-	/// selector), opened from the vehicle panel (MenuEntries).
+	/// level's photos; and the series' scenario panel (FGUIMenuScenarioSelectionPanel) and vehicle
+	/// showroom (FGUIMenuVehicleSelectPanel with the colour selector), opened from the scenario and
+	/// vehicle panels (MenuEntries).
 	/// </summary>
 	public static partial class MenuSceneBuilder
 	{
@@ -91,7 +92,7 @@ namespace Start
 
 			FGUIMenuVehicleSelectPanel showroom = Showroom(ui, menu, cameraSpot);
 			showroom.nextPanel = play;
-			Entries(ui, menu, first, mode, vehicle, showroom, cameraSpot);
+			Entries(ui, menu, first, scenario, mode, vehicle, showroom, cameraSpot);
 
 			menu.startPanel = first;
 
@@ -111,25 +112,12 @@ namespace Start
 
 		static FGUIMenuVehicleSelectPanel Showroom(Transform ui, FGameGUIControllerMenu_rcp menu, FMenuCameraTargetInfo spot)
 		{
-			FGUIMenuVehicleSelectPanel v = Panel<FGUIMenuVehicleSelectPanel>("VehicleSelectPanel", ui, x =>
-			{
-				x.type = FGameDataType.Vehicle;
-				x.menuController = menu;
-				x.setMenuCamera = true;
-				x.menuCameraPosition = spot;
-				x.vehicleZoomPositions = new FMenuCameraTargetInfo[] { spot };
-				x.timeBeforeOtherPanel = 0.2f;
-			});
-			Transform t = v.transform;
-			v.vehicleClassList = Control<dfDropdown>("VehicleClass", t, true);
-			v.itemNameDisp = Control<dfLabel>("ItemName", t, true);
-			v.itemDescription = Control<dfLabel>("ItemDescription", t, true);
+			FGUIMenuVehicleSelectPanel v = SelectPanel<FGUIMenuVehicleSelectPanel>("VehicleSelectPanel", ui, menu, FGameDataType.Vehicle, spot);
+			v.vehicleZoomPositions = new FMenuCameraTargetInfo[] { spot };
+			v.vehicleClassList = Control<dfDropdown>("VehicleClass", v.transform, true);
 			v.vehicleDisplayPosition = Obj("VehicleDisplayPosition").transform;
-			Button("NextItemButton", t, v.gameObject, "NextItem");
-			Button("PrevItemButton", t, v.gameObject, "PrevItem");
-			Button("NextButton", t, v.gameObject, "Next");
 
-			dfPanel df = Control<dfPanel>("ColorSelector", t, true);
+			dfPanel df = Control<dfPanel>("ColorSelector", v.transform, true);
 			FGUIColorSelectorPanel c = Add<FGUIColorSelectorPanel>(df.gameObject, x =>
 			{
 				x.mainVehiclePanel = v;
@@ -154,23 +142,52 @@ namespace Start
 
 		static P MenuPanel<P>(string name, Transform parent, FGameGUIControllerMenu_rcp menu, string section, FMenuCameraTargetInfo spot) where P : FGameGUI_Menu_base_rcp
 		{
-			P p = Panel<P>(name, parent, x =>
+			P p = CameraPanel<P>(name, parent, menu, spot);
+			p.sectionName = section;
+			FGameGUI_Menu_ItemSelect_rcp items = p as FGameGUI_Menu_ItemSelect_rcp;
+			if (items != null)
+			{
+				ItemControls(p, out items.itemNameDisp, out items.itemDescription);
+			}
+			return p;
+		}
+
+		/// <summary>
+		/// One of the series' select panels (FGUIMainMenuDataSelectionPanel) for a kind of item, with
+		/// Next, which stores the item shown and goes on.
+		/// </summary>
+		static P SelectPanel<P>(string name, Transform parent, FGameGUIControllerMenu_rcp menu, FGameDataType type, FMenuCameraTargetInfo spot) where P : FGUIMainMenuDataSelectionPanel
+		{
+			P p = CameraPanel<P>(name, parent, menu, spot);
+			p.type = type;
+			ItemControls(p, out p.itemNameDisp, out p.itemDescription);
+			Button("NextButton", p.transform, p.gameObject, "Next");
+			return p;
+		}
+
+		/// <summary>
+		/// A menu panel that puts the menu camera on its spot when it shows.
+		/// </summary>
+		static P CameraPanel<P>(string name, Transform parent, FGameGUIControllerMenu_rcp menu, FMenuCameraTargetInfo spot) where P : FGUIMenuPanelBase
+		{
+			return Panel<P>(name, parent, x =>
 			{
 				x.menuController = menu;
-				x.sectionName = section;
 				x.setMenuCamera = true;
 				x.menuCameraPosition = spot;
 				x.timeBeforeOtherPanel = 0.2f;
 			});
-			FGameGUI_Menu_ItemSelect_rcp items = p as FGameGUI_Menu_ItemSelect_rcp;
-			if (items != null)
-			{
-				items.itemNameDisp = Control<dfLabel>("ItemName", p.transform, true);
-				items.itemDescription = Control<dfLabel>("ItemDescription", p.transform, true);
-				Button("NextItemButton", p.transform, p.gameObject, "NextItem");
-				Button("PrevItemButton", p.transform, p.gameObject, "PrevItem");
-			}
-			return p;
+		}
+
+		/// <summary>
+		/// An item's name and description, and the arrows going round the items.
+		/// </summary>
+		static void ItemControls(Component p, out dfLabel itemName, out dfLabel description)
+		{
+			itemName = Control<dfLabel>("ItemName", p.transform, true);
+			description = Control<dfLabel>("ItemDescription", p.transform, true);
+			Button("NextItemButton", p.transform, p.gameObject, "NextItem");
+			Button("PrevItemButton", p.transform, p.gameObject, "PrevItem");
 		}
 
 		static void Link(FGUIBasePanel from, FGUIBasePanel to)

@@ -242,69 +242,25 @@ namespace Game.Tests
             Assert.Equal(GameCatalogue.Sprint, FGameData.actualTrack.name);
         }
 
-        /// <summary>
-        /// The series' dropdown game mode panel (not in the rcp menu), in the menu scene, with the
-        /// blueprint panel it shows for each mode in place of a poster.
-        /// </summary>
-        static FGUIMenuGameModeSelectPanel DropdownModePanel()
-        {
-            return EngineLoop.Build(() =>
-            {
-                Transform ui = GameObject.Find(Root.TrimEnd('/')).transform;
-                GameObject blueprint = GameHost.Control<dfPanel>("Blueprint", GameHost.PrefabRoot.transform, true).gameObject;
-                foreach (FGameModeInfo m in FGameData.actualScenario.gameModes)
-                {
-                    Resources.Register(GameCatalogue.GameModesRoot + "/" + m.displayResource.resourceName, blueprint);
-                }
-                GameHost.Make<FGUIMenuPerspectiveGUIController>("Perspective", ui, c =>
-                {
-                    c.guiManager = ui.GetComponent<dfGUIManager>();
-                    c.mainPanel = GameHost.Control<dfPanel>("Blueprints", c.transform, true);
-                });
-                FGUIMenuGameModeSelectPanel p = GameHost.Panel<FGUIMenuGameModeSelectPanel>("DropdownModePanel", ui, x =>
-                {
-                    x.type = FGameDataType.GameMode;
-                    x.menuController = GameController.menuGUIController;
-                    x.nextPanel = Panel<FGUIBasePanel>("PlayPanel");
-                    x.levelScreenshots = new Material[0];
-                });
-                p.gameModeSelectDropDown = GameHost.Control<dfDropdown>("GameModes", p.transform, true);
-                p.itemNameDisp = GameHost.Control<dfLabel>("ItemName", p.transform, true);
-                p.itemDescription = GameHost.Control<dfLabel>("ItemDescription", p.transform, true);
-                p.settingsButton = GameHost.Control<dfButton>("SettingsButton", p.transform, true);
-                p.leaderboardButton = GameHost.Control<dfButton>("LeaderboardButton", p.transform, true);
-                p.subGMPanel = GameHost.Control<dfPanel>("SubModes", p.transform);
-                GameHost.Button("NextItemButton", p.transform, p.gameObject, "NextItem");
-                GameHost.Button("NextButton", p.transform, p.gameObject, "Next");
-                return p;
-            });
-        }
-
         [Fact]
-        public void TheDropdownModePanelSavesTheChosenModeAndLevelAndOffersThemAgain()
+        public void TheScenarioSelectPanelShowsEachScenariosPosterAndGoesOnToTheModesOfTheOneShown()
         {
             BootAndLogIn();
-            FPlayerPrefs.SetInt(GameCatalogue.RaceSave + (MainController.arcadePhysics ? MainController.arcadeModeSuffix : ""), 1, true);
-            FGUIMenuGameModeSelectPanel panel = DropdownModePanel();
-            panel.ShowPanel();
-            Until(() => panel.dfControl.IsVisible && panel.itemNameDisp.Text == GameCatalogue.Level);
+            Click(MenuButton("FirstPanel/SinglePlayerButton"));
+            Shown("ScenarioPanel");
+            FGUIMenuScenarioSelectionPanel select = Panel<FGUIMenuScenarioSelectionPanel>("ScenarioSelectPanel");
+            Click(MenuButton("ScenarioPanel/ScenarioSelectButton"));
+            Until(() => select.dfControl.IsVisible && !Panel<FGUIBasePanel>("ScenarioPanel").actualStatus);
+            Assert.False(Panel<dfControl>("GeneralButtons").IsVisible);
+            Assert.Equal(GameCatalogue.Scenario + GameCatalogue.Poster, select.scenarioDisplay.texture.name);
 
-            int race = Array.IndexOf(panel.gameModeSelectDropDown.Items, GameCatalogue.Race);
-            panel.gameModeSelectDropDown.SelectedIndex = race;
-            Click(MenuButton("DropdownModePanel/NextItemButton"));
-            Assert.Equal(GameCatalogue.Circuit, panel.itemNameDisp.Text);
-            Click(MenuButton("DropdownModePanel/NextButton"));
-            Assert.Equal(GameCatalogue.Circuit, FGameData.actualTrack.name);
-            Assert.Equal(GameCatalogue.Race, FPlayerPrefs.GetString("p_GameMode", true));
-            Assert.Equal(GameCatalogue.Circuit, FPlayerPrefs.GetString("p_GameModeg_Race", true));
-
-            FGameData.actualGameMode = null;
-            panel.HidePanel();
-            EngineLoop.RunFor(1f);
-            panel.ShowPanel();
-            Until(() => panel.actualStatus);
-            Assert.Equal(race, panel.gameModeSelectDropDown.SelectedIndex);
-            Assert.Equal(GameCatalogue.Circuit, panel.itemNameDisp.Text);
+            Click(MenuButton("ScenarioSelectPanel/NextItemButton"));
+            Assert.Equal(GameCatalogue.Planet, select.itemNameDisp.Text);
+            Assert.Equal(GameCatalogue.Planet + GameCatalogue.Poster, select.scenarioDisplay.texture.name);
+            Click(MenuButton("ScenarioSelectPanel/NextButton"));
+            Assert.Equal(new[] { GameCatalogue.FreeFlight }, Names(Shown("GameModePanel")));
+            Assert.Equal(GameCatalogue.Planet, FGameData.actualScenario.name);
+            Assert.True(Panel<dfControl>("GeneralButtons").IsVisible);
         }
 
         [Fact]
