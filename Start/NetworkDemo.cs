@@ -9,10 +9,11 @@ namespace Start
 	/// plays; on the start panel the host connects with Fast and, finding no match, hosts; the other
 	/// connects with Fast (or --advanced: the server list) and joins. In the lobby each sees both
 	/// players and the other's chat line, and presses Start/Ready; the match loads on both, both
-	/// play; the host flies while the other watches its vehicle and hears its microphone; the other
-	/// crashes twice, loses and asks for a rematch with the end panel's Retry, which drops the session
-	/// on both and starts a fresh round on each (--advanced: it leaves, the host finds itself alone);
-	/// both go back to the menu and quit.
+	/// play; the host flies at the other, waiting at its home, and shoots it down with its gun while
+	/// the other watches its vehicle and hears its microphone; the kill counts on both; the other
+	/// crashes once more, loses and asks for a rematch with the end panel's Retry, which drops the
+	/// session on both and starts a fresh round on each (--advanced: it leaves, the host finds itself
+	/// alone); both go back to the menu and quit.
 	/// </summary>
 	public static partial class DemoScript
 	{
@@ -28,7 +29,7 @@ namespace Start
 				Lobby("hello from " + PilotName, WingmanName);
 				bool rematch = false;
 				FNetworkEvents.onRematch += () => rematch = true;
-				Fly(10f);
+				ShootDown(PlayMatch(WingmanName));
 				FGameMode match = GameController.gameMode;
 				Wait("the other player to leave or ask for a rematch", () => rematch || FNetwork.players.Count == 1, 300f);
 				if (rematch)
@@ -50,7 +51,9 @@ namespace Start
 				ChooseAndPlay(GameCatalogue.Duel, "MultiplayerButton");
 				JoinMatch(advanced);
 				Lobby("hello from " + WingmanName, PilotName);
-				WatchOther(PilotName, 8f);
+				FPlayer pilot = PlayMatch(PilotName);
+				WatchOther(pilot, 8f);
+				ShotDown(pilot);
 				if (advanced)
 				{
 					Leave();
@@ -136,15 +139,22 @@ namespace Start
 		}
 
 		/// <summary>
-		/// Plays the match, and watches the other player's vehicle and listens to the voice speaker.
+		/// Plays the match (the start panel's Play); the other player, once its vehicle is in.
 		/// </summary>
-		public static void WatchOther(string other, float seconds)
+		public static FPlayer PlayMatch(string other)
 		{
-			FGUIPauseMenu start = StartPanel();
-			Click(start.playButton);
+			Click(StartPanel().playButton);
 			Wait("the game mode start", () => GameController.gameMode.gameStarted, 120f);
 			FPlayer remote = null;
 			Wait("the other player's vehicle", () => (remote = GameController.players.Find(p => p != null && !p.isLocal && p.PlayerName == other)) != null && remote.actualVehicle != null, 30f);
+			return remote;
+		}
+
+		/// <summary>
+		/// Watches the other player's vehicle and listens to the voice speaker.
+		/// </summary>
+		public static void WatchOther(FPlayer remote, float seconds)
+		{
 			AudioSource speaker = Object.FindObjectOfType<FNetVoipSpeaker>().GetComponent<AudioSource>();
 			float[] heard = new float[1024];
 			float loudest = 0f;
@@ -158,14 +168,101 @@ namespace Start
 		}
 
 		/// <summary>
-		/// Loses the Death Match by crashing twice (the HUD's reset button), then asks for a rematch
-		/// with the end panel's Retry.
+		/// Flies at the other player's vehicle, waiting at its home, with the sticks: rudder and
+		/// elevator keep the nose on it, in a shallow dive at a fifth of the power, so that two clips
+		/// go off in the gun's range; the addon trigger is pressed while it is in the sights. Past it,
+		/// or once it is shot down, climbs away.
+		/// </summary>
+		public static void ShootDown(FPlayer other)
+		{
+			FGameModeStat deaths = GameController.gameMode.GetGMPlayer(other).GetScore("Deaths");
+			VehicleController vc = GameController.localPlayer.actualVehicle;
+			FWeaponBase gun = ((FVehicleAddonWeapon)vc.addonController.currentAddon).weapon;
+			FInputController input = MainController.inputController;
+			bool trigger = false, away = false;
+			Vector2 held = Vector2.zero;
+			// The nose to a direction (with what is left of the error summed up near it); the trigger
+			// pressed for a frame while the shot would hit (its miss under 4 across and 1.2 up or
+			// down) and the gun is ready: a held trigger drains the battery.
+			void Steer(Vector3 to, bool fire)
+			{
+				Vector3 aim = vc.this_transform.InverseTransformDirection(to);
+				Vector2 off = new Vector2(Mathf.Atan2(aim.x, aim.z), Mathf.Atan2(aim.y, new Vector2(aim.x, aim.z).magnitude)) * Mathf.Rad2Deg;
+				held = Mathf.Abs(off.x) < 2f && Mathf.Abs(off.y) < 2f ? held + off * Time.deltaTime : Vector2.zero;
+				Vector3 spin = vc.this_transform.InverseTransformDirection(vc.this_rigidbody.angularVelocity) * Mathf.Rad2Deg;
+				input.SetInput(InputId.Yaw, Mathf.Clamp(off.x * 0.3f + held.x * 0.05f - spin.y * 0.1f, -1f, 1f));
+				input.SetInput(InputId.Pitch, Mathf.Clamp(-off.y * 0.3f - held.y * 0.05f - spin.x * 0.1f, -1f, 1f));
+				Vector3 miss = aim / aim.z * to.magnitude;
+				trigger = !trigger && fire && aim.z > 0f && Mathf.Abs(miss.x) < 4f && Mathf.Abs(miss.y) < 1.2f && gun.CanFireNow && !gun.reloading;
+				input.SetInput(InputId.AddonTrigger, trigger ? 1f : 0f);
+			}
+			// Level ahead and some 17 degrees up.
+			Vector3 Climb()
+			{
+				return Vector3.Scale(vc.this_transform.forward, new Vector3(1f, 0f, 1f)).normalized + Vector3.up * 0.3f;
+			}
+
+			// The motor arms on a throttle move; full power to take off.
+			input.SetInput(InputId.Throttle, 0f);
+			Frames(0.5f);
+			input.SetInput(InputId.Throttle, 1f);
+			Frames(2f);
+			Wait("shooting down " + other.PlayerName, () =>
+			{
+				VehicleController target = other.actualVehicle;
+				if (deaths.value > 0f || target == null)
+				{
+					return deaths.value > 0f;
+				}
+				Vector3 to = target.this_transform.position - gun.fireMouths[0].position;
+				float d = to.magnitude;
+				away = away || d < 200f;
+				input.SetInput(InputId.Throttle, away ? 1f : -0.6f);
+				// Far off, the aim is above it (some 40 m up from 2 km); the shells fly 600.
+				Steer(away ? Climb() : to + Vector3.up * Mathf.Max(0f, (d - 600f) * 0.03f), !away && d < 570f);
+				return false;
+			}, 90f);
+			input.SetInput(InputId.Throttle, 1f);
+			float climbed = Time.time + 3f;
+			Wait("climbing away", () =>
+			{
+				Steer(Climb(), false);
+				return Time.time > climbed;
+			});
+			input.SetInput(InputId.Yaw, 0f);
+			input.SetInput(InputId.Pitch, 0f);
+			Say("shot down " + other.PlayerName + ": " + Scores());
+		}
+
+		/// <summary>
+		/// Waits at home until the other player shoots this one down and its kill is counted here.
+		/// </summary>
+		public static void ShotDown(FPlayer other)
+		{
+			FGameMode match = GameController.gameMode;
+			FGameModeStat deaths = match.GetGMPlayer(GameController.localPlayer).GetScore("Deaths");
+			FGameModeStat kills = match.GetGMPlayer(other).GetScore("Kills");
+			Wait("being shot down", () => deaths.value > 0f && kills.value > 0f, 120f);
+			Say("shot down by " + other.PlayerName + ": " + Scores());
+		}
+
+		/// <summary>
+		/// Each player's kills and deaths in the match.
+		/// </summary>
+		public static string Scores()
+		{
+			return string.Join(", ", GameController.gameMode.players.ConvertAll(p => p.player.PlayerName + " " + p.GetScore("Kills").value + " kills " + p.GetScore("Deaths").value + " deaths"));
+		}
+
+		/// <summary>
+		/// Loses the Death Match by crashing (the HUD's reset button) until the deaths limit, then asks
+		/// for a rematch with the end panel's Retry.
 		/// </summary>
 		public static void AskRematch()
 		{
 			FGameMode match = GameController.gameMode;
 			FGameModeStat deaths = match.GetGMPlayer(GameController.localPlayer).GetScore("Deaths");
-			for (int i = 0; i < 2; i++)
+			while (deaths.value < 2f)
 			{
 				Wait("the vehicle ready", () => GameController.localPlayer.actualVehicle.actualHealth > 0f && GameController.sceneGUIController.gameGUIStatus, 10f);
 				Click(Button("GameGUI/UI Root/GameGUIPanel/ResetButton"));

@@ -287,7 +287,7 @@ public class FVehicleCollider: FVehicleObject
 	    	return;	
 	    }
 		bool damageIsLethal;
-		if(controller && info.damage.CanApplyDamage(controller.player, out damageIsLethal)){
+		if(controller && info.damage.CanApplyDamageTo(controller.player, out damageIsLethal)){
 			if(sendDamageToController){
 				controller.ApplyDamage(info.damage, false);
 			}

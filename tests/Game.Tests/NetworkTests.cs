@@ -119,7 +119,8 @@ namespace Game.Tests
         /// this one, as the wingman, sees it on the server list (Advanced), then joins it with Fast.
         /// In the lobby both players are listed and each sees the other's chat line; Ready loads the
         /// host's Death Match here; the host's vehicle, under its pilot's name, flies, and its
-        /// microphone (a tone) comes out of the voice speaker. The wingman crashes twice, loses and
+        /// microphone (a tone) comes out of the voice speaker. The host's gun shoots the wingman down
+        /// at its home: the kill and the death count on both. The wingman crashes once more, loses and
         /// asks for a rematch; the host answers it: the session drops and each plays a fresh round.
         /// </summary>
         [Fact]
@@ -149,8 +150,8 @@ namespace Game.Tests
                 Assert.Equal(GameCatalogue.Duel, FGameData.actualGameMode.name);
                 Assert.Equal(GameCatalogue.DuelLevel, FGameData.actualTrack.name);
 
-                DemoScript.WatchOther(Pilot, 1f);
-                FPlayer remote = GameController.players.Find(p => p != null && !p.isLocal && p.PlayerName == Pilot);
+                FPlayer remote = DemoScript.PlayMatch(Pilot);
+                DemoScript.WatchOther(remote, 1f);
                 Vector3 from = remote.actualVehicle.this_transform.position;
                 AudioSource speaker = UnityEngine.Object.FindObjectOfType<FNetVoipSpeaker>().GetComponent<AudioSource>();
                 float[] heard = new float[1024];
@@ -163,6 +164,12 @@ namespace Game.Tests
                 }
                 Assert.True((remote.actualVehicle.this_transform.position - from).magnitude > 50f);
                 Assert.InRange(loudest, 0.4f, 0.6f);
+
+                DemoScript.ShotDown(remote);
+                string scores = Pilot + " 1 kills 0 deaths, " + DemoScript.WingmanName + " 0 kills 1 deaths";
+                Assert.Equal(scores, DemoScript.Scores());
+                host.Until("counting the kill", () => host.Output.Contains("[demo] shot down " + DemoScript.WingmanName + ": "));
+                Assert.Contains("[demo] shot down " + DemoScript.WingmanName + ": " + scores, host.Output);
 
                 DemoScript.AskRematch();
                 Assert.False(FNetwork.Running);
