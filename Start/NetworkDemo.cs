@@ -262,7 +262,7 @@ namespace Start
 		{
 			FGameMode match = GameController.gameMode;
 			FGameModeStat deaths = match.GetGMPlayer(GameController.localPlayer).GetScore("Deaths");
-			while (deaths.value < 2f)
+			while (deaths.value < ((FGameMode_DeathMatch_rcp3)match).deathsToLoose)
 			{
 				Wait("the vehicle ready", () => GameController.localPlayer.actualVehicle.actualHealth > 0f && GameController.sceneGUIController.gameGUIStatus, 60f);
 				Click(Button("GameGUI/UI Root/GameGUIPanel/ResetButton"));

@@ -253,6 +253,16 @@ namespace Game.Tests
             EngineLoop.RunFor(0.2f);
         }
 
+        /// <summary>
+        /// A stick to one end, the other, and back to the middle.
+        /// </summary>
+        static void Sweep(InputId input)
+        {
+            Stick(input, 1f);
+            Stick(input, -1f);
+            Stick(input, 0f);
+        }
+
         static void Press(InputId input)
         {
             Stick(input, 1f);
@@ -717,24 +727,16 @@ namespace Game.Tests
             UntilBubble("Welcome Pilot");
 
             Accept("Pitch");
-            Stick(InputId.Pitch, 1f);
-            Stick(InputId.Pitch, -1f);
-            Stick(InputId.Pitch, 0f);
+            Sweep(InputId.Pitch);
             Accept("Roll");
-            Stick(InputId.Bank, 1f);
-            Stick(InputId.Bank, -1f);
-            Stick(InputId.Bank, 0f);
+            Sweep(InputId.Bank);
             Accept("Yaw");
-            Stick(InputId.Yaw, 1f);
-            Stick(InputId.Yaw, -1f);
-            Stick(InputId.Yaw, 0f);
+            Sweep(InputId.Yaw);
             Accept("Throttle");
             EngineLoop.RunFor(1f);
             Stick(InputId.Throttle, 1f);
             UntilBubble("landing gear steering");
-            Stick(InputId.Yaw, 1f);
-            Stick(InputId.Yaw, -1f);
-            Stick(InputId.Yaw, 0f);
+            Sweep(InputId.Yaw);
             UntilBubble("turn off the engine");
             Stick(InputId.Throttle, -1f);
             Accept("Status Bar");

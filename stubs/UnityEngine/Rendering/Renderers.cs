@@ -42,16 +42,8 @@ namespace UnityEngine
                         visible = (cameras[i].cullingMask & (1 << go.layer)) != 0 && GeometryUtility.TestPlanesAABB(views[i], box);
                     }
                 }
-                if (visible != seen.Contains(r))
+                if (visible ? seen.Add(r) : seen.Remove(r))
                 {
-                    if (visible)
-                    {
-                        seen.Add(r);
-                    }
-                    else
-                    {
-                        seen.Remove(r);
-                    }
                     go.SendMessage(visible ? "OnBecameVisible" : "OnBecameInvisible", SendMessageOptions.DontRequireReceiver);
                 }
             }
