@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class ToolTests : EngineTest
+    public class ToolTests : ProgramTest
     {
         // ---- H1: debug window ----
 

@@ -39,6 +39,12 @@ namespace UnityEngine
         }
 
         public static bool pause { get; set; }
+
+        internal static void ResetState()
+        {
+            volumeValue = 1f;
+            pause = false;
+        }
     }
 
     public class AudioHighPassFilter : Behaviour

@@ -158,6 +158,8 @@ namespace UnityEngine
             Physics.ResetState();
             Network.ResetState();
             Input.ResetAll();
+            GUI.ResetState();
+            AudioListener.ResetState();
         }
 
         public static void Step()

@@ -32,6 +32,15 @@ namespace UnityEngine
             clicks.Add(text);
         }
 
+        /// <summary>A new program has drawn nothing and has no click waiting.</summary>
+        internal static void ResetState()
+        {
+            NewFrame();
+            clicks.Clear();
+            color = Color.white;
+            enabled = true;
+        }
+
         internal static void NewFrame()
         {
             labels.Clear();
