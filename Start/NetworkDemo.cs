@@ -181,27 +181,6 @@ namespace Start
 			FInputController input = MainController.inputController;
 			bool trigger = false, away = false;
 			Vector2 held = Vector2.zero;
-			// The nose to a direction (with what is left of the error summed up near it); the trigger
-			// pressed for a frame while the shot would hit (its miss under 4 across and 1.2 up or
-			// down) and the gun is ready: a held trigger drains the battery.
-			void Steer(Vector3 to, bool fire)
-			{
-				Vector3 aim = vc.this_transform.InverseTransformDirection(to);
-				Vector2 off = new Vector2(Mathf.Atan2(aim.x, aim.z), Mathf.Atan2(aim.y, new Vector2(aim.x, aim.z).magnitude)) * Mathf.Rad2Deg;
-				held = Mathf.Abs(off.x) < 2f && Mathf.Abs(off.y) < 2f ? held + off * Time.deltaTime : Vector2.zero;
-				Vector3 spin = vc.this_transform.InverseTransformDirection(vc.this_rigidbody.angularVelocity) * Mathf.Rad2Deg;
-				input.SetInput(InputId.Yaw, Mathf.Clamp(off.x * 0.3f + held.x * 0.05f - spin.y * 0.1f, -1f, 1f));
-				input.SetInput(InputId.Pitch, Mathf.Clamp(-off.y * 0.3f - held.y * 0.05f - spin.x * 0.1f, -1f, 1f));
-				Vector3 miss = aim / aim.z * to.magnitude;
-				trigger = !trigger && fire && aim.z > 0f && Mathf.Abs(miss.x) < 4f && Mathf.Abs(miss.y) < 1.2f && gun.CanFireNow && !gun.reloading;
-				input.SetInput(InputId.AddonTrigger, trigger ? 1f : 0f);
-			}
-			// Level ahead and some 17 degrees up.
-			Vector3 Climb()
-			{
-				return Vector3.Scale(vc.this_transform.forward, new Vector3(1f, 0f, 1f)).normalized + Vector3.up * 0.3f;
-			}
-
 			// The motor arms on a throttle move; full power to take off.
 			input.SetInput(InputId.Throttle, 0f);
 			Frames(0.5f);
@@ -219,19 +198,46 @@ namespace Start
 				away = away || d < 200f;
 				input.SetInput(InputId.Throttle, away ? 1f : -0.6f);
 				// Far off, the aim is above it (some 40 m up from 2 km); the shells fly 600.
-				Steer(away ? Climb() : to + Vector3.up * Mathf.Max(0f, (d - 600f) * 0.03f), !away && d < 570f);
+				Steer(vc, gun, away ? Climb(vc) : to + Vector3.up * Mathf.Max(0f, (d - 600f) * 0.03f), !away && d < 570f, ref trigger, ref held);
 				return false;
 			}, 90f);
 			input.SetInput(InputId.Throttle, 1f);
 			float climbed = Time.time + 3f;
 			Wait("climbing away", () =>
 			{
-				Steer(Climb(), false);
+				Steer(vc, gun, Climb(vc), false, ref trigger, ref held);
 				return Time.time > climbed;
 			});
 			input.SetInput(InputId.Yaw, 0f);
 			input.SetInput(InputId.Pitch, 0f);
 			Say("shot down " + other.PlayerName + ": " + Scores());
+		}
+
+		/// <summary>
+		/// The nose to a direction (with what is left of the error summed up near it); the trigger
+		/// pressed for a frame while the shot would hit (its miss under 4 across and 1.2 up or down)
+		/// and the gun is ready: a held trigger drains the battery.
+		/// </summary>
+		static void Steer(VehicleController vc, FWeaponBase gun, Vector3 to, bool fire, ref bool trigger, ref Vector2 held)
+		{
+			FInputController input = MainController.inputController;
+			Vector3 aim = vc.this_transform.InverseTransformDirection(to);
+			Vector2 off = new Vector2(Mathf.Atan2(aim.x, aim.z), Mathf.Atan2(aim.y, new Vector2(aim.x, aim.z).magnitude)) * Mathf.Rad2Deg;
+			held = Mathf.Abs(off.x) < 2f && Mathf.Abs(off.y) < 2f ? held + off * Time.deltaTime : Vector2.zero;
+			Vector3 spin = vc.this_transform.InverseTransformDirection(vc.this_rigidbody.angularVelocity) * Mathf.Rad2Deg;
+			input.SetInput(InputId.Yaw, Mathf.Clamp(off.x * 0.3f + held.x * 0.05f - spin.y * 0.1f, -1f, 1f));
+			input.SetInput(InputId.Pitch, Mathf.Clamp(-off.y * 0.3f - held.y * 0.05f - spin.x * 0.1f, -1f, 1f));
+			Vector3 miss = aim / aim.z * to.magnitude;
+			trigger = !trigger && fire && aim.z > 0f && Mathf.Abs(miss.x) < 4f && Mathf.Abs(miss.y) < 1.2f && gun.CanFireNow && !gun.reloading;
+			input.SetInput(InputId.AddonTrigger, trigger ? 1f : 0f);
+		}
+
+		/// <summary>
+		/// Level ahead and some 17 degrees up.
+		/// </summary>
+		static Vector3 Climb(VehicleController vc)
+		{
+			return Vector3.Scale(vc.this_transform.forward, new Vector3(1f, 0f, 1f)).normalized + Vector3.up * 0.3f;
 		}
 
 		/// <summary>

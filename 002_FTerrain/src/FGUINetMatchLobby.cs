@@ -77,8 +77,8 @@ public class FGUINetMatchLobby : FGUIPersistantBasePanel
 		FNetworkEvents.onServerPeerReady += OnServerPeerReady;
 		FNetworkEvents.onAllPeersReadyToStart += OnMatchFound;
 		FNetworkEvents.onConnected += ShowPanel;
-		FNetworkEvents.onWillLoadMatch += LeaveLobby;
-		FNetworkEvents.onDisconnected += LeaveLobby;
+		FNetworkEvents.onWillLoadMatch += OnWillLoadMatch;
+		FNetworkEvents.onDisconnected += OnDisconnected;
 	}
 
 	void DeregisterEvent()
@@ -94,12 +94,22 @@ public class FGUINetMatchLobby : FGUIPersistantBasePanel
 		FNetworkEvents.onServerPeerReady -= OnServerPeerReady;
 		FNetworkEvents.onAllPeersReadyToStart -= OnMatchFound;
 		FNetworkEvents.onConnected -= ShowPanel;
-		FNetworkEvents.onWillLoadMatch -= LeaveLobby;
-		FNetworkEvents.onDisconnected -= LeaveLobby;
+		FNetworkEvents.onWillLoadMatch -= OnWillLoadMatch;
+		FNetworkEvents.onDisconnected -= OnDisconnected;
 	}
 
 	// The lobby is open from hosting or joining until the match loads or the session ends.
-	void LeaveLobby<T>(T reason)
+	void OnWillLoadMatch(FNetGameData gameData)
+	{
+		LeaveLobby();
+	}
+
+	void OnDisconnected(FNetStatus status)
+	{
+		LeaveLobby();
+	}
+
+	void LeaveLobby()
 	{
 		if (actualStatus) {
 			HidePanel();
