@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The scene's actors (JOBS.md E14 but the AI racers) and its tips (B8) in the game scene Start
+    /// The scene's actors (all but the AI racers) and its tips in the game scene Start
     /// builds: the guard's perception, the traffic, the tractor, the hangar door, the landing tip.
     /// </summary>
     public class ActorTests : EngineTest

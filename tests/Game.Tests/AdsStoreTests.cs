@@ -9,8 +9,8 @@ using static Start.GameHost;
 namespace Game.Tests
 {
     /// <summary>
-    /// Ads, the in-app store and content gating (JOBS G9-G11), and the video settings with the device
-    /// profile (C3/F8), in the program's kept managers: the ads manager with its platforms, the store
+    /// Ads, the in-app store and content gating, and the video settings with the device
+    /// profile, in the program's kept managers: the ads manager with its platforms, the store
     /// with the complete edition and the racer's bundle, and the game data with the racer (sold as a
     /// bundle); the glider opened by the flight school is in GameModeTests.
     /// </summary>

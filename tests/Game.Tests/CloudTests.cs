@@ -12,7 +12,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The account and cloud jobs (JOBS.md D1-D8, D10-D12) through the program's managers and the
+    /// The account and cloud jobs (accounts and login, progress, stats, scoreboards, news, codes, purchases, the offline save) through the program's managers and the
     /// persistent GUI, against the server stand-in started for each test.
     /// </summary>
     public class CloudTests : EngineTest

@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The in-game jobs (JOBS.md A3, A5, E1, E2, E6, E8-E11, E14, B6, B8, D9, G11): the program starts,
+    /// The game modes, from the menu to their end panel: the program starts,
     /// the pilot picks a game mode and level in the menu and presses Play, and each round is played
     /// through the pause/start panel, the HUD, the end panel, the sticks and the vehicle passing the
     /// modes' triggers.

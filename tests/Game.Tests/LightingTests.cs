@@ -6,7 +6,7 @@ using static Start.GameSceneBuilder;
 namespace Game.Tests
 {
     /// <summary>
-    /// Lighting per streaming area and daytime (JOBS.md F2, F4, F5) in a game started from the
+    /// Lighting per streaming area and daytime in a game started from the
     /// menu: the area the camera is in brings its lightmaps, probes and cubemap, for the daytime the
     /// level or the player sets.
     /// </summary>

@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The main-menu jobs (JOBS.md B1-B5, B7) in the menu MenuSceneBuilder builds, each driven by the
+    /// The main-menu choices (players, mode, level, scenario, vehicle, colour, upsell, news) in the menu MenuSceneBuilder builds, each driven by the
     /// click or control change a user makes.
     /// </summary>
     public class MenuTests : ProgramTest

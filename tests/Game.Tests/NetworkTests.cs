@@ -13,7 +13,7 @@ using static Start.GameHost;
 namespace Game.Tests
 {
     /// <summary>
-    /// Multiplayer (JOBS G1-G8) through the legacy-networking transport the program's kept managers
+    /// Multiplayer (matchmaking, hosting, joining, the lobby, the match, leaving and rematch) through the legacy-networking transport the program's kept managers
     /// hold, with the master server stand-in started for each test. One test runs a second program
     /// as the host; the others make up the second peer, whose packets are handed to
     /// FNetProtocol.NetworkReliableRecv.

@@ -86,7 +86,7 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// The program's start flow (JOBS.md A1-A6) through GameHost's scene builders.
+    /// The program's start flow (boot, menu, a round, back to the menu, reload and quit) through GameHost's scene builders.
     /// </summary>
     public class StartFlowTests : ProgramTest
     {

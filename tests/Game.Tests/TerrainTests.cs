@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// FTerrain planet terrain (JOBS.md F3) in the planet scenario as GameSceneBuilder builds it: the
+    /// FTerrain planet terrain in the planet scenario as GameSceneBuilder builds it: the
     /// quadtree's cells are built around the camera, and the origin is moved back to the camera as
     /// it flies off.
     /// </summary>

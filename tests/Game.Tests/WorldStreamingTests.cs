@@ -7,7 +7,7 @@ using static Start.GameSceneBuilder;
 namespace Game.Tests
 {
     /// <summary>
-    /// World streaming (JOBS.md F1, F2) in the airfield as GameSceneBuilder builds it: the terrain
+    /// World streaming in the airfield as GameSceneBuilder builds it: the terrain
     /// cells change level and unload, and the object grid's cells (trees and pooled bushes) load and
     /// unload, around the plane as it flies; a streaming area's building shows its detail when seen
     /// up close.
