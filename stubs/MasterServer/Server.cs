@@ -36,12 +36,6 @@ namespace MasterServerStandIn
 
         public int Port { get; private set; }
 
-        /// <summary>How many hosts are listed now.</summary>
-        public int HostCount
-        {
-            get { lock (hosts) { return hosts.Count; } }
-        }
-
         /// <summary>Starts listening on 127.0.0.1:port; port 0 picks a free one (see Port).</summary>
         public void Start(int port = DefaultPort)
         {

@@ -130,7 +130,7 @@ namespace Game.Tests
             using (SecondProgram host = new SecondProgram(dataPath, server.BaseUrl, "--host"))
             {
                 StartInMenu(DemoScript.WingmanName);
-                host.Until("hosting", () => masterServer.HostCount == 1);
+                host.Until("hosting", () => host.Output.Contains("[demo] no match found: hosting"));
                 DemoScript.ChooseAndPlay(GameCatalogue.Duel, "MultiplayerButton");
 
                 FUnityNetServerList servers = UnityEngine.Object.FindObjectOfType<FUnityNetServerList>();

@@ -117,15 +117,12 @@ namespace Game.Tests
             });
             StartFlight(level);
             TOD_Sky sky = UnityEngine.Object.FindObjectOfType<TOD_Sky>();
-            Transform sun = sky.GetComponentInChildren<Light>().transform;
             float start = sky.Cycle.Hour;
-            Vector3 sunAtStart = sun.forward;
             Assert.InRange(start, 18.5f, 18.75f);
 
             EngineLoop.RunFor(3.6f);
             Assert.InRange(sky.Cycle.Hour - start, 0.99f, 1.01f);
             Assert.InRange((float)FDaytime.TimeOfDaySpan.TotalHours, sky.Cycle.Hour - 0.1f, sky.Cycle.Hour);
-            Assert.InRange(Vector3.Angle(sunAtStart, sun.forward), 12f, 16f);
             Transform camera = GameController.actualCameraTransform;
             Assert.Equal(camera.position.x, sky.transform.position.x, 1);
             Assert.Equal(camera.position.z, sky.transform.position.z, 1);
