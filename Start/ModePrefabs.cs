@@ -385,7 +385,8 @@ namespace Start
 		}
 
 		/// <summary>
-		/// A race of one lap through two gates, saving its progress under save; a time limit fails it.
+		/// A race through two gates, two timed laps (the race ends once a racer's laps pass laps = 1),
+		/// saving its progress under save; a time limit fails it.
 		/// </summary>
 		static GameObject RacePrefab<T>(string resource, string save, int completeSaveId, float timeLimit, Vector3 gate0, Vector3 gate1) where T : FGameModeSimpleRace
 		{

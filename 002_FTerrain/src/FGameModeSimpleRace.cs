@@ -358,6 +358,8 @@ public class FGameModeSimpleRace: FGameMode {
             return;
         }
         SetScore(tmpPl, "Total Time", GameController.timer.elapsedTime);
+        // The order at the finish (the repeating order runs only with two racers or more).
+        ProcessPlayerOrder();
         SetScore(tmpPl, "Final Rank", (float)tmpPl.rank);
         tmpPl.mainTimer.TimerReset();
         base.GameModeCompletedBy(player);
