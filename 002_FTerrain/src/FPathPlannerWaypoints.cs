@@ -16,23 +16,30 @@ public class FPathPlannerWaypoints : FPathPlannerBase {
 		}
 	}
 	
+	// A lane car's FResourceGO releases the lane's model when the car leaves the scene.
+	protected bool leaveAtEnd = false;
+	
 	/// <summary>
 	/// Lane traffic (FScenarioCarLaneHandler) sends each car it spawns the lane's end: it becomes the
-	/// waypoint to drive to.
+	/// waypoint to drive to, and the car leaves the scene once there.
 	/// </summary>
 	public void SetTarget(Transform target) {
 		FWaypoint _end = new FWaypoint();
 		_end.transform = target;
 		this.waypoints = new FWaypoint[] { _end };
 		this.currentWaypointIndex = 0;
+		this.leaveAtEnd = true;
 	}
 	
 	/// <summary>
 	/// Without cycling the index runs past the end, CurrentWaypoint becomes null and the mover
-	/// stops.
+	/// stops (a lane car leaves the scene).
 	/// </summary>
 	public void NextWaypoint() {
 		currentWaypointIndex++;
+		if(leaveAtEnd && CurrentWaypoint == null) {
+			Destroy(gameObject);
+		}
 		if(cycleWaypoints) {
 			// With cycling and an empty array this takes a modulo by zero.
 			this.currentWaypointIndex = this.currentWaypointIndex % this.waypoints.Length;

@@ -56,6 +56,9 @@ namespace Game.Tests
             EngineLoop.RunFor(2f);
             Assert.True(van.transform.position.z - start.z > 100f, "van at " + van.transform.position);
             Assert.Equal(GameSceneBuilder.RoadX, van.transform.position.x, 1);
+            // Near the lane's end the van drives on to it and leaves the scene.
+            van.transform.position = lane.waypoints[1].position - new Vector3(0f, 0f, 100f);
+            Assert.True(EngineLoop.RunUntil(() => van == null, 300));
             Assert.True((tractor.position - field).magnitude > 20f, "tractor at " + tractor.position);
         }
 
