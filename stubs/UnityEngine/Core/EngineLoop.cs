@@ -478,7 +478,8 @@ namespace UnityEngine
             foreach (MethodInfo m in candidates)
             {
                 ParameterInfo[] ps = m.GetParameters();
-                if (ps.Length == 1 && withArg && (arg == null ? !ps[0].ParameterType.IsValueType : ps[0].ParameterType.IsInstanceOfType(arg) || IsWidening(arg, ps[0].ParameterType)))
+                // A message without a value calls the method without parameters when there is one, as Unity does.
+                if (ps.Length == 1 && withArg && (arg == null ? !ps[0].ParameterType.IsValueType && !candidates.Any(c => c.GetParameters().Length == 0) : ps[0].ParameterType.IsInstanceOfType(arg) || IsWidening(arg, ps[0].ParameterType)))
                 {
                     chosen = m;
                     break;
