@@ -163,6 +163,10 @@ public class FGameModeHandler : MonoBehaviour
 	void UnloadActual()
 	{
 		// At once: the fresh copy's network view takes the mode's id, which a view still held keeps.
+		// The round's timer counts outside the mode: it ends with the mode, as the mode's own
+		// coroutines do (FGameMode.OnDestroy), so the old round's timeout never fires.
+		if(actualGameModeLevel != null && actualGameModeLevel.gameTimer != null)
+			actualGameModeLevel.gameTimer.TimerReset();
 		if(actualGameModeLevel != null)
 			DestroyImmediate(actualGameModeLevel.gameObject);
 

@@ -102,10 +102,9 @@ namespace Game.Tests
             return board.scoreLinesPanel.GetComponentsInChildren<FGUIScoreLine>().Select(l => l.rankLabel.Text + " " + l.nameLabel.Text + " " + l.scoreLabel.Text).ToArray();
         }
 
-        /// <summary>A second pilot: the account panel's logout, then the login panel's register (the server's form, filled in the browser) and login.</summary>
+        /// <summary>A second pilot: the open account panel's logout, then the login panel's register (the server's form, filled in the browser) and login.</summary>
         static void SwitchToNewAccount(string alias, string password)
         {
-            Click(Button(Menu + "AccountButtonPanel/AccountButton"));
             Click(Gui.accountPanel.logoutButton);
             Until(() => Gui.firstLoginPanel.actualStatus);
             Click(Gui.firstLoginPanel.transform.Find("LoginButton").GetComponent<dfButton>());
@@ -125,7 +124,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheAccountPanelOpensFromTheMenusAccountButtonAndFromThePauseMenu()
+        public void TheAccountPanelOpensFromTheMenusAccountButtonAndFromThePauseMenuWhereANewLoginRestartsTheRound()
         {
             BootAndLogIn();
             FGUIAccountButtonPanel button = GameObject.Find(Menu + "AccountButtonPanel").GetComponent<FGUIAccountButtonPanel>();
@@ -139,10 +138,29 @@ namespace Game.Tests
             Click(Gui.accountPanel.acceptButton);
             Until(() => !Gui.accountPanel.actualStatus);
 
-            Play(GameCatalogue.FreeFlight);
+            Play(GameCatalogue.Rodeo);
             PauseMenu("AccountButton");
             Assert.True(Gui.accountPanel.actualStatus);
             Assert.Equal(DemoScript.PilotName, Gui.accountPanel.usernameDisplay.Text);
+
+            // The login restarts the timed round: the new one plays to its end, the old one's time runs out unheard.
+            List<string> exceptions = new List<string>();
+            LogCallback listen = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+            Application.logMessageReceived += listen;
+            try
+            {
+                FGameMode round = GameController.gameMode;
+                SwitchToNewAccount("Rival", "secret1");
+                Until(() => GameController.gameMode != round && Hud.pauseMenu.gameModeStartMode && Hud.pauseMenu.actualStatus);
+                EngineLoop.RunFor(15f);
+                Click(Hud.pauseMenu.playButton);
+                Until(() => GameController.gameMode.gameEnded, 15f);
+            }
+            finally
+            {
+                Application.logMessageReceived -= listen;
+            }
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -160,6 +178,7 @@ namespace Game.Tests
             dfLabel top = GameObject.Find(Menu + "GameModePanel/LeaderboardPoster").GetComponent<FGameGUI_Menu_ULeaderboardPanel_rcp>().scoreLines[0];
             Until(() => top.Text == "1. " + DemoScript.PilotName + "  1200");
 
+            Click(Button(Menu + "AccountButtonPanel/AccountButton"));
             SwitchToNewAccount("Rival", "secret1");
             Play(GameCatalogue.Rodeo);
             CollectCoins(1);

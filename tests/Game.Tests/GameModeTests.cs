@@ -389,6 +389,8 @@ namespace Game.Tests
             Assert.True(circuit.IsAvailable());
             Assert.Equal("Next level", EndPanel.rightButton.Text);
             Assert.Contains(EndPanel.statsDisplay, d => d.nameLabel.Text == "Best Lap" && d.control.IsVisible);
+            // The racer alone finishes first.
+            Assert.Contains(EndPanel.statsDisplay, d => d.nameLabel.Text == "Final Rank" && d.valueLabel.Text == "1" && d.control.IsVisible);
         }
 
         [Fact]
@@ -956,8 +958,9 @@ namespace Game.Tests
 
             FlyTo(property.transform.position + new Vector3(0f, 100f, 0f));
             Until(() => Hud.comicBubble.bubbleVisible && Hud.comicBubble.messageLabel.Text == "OUT of my property !!!", 5f);
+            Until(() => mission.heliExplosion.activeSelf, 30f);
+            Assert.True(mission.heliExplosion.GetComponent<AudioSource>().isPlaying);
             Until(() => EndPanel.actualStatus, 30f);
-            Assert.True(mission.heliExplosion.activeSelf);
         }
 
         [Fact]
