@@ -65,6 +65,7 @@ namespace Start
 		public const string Glider = "Glider";
 		public const string RacerStoreId = "com.rcplane3.racer";
 		public const string RacerPurchaseId = "rcp3_racer";
+		public static readonly string[] Liveries = { "Club", "Sunburst", "Night Flyer" };
 		public const string Poster = "_poster";
 		public const string Display = "_display";
 
@@ -141,7 +142,8 @@ namespace Start
 
 		public static FVehicleInfo[] Vehicles()
 		{
-			FVehicleInfo trainer = Plane(Vehicle, "High wing electric trainer.", v => { });
+			// The trainer's liveries, by name (the showroom's livery panel lists them).
+			FVehicleInfo trainer = Plane(Vehicle, "High wing electric trainer.", v => v.availableLiveries = Liveries);
 			// Two more planes (the trainer's build for now): the racer, sold in the store as a bundle,
 			// and the glider, opened by the flight school.
 			FVehicleInfo racer = Plane(Racer, "The aerobatic racer.", v =>
@@ -176,7 +178,8 @@ namespace Start
 		}
 
 		/// <summary>
-		/// A plane level whose game mode is the prefab GameModesRoot/resource.
+		/// A plane level whose game mode is the prefab GameModesRoot/resource. It takes the class of
+		/// the catalogue's vehicles: a class (not All) lists only the vehicles of the level's types.
 		/// </summary>
 		static FGameModeLevelInfo NewLevel(string name, string resource)
 		{
@@ -185,6 +188,7 @@ namespace Start
 				l.name = name;
 				l.mainResource.resourceName = resource;
 				l.vehicleType = new FVehicleType[] { FVehicleType.Plane };
+				l.vehicleClasses = new FVehicleClass[] { FVehicleClass.Trainer };
 			});
 		}
 

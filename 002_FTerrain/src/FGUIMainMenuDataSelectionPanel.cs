@@ -50,7 +50,8 @@ public class FGUIMainMenuDataSelectionPanel : FGUIMenuPanelBase
 	}
 
 	/// <summary>
-	/// Keeps selectedId inside the list; an empty list gives -1.
+	/// Keeps selectedId inside the list; an empty list gives -1. A panel about to show starts from
+	/// its saved item, so the first item a subclass displays while showing is that one.
 	/// </summary>
 	public virtual void HandleData()
 	{
@@ -64,14 +65,23 @@ public class FGUIMainMenuDataSelectionPanel : FGUIMenuPanelBase
 		{
 			selectedId = 0;
 		}
+
+		if(!actualStatus) SelectSavedItem();
+	}
+
+	public virtual void LoadSavedItemId()
+	{
+		SelectSavedItem();
 	}
 
 	/// <summary>
-	/// Selects the item FGameData already holds for this type, when it is in the list.
+	/// Selects the item shown on the rcp panel of this type that opened this one, else the item
+	/// FGameData already holds for this type, when it is in the list.
 	/// </summary>
-	public virtual void LoadSavedItemId()
+	void SelectSavedItem()
 	{
-		FGameItemBase current = FGameData.GetActualItem(type);
+		FGameGUI_Menu_ItemSelect_rcp from = prevPanel as FGameGUI_Menu_ItemSelect_rcp;
+		FGameItemBase current = from != null && from.type == type && from.actualItem != null ? from.actualItem : FGameData.GetActualItem(type);
 
 		if(current != null && itemList != null)
 		{
@@ -142,9 +152,18 @@ public class FGUIMainMenuDataSelectionPanel : FGUIMenuPanelBase
 	}
 
 	//output----------------------------------------------------------
+	/// <summary>
+	/// Stores the item and saves it as the menu panels save a choice ("p_" and the kind), so it
+	/// comes back at the next start; a scenario's photos go on the boards.
+	/// </summary>
 	public virtual void SetDataItem()
 	{
 		MainController.gameData.SetItem(type, actualItem);
+		FPlayerPrefs.SetString("p_" + type.ToString(), actualItem.name, true);
+
+		FGameGUIControllerMenu_rcp rcpMenu = menuController as FGameGUIControllerMenu_rcp;
+		if(type == FGameDataType.Scenario && rcpMenu != null)
+			rcpMenu.StartCoroutine(rcpMenu.ProcessScenarioDefaultPhotos());
 	}
 
 	/// <summary>

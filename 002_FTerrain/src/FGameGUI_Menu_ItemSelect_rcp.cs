@@ -25,9 +25,20 @@ public class FGameGUI_Menu_ItemSelect_rcp : FGameGUI_Menu_base_rcp
 		GetData();
 	}
 
+	/// <summary>
+	/// Every item of the kind; the vehicles are those the chosen level takes (its own list, else its
+	/// vehicle types and classes), as the series' vehicle panels list them.
+	/// </summary>
 	public virtual void GetData()
 	{
-		itemList = MainController.gameData.GetDataForType(type);
+		FGameModeLevelInfo level = type == FGameDataType.Vehicle ? FGameData.actualTrack : null;
+
+		if(level != null && level.customVehicleList != null && level.customVehicleList.Length > 0)
+			itemList = MainController.vehicleHandler.GetVehicles(level.customVehicleList).ConvertAll<FGameItemBase>(v => v);
+		else if(level != null)
+			itemList = MainController.vehicleHandler.GetVehicles(level.vehicleType, level.vehicleClasses).ConvertAll<FGameItemBase>(v => v);
+		else
+			itemList = MainController.gameData.GetDataForType(type);
 
 		HandleData();
 	}
@@ -99,11 +110,18 @@ public class FGameGUI_Menu_ItemSelect_rcp : FGameGUI_Menu_base_rcp
 		if(itemDescription != null) itemDescription.Text = item.description;
 	}
 
+	/// <summary>
+	/// Stores and saves the item; a scenario's photos go on the boards.
+	/// </summary>
 	public virtual void SetDataItem()
 	{
 		MainController.gameData.SetItem(type, actualItem);
 
 		FPlayerPrefs.SetString(SaveKey(), actualItem.name, true);
+
+		FGameGUIControllerMenu_rcp rcpMenu = menuController as FGameGUIControllerMenu_rcp;
+		if(type == FGameDataType.Scenario && rcpMenu != null)
+			rcpMenu.StartCoroutine(rcpMenu.ProcessScenarioDefaultPhotos());
 	}
 
 	/// <summary>

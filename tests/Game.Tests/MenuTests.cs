@@ -42,7 +42,8 @@ namespace Game.Tests
             return panel.itemList.Select(i => i.name).ToArray();
         }
 
-        static FGameModeLevelInfo Level(string name, FGameItemMultiplayerType multiplayer)
+        /// <summary>Two photos named after a scenario or level, registered as the program's photos are.</summary>
+        static FResource[] RegisteredPhotos(string name)
         {
             FResource[] photos = GameCatalogue.Photos(name, 2);
             foreach (FResource photo in photos)
@@ -51,12 +52,17 @@ namespace Game.Tests
                 t.name = photo.resourceName;
                 Resources.Register(photo.resourcePath + "/" + photo.resourceName, t);
             }
+            return photos;
+        }
+
+        static FGameModeLevelInfo Level(string name, FGameItemMultiplayerType multiplayer)
+        {
             return Data.New<FGameModeLevelInfo>(l =>
             {
                 l.name = name;
                 l.vehicleType = new[] { FVehicleType.Plane };
                 l.multiplayerType = multiplayer;
-                l.levelScreenshots = photos;
+                l.levelScreenshots = RegisteredPhotos(name);
             });
         }
 
@@ -76,6 +82,22 @@ namespace Game.Tests
         static string[] Photos()
         {
             return ((FGameGUIControllerMenu_rcp)GameController.menuGUIController).photosMaterial.Select(m => m.mainTexture != null ? m.mainTexture.name : null).ToArray();
+        }
+
+        static string[] PhotosOf(string name)
+        {
+            return new[] { name + "_1", name + "_2" };
+        }
+
+        /// <summary>The program quits and starts again (the game's static choices gone with it); the pilot logs in.</summary>
+        static void StartAgain()
+        {
+            EngineLoop.Reset();
+            FGameData.actualScenario = null;
+            FGameData.actualGameMode = null;
+            FGameData.actualTrack = null;
+            FGameData.actualVehicle = null;
+            BootAndLogIn();
         }
 
         /// <summary>Single player, the first scenario and game mode (one level): on to the vehicles.</summary>
@@ -175,12 +197,7 @@ namespace Game.Tests
             Until(() => Panel<FGUIBasePanel>("PlayPanel").actualStatus);
             Assert.Equal(GameCatalogue.Glider, FGameData.actualVehicle.name);
 
-            EngineLoop.Reset();
-            FGameData.actualScenario = null;
-            FGameData.actualGameMode = null;
-            FGameData.actualTrack = null;
-            FGameData.actualVehicle = null;
-            BootAndLogIn();
+            StartAgain();
             Click(MenuButton("FirstPanel/SinglePlayerButton"));
             Assert.Equal(GameCatalogue.Scenario, Shown("ScenarioPanel").actualItem.name);
             Click(MenuButton("GeneralButtons/NextButton"));
@@ -217,6 +234,8 @@ namespace Game.Tests
             ToTheVehicles();
             Assert.Equal(GameCatalogue.FreeFlight, FGameData.actualGameMode.name);
             Assert.Equal(GameCatalogue.Level, FGameData.actualTrack.name);
+            string[] planes = { GameCatalogue.Vehicle, GameCatalogue.Racer, GameCatalogue.Glider };
+            Assert.Equal(planes.Append(GameCatalogue.Heli), Names(Shown("VehiclePanel")));
 
             Click(MenuButton("GeneralButtons/BackButton"));
             FGameGUI_Menu_ItemSelect_rcp modes = Shown("GameModePanel");
@@ -238,8 +257,17 @@ namespace Game.Tests
 
             Click(MenuButton("TrackPanel/PrevItemButton"));
             Click(MenuButton("GeneralButtons/NextButton"));
-            Shown("VehiclePanel");
+            Assert.Equal(planes, Names(Shown("VehiclePanel")));
             Assert.Equal(GameCatalogue.Sprint, FGameData.actualTrack.name);
+
+            // The rocket launch's level takes only the helicopter.
+            Click(MenuButton("GeneralButtons/BackButton"));
+            while (Shown("GameModePanel").actualItem.name != GameCatalogue.RocketLaunch)
+            {
+                Click(MenuButton("GameModePanel/NextItemButton"));
+            }
+            Click(MenuButton("GeneralButtons/NextButton"));
+            Assert.Equal(new[] { GameCatalogue.Heli }, Names(Shown("VehiclePanel")));
         }
 
         [Fact]
@@ -261,6 +289,11 @@ namespace Game.Tests
             Assert.Equal(new[] { GameCatalogue.FreeFlight }, Names(Shown("GameModePanel")));
             Assert.Equal(GameCatalogue.Planet, FGameData.actualScenario.name);
             Assert.True(Panel<dfControl>("GeneralButtons").IsVisible);
+            Until(() => Photos().SequenceEqual(PhotosOf(GameCatalogue.Planet)));
+
+            StartAgain();
+            Click(MenuButton("FirstPanel/SinglePlayerButton"));
+            Assert.Equal(GameCatalogue.Planet, Shown("ScenarioPanel").actualItem.name);
         }
 
         [Fact]
@@ -274,11 +307,12 @@ namespace Game.Tests
                     s.type = FGameItemType.Scenario;
                     s.scenarioScene = GameCatalogue.Scenario;
                     s.gameModeRootPath = GameCatalogue.GameModesRoot;
+                    s.defaulScenarioPhotos = RegisteredPhotos(s.name);
                     s.gameModes = new[] { Mode("Beach Run", FGameItemMultiplayerType.Both, "Evening") };
                 });
                 data.scenarios = new[] { data.scenarios[0], coast }.Concat(data.scenarios.Skip(1)).ToArray();
             });
-            Until(() => Photos().SequenceEqual(new[] { GameCatalogue.Scenario + "_1", GameCatalogue.Scenario + "_2" }));
+            Until(() => Photos().SequenceEqual(PhotosOf(GameCatalogue.Scenario)));
 
             Click(MenuButton("FirstPanel/SinglePlayerButton"));
             Shown("ScenarioPanel");
@@ -286,10 +320,11 @@ namespace Game.Tests
             Click(MenuButton("GeneralButtons/NextButton"));
             Assert.Equal("Coast", FGameData.actualScenario.name);
             Assert.Equal(new[] { "Beach Run" }, Names(Shown("GameModePanel")));
+            Until(() => Photos().SequenceEqual(PhotosOf("Coast")));
 
             Click(MenuButton("GeneralButtons/NextButton"));
             Shown("VehiclePanel");
-            Until(() => Photos().SequenceEqual(new[] { "Evening_1", "Evening_2" }));
+            Until(() => Photos().SequenceEqual(PhotosOf("Evening")));
         }
 
         [Fact]
@@ -312,12 +347,15 @@ namespace Game.Tests
             Click(MenuButton("VehicleSelectPanel/BackButton"));
             Shown("VehiclePanel");
             Assert.True(Panel<dfControl>("GeneralButtons").IsVisible);
+            // The showroom starts from the vehicle the vehicle panel shows.
+            Click(MenuButton("VehiclePanel/PrevItemButton"));
             Click(MenuButton("VehiclePanel/ShowroomButton"));
-            Until(() => showroom.actualVehicle != null && showroom.dfControl.IsVisible);
+            Until(() => showroom.actualVehicle != null && showroom.actualVehicle.transform.Find("RotorBlur") != null && showroom.dfControl.IsVisible);
+            Assert.Equal(GameCatalogue.Heli, showroom.itemNameDisp.Text);
 
             Assert.Null(FGameData.actualVehicle);
             Click(MenuButton("VehicleSelectPanel/NextButton"));
-            Assert.Equal(GameCatalogue.Vehicle, FGameData.actualVehicle.name);
+            Assert.Equal(GameCatalogue.Heli, FGameData.actualVehicle.name);
             Until(() => Panel<FGUIBasePanel>("PlayPanel").actualStatus);
         }
 
@@ -331,6 +369,10 @@ namespace Game.Tests
             Click(MenuButton("VehicleSelectPanel/ColorSelector/ColorButton1"));
             Assert.Equal(Color.red, MainController.localPlayer.chosenColor);
             Assert.Equal(Color.red, Paint(showroom));
+            FGUILiverySelectPanel livery = (FGUILiverySelectPanel)showroom.colorSelector.liveryPanel;
+            Assert.True(livery.actualStatus && livery.nextLiveryButton.IsVisible && livery.prevLiveryButton.IsVisible);
+            livery.SelectLivery(1);
+            Assert.Equal(GameCatalogue.Liveries[1], livery.liveryNameLabel.Text);
 
             Click(MenuButton("VehicleSelectPanel/ColorSelector/CustomColorButton"));
             FGUIColorSelectorPanel colours = showroom.colorSelector;
