@@ -28,8 +28,9 @@ namespace Start
 			FGameCameraFollow follow = GameCameraOn<FGameCameraFollow>(go, "FollowCamera", FollowCamera, FCameraType.Follow, f =>
 			{
 				f.canLookBack = true;
-				f.minFOV = 60f;
-				f.maxFov = 60f;
+				// Its field of view and bank mode are the settings' (MainController's camera settings).
+				f.useStaticSettingForFOV = true;
+				f.useStaticSettingForBankMode = true;
 			});
 			Add<Rigidbody>(follow.gameObject, r => { r.isKinematic = true; r.useGravity = false; });
 			// The camera's trigger on the Camera layer loads the streaming areas it enters.

@@ -78,6 +78,7 @@ namespace Start
 			account.restoreTransactionsButton = Button("RestoreTransactionsButton", a, account.gameObject, "RestorePurchases");
 			account.socialInviteButton = Button("SocialInviteButton", a, account.gameObject, "FacebookInvite");
 			Button("AchievementsButton", a, account.gameObject, "ShowAchievements");
+			Button("InfoButton", a, account.gameObject, "InfoButton");
 			gui.accountPanel = account;
 
 			FGUIChangeOfPasswordWindow password = Panel<FGUIChangeOfPasswordWindow>("ChangeOfPasswordWindow", ui);

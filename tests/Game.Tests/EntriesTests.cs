@@ -136,6 +136,8 @@ namespace Game.Tests
             Click(Button(Menu + "AccountButtonPanel/AccountButton"));
             Assert.True(Gui.accountPanel.actualStatus);
             Assert.Equal(DemoScript.PilotName, Gui.accountPanel.usernameDisplay.Text);
+            Click(Gui.accountPanel.transform.Find("InfoButton").GetComponent<dfButton>());
+            Assert.Equal(Gui.accountPanel.infoButtonLink, Application.lastOpenedURL);
             Click(Gui.accountPanel.acceptButton);
             Until(() => !Gui.accountPanel.actualStatus);
 

@@ -286,11 +286,16 @@ namespace Game.Tests
             FGUISpeedDisplay speed = GameController.sceneGUIController.speedDisplay;
             s.OpenFromPauseMenu("SettingsButton");
             FGUISettings_General general = s.general;
+            FGameCameraFollow follow = (FGameCameraFollow)GameController.actualFCamera;
 
             general.unitSystemDropDown.SelectedIndex = (int)GeneralUnitSystem.Imperial;
             general.groundCamera_fovDistanceStart_slider.Value = 0.5f;
             general.fpvFov_slider.Value = 90f;
+            Assert.Equal(90f, GameController.actualGameCamera.fieldOfView);
+            general.followCameraBank_checkbox.IsChecked = false;
+            Assert.True(follow.ignoreBankMode);
             general.followCameraBank_checkbox.IsChecked = true;
+            Assert.False(follow.ignoreBankMode);
             general.alwaysSunnyCheckbox.IsChecked = true;
 
             Assert.Equal(GeneralUnitSystem.Imperial, (GeneralUnitSystem)FPlayerPrefs.GetInt("GUS_"));
