@@ -262,7 +262,6 @@ namespace Start
 
 			// The briefing is the start panel's: it goes when the pause/start panel does.
 			FGUIMissionPanel mission = Panel<FGUIMissionPanel>("MissionPanel", hud.pauseMenu.transform);
-			mission.title = Control<dfLabel>("Title", mission.transform, true);
 			mission.displayPanel = Control<dfScrollPanel>("Pages", mission.transform, true);
 			mission.prevButton = Button("PrevButton", mission.transform, mission.gameObject, "Previous");
 			mission.nextButton = Button("NextButton", mission.transform, mission.gameObject, "Next");

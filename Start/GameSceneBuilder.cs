@@ -209,7 +209,7 @@ namespace Start
 			});
 
 			Make<FGUITipController>("TipController", ui);
-			PlatformTip(DoubleTapFireTip, game);
+			PlatformTip(DoubleTapFireTip, game).Text = "Double tap the stick (or press the trigger) to fire";
 
 			hud.controlModeHandler = Sticks(game);
 			gamePanel.leftStick = hud.controlModeHandler.leftStick;

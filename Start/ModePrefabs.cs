@@ -306,7 +306,8 @@ namespace Start
 		}
 
 		/// <summary>
-		/// A mode's briefing: a page (hidden, the mission panel shows it) with each text.
+		/// A mode's briefing: a page (hidden, the mission panel shows it) with each text, under the
+		/// title the mission panel gives each page (the mode's and the level's names).
 		/// </summary>
 		static dfPanel[] Briefing(GameObject mode, params string[] texts)
 		{
@@ -314,6 +315,7 @@ namespace Start
 			for (int i = 0; i < texts.Length; i++)
 			{
 				pages[i] = Control<dfPanel>("BriefingPage" + i, mode.transform);
+				Add<FGUIBlueprintPanel>(pages[i].gameObject).dfTitle = Control<dfLabel>("Title", pages[i].transform, true);
 				Control<dfLabel>("Text", pages[i].transform, true).Text = texts[i];
 			}
 			return pages;

@@ -270,6 +270,11 @@ public class FGUIVehicleSelectPanel: FGUISubPanelSelectableData{
 		// The current vehicle is cleared so that Setup builds one from the new vehicleRes before
 		// the player respawns.
 		GameController.gameMode.localGMPlayer.vehicle=null;
+		// A helicopter whose home does not take it starts on the level's helipad, as at a round's start.
+		FVehicleHome home=GameController.gameMode.localGMPlayer.startPosition;
+		if(home!=null && !home.CheckVehicle(FVehicleType.Heli) && GameController.gameMode.localGMPlayer.vehicleRes.vehicleType==FVehicleType.Heli && !string.IsNullOrEmpty(MainController.scenarioSettings.startingHeliPad)){
+			GameController.gameMode.localGMPlayer.SetStartPosition(MainController.scenarioSettings.startingHeliPad);
+		}
 		GameController.gameMode.localGMPlayer.Setup(GameController.gameMode.localGMPlayer.coldFusionMode);
 		GameController.gameMode.SpawnPlayer(GameController.localPlayer,false);
 		MainController.persistantGUI.HideGeneralSettingsPanel();

@@ -642,6 +642,7 @@ namespace Game.Tests
             Assert.Equal(Hangar, red.actualVehicle.home.name);
             GameObject tip = FGUITipController.GetTip(DoubleTapFire).tips[0].objects[0];
             Assert.True(tip.activeSelf);
+            Assert.StartsWith("Double tap", tip.GetComponent<dfLabel>().Text);
             Assert.Equal(1, FPlayerPrefs.GetInt("DTF_tip", true));
 
             // The gun the mode fits in the nose bay, fired on the addon trigger at the red plane ahead:
@@ -934,6 +935,7 @@ namespace Game.Tests
             FGameModeMissionRocketLaunch mission = (FGameModeMissionRocketLaunch)GameMode;
             FGUIMissionPanel briefing = PauseMenu.missionPanel;
             Assert.True(briefing.actualStatus);
+            Assert.Equal(GameCatalogue.RocketLaunch + "\n ", briefing.actualPage.transform.Find("Title").GetComponent<dfLabel>().Text);
             Click(briefing.nextButton);
             Assert.Equal(1, briefing.actualPageId);
             Click(briefing.nextButton);

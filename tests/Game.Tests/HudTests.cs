@@ -178,6 +178,20 @@ namespace Game.Tests
 
             AssertFliesTheGlider(trainer);
             Assert.False(MainController.persistantGUI.fGUIGeneralSettingsPanel.actualStatus);
+
+            // The helicopter, which the runway does not take, starts on the helipad and flies.
+            Click(Hud.pauseMenu.vehicleButton);
+            ShowItem(panel, GameCatalogue.Heli);
+            Click(panel.selectButton);
+            VehicleController heli = GameController.localPlayer.actualVehicle;
+            Assert.Equal(GameCatalogue.Heli, heli.name);
+            Vector3 helipad = GameController.vehicleHomesController.GetVehicleHome(GameSceneBuilder.Helipad).spawnPosition.position;
+            Assert.True((heli.spawnTransform.position - helipad).magnitude < 1f, "at " + heli.this_transform.position);
+            Click(Hud.pauseMenu.playButton);
+            EngineLoop.RunFor(0.5f);
+            Flight.ArmAndThrottle(0.9f);
+            EngineLoop.RunFor(1.5f);
+            Assert.True(heli.this_transform.position.y > helipad.y + 20f, "at " + heli.this_transform.position);
         }
 
         [Fact]
