@@ -155,14 +155,14 @@ public class FSACubemapStreamer : StreamingAreaObjectBase
     /// <returns></returns>
     IEnumerator LoadCurrentDaytimeCubemaps()
     {
-        // While this runs, CurrentCubemap returns fallbacks.
-        isLoaded = false;
         if (daytimeCubemaps != null)
         {
             DaytimeCubemap excludingCubemap = null;
             // Nothing is reloaded when the loaded entry still covers the current time.
             if (loadedDtCube == null || !loadedDtCube.dayTime.TimeInRange(FDaytime.TimeOfDay))
             {
+                // While this runs, CurrentCubemap returns fallbacks.
+                isLoaded = false;
                 excludingCubemap = daytimeCubemaps.Find(dtc => { return dtc != null && dtc.dayTime.TimeInRange(FDaytime.TimeOfDay); });
 
                 if (excludingCubemap == null)

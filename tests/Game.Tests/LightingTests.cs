@@ -28,7 +28,7 @@ namespace Game.Tests
             Texture hud = GameController.sceneGUIController.actualCubemap;
             return StreamingArea.mainArea.name == area && slot >= 0 && Walls(area).lightmapIndex == slot
                 && LightmappedArea.LightProbesOwner == StreamingArea.mainArea.lightmappedArea && LightmappedArea.LightProbesOwner.hasLoadedProbes
-                && LightmapSettings.lightProbes.name.EndsWith(daytime + "_Probes")
+                && LightmapSettings.lightProbes.name == Probes(area, daytime)
                 && hud != null && hud.name == Cube(area, daytime);
         }
 
@@ -45,25 +45,28 @@ namespace Game.Tests
             Assert.Equal(Cube(RunwayArea, Morning), Walls(RunwayArea).sharedMaterial.GetTexture("_Cube").name);
             Assert.Equal(RealtimeCubemap, GameObject.Find(RunwayArea + "/" + RunwayArea + "Building/Glass").GetComponent<Renderer>().sharedMaterial.GetTexture("_Cube").name);
 
-            FGUIStartLocationPanel homes = Object.FindObjectOfType<FGUIStartLocationPanel>();
-            homes.ShowSubPanel();
-            Click(homes.nextButton);
-            Click(homes.goButton);
-            Until(() => Lit(HangarArea, Morning), 10f);
-
-            // The HUD comes back once the hangar's surroundings have streamed in.
+            // Night set on the runway; the hangar is entered through the settings' start location.
+            FGUIGeneralSettingsPanel settings = Gui.fGUIGeneralSettingsPanel;
             dfButton pause = Button("GameGUI/UI Root/GameGUIPanel/PauseButton");
-            Until(() => pause.AcceptsUserInput, 30f);
             Click(pause);
             Click(Button("GameGUI/UI Root/PausePanel/SettingsButton"));
-            FGUIGeneralSettingsPanel settings = Gui.fGUIGeneralSettingsPanel;
             Click(settings.Button_Scenario);
-            dfDropdown daytimes = settings.scenarioSettingsPanel.timeOfDayDropDown;
-            Assert.Equal(Daytimes, daytimes.Items);
-            daytimes.SelectedIndex = 3;
+            Assert.Equal(Daytimes, settings.scenarioSettingsPanel.timeOfDayDropDown.Items);
+            ((FGUITimePanel)settings.scenarioSettingsPanel.timeOfDayPanel).hour_in.Text = "21";
+            Click(settings.transform.Find("CloseButton").GetComponent<dfButton>());
+            Click(GameController.sceneGUIController.pauseMenu.playButton);
+            Until(() => Walls(RunwayArea).sharedMaterial.GetTexture("_Cube").name == Cube(RunwayArea, Daytimes[3]), 10f);
+
+            Click(pause);
+            Click(Button("GameGUI/UI Root/PausePanel/SettingsButton"));
+            Click(settings.Button_Scenario);
+            FGUIStartLocationPanel homes = (FGUIStartLocationPanel)settings.scenarioSettingsPanel.startLocationPanel;
+            Click(homes.nextButton);
+            Click(homes.goButton);
+            Click(settings.transform.Find("CloseButton").GetComponent<dfButton>());
+            Click(GameController.sceneGUIController.pauseMenu.playButton);
             Until(() => Lit(HangarArea, Daytimes[3]), 10f);
             Assert.Equal(Lightmap(WorldLighting, Daytimes[3]), LightmapSettings.lightmaps[0].lightmapFar.name);
-            Assert.Equal(Cube(HangarArea, Daytimes[3]), Walls(HangarArea).sharedMaterial.GetTexture("_Cube").name);
         }
     }
 }
