@@ -210,6 +210,7 @@ namespace Start
 				f.maxDistance = 120f;
 				f.mainBody = fan.transform;
 				f.fanTransform = Obj("Blades", fan.transform).transform;
+				Add<AudioSource>(fan, a => a.loop = true);
 				f.emitter = Add<FGeneralSoundEmitter>(fan, e => e.layer = FAudioLayer.Effects);
 				f.sound = new FSound { clip = Resources.Load<AudioClip>(Prefabs.SoundsRoot + "/" + Prefabs.FanSound), loop = true };
 			});

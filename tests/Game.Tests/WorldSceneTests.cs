@@ -209,6 +209,9 @@ namespace Game.Tests
             Assert.Equal(0.8f, fan.volume, 3);
             EngineLoop.RunFor(0.6f);
             Assert.False(played.gameObject.activeInHierarchy);
+            // The fan's sound loops past its clip's end.
+            EngineLoop.RunFor(fan.clip.length);
+            Assert.True(fan.isPlaying);
         }
 
         [Fact]
