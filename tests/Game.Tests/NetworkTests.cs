@@ -156,14 +156,18 @@ namespace Game.Tests
                 AudioSource speaker = UnityEngine.Object.FindObjectOfType<FNetVoipSpeaker>().GetComponent<AudioSource>();
                 float[] heard = new float[1024];
                 float loudest = 0f;
+                int crossings = 0;
                 for (int i = 0; i < 30; i++)
                 {
                     EngineLoop.RunFor(0.1f);
                     speaker.GetOutputData(heard, 0);
                     loudest = Mathf.Max(loudest, heard.Max(Mathf.Abs));
+                    crossings = Math.Max(crossings, Enumerable.Range(1, heard.Length - 1).Count(k => (heard[k - 1] < 0f) != (heard[k] < 0f)));
                 }
                 Assert.True((remote.actualVehicle.this_transform.position - from).magnitude > 50f);
                 Assert.InRange(loudest, 0.4f, 0.6f);
+                // The tone's pitch: two sign changes a cycle in a buffer of heard.Length frames at the output rate.
+                Assert.InRange(crossings * AudioSettings.outputSampleRate / 2f / heard.Length, 400f, 480f);
 
                 DemoScript.ShotDown(remote);
                 string scores = Pilot + " 1 kills 0 deaths, " + DemoScript.WingmanName + " 0 kills 1 deaths";

@@ -1,6 +1,6 @@
 // Stand-in for Unity's AudioSource (UnityEngine): plays nothing to a device; keeps the state the game sets and tracks play state over
 // simulated time. While it plays, the scripts on its object with OnAudioFilterRead get its output a buffer at a time (1024 frames,
-// stereo, at the output rate): the clip's samples (silence for a clip without any), or nothing for a source with no clip, whose
+// stereo, at the output rate): the clip's samples at the clip's own frequency (silence for a clip without any), or nothing for a source with no clip, whose
 // filter makes the sound; what they leave is the source's output (GetOutputData).
 using System.Linq;
 using System.Reflection;
@@ -13,7 +13,7 @@ namespace UnityEngine
 
         AudioClip clipValue;
         float filterPending;
-        long filterCursor;
+        double filterCursor;
         float[] output = new float[FilterFrames * FilterChannels];
         MonoBehaviour[] filters;
         int filtersOf;
@@ -256,14 +256,15 @@ namespace UnityEngine
                 filterPending -= FilterFrames;
                 float[] data = new float[FilterFrames * FilterChannels];
                 float[] samples = clipValue != null ? clipValue.samples : null;
+                double step = clipValue != null ? (double)clipValue.frequency / AudioSettings.outputSampleRate : 1.0;
                 for (int i = 0; samples != null && i < FilterFrames; i++)
                 {
-                    long at = filterCursor + i;
+                    long at = (long)(filterCursor + i * step);
                     float v = loop || at < samples.Length ? samples[at % samples.Length] * volumeValue : 0f;
                     data[i * FilterChannels] = v;
                     data[i * FilterChannels + 1] = v;
                 }
-                filterCursor += FilterFrames;
+                filterCursor += FilterFrames * step;
                 foreach (MonoBehaviour f in filters)
                 {
                     try
