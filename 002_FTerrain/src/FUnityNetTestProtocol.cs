@@ -24,14 +24,14 @@ public class FUnityNetTestProtocol : FNetProtocol {
 	// For more information see [[wiki:PortForwarding Port Forwarding on the wiki]]
 	public               bool                        useProxy             = false;                  // We use NAT punchthrough when useProxy is false - try port forwarding or advanced server hosting if you can't connect without the proxy
 	public               bool                        networkLayerProtection = false;                // Use very simple encryption handshake for peers
-	public               string                      masterServerAddress  = "127.0.0.1";        // The recommended way to configure this is through the Network Preferences dialog box.
+	public               string                      masterServerAddress  = "203.0.113.10";        // The recommended way to configure this is through the Network Preferences dialog box.
 	public               int                         masterServerPort     = 30000;                  // The recommended way to configure this is through the Network Preferences dialog box.
-	public               string                      natFacilitatorAddress = "127.0.0.1";        // The recommended way to configure this is through the Network Preferences dialog box.
+	public               string                      natFacilitatorAddress = "203.0.113.10";        // The recommended way to configure this is through the Network Preferences dialog box.
 	public               int                         natFacilitatorPort   = 30001;                  // The recommended way to configure this is through the Network Preferences dialog box.
-	public               string                      proxyAddress         = "127.0.0.1";         // The recommended way to configure this is through the Network Preferences dialog box.
+	public               string                      proxyAddress         = "203.0.113.10";         // The recommended way to configure this is through the Network Preferences dialog box.
 	public               string                      proxyPassword        = string.Empty;           // The recommended way to configure this is through the Network Preferences dialog box.
 	public               int                         proxyPort            = 30002;                  // The recommended way to configure this is through the Network Preferences dialog box.
-	public               string                      connectionTesterAddress = "127.0.0.1";      // The recommended way to configure this is through the Network Preferences dialog box.
+	public               string                      connectionTesterAddress = "203.0.113.10";      // The recommended way to configure this is through the Network Preferences dialog box.
 	public               int                         connectionTesterPort = 29999;                  // The recommended way to configure this is through the Network Preferences dialog box.
 	public               int                         localServerPort      = 30000;                  // The recommended way to configure this is through the Network Preferences dialog box.
 	public               string                      gameTypeName         = "Blade Racer";

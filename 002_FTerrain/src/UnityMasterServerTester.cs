@@ -8,18 +8,18 @@ public bool networkLayerProtection = false;
 //SERVERS ADDRESSES CONFIGURATION
 // by default, we use our main servers, as you can see in our master server prefab
 // via this public variables, you can override the default values and use your local testing master server
-public string masterServerAddress = "127.0.0.1";
+public string masterServerAddress = "203.0.113.10";
 public int masterServerPort = 30000;
 
-public string natFacilitatorAddress = "127.0.0.1";
+public string natFacilitatorAddress = "203.0.113.10";
 public int natFacilitatorPort = 30001;
 
-public string proxyAddress = "127.0.0.1";
+public string proxyAddress = "203.0.113.10";
 public string proxyPassword = string.Empty;
 public int proxyPort = 30002;
 
 //SERVERS ADDRESSES CONFIGURATION
-public string connectionTesterAddress = "127.0.0.1";
+public string connectionTesterAddress = "203.0.113.10";
 public int connectionTesterPort = 29999;
 
 // GAME SERVER PARAMETRS

@@ -352,6 +352,30 @@ namespace Game.Tests
             Assert.Contains("NetworkEvent 1337 args: 0", log);
         }
 
+        [Fact]
+        public void MasterServerTesterSetToTheStandInHostsAndListsItsGame()
+        {
+            MasterServerStandIn.Server masterServer = new MasterServerStandIn.Server();
+            masterServer.Start(0);
+            try
+            {
+                UnityMasterServerTester tester = new GameObject("MasterServerTester").AddComponent<UnityMasterServerTester>();
+                tester.masterServerAddress = "127.0.0.1";
+                tester.masterServerPort = masterServer.Port;
+                tester.localServerPort = 0;
+                EngineLoop.Step();
+
+                GUI.Click("HOST");
+                Assert.True(EngineLoop.RunUntil(() => masterServer.HostCount == 1, 300));
+                GUI.Click("REQUEST HOSTLIST");
+                Assert.True(EngineLoop.RunUntil(() => GUI.drawnLabels.Any(l => l.StartsWith("Blade Racer | Test Game | Test Game Server | 1/8 | pswd: True | 127.0.0.1:")), 300));
+            }
+            finally
+            {
+                masterServer.Stop();
+            }
+        }
+
         // ---- helpers ----
 
         static GameObject MeshObject(string name, string meshName)
