@@ -105,8 +105,9 @@ namespace Start
 				Say("servers: " + string.Join(", ", list.hostList.Items));
 				Click(list.transform.Find("JoinButton").GetComponent<dfButton>());
 			}
-			Wait("joining", () => FNetwork.Running && !FNetwork.IsServer, 30f);
-			Say("joined " + FNetwork.ServerPlayer?.Name);
+			// On a client the server's player is known once its first player packet has come in.
+			Wait("joining", () => FNetwork.Running && FNetwork.ServerPlayer != null && !FNetwork.IsServer, 30f);
+			Say("joined " + FNetwork.ServerPlayer.Name);
 		}
 
 		public static FGUINetMatchLobby MatchLobby

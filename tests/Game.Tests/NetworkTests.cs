@@ -142,6 +142,7 @@ namespace Game.Tests
                 Assert.False(servers.panel.IsVisible);
 
                 DemoScript.JoinMatch(false);
+                Assert.Equal(Pilot, FNetwork.ServerPlayer.Name);
                 Until(() => DemoScript.LobbyRows().Length == 2, 30f);
                 Assert.Equal(new[] { Pilot + " [Host]|Hosting", DemoScript.WingmanName + "|Connected" }, DemoScript.LobbyRows());
                 DemoScript.Lobby("hello from the wingman", Pilot);
