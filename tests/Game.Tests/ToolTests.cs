@@ -357,21 +357,25 @@ namespace Game.Tests
         {
             MasterServerStandIn.Server masterServer = new MasterServerStandIn.Server();
             masterServer.Start(0);
+            bool registered = false;
+            LogCallback listen = (condition, stackTrace, type) => registered |= condition == "Server registered";
+            Application.logMessageReceived += listen;
             try
             {
                 UnityMasterServerTester tester = new GameObject("MasterServerTester").AddComponent<UnityMasterServerTester>();
-                tester.masterServerAddress = "127.0.0.1";
+                tester.masterServerAddress = tester.natFacilitatorAddress = tester.proxyAddress = tester.connectionTesterAddress = "127.0.0.1";
                 tester.masterServerPort = masterServer.Port;
                 tester.localServerPort = 0;
                 EngineLoop.Step();
 
                 GUI.Click("HOST");
-                Assert.True(EngineLoop.RunUntil(() => masterServer.HostCount == 1, 300));
+                Assert.True(EngineLoop.RunUntil(() => registered, 300));
                 GUI.Click("REQUEST HOSTLIST");
-                Assert.True(EngineLoop.RunUntil(() => GUI.drawnLabels.Any(l => l.StartsWith("Blade Racer | Test Game | Test Game Server | 1/8 | pswd: True | 127.0.0.1:")), 300));
+                Assert.True(EngineLoop.RunUntil(() => GUI.drawnLabels.Any(l => l.StartsWith(tester.gameTypeName + " | Test Game | Test Game Server | 1/8 | pswd: True | 127.0.0.1:")), 300));
             }
             finally
             {
+                Application.logMessageReceived -= listen;
                 masterServer.Stop();
             }
         }
