@@ -283,10 +283,11 @@ namespace Start
 		}
 
 		/// <summary>
-		/// The landing gear's contact part at position: a low box (size, its bottom at the gear's
-		/// bottom) that repairs the vehicle on a landing pad (FLandingGear) and takes a charging pad's
-		/// energy (EnergyReceiver, tagged for ChargingPad); with a wheel of radius, the gear rolls and
-		/// tells when it is on the ground.
+		/// The landing gear's contact part at position: a low box (size, about the gear's axle) that
+		/// repairs the vehicle on a landing pad (FLandingGear) and takes a charging pad's energy
+		/// (EnergyReceiver, tagged for ChargingPad); with a wheel of radius, the gear rolls and tells
+		/// when it is on the ground, and the box stays clear of the ground above the wheel's bottom
+		/// (a box down there drags along the ground once the plane tilts).
 		/// </summary>
 		static FLandingGear Gear(Transform parent, Vector3 position, Vector3 size, float radius)
 		{
@@ -297,7 +298,7 @@ namespace Start
 			{
 				Add<WheelCollider>(gear, w => w.radius = radius);
 			}
-			Add<BoxCollider>(gear, c => { c.size = size; c.center = new Vector3(0f, size.y / 2f - Mathf.Max(radius, size.y / 2f), 0f); });
+			Add<BoxCollider>(gear, c => c.size = size);
 			Add<EnergyReceiver>(gear);
 			return Add<FLandingGear>(gear, g => g.repairWhenLanded = true);
 		}

@@ -338,13 +338,13 @@ namespace Game.Tests
             VehicleController redPlane = red.actualVehicle;
             Transform battery = GameObject.Find(GameSceneBuilder.BatteryPickup).transform;
             Transform repair = GameObject.Find(GameSceneBuilder.RepairPickup).transform;
+            // Off the runway, whose pad would repair them (the other plane first: both stand at its start).
+            Rig.Hold(redPlane, new Vector3(0f, 200f, -600f));
             Flight.ArmAndThrottle(1f);
             EngineLoop.RunFor(1f);
             Flight.Throttle(0f);
             Assert.True(vc.battery.charge < vc.battery.capacity);
-            // Off the runway, whose pad would repair them.
             Rig.Hold(vc, new Vector3(0f, 200f, -500f));
-            Rig.Hold(redPlane, new Vector3(0f, 200f, -600f));
             vc.ApplyDamage(new FDamage(50f) { Owner = red });
             redPlane.ApplyDamage(new FDamage(50f) { Owner = GameController.localPlayer });
 
