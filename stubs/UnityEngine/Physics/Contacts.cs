@@ -212,10 +212,12 @@ namespace UnityEngine
         // Which of the body's colliders touch which surfaces where it stopped: wheels are grounded and brake, the others make collision contacts and, with no wheel on that surface, slide with friction.
         static void Touch(Rigidbody rb, List<Solid> solids, List<Collider> near, Vector3 pos, List<Vector3> normals, Vector3 impact, ref Vector3 velocity, float dt)
         {
+            Vector3 com = rb.rotation * rb.centerOfMass;
             foreach (Vector3 n in normals)
             {
                 float brake = 0f;
                 bool wheels = false, sliding = false;
+                List<Vector3> points = new List<Vector3>();
                 foreach (Solid s in solids)
                 {
                     foreach (Collider other in near)
@@ -236,6 +238,7 @@ namespace UnityEngine
                         {
                             continue;
                         }
+                        points.Add(point / count - pos - com);
                         WheelCollider wheel = s.collider as WheelCollider;
                         if (wheel != null)
                         {
@@ -257,6 +260,7 @@ namespace UnityEngine
                         });
                     }
                 }
+                rb.HoldOn(points, n, dt);
                 // On its wheels a body rolls (and brakes); on anything else it slides with friction.
                 Vector3 along = velocity - n * Vector3.Dot(velocity, n);
                 float slow = wheels ? brake / rb.mass * dt : sliding ? Friction * Math.Abs(Vector3.Dot(gravity, n)) * dt : 0f;

@@ -1,5 +1,6 @@
 // Stand-in for Unity's Rigidbody (UnityEngine): integrates forces, torques, gravity and drag on the fixed step (semi-implicit Euler); a static collider on its way stops it (Physics.Move).
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -396,6 +397,27 @@ namespace UnityEngine
             {
                 stillTime = 0f;
             }
+        }
+
+        // Resting on points of a surface (r from the center of mass; n the surface's normal), its weight holds the
+        // body from turning into the surface: the turn about the outermost point it presses slows by up to the
+        // weight's moment about that point (a stronger turn tips it over the point).
+        internal void HoldOn(List<Vector3> points, Vector3 n, float dt)
+        {
+            Vector3 tilt = angularVel - n * Vector3.Dot(angularVel, n);
+            float rate = tilt.magnitude;
+            if (rate < 1e-6f || isKinematic)
+            {
+                return;
+            }
+            Vector3 axis = tilt / rate;
+            float lever = 0f;
+            foreach (Vector3 r in points)
+            {
+                lever = Math.Max(lever, -Vector3.Dot(Vector3.Cross(axis, r), n));
+            }
+            float weight = useGravity ? Math.Max(0f, -Vector3.Dot(Physics.gravity, n)) * massValue : 0f;
+            angularVel -= axis * Math.Min(rate, weight * lever * dt / Vector3.Dot(axis, ScaleByInertia(axis)));
         }
 
         // Used by joints: this body takes a pose and the motion of the body it is fixed to.
