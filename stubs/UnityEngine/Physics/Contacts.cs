@@ -1,4 +1,4 @@
-// Stand-in for Unity's contact handling (UnityEngine): a plain contact, not a solver. A body that meets a static collider (one without a rigidbody) on its way through a step stops at its surface and keeps the motion along it; a body resting on one is held at its surface. Wheels hold the body too, are grounded while they touch and brake along the surface with their brakeTorque; a body resting on other colliders slides with friction. No bounce or turning from the contact.
+// Stand-in for Unity's contact handling (UnityEngine): a plain contact, not a solver. A body that meets a static collider (one without a rigidbody) on its way through a step stops at its surface and keeps the motion along it; a body resting on one is held at its surface. Wheels hold the body too, are grounded while they touch and brake along the surface with their brakeTorque; a body resting on other colliders slides with friction. A resting body's weight holds it from turning into the surface about the points it rests on (up to its moment about them). No bounce.
 using System;
 using System.Collections.Generic;
 
@@ -209,7 +209,7 @@ namespace UnityEngine
             normals.Add(n);
         }
 
-        // Which of the body's colliders touch which surfaces where it stopped: wheels are grounded and brake, the others make collision contacts and, with no wheel on that surface, slide with friction.
+        // Which of the body's colliders touch which surfaces where it stopped: wheels are grounded and brake, the others make collision contacts and, with no wheel on that surface, slide with friction; the body's weight on those points holds its turning into the surface.
         static void Touch(Rigidbody rb, List<Solid> solids, List<Collider> near, Vector3 pos, List<Vector3> normals, Vector3 impact, ref Vector3 velocity, float dt)
         {
             Vector3 com = rb.rotation * rb.centerOfMass;
