@@ -6,8 +6,8 @@ namespace Start
 	/// <summary>
 	/// The networked prefabs: the player another program replicates (its FPlayer on a network view
 	/// that goes when its owner leaves, kept across scenes like the local player), the network view
-	/// on each vehicle, which streams its rigidbody and is replicated when the vehicle is made, and
-	/// the game modes' view ids.
+	/// on each vehicle, which streams its rigidbody, is replicated when the vehicle is made and sends
+	/// its retractable gear's toggle, and the game modes' view ids.
 	/// </summary>
 	public static partial class Prefabs
 	{
@@ -56,7 +56,7 @@ namespace Start
 				GameObject prefab = Resources.Load(resource) as GameObject;
 				if (prefab != null && prefab.GetComponent<FNetView>() == null)
 				{
-					Add<FNetRigidbody>(prefab, v =>
+					FNetRigidbody view = Add<FNetRigidbody>(prefab, v =>
 					{
 						v.WatchedRigidbody = prefab.GetComponent<Rigidbody>();
 						v.synchronizationTarget = FNetView.SynchronizationTarget.PositionAndRotation;
@@ -65,6 +65,10 @@ namespace Start
 						v.setsIsKinematic = true;
 						v.Id = null;
 					});
+					foreach (BasicServo_LandingGearAnimated gear in prefab.GetComponents<BasicServo_LandingGearAnimated>())
+					{
+						gear.netView = view;
+					}
 				}
 			}
 		}

@@ -15,6 +15,7 @@ namespace Start
 	public static partial class Prefabs
 	{
 		public const string Paint = "Paint";
+		public const string GearClip = "GearRetract";
 
 		static void VehiclePrefabs()
 		{
@@ -28,7 +29,7 @@ namespace Start
 		/// An electric high-wing trainer of 2 kg and 1.2 m span on a tricycle gear: rigidbody and
 		/// body box, one propeller motor on the battery (1.2 kgf static thrust: about 20 m/s level,
 		/// lift-off at about 12 m/s), the aerodynamic parts with their servos (realistic physics), the
-		/// arcade flight model, the plane stabilizer and the wheel brakes.
+		/// arcade flight model, the plane stabilizer, the wheel brakes and the retractable gear.
 		/// </summary>
 		public static GameObject Trainer()
 		{
@@ -107,6 +108,20 @@ namespace Start
 					b.inputSmallerThan = true;
 					b.inputBrakeStart = 0.1f;
 					b.maxBrakeTorque = 15f;
+				}),
+				// The retractable gear on the gear channel, lowered at the start: the clip runs from down
+				// (0) to up (1) and the wheels are off while it is up. It sits on the vehicle, whose
+				// network view sends its toggle to the other programs.
+				Add<BasicServo_LandingGearAnimated>(go, g =>
+				{
+					g.inputId = InputId.CH5;
+					g.animation = Make<Animation>("GearLegs", graphics.transform, a => a.AddClip(new AnimationClip(), GearClip));
+					g.animationName = GearClip;
+					g.gearDown = true;
+					g.gearDownTime = 0f;
+					g.gearUpTIme = 1f;
+					g.animationLength = 1f;
+					g.wheels = new WheelCollider[] { nose, main };
 				}),
 			};
 

@@ -470,8 +470,13 @@ namespace Game.Tests
 
             Flight.Sticks.SetInput(InputId.Pitch, 0f);
             Flight.Throttle(0f);
+            // The gear channel retracts the gear (its wheels go once it is up) and lowers it again.
+            Rig.Press(InputId.CH5);
+            Assert.True(EngineLoop.RunUntil(() => wheels.All(w => !w.enabled), 120));
+            Rig.Press(InputId.CH5);
+            Assert.True(wheels.All(w => w.enabled));
             Assert.True(EngineLoop.RunUntil(() => plane.thisRigidbodyVelocityMagnitude < 0.5f, 900), "at " + plane.this_transform.position);
-            Assert.True(atHome);
+            Assert.True(atHome, "at " + plane.this_transform.position);
             Assert.True(plane.active);
             Assert.InRange(plane.this_transform.position.y, 1.9f, 3f);
         }
