@@ -16,6 +16,8 @@ namespace Start
 	{
 		public const string Paint = "Paint";
 		public const string GearClip = "GearRetract";
+		public const string BumpSound = "Bump";
+		public const string CrashSound = "Crash";
 
 		static void VehiclePrefabs()
 		{
@@ -262,8 +264,9 @@ namespace Start
 
 		/// <summary>
 		/// The vehicle's settings both vehicles share: its type and name (the prefab's), its parts
-		/// (the arcade model is found on the vehicle), health, ground layer, wind, control mode, its
-		/// spawn point (under the gear, at bottom) and the camera's distance and height.
+		/// (the arcade model is found on the vehicle), health, collision sounds, ground layer, wind,
+		/// control mode, its spawn point (under the gear, at bottom) and the camera's distance and
+		/// height.
 		/// </summary>
 		static void Controller(RCVehicleController c, FVehicleType type, Rigidbody rb, FVehicleGraphics graphics, BasicEngine[] engines, BasicServo[] servos, FVehicleStabilizerBase stabilizer, float bottom, float distance, float height)
 		{
@@ -281,6 +284,23 @@ namespace Start
 			c.energyReceivers = c.GetComponentsInChildren<EnergyReceiver>(true);
 			c.maxHealth = 100f;
 			c.collisionThreshold = 30f;
+			// A hit plays its one-shot (VehicleController finds the handler among its children): a
+			// bump, or a crash from the speed that damages the vehicle.
+			Make<FCollisionSoundHandler>("CollisionSound", t, h =>
+			{
+				h.maxCollisionMagnitude = 2f * c.collisionThreshold;
+				h.materialSounds = new FMaterialCollisionSound[]
+				{
+					new FMaterialCollisionSound
+					{
+						sounds = new FCollisionSound[]
+						{
+							new FCollisionSound { sound = new FSound { clip = AudioClip.Create(BumpSound, 11025, 1, 44100, false) }, valueRange = new Vector2(0f, 0.5f) },
+							new FCollisionSound { sound = new FSound { clip = AudioClip.Create(CrashSound, 44100, 1, 44100, false) }, valueRange = new Vector2(0.5f, 1f) },
+						},
+					},
+				};
+			});
 			c.groundHeightLayerMask = (1 << GameSceneBuilder.GroundLayer) | (1 << GameSceneBuilder.RoadLayer);
 			// The air moves with the wind in realistic physics too.
 			c.addWind = true;

@@ -221,6 +221,7 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => vc.this_transform.forward.y < -0.7f || crashedAt != null, 600), "at " + vc.this_transform.position);
             Flight.Sticks.SetInput(InputId.Pitch, 0.3f);
             Assert.True(EngineLoop.RunUntil(() => crashedAt != null, 900), "no crash, at " + vc.this_transform.position);
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.isPlaying && a.clip != null && a.clip.name == Prefabs.CrashSound);
             Flight.Sticks.SetInput(InputId.Pitch, 0f);
             Flight.Throttle(0f);
             Assert.False(vc.active);
