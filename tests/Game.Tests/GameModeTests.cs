@@ -64,7 +64,7 @@ namespace Game.Tests
         /// item button until the scenario, game mode, level and vehicle wanted show, and Next; then
         /// Play. Returns once the level's game mode is loaded in the game scene.
         /// </summary>
-        static void Choose(string mode, string level, bool multiplayer = false, string vehicle = GameCatalogue.Vehicle)
+        static void Choose(string mode, string level, bool multiplayer = false, string vehicle = GameCatalogue.Vehicle, bool realistic = false)
         {
             FGameGUIControllerMenu menu = GameController.menuGUIController;
             Until(() => menu.startPanel.actualStatus);
@@ -78,6 +78,10 @@ namespace Game.Tests
                 if (shown.name == "PlayPanel")
                 {
                     break;
+                }
+                if (realistic && shown.name == "GameModePanel")
+                {
+                    Click(((FGameGUI_Menu_GameModeSelect_rcp)shown).realisticModeButton);
                 }
                 FGameGUI_Menu_ItemSelect_rcp items = (FGameGUI_Menu_ItemSelect_rcp)shown;
                 string wanted = shown.name == "GameModePanel" ? mode : shown.name == "TrackPanel" ? level : shown.name == "VehiclePanel" ? vehicle : Scenario;
@@ -893,7 +897,7 @@ namespace Game.Tests
         public void CargoBriefingStartsTheRoundAndTheCrateLoadedInTheCollectZoneAndDroppedOnTheDropZoneCompletesIt()
         {
             BootAndLogIn();
-            Choose(GameCatalogue.Cargo, GameCatalogue.Cargo);
+            Choose(GameCatalogue.Cargo, GameCatalogue.Cargo, false, GameCatalogue.Vehicle, true);
             // Its briefing on the start panel: the last page's Next starts the round.
             Until(() => AtStartPanel(GameCatalogue.Cargo));
             FGUIMissionPanel briefing = PauseMenu.missionPanel;
@@ -901,16 +905,24 @@ namespace Game.Tests
             Click(briefing.nextButton);
             Assert.False(PauseMenu.actualStatus);
             Until(() => GameMode.gameStarted);
-            Hover();
             Assert.True(Hud.gameModeHasMap);
             VehicleCargoBay bay = Assert.IsType<VehicleCargoBay>(Vehicle.addonController.currentAddon);
             CargoDropZone drop = GameMode.GetComponentInChildren<CargoDropZone>();
             CargoCollectZone collect = GameMode.GetComponentInChildren<CargoCollectZone>();
 
-            FlyTo(collect.transform.position + new Vector3(0f, 300f, 0f));
-            Until(() => bay.actualCargo.Count == 1, Prefabs.CargoLoadTime + 1f);
+            // Flown from the runway: it taxis on into the collect zone, slowing with the throttle
+            // off, while the bay loads the crate.
+            Flight.ArmAndThrottle(0.35f);
+            Until(() => Vehicle.this_transform.position.z > collect.transform.position.z - 250f);
+            Flight.Throttle(0f);
+            Until(() => bay.actualCargo.Count == 1, 10f);
             Assert.True(bay.bayDoorStatus);
-            FlyTo(drop.transform.position + new Vector3(0f, 300f, 0f));
+            // Off the ground with the bay, a little up elevator held from the start of the run, and
+            // climbing north to the field.
+            Sticks.SetInput(InputId.Pitch, -0.1f);
+            Flight.Throttle(1f);
+            Until(() => Vehicle.this_transform.position.z > drop.transform.position.z - 400f);
+            Assert.True(Vehicle.this_transform.position.y > 50f, "at " + Vehicle.this_transform.position);
             Assert.False(bay.bayDoorStatus);
             Press(InputId.AddonTrigger);
             Assert.Single(bay.actualCargo);
@@ -918,6 +930,7 @@ namespace Game.Tests
 
             Press(InputId.AimMode);
             Assert.True(bay.bayDoorStatus);
+            Until(() => Vehicle.this_transform.position.z > drop.transform.position.z - 60f);
             Press(InputId.AddonTrigger);
             Assert.Empty(bay.actualCargo);
             Until(() => drop.receivedCargo == 1, 2f);
