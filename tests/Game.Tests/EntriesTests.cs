@@ -260,9 +260,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheStartLocationChosenInTheScenarioTabMovesThePlaneAndTheStripsButtonGoesRoundItsSlots()
+        public void TheStartLocationChosenInTheScenarioTabMovesThePlaneWhichStaysParkedInTheWindAndTheStripsButtonGoesRoundItsSlots()
         {
             BootAndLogIn();
+            ChooseUntil("GameModePanel", GameCatalogue.FreeFlight);
+            Click(((FGameGUI_Menu_GameModeSelect_rcp)GameController.menuGUIController.actualPanel).realisticModeButton);
             Play(GameCatalogue.FreeFlight);
             FVehicleHomeLandingStrip hangar = (FVehicleHomeLandingStrip)GameController.vehicleHomesController.GetVehicleHome(GameSceneBuilder.Hangar);
             PauseMenu("SettingsButton");
@@ -277,9 +279,17 @@ namespace Game.Tests
             Click(start.goButton);
             Assert.Same(hangar, GameController.actualPlayerHome);
             Assert.Equal(hangar.spawnPosition.position, Vehicle.spawnTransform.position);
+            // A wind from behind (5 m/s from the south).
+            Settings.scenarioSettingsPanel.windStrengthSlider.Value = 25f;
+            Settings.scenarioSettingsPanel.windDirectionSlider.Value = 50f;
             Click(Settings.transform.Find("CloseButton").GetComponent<dfButton>());
             Click(Hud.pauseMenu.playButton);
             Until(() => !GameController.gamePaused);
+
+            // Parked with the motor off, the plane stays on the ground, its weight holding it level.
+            EngineLoop.RunFor(3f);
+            Assert.InRange(Vehicle.this_transform.position.y, 1.9f, 2.1f);
+            Assert.True(Vector3.Angle(Vehicle.this_transform.up, Vector3.up) < 1f, "tilted " + Vehicle.this_transform.eulerAngles);
 
             FGameGUIControllerRC_plane hud = (FGameGUIControllerRC_plane)Hud;
             Until(() => hud.onLandingStripPanel.actualStatus);
