@@ -15,6 +15,9 @@ namespace Start
 	public static partial class Prefabs
 	{
 		public const string Paint = "Paint";
+		public const string GearClip = "GearRetract";
+		public const string BumpSound = "Bump";
+		public const string CrashSound = "Crash";
 
 		static void VehiclePrefabs()
 		{
@@ -28,7 +31,7 @@ namespace Start
 		/// An electric high-wing trainer of 2 kg and 1.2 m span on a tricycle gear: rigidbody and
 		/// body box, one propeller motor on the battery (1.2 kgf static thrust: about 20 m/s level,
 		/// lift-off at about 12 m/s), the aerodynamic parts with their servos (realistic physics), the
-		/// arcade flight model, the plane stabilizer and the wheel brakes.
+		/// arcade flight model, the plane stabilizer, the wheel brakes and the retractable gear.
 		/// </summary>
 		public static GameObject Trainer()
 		{
@@ -107,6 +110,20 @@ namespace Start
 					b.inputSmallerThan = true;
 					b.inputBrakeStart = 0.1f;
 					b.maxBrakeTorque = 15f;
+				}),
+				// The retractable gear on the gear channel, lowered at the start: the clip runs from down
+				// (0) to up (1) and the wheels are off while it is up. It sits on the vehicle, whose
+				// network view sends its toggle to the other programs.
+				Add<BasicServo_LandingGearAnimated>(go, g =>
+				{
+					g.inputId = InputId.CH5;
+					g.animation = Make<Animation>("GearLegs", graphics.transform, a => a.AddClip(new AnimationClip(), GearClip));
+					g.animationName = GearClip;
+					g.gearDown = true;
+					g.gearDownTime = 0f;
+					g.gearUpTIme = 1f;
+					g.animationLength = 1f;
+					g.wheels = new WheelCollider[] { nose, main };
 				}),
 			};
 
@@ -247,8 +264,9 @@ namespace Start
 
 		/// <summary>
 		/// The vehicle's settings both vehicles share: its type and name (the prefab's), its parts
-		/// (the arcade model is found on the vehicle), health, ground layer, wind, control mode, its
-		/// spawn point (under the gear, at bottom) and the camera's distance and height.
+		/// (the arcade model is found on the vehicle), health, collision sounds, ground layer, wind,
+		/// control mode, its spawn point (under the gear, at bottom) and the camera's distance and
+		/// height.
 		/// </summary>
 		static void Controller(RCVehicleController c, FVehicleType type, Rigidbody rb, FVehicleGraphics graphics, BasicEngine[] engines, BasicServo[] servos, FVehicleStabilizerBase stabilizer, float bottom, float distance, float height)
 		{
@@ -266,6 +284,23 @@ namespace Start
 			c.energyReceivers = c.GetComponentsInChildren<EnergyReceiver>(true);
 			c.maxHealth = 100f;
 			c.collisionThreshold = 30f;
+			// A hit plays its one-shot (VehicleController finds the handler among its children): a
+			// bump, or a crash from the speed that damages the vehicle.
+			Make<FCollisionSoundHandler>("CollisionSound", t, h =>
+			{
+				h.maxCollisionMagnitude = 2f * c.collisionThreshold;
+				h.materialSounds = new FMaterialCollisionSound[]
+				{
+					new FMaterialCollisionSound
+					{
+						sounds = new FCollisionSound[]
+						{
+							new FCollisionSound { sound = new FSound { clip = AudioClip.Create(BumpSound, 11025, 1, 44100, false) }, valueRange = new Vector2(0f, 0.5f) },
+							new FCollisionSound { sound = new FSound { clip = AudioClip.Create(CrashSound, 44100, 1, 44100, false) }, valueRange = new Vector2(0.5f, 1f) },
+						},
+					},
+				};
+			});
 			c.groundHeightLayerMask = (1 << GameSceneBuilder.GroundLayer) | (1 << GameSceneBuilder.RoadLayer);
 			// The air moves with the wind in realistic physics too.
 			c.addWind = true;
@@ -283,10 +318,11 @@ namespace Start
 		}
 
 		/// <summary>
-		/// The landing gear's contact part at position: a low box (size, its bottom at the gear's
-		/// bottom) that repairs the vehicle on a landing pad (FLandingGear) and takes a charging pad's
-		/// energy (EnergyReceiver, tagged for ChargingPad); with a wheel of radius, the gear rolls and
-		/// tells when it is on the ground.
+		/// The landing gear's contact part at position: a low box (size, about the gear's axle) that
+		/// repairs the vehicle on a landing pad (FLandingGear) and takes a charging pad's energy
+		/// (EnergyReceiver, tagged for ChargingPad); with a wheel of radius, the gear rolls and tells
+		/// when it is on the ground, and the box stays clear of the ground above the wheel's bottom
+		/// (a box down there drags along the ground once the plane tilts).
 		/// </summary>
 		static FLandingGear Gear(Transform parent, Vector3 position, Vector3 size, float radius)
 		{
@@ -297,7 +333,7 @@ namespace Start
 			{
 				Add<WheelCollider>(gear, w => w.radius = radius);
 			}
-			Add<BoxCollider>(gear, c => { c.size = size; c.center = new Vector3(0f, size.y / 2f - Mathf.Max(radius, size.y / 2f), 0f); });
+			Add<BoxCollider>(gear, c => c.size = size);
 			Add<EnergyReceiver>(gear);
 			return Add<FLandingGear>(gear, g => g.repairWhenLanded = true);
 		}

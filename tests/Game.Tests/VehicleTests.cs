@@ -221,6 +221,7 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => vc.this_transform.forward.y < -0.7f || crashedAt != null, 600), "at " + vc.this_transform.position);
             Flight.Sticks.SetInput(InputId.Pitch, 0.3f);
             Assert.True(EngineLoop.RunUntil(() => crashedAt != null, 900), "no crash, at " + vc.this_transform.position);
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.isPlaying && a.clip != null && a.clip.name == Prefabs.CrashSound);
             Flight.Sticks.SetInput(InputId.Pitch, 0f);
             Flight.Throttle(0f);
             Assert.False(vc.active);
@@ -338,13 +339,13 @@ namespace Game.Tests
             VehicleController redPlane = red.actualVehicle;
             Transform battery = GameObject.Find(GameSceneBuilder.BatteryPickup).transform;
             Transform repair = GameObject.Find(GameSceneBuilder.RepairPickup).transform;
+            // Off the runway, whose pad would repair them (the other plane first: both stand at its start).
+            Rig.Hold(redPlane, new Vector3(0f, 200f, -600f));
             Flight.ArmAndThrottle(1f);
             EngineLoop.RunFor(1f);
             Flight.Throttle(0f);
             Assert.True(vc.battery.charge < vc.battery.capacity);
-            // Off the runway, whose pad would repair them.
             Rig.Hold(vc, new Vector3(0f, 200f, -500f));
-            Rig.Hold(redPlane, new Vector3(0f, 200f, -600f));
             vc.ApplyDamage(new FDamage(50f) { Owner = red });
             redPlane.ApplyDamage(new FDamage(50f) { Owner = GameController.localPlayer });
 
@@ -470,8 +471,13 @@ namespace Game.Tests
 
             Flight.Sticks.SetInput(InputId.Pitch, 0f);
             Flight.Throttle(0f);
+            // The gear channel retracts the gear (its wheels go once it is up) and lowers it again.
+            Rig.Press(InputId.CH5);
+            Assert.True(EngineLoop.RunUntil(() => wheels.All(w => !w.enabled), 120));
+            Rig.Press(InputId.CH5);
+            Assert.True(wheels.All(w => w.enabled));
             Assert.True(EngineLoop.RunUntil(() => plane.thisRigidbodyVelocityMagnitude < 0.5f, 900), "at " + plane.this_transform.position);
-            Assert.True(atHome);
+            Assert.True(atHome, "at " + plane.this_transform.position);
             Assert.True(plane.active);
             Assert.InRange(plane.this_transform.position.y, 1.9f, 3f);
         }
