@@ -180,46 +180,65 @@ namespace Start
 
 		/// <summary>
 		/// Goes through the menu's panels to Play: single player (or the players' button named), the
-		/// airfield, the game mode named (its first level) and the trainer, each shown with the
-		/// panel's arrow buttons.
+		/// airfield, the game mode named (and the physics button named, if one is), the level named
+		/// (else the one shown) and the vehicle named, each shown with the panel's arrow buttons.
 		/// </summary>
-		public static void ChooseAndPlay(string mode = GameCatalogue.FreeFlight, string playersButton = "SinglePlayerButton")
+		public static void ChooseAndPlay(string mode = GameCatalogue.FreeFlight, string playersButton = "SinglePlayerButton", string level = null, string vehicle = GameCatalogue.Vehicle, string physicsButton = null)
 		{
-			FGameGUIControllerMenu menu = GameController.menuGUIController;
-			Click(Button("MenuGUI/UI Root/FirstPanel/" + playersButton));
-			FGUIBasePanel shown = menu.startPanel;
-			while (true)
-			{
-				FGUIBasePanel previous = shown;
-				Wait("the next menu panel", () => menu.actualPanel != previous && menu.actualPanel.actualStatus);
-				shown = menu.actualPanel;
-				if (shown.name == "PlayPanel")
-				{
-					break;
-				}
-				FGameGUI_Menu_ItemSelect_rcp items = shown as FGameGUI_Menu_ItemSelect_rcp;
-				if (items != null && items.type != FGameDataType.Track)
-				{
-					Show(items, items.type == FGameDataType.Scenario ? GameCatalogue.Scenario : items.type == FGameDataType.GameMode ? mode : GameCatalogue.Vehicle);
-				}
-				Say(shown.name + ": " + (items != null && items.actualItem != null ? items.actualItem.name : "-"));
-				Click(Button("MenuGUI/UI Root/GeneralButtons/NextButton"));
-			}
+			Choose("PlayPanel", mode, playersButton, level, vehicle, physicsButton);
 			Say("chosen: " + FGameData.actualScenario + " / " + FGameData.actualGameMode + " / " + FGameData.actualTrack + " / " + FGameData.actualVehicle);
 			Click(Button("MenuGUI/UI Root/PlayPanel/PlayButton"));
 		}
 
 		/// <summary>
-		/// Clicks the panel's next-item arrow until the item named shows (the menu starts from the
-		/// last choice).
+		/// From the panel shown (on the first panel, the players' button named): on each panel the
+		/// next-item arrow until the airfield, the game mode, the level (when one is named) and the
+		/// vehicle wanted show (the menu starts from the last choice), with the game mode panel's
+		/// physics button named clicked, and Next, until the panel named shows.
+		/// </summary>
+		public static void Choose(string panel, string mode, string playersButton = "SinglePlayerButton", string level = null, string vehicle = GameCatalogue.Vehicle, string physicsButton = null)
+		{
+			FGameGUIControllerMenu menu = GameController.menuGUIController;
+			Wait("the menu", () => menu.actualPanel != null && menu.actualPanel.actualStatus);
+			FGUIBasePanel shown = null;
+			if (menu.actualPanel == menu.startPanel)
+			{
+				Click(Button("MenuGUI/UI Root/FirstPanel/" + playersButton));
+				shown = menu.startPanel;
+			}
+			while (true)
+			{
+				FGUIBasePanel previous = shown;
+				Wait("the next menu panel", () => menu.actualPanel != previous && menu.actualPanel.actualStatus);
+				shown = menu.actualPanel;
+				FGameGUI_Menu_ItemSelect_rcp items = shown as FGameGUI_Menu_ItemSelect_rcp;
+				if (items != null)
+				{
+					Show(items, items.type == FGameDataType.Scenario ? GameCatalogue.Scenario : items.type == FGameDataType.GameMode ? mode : items.type == FGameDataType.Track ? level : vehicle);
+					Say(shown.name + ": " + (items.actualItem != null ? items.actualItem.name : "-"));
+				}
+				if (items != null && items.type == FGameDataType.GameMode && physicsButton != null)
+				{
+					Click(Button("MenuGUI/UI Root/" + shown.name + "/" + physicsButton));
+				}
+				if (shown.name == panel)
+				{
+					return;
+				}
+				Click(Button("MenuGUI/UI Root/GeneralButtons/NextButton"));
+			}
+		}
+
+		/// <summary>
+		/// Clicks the panel's next-item arrow until the item named shows (none named: the one shown).
 		/// </summary>
 		static void Show(FGameGUI_Menu_ItemSelect_rcp items, string name)
 		{
-			for (int i = 0; i < 20 && (items.actualItem == null || items.actualItem.name != name); i++)
+			for (int i = 0; name != null && i < items.itemList.Count && (items.actualItem == null || items.actualItem.name != name); i++)
 			{
 				Click(Button("MenuGUI/UI Root/" + items.name + "/NextItemButton"));
 			}
-			if (items.actualItem == null || items.actualItem.name != name)
+			if (name != null && (items.actualItem == null || items.actualItem.name != name))
 			{
 				throw new DemoFailed(items.name + " does not offer " + name);
 			}

@@ -27,40 +27,10 @@ namespace Game.Tests
             get { return GameController.localPlayer.actualVehicle; }
         }
 
-        /// <summary>Single player (from the first panel), then the general Next until the panel named shows, the game mode panel's Next item button going round to the mode wanted.</summary>
-        static void ChooseUntil(string panel, string mode)
+        /// <summary>The game mode chosen (with the physics button named, if one is), Play, and the start panel's Play.</summary>
+        static void Play(string mode, string physicsButton = null)
         {
-            FGameGUIControllerMenu menu = GameController.menuGUIController;
-            if (menu.actualPanel == menu.startPanel)
-            {
-                Click(Button(Menu + "FirstPanel/SinglePlayerButton"));
-            }
-            while (true)
-            {
-                Until(() => menu.actualPanel != menu.startPanel && menu.actualPanel.actualStatus);
-                FGameGUI_Menu_ItemSelect_rcp items = menu.actualPanel as FGameGUI_Menu_ItemSelect_rcp;
-                if (items != null && items.type == FGameDataType.GameMode)
-                {
-                    while (items.actualItem.name != mode)
-                    {
-                        Click(Button(Menu + items.name + "/NextItemButton"));
-                    }
-                }
-                if (menu.actualPanel.name == panel)
-                {
-                    return;
-                }
-                FGUIBasePanel shown = menu.actualPanel;
-                Click(Button(Menu + "GeneralButtons/NextButton"));
-                Until(() => menu.actualPanel != shown);
-            }
-        }
-
-        /// <summary>The game mode chosen, Play, and the start panel's Play.</summary>
-        static void Play(string mode)
-        {
-            ChooseUntil("PlayPanel", mode);
-            Click(Button(Menu + "PlayPanel/PlayButton"));
+            DemoScript.ChooseAndPlay(mode, "SinglePlayerButton", null, GameCatalogue.Vehicle, physicsButton);
             Until(() => MainController.actualSceneType == FSceneType.GameScene && Hud != null && Hud.pauseMenu.gameModeStartMode && Hud.pauseMenu.actualStatus);
             Click(Hud.pauseMenu.playButton);
             Until(() => GameController.gameMode.gameStarted);
@@ -176,7 +146,7 @@ namespace Game.Tests
             Until(() => GameController.menuGUIController != null && GameController.menuGUIController.startPanel.actualStatus);
             Until(() => Button(Menu + "FirstPanel/SinglePlayerButton").AcceptsUserInput);
 
-            ChooseUntil("GameModePanel", GameCatalogue.Rodeo);
+            DemoScript.Choose("GameModePanel", GameCatalogue.Rodeo);
             dfLabel top = GameObject.Find(Menu + "GameModePanel/LeaderboardPoster").GetComponent<FGameGUI_Menu_ULeaderboardPanel_rcp>().scoreLines[0];
             Until(() => top.Text == "1. " + DemoScript.PilotName + "  1200");
 
@@ -284,9 +254,7 @@ namespace Game.Tests
         public void TheStartLocationChosenInTheScenarioTabMovesThePlaneWhichStaysParkedInTheWindAndTheStripsButtonGoesRoundItsSlots()
         {
             BootAndLogIn();
-            ChooseUntil("GameModePanel", GameCatalogue.FreeFlight);
-            Click(((FGameGUI_Menu_GameModeSelect_rcp)GameController.menuGUIController.actualPanel).realisticModeButton);
-            Play(GameCatalogue.FreeFlight);
+            Play(GameCatalogue.FreeFlight, "RealisticModeButton");
             FVehicleHomeLandingStrip hangar = (FVehicleHomeLandingStrip)GameController.vehicleHomesController.GetVehicleHome(GameSceneBuilder.Hangar);
             PauseMenu("SettingsButton");
             Click(Settings.Button_Scenario);

@@ -60,39 +60,13 @@ namespace Game.Tests
         #region playing
 
         /// <summary>
-        /// The user's clicks in the menu: Single player or Multiplayer, then on each panel the Next
-        /// item button until the scenario, game mode, level and vehicle wanted show, and Next; then
-        /// Play. Returns once the level's game mode is loaded in the game scene.
+        /// The user's clicks in the menu (DemoScript's): Single player or Multiplayer, the scenario,
+        /// game mode (with realistic physics, if asked), level and vehicle wanted, and Play. Returns
+        /// once the level's game mode is loaded in the game scene.
         /// </summary>
         static void Choose(string mode, string level, bool multiplayer = false, string vehicle = GameCatalogue.Vehicle, bool realistic = false)
         {
-            FGameGUIControllerMenu menu = GameController.menuGUIController;
-            Until(() => menu.startPanel.actualStatus);
-            Click(Button(Menu + "FirstPanel/" + (multiplayer ? "MultiplayerButton" : "SinglePlayerButton")));
-            FGUIBasePanel shown = menu.startPanel;
-            while (true)
-            {
-                FGUIBasePanel previous = shown;
-                Until(() => menu.actualPanel != previous && menu.actualPanel.actualStatus);
-                shown = menu.actualPanel;
-                if (shown.name == "PlayPanel")
-                {
-                    break;
-                }
-                if (realistic && shown.name == "GameModePanel")
-                {
-                    Click(((FGameGUI_Menu_GameModeSelect_rcp)shown).realisticModeButton);
-                }
-                FGameGUI_Menu_ItemSelect_rcp items = (FGameGUI_Menu_ItemSelect_rcp)shown;
-                string wanted = shown.name == "GameModePanel" ? mode : shown.name == "TrackPanel" ? level : shown.name == "VehiclePanel" ? vehicle : Scenario;
-                for (int i = 0; items.actualItem.name != wanted; i++)
-                {
-                    Assert.True(i < items.itemList.Count, wanted + " is not offered");
-                    Click(Button(Menu + shown.name + "/NextItemButton"));
-                }
-                Click(Button(Menu + "GeneralButtons/NextButton"));
-            }
-            Click(Button(Menu + "PlayPanel/PlayButton"));
+            DemoScript.ChooseAndPlay(mode, multiplayer ? "MultiplayerButton" : "SinglePlayerButton", level, vehicle, realistic ? "RealisticModeButton" : null);
             Until(() => Application.loadedLevelName == Scenario && GameMode != null && FGameData.actualTrack.name == level
                 && GameController.startStatus >= FGameStartStatus.GameModeLoaded);
         }

@@ -365,8 +365,6 @@ namespace Game.Tests
     /// </summary>
     public class FlightFromTheMenuTests : ProgramTest
     {
-        const string Menu = "MenuGUI/UI Root/";
-
         /// <summary>
         /// Single player, the airfield's free flight with realistic or arcade physics, the vehicle,
         /// Play, and Play on the start panel.
@@ -374,23 +372,7 @@ namespace Game.Tests
         static VehicleController FromMenu(string vehicle, bool realistic)
         {
             BootAndLogIn();
-            FGameGUIControllerMenu menu = GameController.menuGUIController;
-            Click(Button(Menu + "FirstPanel/SinglePlayerButton"));
-            Until(() => menu.actualPanel.name == "ScenarioPanel" && menu.actualPanel.actualStatus);
-            Click(Button(Menu + "GeneralButtons/NextButton"));
-            Until(() => menu.actualPanel.name == "GameModePanel" && menu.actualPanel.actualStatus);
-            FGameGUI_Menu_GameModeSelect_rcp modes = (FGameGUI_Menu_GameModeSelect_rcp)menu.actualPanel;
-            Click(realistic ? modes.realisticModeButton : modes.arcadeModeButton);
-            Click(Button(Menu + "GeneralButtons/NextButton"));
-            Until(() => menu.actualPanel.name == "VehiclePanel" && menu.actualPanel.actualStatus);
-            FGameGUI_Menu_ItemSelect_rcp vehicles = (FGameGUI_Menu_ItemSelect_rcp)menu.actualPanel;
-            while (vehicles.actualItem.name != vehicle)
-            {
-                Click(Button(Menu + "VehiclePanel/NextItemButton"));
-            }
-            Click(Button(Menu + "GeneralButtons/NextButton"));
-            Until(() => menu.actualPanel.name == "PlayPanel" && menu.actualPanel.actualStatus);
-            Click(Button(Menu + "PlayPanel/PlayButton"));
+            DemoScript.ChooseAndPlay(GameCatalogue.FreeFlight, "SinglePlayerButton", null, vehicle, realistic ? "RealisticModeButton" : "ArcadeModeButton");
             Until(() => GameController.sceneGUIController != null && GameController.sceneGUIController.pauseMenu.gameModeStartMode && GameController.sceneGUIController.pauseMenu.actualStatus);
             Click(GameController.sceneGUIController.pauseMenu.playButton);
             Until(() => GameController.gameMode.gameStarted);
