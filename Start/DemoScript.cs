@@ -216,10 +216,10 @@ namespace Start
 				{
 					Show(items, items.type == FGameDataType.Scenario ? GameCatalogue.Scenario : items.type == FGameDataType.GameMode ? mode : items.type == FGameDataType.Track ? level : vehicle);
 					Say(shown.name + ": " + (items.actualItem != null ? items.actualItem.name : "-"));
-				}
-				if (items != null && items.type == FGameDataType.GameMode && physicsButton != null)
-				{
-					Click(Button("MenuGUI/UI Root/" + shown.name + "/" + physicsButton));
+					if (items.type == FGameDataType.GameMode && physicsButton != null)
+					{
+						Click(Button("MenuGUI/UI Root/" + shown.name + "/" + physicsButton));
+					}
 				}
 				if (shown.name == panel)
 				{

@@ -93,10 +93,7 @@ namespace Game.Tests
         static void StartAgain()
         {
             EngineLoop.Reset();
-            FGameData.actualScenario = null;
-            FGameData.actualGameMode = null;
-            FGameData.actualTrack = null;
-            FGameData.actualVehicle = null;
+            ForgetThePreviousProgram();
             BootAndLogIn();
         }
 

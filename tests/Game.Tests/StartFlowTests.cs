@@ -22,6 +22,12 @@ namespace Game.Tests
         {
             server.Start(0);
             LorsaVexConst.kLoginServerURLBase = server.BaseUrl;
+            ForgetThePreviousProgram();
+        }
+
+        /// <summary>What the game's statics still hold from the program before, which a new program starts without.</summary>
+        protected static void ForgetThePreviousProgram()
+        {
             // The client caches, for up to an hour, which host holds a key or a user's data: a host
             // of the previous test's server, which has gone.
             foreach (string cache in new[] { "key2host", "uid2loc" })
