@@ -397,6 +397,7 @@ namespace Start
 				m.saveName = save;
 				m.completeSaveId = completeSaveId;
 				m.laps = 1;
+				m.useStartLights = true;
 				m.endAtFinalCheckpoint = true;
 				m.allowNextMission = true;
 				m.startTimeoutTime = timeLimit;

@@ -5,7 +5,8 @@ namespace Start
 {
 	/// <summary>
 	/// The parts of a game scene the game modes' rules use: the farm's landing strip (the airbus
-	/// route's last stop), the road on the Roads layer (the road runner), and in the HUD the game
+	/// route's last stop), the road on the Roads layer (the road runner), the start lights at the
+	/// runway's start (the races start on them), and in the HUD the game
 	/// panel with the corner groups and sticks the lessons show one by one, and the comic bubble
 	/// with its accept window.
 	/// </summary>
@@ -32,6 +33,52 @@ namespace Start
 			road.layer = RoadLayer;
 			road.transform.position = RoadPosition;
 			Add<BoxCollider>(road, c => c.size = new Vector3(40f, 2f, 8000f));
+			StartLights();
+		}
+
+		/// <summary>
+		/// The start lights on a post beside the runway's start: three lamps (a glass and its halo
+		/// each) going red, yellow and green, with a chime as they come on and a horn at green.
+		/// </summary>
+		static void StartLights()
+		{
+			FStartLightsController lights = Make<FStartLightsController>("StartLights", null);
+			lights.transform.position = new Vector3(40f, 30f, 60f);
+			lights.glass_OffMaterial = LampMaterial("GlassOff");
+			lights.glass_RedMaterial = LampMaterial("GlassRed");
+			lights.glass_YellowMaterial = LampMaterial("GlassYellow");
+			lights.glass_GreenMaterial = LampMaterial("GlassGreen");
+			lights.lightEffect_OffMaterial = LampMaterial("HaloOff");
+			lights.lightEffect_RedMaterial = LampMaterial("HaloRed");
+			lights.lightEffect_YellowMaterial = LampMaterial("HaloYellow");
+			lights.lightEffect_GreenMaterial = LampMaterial("HaloGreen");
+			lights.singleStartLights = new FStartLightSingle[3];
+			for (int i = 0; i < 3; i++)
+			{
+				Transform lamp = Obj("Lamp" + i, lights.transform).transform;
+				lamp.localPosition = new Vector3(0f, i * 5f, 0f);
+				lights.singleStartLights[i] = new FStartLightSingle
+				{
+					glassRenderer = new Renderer[] { Make<MeshRenderer>("Glass", lamp, r => r.sharedMaterial = lights.glass_OffMaterial) },
+					lightEffectRenderer = new Renderer[] { Make<MeshRenderer>("Halo", lamp, r => r.sharedMaterial = lights.lightEffect_OffMaterial) },
+				};
+			}
+			lights.attentionSound = new FSound { clip = AudioClip.Create("LightsAttention", 22050, 1, 44100, false) };
+			lights.lightSound = new FSound { clip = AudioClip.Create("LightsChime", 11025, 1, 44100, false) };
+			lights.startSound = new FSound { clip = AudioClip.Create("LightsHorn", 44100, 1, 44100, false) };
+			lights.sndEmitter = LightsEmitter("Speaker", lights.transform);
+			lights.sndEmitter2 = LightsEmitter("AttentionSpeaker", lights.transform);
+		}
+
+		static Material LampMaterial(string name)
+		{
+			return new Material(Shader.Find("Diffuse")) { name = name };
+		}
+
+		static FGeneralSoundEmitter LightsEmitter(string name, Transform parent)
+		{
+			AudioSource source = Make<AudioSource>(name, parent, a => a.playOnAwake = false);
+			return Add<FGeneralSoundEmitter>(source.gameObject, e => { e.audioSource = source; e.layer = FAudioLayer.Effects; });
 		}
 
 		/// <summary>

@@ -343,12 +343,24 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SimpleRaceCountsGatesInOrderOverItsLapsAndUnlocksTheNextLevel()
+        public void SimpleRaceStartsOnTheLightsCountsGatesInOrderOverItsLapsRanksThePilotAndUnlocksTheNextLevel()
         {
             BootAndLogIn();
             FGameModeLevelInfo circuit = FGameData.instance.scenarios[0].GetGameMode(Race).GetTrack(Circuit);
             Assert.False(circuit.IsAvailable());
-            Play(Race, Sprint);
+            Choose(Race, Sprint);
+            // It starts on the start lights: red, yellow, then green with the horn.
+            Click(PauseMenu.playButton);
+            FStartLightsController lights = GameController.startLightsController;
+            Renderer lamp = lights.singleStartLights[0].glassRenderer[0];
+            Until(() => lamp.sharedMaterial == lights.glass_RedMaterial, 5f);
+            Until(() => lamp.sharedMaterial == lights.glass_YellowMaterial, 2f);
+            Assert.False(GameMode.gameStarted);
+            Until(() => GameMode.gameStarted, 3f);
+            Assert.Same(lights.glass_GreenMaterial, lamp.sharedMaterial);
+            Assert.Same(lights.startSound.clip, lights.sndEmitter.audioSource.clip);
+            Assert.True(lights.sndEmitter.audioSource.isPlaying);
+            Hover();
 
             FlyLaps(1);
             Assert.Equal(1, Local.actualLap);

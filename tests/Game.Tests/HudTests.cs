@@ -42,15 +42,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void HudShowsTheCountdownSpeedHeightAndTheTimersOfATimedRace()
+        public void HudShowsTheCountdownSpeedHeightAndTheTimersOfATimedRound()
         {
             GameHost.Boot();
             Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == GameHost.MenuScene && FAccountsManager.sharedManager.CurrentAccount != null, 3000));
-            MainController.LoadGame(GameCatalogue.Scenario, GameCatalogue.Race, GameCatalogue.Marathon, GameCatalogue.Vehicle);
+            MainController.LoadGame(GameCatalogue.Scenario, GameCatalogue.Airbus, GameCatalogue.Airbus, GameCatalogue.Vehicle);
             FGUIPauseMenu start = null;
             Assert.True(EngineLoop.RunUntil(() => Hud != null && (start = Hud.pauseMenu).gameModeStartMode && start.actualStatus, 3000));
             Assert.True(start.playButton.DoClick());
-            Assert.True(EngineLoop.RunUntil(() => DynamicMessageShows("1"), 120));
+            Assert.True(EngineLoop.RunUntil(() => DynamicMessageShows("1"), 300));
             Assert.True(EngineLoop.RunUntil(() => DynamicMessageShows("GO ! "), 120));
             Assert.True(GameController.gameMode.gameStarted);
 
@@ -68,7 +68,7 @@ namespace Game.Tests
             string elapsedBefore = elapsed.timeDisplay.Text;
             Assert.Equal(GameController.timer.elapsedTime, Seconds(elapsedBefore), 0.05);
             Assert.Equal(GameController.timer.remainingTime, Seconds(remaining.timeDisplay.Text), 0.05);
-            Assert.True(GameController.timer.elapsedTime > 1.5f && GameController.timer.remainingTime < GameCatalogue.MarathonTime);
+            Assert.True(GameController.timer.elapsedTime > 1.5f && GameController.timer.remainingTime < GameController.gameMode.startTimeoutTime);
             EngineLoop.RunFor(1f);
             Assert.NotEqual(elapsedBefore, elapsed.timeDisplay.Text);
         }
