@@ -64,6 +64,7 @@ namespace Start
 			FGameMode_CoinRodeo_rcp3 rodeoMode = rodeo.GetComponent<FGameMode_CoinRodeo_rcp3>();
 			rodeoMode.rodeoCoins = new FGameMode_CoinRodeo_coin[] { RodeoCoin(rodeoMode, 0, new Vector3(0f, 250f, 1000f)), RodeoCoin(rodeoMode, 1, new Vector3(500f, 250f, 1000f)) };
 			rodeoMode.rodeoAchievement = Achievements(rodeo, "ach_coins100", "ach_rodeo200k", "ach_rodeo1k");
+			rodeoMode.coinSoundCreator = CoinSound(rodeo, rodeoMode.rodeoCoins.Length);
 
 			ModePrefab<FGameMode_Airbus>(GameCatalogue.AirbusPrefab, m =>
 			{
@@ -437,6 +438,29 @@ namespace Start
 			FGameModeCheckpoint gate = Child<FGameModeCheckpoint>(mode, name, position, c => c.useTriggererRootRigidbody = true);
 			Trigger(gate.gameObject, new Vector3(60f, 60f, 20f));
 			return gate;
+		}
+
+		/// <summary>
+		/// The rodeo coins' sound: a chime for each coin, its pitch rising while coins come within
+		/// two seconds of each other.
+		/// </summary>
+		static FCheckPointSoundCreator CoinSound(GameObject mode, int coins)
+		{
+			AudioSource source = Make<AudioSource>("CoinSound", mode.transform, a => a.playOnAwake = false);
+			FGeneralSoundEmitter emitter = Add<FGeneralSoundEmitter>(source.gameObject, e => { e.audioSource = source; e.layer = FAudioLayer.Effects; });
+			return Add<FCheckPointSoundCreator>(source.gameObject, c =>
+			{
+				c.emitter = emitter;
+				c.isCoin = true;
+				c.coinMaxPitch = 1.5f;
+				c.maxtime = 2f;
+				c.timeSpan = 2f;
+				c.soundSpans = new FSound[coins];
+				for (int i = 0; i < coins; i++)
+				{
+					c.soundSpans[i] = new FSound { clip = AudioClip.Create("Coin" + i, 44100, 1, 44100, false) };
+				}
+			});
 		}
 
 		static FGameMode_CoinRodeo_coin RodeoCoin(FGameMode_CoinRodeo_rcp3 rodeo, int id, Vector3 position)

@@ -552,18 +552,22 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CoinRodeoAddsEachCoinsScoreOnceAndARetryPlaysAFreshRound()
+        public void CoinRodeoChimesAndAddsEachCoinsScoreOnceAndARetryPlaysAFreshRound()
         {
             BootAndLogIn();
             Play(Rodeo, GameCatalogue.RodeoLevel);
             FGameMode_CoinRodeo_coin[] coins = ((FGameMode_CoinRodeo_rcp3)GameMode).rodeoCoins;
+            FCheckPointSoundCreator chime = ((FGameMode_CoinRodeo_rcp3)GameMode).coinSoundCreator;
 
             FlyThrough(coins[0]);
             Assert.Equal(500f, Score("Score"));
+            Assert.True(chime.emitter.audioSource.isPlaying);
+            Assert.Same(chime.soundSpans[0].clip, chime.emitter.audioSource.clip);
             FlyThrough(coins[0]);
             Assert.Equal(500f, Score("Score"));
             FlyThrough(coins[1]);
             Assert.Equal(1200f, Score("Score"));
+            Assert.Same(chime.soundSpans[1].clip, chime.emitter.audioSource.clip);
             Assert.Equal("1200", Hud.scoreDisplay.textDisplay.Text);
 
             Click(ButtonOf(Hud.gameGUIMainPanel, "PauseButton"));
