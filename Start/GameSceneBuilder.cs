@@ -196,9 +196,9 @@ namespace Start
 			hud.coinDisplay = Make<FGUICoinsDisplay>("CoinDisplay", game, c =>
 			{
 				c.coinIcon = Control<dfSprite>("Icon", c.transform, true);
-				c.display = Control<dfLabel>("Coins", c.transform, true);
+				c.display = EmptyLabel("Coins", c.transform);
 			});
-			hud.scoreDisplay = Make<FStatusDisplay>("ScoreDisplay", game, d => d.textDisplay = Control<dfLabel>("Score", d.transform, true));
+			hud.scoreDisplay = Make<FStatusDisplay>("ScoreDisplay", game, d => d.textDisplay = EmptyLabel("Score", d.transform));
 			hud.statusBar = StatusBar(game);
 			hud.camera_map = Make<FGUICameraMap>("MapCamera", gui.transform, m =>
 			{
@@ -235,6 +235,7 @@ namespace Start
 			hud.pauseMenu = PauseMenu(ui);
 			Entries(hud, ui);
 			HudParts(hud, ui, game);
+			HudPanels(hud);
 		}
 
 		/// <summary>

@@ -223,6 +223,14 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// No shown label of the HUD reads dfGUI's "Label": one the game writes later starts empty.
+        /// </summary>
+        static void NoLabelReadsLabel()
+        {
+            Assert.DoesNotContain(Hud.GetComponentsInChildren<dfLabel>(), l => l.IsVisible && l.Text == "Label");
+        }
+
+        /// <summary>
         /// A stick held for a moment.
         /// </summary>
         static void Stick(InputId input, float value)
@@ -314,6 +322,7 @@ namespace Game.Tests
             EngineLoop.RunFor(1f);
 
             Assert.Equal(FGameStartStatus.GameModeReady, startStatuses.Last());
+            NoLabelReadsLabel();
             Assert.False(MainController.inputController.playerInputLock);
             Assert.False(GameController.playerVehicleLock);
             Assert.True(GameController.timer.running);
@@ -368,6 +377,11 @@ namespace Game.Tests
             Assert.True(GameMode.checkpoints[0].isActive);
 
             FlyLaps(1);
+            Until(() => EndPanel.actualStatus);
+            string total = Local.GetScore("Total Time").GetFormatted();
+            Assert.Equal(DemoScript.PilotName, EndPanel.firstPanel_playerInfoDisplay.playerNameDisp.Text);
+            Assert.Equal(total, EndPanel.firstPanel_playerInfoDisplay.playerTotalTimeDisp.data.Text);
+            NoLabelReadsLabel();
             UntilEndScreen();
 
             float lap1 = Score("Lap 1 TIME");
@@ -381,6 +395,14 @@ namespace Game.Tests
             Assert.Contains(EndPanel.statsDisplay, d => d.nameLabel.Text == "Best Lap" && d.control.IsVisible);
             // The racer alone finishes first.
             Assert.Contains(EndPanel.statsDisplay, d => d.nameLabel.Text == "Final Rank" && d.valueLabel.Text == "1" && d.control.IsVisible);
+            Assert.Equal(Local.GetScore("Best Lap").GetFormatted(), EndPanel.playerInfoDisplay.playerBestLapDisp.data.Text);
+            // The racers ranked by the score of the race's leaderboard, which its button shows.
+            FGUIGameModeInfoDisplay ranking = EndPanel.gameModeInfoDisplay;
+            Click(ranking.scoreSelectorButtons.Single(b => FGUIButton.GetText(b) == "Total Time"));
+            FGUIGameModeStatDisplay pilot = ranking.statsDisplay.Single();
+            Assert.Equal(new[] { "1", DemoScript.PilotName, total }, new[] { pilot.rankLabel.Text, pilot.nameLabel.Text, pilot.valueLabel.Text });
+            Assert.True(pilot.control.IsVisible);
+            NoLabelReadsLabel();
         }
 
         [Fact]

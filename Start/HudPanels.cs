@@ -1,0 +1,88 @@
+using UnityEngine;
+using static Start.GameHost;
+
+namespace Start
+{
+	/// <summary>
+	/// The data on the HUD's end panel: its player info on both pages and its game mode info (a row
+	/// for each player, a button for each score with a leaderboard). A label the game writes later
+	/// starts empty.
+	/// </summary>
+	public static partial class GameSceneBuilder
+	{
+		static void HudPanels(FGameGUIControllerRC hud)
+		{
+			EndPanelStats(hud.gameEndPanel);
+		}
+
+		/// <summary>
+		/// A shown label the game writes later, empty until then.
+		/// </summary>
+		static dfLabel EmptyLabel(string name, Transform parent)
+		{
+			dfLabel label = Control<dfLabel>(name, parent, true);
+			label.Text = string.Empty;
+			return label;
+		}
+
+		/// <summary>
+		/// The end panel's player info (name, best lap, total time, speeds and rank) on its first and
+		/// second pages, and its game mode info on the second; the stats' title, which the game
+		/// writes for other players' stats, starts empty.
+		/// </summary>
+		static void EndPanelStats(FGUIGameEndPanel end)
+		{
+			end.scrollPanelTitleDisp.Text = string.Empty;
+			end.firstPanelMainScoreDisp.Text = string.Empty;
+			end.firstPanel_playerInfoDisplay = PlayerInfo(end.firstPanel.transform);
+			Transform s = end.secondPanel.transform;
+			end.playerInfoDisplay = PlayerInfo(s);
+
+			FGUIGameModeInfoDisplay info = Add<FGUIGameModeInfoDisplay>(Control<dfPanel>("GameModeInfo", s, true).gameObject);
+			info.scrollPanelTitleDisp = EmptyLabel("Title", info.transform);
+			info.mainScrollPanel = Control<dfScrollPanel>("Players", info.transform, true);
+			info.scoreSelector = Control<dfPanel>("ScoreSelector", info.transform, true);
+			info.scoreSelectorFlowLayout = Add<dfPanelFlowLayout>(info.scoreSelector.gameObject);
+			info.scoreSelectorButtonPrototype = Button("ScoreButton", info.transform, info.gameObject, "ChangeScoreDisplay").gameObject;
+			info.scoreSelectorButtonPrototype.SetActive(false);
+			dfPanel row = Control<dfPanel>("PlayerRow", info.transform, true);
+			Add<FGUIGameModeStatDisplay>(row.gameObject, d =>
+			{
+				d.control = row;
+				d.rankLabel = EmptyLabel("Rank", row.transform);
+				d.nameLabel = EmptyLabel("Name", row.transform);
+				d.valueLabel = EmptyLabel("Value", row.transform);
+			});
+			row.gameObject.SetActive(false);
+			info.statDisplayPrototype = row.gameObject;
+			end.gameModeInfoDisplay = info;
+		}
+
+		static FGUISinglePlayerInfo PlayerInfo(Transform parent)
+		{
+			FGUISinglePlayerInfo info = Add<FGUISinglePlayerInfo>(Control<dfPanel>("PlayerInfo", parent, true).gameObject);
+			Transform t = info.transform;
+			info.playerNameDisp = EmptyLabel("PlayerName", t);
+			info.playerBestLapDisp = DataLine("BestLap", t);
+			info.playerTotalTimeDisp = DataLine("TotalTime", t);
+			info.playerMaxSpeedDisp = DataLine("MaxSpeed", t);
+			info.playerAverageSpeedDisp = DataLine("AverageSpeed", t);
+			info.playerRankDisp = DataLine("Rank", t);
+			return info;
+		}
+
+		/// <summary>
+		/// A line of a title and its data.
+		/// </summary>
+		static FGUISimpleDataDisplayLine DataLine(string name, Transform parent)
+		{
+			dfPanel line = Control<dfPanel>(name, parent, true);
+			return Add<FGUISimpleDataDisplayLine>(line.gameObject, l =>
+			{
+				l.mainControl = line;
+				l.title = EmptyLabel("Title", line.transform);
+				l.data = EmptyLabel("Data", line.transform);
+			});
+		}
+	}
+}
