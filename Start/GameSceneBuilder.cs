@@ -49,6 +49,7 @@ namespace Start
 				s.lookBackInputId = InputId.LookBack;
 				s.vResetInputId = InputId.Reset;
 				s.displayInfo.sceneName = scene;
+				s.displayInfo.data = SceneData();
 				s.cameraLoader = CameraLoader(s.transform);
 				// Bullets and cameras see every layer; the ground hides what lies behind it.
 				s.layerMasks = new FLayerMask[]

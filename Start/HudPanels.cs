@@ -4,8 +4,9 @@ using static Start.GameHost;
 namespace Start
 {
 	/// <summary>
-	/// The data on the HUD's end panel: its player info on both pages and its game mode info (a row
-	/// for each player, a button for each score with a leaderboard). A label the game writes later
+	/// The data on the HUD's pause and end panels: the end panel's player info on both pages and its
+	/// game mode info (a row for each player, a button for each score with a leaderboard), and the
+	/// pause menu's game data lines (the scene's) and global record. A label the game writes later
 	/// starts empty.
 	/// </summary>
 	public static partial class GameSceneBuilder
@@ -13,6 +14,7 @@ namespace Start
 		static void HudPanels(FGameGUIControllerRC hud)
 		{
 			EndPanelStats(hud.gameEndPanel);
+			PauseMenuData(hud.pauseMenu);
 		}
 
 		/// <summary>
@@ -83,6 +85,32 @@ namespace Start
 				l.title = EmptyLabel("Title", line.transform);
 				l.data = EmptyLabel("Data", line.transform);
 			});
+		}
+
+		/// <summary>
+		/// The pause menu's game info: its title (the scene's name), the line it clones for each
+		/// datum in its scroll panel, and the global record of the mode's main score.
+		/// </summary>
+		static void PauseMenuData(FGUIPauseMenu pause)
+		{
+			Transform p = pause.transform;
+			pause.gameInfoTitle = EmptyLabel("GameInfoTitle", p);
+			pause.gameInfoScrollPanel = Control<dfScrollPanel>("GameInfo", p, true);
+			pause.gameDataLine_prototype = DataLine("GameDataLine", p);
+			pause.gameDataLine_prototype.gameObject.SetActive(false);
+			pause.globalRecord_disp = DataLine("GlobalRecord", p);
+		}
+
+		/// <summary>
+		/// The game scene's data the pause menu lists: its size and its homes.
+		/// </summary>
+		static FSingleDataInfo[] SceneData()
+		{
+			return new FSingleDataInfo[]
+			{
+				new FSingleDataInfo("Size", "1 x 1 km"),
+				new FSingleDataInfo("Homes", string.Join(", ", StartHome, Hangar, Helipad, FarmStrip)),
+			};
 		}
 	}
 }

@@ -469,7 +469,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void EndPanelOffersTheLeaderboardARetryWithAFreshRoundAndTheNextLevel()
+        public void EndPanelOffersTheLeaderboardARetryWithAFreshRoundShowingTheRecordAndTheNextLevel()
         {
             BootAndLogIn();
             Play(Race, Sprint);
@@ -482,11 +482,18 @@ namespace Game.Tests
             Assert.Equal("Race_Sprint", board.scoreboardName.Text);
 
             FGameMode sprint = GameMode;
+            string time = Local.GetScore("Total Time").GetFormatted();
             Click(EndPanel.leftButton.GetComponent<dfControl>());
             Assert.False(EndPanel.actualStatus);
             Until(() => AtStartPanel(Sprint) && GameMode != sprint);
             Assert.False(GameMode.gameStarted);
             Assert.Equal(0, Local.actualLap);
+            // The start panel lists the scene's data and shows the board's record: the pilot's time.
+            Assert.Equal(Scenario, PauseMenu.gameInfoTitle.Text);
+            Assert.Equal(new[] { "Size", "Homes" }, PauseMenu.gameDataDisplayLines.Where(l => l != null && l.mainControl.IsVisible).Select(l => l.title.Text));
+            Until(() => PauseMenu.globalRecord_disp.title.Text == DemoScript.PilotName, 10f);
+            Assert.Equal(time, PauseMenu.globalRecord_disp.data.Text);
+            NoLabelReadsLabel();
 
             PressPlay();
             FlyLaps(2);
