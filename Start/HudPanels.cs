@@ -4,15 +4,20 @@ using static Start.GameHost;
 namespace Start
 {
 	/// <summary>
-	/// The data on the HUD's pause and end panels: the end panel's player info on both pages and its
-	/// game mode info (a row for each player, a button for each score with a leaderboard), and the
-	/// pause menu's game data lines (the scene's) and global record. A label the game writes later
-	/// starts empty.
+	/// The HUD's race and addon parts and the data on its pause and end panels: the race's live
+	/// ranking (three lines, hidden until its own toggle shows it), the addon buttons on each side of
+	/// the game panel (the addon trigger and the aim mode, shown for the vehicle's addon), the end
+	/// panel's player info on both pages and its game mode info (a row for each player, a button for
+	/// each score with a leaderboard), and the pause menu's game data lines (the scene's) and
+	/// global record. A label the game writes later starts empty.
 	/// </summary>
 	public static partial class GameSceneBuilder
 	{
 		static void HudPanels(FGameGUIControllerRC hud)
 		{
+			Transform game = hud.gameGUIMainPanel.transform;
+			hud.liveRanking = LiveRanking(game);
+			hud.addonManagers = new FGUIAddonButtonManager[] { AddonButtons("LeftAddonButtons", game, true), AddonButtons("RightAddonButtons", game, false) };
 			EndPanelStats(hud.gameEndPanel);
 			PauseMenuData(hud.pauseMenu);
 		}
@@ -25,6 +30,46 @@ namespace Start
 			dfLabel label = Control<dfLabel>(name, parent, true);
 			label.Text = string.Empty;
 			return label;
+		}
+
+		/// <summary>
+		/// The live ranking, hidden: the racer ahead, the pilot and the racer behind, each with rank,
+		/// name and gap.
+		/// </summary>
+		static FGUIRaceLiveRanking LiveRanking(Transform game)
+		{
+			FGUIRaceLiveRanking ranking = Add<FGUIRaceLiveRanking>(Control<dfPanel>("LiveRanking", game).gameObject);
+			ranking.lines = new FGUIRaceLiveRanking_line[3];
+			for (int i = 0; i < 3; i++)
+			{
+				ranking.lines[i] = Make<FGUIRaceLiveRanking_line>("Line" + i, ranking.transform, l =>
+				{
+					l.rank = EmptyLabel("Rank", l.transform);
+					l.playerName = EmptyLabel("Name", l.transform);
+					l.gap = EmptyLabel("Gap", l.transform);
+				});
+			}
+			return ranking;
+		}
+
+		/// <summary>
+		/// The addon buttons of one side: the addon trigger and the aim mode, each pressing its
+		/// input; hidden until the vehicle's addon comes on.
+		/// </summary>
+		static FGUIAddonButtonManager AddonButtons(string name, Transform game, bool left)
+		{
+			FGUIAddonButtonManager manager = Make<FGUIAddonButtonManager>(name, game, m => m.isLeft = left);
+			manager.addonTriggerButton = InputButton("AddonTriggerButton", manager.transform, InputId.AddonTrigger);
+			manager.aimModeButton = InputButton("AimModeButton", manager.transform, InputId.AimMode);
+			return manager;
+		}
+
+		static FGUIButton InputButton(string name, Transform parent, InputId input)
+		{
+			dfButton button = Control<dfButton>(name, parent, true);
+			FGUIButton b = Add<FGUIButton>(button.gameObject, f => { f.isInputButton = true; f.inputId = input; });
+			button.gameObject.SetActive(false);
+			return b;
 		}
 
 		/// <summary>

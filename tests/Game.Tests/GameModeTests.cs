@@ -675,7 +675,9 @@ namespace Game.Tests
             Assert.IsType<FVehicleAddonWeapon>(Vehicle.addonController.currentAddon);
             Hold(Vehicle, new Vector3(0f, 300f, 0f));
             Hold(red.actualVehicle, new Vector3(0f, 300f, 60f));
-            Press(InputId.AddonTrigger);
+            // The HUD's button for the gun: its addon trigger.
+            Click(Hud.addonManagers.Select(m => m.addonTriggerButton.GetComponent<dfControl>()).Single(b => b.gameObject.activeInHierarchy));
+            EngineLoop.RunFor(0.4f);
             Assert.Equal(red.actualVehicle.maxHealth - Prefabs.ShellDamage, red.actualVehicle.actualHealth);
             for (int i = 0; i < 10 && Score("Kills") == 0f; i++)
             {
@@ -950,7 +952,9 @@ namespace Game.Tests
             Assert.Single(bay.actualCargo);
             Assert.Equal("Toggle Aim mode to open cargo bay", Hud.comicBubble.messageLabel.Text);
 
-            Press(InputId.AimMode);
+            // The HUD's aim mode button for the bay.
+            Click(Hud.addonManagers.Select(m => m.aimModeButton.GetComponent<dfControl>()).Single(b => b.gameObject.activeInHierarchy));
+            EngineLoop.RunFor(0.2f);
             Assert.True(bay.bayDoorStatus);
             Until(() => Vehicle.this_transform.position.z > drop.transform.position.z - 60f);
             Press(InputId.AddonTrigger);
