@@ -77,6 +77,7 @@ namespace Start
 			Hud();
 			GuiPlacements();
 			InGameParts(scene);
+			WeaponParts();
 		}
 
 		/// <summary>
@@ -176,6 +177,7 @@ namespace Start
 			FindMatchButton(game, gui);
 			hud.cameraButton = Control<dfButton>("CameraButton", game, true);
 			hud.navArrow = Make<FGUINavigationArrow>("NavigationArrow", game, n => n.graphicRoot = Obj("Arrow", n.transform));
+			TargetArrows(hud.navArrow);
 			hud.console = Console(game);
 			hud.comicBubble = ComicBubble(game);
 			hud.generalLoadingPanel = Panel<FGUIGeneralLoadingPanel>("GeneralLoadingPanel", ui);

@@ -136,6 +136,8 @@ namespace Start
 				{
 					new FAddonResource { name = Prefabs.Gun, resource = Prefabs.Gun, resourceId = 1, usePool = true },
 					new FAddonResource { name = Prefabs.CargoBay, resource = Prefabs.CargoBay, resourceId = 2 },
+					new FAddonResource { name = Prefabs.MissileLauncher, resource = Prefabs.MissileLauncher, resourceId = 3 },
+					new FAddonResource { name = Prefabs.IRGun, resource = Prefabs.IRGun, resourceId = 4 },
 				};
 			});
 			Networking(r);

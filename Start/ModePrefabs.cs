@@ -13,7 +13,8 @@ namespace Start
 	/// (the scene's road), the cargo mission (its briefing, collect and drop zones and crate, a
 	/// cargo bay handed to the vehicle), the rocket launch (its briefing, launch button, payload,
 	/// the shooter's property and cinematic spots), the multiplayer free flight and the death match
-	/// (its pilots armed with the gun).
+	/// (its pilots armed with the gun, the missiles and the IR gun); both multiplayer modes show the
+	/// pilots' names over their vehicles.
 	/// </summary>
 	public static partial class Prefabs
 	{
@@ -95,7 +96,7 @@ namespace Start
 			CargoMission();
 			RocketLaunch();
 
-			GameObject formation = ModePrefab<FGameMode_FreeFlightMultiplayer_rcp3>(GameCatalogue.FormationPrefab, m => m.recordLastVehicleHome = true);
+			GameObject formation = ModePrefab<FGameMode_FreeFlightMultiplayer_rcp3>(GameCatalogue.FormationPrefab, m => { m.recordLastVehicleHome = true; m.playerNamesDisp_prototype = NameTag(); });
 			formation.GetComponent<FGameMode_FreeFlightMultiplayer_rcp3>().formationStep1Achievement = Achievements(formation, "ach_formation2", "ach_formation3", "ach_formation4");
 
 			ModePrefab<FGameMode_DeathMatch_rcp3>(GameCatalogue.DuelPrefab, m =>
@@ -109,8 +110,12 @@ namespace Start
 					new FTeamInfo { name = "Red", identifier = "red", startPositions = new string[] { GameSceneBuilder.Hangar } },
 				};
 				m.scores = Stats("Kills", "Deaths", "Team Kills", "Team Deaths");
-				// The gun in the nose bay (the addon trigger fires it).
-				m.addonResourcesName = new string[] { null, Gun };
+				// The gun in the nose bay, the missiles and the IR gun under the wings (the addon trigger
+				// fires the one the addon cycle picks); the pilots' names over their vehicles.
+				m.addonResourcesName = new string[] { null, Gun, MissileLauncher, IRGun };
+				m.playerNamesDisp_prototype = NameTag();
+				// The HUD's arrows to the other pilots and to a missile locked on the pilot.
+				m.guiSettings.targetsDisplay = true;
 				m.scores[0].leaderboardId = GameCatalogue.DuelBoard;
 			});
 		}

@@ -24,6 +24,7 @@ namespace Start
 		public const string CargoBay = "CargoBay";
 		public const string Shell = "Bullets/Shell";
 		public const float ShellDamage = 25f;
+		public const string GunFireSound = "GunFire";
 		public const string BayDoorClip = "BayDoor";
 
 		public static void Register()
@@ -38,6 +39,7 @@ namespace Start
 			ActorPrefabs();
 			World();
 			NetworkPrefabs();
+			Weapons();
 			Music(MenuTrack);
 			Music(FlightTrack);
 			foreach (FScenarioInfo s in GameCatalogue.Scenarios())
@@ -142,7 +144,7 @@ namespace Start
 		}
 
 		/// <summary>
-		/// A gun addon: fires shells from its mouth on the addon trigger.
+		/// A gun addon: fires shells from its mouth on the addon trigger, with its sound and flash.
 		/// </summary>
 		static GameObject GunPrefab()
 		{
@@ -153,6 +155,7 @@ namespace Start
 			Transform mouth = Obj("Mouth", addon.weapon.transform).transform;
 			mouth.localPosition = new Vector3(0f, 0f, 1f);
 			addon.weapon.fireMouths = new Transform[] { mouth };
+			SoundAndFlash(addon.weapon, GunFireSound);
 			return gun;
 		}
 

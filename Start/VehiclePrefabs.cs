@@ -54,15 +54,22 @@ namespace Start
 			WheelCollider nose = Make<WheelCollider>("NoseWheel", t, w => w.radius = 0.4f);
 			nose.transform.localPosition = new Vector3(0f, -1.6f, 4f);
 			WheelCollider main = Gear(t, new Vector3(0f, -1.6f, -0.5f), new Vector3(3f, 0.2f, 0.8f), 0.4f).GetComponent<WheelCollider>();
-			// Addon bays: under the belly (cargo) and in the nose (a gun).
+			// Addon bays: under the belly (cargo), in the nose (a gun) and under the wings (missiles, the
+			// IR gun).
 			Transform belly = Obj("BellyBay", t).transform;
 			belly.localPosition = new Vector3(0f, -2f, 0f);
 			Transform noseBay = Obj("NoseBay", t).transform;
 			noseBay.localPosition = new Vector3(0f, 0f, 6f);
+			Transform leftWing = Obj("LeftWingBay", t).transform;
+			leftWing.localPosition = new Vector3(-3f, 0.4f, 1f);
+			Transform rightWing = Obj("RightWingBay", t).transform;
+			rightWing.localPosition = new Vector3(3f, 0.4f, 1f);
 			FVehicleAddonController bays = Add<FVehicleAddonController>(go, c => c.addonSlots = new FVehicleAddonBay[]
 			{
 				new FVehicleAddonBay { holder = belly },
 				new FVehicleAddonBay { holder = noseBay },
+				new FVehicleAddonBay { holder = leftWing },
+				new FVehicleAddonBay { holder = rightWing },
 			});
 
 			FElectricEngine engine = Make<FElectricEngine>("Engine", t, e =>

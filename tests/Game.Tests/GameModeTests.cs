@@ -279,14 +279,6 @@ namespace Game.Tests
             return pilot;
         }
 
-        static void ShootDown(FPlayer victim)
-        {
-            FDamage shot = new FDamage(1000f);
-            shot.Owner = GameController.localPlayer;
-            Assert.True(victim.actualVehicle.ApplyDamage(shot));
-            EngineLoop.RunFor(0.1f);
-        }
-
         #endregion
 
         [Fact]
@@ -611,7 +603,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DeathMatchFromTheMultiplayerMenuShowsTheFireTipItsGunShootsDownAndTheKillLimitWins()
+        public void DeathMatchFromTheMultiplayerMenuShowsTheFireTipItsGunAndLockedMissileShootDownItsIRGunWorksTheStereoAndTheKillLimitWins()
         {
             BootAndLogIn();
             Choose(Duel, GameCatalogue.DuelLevel, true);
@@ -626,24 +618,72 @@ namespace Game.Tests
             Assert.Equal(1, FPlayerPrefs.GetInt("DTF_tip", true));
 
             // The gun the mode fits in the nose bay, fired on the addon trigger at the red plane ahead:
-            // a shell a press, three in a clip, then the clip reloads; four shoot it down.
-            Assert.IsType<FVehicleAddonWeapon>(Vehicle.addonController.currentAddon);
+            // a shell a press, with the gun's sound and flash, three in a clip, then the clip reloads;
+            // below half health the plane smokes; the fourth shoots it down.
+            FWeaponBase gun = Assert.IsType<FVehicleAddonWeapon>(Vehicle.addonController.currentAddon).weapon;
             Hold(Vehicle, new Vector3(0f, 300f, 0f));
             Hold(red.actualVehicle, new Vector3(0f, 300f, 60f));
-            Press(InputId.AddonTrigger);
+            Sticks.SetInput(InputId.AddonTrigger, 1f);
+            EngineLoop.RunFor(0.05f);
+            AudioSource gunSound = gun.soundController.soundEmitter.audioSource;
+            Assert.True(gunSound.isPlaying);
+            Assert.Equal(Prefabs.GunFireSound, gunSound.clip.name);
+            Assert.True(gun.muzzleEffect.particleSys.particleCount > 0);
+            Stick(InputId.AddonTrigger, 0f);
             Assert.Equal(red.actualVehicle.maxHealth - Prefabs.ShellDamage, red.actualVehicle.actualHealth);
-            for (int i = 0; i < 10 && Score("Kills") == 0f; i++)
-            {
-                Press(InputId.AddonTrigger);
-            }
+            ParticleEmitter smoke = red.actualVehicle.damageEffect.emitter;
+            Press(InputId.AddonTrigger);
+            Assert.Equal(0, smoke.particleCount);
+            Press(InputId.AddonTrigger);
+            Assert.True(smoke.particleCount > 0);
+            Until(() => !gun.reloading, 3f);
+            Press(InputId.AddonTrigger);
             Assert.Equal(1f, Score("Kills"));
             Assert.Equal(1f, GameMode.GetGMPlayer(red).GetScore("Deaths").value);
             Assert.False(GameMode.gameEnded);
             EngineLoop.RunFor(7.5f);
             Assert.False(tip.activeSelf);
 
-            ShootDown(green);
-            Assert.Equal(2f, Score("Kills"));
+            // The addon cycle picks the missiles under the wing: fired with nothing ahead, a missile
+            // flies on to the ground and explodes there.
+            Press(InputId.MainAddonCycle);
+            FWeaponBase launcher = ((FVehicleAddonWeapon)Vehicle.addonController.currentAddon).weapon;
+            Assert.Equal(FWeaponBase.Type.MissileLauncher, launcher.type);
+            Vehicle.this_transform.rotation = Quaternion.Euler(45f, 0f, 0f);
+            Press(InputId.AddonTrigger);
+            Assert.Null(launcher.Target);
+            FExplosion explosion = null;
+            Until(() => (explosion = UnityEngine.Object.FindObjectOfType<FExplosion>()) != null, 3f);
+            Assert.InRange(explosion.transform.position.y, -1f, 1f);
+            Assert.InRange(explosion.transform.position.z, 250f, 350f);
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.isPlaying && a.clip != null && a.clip.name == Prefabs.ExplosionSound);
+
+            // Next the IR gun: its beam switches the stereo by the hangar on, and damages the green plane.
+            Press(InputId.MainAddonCycle);
+            FIRWeapon ir = Assert.IsType<FIRWeapon>(((FVehicleAddonWeapon)Vehicle.addonController.currentAddon).weapon);
+            FStereo stereo = GameObject.Find(GameSceneBuilder.Stereo).GetComponent<FStereo>();
+            Assert.False(stereo.aSource.isPlaying);
+            Hold(Vehicle, stereo.transform.position + new Vector3(-3f, 0f, -100f));
+            Press(InputId.AddonTrigger);
+            Assert.True(stereo.on && stereo.aSource.isPlaying);
+            Hold(green.actualVehicle, new Vector3(203f, 300f, 100f));
+            Hold(Vehicle, new Vector3(200f, 300f, 0f));
+            Press(InputId.AddonTrigger);
+            Assert.Equal(green.actualVehicle.maxHealth - Prefabs.IRDamage, green.actualVehicle.actualHealth);
+
+            // Round to the missiles again: held some way ahead, off the launcher's line, the green plane
+            // is locked on, its marker shows the lock, and a missile homes on it and shoots it down.
+            Press(InputId.MainAddonCycle);
+            Press(InputId.MainAddonCycle);
+            Assert.Same(launcher, ((FVehicleAddonWeapon)Vehicle.addonController.currentAddon).weapon);
+            Hold(green.actualVehicle, new Vector3(80f, 300f, 1000f));
+            FTarget greenTarget = green.actualVehicle.GetComponent<FTarget>();
+            Until(() => launcher.Target == greenTarget, 3f);
+            FWeaponPointerTarget marker = Vehicle.addonController.addons[2].GetComponentInChildren<FWeaponPointer>().GetGraphicsForTarget(greenTarget);
+            Assert.Equal(FWeaponPointerTargetStatus.Locked, marker.currentStatus);
+            Assert.True(marker.transform.Find("Locked").gameObject.activeSelf);
+            Press(InputId.AddonTrigger);
+            Until(() => Score("Kills") == 2f, 5f);
             Assert.Equal(0f, Score("Deaths"));
             Completed(GameCatalogue.DuelPrefab);
             UntilEndScreen();

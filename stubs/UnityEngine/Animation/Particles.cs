@@ -24,6 +24,11 @@ namespace UnityEngine
             }
         }
 
+        public int particleCount
+        {
+            get { return deaths.FindAll(t => t > Time.time).Count; }
+        }
+
     }
 
     public class ParticleAnimator : Component
@@ -112,6 +117,11 @@ namespace UnityEngine
             {
                 deaths.Add(Time.time + startLifetime);
             }
+        }
+
+        public int particleCount
+        {
+            get { return deaths.FindAll(t => t > Time.time).Count; }
         }
 
         void ForChildren(bool withChildren, System.Action<ParticleSystem> action)
