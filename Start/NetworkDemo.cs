@@ -9,11 +9,12 @@ namespace Start
 	/// plays; on the start panel the host connects with Fast and, finding no match, hosts; the other
 	/// connects with Fast (or --advanced: the server list) and joins. In the lobby each sees both
 	/// players and the other's chat line, and presses Start/Ready; the match loads on both, both
-	/// play; the host flies at the other, waiting at its home, and shoots it down with its gun while
-	/// the other watches its vehicle and hears its microphone; the kill counts on both; the other
-	/// crashes once more, loses and asks for a rematch with the end panel's Retry, which drops the
-	/// session on both and starts a fresh round on each (--advanced: it leaves, the host finds itself
-	/// alone); both go back to the menu and quit.
+	/// play; the host picks its missiles, flies at the other, waiting at its home, locks on it and
+	/// shoots it down with a homing missile while the other watches its vehicle, hears its microphone
+	/// and sees the missile's arrow on its HUD; each sees the other's name over its vehicle; the
+	/// kill counts on both; the other crashes once more, loses and asks for a rematch with the end
+	/// panel's Retry, which drops the session on both and starts a fresh round on each (--advanced:
+	/// it leaves, the host finds itself alone); both go back to the menu and quit.
 	/// </summary>
 	public static partial class DemoScript
 	{
@@ -169,18 +170,27 @@ namespace Start
 		}
 
 		/// <summary>
-		/// Flies at the other player's vehicle, waiting at its home, with the sticks: rudder and
-		/// elevator keep the nose on it, in a shallow dive at a fifth of the power, so that two clips
-		/// go off in the gun's range; the addon trigger is pressed while it is in the sights. Past it,
-		/// or once it is shot down, climbs away.
+		/// Flies at the other player's vehicle, waiting at its home, with the sticks and the missiles
+		/// the addon cycle picks: takes off and climbs to 15 m, then rudder and elevator keep the nose on
+		/// it, in a shallow dive at a fifth of the power, until the launcher locks on it (its marker
+		/// shows the lock); the addon trigger then fires a missile, which homes on it and explodes.
+		/// Close to it, or once it is shot down, climbs away.
 		/// </summary>
 		public static void ShootDown(FPlayer other)
 		{
 			FGameModeStat deaths = GameController.gameMode.GetGMPlayer(other).GetScore("Deaths");
 			VehicleController vc = GameController.localPlayer.actualVehicle;
-			FWeaponBase gun = ((FVehicleAddonWeapon)vc.addonController.currentAddon).weapon;
 			FInputController input = MainController.inputController;
-			bool trigger = false, away = false;
+			input.SetInput(InputId.MainAddonCycle, 1f);
+			Frames(0.1f);
+			input.SetInput(InputId.MainAddonCycle, 0f);
+			FVehicleAddonWeapon addon = (FVehicleAddonWeapon)vc.addonController.currentAddon;
+			FWeaponBase launcher = addon.weapon;
+			Say("addon cycled to the " + addon.name.Replace("(Clone)", "") + " (" + launcher.type + ")");
+			FTarget target = other.actualVehicle.GetComponent<FTarget>();
+			bool trigger = false, up = false, away = false, locked = false, named = false;
+			int fired = 0;
+			float nextShot = 0f;
 			Vector2 held = Vector2.zero;
 			// The motor arms on a throttle move; full power to take off.
 			input.SetInput(InputId.Throttle, 0f);
@@ -189,24 +199,46 @@ namespace Start
 			Frames(2f);
 			Wait("shooting down " + other.PlayerName, () =>
 			{
-				VehicleController target = other.actualVehicle;
-				if (deaths.value > 0f || target == null)
+				VehicleController victim = other.actualVehicle;
+				if (deaths.value > 0f || victim == null)
 				{
 					return deaths.value > 0f;
 				}
-				Vector3 to = target.this_transform.position - gun.fireMouths[0].position;
-				float d = to.magnitude;
-				away = away || d < 200f;
-				input.SetInput(InputId.Throttle, away ? 1f : -0.6f);
-				// Far off, the aim is above it (some 40 m up from 2 km); the shells fly 600.
-				Steer(vc, gun, away ? Climb(vc) : to + Vector3.up * Mathf.Max(0f, (d - 600f) * 0.03f), !away && d < 570f, ref trigger, ref held);
+				NameShown(other, ref named);
+				Vector3 to = victim.this_transform.position - launcher.fireMouths[0].position;
+				// Up to 15 m first, then at it.
+				up = up || vc.this_transform.position.y > 150f;
+				away = away || to.magnitude < 600f;
+				input.SetInput(InputId.Throttle, away || !up ? 1f : -0.6f);
+				Steer(vc, away || !up ? Climb(vc) : to, ref held);
+				if (!locked && launcher.Target == target)
+				{
+					locked = true;
+					FWeaponPointerTarget marker = addon.GetComponentInChildren<FWeaponPointer>().GetGraphicsForTarget(target);
+					Say("locked on " + other.PlayerName + " " + to.magnitude.ToString("0") + " away, " + vc.this_transform.position.y.ToString("0") + " up, its marker " + marker.currentStatus);
+				}
+				// The trigger is pressed for a frame while locked and the launcher ready (a held trigger
+				// drains the battery), once the last missile is three seconds gone (its hit is counted
+				// in the other program first).
+				if (Object.FindObjectOfType<FMissile>() != null)
+				{
+					nextShot = Time.time + 3f;
+				}
+				trigger = !trigger && launcher.Target == target && launcher.CanFireNow && !launcher.reloading && Time.time > nextShot;
+				input.SetInput(InputId.AddonTrigger, trigger ? 1f : 0f);
+				if (trigger)
+				{
+					fired++;
+					Say("missile " + fired + " fired");
+				}
 				return false;
 			}, 90f);
+			input.SetInput(InputId.AddonTrigger, 0f);
 			input.SetInput(InputId.Throttle, 1f);
 			float climbed = Time.time + 3f;
 			Wait("climbing away", () =>
 			{
-				Steer(vc, gun, Climb(vc), false, ref trigger, ref held);
+				Steer(vc, Climb(vc), ref held);
 				return Time.time > climbed;
 			});
 			input.SetInput(InputId.Yaw, 0f);
@@ -215,11 +247,9 @@ namespace Start
 		}
 
 		/// <summary>
-		/// The nose to a direction (with what is left of the error summed up near it); the trigger
-		/// pressed for a frame while the shot would hit (its miss under 4 across and 1.2 up or down)
-		/// and the gun is ready: a held trigger drains the battery.
+		/// The nose to a direction (with what is left of the error summed up near it).
 		/// </summary>
-		static void Steer(VehicleController vc, FWeaponBase gun, Vector3 to, bool fire, ref bool trigger, ref Vector2 held)
+		static void Steer(VehicleController vc, Vector3 to, ref Vector2 held)
 		{
 			FInputController input = MainController.inputController;
 			Vector3 aim = vc.this_transform.InverseTransformDirection(to);
@@ -228,9 +258,6 @@ namespace Start
 			Vector3 spin = vc.this_transform.InverseTransformDirection(vc.this_rigidbody.angularVelocity) * Mathf.Rad2Deg;
 			input.SetInput(InputId.Yaw, Mathf.Clamp(off.x * 0.3f + held.x * 0.05f - spin.y * 0.1f, -1f, 1f));
 			input.SetInput(InputId.Pitch, Mathf.Clamp(-off.y * 0.3f - held.y * 0.05f - spin.x * 0.1f, -1f, 1f));
-			Vector3 miss = aim / aim.z * to.magnitude;
-			trigger = !trigger && fire && aim.z > 0f && Mathf.Abs(miss.x) < 4f && Mathf.Abs(miss.y) < 1.2f && gun.CanFireNow && !gun.reloading;
-			input.SetInput(InputId.AddonTrigger, trigger ? 1f : 0f);
 		}
 
 		/// <summary>
@@ -242,15 +269,48 @@ namespace Start
 		}
 
 		/// <summary>
-		/// Waits at home until the other player shoots this one down and its kill is counted here.
+		/// Waits at home until the other player shoots this one down and its kill is counted here,
+		/// telling when the other's name shows over its vehicle, when the HUD shows an arrow to a
+		/// missile locked on this player and when that missile explodes.
 		/// </summary>
 		public static void ShotDown(FPlayer other)
 		{
 			FGameMode match = GameController.gameMode;
 			FGameModeStat deaths = match.GetGMPlayer(GameController.localPlayer).GetScore("Deaths");
 			FGameModeStat kills = match.GetGMPlayer(other).GetScore("Kills");
-			Wait("being shot down", () => deaths.value > 0f && kills.value > 0f, 120f);
+			bool named = false, warned = false, exploded = false;
+			Wait("being shot down", () =>
+			{
+				NameShown(other, ref named);
+				FGUINavigationArrow_Target arrow = System.Array.Find(Object.FindObjectsOfType<FGUINavigationArrow_Target>(), a => a.active && a.target != null && a.target.targetType == FTarget.TargetType.Missile);
+				if (!warned && arrow != null)
+				{
+					warned = true;
+					Say("a missile of " + arrow.target.owner.PlayerName + " locked on: the HUD's arrow to it, " + arrow.actualDistance.ToString("0") + " away");
+				}
+				FExplosion explosion = Object.FindObjectOfType<FExplosion>();
+				if (!exploded && explosion != null)
+				{
+					exploded = true;
+					Say("an explosion " + (explosion.transform.position - GameController.localPlayer.actualVehicle.this_transform.position).magnitude.ToString("0") + " from the vehicle");
+				}
+				return deaths.value > 0f && kills.value > 0f;
+			}, 120f);
 			Say("shot down by " + other.PlayerName + ": " + Scores());
+		}
+
+		/// <summary>
+		/// Tells once when the other player's name tag shows over its vehicle (in its range of the
+		/// camera, no ground between).
+		/// </summary>
+		static void NameShown(FPlayer other, ref bool shown)
+		{
+			FGUIPlayerNameFloatingDisp tag = System.Array.Find(Object.FindObjectsOfType<FGUIPlayerNameFloatingDisp>(), d => d.player != null && d.player.player == other);
+			if (!shown && tag != null && tag.isVisible && other.actualVehicle != null)
+			{
+				shown = true;
+				Say("'" + tag.nameDisp.text + "' shows over " + other.PlayerName + "'s vehicle, " + (tag.transform.position - other.actualVehicle.this_transform.position).magnitude.ToString("0") + " from it");
+			}
 		}
 
 		/// <summary>

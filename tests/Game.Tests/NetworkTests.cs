@@ -119,9 +119,12 @@ namespace Game.Tests
         /// this one, as the wingman, sees it on the server list (Advanced), then joins it with Fast.
         /// In the lobby both players are listed and each sees the other's chat line; Ready loads the
         /// host's Death Match here; the host's vehicle, under its pilot's name, flies, and its
-        /// microphone (a tone) comes out of the voice speaker. The host's gun shoots the wingman down
-        /// at its home: the kill and the death count on both. The wingman crashes once more, loses and
-        /// asks for a rematch; the host answers it: the session drops and each plays a fresh round.
+        /// microphone (a tone) comes out of the voice speaker. The host picks its missiles, locks on the
+        /// wingman's vehicle at its home (its marker shows the lock) and fires: the wingman's HUD shows
+        /// an arrow to the missile, which explodes at the vehicle and shoots it down; each sees the
+        /// other's name over its vehicle; the kill and the death count on both. The wingman crashes
+        /// once more, loses and asks for a rematch; the host answers it: the session drops and each
+        /// plays a fresh round.
         /// </summary>
         [Fact]
         public void TwoProgramsOnThisMachineFindEachOtherPlayTogetherAndPartWays()
@@ -170,11 +173,33 @@ namespace Game.Tests
                 // The tone's pitch: two sign changes a cycle in a buffer of heard.Length frames at the output rate.
                 Assert.InRange(crossings * AudioSettings.outputSampleRate / 2f / heard.Length, 400f, 480f);
 
-                DemoScript.ShotDown(remote);
+                // The host locks its missiles on the wingman's vehicle and fires: here the HUD shows an
+                // arrow to the missile, which explodes at the vehicle; each sees the other's name over
+                // its vehicle.
+                List<string> said = new List<string>();
+                LogCallback listen = (text, stack, type) => said.Add(text);
+                Application.logMessageReceived += listen;
+                try
+                {
+                    DemoScript.ShotDown(remote);
+                }
+                finally
+                {
+                    Application.logMessageReceived -= listen;
+                }
                 string scores = Pilot + " 1 kills 0 deaths, " + DemoScript.WingmanName + " 0 kills 1 deaths";
                 Assert.Equal(scores, DemoScript.Scores());
+                Assert.Contains(said, l => l.StartsWith("[demo] '" + Pilot + "' shows over " + Pilot + "'s vehicle"));
+                Assert.Contains(said, l => l.StartsWith("[demo] a missile of " + Pilot + " locked on: the HUD's arrow to it"));
+                string boom = said.Find(l => l.StartsWith("[demo] an explosion "));
+                Assert.InRange(float.Parse(boom.Split(' ')[3]), 0f, 60f);
                 host.Until("counting the kill", () => host.Output.Contains("[demo] shot down " + DemoScript.WingmanName + ": "));
                 Assert.Contains("[demo] shot down " + DemoScript.WingmanName + ": " + scores, host.Output);
+                Assert.Contains("[demo] addon cycled to the " + Prefabs.MissileLauncher + " (MissileLauncher)", host.Output);
+                Assert.Matches(@"\[demo\] locked on " + DemoScript.WingmanName + " \\d+ away, \\d+ up, its marker Locked", host.Output);
+                Assert.Contains("[demo] missile 1 fired", host.Output);
+                Assert.DoesNotContain("[demo] missile 2 fired", host.Output);
+                Assert.Contains("[demo] '" + DemoScript.WingmanName + "' shows over " + DemoScript.WingmanName + "'s vehicle", host.Output);
 
                 DemoScript.AskRematch();
                 Assert.False(FNetwork.Running);
