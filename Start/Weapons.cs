@@ -5,12 +5,12 @@ using static Start.GameHost;
 namespace Start
 {
 	/// <summary>
-	/// The weapons beside the gun, and the parts every vehicle carries for them: the missile launcher
-	/// (its homing missiles, a networked view under the vehicle's, explode on their target, on what
-	/// they hit or near the locked target), whose targeting system locks on a target in a narrow cone
-	/// ahead and whose pointer marks the targets it tracks with the lock markers of the scene's effects
-	/// pool; the IR gun, whose beam damages a vehicle it hits and works an IR receiver on its channel;
-	/// the weapons' fire sounds and muzzle flashes; on each vehicle the target others lock on, the aim
+	/// The weapons beside the gun, and the parts every vehicle carries for them: the missile launcher,
+	/// whose targeting system locks on a target in a narrow cone ahead, whose pointer marks the targets
+	/// it tracks with the lock markers of the scene's effects pool and whose homing missiles (each a
+	/// networked view under the vehicle's) explode on what they hit or as they pass the locked target;
+	/// the IR gun, whose beam damages a vehicle it hits and works an IR receiver on its channel; the
+	/// weapons' fire sounds and muzzle flashes; on each vehicle the target others lock on, the aim
 	/// pointer of its addon controller and the smoke it trails once damaged.
 	/// </summary>
 	public static partial class Prefabs
@@ -173,8 +173,9 @@ namespace Start
 		/// <summary>
 		/// A homing missile (a pooled rigidbody bullet on a view of its own, which the launcher's clip
 		/// puts under the vehicle's): it leaves at 20 m/s, speeds up to 60 and turns up to 90 degrees a
-		/// second towards its target, explodes on what it hits or as it passes within 3 m of the target,
-		/// and after five seconds goes out. Its own target warns the locked player.
+		/// second towards its target, explodes on what it hits (doing a shell's damage to it) or as it
+		/// passes within 3 m of the target, and after five seconds goes out. Its own target warns the
+		/// locked player.
 		/// </summary>
 		static GameObject MissilePrefab()
 		{
