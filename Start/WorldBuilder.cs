@@ -37,6 +37,8 @@ namespace Start
 		public const string RealtimeCubemap = "MainCubemapRenderer";
 		public const float OriginShift = 1000f;
 		public const float AreaSize = 1000f;
+		public const string Village = "Village";
+		public static readonly Vector3 VillagePosition = new Vector3(0f, 0f, -10000f);
 
 		public static string TerrainCellName(int x, int y, int lod)
 		{
@@ -556,7 +558,7 @@ namespace Start
 		/// quadtree cells three levels deep on the sphere around the airfield, drawn from a pool
 		/// of cells around the camera (the planet camera's terrain controller, which also moves the
 		/// origin back to the camera every kilometre; the airfield's homes, areas and wind parts
-		/// move with it).
+		/// move with it), and a village whose detail follows the terrain's depth.
 		/// </summary>
 		static void Planet(SceneControllerGame_rcp3 controller)
 		{
@@ -589,10 +591,34 @@ namespace Start
 			}
 			terrain.quality = 0;
 			terrain.SetCollisionType(FTerrain.Cell.CollisionType.NoCollision, true);
+			// The terrain works out the area of each of its depths around the camera for its TerrainLODs.
+			terrain.maxLODDepth = 3;
 			foreach (string fixedPart in new[] { "VehicleHomes", RunwayArea, HangarArea, "WindSock", "HangarFan", "HangarInside" })
 			{
 				Add<FScenarioOffsetObject>(GameObject.Find(fixedPart));
 			}
+			PlanetVillage(planet);
+		}
+
+		/// <summary>
+		/// A village on the horizon south of the field: its houses while the terrain's deepest level
+		/// of detail around the camera reaches it, a block while only the coarser ones do (blank art).
+		/// Its levels give the terrain's cell sizes: the terrain finds their depths.
+		/// </summary>
+		static void PlanetVillage(FTerrain.FTerrainController planet)
+		{
+			GameObject village = Obj(Village);
+			village.transform.position = VillagePosition;
+			Add<FScenarioOffsetObject>(village);
+			Transform houses = Make<MeshRenderer>("Houses", village.transform).transform;
+			Transform block = Make<MeshRenderer>("Block", village.transform).transform;
+			FTerrain.TerrainLOD lod = Add<FTerrain.TerrainLOD>(village, l => l.lodLevels = new FTerrain.TerrainLOD.LODLevel[]
+			{
+				new FTerrain.TerrainLOD.LODLevel { cellSizeRange = new Vector2(64000f, 16000f), lods = new[] { block } },
+				new FTerrain.TerrainLOD.LODLevel { cellSizeRange = new Vector2(16000f, 16000f), lods = new[] { houses } },
+			});
+			// It registers with the planet's terrain as it is enabled.
+			Serialized(lod, "m_terrCtrl", planet);
 		}
 	}
 }

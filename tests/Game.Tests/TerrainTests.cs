@@ -11,7 +11,7 @@ namespace Game.Tests
     /// <summary>
     /// FTerrain planet terrain in the planet scenario as GameSceneBuilder builds it: the
     /// quadtree's cells are built around the camera, and the origin is moved back to the camera as
-    /// it flies off.
+    /// it flies off; a village's detail follows the terrain's depth.
     /// </summary>
     public class TerrainTests : WorldTest
     {
@@ -52,6 +52,15 @@ namespace Game.Tests
             Assert.InRange(center.z - planet.terrain.center.z, GameSceneBuilder.OriginShift, GameSceneBuilder.OriginShift + 300f);
             Assert.InRange(camera.position.z, -50f, 50f);
             Assert.InRange(plane.this_transform.position.z - camera.position.z, 0f, 150f);
+
+            // The village on the horizon south of the field is a block from here, and has its
+            // houses once the terrain's deepest level reaches it.
+            Transform village = GameObject.Find(GameSceneBuilder.Village).transform;
+            GameObject houses = village.Find("Houses").gameObject, block = village.Find("Block").gameObject;
+            Assert.True(block.activeSelf && !houses.activeSelf);
+            HudTests.FlyTo(plane, new Vector3(0f, 50f, -2500f));
+            EngineLoop.RunFor(1f);
+            Assert.True(houses.activeSelf && !block.activeSelf);
         }
     }
 }
