@@ -95,8 +95,8 @@ namespace Start
 				i.inputType = InputPlatformType.Keyboard;
 				i.localPlayerInputs = true;
 				i.inputs = InputChannels();
-				// The rates the trim screens' rate button goes round: low, medium, high, then the custom one
-				// (the sticks' travel; the throttle always has its full range).
+				// The rates the trim screens' rate button goes round for a vehicle without its own: low,
+				// medium, high, then the custom one (the sticks' travel; the throttle always has its full range).
 				i.defaultInputRates = new FInputRCRates[] { Rate(FInputController.InputRateType.Low, 0.7f), Rate(FInputController.InputRateType.Med, 0.85f), Rate(FInputController.InputRateType.High, 1f) };
 				i.defaultCustomInputRate = Rate(FInputController.InputRateType.Custom, 0.8f);
 				i.customInputrate = Rate(FInputController.InputRateType.Custom, 0.8f);
@@ -182,7 +182,7 @@ namespace Start
 			return go;
 		}
 
-		static FInputRCRates Rate(FInputController.InputRateType type, float rate)
+		public static FInputRCRates Rate(FInputController.InputRateType type, float rate)
 		{
 			return new FInputRCRates { type = type, pitchRate = rate, rollRate = rate, yawRate = rate, throttleRate = 1f };
 		}

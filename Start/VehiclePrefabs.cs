@@ -9,8 +9,8 @@ namespace Start
 	/// A scene unit is 0.1 m (the game scene's generalScaleFactor 10): masses are kilograms, forces
 	/// tenths of a newton, speeds tenths of a metre per second. Each stands on its landing gear (its
 	/// spawn point under the gear), whose pad contact repairs it and whose energy receiver a charging
-	/// pad recharges; its motor and servos have their sounds and its painted body takes the pilot's
-	/// colour.
+	/// pad recharges; its motor and servos have their sounds, it has its own stick rates and its
+	/// painted body takes the pilot's colour.
 	/// </summary>
 	public static partial class Prefabs
 	{
@@ -155,6 +155,8 @@ namespace Start
 				a.autoElevatorSystem = true;
 			});
 
+			InputRates(go, 0.8f, 0.9f, 1f);
+
 			Add<RCPlaneController>(go, p =>
 			{
 				p.addonController = bays;
@@ -248,6 +250,9 @@ namespace Start
 			// Arcade physics: a quarter of the gravity, a quarter of the rotor's force.
 			Add<VehicleArcadePhysics>(go, a => a.enginePowerMultiplier = 0.25f);
 
+			// The helicopter answers the sticks quicker: its rates are a little lower.
+			InputRates(go, 0.75f, 0.85f, 0.95f);
+
 			Add<ElectricHeliController>(go, h =>
 			{
 				h.centerOfMass = centerOfMass;
@@ -314,6 +319,20 @@ namespace Start
 				i.defaultSetting.targetRigidbody = rb;
 				i.defaultSetting.distance = distance;
 				i.defaultSetting.height = height;
+			});
+		}
+
+		/// <summary>
+		/// The vehicle's own rates, which the trim screens' rate button goes round instead of the input
+		/// controller's defaults: the sticks' travel at low, medium and high rate.
+		/// </summary>
+		static void InputRates(GameObject go, float low, float medium, float high)
+		{
+			Add<FVehicleInputRates>(go, r =>
+			{
+				r.lowRate = LoaderSceneBuilder.Rate(FInputController.InputRateType.Low, low);
+				r.medRate = LoaderSceneBuilder.Rate(FInputController.InputRateType.Med, medium);
+				r.highRate = LoaderSceneBuilder.Rate(FInputController.InputRateType.High, high);
 			});
 		}
 

@@ -196,7 +196,8 @@ namespace Game.Tests
             FGUITrimInterfaceController trims = Rig.Hud<FGUITrimInterfaceController>("TrimInterface");
             dfButton trimButton = trims.transform.Find("TrimButton").GetComponent<dfButton>();
             dfButton pitchUp = trims.verticalTrimScreens[1].transform.Find("IncreaseButton").GetComponent<dfButton>();
-            FInputRCRates low = MainController.inputController.defaultInputRates[0];
+            // The trainer's own low rate, not the input controller's default.
+            FInputRCRates low = GameController.localPlayer.actualVehicle.GetComponent<FVehicleInputRates>().lowRate;
 
             Rig.Click(trimButton);
             Rig.Click(pitchUp);
