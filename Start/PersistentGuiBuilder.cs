@@ -226,6 +226,7 @@ namespace Start
 			{
 				difficulty.difficultyPresetsButtons[i] = ValueButton(((FDifficultyMode)i).ToString(), difficulty.transform, difficulty.gameObject, "DifficultyPreset", i);
 			}
+			HeliDifficultyInfo(difficulty);
 			panel.difficultySettingsPanel = difficulty;
 
 			FGUIVideoSettings video = Panel<FGUIVideoSettings>("VideoSettings", p);

@@ -5,8 +5,9 @@ namespace Start
 {
 	/// <summary>
 	/// The persistent GUI's achievement pop-up, and the settings' entries: the video tab's step
-	/// buttons (each sends its FGUIVideoSettings handler), the start location panel of the scenario
-	/// tab, and the range of the sliders whose values are fractions of 1.
+	/// buttons (each sends its FGUIVideoSettings handler), the difficulty tab's info for a
+	/// helicopter, the start location panel of the scenario tab, and the range of the sliders whose
+	/// values are fractions of 1.
 	/// </summary>
 	public static partial class PersistentGuiBuilder
 	{
@@ -39,6 +40,44 @@ namespace Start
 			video.blendWeights_incrementButton = Button("BlendWeightsIncrement", t, go, "IncrementBlendWeights");
 			video.vSync_decrementButton = Button("VSyncDecrement", t, go, "DecrementVSync");
 			video.vSync_incrementButton = Button("VSyncIncrement", t, go, "IncrementVSync");
+		}
+
+		/// <summary>
+		/// The difficulty tab's info for a helicopter: three boxes on its helicopter panel, each
+		/// with the title and text its entry gives for the difficulty chosen (the stabilizer's
+		/// attitude hold and speed damping; the throttle is the same in each).
+		/// </summary>
+		static void HeliDifficultyInfo(FGUISettings_Difficulty difficulty)
+		{
+			Transform heli = difficulty.heliDifficultyPanel.transform;
+			difficulty.stabInfoDisplay = InfoDisplay("StabInfo", heli);
+			difficulty.inertiaInfoDisplay = InfoDisplay("InertiaInfo", heli);
+			difficulty.throttleInfoDisplay = InfoDisplay("ThrottleInfo", heli);
+			difficulty.difficultyDisplayInfos = new DGUIDiffDispInfo[]
+			{
+				DifficultyInfo(FDifficultyMode.Beginner, "Full: it levels itself when the sticks are centred", "Strong: it slows down and stops climbing by itself"),
+				DifficultyInfo(FDifficultyMode.Medium, "Strong: it levels itself slowly", "Light: it slows down a little by itself"),
+				DifficultyInfo(FDifficultyMode.Advanced, "Light: it levels itself a little", "Off: it keeps its speed"),
+				DifficultyInfo(FDifficultyMode.Pro, "Off: it keeps the attitude the sticks give it", "Off: it keeps its speed"),
+			};
+		}
+
+		static FGUIDifficultySettingDisp InfoDisplay(string name, Transform parent)
+		{
+			FGUIDifficultySettingDisp display = Add<FGUIDifficultySettingDisp>(Control<dfPanel>(name, parent, true).gameObject);
+			Controls(display);
+			return display;
+		}
+
+		static DGUIDiffDispInfo DifficultyInfo(FDifficultyMode mode, string attitude, string speed)
+		{
+			return Data.New<DGUIDiffDispInfo>(d =>
+			{
+				d.diff = mode;
+				d.throttleInfo = new[] { "Throttle", "The stick sets the rotor's power" };
+				d.rotInfo = new[] { "Attitude hold", attitude };
+				d.inertiaInfo = new[] { "Speed damping", speed };
+			});
 		}
 
 		/// <summary>

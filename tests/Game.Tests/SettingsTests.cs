@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Start;
 using UnityEngine;
@@ -45,6 +46,8 @@ namespace Game.Tests
         public void SettingsHubOpensTheAudioTabSwitchesTabsAndSavesOnClose()
         {
             Rig s = Rig.InMenu();
+            DemoScript.Begin(int.MaxValue);
+            DemoScript.Choose("PlayPanel", GameCatalogue.FreeFlight, vehicle: GameCatalogue.Heli);
 
             Rig.Click(s.MenuButton("SettingsButton"));
 
@@ -54,6 +57,12 @@ namespace Game.Tests
             Rig.Click(s.panel.Button_Difficulty);
             Assert.True(s.difficulty.actualStatus);
             Assert.False(s.audio.actualStatus);
+            // The helicopter chosen: the tab tells what its stabilizer does at the preset clicked.
+            Rig.Click(s.difficulty.difficultyPresetsButtons[(int)FDifficultyMode.Medium]);
+            Assert.True(s.difficulty.heliDifficultyPanel.IsVisible);
+            FGUIDifficultySettingDisp[] info = { s.difficulty.stabInfoDisplay, s.difficulty.inertiaInfoDisplay, s.difficulty.throttleInfoDisplay };
+            Assert.Equal(new[] { "Throttle", "Speed damping", "Attitude hold" }, info.Select(d => d.topDispText.Text));
+            Assert.Equal(new[] { "The stick sets the rotor's power", "Light: it slows down a little by itself", "Strong: it levels itself slowly" }, info.Select(d => d.mainText.Text));
             s.audio.masterVolumeSlider.Value = 40f;
             Rig.Click(s.close);
 
