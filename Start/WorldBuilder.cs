@@ -37,6 +37,7 @@ namespace Start
 		public const string RealtimeCubemap = "MainCubemapRenderer";
 		public const float OriginShift = 1000f;
 		public const float AreaSize = 1000f;
+		public static readonly Vector3 CameraSafeOffset = new Vector3(60f, 2f, -100f);
 		public const string Village = "Village";
 		public static readonly Vector3 VillagePosition = new Vector3(0f, 0f, -10000f);
 
@@ -385,11 +386,12 @@ namespace Start
 
 		/// <summary>
 		/// A streaming area of 1 km around the runway or the hangar: its box and the portal on the way
-		/// in from the other area, its probe area, its per-daytime lightmaps, light probes and
-		/// reflection cubemaps, and its building (a streamable LOD group set up as the editor leaves
-		/// it: a block from afar, its painted walls once seen up close; the hangar's collision mesh
-		/// streams with it and its props stream in on their own), whose paint takes the area's
-		/// cubemap, as the HUD does; the runway's tower also reflects the live cubemap.
+		/// in from the other area, the ground camera's safe place (its area info), its probe area,
+		/// its per-daytime lightmaps, light probes and reflection cubemaps, and its building (a
+		/// streamable LOD group set up as the editor leaves it: a block from afar, its painted walls
+		/// once seen up close; the hangar's collision mesh streams with it and its props stream in
+		/// on their own), whose paint takes the area's cubemap, as the HUD does; the runway's tower
+		/// also reflects the live cubemap.
 		/// </summary>
 		static void Area(string name)
 		{
@@ -417,6 +419,11 @@ namespace Start
 			area.lightmappedArea = lightmapped;
 			FSACubemapStreamer cubes = Add<FSACubemapStreamer>(go, c => { c.streamingArea = area; c.isMainAreaCubemapStreamer = true; });
 			area.genericObjects.Add(cubes);
+			// The ground camera's safe place in the area, on the ground behind the home and off its
+			// side, where it starts when the pilot switches to it.
+			Transform safe = Obj("CameraSafePosition", go.transform).transform;
+			safe.position = new Vector3(x, 0f, 0f) + CameraSafeOffset;
+			Add<FAreaInfo>(go, a => { a.streamingArea = area; a.cameraSafePosition = safe; });
 
 			GameObject building = Obj(name + "Building", go.transform);
 			building.transform.position = new Vector3(x, 0f, 300f);

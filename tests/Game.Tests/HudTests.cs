@@ -208,6 +208,8 @@ namespace Game.Tests
                 Assert.Equal(Prefabs.GroundCamera, GameController.actualFCamera.name);
                 Transform ground = GameController.actualFCamera.transform;
                 Vector3 from = ground.position;
+                // It starts at the runway area's safe place, behind the runway's start.
+                Assert.True((from - GameSceneBuilder.CameraSafeOffset).magnitude < 10f, "at " + from);
                 EngineLoop.RunFor(3f);
                 Vector3 toPlane = vc.this_transform.position - ground.position;
                 Assert.True((ground.position - from).magnitude > 10f);
