@@ -322,12 +322,13 @@ namespace Start
 		}
 
 		/// <summary>
-		/// A tip the tip controller shows by name, hidden until then; its text.
+		/// A tip the tip controller shows by name, switched off until then (the tip shows its objects by
+		/// switching them on); its text.
 		/// </summary>
 		static dfLabel PlatformTip(string name, Transform parent)
 		{
 			FGUIPlatformTip tip = Make<FGUIPlatformTip>(name + "Tip", parent, t => t.name = name);
-			dfLabel text = Control<dfLabel>("Text", tip.transform);
+			dfLabel text = Control<dfLabel>("Text", tip.transform, true);
 			text.gameObject.SetActive(false);
 			tip.tips = new FGUIPlatformTip.FGUIPlatformTipSettings[] { new FGUIPlatformTip.FGUIPlatformTipSettings { platforms = new FRuntimePlatformHandler(), objects = new GameObject[] { text.gameObject } } };
 			return text;

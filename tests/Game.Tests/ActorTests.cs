@@ -71,7 +71,7 @@ namespace Game.Tests
 
             HudTests.FlyTo(vc, GameObject.Find("HangarApproach").transform.position);
             EngineLoop.RunFor(0.5f);
-            Assert.True(tip.activeSelf);
+            Assert.True(tip.activeSelf && tip.GetComponent<dfLabel>().IsVisible);
             EngineLoop.RunFor(5f);
             Assert.False(tip.activeSelf);
         }

@@ -621,7 +621,7 @@ namespace Game.Tests
             PressPlay();
             Assert.Equal(Hangar, red.actualVehicle.home.name);
             GameObject tip = FGUITipController.GetTip(DoubleTapFire).tips[0].objects[0];
-            Assert.True(tip.activeSelf);
+            Assert.True(tip.activeSelf && tip.GetComponent<dfLabel>().IsVisible);
             Assert.StartsWith("Double tap", tip.GetComponent<dfLabel>().Text);
             Assert.Equal(1, FPlayerPrefs.GetInt("DTF_tip", true));
 
