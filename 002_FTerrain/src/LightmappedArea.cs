@@ -221,7 +221,7 @@ public class LightmappedArea : MonoBehaviour {
             while (isUnloading) yield return null;
             isLoading = true;
 
-            // The owner with valid loaded probes sets them again, as the daytime streamer may have replaced them
+            // Avoid asking for probes invalidation if this is the owner and the loaded probes are valid
             if (clamProbesOwnership || (lightProbesOwner == this && hasLoadedProbes)) {
                 ie = Internal_BecomeProbesOwner();
                 while (ie.MoveNext()) yield return ie.Current;

@@ -11,10 +11,10 @@ using System.Collections.Generic;
 public static class OSMHandler  
 { 
 	/// <summary>
-	/// The XAPI map endpoint the bbox query is sent to: a setting, pointed at a local mirror (or a
-	/// file:// copy of the data); the game first named open.mapquestapi.com's XAPI here.
+	/// The XAPI map endpoint the bbox query is sent to, open.mapquestapi.com's as the game named it;
+	/// a setting, so a local mirror or a file:// copy of the data can stand in.
 	/// </summary>
-	public static string xapiMapUrl = "http://127.0.0.1/xapi/api/0.6/map";
+	public static string xapiMapUrl = "http://open.mapquestapi.com/xapi/api/0.6/map";
 
 	/// <summary>
 	/// Builds an XAPI bbox query from the two limit pairs, blocks until the download finishes,
