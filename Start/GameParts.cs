@@ -84,21 +84,29 @@ namespace Start
 		}
 
 		/// <summary>
-		/// The TV cameras the TV game camera shows (the nearest that sees the vehicle): one behind the
-		/// runway and one at the far end of the field, both turning after the vehicle.
+		/// The TV cameras the TV game camera shows (the nearest that sees the vehicle, of those nearer
+		/// than the 1000 the camera search keeps), each turning after the vehicle: rows of them on
+		/// masts 200 high, 500 apart from south of the field to its north edge, one every 1000 along
+		/// a row (every other row shifted by half of that), all looking north as they rest. Anywhere
+		/// over the field, from the ground up to 400, the vehicle is in the view of one in range.
 		/// </summary>
 		static void TvCameras()
 		{
 			Transform tv = Make<FScenarioCameraController>("TvCameras", null, c => c.cameraSelType = FScenarioCameraController.BestCameraSelectionType.BestX).transform;
-			TvCamera(tv, new Vector3(0f, 60f, -500f), Vector3.forward);
-			TvCamera(tv, new Vector3(0f, 60f, 3000f), Vector3.back);
+			int row = 0;
+			for (float z = -ScenarioHalfSize - 750f; z <= ScenarioHalfSize; z += 500f, row++)
+			{
+				for (float x = -ScenarioHalfSize + (row % 2) * 500f; x <= ScenarioHalfSize; x += 1000f)
+				{
+					TvCamera(tv, new Vector3(x, 200f, z));
+				}
+			}
 		}
 
-		static void TvCamera(Transform parent, Vector3 position, Vector3 facing)
+		static void TvCamera(Transform parent, Vector3 position)
 		{
 			Camera camera = Make<Camera>("TvCamera", parent);
 			camera.transform.position = position;
-			camera.transform.rotation = Quaternion.LookRotation(facing);
 			Add<AudioListener>(camera.gameObject);
 			Add<FScenarioCameraLookAt>(camera.gameObject, c =>
 			{

@@ -228,6 +228,15 @@ namespace Game.Tests
                 Assert.False(tv.thisAudioListener.enabled);
                 Assert.True(Hud.gameGUIMainPanel.actualStatus);
                 Assert.Equal(new[] { 1, 2, 0 }, changes);
+
+                // Far over the field, the TV camera is one in range that sees the vehicle.
+                FlyTo(vc, new Vector3(-4600f, 380f, 4700f));
+                EngineLoop.RunFor(2f);
+                Rig.Press(InputId.Camera);
+                Rig.Press(InputId.Camera);
+                tv = FScenarioCameraController.instance.actualSelectedCamera;
+                Assert.Same(tv.thisCamera, GameController.actualGameCamera);
+                Assert.True(tv.target_isVisible && tv.targetRelativeInfo.z < 1000f);
             }
             finally
             {
