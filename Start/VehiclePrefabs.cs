@@ -155,7 +155,7 @@ namespace Start
 				a.autoElevatorSystem = true;
 			});
 
-			InputRates(go, 0.8f, 0.9f, 1f);
+			InputRates(go, 0.7f, 0.9f, 1f);
 
 			Add<RCPlaneController>(go, p =>
 			{

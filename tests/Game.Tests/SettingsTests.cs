@@ -205,8 +205,9 @@ namespace Game.Tests
             FGUITrimInterfaceController trims = Rig.Hud<FGUITrimInterfaceController>("TrimInterface");
             dfButton trimButton = trims.transform.Find("TrimButton").GetComponent<dfButton>();
             dfButton pitchUp = trims.verticalTrimScreens[1].transform.Find("IncreaseButton").GetComponent<dfButton>();
-            // The trainer's own low rate, not the input controller's default.
-            FInputRCRates low = GameController.localPlayer.actualVehicle.GetComponent<FVehicleInputRates>().lowRate;
+            // The trainer's own rates, not the input controller's defaults.
+            FVehicleInputRates rates = GameController.localPlayer.actualVehicle.GetComponent<FVehicleInputRates>();
+            FInputRCRates low = rates.lowRate;
 
             Rig.Click(trimButton);
             Rig.Click(pitchUp);
@@ -224,6 +225,8 @@ namespace Game.Tests
             Assert.Equal("1", trims.inputRateButton.Text);
             Assert.Equal(low.pitchRate, MainController.inputController.GetInput(InputId.Pitch).userSensibility, 3);
             Assert.Equal(FInputController.InputRateType.Low, (FInputController.InputRateType)FPlayerPrefs.GetInt(GameCatalogue.Vehicle + "_ir_"));
+            Rig.Click(trims.inputRateButton);
+            Assert.Equal(rates.medRate.pitchRate, MainController.inputController.GetInput(InputId.Pitch).userSensibility, 3);
         }
 
         [Fact]
