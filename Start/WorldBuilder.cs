@@ -37,6 +37,9 @@ namespace Start
 		public const string RealtimeCubemap = "MainCubemapRenderer";
 		public const float OriginShift = 1000f;
 		public const float AreaSize = 1000f;
+		public static readonly Vector3 CameraSafeOffset = new Vector3(60f, 2f, -100f);
+		public const string Village = "Village";
+		public static readonly Vector3 VillagePosition = new Vector3(0f, 0f, -10000f);
 
 		public static string TerrainCellName(int x, int y, int lod)
 		{
@@ -383,11 +386,12 @@ namespace Start
 
 		/// <summary>
 		/// A streaming area of 1 km around the runway or the hangar: its box and the portal on the way
-		/// in from the other area, its probe area, its per-daytime lightmaps, light probes and
-		/// reflection cubemaps, and its building (a streamable LOD group set up as the editor leaves
-		/// it: a block from afar, its painted walls once seen up close; the hangar's collision mesh
-		/// streams with it and its props stream in on their own), whose paint takes the area's
-		/// cubemap, as the HUD does; the runway's tower also reflects the live cubemap.
+		/// in from the other area, the ground camera's safe place (its area info), its probe area,
+		/// its per-daytime lightmaps, light probes and reflection cubemaps, and its building (a
+		/// streamable LOD group set up as the editor leaves it: a block from afar, its painted walls
+		/// once seen up close; the hangar's collision mesh streams with it and its props stream in
+		/// on their own), whose paint takes the area's cubemap, as the HUD does; the runway's tower
+		/// also reflects the live cubemap.
 		/// </summary>
 		static void Area(string name)
 		{
@@ -415,6 +419,11 @@ namespace Start
 			area.lightmappedArea = lightmapped;
 			FSACubemapStreamer cubes = Add<FSACubemapStreamer>(go, c => { c.streamingArea = area; c.isMainAreaCubemapStreamer = true; });
 			area.genericObjects.Add(cubes);
+			// The ground camera's safe place in the area, on the ground behind the home and off its
+			// side, where it starts when the pilot switches to it.
+			Transform safe = Obj("CameraSafePosition", go.transform).transform;
+			safe.position = new Vector3(x, 0f, 0f) + CameraSafeOffset;
+			Add<FAreaInfo>(go, a => { a.streamingArea = area; a.cameraSafePosition = safe; });
 
 			GameObject building = Obj(name + "Building", go.transform);
 			building.transform.position = new Vector3(x, 0f, 300f);
@@ -556,7 +565,7 @@ namespace Start
 		/// quadtree cells three levels deep on the sphere around the airfield, drawn from a pool
 		/// of cells around the camera (the planet camera's terrain controller, which also moves the
 		/// origin back to the camera every kilometre; the airfield's homes, areas and wind parts
-		/// move with it).
+		/// move with it), and a village whose detail follows the terrain's depth.
 		/// </summary>
 		static void Planet(SceneControllerGame_rcp3 controller)
 		{
@@ -589,10 +598,34 @@ namespace Start
 			}
 			terrain.quality = 0;
 			terrain.SetCollisionType(FTerrain.Cell.CollisionType.NoCollision, true);
+			// The terrain works out the area of each of its depths around the camera for its TerrainLODs.
+			terrain.maxLODDepth = 3;
 			foreach (string fixedPart in new[] { "VehicleHomes", RunwayArea, HangarArea, "WindSock", "HangarFan", "HangarInside" })
 			{
 				Add<FScenarioOffsetObject>(GameObject.Find(fixedPart));
 			}
+			PlanetVillage(planet);
+		}
+
+		/// <summary>
+		/// A village on the horizon south of the field: its houses while the terrain's deepest level
+		/// of detail around the camera reaches it, a block while only the coarser ones do (blank art).
+		/// Its levels give the terrain's cell sizes: the terrain finds their depths.
+		/// </summary>
+		static void PlanetVillage(FTerrain.FTerrainController planet)
+		{
+			GameObject village = Obj(Village);
+			village.transform.position = VillagePosition;
+			Add<FScenarioOffsetObject>(village);
+			Transform houses = Make<MeshRenderer>("Houses", village.transform).transform;
+			Transform block = Make<MeshRenderer>("Block", village.transform).transform;
+			FTerrain.TerrainLOD lod = Add<FTerrain.TerrainLOD>(village, l => l.lodLevels = new FTerrain.TerrainLOD.LODLevel[]
+			{
+				new FTerrain.TerrainLOD.LODLevel { cellSizeRange = new Vector2(64000f, 16000f), lods = new[] { block } },
+				new FTerrain.TerrainLOD.LODLevel { cellSizeRange = new Vector2(16000f, 16000f), lods = new[] { houses } },
+			});
+			// It registers with the planet's terrain as it is enabled.
+			Serialized(lod, "m_terrCtrl", planet);
 		}
 	}
 }

@@ -208,6 +208,8 @@ namespace Game.Tests
                 Assert.Equal(Prefabs.GroundCamera, GameController.actualFCamera.name);
                 Transform ground = GameController.actualFCamera.transform;
                 Vector3 from = ground.position;
+                // It starts at the runway area's safe place, behind the runway's start.
+                Assert.True((from - GameSceneBuilder.CameraSafeOffset).magnitude < 10f, "at " + from);
                 EngineLoop.RunFor(3f);
                 Vector3 toPlane = vc.this_transform.position - ground.position;
                 Assert.True((ground.position - from).magnitude > 10f);
@@ -226,6 +228,15 @@ namespace Game.Tests
                 Assert.False(tv.thisAudioListener.enabled);
                 Assert.True(Hud.gameGUIMainPanel.actualStatus);
                 Assert.Equal(new[] { 1, 2, 0 }, changes);
+
+                // Far over the field, the TV camera is one in range that sees the vehicle.
+                FlyTo(vc, new Vector3(-4600f, 380f, 4700f));
+                EngineLoop.RunFor(2f);
+                Rig.Press(InputId.Camera);
+                Rig.Press(InputId.Camera);
+                tv = FScenarioCameraController.instance.actualSelectedCamera;
+                Assert.Same(tv.thisCamera, GameController.actualGameCamera);
+                Assert.True(tv.target_isVisible && tv.targetRelativeInfo.z < 1000f);
             }
             finally
             {
