@@ -229,9 +229,11 @@ namespace Game.Tests
                 Assert.True(Hud.gameGUIMainPanel.actualStatus);
                 Assert.Equal(new[] { 1, 2, 0 }, changes);
 
-                // Far over the field, the TV camera is one in range that sees the vehicle.
+                // Far over the field, the TV camera is one in range that sees the vehicle (held there
+                // past the cameras' two-second switch limit, so the choice has settled).
                 FlyTo(vc, new Vector3(-4600f, 380f, 4700f));
-                EngineLoop.RunFor(2f);
+                vc.this_rigidbody.isKinematic = true;
+                EngineLoop.RunFor(3f);
                 Rig.Press(InputId.Camera);
                 Rig.Press(InputId.Camera);
                 tv = FScenarioCameraController.instance.actualSelectedCamera;
