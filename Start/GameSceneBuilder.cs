@@ -12,8 +12,9 @@ namespace Start
 	/// platform settings); and the
 	/// in-game HUD (FGameGUIControllerRC_plane) with its pause/start and end panels, displays,
 	/// minimap, tips, sticks, trim screens, difficulty buttons, start-location panel and streaming
-	/// settings panel; and the in-game parts (GameParts: limits, map, TV cameras, doors, traffic,
-	/// guard, tips).
+	/// settings panel; the in-game parts (GameParts: limits, map, TV cameras, doors, traffic,
+	/// guard, tips); and the weapons' parts (WeaponScenery: the effects pool, the HUD's target
+	/// arrows, the stereo an IR beam switches).
 	/// The game mode and the vehicle come from Resources (Prefabs) when the scene controller asks.
 	/// </summary>
 	public static partial class GameSceneBuilder
