@@ -451,9 +451,8 @@ namespace Start
 		/// </summary>
 		static FCheckPointSoundCreator CoinSound(GameObject mode, int coins)
 		{
-			AudioSource source = Make<AudioSource>("CoinSound", mode.transform, a => a.playOnAwake = false);
-			FGeneralSoundEmitter emitter = Add<FGeneralSoundEmitter>(source.gameObject, e => { e.audioSource = source; e.layer = FAudioLayer.Effects; });
-			return Add<FCheckPointSoundCreator>(source.gameObject, c =>
+			FGeneralSoundEmitter emitter = Emitter(Obj("CoinSound", mode.transform), FAudioLayer.Effects);
+			return Add<FCheckPointSoundCreator>(emitter.gameObject, c =>
 			{
 				c.emitter = emitter;
 				c.isCoin = true;

@@ -66,19 +66,13 @@ namespace Start
 			lights.attentionSound = new FSound { clip = AudioClip.Create("LightsAttention", 22050, 1, 44100, false) };
 			lights.lightSound = new FSound { clip = AudioClip.Create("LightsChime", 11025, 1, 44100, false) };
 			lights.startSound = new FSound { clip = AudioClip.Create("LightsHorn", 44100, 1, 44100, false) };
-			lights.sndEmitter = LightsEmitter("Speaker", lights.transform);
-			lights.sndEmitter2 = LightsEmitter("AttentionSpeaker", lights.transform);
+			lights.sndEmitter = Prefabs.Emitter(Obj("Speaker", lights.transform), FAudioLayer.Effects);
+			lights.sndEmitter2 = Prefabs.Emitter(Obj("AttentionSpeaker", lights.transform), FAudioLayer.Effects);
 		}
 
 		static Material LampMaterial(string name)
 		{
 			return new Material(Shader.Find("Diffuse")) { name = name };
-		}
-
-		static FGeneralSoundEmitter LightsEmitter(string name, Transform parent)
-		{
-			AudioSource source = Make<AudioSource>(name, parent, a => a.playOnAwake = false);
-			return Add<FGeneralSoundEmitter>(source.gameObject, e => { e.audioSource = source; e.layer = FAudioLayer.Effects; });
 		}
 
 		/// <summary>

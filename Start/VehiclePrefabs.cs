@@ -421,6 +421,15 @@ namespace Start
 			return Add<AudioSource>(go, a => a.playOnAwake = false);
 		}
 
+		/// <summary>
+		/// A sound emitter on layer with its own AudioSource on go.
+		/// </summary>
+		public static FGeneralSoundEmitter Emitter(GameObject go, FAudioLayer layer)
+		{
+			AudioSource source = Source(go);
+			return Add<FGeneralSoundEmitter>(go, e => { e.audioSource = source; e.layer = layer; });
+		}
+
 		static FAerodynamicVehiclePart AeroPart(string name, Transform parent, Vector3 position, float size, float drag, FAerodynamicSurface.Orientation normal = FAerodynamicSurface.Orientation.YAxis)
 		{
 			FAerodynamicVehiclePart part = Make<FAerodynamicVehiclePart>(name, parent, a =>

@@ -38,12 +38,14 @@ namespace Start
 			Resources.Register(LockMarker, LockMarkerPrefab());
 			Resources.Register(GameCatalogue.AddonsRoot + "/" + MissileLauncher, MissileLauncherPrefab());
 			Resources.Register(GameCatalogue.AddonsRoot + "/" + IRGun, IRGunPrefab());
+			// After the vehicles' network views (NetworkPrefabs), which their targets follow; once a
+			// prefab, which several of the catalogue's vehicles may share.
 			foreach (FVehicleInfo vehicle in GameCatalogue.Vehicles())
 			{
 				GameObject prefab = Resources.Load(GameCatalogue.VehiclesRoot + "/" + vehicle.mainResource.resourceName) as GameObject;
-				if (prefab != null && prefab.GetComponent<VehicleController>() != null)
+				if (prefab != null && prefab.GetComponent<VehicleController>() != null && prefab.GetComponent<FTarget>() == null)
 				{
-					VehicleWeaponParts(prefab.GetComponent<VehicleController>());
+					VehicleWeaponParts(prefab);
 				}
 			}
 		}
@@ -53,9 +55,9 @@ namespace Start
 		/// its addon controller shows for a weapon without its own, and the smoke it trails below half
 		/// health.
 		/// </summary>
-		static void VehicleWeaponParts(VehicleController vc)
+		static void VehicleWeaponParts(GameObject go)
 		{
-			GameObject go = vc.gameObject;
+			VehicleController vc = go.GetComponent<VehicleController>();
 			BoxCollider body = go.transform.Find("Body").GetComponent<BoxCollider>();
 			Add<FTarget>(go, t =>
 			{
@@ -125,7 +127,7 @@ namespace Start
 			GameObject go = weapon.gameObject;
 			weapon.soundController = Add<FWeaponSoundController>(go, s =>
 			{
-				s.soundEmitter = Add<FGeneralSoundEmitter>(go, e => { e.audioSource = Source(go); e.layer = FAudioLayer.Effects; });
+				s.soundEmitter = Emitter(go, FAudioLayer.Effects);
 				s.fireClip = new FSound { clip = AudioClip.Create(name, 11025, 1, 44100, false) };
 				s.reloadClip = new FSound { clip = AudioClip.Create(name + "_reload", 22050, 1, 44100, false) };
 				s.switchClip = new FSound { clip = AudioClip.Create(name + "_switch", 11025, 1, 44100, false) };
@@ -184,7 +186,7 @@ namespace Start
 			FNetView view = Add<FNetView>(missile, v => v.Id = null);
 			Add<Rigidbody>(missile, r => { r.useGravity = false; r.mass = 1f; });
 			Add<SphereCollider>(missile, c => c.radius = 1f);
-			FGeneralSoundEmitter sound = Add<FGeneralSoundEmitter>(missile, e => { e.audioSource = Source(missile); e.layer = FAudioLayer.Effects; });
+			FGeneralSoundEmitter sound = Emitter(missile, FAudioLayer.Effects);
 			FMissile m = Add<FMissile>(missile, b =>
 			{
 				b.damage = new FDamage(ShellDamage) { type = FDamageType.Missile };
@@ -274,7 +276,7 @@ namespace Start
 		{
 			GameObject marker = Prefab("LockMarker");
 			FPoolableBehaviour pooled = Add<FPoolableBehaviour>(marker);
-			FGeneralSoundEmitter emitter = Add<FGeneralSoundEmitter>(marker, e => { e.audioSource = Source(marker); e.layer = FAudioLayer.GUI; });
+			FGeneralSoundEmitter emitter = Emitter(marker, FAudioLayer.GUI);
 			FWeaponPointerTargetStatus[] shown = { FWeaponPointerTargetStatus.Enemy, FWeaponPointerTargetStatus.Friendly, FWeaponPointerTargetStatus.PreLocking, FWeaponPointerTargetStatus.Locking, FWeaponPointerTargetStatus.Locked };
 			FWeaponPointerTarget target = Add<FWeaponPointerTarget>(marker, t =>
 			{
