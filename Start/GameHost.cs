@@ -105,7 +105,8 @@ namespace Start
 		}
 
 		/// <summary>
-		/// A button that sends message to target when clicked (the game's FGUIButton message).
+		/// A button that sends message to target when clicked (the game's FGUIButton message), with
+		/// the GUI's click sound.
 		/// </summary>
 		public static dfButton Button(string name, Transform parent, GameObject target, string message, bool visible = true)
 		{
@@ -115,6 +116,7 @@ namespace Start
 				fb.message = new FGeneralObjMessage();
 				fb.message.tgtObj = target;
 				fb.message.message = message;
+				fb.soundId = LoaderSceneBuilder.ButtonClick;
 			});
 			return b;
 		}

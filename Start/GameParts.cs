@@ -255,7 +255,7 @@ namespace Start
 		}
 
 		/// <summary>
-		/// The HUD's parts: the out-of-scenario warning with the black and white fades, the mission
+		/// The HUD's parts: the out-of-scenario warning (its static sound) with the black and white fades, the mission
 		/// panel (in the pause menu's panel), the map panel with its button and the pause menu's map, the
 		/// in-game setup panel with its vehicle tab, and the landing tip.
 		/// </summary>
@@ -264,6 +264,7 @@ namespace Start
 			FGUIOUtOfScenarioScreen warning = Panel<FGUIOUtOfScenarioScreen>("OutOfScenarioPanel", ui);
 			warning.staticBackground = Control<dfTiledSprite>("Static", warning.transform, true);
 			warning.warningLabel = Control<dfLabel>("Warning", warning.transform, true);
+			warning.audioName = LoaderSceneBuilder.OutOfScenarioStatic;
 			hud.outOfScenarioWarningPanel = warning;
 			hud.blackFade = Fade("BlackFade", ui);
 			hud.whiteFade = Fade("WhiteFade", ui);

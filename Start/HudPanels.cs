@@ -6,7 +6,9 @@ namespace Start
 	/// <summary>
 	/// The HUD's race and addon parts and the data on its pause and end panels: the race's live
 	/// ranking (three lines, hidden until its own toggle shows it), the addon buttons on each side of
-	/// the game panel (the addon trigger and the aim mode, shown for the vehicle's addon), the end
+	/// the game panel (the addon trigger and the aim mode, shown for the vehicle's addon), the addon
+	/// display, the LED bars of the engine's power and the height limit, the channel buttons (CH5
+	/// and CH6, shown with the vehicle's descriptions of them), the end
 	/// panel's player info on both pages and its game mode info (a row for each player, a button for
 	/// each score with a leaderboard), and the pause menu's game data lines (the scene's) and
 	/// global record. A label the game writes later starts empty.
@@ -18,6 +20,10 @@ namespace Start
 			Transform game = hud.gameGUIMainPanel.transform;
 			hud.liveRanking = LiveRanking(game);
 			hud.addonManagers = new FGUIAddonButtonManager[] { AddonButtons("LeftAddonButtons", game, true), AddonButtons("RightAddonButtons", game, false) };
+			hud.addonDisplay = AddonDisplay(game);
+			hud.rpmsLedBar = LedBar("RpmBar", game);
+			hud.heightLimitDisplay = LedBar("HeightLimitBar", game);
+			hud.channelButtons = new FGUIButton[] { ChannelButton(InputId.CH5, game), ChannelButton(InputId.CH6, game) };
 			EndPanelStats(hud.gameEndPanel);
 			PauseMenuData(hud.pauseMenu);
 		}
@@ -62,6 +68,46 @@ namespace Start
 			manager.addonTriggerButton = InputButton("AddonTriggerButton", manager.transform, InputId.AddonTrigger);
 			manager.aimModeButton = InputButton("AimModeButton", manager.transform, InputId.AimMode);
 			return manager;
+		}
+
+		/// <summary>
+		/// The addon display: the vehicle's addon (its icon) and a label (its ammo), hidden until an
+		/// addon comes on.
+		/// </summary>
+		static FGUIAddonDisplay AddonDisplay(Transform game)
+		{
+			dfPanel panel = Control<dfPanel>("AddonDisplay", game);
+			return Add<FGUIAddonDisplay>(panel.gameObject, d =>
+			{
+				d.control = panel;
+				d.icon = Control<dfSprite>("Icon", panel.transform, true);
+				d.label = EmptyLabel("Ammo", panel.transform);
+			});
+		}
+
+		/// <summary>
+		/// A bar of ten LEDs (the engine's power, the height limit), all off until its value comes.
+		/// </summary>
+		static FGUILedBarIndicator LedBar(string name, Transform game)
+		{
+			FGUILedBarIndicator bar = Add<FGUILedBarIndicator>(Control<dfPanel>(name, game, true).gameObject);
+			bar.leds = new dfSprite[10];
+			for (int i = 0; i < bar.leds.Length; i++)
+			{
+				bar.leds[i] = Control<dfSprite>("Led" + i, bar.transform);
+			}
+			return bar;
+		}
+
+		/// <summary>
+		/// A channel's button (pressing its input), with the label the vehicle's description of the
+		/// channel goes in; hidden until a vehicle describes the channel.
+		/// </summary>
+		static FGUIButton ChannelButton(InputId input, Transform game)
+		{
+			FGUIButton b = InputButton(input + "Button", game, input);
+			b.label = EmptyLabel("Label", b.transform);
+			return b;
 		}
 
 		static FGUIButton InputButton(string name, Transform parent, InputId input)

@@ -7,8 +7,8 @@ namespace Start
 	/// <summary>
 	/// The first scene: its SceneControllerLoader, and the game's persistent managers, kept alive by
 	/// HighlanderGameObject (among them the store with its bundles, the input controller with its
-	/// rates, the achievements, the pool manager and addon loader, and the networking transport with
-	/// the network controller and match maker). A scene opened on its own makes the managers the same way
+	/// rates, the achievements, the GUI sounds, the pool manager and addon loader, and the networking
+	/// transport with the network controller and match maker). A scene opened on its own makes the managers the same way
 	/// (EditorSceneStarter: when MainController.inputController is null).
 	/// </summary>
 	public static partial class LoaderSceneBuilder
@@ -123,6 +123,7 @@ namespace Start
 				}
 			});
 			Make<FConsole>("Console", r);
+			GuiSounds(r);
 			AudioSource music = Make<AudioSource>("MusicController", r, a => a.loop = false);
 			Add<FMusicController>(music.gameObject, m => m.audio_source = music);
 			Make<FGameTips>("GameTips", r, t => t.tips = Tips());

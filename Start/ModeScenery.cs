@@ -5,7 +5,7 @@ namespace Start
 {
 	/// <summary>
 	/// The parts of a game scene the game modes' rules use: the farm's landing strip (the airbus
-	/// route's last stop), the road on the Roads layer (the road runner), the start lights at the
+	/// route's last stop), the strips' signs (the airbus's target marks, the combat modes' team colours), the road on the Roads layer (the road runner), the start lights at the
 	/// runway's start (the races start on them), and in the HUD the game
 	/// panel with the corner groups and sticks the lessons show one by one, and the comic bubble
 	/// with its accept window.
@@ -26,6 +26,8 @@ namespace Start
 			farm.spawnPositions_info = new FVehicleHomeLandingStrip.SpawnPositionInfo[] { Slot(farm.transform, 0f) };
 			farm.spawnPosition = farm.spawnPositions_info[0].position;
 			homes.AddVehicleHome(farm);
+			AirstripSign(farm);
+			AirstripSign(Home(Hangar).GetComponent<FVehicleHomeLandingStrip>());
 
 			// The project's layer names (Unity's Tags and Layers settings) name the road's layer.
 			LayerMask.SetLayerName(RoadLayer, RoadLayerName);
@@ -68,6 +70,20 @@ namespace Start
 			lights.startSound = new FSound { clip = AudioClip.Create("LightsHorn", 44100, 1, 44100, false) };
 			lights.sndEmitter = Prefabs.Emitter(Obj("Speaker", lights.transform), FAudioLayer.Effects);
 			lights.sndEmitter2 = Prefabs.Emitter(Obj("AttentionSpeaker", lights.transform), FAudioLayer.Effects);
+		}
+
+		/// <summary>
+		/// A strip's sign: its target marks (shown while the strip is a mode's target) and its
+		/// board, green on the local pilot's spawn strip and red on the other teams'.
+		/// </summary>
+		static void AirstripSign(FVehicleHomeLandingStrip strip)
+		{
+			FAirstripSign sign = Make<FAirstripSign>("AirstripSign", strip.transform, a => a.colors = new Color[] { Color.green, Color.red });
+			GameObject marks = Obj("TargetMarks", sign.transform);
+			marks.SetActive(false);
+			sign.targetModeObjects = new GameObject[] { marks };
+			sign.coloredRenderers = new Renderer[] { Make<MeshRenderer>("Board", sign.transform, r => r.sharedMaterial = LampMaterial("SignBoard")) };
+			strip.airstripSign = sign;
 		}
 
 		static Material LampMaterial(string name)

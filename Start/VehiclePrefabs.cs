@@ -10,7 +10,7 @@ namespace Start
 	/// tenths of a newton, speeds tenths of a metre per second. Each stands on its landing gear (its
 	/// spawn point under the gear), whose pad contact repairs it and whose energy receiver a charging
 	/// pad recharges; its motor and servos have their sounds, it has its own stick rates and its
-	/// painted body takes the pilot's colour.
+	/// painted body takes the pilot's colour. The trainer tells the HUD's channel buttons its gear.
 	/// </summary>
 	public static partial class Prefabs
 	{
@@ -163,6 +163,8 @@ namespace Start
 			});
 
 			InputRates(go, 0.7f, 0.9f, 1f);
+			// The HUD's channel buttons: CH5 works the gear.
+			Make<FGUIVehicle_CHButtonInfos>("ChannelButtons", t, b => b.descriptions = new string[] { "Gear" });
 
 			Add<RCPlaneController>(go, p =>
 			{
@@ -296,6 +298,15 @@ namespace Start
 			c.energyReceivers = c.GetComponentsInChildren<EnergyReceiver>(true);
 			c.maxHealth = 100f;
 			c.collisionThreshold = 30f;
+			c.enableVehicleAudioClip = LoaderSceneBuilder.VehicleOn;
+			c.disableVehicleAudioClip = LoaderSceneBuilder.VehicleOff;
+			// A hit shows the sparks at the contact for a moment, more of them the harder it is.
+			GameObject sparks = Obj("HitEffect", t);
+			c.generalHitEffect = Add<FGeneralHitEffect>(c.gameObject, h =>
+			{
+				h.hitEffect = sparks;
+				h.hitEffectParticles = Add<ParticleEmitter>(sparks, p => p.emit = false);
+			});
 			// A hit plays its one-shot (VehicleController finds the handler among its children): a
 			// bump, or a crash from the speed that damages the vehicle.
 			Make<FCollisionSoundHandler>("CollisionSound", t, h =>

@@ -668,9 +668,13 @@ namespace Game.Tests
             FWeaponBase gun = Assert.IsType<FVehicleAddonWeapon>(Vehicle.addonController.currentAddon).weapon;
             Hold(Vehicle, new Vector3(0f, 300f, 0f));
             Hold(red.actualVehicle, new Vector3(0f, 300f, 60f));
-            // The HUD's button for the gun: its addon trigger.
+            // The HUD shows the gun, its ammo from the first shell on, one less a shell; its button is
+            // the addon trigger.
+            Assert.True(Hud.addonDisplay.control.IsVisible);
+            Assert.Equal("---", Hud.addonDisplay.label.Text);
             Click(Hud.addonManagers.Select(m => m.addonTriggerButton.GetComponent<dfControl>()).Single(b => b.gameObject.activeInHierarchy));
             EngineLoop.RunFor(0.05f);
+            Assert.Equal("2", Hud.addonDisplay.label.Text);
             AudioSource gunSound = gun.soundController.soundEmitter.audioSource;
             Assert.True(gunSound.isPlaying);
             Assert.Equal(Prefabs.GunFireSound, gunSound.clip.name);
@@ -679,6 +683,7 @@ namespace Game.Tests
             Assert.Equal(red.actualVehicle.maxHealth - Prefabs.ShellDamage, red.actualVehicle.actualHealth);
             ParticleEmitter smoke = red.actualVehicle.damageEffect.emitter;
             Press(InputId.AddonTrigger);
+            Assert.Equal("1", Hud.addonDisplay.label.Text);
             Assert.Equal(0, smoke.particleCount);
             Press(InputId.AddonTrigger);
             Assert.True(smoke.particleCount > 0);
@@ -690,9 +695,11 @@ namespace Game.Tests
             EngineLoop.RunFor(7.5f);
             Assert.False(tip.activeSelf);
 
-            // The addon cycle picks the missiles under the wing: fired with nothing ahead, a missile
-            // flies on to the ground and explodes there.
+            // The addon cycle picks the missiles under the wing (the switch's sound plays): fired with
+            // nothing ahead, a missile flies on to the ground and explodes there.
+            Assert.Null(Rig.GuiSound("WeaponSwitch"));
             Press(InputId.MainAddonCycle);
+            Assert.NotNull(Rig.GuiSound("WeaponSwitch"));
             FWeaponBase launcher = ((FVehicleAddonWeapon)Vehicle.addonController.currentAddon).weapon;
             Assert.Equal(FWeaponBase.Type.MissileLauncher, launcher.type);
             Vehicle.this_transform.rotation = Quaternion.Euler(45f, 0f, 0f);
@@ -909,12 +916,17 @@ namespace Game.Tests
             BootAndLogIn();
             Play(GameCatalogue.Airbus, GameCatalogue.Airbus);
             Assert.Same(Home(Hangar).gameObject, GameController.actualTarget);
+            // The target strip's sign shows its marks.
+            Func<string, bool> marked = strip => Home(strip).GetComponent<FVehicleHomeLandingStrip>().airstripSign.targetModeObjects[0].activeSelf;
+            Assert.True(marked(Hangar));
+            Assert.False(marked(FarmStrip));
 
             LandAt(FarmStrip);
             Assert.Same(Home(Hangar).gameObject, GameController.actualTarget);
             float remaining = GameController.timer.remainingTime;
             LandAt(Hangar);
             Assert.Same(Home(FarmStrip).gameObject, GameController.actualTarget);
+            Assert.True(marked(FarmStrip) && !marked(Hangar));
             Assert.InRange(GameController.timer.remainingTime - remaining, 59f, 60f);
             Assert.Equal("Great! Now head to the next air strip", Hud.comicBubble.messageLabel.Text);
             Assert.False(GameMode.gameEnded);
@@ -999,6 +1011,7 @@ namespace Game.Tests
             Press(InputId.AddonTrigger);
             Assert.Empty(bay.actualCargo);
             Until(() => drop.receivedCargo == 1, 2f);
+            Assert.NotNull(Rig.GuiSound("DeliverySuccess"));
             Completed(GameCatalogue.CargoPrefab);
             Assert.True(Score("Total Time") > 0f);
         }

@@ -287,8 +287,11 @@ namespace Game.Tests
             EngineLoop.RunFor(1f);
             Assert.True(warning.actualStatus);
             Assert.Equal(warning.defaultText, warning.warningLabel.Text);
+            AudioSource noise = Rig.GuiSound(LoaderSceneBuilder.OutOfScenarioStatic);
+            Assert.True(noise.isPlaying);
 
             Assert.True(EngineLoop.RunUntil(() => !warning.actualStatus, 900));
+            Assert.False(noise.isPlaying);
             VehicleController back = GameController.localPlayer.actualVehicle;
             Assert.True(EngineLoop.RunUntil(() => (back.spawnTransform.position - Flight.HomeSpawn()).magnitude < 1f, 600));
             Assert.Equal(back.maxHealth, back.actualHealth);

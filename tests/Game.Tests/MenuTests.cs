@@ -143,6 +143,7 @@ namespace Game.Tests
             BootAndLogIn();
 
             Click(MenuButton("FirstPanel/SinglePlayerButton"));
+            Assert.True(Rig.GuiSound(LoaderSceneBuilder.ButtonClick).isPlaying);
             Shown("ScenarioPanel");
             Click(MenuButton("GeneralButtons/NextButton"));
             Assert.False(MainController.multiplayerMode);

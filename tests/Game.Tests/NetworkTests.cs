@@ -149,12 +149,17 @@ namespace Game.Tests
                 Until(() => DemoScript.LobbyRows().Length == 2, 30f);
                 Assert.Equal(new[] { Pilot + " [Host]|Hosting", DemoScript.WingmanName + "|Connected" }, DemoScript.LobbyRows());
                 DemoScript.Lobby("hello from the wingman", Pilot);
+                // The start panel's countdown to the networked start ticks.
+                Assert.NotNull(Rig.GuiSound("CntFX"));
                 Assert.Contains(Pilot + ": hello from " + Pilot, DemoScript.MatchLobby.fGUIConsoleBase.textDisplay.Text);
                 Assert.Equal(GameCatalogue.Scenario, Application.loadedLevelName);
                 Assert.Equal(GameCatalogue.Duel, FGameData.actualGameMode.name);
                 Assert.Equal(GameCatalogue.DuelLevel, FGameData.actualTrack.name);
 
                 FPlayer remote = DemoScript.PlayMatch(Pilot);
+                // The wingman's team starts at the hangar, whose sign takes the local pilot's colour.
+                FAirstripSign sign = ((FVehicleHomeLandingStrip)GameController.localPlayer.actualVehicle.home).airstripSign;
+                Assert.Equal(sign.colors[0], sign.coloredRenderers[0].material.color);
                 DemoScript.WatchOther(remote, 1f);
                 Vector3 from = remote.actualVehicle.this_transform.position;
                 AudioSource speaker = UnityEngine.Object.FindObjectOfType<FNetVoipSpeaker>().GetComponent<AudioSource>();
@@ -191,6 +196,7 @@ namespace Game.Tests
                 Assert.Equal(scores, DemoScript.Scores());
                 Assert.Contains(said, l => l.StartsWith("[demo] '" + Pilot + "' shows over " + Pilot + "'s vehicle"));
                 Assert.Contains(said, l => l.StartsWith("[demo] a missile of " + Pilot + " locked on: the HUD's arrow to it"));
+                Assert.NotNull(Rig.GuiSound("LockAlarm"));
                 string boom = said.Find(l => l.StartsWith("[demo] an explosion "));
                 Assert.InRange(float.Parse(boom.Split(' ')[3]), 0f, 60f);
                 host.Until("counting the kill", () => host.Output.Contains("[demo] shot down " + DemoScript.WingmanName + ": "));
@@ -282,12 +288,14 @@ namespace Game.Tests
             Assert.Equal("Start", lobby.button_startGame.Text);
             string console = lobby.fGUIConsoleBase.textDisplay.Text;
             Assert.Contains("Beta joined.", console);
+            Assert.NotNull(Rig.GuiSound("JoinFx3"));
             Assert.Contains("Match Maker: Nice. Will start the game asap", console);
 
             lobby.txtBox_message.Text = "hello all";
             lobby.txtBox_message.DoSubmit();
             Assert.Equal("", lobby.txtBox_message.Text);
             Assert.Contains(Pilot + ": hello all", lobby.fGUIConsoleBase.textDisplay.Text);
+            Assert.NotNull(Rig.GuiSound("ChatFx"));
 
             UntilWith(beta, () => lobby.panel_countdown.enabled, 15f);
             Assert.Equal(FNetStatus.PeerReady, FNetwork.Status);

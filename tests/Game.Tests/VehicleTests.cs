@@ -126,6 +126,15 @@ namespace Game.Tests
             EngineLoop.RunFor(0.5f);
         }
 
+        /// <summary>
+        /// The GUI sounds' source of the sound named, which it gets when the sound first plays (null
+        /// until then).
+        /// </summary>
+        public static AudioSource GuiSound(string sound)
+        {
+            return GuiSoundController.instance.GetComponents<AudioSource>().FirstOrDefault(s => s.clip != null && s.clip.name == sound);
+        }
+
         public static void Press(InputId id)
         {
             Flight.Sticks.SetInput(id, 1f);
@@ -153,9 +162,14 @@ namespace Game.Tests
             float speed0 = Vector3.Dot(vc.this_rigidbody.velocity, vc.this_transform.forward);
             PropellerEngineSoundController sound = Assert.IsType<PropellerEngineSoundController>(vc.engines[0].soundController);
             Assert.False(sound.idleSource.isPlaying);
+            FGUILedBarIndicator rpm = GameController.sceneGUIController.rpmsLedBar;
+            Assert.Equal(0, rpm.litLeds);
 
             Flight.ArmAndThrottle(1f);
             EngineLoop.RunFor(2f);
+            // The HUD's RPM bar follows the throttle.
+            Assert.Equal(10, rpm.litLeds);
+            Assert.True(rpm.leds.All(l => l.IsVisible));
             float speed = Vector3.Dot(vc.this_rigidbody.velocity, vc.this_transform.forward);
             Assert.True(speed > speed0 + 30f, "forward speed " + speed0 + " -> " + speed);
             Assert.True(Mathf.Abs(Flight.Bank(vc.this_transform)) < 2f);
@@ -167,6 +181,7 @@ namespace Game.Tests
             Flight.Throttle(0.3f);
             EngineLoop.RunFor(0.2f);
             Assert.True(sound.highSource.pitch < fullPitch && sound.highSource.volume < fullVolume, "pitch " + sound.highSource.pitch + " volume " + sound.highSource.volume);
+            Assert.Equal(3, rpm.litLeds);
             Flight.Throttle(1f);
 
             Flight.Sticks.SetInput(InputId.Bank, 1f);
@@ -423,6 +438,8 @@ namespace Game.Tests
             Flight.Throttle(0f);
             Assert.True(EngineLoop.RunUntil(() => heli.actualHealth < heli.maxHealth, 600), "at " + heli.this_transform.position);
             Assert.True(heli.active);
+            // The bump shows the hit effect at the contact.
+            Assert.True(heli.generalHitEffect.hitEffect.activeSelf && heli.generalHitEffect.hitEffectParticles.particleCount > 0);
             Assert.True((heli.spawnTransform.position - Home(GameSceneBuilder.Helipad)).magnitude < 15f, "at " + heli.this_transform.position);
 
             Assert.True(EngineLoop.RunUntil(() => heli.battery.charge == heli.battery.capacity, 60));
@@ -430,6 +447,7 @@ namespace Game.Tests
             EngineLoop.RunFor(1f);
             Assert.True(heli.actualHealth > damaged);
             Assert.True(EngineLoop.RunUntil(() => heli.actualHealth == heli.maxHealth, 1800));
+            Assert.NotNull(Rig.GuiSound("Repair"));
         }
 
         [Fact]
@@ -453,10 +471,15 @@ namespace Game.Tests
 
             Flight.Sticks.SetInput(InputId.Pitch, 0f);
             Flight.Throttle(0f);
-            // The gear channel retracts the gear (its wheels go once it is up) and lowers it again.
-            Rig.Press(InputId.CH5);
+            // The HUD's gear button (the gear channel, CH5) retracts the gear (its wheels go once it is
+            // up) and lowers it again; the trainer has no CH6 button.
+            FGUIButton[] channels = GameController.sceneGUIController.channelButtons;
+            Assert.Equal("Gear", channels[0].label.Text);
+            Assert.False(channels[1].gameObject.activeSelf);
+            Click(channels[0].GetComponent<dfButton>());
             Assert.True(EngineLoop.RunUntil(() => wheels.All(w => !w.enabled), 120));
-            Rig.Press(InputId.CH5);
+            Click(channels[0].GetComponent<dfButton>());
+            EngineLoop.RunFor(0.5f);
             Assert.True(wheels.All(w => w.enabled));
             Assert.True(EngineLoop.RunUntil(() => plane.thisRigidbodyVelocityMagnitude < 0.5f, 900), "at " + plane.this_transform.position);
             Assert.True(atHome, "at " + plane.this_transform.position);
