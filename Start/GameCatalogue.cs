@@ -57,6 +57,8 @@ namespace Start
 		public const string CargoPrefab = "Cargo";
 		public const string RocketLaunch = "Rocket Launch";
 		public const string RocketLaunchPrefab = "RocketLaunch";
+		public const string CarrierOps = "Carrier Ops";
+		public const string CarrierOpsPrefab = "CarrierOps";
 		public const string Formation = "Formation Flight";
 		public const string FormationPrefab = "FreeFlightMultiplayer_rcp3";
 
@@ -126,6 +128,8 @@ namespace Start
 					Mode(RoadRunner, "Fly low and fast over the road; the run ends once you stay off it too long.", Offline, NewLevel(RoadRunner, RoadRunnerPrefab)),
 					Mode(Cargo, "Load the crate at the barn and drop it on the field.", Offline, NewLevel(Cargo, CargoPrefab)),
 					Mode(RocketLaunch, "Launch the rocket, then fetch its payload.", Offline, rocketLaunch),
+					Mode(CarrierOps, "Launch from the carrier's catapult at full throttle and land back on its deck, where the arrestor cables catch your tail hook.", Offline,
+						NewLevel(CarrierOps, CarrierOpsPrefab)),
 					Mode(Formation, "Free flight with other pilots; fly close together to earn the formation badges.", Online, NewLevel(Formation, FormationPrefab)),
 					Mode(Duel, "Two kills win, two deaths lose.", Online, NewLevel(DuelLevel, DuelPrefab)),
 				};

@@ -7,7 +7,8 @@ namespace Start
 	/// <summary>
 	/// A game scene: the rcp3 game scene controller with its input ids, layer masks, map holder and
 	/// camera loader; the ground; the vehicle homes on it (the runway, the hangar's landing strip with
-	/// two slots, the helipad with its charging pad), each with its landing trigger; the modes' scenery;
+	/// two slots, the helipad with its charging pad, the carrier with its catapult and arrestor
+	/// cables), each with its landing trigger; the modes' scenery;
 	/// the world (WorldBuilder: sky, weather, sounds, streamed terrain and objects, streaming areas,
 	/// platform settings); and the
 	/// in-game HUD (FGameGUIControllerRC_plane) with its pause/start and end panels, displays,
@@ -84,9 +85,9 @@ namespace Start
 
 		/// <summary>
 		/// The homes on the ground: the runway (120 m; planes start at its near end), the hangar's landing
-		/// strip with two slots, and the helipad beside the runway (helicopters start on it), whose
-		/// pad is a charging pad flush with the ground. A home's trigger registers a landing and
-		/// tells the landing gear it is on a pad.
+		/// strip with two slots, the helipad beside the runway (helicopters start on it), whose
+		/// pad is a charging pad flush with the ground, and the carrier (CarrierScenery). A home's
+		/// trigger registers a landing and tells the landing gear it is on a pad.
 		/// </summary>
 		static void Homes()
 		{
@@ -109,7 +110,7 @@ namespace Start
 			pad.gameObject.layer = GroundLayer;
 			Add<BoxCollider>(pad.gameObject, c => { c.size = new Vector3(30f, 2f, 30f); c.center = new Vector3(0f, -1f, 0f); });
 
-			homes.homes = new FVehicleHome[] { runway, hangar, helipad };
+			homes.homes = new FVehicleHome[] { runway, hangar, helipad, CarrierHome(homes.transform) };
 		}
 
 		static FVehicleHomeLandingStrip.SpawnPositionInfo Slot(Transform strip, float x)

@@ -154,7 +154,7 @@ namespace Start
 			return new FSingleDataInfo[]
 			{
 				new FSingleDataInfo("Size", "1 x 1 km"),
-				new FSingleDataInfo("Homes", string.Join(", ", StartHome, Hangar, Helipad, FarmStrip)),
+				new FSingleDataInfo("Homes", string.Join(", ", StartHome, Hangar, Helipad, Carrier, FarmStrip)),
 			};
 		}
 	}

@@ -12,7 +12,8 @@ namespace Start
 	/// each lap, the coin rodeo, the airbus route over the scene's landing strips, the road runner
 	/// (the scene's road), the cargo mission (its briefing, collect and drop zones and crate, a
 	/// cargo bay handed to the vehicle), the rocket launch (its briefing, launch button, payload,
-	/// the shooter's property and cinematic spots), the multiplayer free flight and the death match
+	/// the shooter's property and cinematic spots), the carrier operations (starting on the
+	/// carrier's catapult), the multiplayer free flight and the death match
 	/// (its pilots armed with the gun, the missiles and the IR gun); both multiplayer modes show the
 	/// pilots' names over their vehicles.
 	/// </summary>
@@ -96,6 +97,8 @@ namespace Start
 
 			CargoMission();
 			RocketLaunch();
+			// The carrier's operations: the round starts on its catapult.
+			ModePrefab<FGameMode_CarrierOps>(GameCatalogue.CarrierOpsPrefab, m => m.startPositionName = GameSceneBuilder.Carrier);
 
 			GameObject formation = ModePrefab<FGameMode_FreeFlightMultiplayer_rcp3>(GameCatalogue.FormationPrefab, m => { m.recordLastVehicleHome = true; m.playerNamesDisp_prototype = NameTag(); });
 			formation.GetComponent<FGameMode_FreeFlightMultiplayer_rcp3>().formationStep1Achievement = Achievements(formation, "ach_formation2", "ach_formation3", "ach_formation4");

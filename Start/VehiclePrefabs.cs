@@ -31,7 +31,8 @@ namespace Start
 		/// An electric high-wing trainer of 2 kg and 1.2 m span on a tricycle gear: rigidbody and
 		/// body box, one propeller motor on the battery (1.2 kgf static thrust: about 20 m/s level,
 		/// lift-off at about 12 m/s), the aerodynamic parts with their servos (realistic physics), the
-		/// arcade flight model, the plane stabilizer, the wheel brakes and the retractable gear.
+		/// arcade flight model, the plane stabilizer, the wheel brakes, the retractable gear and the
+		/// tail hook.
 		/// </summary>
 		public static GameObject Trainer()
 		{
@@ -54,6 +55,11 @@ namespace Start
 			WheelCollider nose = Make<WheelCollider>("NoseWheel", t, w => w.radius = 0.4f);
 			nose.transform.localPosition = new Vector3(0f, -1.6f, 4f);
 			WheelCollider main = Gear(t, new Vector3(0f, -1.6f, -0.5f), new Vector3(3f, 0.2f, 0.8f), 0.4f).GetComponent<WheelCollider>();
+			// The tail hook under the tail: its small trigger catches a carrier's arrestor cables.
+			FPlaneHook hook = Make<FPlaneHook>("TailHook", t);
+			hook.transform.localPosition = new Vector3(0f, -1.2f, -4.5f);
+			hook.hookPos = hook.transform;
+			Trigger(hook.gameObject, new Vector3(1f, 1f, 1f));
 			// Addon bays: under the belly (cargo), in the nose (a gun) and under the wings (missiles, the
 			// IR gun).
 			Transform belly = Obj("BellyBay", t).transform;

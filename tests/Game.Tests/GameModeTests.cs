@@ -22,6 +22,7 @@ namespace Game.Tests
         const string Runway = GameSceneBuilder.StartHome;
         const string Hangar = GameSceneBuilder.Hangar;
         const string FarmStrip = GameSceneBuilder.FarmStrip;
+        const string Carrier = GameSceneBuilder.Carrier;
         const string DoubleTapFire = GameSceneBuilder.DoubleTapFireTip;
         const string GateRun = GameCatalogue.GateRun;
         const string Race = GameCatalogue.Race;
@@ -558,6 +559,8 @@ namespace Game.Tests
             Click(panel.nextButton);
             Assert.Equal(Hangar, panel.actualHomeNameDisplay.Text);
             Click(panel.nextButton);
+            Assert.Equal(Carrier, panel.actualHomeNameDisplay.Text);
+            Click(panel.nextButton);
             Assert.Equal(FarmStrip, panel.actualHomeNameDisplay.Text);
             Click(panel.nextButton);
             Assert.Equal(Runway, panel.actualHomeNameDisplay.Text);
@@ -922,6 +925,65 @@ namespace Game.Tests
             LandAt(FarmStrip);
             Completed(GameCatalogue.AirbusPrefab);
             Assert.True(Score("Total Time") > 0f);
+        }
+
+        [Fact]
+        public void CarrierOpsStartsOnTheCatapultWhichLaunchesAtFullThrottleAndTheCablesStopTheLandingPlaneOnTheDeck()
+        {
+            BootAndLogIn();
+            Choose(GameCatalogue.CarrierOps, GameCatalogue.CarrierOps);
+            Click(PauseMenu.playButton);
+            Until(() => GameMode.gameStarted);
+            FVehicleHomeLandingStrip_Carrier carrier = Home(Carrier).GetComponent<FVehicleHomeLandingStrip_Carrier>();
+            FCarrierHookCable cables = carrier.GetComponentInChildren<FCarrierHookCable>();
+            FPlaneHook hook = Vehicle.GetComponentInChildren<FPlaneHook>();
+            Rigidbody body = Vehicle.this_rigidbody;
+            Vector3 catapult = carrier.catapultPosition.position;
+            float bow = carrier.transform.position.z + GameSceneBuilder.DeckLength * 0.5f;
+            Assert.IsType<FGameMode_CarrierOps>(GameMode);
+
+            // Held on the catapult while the motor idles; full throttle launches it off the bow.
+            Flight.Throttle(0f);
+            EngineLoop.RunFor(1f);
+            Assert.True(body.isKinematic);
+            Assert.Equal(catapult, Vehicle.spawnTransform.position);
+            Flight.ArmAndThrottle(1f);
+            Until(() => Vehicle.this_transform.position.z > bow, 5f);
+            Assert.False(body.isKinematic);
+            Assert.True(Vehicle.this_transform.position.y > GameSceneBuilder.DeckHeight && body.velocity.z > 200f, "at " + Vehicle.this_transform.position + " " + body.velocity);
+
+            // Back on the approach, low over the stern with the motor idle: it lands with its own
+            // speed, its hook catches the cables and they stop it on the deck.
+            Flight.Throttle(0f);
+            Vehicle.this_transform.rotation = Quaternion.identity;
+            Vehicle.this_transform.position = carrier.transform.position + new Vector3(0f, 4f, 20f - GameSceneBuilder.DeckLength * 0.5f);
+            body.position = Vehicle.this_transform.position;
+            body.velocity = new Vector3(0f, -5f, 80f);
+            body.angularVelocity = Vector3.zero;
+            Until(() => hook.hooked && cables.hooked, 5f);
+            Assert.True(Vehicle.GetComponentsInChildren<WheelCollider>().All(w => w.isGrounded));
+            Until(() => !hook.hooked, 5f);
+            EngineLoop.RunFor(1f);
+            Assert.True(Vehicle.thisRigidbodyVelocityMagnitude < 0.5f && Vehicle.active);
+            Assert.InRange(Vehicle.spawnTransform.position.y - GameSceneBuilder.DeckHeight, -0.1f, 0.1f);
+            Assert.InRange(Vehicle.this_transform.position.z, bow - GameSceneBuilder.DeckLength, carrier.transform.position.z);
+
+            // The start locations offer the carrier: from the farm strip, Next reaches it and Go
+            // puts the plane back on the catapult.
+            FGUIStartLocationPanel panel = UnityEngine.Object.FindObjectOfType<FGUIStartLocationPanel>();
+            panel.ShowSubPanel();
+            Assert.Equal(Carrier, panel.actualHomeNameDisplay.Text);
+            Click(panel.nextButton);
+            Assert.Equal(FarmStrip, panel.actualHomeNameDisplay.Text);
+            Click(panel.goButton);
+            Assert.False(body.isKinematic);
+            Click(panel.nextButton);
+            Click(panel.nextButton);
+            Click(panel.nextButton);
+            Assert.Equal(Carrier, panel.actualHomeNameDisplay.Text);
+            Click(panel.goButton);
+            Assert.True(body.isKinematic);
+            Assert.Equal(catapult, Vehicle.spawnTransform.position);
         }
 
         [Fact]

@@ -147,7 +147,7 @@ namespace Game.Tests
             Click(MenuButton("GeneralButtons/NextButton"));
             Assert.False(MainController.multiplayerMode);
             Assert.Equal(new[] { GameCatalogue.FreeFlight, GameCatalogue.FlightSchool, GameCatalogue.GateRun, GameCatalogue.Race, GameCatalogue.Rodeo, GameCatalogue.CoinRace,
-                GameCatalogue.Airbus, GameCatalogue.RoadRunner, GameCatalogue.Cargo, GameCatalogue.RocketLaunch }, ModesAndPosters());
+                GameCatalogue.Airbus, GameCatalogue.RoadRunner, GameCatalogue.Cargo, GameCatalogue.RocketLaunch, GameCatalogue.CarrierOps }, ModesAndPosters());
 
             Click(MenuButton("GeneralButtons/BackButton"));
             Shown("ScenarioPanel");
