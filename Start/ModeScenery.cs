@@ -28,6 +28,7 @@ namespace Start
 			homes.AddVehicleHome(farm);
 			AirstripSign(farm);
 			AirstripSign(Home(Hangar).GetComponent<FVehicleHomeLandingStrip>());
+			AirstripSign(Home(Carrier).GetComponent<FVehicleHomeLandingStrip>());
 
 			// The project's layer names (Unity's Tags and Layers settings) name the road's layer.
 			LayerMask.SetLayerName(RoadLayer, RoadLayerName);
