@@ -25,6 +25,8 @@ namespace Start
 		public const string DoubleTapFireTip = "DoubleTapFire";
 		public const int GroundLayer = 11;
 		public const int IgnoreRaycastLayer = 2;
+		/// <summary>The shells' and missiles' layer: what they hit takes their damage, not a crash's.</summary>
+		public const int BulletLayer = 14;
 		public const float MapHeight = 1500f;
 		public static readonly Vector3 HelipadPosition = new Vector3(-100f, 0f, 0f);
 		/// <summary>What the charging pad gives a touching energy receiver each physics step (a battery holds 100).</summary>
@@ -52,13 +54,17 @@ namespace Start
 				s.displayInfo.sceneName = scene;
 				s.displayInfo.data = SceneData();
 				s.cameraLoader = CameraLoader(s.transform);
-				// Bullets and cameras see every layer; the ground hides what lies behind it.
+				// Bullets and cameras see every layer; the ground hides what lies behind it, from the
+				// TV cameras too; a vehicle takes no crash damage from what hits it on the bullets'
+				// layer.
 				s.layerMasks = new FLayerMask[]
 				{
 					new FLayerMask { type = FLayerMaskType.MainCamera, mask = ~0 },
 					new FLayerMask { type = FLayerMaskType.BulletHit, mask = ~0 },
 					new FLayerMask { type = FLayerMaskType.DamageOccluders, mask = 1 << GroundLayer },
 					new FLayerMask { type = FLayerMaskType.SightOccluders, mask = 1 << GroundLayer },
+					new FLayerMask { type = FLayerMaskType.ScenarioCameraRayMask, mask = 1 << GroundLayer },
+					new FLayerMask { type = FLayerMaskType.NoCollisionDamage, mask = 1 << BulletLayer },
 					new FLayerMask { type = FLayerMaskType.FPVCamera, mask = ~0 },
 				};
 				s.mapMode = FGameMapMode.Follow;

@@ -131,11 +131,13 @@ namespace Start
 		}
 
 		/// <summary>
-		/// The gun's shell: a pooled rigidbody bullet.
+		/// The gun's shell: a pooled rigidbody bullet on the bullets' layer (a hit does its damage, not
+		/// a crash's).
 		/// </summary>
 		static GameObject ShellPrefab()
 		{
 			GameObject shell = Prefab("Shell");
+			shell.layer = GameSceneBuilder.BulletLayer;
 			Add<FPoolableBehaviour>(shell);
 			Add<Rigidbody>(shell, r => { r.useGravity = false; r.mass = 1f; });
 			Add<SphereCollider>(shell, c => c.radius = 0.5f);

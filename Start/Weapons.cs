@@ -173,15 +173,17 @@ namespace Start
 		}
 
 		/// <summary>
-		/// A homing missile (a pooled rigidbody bullet on a view of its own, which the launcher's clip
-		/// puts under the vehicle's): it leaves at 20 m/s, speeds up to 60 and turns up to 90 degrees a
-		/// second towards its target, explodes on what it hits (doing a shell's damage to it) or as it
-		/// passes within 3 m of the target, and after five seconds goes out. Its own target warns the
-		/// locked player.
+		/// A homing missile (a pooled rigidbody bullet on the bullets' layer and on a view of its own,
+		/// which the launcher's clip puts under the vehicle's): it leaves 20 m/s faster than the
+		/// vehicle (its power pushes it for one physics step), speeds up to 60 and turns up to 90
+		/// degrees a second towards its target, explodes on what it hits (doing a shell's damage to
+		/// it) or as it passes within 3 m of the target, and after five seconds goes out. Its own
+		/// target warns the locked player.
 		/// </summary>
 		static GameObject MissilePrefab()
 		{
 			GameObject missile = Prefab("Missile");
+			missile.layer = GameSceneBuilder.BulletLayer;
 			Add<FPoolableBehaviour>(missile);
 			FNetView view = Add<FNetView>(missile, v => v.Id = null);
 			Add<Rigidbody>(missile, r => { r.useGravity = false; r.mass = 1f; });

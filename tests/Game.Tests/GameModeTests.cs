@@ -662,12 +662,14 @@ namespace Game.Tests
             Assert.StartsWith("Double tap", tip.GetComponent<dfLabel>().Text);
             Assert.Equal(1, FPlayerPrefs.GetInt("DTF_tip", true));
 
-            // The gun the mode fits in the nose bay, fired on the addon trigger at the red plane ahead:
-            // a shell a press, with the gun's sound and flash, three in a clip, then the clip reloads;
-            // below half health the plane smokes; the fourth shoots it down.
+            // The gun the mode fits in the nose bay, fired on the addon trigger at the red plane ahead
+            // (its engine on, as in flight): a shell a press, with the gun's sound and flash, three in
+            // a clip, then the clip reloads; each does a shell's damage, not a crash's; below half
+            // health the plane smokes; the fourth shoots it down.
             FWeaponBase gun = Assert.IsType<FVehicleAddonWeapon>(Vehicle.addonController.currentAddon).weapon;
             Hold(Vehicle, new Vector3(0f, 300f, 0f));
             Hold(red.actualVehicle, new Vector3(0f, 300f, 60f));
+            red.actualVehicle.ToggleVehicleOn(true);
             // The HUD's button for the gun: its addon trigger.
             Click(Hud.addonManagers.Select(m => m.addonTriggerButton.GetComponent<dfControl>()).Single(b => b.gameObject.activeInHierarchy));
             EngineLoop.RunFor(0.05f);
