@@ -14,6 +14,7 @@ namespace Start
 	public static partial class GameSceneBuilder
 	{
 		public const float ScenarioHalfSize = 5000f;
+		public const float TvCameraHeight = 450f;
 		public const string HangarDoor = "HangarDoor";
 		public const string LandingTip = "LandingTip";
 		public const float RoadX = -600f;
@@ -85,32 +86,37 @@ namespace Start
 
 		/// <summary>
 		/// The TV cameras the TV game camera shows (the nearest that sees the vehicle, of those nearer
-		/// than the 1000 the camera search keeps), each turning after the vehicle: rows of them on
-		/// masts 200 high, 500 apart from south of the field to its north edge, one every 1000 along
-		/// a row (every other row shifted by half of that), all looking north as they rest. Anywhere
-		/// over the field, from the ground up to 400, the vehicle is in the view of one in range.
+		/// than the 1000 the camera search keeps): rows of them on masts TvCameraHeight high, above
+		/// the highest the field is flown (400), 500 apart from south of the field to its north, one
+		/// every 1000 along a row, all looking north and level through a wide lens (120 degrees); their
+		/// look-at does not turn them (it takes their rest only after its setup has reset them to the
+		/// rest not yet taken). A camera counts what lies within its view's bounds as seen, also what
+		/// lies within them behind it; these count only the lower half of their view, which behind
+		/// them lies above them, where no vehicle flies, so the one chosen has the vehicle in front of
+		/// it. Anywhere over the field, from the ground up to 400, the vehicle is in the view of one in
+		/// range.
 		/// </summary>
 		static void TvCameras()
 		{
 			Transform tv = Make<FScenarioCameraController>("TvCameras", null, c => c.cameraSelType = FScenarioCameraController.BestCameraSelectionType.BestX).transform;
-			int row = 0;
-			for (float z = -ScenarioHalfSize - 750f; z <= ScenarioHalfSize; z += 500f, row++)
+			for (float z = -ScenarioHalfSize - 500f; z < ScenarioHalfSize; z += 500f)
 			{
-				for (float x = -ScenarioHalfSize + (row % 2) * 500f; x <= ScenarioHalfSize; x += 1000f)
+				for (float x = 500f - ScenarioHalfSize; x < ScenarioHalfSize; x += 1000f)
 				{
-					TvCamera(tv, new Vector3(x, 200f, z));
+					TvCamera(tv, new Vector3(x, TvCameraHeight, z));
 				}
 			}
 		}
 
 		static void TvCamera(Transform parent, Vector3 position)
 		{
-			Camera camera = Make<Camera>("TvCamera", parent);
+			Camera camera = Make<Camera>("TvCamera", parent, c => c.fieldOfView = 120f);
 			camera.transform.position = position;
 			Add<AudioListener>(camera.gameObject);
 			Add<FScenarioCameraLookAt>(camera.gameObject, c =>
 			{
 				c.maxDistance = 4000f;
+				c.toleranceRangeY = new Vector2(-0.5f, 0f);
 				c.constantLookAt = true;
 				c.updateType = FUpdateType.LateUpdate;
 				c.deltaTimeType = FDeltaTimeType.unityDeltaTime;

@@ -229,16 +229,21 @@ namespace Game.Tests
                 Assert.True(Hud.gameGUIMainPanel.actualStatus);
                 Assert.Equal(new[] { 1, 2, 0 }, changes);
 
-                // Far over the field, the TV camera is one in range that sees the vehicle (held there
-                // past the cameras' two-second switch limit, so the choice has settled).
-                FlyTo(vc, new Vector3(-4600f, 380f, 4700f));
+                // Far over the field, the TV camera is one in range with the vehicle in front of it
+                // (held there past the cameras' two-second switch limit, so the choice has settled).
                 vc.this_rigidbody.isKinematic = true;
-                EngineLoop.RunFor(3f);
-                Rig.Press(InputId.Camera);
-                Rig.Press(InputId.Camera);
-                tv = FScenarioCameraController.instance.actualSelectedCamera;
-                Assert.Same(tv.thisCamera, GameController.actualGameCamera);
-                Assert.True(tv.target_isVisible && tv.targetRelativeInfo.z < 1000f);
+                foreach (Vector3 at in new[] { new Vector3(4f, 212f, 4004f), new Vector3(-4700f, 60f, -4700f), new Vector3(-4600f, 380f, 4700f) })
+                {
+                    FlyTo(vc, at);
+                    EngineLoop.RunFor(3f);
+                    Rig.Press(InputId.Camera);
+                    Rig.Press(InputId.Camera);
+                    tv = FScenarioCameraController.instance.actualSelectedCamera;
+                    Assert.Same(tv.thisCamera, GameController.actualGameCamera);
+                    Vector3 seen = tv.thisCamera.WorldToViewportPoint(vc.this_transform.position);
+                    Assert.True(tv.target_isVisible && tv.targetRelativeInfo.z < 1000f && seen.z > 0f, "at " + at + " seen " + seen);
+                    Rig.Press(InputId.Camera);
+                }
             }
             finally
             {
