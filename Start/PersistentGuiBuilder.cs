@@ -183,8 +183,10 @@ namespace Start
 
 		/// <summary>
 		/// The settings: a tab button per section and the close button; Audio (with the general
-		/// settings), Video, Controls (input map, control modes, accelerometer), Difficulty, Scenario
-		/// (time of day, wind and start location) and Vehicle (it shows persistantGUI.vehicleSelectPanel).
+		/// settings), Video, Controls (input map, control modes, accelerometer), Difficulty (a button
+		/// per preset, the chosen one green, and what the preset does to the helicopter or the plane),
+		/// Scenario (time of day, wind and start location) and Vehicle (it shows
+		/// persistantGUI.vehicleSelectPanel).
 		/// </summary>
 		static FGUIGeneralSettingsPanel Settings(Transform ui)
 		{
@@ -226,7 +228,11 @@ namespace Start
 			{
 				difficulty.difficultyPresetsButtons[i] = ValueButton(((FDifficultyMode)i).ToString(), difficulty.transform, difficulty.gameObject, "DifficultyPreset", i);
 			}
+			// The chosen preset's button green, the others grey.
+			difficulty.selectedDifficultyPresetsButtonsColor = Color.green;
+			difficulty.defaultDifficultyPresetsButtonsColor = Color.gray;
 			HeliDifficultyInfo(difficulty);
+			PlaneDifficultyInfo(difficulty);
 			panel.difficultySettingsPanel = difficulty;
 
 			FGUIVideoSettings video = Panel<FGUIVideoSettings>("VideoSettings", p);

@@ -57,8 +57,10 @@ namespace Game.Tests
             Rig.Click(s.panel.Button_Difficulty);
             Assert.True(s.difficulty.actualStatus);
             Assert.False(s.audio.actualStatus);
-            // The helicopter chosen: the tab tells what its stabilizer does at the preset clicked.
+            // The helicopter chosen: the tab marks the preset clicked and tells what its stabilizer
+            // does at it.
             Rig.Click(s.difficulty.difficultyPresetsButtons[(int)FDifficultyMode.Medium]);
+            Assert.Equal(new Color32[] { Color.green, Color.gray, Color.gray }, s.difficulty.difficultyPresetsButtons.Skip(1).Select(b => b.NormalBackgroundColor));
             Assert.True(s.difficulty.heliDifficultyPanel.IsVisible);
             FGUIDifficultySettingDisp[] info = { s.difficulty.stabInfoDisplay, s.difficulty.inertiaInfoDisplay, s.difficulty.throttleInfoDisplay };
             Assert.Equal(new[] { "Throttle", "Speed damping", "Attitude hold" }, info.Select(d => d.topDispText.Text));
@@ -424,6 +426,12 @@ namespace Game.Tests
             Assert.True(s.difficulty.actualStatus);
             Assert.False(s.audio.actualStatus);
             Assert.True(s.difficulty.difficultyPresetsButtons[(int)FDifficultyMode.Beginner].gameObject.activeSelf);
+            // The plane flown: its panel shows what the preset clicked does to it.
+            Rig.Click(s.difficulty.difficultyPresetsButtons[(int)FDifficultyMode.Pro]);
+            Assert.True(s.difficulty.planeDifficultyPanel.IsVisible && !s.difficulty.heliDifficultyPanel.IsVisible);
+            Assert.Equal(new[] { false, false, false, true }, s.difficulty.planeDifficultyModeDisplays.Select(d => d.IsVisible));
+            Assert.Equal(new[] { "Full: the sticks give all of their throw", "Off: it keeps the attitude the sticks give it" },
+                s.difficulty.planeDifficultyModeDisplays[(int)FDifficultyMode.Pro].GetComponentsInChildren<FGUIDifficultySettingDisp>().Select(d => d.mainText.Text));
             Rig.Click(s.panel.Button_Controls);
             Rig.Click(s.close);
             Rig.Click(GameObject.Find("GameGUI/UI Root/PausePanel/SettingsButton").GetComponent<dfButton>());
