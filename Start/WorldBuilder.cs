@@ -39,7 +39,7 @@ namespace Start
 		public const float AreaSize = 1000f;
 		public static readonly Vector3 CameraSafeOffset = new Vector3(60f, 2f, -100f);
 		public const string Village = "Village";
-		public static readonly Vector3 VillagePosition = new Vector3(0f, 0f, -10000f);
+		public static readonly Vector3 VillagePosition = new Vector3(0f, 0f, -10500f);
 
 		public static string TerrainCellName(int x, int y, int lod)
 		{
@@ -562,10 +562,10 @@ namespace Start
 
 		/// <summary>
 		/// The planet terrain: the world's database (its coordinate frame), a 64 km square of
-		/// quadtree cells three levels deep on the sphere around the airfield, drawn from a pool
-		/// of cells around the camera (the planet camera's terrain controller, which also moves the
-		/// origin back to the camera every kilometre; the airfield's homes, areas and wind parts
-		/// move with it), and a village whose detail follows the terrain's depth.
+		/// quadtree cells six levels deep (the deepest 1 km) on the sphere around the airfield, drawn
+		/// from a pool of cells around the camera (the planet camera's terrain controller, which also
+		/// moves the origin back to the camera every kilometre; the airfield's homes, areas and wind
+		/// parts move with it), and a village whose detail follows the terrain's depth.
 		/// </summary>
 		static void Planet(SceneControllerGame_rcp3 controller)
 		{
@@ -592,14 +592,14 @@ namespace Start
 			terrain.notAdjustedCenterWorlCoordinates = new Vector2d(9.0, 45.5);
 			terrain.notAdjustedSize = new Vector2(64000f, 64000f);
 			terrain.SetElevationMeshResolution(new Vector2(9f, 9f));
-			for (int depth = 0; depth < 3; depth++)
+			for (int depth = 0; depth < 6; depth++)
 			{
 				terrain.Subdivide(2, 2);
 			}
 			terrain.quality = 0;
 			terrain.SetCollisionType(FTerrain.Cell.CollisionType.NoCollision, true);
 			// The terrain works out the area of each of its depths around the camera for its TerrainLODs.
-			terrain.maxLODDepth = 3;
+			terrain.maxLODDepth = 6;
 			foreach (string fixedPart in new[] { "VehicleHomes", RunwayArea, HangarArea, "WindSock", "HangarFan", "HangarInside" })
 			{
 				Add<FScenarioOffsetObject>(GameObject.Find(fixedPart));
@@ -608,9 +608,11 @@ namespace Start
 		}
 
 		/// <summary>
-		/// A village on the horizon south of the field: its houses while the terrain's deepest level
-		/// of detail around the camera reaches it, a block while only the coarser ones do (blank art).
-		/// Its levels give the terrain's cell sizes: the terrain finds their depths.
+		/// A village south of the field: its houses while the terrain's deepest level of detail
+		/// around the camera (its 1 km cells around the origin, which follows the camera) reaches it,
+		/// a block while only the coarser ones do (blank art), so that flown towards and away it
+		/// switches within the 3 km the camera draws. Its levels give the terrain's cell sizes: the
+		/// terrain finds their depths.
 		/// </summary>
 		static void PlanetVillage(FTerrain.FTerrainController planet)
 		{
@@ -621,8 +623,8 @@ namespace Start
 			Transform block = Make<MeshRenderer>("Block", village.transform).transform;
 			FTerrain.TerrainLOD lod = Add<FTerrain.TerrainLOD>(village, l => l.lodLevels = new FTerrain.TerrainLOD.LODLevel[]
 			{
-				new FTerrain.TerrainLOD.LODLevel { cellSizeRange = new Vector2(64000f, 16000f), lods = new[] { block } },
-				new FTerrain.TerrainLOD.LODLevel { cellSizeRange = new Vector2(16000f, 16000f), lods = new[] { houses } },
+				new FTerrain.TerrainLOD.LODLevel { cellSizeRange = new Vector2(64000f, 2000f), lods = new[] { block } },
+				new FTerrain.TerrainLOD.LODLevel { cellSizeRange = new Vector2(2000f, 2000f), lods = new[] { houses } },
 			});
 			// It registers with the planet's terrain as it is enabled.
 			Serialized(lod, "m_terrCtrl", planet);

@@ -45,7 +45,7 @@ namespace Game.Tests
             FTerrainController planet = FTerrainController.actualTerrain;
             Transform camera = GameController.actualCameraTransform;
             PoolableCell[] shown = UnityEngine.Object.FindObjectsOfType<PoolableCell>().Where(c => c.meshRenderer.enabled && c.meshFilter.sharedMesh != null).ToArray();
-            Assert.Equal(4, shown.Count(c => new Vector2(c.transform.position.x - camera.position.x, c.transform.position.z - camera.position.z).magnitude < 6000f));
+            Assert.Equal(25, shown.Count(c => new Vector2(c.transform.position.x - camera.position.x, c.transform.position.z - camera.position.z).magnitude < 6000f));
             Vector3 center = planet.terrain.center;
 
             FlyUntil(() => planet.offsetInDegrees.y > 0.0, 30f);
@@ -53,14 +53,21 @@ namespace Game.Tests
             Assert.InRange(camera.position.z, -50f, 50f);
             Assert.InRange(plane.this_transform.position.z - camera.position.z, 0f, 150f);
 
-            // The village on the horizon south of the field is a block from here, and has its
-            // houses once the terrain's deepest level reaches it.
+            // The village south of the field is a block from here and as it comes into sight (the
+            // camera draws 3000); flown towards, it has its houses before the plane reaches it, and
+            // flown away, its block again while still in sight.
             Transform village = GameObject.Find(GameSceneBuilder.Village).transform;
             GameObject houses = village.Find("Houses").gameObject, block = village.Find("Block").gameObject;
             Assert.True(block.activeSelf && !houses.activeSelf);
-            HudTests.FlyTo(plane, new Vector3(0f, 50f, -2500f));
-            EngineLoop.RunFor(1f);
-            Assert.True(houses.activeSelf && !block.activeSelf);
+            Func<float, bool> housesAt = d =>
+            {
+                HudTests.FlyTo(plane, village.position + new Vector3(0f, 50f, d));
+                EngineLoop.RunFor(0.3f);
+                return houses.activeSelf && !block.activeSelf;
+            };
+            Assert.False(housesAt(2900f));
+            Assert.True(Enumerable.Range(1, 13).Select(i => 2900f - i * 200f).Aggregate(false, (_, d) => housesAt(d)));
+            Assert.False(Enumerable.Range(1, 13).Select(i => 300f + i * 200f).Aggregate(false, (_, d) => housesAt(d)));
         }
     }
 }
