@@ -96,6 +96,16 @@ namespace Start
 		}
 
 		/// <summary>
+		/// A shown label the game writes later, empty until then.
+		/// </summary>
+		public static dfLabel EmptyLabel(string name, Transform parent)
+		{
+			dfLabel label = Control<dfLabel>(name, parent, true);
+			label.Text = string.Empty;
+			return label;
+		}
+
+		/// <summary>
 		/// A panel of the game's type P on its own dfPanel, hidden.
 		/// </summary>
 		public static P Panel<P>(string name, Transform parent, Action<P> set = null) where P : FGUIBasePanel

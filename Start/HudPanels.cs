@@ -23,16 +23,6 @@ namespace Start
 		}
 
 		/// <summary>
-		/// A shown label the game writes later, empty until then.
-		/// </summary>
-		static dfLabel EmptyLabel(string name, Transform parent)
-		{
-			dfLabel label = Control<dfLabel>(name, parent, true);
-			label.Text = string.Empty;
-			return label;
-		}
-
-		/// <summary>
 		/// The live ranking, hidden: the racer ahead, the pilot and the racer behind, each with rank,
 		/// name and gap.
 		/// </summary>

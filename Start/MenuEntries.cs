@@ -100,14 +100,15 @@ namespace Start
 
 		/// <summary>
 		/// The vehicle panel's showroom button: the showroom's Next goes on to Play. Its colour
-		/// selector shows the livery panel for a vehicle that has liveries.
+		/// selector shows the livery panel for a vehicle that has liveries, whose name label is empty
+		/// until a livery is selected.
 		/// </summary>
 		static void ShowroomEntry(FGameGUIControllerMenu_rcp menu, FGameGUI_Menu_ItemSelect_rcp vehicle, FGUIMenuVehicleSelectPanel showroom)
 		{
 			InPlaceOf(showroom, vehicle, menu, "ShowroomButton");
 
 			FGUILiverySelectPanel livery = Panel<FGUILiverySelectPanel>("LiveryPanel", showroom.colorSelector.transform, l => l.gmPanel = showroom);
-			livery.liveryNameLabel = Control<dfLabel>("LiveryName", livery.transform, true);
+			livery.liveryNameLabel = EmptyLabel("LiveryName", livery.transform);
 			livery.nextLiveryButton = Button("NextLiveryButton", livery.transform, livery.gameObject, "NextLivery");
 			livery.prevLiveryButton = Button("PrevLiveryButton", livery.transform, livery.gameObject, "PrevLivery");
 			showroom.colorSelector.liveryPanel = livery;

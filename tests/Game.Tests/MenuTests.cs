@@ -368,6 +368,7 @@ namespace Game.Tests
             Assert.Equal(Color.red, Paint(showroom));
             FGUILiverySelectPanel livery = (FGUILiverySelectPanel)showroom.colorSelector.liveryPanel;
             Assert.True(livery.actualStatus && livery.nextLiveryButton.IsVisible && livery.prevLiveryButton.IsVisible);
+            Assert.Equal("", livery.liveryNameLabel.Text);
             livery.SelectLivery(1);
             Assert.Equal(GameCatalogue.Liveries[1], livery.liveryNameLabel.Text);
 
