@@ -88,10 +88,9 @@ namespace Start
 		/// The TV cameras the TV game camera shows (the nearest that sees the vehicle, of those nearer
 		/// than the 1000 the camera search keeps): rows of them on masts TvCameraHeight high, above
 		/// the highest the field is flown (400), 500 apart from south of the field to its north, one
-		/// every 1000 along a row, all looking north and level through a wide lens (120 degrees); their
-		/// look-at does not turn them (it takes their rest only after its setup has reset them to the
-		/// rest not yet taken). A camera counts what lies within its view's bounds as seen, also what
-		/// lies within them behind it; these count only the lower half of their view, which behind
+		/// every 1000 along a row, all looking north and level through a wide lens (120 degrees); the
+		/// one shown turns toward the vehicle, the others keep their rest. A camera counts what lies
+		/// within its view's bounds as seen, also what lies within them behind it; these count only the lower half of their view, which behind
 		/// them lies above them, where no vehicle flies, so the one chosen has the vehicle in front of
 		/// it. Anywhere over the field, from the ground up to 400, the vehicle is in the view of one in
 		/// range.
@@ -117,7 +116,6 @@ namespace Start
 			{
 				c.maxDistance = 4000f;
 				c.toleranceRangeY = new Vector2(-0.5f, 0f);
-				c.constantLookAt = true;
 				c.updateType = FUpdateType.LateUpdate;
 				c.deltaTimeType = FDeltaTimeType.unityDeltaTime;
 			});

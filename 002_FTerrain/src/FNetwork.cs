@@ -534,9 +534,11 @@ public static class FNetwork
         FNetworkEvents.ExternalLoadMatchEvent(FNetGameData.SharedData, OnMatchLoaded);
     }
 
+    /// <summary>
+    /// The loaded match's round runs: its start was announced once every peer had loaded it (Tick).
+    /// </summary>
     static void OnMatchLoaded()
     {
-        FNetworkEvents.OnMatchLoadedAndReadyToStart();
     }
 
     /// <summary>
@@ -844,7 +846,10 @@ public static class FNetwork
         }
 
         if(Status == FNetStatus.ConnectedDataSetup && s_sendingEnabled && players.TrueForAll(p => p.status >= FNetStatus.ConnectedDataSetup))
+        {
             SetStatus(FNetStatus.Ready);
+            FNetworkEvents.OnMatchLoadedAndReadyToStart();
+        }
         if(IsServer && Status == FNetStatus.PeerReady && players.Count > 1 && players.TrueForAll(p => p.status == FNetStatus.PeerReady))
             ForceAllPeersReady();
     }

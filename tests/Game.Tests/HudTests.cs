@@ -242,6 +242,11 @@ namespace Game.Tests
                     Assert.Same(tv.thisCamera, GameController.actualGameCamera);
                     Vector3 seen = tv.thisCamera.WorldToViewportPoint(vc.this_transform.position);
                     Assert.True(tv.target_isVisible && tv.targetRelativeInfo.z < 1000f && seen.z > 0f, "at " + at + " seen " + seen);
+                    // It turns toward the vehicle, from its rest looking north.
+                    float off = Vector3.Angle(tv.thisTransform.forward, vc.this_transform.position - tv.thisTransform.position);
+                    EngineLoop.RunFor(1f);
+                    float nowOff = Vector3.Angle(tv.thisTransform.forward, vc.this_transform.position - tv.thisTransform.position);
+                    Assert.True(nowOff < off - 1f, "at " + at + " off " + off + " then " + nowOff);
                     Rig.Press(InputId.Camera);
                 }
             }

@@ -174,6 +174,8 @@ namespace Game.Tests
                     crossings = Math.Max(crossings, Enumerable.Range(1, heard.Length - 1).Count(k => (heard[k - 1] < 0f) != (heard[k] < 0f)));
                 }
                 Assert.True((remote.actualVehicle.this_transform.position - from).magnitude > 50f);
+                // After Play no countdown runs.
+                Assert.False(GameController.sceneGUIController.pauseMenu.networkReadyTimerLabel.IsVisible);
                 Assert.InRange(loudest, 0.4f, 0.6f);
                 // The tone's pitch: two sign changes a cycle in a buffer of heard.Length frames at the output rate.
                 Assert.InRange(crossings * AudioSettings.outputSampleRate / 2f / heard.Length, 400f, 480f);
@@ -305,7 +307,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LeavingANetworkMatchDropsTheSessionAndReturnsToTheMenu()
+        public void ANetworkMatchStartsOnceByItsCountdownAndLeavingItDropsTheSessionAndReturnsToTheMenu()
         {
             StartInMenu();
             FUnityNetHostController host = HostController(true);
@@ -313,6 +315,10 @@ namespace Game.Tests
             Until(() => host.IsHosting);
             FNetwork.ForceAllPeersReady();
             Until(() => Application.loadedLevelName == GameCatalogue.Scenario && FNetwork.Status == FNetStatus.Ready, 120f);
+            // The start panel's countdown presses Play by itself, and does not run again in the round.
+            Until(() => GameController.gameMode != null && GameController.gameMode.gameStarted, 40f);
+            EngineLoop.RunFor(2f);
+            Assert.False(GameController.sceneGUIController.pauseMenu.networkReadyTimerLabel.IsVisible);
 
             MainController.LoadMainMenu();
             FGUIGeneralAcceptWindow window = MainController.persistantGUI.acceptWindow;

@@ -154,7 +154,7 @@ namespace UnityEngine
         public Quaternion localRotation
         {
             get { return localRot; }
-            set { localRot = value; hasChanged = true; }
+            set { localRot = Quaternion.Normalize(value); hasChanged = true; }
         }
 
         public Vector3 localScale
