@@ -32,15 +32,17 @@ namespace Start
 			hull.transform.localPosition = Vector3.zero;
 			Add<BoxCollider>(hull, c => { c.size = new Vector3(DeckWidth, DeckHeight, DeckLength); c.center = new Vector3(0f, -DeckHeight * 0.5f, 0f); });
 
+			// The catapult 30 from the bow: its launch (90) leaves the bow at about the trainer's flying speed.
 			Transform catapult = Obj("Catapult", carrier.transform).transform;
-			catapult.localPosition = new Vector3(0f, 0f, DeckLength * 0.25f);
+			catapult.localPosition = new Vector3(0f, 0f, DeckLength * 0.5f - 30f);
 			carrier.catapultPosition = catapult;
 			carrier.spawnPositions_info = new FVehicleHomeLandingStrip.SpawnPositionInfo[] { new FVehicleHomeLandingStrip.SpawnPositionInfo { position = catapult } };
 			carrier.spawnPosition = catapult;
 
-			// Three wires 50 apart, from 150 past the stern; the trigger, a unit high, runs on from the
-			// first one over the deck past where a hooked plane stops (the hook lets go on leaving it).
-			float stern = -DeckLength * 0.5f;
+			// Three wires 30 apart, from 40 past the stern, where a plane landing near the stern crosses
+			// them; the trigger, a unit high, runs on from the first one over the deck past where a
+			// hooked plane stops (the hook lets go on leaving it).
+			float firstWire = -DeckLength * 0.5f + 40f;
 			FCarrierHookCable cables = Make<FCarrierHookCable>("ArrestorCables", carrier.transform, c =>
 			{
 				c.carrier = carrier;
@@ -49,13 +51,13 @@ namespace Start
 				c.hookedSound = new FSound { clip = AudioClip.Create("CableHooked", 44100, 1, 44100, false) };
 			});
 			cables.transform.localPosition = Vector3.zero;
-			Trigger(cables.gameObject, new Vector3(DeckWidth, 1f, 500f), new Vector3(0f, 0.5f, stern + 400f));
+			Trigger(cables.gameObject, new Vector3(DeckWidth, 1f, 500f), new Vector3(0f, 0.5f, firstWire + 250f));
 			cables.emitter = Prefabs.Emitter(cables.gameObject, FAudioLayer.Effects);
 			cables.wireHookPos = new Transform[3];
 			for (int i = 0; i < 3; i++)
 			{
 				cables.wireHookPos[i] = Obj("Wire" + i, cables.transform).transform;
-				cables.wireHookPos[i].localPosition = new Vector3(0f, 0.5f, stern + 150f + i * 50f);
+				cables.wireHookPos[i].localPosition = new Vector3(0f, 0.5f, firstWire + i * 30f);
 			}
 			return carrier;
 		}

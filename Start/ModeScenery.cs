@@ -74,8 +74,8 @@ namespace Start
 		}
 
 		/// <summary>
-		/// A strip's sign: its target marks (shown while the strip is a mode's target) and its
-		/// board, green on the local pilot's spawn strip and red on the other teams'.
+		/// A strip's sign, on the strip: its target marks (shown while the strip is a mode's target)
+		/// and its board, green on the local pilot's spawn strip and red on the other teams'.
 		/// </summary>
 		static void AirstripSign(FVehicleHomeLandingStrip strip)
 		{
@@ -84,6 +84,7 @@ namespace Start
 			marks.SetActive(false);
 			sign.targetModeObjects = new GameObject[] { marks };
 			sign.coloredRenderers = new Renderer[] { Make<MeshRenderer>("Board", sign.transform, r => r.sharedMaterial = LampMaterial("SignBoard")) };
+			sign.transform.localPosition = Vector3.zero;
 			strip.airstripSign = sign;
 		}
 

@@ -64,18 +64,18 @@ namespace Start
 
 		/// <summary>
 		/// The difficulty tab's info for a plane: on its plane panel a panel for each difficulty (the
-		/// tab shows the chosen one) with two boxes telling what the plane's stabilizer does at it: how
-		/// much of the sticks reaches the plane, and how strongly it brings the wings and the nose
-		/// back to level and stops a turn on an axis whose stick is centred.
+		/// tab shows the chosen one) with two boxes telling what it sets on the plane's stabilizer: how
+		/// much of the sticks reaches the plane, and the share of the correction that brings the wings
+		/// and the nose back to level and stops a turn on an axis whose stick is centred.
 		/// </summary>
 		static void PlaneDifficultyInfo(FGUISettings_Difficulty difficulty)
 		{
 			string[,] info =
 			{
-				{ "Soft: the sticks give 60% of their throw", "Full: it levels itself when the sticks are centred" },
-				{ "Eased: the sticks give 80% of their throw", "Strong: it levels itself slowly" },
-				{ "Full: the sticks give all of their throw", "Light: it levels itself a little" },
-				{ "Full: the sticks give all of their throw", "Off: it keeps the attitude the sticks give it" },
+				{ "Soft: the sticks give 60% of their throw", "Full: with a stick centred it corrects that axis at full strength" },
+				{ "Eased: the sticks give 80% of their throw", "Eased: with a stick centred it corrects that axis at 60% strength" },
+				{ "Full: the sticks give all of their throw", "Light: with a stick centred it corrects that axis at 30% strength" },
+				{ "Full: the sticks give all of their throw", "Off: it makes no correction" },
 			};
 			difficulty.planeDifficultyModeDisplays = new dfPanel[info.GetLength(0)];
 			for (int i = 0; i < info.GetLength(0); i++)

@@ -100,7 +100,7 @@ public class FCarrierHookCable : MonoBehaviour
 				
 				// Make sure cable lines up with plane before moving it
 				
-				var aZDist=wireHookPos [aCableId].TransformPoint(hook.hookPos.position).z;
+				var aZDist=wireHookPos [aCableId].InverseTransformPoint(hook.hookPos.position).z;
 				
 				if(velAngle<90 && velAngle>-90){
 					if(aZDist>=0){
@@ -134,7 +134,7 @@ public class FCarrierHookCable : MonoBehaviour
 		float dt=0;
 		
 		// Each wire moves by dt units per frame, and dt grows from 0 to 1 over cableResetSpeed
-		// seconds. Distant wires may not reach the start in time.
+		// seconds. Distant wires may not reach the start in time; the last loop puts them there.
 		var endTime=Time.time+cableResetSpeed;
 		
 		while(Time.time<=endTime)
@@ -150,7 +150,7 @@ public class FCarrierHookCable : MonoBehaviour
 		
 		for (int i = 0; i < wireHookPos.Length; i++)
 		{
-			wireHookPos[i].position = wireHookPos[i].position;
+			wireHookPos[i].position = wireHookPos_start[i];
 		}
 
 		resettingCables = false;

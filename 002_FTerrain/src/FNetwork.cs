@@ -531,11 +531,23 @@ public static class FNetwork
         SetStatus(FNetStatus.LoadingMatch);
         FNetworkEvents.OnAllPeersReadyToStart();
         FNetworkEvents.OnWillLoadMatch(FNetGameData.SharedData);
+        GameController.onGameStartStatusChange -= MatchStartStatusChanged;
+        GameController.onGameStartStatusChange += MatchStartStatusChanged;
         FNetworkEvents.ExternalLoadMatchEvent(FNetGameData.SharedData, OnMatchLoaded);
     }
 
     /// <summary>
-    /// The loaded match's round runs: its start was announced once every peer had loaded it (Tick).
+    /// The loading match's game mode has loaded (before Play): the match is ready to start.
+    /// </summary>
+    static void MatchStartStatusChanged(int status)
+    {
+        if(status < FGameStartStatus.GameModeLoaded) return;
+        GameController.onGameStartStatusChange -= MatchStartStatusChanged;
+        if(Running) FNetworkEvents.OnMatchLoadedAndReadyToStart();
+    }
+
+    /// <summary>
+    /// The loaded match's round runs: its start was announced when its game mode loaded.
     /// </summary>
     static void OnMatchLoaded()
     {
@@ -846,10 +858,7 @@ public static class FNetwork
         }
 
         if(Status == FNetStatus.ConnectedDataSetup && s_sendingEnabled && players.TrueForAll(p => p.status >= FNetStatus.ConnectedDataSetup))
-        {
             SetStatus(FNetStatus.Ready);
-            FNetworkEvents.OnMatchLoadedAndReadyToStart();
-        }
         if(IsServer && Status == FNetStatus.PeerReady && players.Count > 1 && players.TrueForAll(p => p.status == FNetStatus.PeerReady))
             ForceAllPeersReady();
     }

@@ -11,14 +11,15 @@ public class FVehicleHomeLandingStrip_Carrier : FVehicleHomeLandingStrip
 	/// <summary>
 	/// Speed given at launch, in scene units per second.
 	/// </summary>
-	public float launchSpeed = 300f;
+	public float launchSpeed = 90f;
 
 	public float launchThrottle = 0.9f;
 
 	VehicleController lockedVehicle;
+	Vector3 lockedPosition;
 
 	/// <summary>
-	/// Puts the vehicle on the catapult and holds it there (kinematic) until launch.
+	/// Puts the vehicle on the catapult and holds it there (kinematic) until launch, or until it is put elsewhere.
 	/// </summary>
 	public void LockOnCatapult(VehicleController vc)
 	{
@@ -33,6 +34,7 @@ public class FVehicleHomeLandingStrip_Carrier : FVehicleHomeLandingStrip
 			vc.this_rigidbody.isKinematic = true;
 
 		lockedVehicle = vc;
+		lockedPosition = vc.this_transform.position;
 	}
 
 	void Launch()
@@ -53,6 +55,15 @@ public class FVehicleHomeLandingStrip_Carrier : FVehicleHomeLandingStrip
 
 	public void Update()
 	{
+		// A vehicle put elsewhere (another start location) is no longer on the catapult: let it go.
+		if(lockedVehicle != null && (lockedVehicle.this_transform.position - lockedPosition).sqrMagnitude > 1f)
+		{
+			if(lockedVehicle.this_rigidbody != null)
+				lockedVehicle.this_rigidbody.isKinematic = false;
+
+			lockedVehicle = null;
+		}
+
 		if(lockedVehicle == null || lockedVehicle.player == null || !lockedVehicle.player.isLocal || MainController.inputController == null)
 			return;
 

@@ -261,11 +261,17 @@ namespace Game.Tests
             FGUIStartLocationPanel start = (FGUIStartLocationPanel)Settings.scenarioSettingsPanel.startLocationPanel;
             Until(() => start.actualStatus);
             Assert.Equal(GameSceneBuilder.StartHome, start.actualHomeNameDisplay.Text);
-            while (start.actualHomeNameDisplay.Text != GameSceneBuilder.Hangar)
+            // The carrier holds the plane on its catapult, and lets it go when it is sent elsewhere.
+            foreach (string home in new[] { GameSceneBuilder.Carrier, GameSceneBuilder.Hangar })
             {
-                Click(start.nextButton);
+                while (start.actualHomeNameDisplay.Text != home)
+                {
+                    Click(start.nextButton);
+                }
+                Click(start.goButton);
+                EngineLoop.Step();
+                Assert.Equal(home == GameSceneBuilder.Carrier, Vehicle.this_rigidbody.isKinematic);
             }
-            Click(start.goButton);
             Assert.Same(hangar, GameController.actualPlayerHome);
             Assert.Equal(hangar.spawnPosition.position, Vehicle.spawnTransform.position);
             // A wind from behind (5 m/s from the south).
@@ -290,6 +296,10 @@ namespace Game.Tests
             Assert.Contains(first, slots);
             Assert.Contains(Vehicle.spawnTransform.position, slots);
             Assert.NotEqual(first, Vehicle.spawnTransform.position);
+            // Full throttle rolls it as usual (no catapult launch once it has left the carrier).
+            Flight.ArmAndThrottle(1f);
+            EngineLoop.RunFor(1f);
+            Assert.InRange(Vehicle.thisRigidbodyVelocityMagnitude, 20f, 80f);
         }
 
         [Fact]

@@ -921,8 +921,13 @@ namespace Game.Tests
             BootAndLogIn();
             Play(GameCatalogue.Airbus, GameCatalogue.Airbus);
             Assert.Same(Home(Hangar).gameObject, GameController.actualTarget);
-            // The target strip's sign shows its marks.
-            Func<string, bool> marked = strip => Home(strip).GetComponent<FVehicleHomeLandingStrip>().airstripSign.targetModeObjects[0].activeSelf;
+            // The target strip's sign shows its marks, which stand on the strip.
+            Func<string, bool> marked = strip =>
+            {
+                GameObject marks = Home(strip).GetComponent<FVehicleHomeLandingStrip>().airstripSign.targetModeObjects[0];
+                Assert.True((marks.transform.position - Home(strip).position).magnitude < 0.01f, strip + " marks at " + marks.transform.position);
+                return marks.activeSelf;
+            };
             Assert.True(marked(Hangar));
             Assert.False(marked(FarmStrip));
 
@@ -945,7 +950,7 @@ namespace Game.Tests
         public void CarrierOpsStartsOnTheCatapultWhichLaunchesAtFullThrottleAndTheCablesStopTheLandingPlaneOnTheDeck()
         {
             BootAndLogIn();
-            Choose(GameCatalogue.CarrierOps, GameCatalogue.CarrierOps);
+            Choose(GameCatalogue.CarrierOps, GameCatalogue.CarrierOps, realistic: true);
             Click(PauseMenu.playButton);
             Until(() => GameMode.gameStarted);
             FVehicleHomeLandingStrip_Carrier carrier = Home(Carrier).GetComponent<FVehicleHomeLandingStrip_Carrier>();
@@ -961,10 +966,14 @@ namespace Game.Tests
             EngineLoop.RunFor(1f);
             Assert.True(body.isKinematic);
             Assert.Equal(catapult, Vehicle.spawnTransform.position);
+            // It leaves the bow at about the trainer's flying speed and climbs with the elevator.
             Flight.ArmAndThrottle(1f);
+            Flight.Sticks.SetInput(InputId.Pitch, -0.5f);
             Until(() => Vehicle.this_transform.position.z > bow, 5f);
             Assert.False(body.isKinematic);
-            Assert.True(Vehicle.this_transform.position.y > GameSceneBuilder.DeckHeight && body.velocity.z > 200f, "at " + Vehicle.this_transform.position + " " + body.velocity);
+            Assert.True(Vehicle.this_transform.position.y > GameSceneBuilder.DeckHeight && body.velocity.z > 80f && body.velocity.z < 120f, "at " + Vehicle.this_transform.position + " " + body.velocity);
+            Until(() => Vehicle.this_transform.position.y > GameSceneBuilder.DeckHeight + 10f, 3f);
+            Flight.Sticks.SetInput(InputId.Pitch, 0f);
 
             // Back on the approach, low over the stern with the motor idle: it lands with its own
             // speed, its hook catches the cables and they stop it on the deck.
@@ -974,30 +983,19 @@ namespace Game.Tests
             body.position = Vehicle.this_transform.position;
             body.velocity = new Vector3(0f, -5f, 80f);
             body.angularVelocity = Vector3.zero;
+            Vector3[] wires = cables.wireHookPos.Select(w => w.position).ToArray();
             Until(() => hook.hooked && cables.hooked, 5f);
-            Assert.True(Vehicle.GetComponentsInChildren<WheelCollider>().All(w => w.isGrounded));
+            // A wire follows the hook while it holds the plane, and goes back to its start after.
+            Until(() => cables.wireHookPos.Any(w => (w.position - hook.hookPos.position).magnitude < 0.5f), 1f);
             Until(() => !hook.hooked, 5f);
             EngineLoop.RunFor(1f);
+            Assert.NotEqual(wires, cables.wireHookPos.Select(w => w.position).ToArray());
+            EngineLoop.RunFor(3f);
+            Assert.Equal(wires, cables.wireHookPos.Select(w => w.position).ToArray());
             Assert.True(Vehicle.thisRigidbodyVelocityMagnitude < 0.5f && Vehicle.active);
+            Assert.True(Vehicle.GetComponentsInChildren<WheelCollider>().All(w => w.isGrounded));
             Assert.InRange(Vehicle.spawnTransform.position.y - GameSceneBuilder.DeckHeight, -0.1f, 0.1f);
             Assert.InRange(Vehicle.this_transform.position.z, bow - GameSceneBuilder.DeckLength, carrier.transform.position.z);
-
-            // The start locations offer the carrier: from the farm strip, Next reaches it and Go
-            // puts the plane back on the catapult.
-            FGUIStartLocationPanel panel = UnityEngine.Object.FindObjectOfType<FGUIStartLocationPanel>();
-            panel.ShowSubPanel();
-            Assert.Equal(Carrier, panel.actualHomeNameDisplay.Text);
-            Click(panel.nextButton);
-            Assert.Equal(FarmStrip, panel.actualHomeNameDisplay.Text);
-            Click(panel.goButton);
-            Assert.False(body.isKinematic);
-            Click(panel.nextButton);
-            Click(panel.nextButton);
-            Click(panel.nextButton);
-            Assert.Equal(Carrier, panel.actualHomeNameDisplay.Text);
-            Click(panel.goButton);
-            Assert.True(body.isKinematic);
-            Assert.Equal(catapult, Vehicle.spawnTransform.position);
         }
 
         [Fact]

@@ -430,7 +430,7 @@ namespace Game.Tests
             Rig.Click(s.difficulty.difficultyPresetsButtons[(int)FDifficultyMode.Pro]);
             Assert.True(s.difficulty.planeDifficultyPanel.IsVisible && !s.difficulty.heliDifficultyPanel.IsVisible);
             Assert.Equal(new[] { false, false, false, true }, s.difficulty.planeDifficultyModeDisplays.Select(d => d.IsVisible));
-            Assert.Equal(new[] { "Full: the sticks give all of their throw", "Off: it keeps the attitude the sticks give it" },
+            Assert.Equal(new[] { "Full: the sticks give all of their throw", "Off: it makes no correction" },
                 s.difficulty.planeDifficultyModeDisplays[(int)FDifficultyMode.Pro].GetComponentsInChildren<FGUIDifficultySettingDisp>().Select(d => d.mainText.Text));
             Rig.Click(s.panel.Button_Controls);
             Rig.Click(s.close);
