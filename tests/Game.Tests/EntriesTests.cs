@@ -296,7 +296,9 @@ namespace Game.Tests
             Assert.Contains(first, slots);
             Assert.Contains(Vehicle.spawnTransform.position, slots);
             Assert.NotEqual(first, Vehicle.spawnTransform.position);
-            // Full throttle rolls it as usual (no catapult launch once it has left the carrier).
+            // Once the place has loaded, full throttle rolls it as usual (no catapult launch once it
+            // has left the carrier).
+            Until(() => !MainController.inputController.playerInputLock);
             Flight.ArmAndThrottle(1f);
             EngineLoop.RunFor(1f);
             Assert.InRange(Vehicle.thisRigidbodyVelocityMagnitude, 20f, 80f);
