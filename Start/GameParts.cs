@@ -90,10 +90,10 @@ namespace Start
 		/// the highest the field is flown (400), 500 apart from south of the field to its north, one
 		/// every 1000 along a row, all looking north and level through a wide lens (120 degrees); the
 		/// one shown turns toward the vehicle, the others keep their rest. A camera counts what lies
-		/// within its view's bounds as seen, also what lies within them behind it; these count only the lower half of their view, which behind
-		/// them lies above them, where no vehicle flies, so the one chosen has the vehicle in front of
-		/// it. Anywhere over the field, from the ground up to 400, the vehicle is in the view of one in
-		/// range.
+		/// within its view's bounds as seen, also what lies within them behind it; these count only the
+		/// lower half of their view, which behind them lies above them, where no vehicle flies, so the
+		/// one chosen has the vehicle in front of it. Anywhere over the field, from the ground up to
+		/// 400, the vehicle is in the view of one in range.
 		/// </summary>
 		static void TvCameras()
 		{

@@ -37,11 +37,6 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("MASTER_SERVER_PORT", masterServer.Port.ToString());
             Environment.SetEnvironmentVariable("GAME_SERVER_PORT", "0");
             Network.keepToWallClock = false;
-            // Each test is a fresh program whose clock starts again, and the network's timers with it.
-            foreach (string timer in new[] { "s_nextAliveCheck", "s_nextStateSend" })
-            {
-                typeof(FNetwork).GetField(timer, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0f);
-            }
             FConsole.onStatusLog += OnStatus;
             FNetworkEvents.onDisconnected += OnDisconnected;
             FNetMatchMaker.onFindMatchStart += OnFindMatchStart;

@@ -20,6 +20,11 @@ namespace Game.Tests
             // Each test is a fresh program: the task manager a finished test took down (as a quitting
             // program does) may be made again.
             typeof(YieldableTaskManager).GetField("s_destroying", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            // Its clock starts again, and the network's timers with it.
+            foreach (string timer in new[] { "s_nextAliveCheck", "s_nextStateSend" })
+            {
+                typeof(FNetwork).GetField(timer, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
+            }
             Resources.ClearRegistered();
             dataPath = Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dataPath);
