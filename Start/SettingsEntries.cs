@@ -107,13 +107,12 @@ namespace Start
 
 		/// <summary>
 		/// The scenario tab's start location panel: the home's name, the arrows going round the
-		/// homes the pilot may start from and the button that moves there. It stays off until the
-		/// tab finds the level allows a home change.
+		/// homes the pilot may start from and the button that moves there. It wakes with the GUI, as a
+		/// panel of a loaded scene does; the tab turns it off where the level allows no home change.
 		/// </summary>
 		static void StartLocation(FGUISettings_Scenario scenario)
 		{
 			FGUIStartLocationPanel start = Panel<FGUIStartLocationPanel>("StartLocationPanel", scenario.transform);
-			start.gameObject.SetActive(false);
 			start.actualHomeNameDisplay = Control<dfLabel>("HomeName", start.transform, true);
 			start.nextButton = Button("NextButton", start.transform, start.gameObject, "NextInList");
 			start.prevButton = Button("PrevButton", start.transform, start.gameObject, "PreviousInList");

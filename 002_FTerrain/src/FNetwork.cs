@@ -537,13 +537,14 @@ public static class FNetwork
     }
 
     /// <summary>
-    /// The loading match's game mode has loaded (before Play): the match is ready to start.
+    /// The loading match's game mode has loaded (before Play): the match is ready to start. Once Play
+    /// has raised GameModeReady the round has begun, and its start is not announced.
     /// </summary>
     static void MatchStartStatusChanged(int status)
     {
         if(status < FGameStartStatus.GameModeLoaded) return;
         GameController.onGameStartStatusChange -= MatchStartStatusChanged;
-        if(Running) FNetworkEvents.OnMatchLoadedAndReadyToStart();
+        if(Running && status == FGameStartStatus.GameModeLoaded) FNetworkEvents.OnMatchLoadedAndReadyToStart();
     }
 
     /// <summary>

@@ -254,6 +254,14 @@ namespace Game.Tests
         public void TheStartLocationChosenInTheScenarioTabMovesThePlaneWhichStaysParkedInTheWindAndTheStripsButtonGoesRoundItsSlots()
         {
             BootAndLogIn();
+            // Carrier Ops allows no home change: its scenario tab opened first keeps the panel off.
+            Play(GameCatalogue.CarrierOps);
+            PauseMenu("SettingsButton");
+            Click(Settings.Button_Scenario);
+            Click(Settings.transform.Find("CloseButton").GetComponent<dfButton>());
+            Click(Button(Pause + "MainMenuButton"));
+            Click(Gui.acceptWindow.acceptButton);
+            Until(() => Application.loadedLevelName == GameHost.MenuScene && Button(Menu + "FirstPanel/SinglePlayerButton").AcceptsUserInput);
             Play(GameCatalogue.FreeFlight, "RealisticModeButton");
             FVehicleHomeLandingStrip hangar = (FVehicleHomeLandingStrip)GameController.vehicleHomesController.GetVehicleHome(GameSceneBuilder.Hangar);
             PauseMenu("SettingsButton");

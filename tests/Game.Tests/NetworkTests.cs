@@ -166,16 +166,21 @@ namespace Game.Tests
                 float[] heard = new float[1024];
                 float loudest = 0f;
                 int crossings = 0;
+                // Play was pressed as soon as the match loaded: no countdown runs in the round.
+                dfLabel countdown = GameController.sceneGUIController.pauseMenu.networkReadyTimerLabel;
+                string counted = countdown.Text;
+                bool ticked = false;
                 for (int i = 0; i < 30; i++)
                 {
                     EngineLoop.RunFor(0.1f);
+                    ticked |= Rig.GuiSound("CntFX").isPlaying;
                     speaker.GetOutputData(heard, 0);
                     loudest = Mathf.Max(loudest, heard.Max(Mathf.Abs));
                     crossings = Math.Max(crossings, Enumerable.Range(1, heard.Length - 1).Count(k => (heard[k - 1] < 0f) != (heard[k] < 0f)));
                 }
                 Assert.True((remote.actualVehicle.this_transform.position - from).magnitude > 50f);
-                // After Play no countdown runs.
-                Assert.False(GameController.sceneGUIController.pauseMenu.networkReadyTimerLabel.IsVisible);
+                Assert.False(ticked);
+                Assert.Equal(counted, countdown.Text);
                 Assert.InRange(loudest, 0.4f, 0.6f);
                 // The tone's pitch: two sign changes a cycle in a buffer of heard.Length frames at the output rate.
                 Assert.InRange(crossings * AudioSettings.outputSampleRate / 2f / heard.Length, 400f, 480f);
