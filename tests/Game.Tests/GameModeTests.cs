@@ -522,7 +522,7 @@ namespace Game.Tests
             BootAndLogIn();
             Play(GateRun, GateRun);
             FVehicleHome hangar = GameController.vehicleHomesController.GetVehicleHome(Hangar);
-            FGUIStartLocationPanel panel = UnityEngine.Object.FindObjectOfType<FGUIStartLocationPanel>();
+            FGUIStartLocationPanel panel = GameObject.Find("GameGUI/UI Root/StartLocationPanel").GetComponent<FGUIStartLocationPanel>();
 
             panel.ShowSubPanel();
             Assert.Equal(Runway, panel.actualHomeNameDisplay.Text);
@@ -552,7 +552,7 @@ namespace Game.Tests
             BootAndLogIn();
             Play(GateRun, GateRun);
             FVehicleHomeLandingStrip hangar = (FVehicleHomeLandingStrip)GameController.vehicleHomesController.GetVehicleHome(Hangar);
-            FGUIStartLocationPanel panel = UnityEngine.Object.FindObjectOfType<FGUIStartLocationPanel>();
+            FGUIStartLocationPanel panel = GameObject.Find("GameGUI/UI Root/StartLocationPanel").GetComponent<FGUIStartLocationPanel>();
             FGameGUIControllerRC_plane hud = (FGameGUIControllerRC_plane)Hud;
             panel.ShowSubPanel();
 

@@ -61,7 +61,7 @@ namespace Game.Tests
             Renderer walls = hangar.transform.Find("Walls").GetComponent<Renderer>();
             Assert.False(walls.enabled);
 
-            FGUIStartLocationPanel homes = Object.FindObjectOfType<FGUIStartLocationPanel>();
+            FGUIStartLocationPanel homes = GameObject.Find("GameGUI/UI Root/StartLocationPanel").GetComponent<FGUIStartLocationPanel>();
             homes.ShowSubPanel();
             EngineLoop.RunFor(0.4f);
             Assert.True(homes.nextButton.DoClick());
