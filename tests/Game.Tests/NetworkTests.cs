@@ -169,11 +169,12 @@ namespace Game.Tests
                 // Play was pressed as soon as the match loaded: no countdown runs in the round.
                 dfLabel countdown = GameController.sceneGUIController.pauseMenu.networkReadyTimerLabel;
                 string counted = countdown.Text;
+                AudioSource tick = Rig.GuiSound("CntFX");
                 bool ticked = false;
                 for (int i = 0; i < 30; i++)
                 {
                     EngineLoop.RunFor(0.1f);
-                    ticked |= Rig.GuiSound("CntFX").isPlaying;
+                    ticked |= tick.isPlaying;
                     speaker.GetOutputData(heard, 0);
                     loudest = Mathf.Max(loudest, heard.Max(Mathf.Abs));
                     crossings = Math.Max(crossings, Enumerable.Range(1, heard.Length - 1).Count(k => (heard[k - 1] < 0f) != (heard[k] < 0f)));
