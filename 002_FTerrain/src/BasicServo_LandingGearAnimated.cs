@@ -60,7 +60,9 @@ public class BasicServo_LandingGearAnimated : BasicServo_Animated {
 			cAnimState = gearUpTIme;
 			clip.normalizedTime = gearUpTIme;
 			OnGearUp();
-			ToggleWheels(false);
+			if(disableWheels_onGearUp){
+				ToggleWheels(false);
+			}
 		}
 	}
 	
