@@ -79,7 +79,7 @@ public class BasicServo_Particles : BasicServo {
 				particleSystem.enableEmission = false;
 			}
 		}
-		else {
+		else if(particleSystem != null){
 			if(currentStatus && !particleSystem.isPlaying){
 				particleSystem.Clear();
 				particleSystem.Play();
