@@ -114,5 +114,9 @@ public class BasicServo_WheelBrakes : BasicServo {
 				controller.this_rigidbody.WakeUp();
 			}
 		}
+		
+		if(touching && !(inputSmallerThan && vl < inputBrakeStart || (!inputSmallerThan && vl > inputBrakeStart))){
+			touching = false;
+		}
 	}
 }
