@@ -239,6 +239,7 @@ public class CGameObjectStreamer {
 					}
 					
 					m_isLoaded = true;
+					m_AbortLoading = false;
 					
 				} else {
 				
