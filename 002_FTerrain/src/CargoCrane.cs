@@ -126,6 +126,7 @@ public class CargoCrane : FVehicleAddonElectric {
 		lm.spring = limitSpring;
 		lm.limit = limitLimit;		
 		jd.mode = md;
+		jd.maximumForce = float.MaxValue;
 
 		jd.positionSpring = limitSpring;
 		jd.positionDamper = limitDamp;

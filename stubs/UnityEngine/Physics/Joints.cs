@@ -148,6 +148,7 @@ namespace UnityEngine
         public JointDriveMode mode { get; set; }
         public float positionSpring { get; set; }
         public float positionDamper { get; set; }
+        public float maximumForce { get; set; }
     }
 
     public struct SoftJointLimit
