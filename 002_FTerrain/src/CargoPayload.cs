@@ -167,9 +167,9 @@ public class CargoPayload : MonoBehaviour {
 
 		Debug.Log ("CargoPayload OnTriggerEnter " + other.gameObject.name, other.gameObject);
 		// A delivery needs a matching layer and an exact name, and the crate must be neither dead
-		// nor already delivered. Owner is dereferenced, so it must be set.
+		// nor already delivered. Owner may be unset.
 		if (!dead && FTools.IsInLayerMask(other.gameObject, dropAreaLayer) && !delivered && other.gameObject.name == dropAreaName) {
-			onLandedOnDropArea.Communicate( owner.gameObject );
+			onLandedOnDropArea.Communicate( owner != null ? owner.gameObject : null );
 			delivered = true;
 
 			// Only the local owner reports the delivery, and the hit object must carry a
