@@ -48,6 +48,7 @@ public class FDynamicCubemapHandler : FSAListenerBase
                 tmpMatCount = rndMats.Length;
                 bool changeMatList = false;
                 FDynamicMatChangeInfo dynMatch = null;
+                List<FDynamicMatChangeInfo> dynMatches = new List<FDynamicMatChangeInfo>();
                 for (int j = 0; j < tmpMatCount; j++)
                 {
                     mat = rndMats[j];
@@ -80,6 +81,7 @@ public class FDynamicCubemapHandler : FSAListenerBase
                         dynMatch.originalMat = materialsToHandle [matId.x].sharedMaterials [matId.y];
                         dynMatch.newMaterial = materialsToHandle [matId.x].runtimeMaterials [matId.y];
                         dynMatch.renderer = tmpRenderer;
+                        dynMatches.Add(dynMatch);
                         rndMats[j] = materialsToHandle[matId.x].runtimeMaterials[matId.y];
                         changeMatList = true;
                     }
@@ -91,7 +93,10 @@ public class FDynamicCubemapHandler : FSAListenerBase
 
                 if (changeMatList)
                 {
-                    MatChangeNotify (dynMatch);
+                    for (int k = 0; k < dynMatches.Count; k++)
+                    {
+                        MatChangeNotify (dynMatches[k]);
+                    }
                     // The array from sharedMaterials is a copy, so it has to be assigned back for
                     // the swap to take effect.
                     tmpRenderer.sharedMaterials = rndMats;
