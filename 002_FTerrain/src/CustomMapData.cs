@@ -61,15 +61,16 @@ using System.IO;
 	
 		public void NewBlankTexture()
 		{ 
-		    // Creates the texture without mipmaps and at once writes it as a PNG named after name
-		    // under dataPath + savePath. That path is built by plain string joining, so savePath
+		    // Creates the texture without mipmaps and, when name is set, at once writes it as a PNG
+		    // named after name under dataPath + savePath. That path is built by plain string joining, so savePath
 		    // needs a leading separator.
 		    texture = new Texture2D( (int)size.x, (int)size.y, wantedFormat, false ); 
 		    texture.Apply();
 		    
 		    byte[] bytes = texture.EncodeToPNG( );
 
-            File.WriteAllBytes( UnityEngine.Application.dataPath  + savePath + "/" + name + ".png", bytes ); 
+            if ( !string.IsNullOrEmpty( name ) )
+                File.WriteAllBytes( UnityEngine.Application.dataPath  + savePath + "/" + name + ".png", bytes ); 
    
 		} 
 	    
@@ -249,9 +250,8 @@ using System.IO;
 				
 				if ( area.x + area.width > texture.width )
 				{   
-					// Right and top clipping here keep one column or row more than EditMap's
-					// clipping does.
-					area.width = texture.width - area.x + 1;
+					// Right and top clipping here match EditMap's clipping.
+					area.width = texture.width - area.x;
 					brushArea.width = area.width;
 				}
 				
@@ -265,7 +265,7 @@ using System.IO;
 
 				if ( area.y + area.height > texture.height )
 				{   
-					area.height = texture.height - area.y + 1;
+					area.height = texture.height - area.y;
 					brushArea.height = area.height;
 				}
 				
@@ -556,9 +556,9 @@ using System.IO;
 			
 			Debug.Log("  adjusted coordinates = " + coordinates );
 			
-			// The brush is placed one half-height above the centre on y, unlike the other methods.
+			// The brush is centred on the coordinates, as in the other methods.
 			// Coordinates come in as 0..1 and are scaled to pixels above.
-			Rect area = new Rect( coordinates.x - brush.width/2, coordinates.y + brush.height/2, brush.width, brush.height );  
+			Rect area = new Rect( coordinates.x - brush.width/2, coordinates.y - brush.height/2, brush.width, brush.height );  
 			Rect brushArea = new Rect( 0,0, brush.width, brush.height); 
 			
 			if ( area.x + area.width > texture.width )
