@@ -38,12 +38,12 @@ public class DalbedexGridWalkerTester1 : MonoBehaviour {
 	void Start() {
 		virtualCellSize = new Vector2(2f * extents.x / resolution.x, 2f * extents.y / resolution.y);
 
-		// With equal start and end angles the range is treated as a full circle.
+		// An end at or below the start lies on the next turn, so equal angles give a full circle.
 		startAngleInDegrees %= 360;
 		endAngleInDegrees %= 360;
 
-		if(endAngleInDegrees == startAngleInDegrees) {
-			endAngleInDegrees = startAngleInDegrees + 360f;
+		if(endAngleInDegrees <= startAngleInDegrees) {
+			endAngleInDegrees += 360f;
 		}
 
 		startAngleInRadians = Mathf.Deg2Rad * startAngleInDegrees;
