@@ -21,6 +21,7 @@ public class DaytimeLightmapsStreamer : MonoBehaviour
 	/// </summary>
 	bool eventReg;
 	bool updatingAsync;
+	bool resumeUpdate;
 
 	void Reset() {
 		if(sceneManager == null) {
@@ -35,6 +36,23 @@ public class DaytimeLightmapsStreamer : MonoBehaviour
 			instance = this;
 		}
 		RegisterEvents();
+	}
+
+	void OnEnable()
+	{
+		if(resumeUpdate) {
+			resumeUpdate = false;
+			UpdateLightmaps();
+		}
+	}
+
+	void OnDisable()
+	{
+		if(updatingAsync) {
+			StopAllCoroutines();
+			updatingAsync = false;
+			resumeUpdate = true;
+		}
 	}
 		
 	void OnDestroy()
@@ -110,9 +128,8 @@ public class DaytimeLightmapsStreamer : MonoBehaviour
 		if(daytimeLightmaps != null)
 		{
 			Debug.Log(this + ":UpdateLightmapsAsync() [" + TimeSpan.FromSeconds(FDaytime.TimeOfDay) + "]");
-			// One LightmapData is reused for every slot. If a request is null, the texture from
-			// the previous slot stays in it and is written again.
-			LightmapData data = new LightmapData();
+			// A new LightmapData is made for every slot, so a null request leaves that texture empty.
+			LightmapData data;
 			DaytimeLightmaps cDtlm = null;
 			int i;
 
@@ -142,6 +159,7 @@ public class DaytimeLightmapsStreamer : MonoBehaviour
 			if(cDtlm != null) 
 			{
 				for(int k = 0; k < cDtlm.streamLMs.Count; k++) {
+					data = new LightmapData();
 					ResourcesStreamer.AssetRequest r;
 					r = cDtlm.streamLMs[k].lightmapFarRequest;
 					ResourcesStreamer.Load<Texture2D>(cDtlm.streamLMs[k].lightmapFar, ref r);
@@ -197,8 +215,8 @@ public class DaytimeLightmapsStreamer : MonoBehaviour
 				cDtlm = null;
 			}
 		}
-		// The flag is cleared only when the coroutine finishes. If it is stopped early, for
-		// example by StopAllCoroutines, later updates wait forever.
+		// The flag is cleared when the coroutine finishes. If the object is deactivated early,
+		// OnDisable clears it and the update runs again on enable.
 		updatingAsync = false;
 		DaytimeLightmapsStreamerEvents.OnDaytimeLightmapsUpdateEnd();
 		Debug.Log(this + ":UpdateLightmapsAsync() [" + TimeSpan.FromSeconds(FDaytime.TimeOfDay) + "] Done updating lightmaps.");
