@@ -423,7 +423,7 @@ public class EditorMemoryProfiler : MonoBehaviour
 			// until the next find.
 			for(i = 0; i < this.profiledObjects.Length; i++)
 			{
-				if(this.objectsFound[i] != null && (! Regex.Match(this.objectsFound[i].name, this.objectRegExpSearch, RegexOptions.IgnoreCase).Success))
+				if(this.profiledObjects[i] != null && this.profiledObjects[i].reference != null && (! Regex.Match(this.profiledObjects[i].reference.name, this.objectRegExpSearch, RegexOptions.IgnoreCase).Success))
 				{
 					this.profiledObjects[i] = null;
 					continue;
