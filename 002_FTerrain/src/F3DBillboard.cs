@@ -18,8 +18,8 @@ public class F3DBillboard : MonoBehaviour {
     {
         if (rank < scoreLines.Length && rank>=0)
         {
-            // Rank is both the zero-based row index and the shown text, so row 0 reads "0".
-            scoreLines[rank].UpdateLIne(plName, "" + rank, plScore);
+            // Rank is the zero-based row index; the shown text is one-based, so row 0 reads "1".
+            scoreLines[rank].UpdateLIne(plName, "" + (rank + 1), plScore);
         }
     }
 }
