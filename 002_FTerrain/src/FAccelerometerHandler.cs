@@ -16,7 +16,7 @@ public class FAccelerometerHandler : MonoBehaviour {
     float LowPassFilterFactor;
 
     public void Awake() {
-        SetSensibility(1f);
+        SetSensibility(sensibility);
         // Lerp weight per sample, e.g. 1/60 over 1 s gives about 0.0167, so each read moves the
         // value about 1.7% toward the raw reading.
         LowPassFilterFactor = AccelerometerUpdateInterval / LowPassKernelWidthInSeconds;
