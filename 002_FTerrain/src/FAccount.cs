@@ -612,9 +612,10 @@ public sealed class FAccount : FAccountBase {
 				var resetDatum = gameData.Find(dat => dat != null && dat.key.CompareTo("rst") == 0);
 				if (resetDatum != null) {
 					var localResetDatum = shadowAccount.GetDatum("rst", type, (int)scope);
-					// A differing or missing local token means the server data was reset. All
-					// local data of any type and scope is folded into the download list, keeping
-					// the newer timestamp per key, and the shadow is cleared. The server list then
+					// A differing or missing local token means the server data was reset. Local
+					// data of this scope, of any type, is folded into the download list, keeping
+					// the newer timestamp per key, and the shadow is cleared. Data of other scopes
+					// is merged back under its own scope. The server list then
 					// becomes the full data set.
 					if (localResetDatum == null || resetDatum.value.CompareTo(localResetDatum.value) != 0) {
 						Debug.Log(string.Format("Account '{0}' <b>server reset!</b> reset token: {1}\nscope: {2}, local reset token: {3}",
@@ -623,8 +624,13 @@ public sealed class FAccount : FAccountBase {
 
 
 						// decied which data to be transfered to server
+						var otherScopeData = new List<LorsaVex.GameDatum>();
 						foreach (var datum in shadowAccount.GameDataCache) { // <- a reverse iteration is not required because we are calling Add(datum) not Remove(datum)
 							if (datum == null) continue;
+							if (datum.scope != scope) {
+								otherScopeData.Add(datum);
+								continue;
+							}
 
 							localDatum = gameData.Find(dd => dd != null && dd.keyId == datum.keyId && dd.key.CompareTo(datum.key) == 0);
 							if (localDatum == null) {
@@ -636,6 +642,10 @@ public sealed class FAccount : FAccountBase {
 						}
 
 						shadowAccount.ClearGameData();
+
+						foreach (var otherDatum in otherScopeData) {
+							DoShadowMerge(otherDatum, otherDatum.scope, shadowAccount);
+						}
 					}
 				}
 			}
