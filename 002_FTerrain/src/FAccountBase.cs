@@ -514,6 +514,7 @@ public abstract class FAccountBase
 			}
 			else
 			{
+				IsLoggedIn = false;
 				OnLoginFailed(err);
 			}
 			
