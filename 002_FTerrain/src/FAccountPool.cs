@@ -68,7 +68,7 @@ public sealed class FAccountPool
 
     public FAccountBase FindByUserAlias(string alias)
     {
-        return accounts.Find(acc => { return acc != null && acc.UserAlias.CompareTo(alias) == 0; });
+        return accounts.Find(acc => { return acc != null && acc.UserAlias != null && acc.UserAlias.CompareTo(alias) == 0; });
     }
 
     public FAccountBase Find(Predicate<FAccountBase> match)
