@@ -31,7 +31,7 @@ public sealed class FAccountSendQueue
         {
             // Moves at most one buffer's worth per call: with 150 queued and a 64-item buffer, 64
             // move and 86 stay queued.
-            int count = Mathf.Min(sendBuffer.Capacity, Count);
+            int count = Mathf.Min(sendBuffer.Capacity - sendBuffer.Count, Count);
             for (int i = 0; i < count; i++)
             {
                 sendBuffer.Add(Dequeue());
@@ -107,14 +107,18 @@ public sealed class FAccountSendQueue
                 dataQueue = kvp.Value;
                 dataQueue.FillSendBuffer();
                 Debug.Log(string.Format("<b>m_SendQueue.Sync() scope: {0} count: {1}</b>", scope, dataQueue.sendBuffer.Count));
-                m_Account.SendData(scope, dataQueue.sendBuffer, err =>
+                var sentQueue = dataQueue;
+                m_Account.SendData(scope, sentQueue.sendBuffer, err =>
                 {
-                    dataQueue.sendBuffer.Clear();
                     if (err != Error.OperationSuccess)
                     {
                         // Any failure outranks success; with several failures, the last one
                         // reported is passed on.
                         result = err;
+                    }
+                    else
+                    {
+                        sentQueue.sendBuffer.Clear();
                     }
                     queueCount -= 1;
                     if (queueCount <= 0)
