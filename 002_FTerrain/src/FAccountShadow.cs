@@ -379,6 +379,6 @@ public sealed class FAccountShadow : FAccountBase
 				else if(callback != null) { callback(baseKey, null); }
 			}
 			else if(callback != null) { callback(baseKey, baseRank); }
-		}, 5, LorsaVex.LDBSortMode.Ascending);
+		}, range, sortMode);
 	}
 }
