@@ -298,7 +298,7 @@ public sealed class FAccountsManager : MonoBehaviour
 			if(m_IsInitialized){
 				// if we're offline by cache, also check server, otherwise the
 				// player may stay offline for the rest of the session even if internet is back.
-				if((DateTime.UtcNow - this.statusTimestamp).TotalSeconds > 10.0){
+				if(!this.forcedOfflineMode && (DateTime.UtcNow - this.statusTimestamp).TotalSeconds > 10.0){
 					// make sure we don't run the check every frame:
 					this.RefreshConnectionStatus(null, true);
 				}
