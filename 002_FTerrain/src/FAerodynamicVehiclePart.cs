@@ -141,8 +141,8 @@ public class FAerodynamicVehiclePart : FVehiclePhysicsObject
             liftEfficency = realisticLiftEfficiency;
         }
 
-        // This pushes the new efficiency into every surface's liftMultiplier. It assumes surfaces
-        // is non-null and has no null entries.
+        // This pushes the new efficiency into every surface's liftMultiplier. It skips a missing
+        // surfaces array and empty entries.
         ApplyLiftEfficency();
     }
 
@@ -383,7 +383,7 @@ public class FAerodynamicVehiclePart : FVehiclePhysicsObject
                         cL_Vertical = 0;
                     }
                 }
-                cL_Vertical = cL_Vertical / (1.0f + (cL_Vertical / PIaspectRatio_Vertical));
+                if (PIaspectRatio_Vertical != 0.0f) { cL_Vertical = cL_Vertical / (1.0f + (cL_Vertical / PIaspectRatio_Vertical)); }
                 return cL_Vertical;
             case FAerodynamicSurface.Orientation.ZAxis:
                 angleOfAttack_Front = baseAngleOfAttack.z + x;
@@ -404,7 +404,7 @@ public class FAerodynamicVehiclePart : FVehiclePhysicsObject
                         cL_Front = 0;
                     }
                 }
-                cL_Front = cL_Front / (1.0f + (cL_Front / PIaspectRatio_Front));
+                if (PIaspectRatio_Front != 0.0f) { cL_Front = cL_Front / (1.0f + (cL_Front / PIaspectRatio_Front)); }
 
                 return cL_Front;
         }
@@ -481,8 +481,10 @@ public class FAerodynamicVehiclePart : FVehiclePhysicsObject
 
     public void ApplyLiftEfficency()
     {
+        if (surfaces == null) { return; }
         for (int i = 0; i < surfaces.Length; i++)
         {
+            if (surfaces[i] == null) { continue; }
             // The same strict-dominance rule as AssignAirfoil applies. A surface with tied
             // components keeps its previous liftMultiplier.
             if(Mathf.Abs(surfaces[i].normal.x) > Mathf.Abs(surfaces[i].normal.y) && 
