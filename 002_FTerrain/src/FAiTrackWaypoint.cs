@@ -470,9 +470,9 @@ public class FAiTrackWaypoint : MonoBehaviour
 				{
 					return GetTarget(FAiTrackWaypointTarget.TargetType.LowRight, true);
 				}
-				// In the Right column the fallback is returned without being reserved, unlike Left
+				// In the Right column the fallback is reserved, as in Left
 				// and Center.
-				return GetTarget(GetFirstFree(), false);
+				return GetTarget(GetFirstFree(), true);
 		}
 		
 		// Reached when bestSide is None.
@@ -529,7 +529,7 @@ public class FAiTrackWaypoint : MonoBehaviour
 				{
 					return GetTarget(FAiTrackWaypointTarget.TargetType.LowRight, check);
 				}
-				return GetTarget(GetFirstFree(), false);
+				return GetTarget(GetFirstFree(), true);
 			
 			case TrackSideInfo.None:
 				if (TargetIsFree(FAiTrackWaypointTarget.TargetType.MidCentral))
