@@ -35,7 +35,7 @@ public class FAirFan : FDynamicWindArea {
 			if ( actualRot.y > 180 ) actualRot.y -= 360;
 			if ( actualRot.y > 360 ) actualRot.y -= 360;
 			
-			if ( actualRot.y >= rotLimits.y || actualRot.y <= rotLimits.x ) {
+			if ( ( actualRot.y >= rotLimits.y && rotAxis.y * rotSpeed > 0 ) || ( actualRot.y <= rotLimits.x && rotAxis.y * rotSpeed < 0 ) ) {
 			
 				// Reversing the axis sends the body back the other way next frame, sweeping
 				// between the limits.
