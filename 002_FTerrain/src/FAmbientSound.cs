@@ -282,7 +282,7 @@ public class FAmbientSound
 
 		}
 		
-		if (!loop && Time.time > mytime + actualTime)
+		if (!loop && !fixed_duration && Time.time > mytime + actualTime)
 		{
 			if (clip==null){LoadAsync ();}
 
