@@ -58,7 +58,7 @@ public class FAmbientSoundController :  MonoBehaviour
 				audio_sources[i].refVolume = sound.volume;
 				audio_sources[i].source.clip = sound.clip;
 				audio_sources[i].source.loop = sound.loop;
-				audio_sources[i].source.panLevel = sound.pan;
+				audio_sources[i].source.pan = sound.pan;
 				audio_sources[i].source.pitch = sound.pitch;
 				if (sound.clip != null){audio_sources[i].source.Play();}
 				break;
@@ -79,7 +79,7 @@ public class FAmbientSoundController :  MonoBehaviour
 				audio_sources[i].refVolume = sound.volume;
 				audio_sources[i].source.clip = sound.clip;
 				audio_sources[i].source.loop = sound.loop;
-				audio_sources[i].source.panLevel = sound.pan;
+				audio_sources[i].source.pan = sound.pan;
 				if (sound.clip != null){audio_sources[i].source.Play();}
 				break;
 			}
