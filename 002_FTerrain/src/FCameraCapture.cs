@@ -41,7 +41,7 @@ public class FCameraCapture : MonoBehaviour
         // separators or characters that are invalid in file names.
         string fName = string.Format("{0}-{1}-{2}", "F" , "CameraCapture", DateTime.Now.ToString().Replace("/", "-").Replace(":","."));
         if (string.IsNullOrEmpty(saveFolder)) saveFolder = string.Empty;
-        string fPath = string.Format("{0}/{1}.png", saveFolder, fName);
+        string fPath = Path.Combine(saveFolder, fName + ".png");
         File.WriteAllBytes(fPath, bytes);
         if (captureSound) AudioSource.PlayClipAtPoint(captureSound, transform.position);
         Debug.Log(string.Format("Took screenshot to: {0}", fPath));
