@@ -273,8 +273,8 @@ public class FCameraController : MonoBehaviour
         }
         else
         {
-            actualTgtInfo = actualTarget.GetSetting(actualCamera.type);
-            actualCamera.SetTarget(actualTgtInfo);
+            if (actualTarget != null)
+                actualTgtInfo = actualTarget.GetSetting(actualCameraType);
         }
 
 
