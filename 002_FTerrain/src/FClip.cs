@@ -22,6 +22,7 @@ public class FClip
 		
 	public FClip(int aBulletPrototypeId) : this()
 	{
+		bulletPrototypeId = aBulletPrototypeId;
 		bullet = FPoolManager.GetPrototype<FBullet>(aBulletPrototypeId);
 	}
 	
