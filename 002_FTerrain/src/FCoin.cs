@@ -75,7 +75,12 @@ public class FCoin : FTrigger {
 	public string ToXMLString()
 	{
 		FCoinSerializedState sState = ToSerializedState();
-		return sState.ToString();
+		System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(FCoinSerializedState));
+		using (System.IO.StringWriter writer = new System.IO.StringWriter())
+		{
+			serializer.Serialize(writer, sState);
+			return writer.ToString();
+		}
 	}
 	
 	public override void ResetTrigger ()
