@@ -187,7 +187,7 @@ public class FDamagerBase : MonoBehaviour
 
 		// Setup and enabling can come in either order; Ready runs once both have happened, from
 		// whichever comes second.
-		if (settedUp) 
+		else if (settedUp) 
 		{
 			Ready();
 		}
