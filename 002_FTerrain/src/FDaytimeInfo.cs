@@ -39,7 +39,7 @@ public class FDaytimeInfo {
 				hours = 12;
 				minutes = 15;
 				// Whole-hour difference only: 10 local against 8 UTC gives 2.
-				utc_offset = DateTime.Now.Hour - DateTime.UtcNow.Hour;
+				utc_offset = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Hours;
 			} 
 			else {
 				hours = DateTime.Now.Hour;
@@ -47,7 +47,7 @@ public class FDaytimeInfo {
 
 				Debug.Log ("FDayTimeInfo  Setting user time : " + hours + " : " + minutes);
 
-				utc_offset = DateTime.Now.Hour - DateTime.UtcNow.Hour;
+				utc_offset = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Hours;
 			}
 		}
 
