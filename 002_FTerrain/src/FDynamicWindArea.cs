@@ -58,13 +58,13 @@ public class FDynamicWindArea : FWindArea
    {   
     if (lerpWithDistance)
     {
-      // If maxDistance equals minDistance this is zero and the division below yields NaN.
+      // If maxDistance equals minDistance this is zero and the full strength is used.
       float dif=maxDistance-minDistance;
       float distanceToSource=Vector3.Distance(position, windSource.position)-minDistance;
       // After clamping, strength falls linearly from full at minDistance to zero at maxDistance.
       // With min 2, max 10 and a distance of 6, the factor is 1 - 4/8 = 0.5.
       distanceToSource=Mathf.Clamp(distanceToSource,0,dif);
-      str=windSource.TransformDirection(sourceAxis).normalized * (windStrength * (1-distanceToSource/dif) * forceMultiplier);
+      str=windSource.TransformDirection(sourceAxis).normalized * (windStrength * (dif != 0f ? 1-distanceToSource/dif : 1f) * forceMultiplier);
     }
     else
 	{
