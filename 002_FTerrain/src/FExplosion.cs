@@ -132,12 +132,15 @@ public class FExplosion : FDamagerBase {
 					
 					Vector3 closestPoint = col.ClosestPointOnBounds(explosionPosition);
 					
-					// A body counts as covered only if both linecasts hit an occluder. Casting in
+					// A body counts as covered if either linecast hits an occluder. Casting in
 					// both directions catches surfaces that a one-way cast would miss from the far
-					// side.
+					// side; a hit within 10 cm of the blast is the surface it went off on and does
+					// not cover.
+					RaycastHit occluderHit;
 					if(checkOccluders
-						&& Physics.Linecast(closestPoint, explosionPosition, occluderMask.value)
-						&& Physics.Linecast(explosionPosition, closestPoint, occluderMask.value))
+						&& (Physics.Linecast(explosionPosition, closestPoint, occluderMask.value)
+						|| (Physics.Linecast(closestPoint, explosionPosition, out occluderHit, occluderMask.value)
+							&& (occluderHit.point - explosionPosition).sqrMagnitude > 0.01f)))
 					{
 						continue;
 					}
@@ -172,7 +175,7 @@ public class FExplosion : FDamagerBase {
 										hitBodies[index] = body;
 										hitModifier[index] = modifier;
 										// Stored relative to the body's position so it can be
-										// rebuilt as world space later, as tPos plus this offset.
+										// rebuilt as world space later, as the body position plus this offset.
 										hitPoint[index] = closestPoint - body.position;
 									}
 								}
@@ -221,9 +224,9 @@ public class FExplosion : FDamagerBase {
 			Vector3 localPointNorm = localHitPoint;
 			localPointNorm.Normalize();
 			
-			// Push strength grows with distance through modifier, and a constant upward kick is
+			// Push strength falls off with distance through modifier, and a constant upward kick is
 			// always added on top.
-			DamageObject(body.gameObject, (tPos + localHitPoint), (power * modifier * localPointNorm) + (Vector3.up * upwardsModifier));
+			DamageObject(body.gameObject, (body.position + localHitPoint), (power * (1.0f - modifier) * -localPointNorm) + (Vector3.up * upwardsModifier));
 		}
 	}
 	
