@@ -874,7 +874,7 @@ public class FFadeShaderController : MonoBehaviour
 
 	/// <summary>
 	/// Example with defaults d=1, xfadeRange=0. Fading in at 0.25 gives 1-(0.25/0.5)=0.5. Fading
-	/// out at 0.75 gives (0.75-0.5)/0.5=0.5. The result is clamped to [0,1].
+	/// out at 0.75 gives (0.75-0.5)/0.5=0.5. The result is clamped to the cutout range, within [0,1].
 	/// </summary>
 	static float computeFade(FadeParams fadeParams, float fadePercent, bool fadeIn)
 	{
@@ -882,10 +882,10 @@ public class FFadeShaderController : MonoBehaviour
 
 		// linear
 		var fadeResult = 0f;
-		var a = 0f;
-		// The span of the cutout range scales the whole curve, so a range of 0.25..1 caps the
-		// result at 0.75.
-		var d = fadeParams.cutoutRange.y - fadeParams.cutoutRange.x;
+		var a = fadeParams.cutoutRange.x;
+		// The cutout range bounds the whole curve, so a range of 0.25..1 keeps the result
+		// within 0.25..1.
+		var d = fadeParams.cutoutRange.y;
 
 		// currently this smoothes around 0.5 in a radius of 'xfadeRange/2' on both sides
 		// this means, the slewed out 50% activation at 0.5 could lead to 25% activation in the original LODGroup
@@ -896,7 +896,7 @@ public class FFadeShaderController : MonoBehaviour
 		{
 			b = 0f;
 			cutUpper = 0.5f + fadeParams.xfadeRange / 2f;
-			// Fade-in runs from d at 0 down to 0 at 0.5+xfadeRange/2. With xfadeRange=0.1 that
+			// Fade-in runs from d at 0 down to a at 0.5+xfadeRange/2. With xfadeRange=0.1 that
 			// point is 0.55.
 			fadeResult = a + (d - a) * (1f - ((fade - b)/(cutUpper - b)));
 		}
@@ -905,10 +905,10 @@ public class FFadeShaderController : MonoBehaviour
 		{
 			b = 0.5f - fadeParams.xfadeRange / 2f;
 			cutUpper = 1f;
-			// Fade-out runs from 0 at 0.5-xfadeRange/2 up to d at 1.
+			// Fade-out runs from a at 0.5-xfadeRange/2 up to d at 1.
 			fadeResult = a + (d - a) * ((fade - b)/(cutUpper - b));
 		}
 
-		return Mathf.Clamp01(fadeResult);
+		return Mathf.Clamp01(Mathf.Clamp(fadeResult, a, d));
 	}
 }
