@@ -105,7 +105,7 @@ public class FGUIAchievementPanel : FGUIPersistantBasePanel {
 		
 		// Sorts the shared list in place, so every other holder of
 		// FAchievement.instance.achievements sees the new order too.
-		cAchievements.Sort( delegate( FAchievementInfo s1, FAchievementInfo s2 ) {
+		if( cAchievements != null ) cAchievements.Sort( delegate( FAchievementInfo s1, FAchievementInfo s2 ) {
 			
 			return s1.name.CompareTo( s2.name );
 		
