@@ -97,7 +97,7 @@ public class FGUIAddonButtonManager : MonoBehaviour
             }
             else if (!isLeft && !GameController.sceneGUIController.addonTriggerOnRight)
             {
-                if (aimModeActive)
+                if (aimModeActive && aimModeButton != null)
                 {
                     ToggleButton(true, aimModeButton.gameObject);
                 }
@@ -106,7 +106,7 @@ public class FGUIAddonButtonManager : MonoBehaviour
                 if (!GameController.sceneGUIController.doubleFireTriggerButton)
                 {
                     ToggleButton(false, addonTriggerButton.gameObject);
-                    if (aimModeActive)
+                    if (aimModeActive && aimModeButton != null)
                     {
                         ToggleButton(true, aimModeButton.gameObject);
                     }
@@ -117,7 +117,8 @@ public class FGUIAddonButtonManager : MonoBehaviour
                     {
                         ToggleButton(true, addonTriggerButton.gameObject);
                     }
-                    ToggleButton(false, aimModeButton.gameObject);
+                    if (aimModeButton != null)
+                        ToggleButton(false, aimModeButton.gameObject);
                 }
             }
 
