@@ -85,7 +85,8 @@ namespace Game.Tests
 
             Assert.Equal(0.4f, AudioListener.volume, 3);
             Assert.Equal(0.6f, FMainAudioController.GetLayerPrototype(FAudioLayer.Effects).layerVolume, 3);
-            Assert.Equal(0.6f, FMainAudioController.GetLayerPrototype(FAudioLayer.ServoMotors).layerVolume, 3);
+            // The servos have their own slider, which the effects slider leaves alone.
+            Assert.Equal(1f, FMainAudioController.GetLayerPrototype(FAudioLayer.ServoMotors).layerVolume, 3);
             Assert.Equal(0.3f, FMainAudioController.GetLayerPrototype(FAudioLayer.Music).layerVolume, 3);
             Assert.Equal(0.2f, FMainAudioController.GetLayerPrototype(FAudioLayer.Engines).layerVolume, 3);
             Assert.Equal("30", s.audio.musicLabel.Text);
@@ -97,9 +98,13 @@ namespace Game.Tests
 
             EngineLoop.Reset();
             AudioListener.volume = 1f;
-            Rig.InMenu();
+            s = Rig.InMenu();
             Assert.Equal(0.4f, AudioListener.volume, 3);
             Assert.Equal(0.3f, FMainAudioController.GetLayerPrototype(FAudioLayer.Music).layerVolume, 3);
+            // Opened again, the effects slider takes its saved value and leaves the engines' alone.
+            Rig.Click(s.MenuButton("SettingsButton"));
+            Assert.Equal(0.2f, FMainAudioController.GetLayerPrototype(FAudioLayer.Engines).layerVolume, 3);
+            Assert.Equal(20f, s.audio.engineSlider.Value, 3);
         }
 
         [Fact]
