@@ -454,7 +454,8 @@ public class FGUIButton : MonoBehaviour
 			return;
 		}
 
-		// Both lock checks must match the release path, or a value set to 1 could be left stuck.
+		// The release path resets the value to 0 even while a lock is active, so a value set to 1
+		// is not left stuck.
 		if(MainController.inputController.inputLock)
 		{
 			return;
@@ -478,11 +479,13 @@ public class FGUIButton : MonoBehaviour
 		
 		if(MainController.inputController.inputLock)
 		{
+			input.SetValue(0f);
 			return;
 		}
 		
 		if(input.isPlayerInput && MainController.inputController.playerInputLock)
 		{
+			input.SetValue(0f);
 			return;
 		}
 
