@@ -91,7 +91,7 @@ public class FGUICameraMap : MonoBehaviour
 
 	private void GameGUIToggle(bool st)
 	{
-		if(st)
+		if(st && GameController.sceneController.mapMode != FGameMapMode.None)
 		{
 			ToggleMap(st);
 			SetDefaultPosition();

@@ -457,7 +457,7 @@ public class FGameGUIControllerRC : FGameGUIController
 		if(!hiddenStatus)
 		{
 			gameGUIMainPanel.ShowPanel();
-			ToggleMap(true);
+			ToggleMap(GameController.sceneController.mapMode != FGameMapMode.None);
 		}else
 		{
 			ToggleMap(false);
