@@ -122,6 +122,7 @@ public class FGUIConsoleBase : MonoBehaviour
 		{
 			string_color = st.GetStringColor();
 			endTime = tm + st.lifeTime;
+			ignoreTime = st.ignoreTime;
 			message = cmsg.message;
 			messageType = cmsg.type;
 		}
