@@ -82,6 +82,7 @@ public class FGUIAchievementPanel : FGUIPersistantBasePanel {
 			if( FSocialPlatform.ActiveSocialPlatform ) {
 				
 				FGUIButton.SetText( socialPlatformButton, FSocialPlatform.ActiveSocialPlatform.HumanReadableName );
+				socialPlatformButton.IsVisible = true;
 				
 			} else {
 				

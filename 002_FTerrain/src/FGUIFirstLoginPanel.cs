@@ -36,6 +36,10 @@ public class FGUIFirstLoginPanel : FGUIPersistantBasePanel {
 			
 				socialPlatformlabel.Text = "Use " + FSocialPlatform.ActiveSocialPlatform.HumanReadableName + "\nto create an Account";
 				
+				socialPlatformButton.IsInteractive		 = true;
+				socialPlatformButton.enabled			 = true;
+				socialPlatformButton.IsVisible			 = true;
+				
 				if( this.dfControl != null ) {
 					
 					// Restores the full height in case an earlier show shrank the panel when no
