@@ -49,6 +49,7 @@ public class FGUIGameEndPanel : FGUIBasePanel
     /// back as it was instead of forcing it on.
     /// </summary>
     bool ggs = false;
+    private bool panelShown = false;
 
     private GameObject actualCup;
 
@@ -182,7 +183,8 @@ public class FGUIGameEndPanel : FGUIBasePanel
         FMainAudioController.ToggleLayer(FAudioLayer.Engines, false);
         UnityEngine.Debug.Log("FGUIGameEndPanel --- DEBUG --- FAudioLayer.Engines FALSE");
         
-        ggs = GameController.sceneGUIController.gameGUIStatus;
+        if (!panelShown) ggs = GameController.sceneGUIController.gameGUIStatus;
+        panelShown = true;
         GameController.sceneGUIController.ToggleGameGUI(false);
     }
 
@@ -205,7 +207,9 @@ public class FGUIGameEndPanel : FGUIBasePanel
 
         ClearPanel();
         FMainAudioController.TogglePlayerSounds(true);       
-        GameController.sceneGUIController.ToggleGameGUI(ggs);
+        FMainAudioController.ToggleLayer(FAudioLayer.Engines, true);
+        if (panelShown) GameController.sceneGUIController.ToggleGameGUI(ggs);
+        panelShown = false;
         GameController.sceneGUIController.ToggleBlackOverlay(false);
     }
 
@@ -400,14 +404,14 @@ public class FGUIGameEndPanel : FGUIBasePanel
             }
         }
 
+        // The 4-argument overload resets title, visibility, stats and the next button, but does
+        // not touch zOrderAv, so the value set above still holds.
+        ShowEndScreen(allowNextMission, success, localPlayerStats, title);
+
         if (gameModePlayers != null)
         {
             ShowOtherPlayersStats(gameModePlayers, scoreName);
         }
-
-        // The 4-argument overload resets title, visibility, stats and the next button, but does
-        // not touch zOrderAv, so the value set above still holds.
-        ShowEndScreen(allowNextMission, success, localPlayerStats, title);
         return lastCustomContent;
     }
 
