@@ -477,7 +477,7 @@ public class FGUIGeneralSettingsPanel : FGUIPersistantBasePanel {
 	{
 		if(theDelegate != null) { currentDelegate = theDelegate; }
 		
-		if(actualPanel == GeneralSettingsSubPanel.video)
+		if(actualPanel == GeneralSettingsSubPanel.video && videoSettingsPanel != null)
 		{
 			// Closing the video section may finish later, so the stored delegate runs from
 			// VideoSettingsPanelIsClosed rather than here.
