@@ -35,7 +35,7 @@ public class FGUILoginPanel : FGUIPersistantBasePanel {
             {
                 Debug.Log("---- LOGIN PANEL HandleonConnectionStatusChanged: " + newStatus);
                 HidePanel();
-                ShowPanel(actualIds,lastUserId,nowOffline,LorsaVex.Error.OperationSuccess);
+                ShowPanel(new List<string>(actualIds),lastUserId,nowOffline,LorsaVex.Error.OperationSuccess);
             }
         }
     
@@ -800,15 +800,16 @@ public class FGUILoginPanel : FGUIPersistantBasePanel {
         
         if(FLoginManager.instance.RemoveOfflineAccount(actualUsername))
         {
-            // Removes by the selected index, which must match actualUsername. Example: deleting
+            // Removes the entry that matches actualUsername. Example: deleting
             // index 2 of 4 selects index 1; deleting index 0 keeps 0.
+            actualAccountId = actualIds.IndexOf(actualUsername);
             actualIds.RemoveAt(actualAccountId);
             actualAccountId = Mathf.Max(0, actualAccountId-1);
             
             accountsDropdown.Items = actualIds.ToArray();
             accountsDropdown.SelectedIndex = actualAccountId;
-            // If the last profile was removed the list is empty and this index is out of range.
-            UpdateActualAccount(FAccountsManager.sharedManager.Accounts.FindByUserAlias(actualIds[actualAccountId]));
+            // If the last profile was removed the list is empty and no account is selected.
+            UpdateActualAccount(actualIds.Count>0 ? FAccountsManager.sharedManager.Accounts.FindByUserAlias(actualIds[actualAccountId]) : null);
         }
     }
     
