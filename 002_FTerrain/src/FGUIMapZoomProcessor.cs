@@ -76,7 +76,8 @@ public class FGUIMapZoomProcessor : MonoBehaviour
 			// Find the difference in the distances between each frame.
 			float deltaMagnitudeDiff = prevTouchDeltaMag - touchDeltaMag;
 
-			currentZoom += deltaMagnitudeDiff * zoomSpeed_touch;
+			// Pinch distance change becomes a fraction of the panel diagonal before scaling.
+			currentZoom += (deltaMagnitudeDiff / mapController.mapPanel.Size.magnitude) * zoomSpeed_touch;
 		}
 
 		// Pan and zoom always stay within 0..1 before being sent.
