@@ -412,7 +412,7 @@ public class FGUIMenuGameModeSelectPanel : FGUIMainMenuDataSelectionPanel
 	public void DisplayGameMode()
 	{
 		// Blocks a second display load while one is still pending; the lock is released in
-		// DisplayGameModeAsync.
+		// DisplayGameModeAsync, or at once when there is no display resource.
 		if(displayGMLock)
 		{ return; }
 
@@ -430,6 +430,8 @@ public class FGUIMenuGameModeSelectPanel : FGUIMainMenuDataSelectionPanel
 			GameController.menuGUIController.LockGUI();
 			actualGameMode.LoadDisplayAsync(DisplayGameModeAsync);
 		}
+		else
+		{ displayGMLock = false; }
 	}
 
 	
