@@ -186,7 +186,8 @@ public class FGUIMenuVehicleSelectPanel : FGUIMainMenuDataSelectionPanel
 	public void FindFirstItem()
 	{
 		//check within
-		if(selectedId != -1 && selectedId < itemList.Count && itemList[selectedId] != null)
+		if(selectedId != -1 && selectedId < itemList.Count && itemList[selectedId] != null &&
+		   (FVehicleInfo)itemList[selectedId] == FGameData.actualVehicle)
 		{
 			return;
 		}
@@ -194,7 +195,8 @@ public class FGUIMenuVehicleSelectPanel : FGUIMainMenuDataSelectionPanel
 		if(FGameData.actualVehicle == null)
 		{
 			//check within
-			if(selectedId != -1 && selectedId < itemList.Count && itemList[selectedId] != null)
+			if(selectedId != -1 && selectedId < itemList.Count && itemList[selectedId] != null &&
+			   !itemList[selectedId].disabled)
 			{
 				return;
 			}
