@@ -153,6 +153,7 @@ public class FGUIMissionPanel : FGUIBasePanel
         }
         // Always restarts at the first page; the id is used instead of the argument in ShowPage.
         actualPageId = 0;
+        isLast = false;
         ShowPage(actualPageId);
         ShowPanel();
     }
