@@ -329,6 +329,10 @@ public class FGUINetMatchLobby : FGUIPersistantBasePanel
 
 	public void ResetTimer()
 	{
+		if (ie_cntdw != null) {
+			StopCoroutine(ie_cntdw);
+		}
+		ie_cntdw = null;
 		timerStarted = false;
 		// Countdown starts at 30; UpdateCountDown shows 30 down to 0, then fires on the tick after
 		// 0, so about 31 seconds pass.
