@@ -242,6 +242,8 @@ public class FGUIPauseMenu : FGUIBasePanel
 		/// </summary>
 		private void ProcessGameData()
 		{
+				allInfos = new List<FSingleDataInfo>();
+				
 				if(GameController.sceneController != null && GameController.sceneController.displayInfo != null)
 				{
 						if(gameInfoTitle != null)
@@ -249,8 +251,7 @@ public class FGUIPauseMenu : FGUIBasePanel
 								gameInfoTitle.Text = string.Empty + GameController.sceneController.displayInfo.sceneName;
 						}
 						
-						// allInfos stays from the last call when there is no scene display info,
-						// so the game mode infos get added to the old list.
+						// allInfos starts empty on every call, with or without scene display info.
 						allInfos = new List<FSingleDataInfo>();
 						
 						if(GameController.sceneController.displayInfo.data != null)
