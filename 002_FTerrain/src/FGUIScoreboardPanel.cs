@@ -510,9 +510,9 @@ public class FGUIScoreboardPanel : FGUIPersistantBasePanel
             newRank.userId = localUserID;
             newRank.userAlias = localUserAlias;
             newRank.score = localLastUserScore;
-            // If no listed score is lower, the result is appended with a rank taken from the
-            // count. For example, 10 entries give rank 11.
-            newRank.rank = (ulong)rankList.Count + 1uL;
+            // If no listed score is lower, the result is appended one rank below the last listed
+            // entry. For example, a last rank of 50 gives rank 51.
+            newRank.rank = rankList.Count > 0 ? rankList[rankList.Count - 1].rank + 1uL : 1uL;
             rankList.Add(newRank);
         }
     }
@@ -548,7 +548,7 @@ public class FGUIScoreboardPanel : FGUIPersistantBasePanel
 
             string localPlayerID = FAccountsManager.sharedManager.CurrentAccount.UserID;
             string localUserAlias = FAccountsManager.sharedManager.CurrentAccount.UserAlias;
-            long localPlayerScore = leaderboard.netScoreInfo.Value;
+            long localPlayerScore = leaderboard.netScoreInfo != null ? leaderboard.netScoreInfo.Value : FGameModeStat.ConvertScoreToInt64(leaderboard.value);
             // A last value of 0 means no recent result, and nothing will be inserted.
             long localLastScore = leaderboard.lastValue != 0 ? FGameModeStat.ConvertScoreToInt64(leaderboard.lastValue) : 0;
 
