@@ -201,9 +201,9 @@ public class FGUISettings_Difficulty : FGUIBasePanel {
                             // as top text at 0 and main text at 1, so it needs at least two
                             // entries.
                             if (difficultyDisplayInfos[i].diff == wdf) {
-                                stabInfoDisplay.UpdateDisp(difficultyDisplayInfos[i].throttleInfo[0], difficultyDisplayInfos[i].throttleInfo[1]);
+                                stabInfoDisplay.UpdateDisp(difficultyDisplayInfos[i].rotInfo[0], difficultyDisplayInfos[i].rotInfo[1]);
                                 inertiaInfoDisplay.UpdateDisp(difficultyDisplayInfos[i].inertiaInfo[0], difficultyDisplayInfos[i].inertiaInfo[1]);
-                                throttleInfoDisplay.UpdateDisp(difficultyDisplayInfos[i].rotInfo[0], difficultyDisplayInfos[i].rotInfo[1]);
+                                throttleInfoDisplay.UpdateDisp(difficultyDisplayInfos[i].throttleInfo[0], difficultyDisplayInfos[i].throttleInfo[1]);
                                 break;
                             }
                         }

@@ -63,8 +63,8 @@ namespace Game.Tests
             Assert.Equal(new Color32[] { Color.green, Color.gray, Color.gray }, s.difficulty.difficultyPresetsButtons.Skip(1).Select(b => b.NormalBackgroundColor));
             Assert.True(s.difficulty.heliDifficultyPanel.IsVisible);
             FGUIDifficultySettingDisp[] info = { s.difficulty.stabInfoDisplay, s.difficulty.inertiaInfoDisplay, s.difficulty.throttleInfoDisplay };
-            Assert.Equal(new[] { "Throttle", "Speed damping", "Attitude hold" }, info.Select(d => d.topDispText.Text));
-            Assert.Equal(new[] { "The stick sets the rotor's power", "Light: it slows down a little by itself", "Strong: it levels itself slowly" }, info.Select(d => d.mainText.Text));
+            Assert.Equal(new[] { "Attitude hold", "Speed damping", "Throttle" }, info.Select(d => d.topDispText.Text));
+            Assert.Equal(new[] { "Strong: it levels itself slowly", "Light: it slows down a little by itself", "The stick sets the rotor's power" }, info.Select(d => d.mainText.Text));
             s.audio.masterVolumeSlider.Value = 40f;
             Rig.Click(s.close);
 
