@@ -36,6 +36,10 @@ public class FGUI_SingleInputController : MonoBehaviour {
 		string displayName=string.Empty;
 
 		inputChannel=MainController.inputController.GetInput(inputId);
+		if(inputChannel==null){
+			Debug.LogError("FGUI_SingleINputController Would have crashed, could not find input: "+inputId.ToString());
+			return false;
+		}
 		// When maps are given, only inputs listed in them are shown, under the display name from
 		// the map.
 		if(inputMaps!=null){
@@ -65,13 +69,8 @@ public class FGUI_SingleInputController : MonoBehaviour {
 
 		this.gameObject.SetActive(true);
 
-		if(inputChannel==null){
-			Debug.LogError("FGUI_SingleINputController Would have crashed, could not find input: "+inputId.ToString());
-		}
-
 		
-		// inputChannel must not be null at this point: the null check above only logs and carries
-		// on.
+		// inputChannel is not null at this point: the null check above returns early.
 		actualAxisConfig=TeamUtility.IO.InputManager.GetAxisConfiguration(inputChannel.name);
 
 
