@@ -177,6 +177,8 @@ public class FGUI_SingleInputType : MonoBehaviour
 				SetDigitalAxis();
 				break;
 			case InputType.AnalogAxis:
+				// The slider starts from the axis's own sensitivity, so opening keeps it.
+				tmpSens = actualConfig.sensitivity / defJoySens;
 				analogAxis_checkox.IsChecked = true;
 				SetAnalogAxis();
 				break;
@@ -364,9 +366,9 @@ public class FGUI_SingleInputType : MonoBehaviour
 		
 		UpdateAxisOptions(true);
 
-		// Multiplies onto the current sensitivity, so repeated calls compound: 0.5 applied to 1
-		// gives 0.5, and applied again gives 0.25.
-		actualAxis.sensitivity = tmpSens * actualAxis.sensitivity;
+		// Slider value times the base joystick sensitivity, as in SensitivityValueChange, so
+		// repeated calls give the same result.
+		actualAxis.sensitivity = tmpSens * defJoySens;
 
 		actualAxis.gravity = 0f;
 		actualAxis.deadZone = actualAxis.deadZone;
