@@ -333,15 +333,14 @@ public class FGameCameraFollow : FGameCamera
         {
             velVector = actualTarget.targetRigidbody.velocity * lookBackMultiplier;
             normalizedVelocityVector = actualTarget.targetRigidbody.transform.InverseTransformDirection(velVector);
-            velVector = Vector3.Scale(normalizedVelocityVector, velocityMagnitudeMultiplier);
+            velVector = actualTarget.targetRigidbody.transform.TransformDirection(Vector3.Scale(normalizedVelocityVector, velocityMagnitudeMultiplier));
         }
         else
         {
             velVector = actualTargetForward;
         }
-        // When the target has a rigidbody, velVector is in the target's local space while
-        // actualTargetForward is in world space, so the angle compares the two mixed spaces as
-        // they stand.
+        // velVector is scaled per local axis and then returned to world space, so the angle
+        // compares it with actualTargetForward in the same space.
         diffAngle = Vector3.Angle(actualTargetForward, velVector.normalized);
         // Clamping into [minRotDiff, maxRotDiff] keeps the normalized value in 0..1, e.g. with
         // 10..60 an angle of 35 gives 0.5. Equal limits would divide by zero.
@@ -375,7 +374,7 @@ public class FGameCameraFollow : FGameCamera
             wantedPosition = actualTargetPosition - (aForward * actualTarget.distance);
             wantedPosition.y += actualTarget.height;
         }
-        if (enableOrbit && !GameController.gamePaused)
+        if (enableOrbit && !GameController.gamePaused && xOrbitInput != null && yOrbitInput != null)
         {
             // Once any orbit input is seen, orbitStatus stays true and the orbit position is kept
             // after the input stops, until OnResetOrbitInput clears it.
@@ -505,8 +504,8 @@ public class FGameCameraFollow : FGameCamera
         {
             // Entering an orbit starts from the camera's current angles, so the view does not
             // jump.
-            x = thisTransform.localEulerAngles.y;
-            y = thisTransform.localEulerAngles.x;
+            x = (Quaternion.Inverse(actualTarget.targetTransform.rotation) * thisTransform.rotation).eulerAngles.y;
+            y = (Quaternion.Inverse(actualTarget.targetTransform.rotation) * thisTransform.rotation).eulerAngles.x;
         }
         else
         {
