@@ -334,7 +334,8 @@ public class FGameGUIControllerMenu_rcp : FGameGUIControllerMenu
 			loadingPhotos = false;
 		}
 
-		StartCoroutine(_SetDisplayPhotos(ph));
+		// Started by name so ResetPhotos can stop it; a null value would start it without its argument.
+		StartCoroutine("_SetDisplayPhotos", ph ?? new FResource[0]);
 	}
 
 	FResource[] currentTrackPhotoResources;
