@@ -198,7 +198,8 @@ public class FGameGUIControllerRC : FGameGUIController
 	/// <param name="st">St.</param>
 	public void NavArrow(bool st)
 	{
-		navArrow.active = st;
+		if(navArrow != null)
+			navArrow.active = st;
 	}
 
 	/// <summary>
