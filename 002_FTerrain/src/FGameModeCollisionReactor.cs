@@ -63,7 +63,7 @@ public class FGameModeCollisionReactor : MonoBehaviour {
 	
 	public void HandleCollision(Collider other, float force, Vector3 direction)
 	{
-		// Without multipleCollisions only the first hit reacts; collided is not cleared by
+		// Without multipleCollisions only the first hit reacts; collided is cleared by
 		// SceneReset.
 		if(!multipleCollisions && collided)
 		{
@@ -118,7 +118,7 @@ public class FGameModeCollisionReactor : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Restores kinematic state and original layers but not position or the collided flag.
+	/// Restores kinematic state, original layers and the collided flag but not position.
 	/// </summary>
 	public void SceneReset()
 	{
@@ -126,6 +126,7 @@ public class FGameModeCollisionReactor : MonoBehaviour {
 		{
 			rigidbody.isKinematic = true;
 		}
+		collided = false;
 		SwitchLayer(originalLayer);
 	}
 }
