@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Xml.Serialization;
+using System.IO;
 
 public class FGameModeGenericObject : FTrigger {
 	
@@ -13,11 +14,15 @@ public class FGameModeGenericObject : FTrigger {
 	}
 	
 	/// <summary>
-	/// Returns the state object's ToString, which is not XML unless that class overrides it.
+	/// Returns the state object serialized as XML.
 	/// </summary>
 	public string ToXMLString(){
 		FGameModeGenericObjectSerializedState sd = this.ToSerializedState();
-		return sd.ToString();
+		XmlSerializer serializer = new XmlSerializer(typeof(FGameModeGenericObjectSerializedState));
+		using (StringWriter writer = new StringWriter()){
+			serializer.Serialize(writer, sd);
+			return writer.ToString();
+		}
 	}
 
 	/// <summary>
