@@ -34,6 +34,8 @@ public class FGameMode_CoinRodeo_rcp3 : FGameMode_rcp
 	
 	private FGameModeStat cachedLocalPlayerScore;
 	
+	private float heightScoreRemainder = 0;
+	
 	
 	[ContextMenu ("Gather Rodeo Coins")]
 	public void GatherRodeoCoins ()
@@ -135,9 +137,11 @@ public class FGameMode_CoinRodeo_rcp3 : FGameMode_rcp
 	    	// 2 with 0.5 the score is doubled.
 	    	s += s * (int)MainController.actualDifficulty * difficultyMod_multiplier ;
 	    	
-	    	// Rounding each frame's small value can drop it to zero unless maxSpeed_ms_Score or
-	    	// minHeightScore is large relative to frame rate.
-	    	s = Mathf.Round (s);
+	    	// The fraction left after rounding is carried to the next frame so small values still add up.
+	    	s += heightScoreRemainder;
+	    	float rounded = Mathf.Round (s);
+	    	heightScoreRemainder = s - rounded;
+	    	s = rounded;
 	    	localGMPlayer.AddToScore(rodeoCoinScore_name , s);
 	    }
 	}
@@ -221,13 +225,15 @@ public class FGameMode_CoinRodeo_rcp3 : FGameMode_rcp
 			return;
 		}
 		
-		// cachedLocalPlayerScore is only set by LocalPlayerGUIUpdate during play, so it is null if
-		// no frame ran.
-		if(cachedLocalPlayerScore.value>1000 && !rodeoAchievement[2].completed){
+		// cachedLocalPlayerScore is set by LocalPlayerGUIUpdate during play; fetch it here if no frame ran.
+		if(cachedLocalPlayerScore==null && localGMPlayer!=null){
+			cachedLocalPlayerScore = localGMPlayer.GetScore(rodeoCoinScore_name);
+		}
+		if(cachedLocalPlayerScore!=null && cachedLocalPlayerScore.value>1000 && !rodeoAchievement[2].completed){
 			rodeoAchievement[2].Complete(true);
 		}
 		
-		if(cachedLocalPlayerScore.value>=200000 && !rodeoAchievement[1].completed){
+		if(cachedLocalPlayerScore!=null && cachedLocalPlayerScore.value>=200000 && !rodeoAchievement[1].completed){
 			rodeoAchievement[1].Complete(true);
 		}
 		

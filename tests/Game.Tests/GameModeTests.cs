@@ -601,6 +601,13 @@ namespace Game.Tests
             Assert.Equal(0f, Score("Score"));
             FlyThrough(((FGameMode_CoinRodeo_rcp3)GameMode).rodeoCoins[0]);
             Assert.Equal(500f, Score("Score"));
+
+            // Flying low and fast adds to the score.
+            FlyTo(new Vector3(0f, 30f, 0f));
+            Vehicle.this_rigidbody.velocity = new Vector3(0f, 0f, 100f);
+            EngineLoop.RunFor(2f);
+            Assert.False(GameMode.gameEnded);
+            Assert.True(Score("Score") > 500f, "score " + Score("Score"));
         }
 
         [Fact]
