@@ -34,8 +34,8 @@ public class FGameMode_CombatBase_rcp3 : FGameMode_rcp {
 	}
 	
 	/// <summary>
-	/// Sorting by id, which matches join order at this point, spreads players over spawns with i
-	/// modulo the team's spawn count.
+	/// Sorting by id, which matches join order at this point, spreads players over spawns with each
+	/// player's position within its team modulo the team's spawn count.
 	/// </summary>
 	public override void SetStartPositions ()
 	{
@@ -49,6 +49,7 @@ public class FGameMode_CombatBase_rcp3 : FGameMode_rcp {
 	 							  } 
 	 				   );	
 			
+			Dictionary<FTeamInfo, int> teamSlots = new Dictionary<FTeamInfo, int>();
 			for(int i=0 ; i < players.Count ; i++){
 				FTeamInfo t = players[i].player.Team;
 				// A team with no spawns falls back to the shared startPositionName.
@@ -59,9 +60,11 @@ public class FGameMode_CombatBase_rcp3 : FGameMode_rcp {
 					continue;
 				}
 				
-				// i indexes the whole player list, not the team, so teammates can share a spawn
-				// when teams are unevenly ordered.
-				string s = t.startPositions[i % t.startPositions.Length];
+				// The slot counts players within the team, so teammates take consecutive spawns.
+				int slot;
+				teamSlots.TryGetValue(t, out slot);
+				teamSlots[t] = slot + 1;
+				string s = t.startPositions[slot % t.startPositions.Length];
 				
 				if(Debug.isDebugBuild)
 				{
@@ -284,10 +287,9 @@ public class FGameMode_CombatBase_rcp3 : FGameMode_rcp {
 				// spawns.
 				if(playerTeams[i].startPositions[j] == startPositionName){
 					if(GameController.vehicleHomesController.GetVehicleHome(startPositionName)!=null){
-						// A home that is not a landing strip casts to null and would throw on the
-						// sign access.
+						// A home that is not a landing strip casts to null and is skipped.
 						FVehicleHomeLandingStrip c = GameController.vehicleHomesController.GetVehicleHome( startPositionName	 ) as FVehicleHomeLandingStrip;
-						if( c.airstripSign != null ) {
+						if( c != null && c.airstripSign != null ) {
 							c.airstripSign.SetColor(0);
 						}
 					}
@@ -295,7 +297,7 @@ public class FGameMode_CombatBase_rcp3 : FGameMode_rcp {
 				}else{
 					if(GameController.vehicleHomesController.GetVehicleHome(playerTeams[i].startPositions[j])!=null){
 						FVehicleHomeLandingStrip c = GameController.vehicleHomesController.GetVehicleHome( playerTeams[i].startPositions[j]   ) as FVehicleHomeLandingStrip;
-						if( c.airstripSign != null ) {
+						if( c != null && c.airstripSign != null ) {
 							c.airstripSign.SetColor(1);
 						}
 					}
