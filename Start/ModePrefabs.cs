@@ -90,7 +90,7 @@ namespace Start
 				m.roadRunner_scoreName = "Score";
 				m.scores = new FGameModeStat[] { new FGameModeStat("Score", 0f) };
 				// Points a second at half the flight height and at full speed, scored frame by frame
-				// (each frame's points are rounded).
+				// (fractions carry over to later frames).
 				m.minHeightScore = 300f;
 				m.maxSpeed_ms_Score = 600f;
 			});

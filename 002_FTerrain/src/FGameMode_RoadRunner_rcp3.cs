@@ -26,6 +26,7 @@ public class FGameMode_RoadRunner_rcp3 : FGameMode_rcp {
 	private int remTime;
 	private int prevRemTime;
 	private FGameModeStat cachedLocalPlayerScore;
+	private float pendingScore;
 
 	private RCVehicleController vc;
 	private float roadExitTime;
@@ -132,9 +133,11 @@ public class FGameMode_RoadRunner_rcp3 : FGameMode_rcp {
 				// score.
 				score += score * ((int)MainController.actualDifficulty * difficultyMod_multiplier);
 
-				// Rounding a per-frame amount means small per-frame scores round to 0 and are
-				// lost.
-				score = Mathf.Round(score);
+				// Per-frame amounts are accumulated and only whole points are added, so small
+				// per-frame scores are kept.
+				pendingScore += score;
+				score = Mathf.Floor(pendingScore);
+				pendingScore -= score;
 
 				this.localGMPlayer.AddToScore(roadRunner_scoreName, score);
 			} else {
