@@ -214,6 +214,7 @@ public class FGeneralSoundEmitter : MonoBehaviour {
                 }
                 if (sound.needs_FResLoad && !sound.loop)
                 {
+                    CancelInvoke("UnloadClip");
                     Invoke("UnloadClip", sound.clip.length + play_time);
                 }
                 if (disableAfterPlay)
@@ -247,11 +248,15 @@ public class FGeneralSoundEmitter : MonoBehaviour {
 		// Play() resets modValue to 1, dropping any earlier SetVolume.
 		SetVolume(1f);
 		
+		if (needs_random_play) {
+			play_time = UnityEngine.Random.Range(max_play_time / 2f, max_play_time);
+		}
 		if (needs_load) {
 			GetLibrary();
 			Load();
 			audioSource.clip = clip;
 			if (!audioSource.loop) {
+				CancelInvoke("UnloadClip");
 				Invoke("UnloadClip", clip.length + play_time);
 			}
 			if(disableAfterPlay)
@@ -265,7 +270,6 @@ public class FGeneralSoundEmitter : MonoBehaviour {
 		}
 		else
 		{
-			play_time = UnityEngine.Random.Range(max_play_time / 2f, max_play_time);	
 			audioSource.PlayDelayed(play_time);
 		}
 		
@@ -300,7 +304,10 @@ public class FGeneralSoundEmitter : MonoBehaviour {
 	}
 	
 	public void Load(FSound sound) {
-		if (clip == null && resourceLibrary != null) {
+		if (resourceLibrary != null && (clip == null || sound.clip != clip)) {
+			if (clip != null) {
+				UnloadClip();
+			}
 			sound.clip = resourceLibrary.Load(sound.name) as AudioClip;
 			clip = sound.clip;
 		}
