@@ -210,10 +210,10 @@ public class FGridStreamer : MonoBehaviour
 		Vector3 localPos = position - bottomLeftCorner;
 		int gridWidth = (int)gridResolution.x;
 		int gridHeight = (int)gridResolution.y;
-		// Maps 0..gridSize onto 0..resolution-1 and rounds. With width 4 and size 100, x=50 gives
-		// round(1.5)=2; results are clamped to the grid.
-		int currX = Mathf.RoundToInt((gridWidth-1) * (localPos.x / gridSize.x));
-		int currY = Mathf.RoundToInt((gridHeight-1) * (localPos.z / gridSize.y));
+		// Maps 0..gridSize onto 0..resolution and floors. With width 4 and size 100, x=50 gives
+		// floor(2.0)=2; results are clamped to the grid.
+		int currX = Mathf.FloorToInt(gridWidth * (localPos.x / gridSize.x));
+		int currY = Mathf.FloorToInt(gridHeight * (localPos.z / gridSize.y));
 		currX = currX < 0 ? 0 : (currX >= gridWidth ? gridWidth-1 : currX);
 		currY = currY < 0 ? 0 : (currY >= gridHeight ? gridHeight-1 : currY);
 		return new Vector2i(currX, currY);
