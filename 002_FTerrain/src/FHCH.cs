@@ -43,9 +43,9 @@ public class FHCH : MonoBehaviour {
 		
 		// After a non-final pickup, a hint from the first uncollected item with tp text is shown
 		// two seconds later.
-		if(tc != cns.Length - 1)
+		if(tc < cns.Length)
 		{
-			FConsole.LogGeneral("Collected "+(tc+1)+"/"+cns.Length);
+			FConsole.LogGeneral("Collected "+tc+"/"+cns.Length);
 			FMonoTools.FInvoke(DT, 2);
 		}
 		else
