@@ -1016,11 +1016,12 @@ public class FInputController : MonoBehaviour
 		// Tilt only drives channels when the main mode is Controls and tilt controls are enabled.
 		if(accelMainMode == AccelMainMode.Controls && accelerometerControls)
 		{
+			deltaTime = Time.unscaledDeltaTime;
 			switch(accelModeX)
 			{
 				case AccelModeX.Bank:
-					// deltaTime is only refreshed in GetAxisInputJoystick. On touch it keeps
-					// whatever value it last had.
+					// deltaTime is refreshed above from the unscaled frame time, as on the
+					// joystick path.
 					inputs[(int)InputId.Bank].CAxisUpdate(accelHandler.GetXInput(),deltaTime);	
 				break;
 				case AccelModeX.Yaw:
