@@ -40,9 +40,10 @@ public class FInputControllerRC : FInputController
 	{
 		base.Awake();
 		RegisterEventsRC();
-		// The list is created after base.Awake, so mixes set during base setup would be replaced
-		// by this empty list.
-		inputMixes= new List<FInputMix>();
+		// The list is created after base.Awake only when none exists, so mixes set in the
+		// inspector or during base setup are kept.
+		if(inputMixes==null)
+			inputMixes= new List<FInputMix>();
 	}//Awake
 	
 	public override void OnDestroy()
