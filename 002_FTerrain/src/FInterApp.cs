@@ -26,9 +26,10 @@ public static class FInterApp
             if (url != null)
             {
                 int schemeEndIndex = url.IndexOf("://");
+                int firstQueryIndex = url.IndexOf('?');
 
-                // With no "://", the whole text before any '?' counts as the path.
-                if (schemeEndIndex < 0)
+                // With no "://" ahead of any '?', the whole text before that '?' counts as the path.
+                if (schemeEndIndex < 0 || (firstQueryIndex >= 0 && firstQueryIndex < schemeEndIndex))
                 {
                     scheme = string.Empty;
                     schemeEndIndex = 0;
@@ -39,8 +40,8 @@ public static class FInterApp
                     schemeEndIndex += 3;
                 }
 
-                // This search starts from the beginning, so a '?' placed before the "://" would
-                // give a negative length and Substring would throw.
+                // This search starts from the beginning; a '?' placed before the "://" has already
+                // made the link count as having no scheme.
                 int queryStartIndex = url.IndexOf('?');
 
                 if (queryStartIndex < 0)

@@ -366,6 +366,11 @@ namespace Game.Tests
             Assert.Equal(1, FPlayerPrefs.GetInt("rcp2gift"));
             Assert.True(AcceptWindowSays("RC Plane 2 Gift"));
             Assert.Null(FInterApp.GetInterAppData("com.dorvelin.rcplane2"));
+
+            // A link whose query holds a nested address is still read.
+            PlayerPrefs.SetString("com.dorvelin.rcplane2." + FInterApp.kFInterAppDataKey, "setkey?rcp2gift=2&back=rcp2://home");
+            PauseAndResume();
+            Assert.Equal(2, FPlayerPrefs.GetInt("rcp2gift"));
         }
 
         [Fact]
