@@ -54,6 +54,7 @@ public class FInteractiveMusic : MonoBehaviour {
 		while(!(clips[actualClip].changeable)){
 			yield return null;
 		}
+		if (actualClip+1 >= clips.Length) yield break;
 		actualClip++;
 		GetComponent<AudioSource>().Stop();
 		GetComponent<AudioSource>().clip = clips[actualClip].audio;
@@ -67,6 +68,7 @@ public class FInteractiveMusic : MonoBehaviour {
 			while(!(clips[actualClip].changeable)){
 				yield return null;
 			}
+			if (actualClip == 0) yield break;
 			actualClip--;
 			GetComponent<AudioSource>().Stop();
 			GetComponent<AudioSource>().clip = clips[actualClip].audio;
