@@ -53,9 +53,9 @@ public static class FLocalScoreboard
 			if (c == 0)
 				c = score.CompareTo(rhs.score);
 
-			// OrderDesc flips the whole result, including the scoreId part; a list mixing orders
-			// is not consistently sorted, and BinarySearch on it may miss or misplace entries.
-			if (order != OrderDefault)
+			// OrderDesc flips only the score part within one scoreId, so boards keep their
+			// scoreId order in the list.
+			if (order != OrderDefault && scoreId.CompareTo(rhs.scoreId) == 0)
 				c *= order; // negate/leave
 
 			return c;
@@ -186,6 +186,7 @@ public static class FLocalScoreboard
 		if (index < 0)
 		{
 			currentScore = new Score();
+			currentScore.playerId = playerId;
 			currentScore.playerName = playerName;
 			currentScore.scoreId = scoreId;
 			currentScore.order = order;

@@ -265,6 +265,18 @@ namespace Game.Tests
 
             Assert.Equal(new[] { "1\t\tBob\t\t\t250", "2\t\tAnn\t\t\t300", "3\t\tCid\t\t\t400" }, GUI.drawnLabels);
             Assert.Contains("Cid", FilePrefs.GetString("locsb/sc", ""));
+            Assert.Contains("<playerId>Cid</playerId>", FilePrefs.GetString("locsb/sc", ""));
+
+            // a descending board next to an ascending one keeps its own ranking
+            Press("Delete All");
+            Type(tester, "order", "-1");
+            Submit(tester, "rodeo", "Ann", "300");
+            Type(tester, "order", "0");
+            Submit(tester, "sprint", "Bob", "250");
+            Type(tester, "order", "-1");
+            Submit(tester, "rodeo", "Cid", "100");
+            Press("Hi Scores");
+            Assert.Equal(new[] { "1\t\tAnn\t\t\t300", "2\t\tCid\t\t\t100" }, GUI.drawnLabels);
         }
 
         [Fact]
