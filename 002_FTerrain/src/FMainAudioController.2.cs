@@ -169,10 +169,12 @@ public class FMainAudioController : MonoBehaviour {
     }
 
     /// <summary>
-    /// Unlike the per-layer overload, this one has no null check on audioObjects, and it skips
+    /// Like the per-layer overload, this one returns when audioObjects is null, and it skips
     /// engine and wind layers, whose volumes are set by the layer-specific paths.
     /// </summary>
     public static void UpdateVolumes() {
+        if (audioObjects == null)
+            return;
         for (int i = 0; i < audioObjects.Count; i++) {
             if (audioObjects[i] != null)
                 if (audioObjects[i].layer != FAudioLayer.Engines && audioObjects[i].layer != FAudioLayer.AiEngines && audioObjects[i].layer != FAudioLayer.Wind && audioObjects[i].layer != FAudioLayer.DirectWind) {
