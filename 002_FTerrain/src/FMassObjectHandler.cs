@@ -365,6 +365,8 @@ public partial class FMassObjectHandler<TObject> : MonoBehaviour where TObject:c
 		{	if( c.Remove(item, priority) )
 			{	
 				objectsInGrid -= 1;
+				if( IsItemEnabled(item) )
+					c[priority].enabledItems -= 1;
 				// An empty cell goes back to the pool so memory follows occupancy. Any reference
 				// to it still in the disable buffer is later cleared by the zero-count check
 				// there.

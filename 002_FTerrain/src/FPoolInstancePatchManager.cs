@@ -185,19 +185,19 @@ public class FPoolInstancePatchManager : MonoBehaviour
         {
             PrototypeInstance i = pl.instances[startIndex];
 
-            if (i.instance != null)
-            {
-                i.instance.PoolDisableDelayed();
-                i.instance = null;
-            }
-
             #if !GARRAVEL_NOPATCH_LOCATIONHANDLER
-            // optional: remove from Grid :
+            // optional: remove from Grid, while the grid can still count the instance as enabled :
             if (FMassPoolObjectHandler.Instance)
             {
                 FMassPoolObjectHandler.Instance.RemoveObjectFromGrid(i);
             }
             #endif
+
+            if (i.instance != null)
+            {
+                i.instance.PoolDisableDelayed();
+                i.instance = null;
+            }
 
             pl.instances[startIndex] = i;
             startIndex = (startIndex + 1) % pl.instances.Length;
