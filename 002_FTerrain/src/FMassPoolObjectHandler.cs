@@ -28,7 +28,7 @@ public class FMassPoolObjectHandler : FMassObjectHandler<FPoolInstancePatchManag
 	protected override void Initialize()
 	{	base.Initialize();
 		
-		if(m_Instance == null)
+		if(m_Instance == null || m_Instance == this)
 		{	m_Instance = this;
 			// The recycle counters are only allocated for the registered instance.
 			recycleCounter = new int[FPoolManager.MaxPrototypes];
