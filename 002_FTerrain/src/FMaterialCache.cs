@@ -121,7 +121,7 @@ public class FMaterialCache
 
     /// <summary>
     /// Sorts each material's renderer list in place, largest area first, so list order changes as a
-    /// side effect. An empty list for a material throws at index 0.
+    /// side effect.
     /// </summary>
     public Material MaterialWithWidestRenderer(ref float outputArea)
     {
@@ -155,7 +155,7 @@ public class FMaterialCache
 
         foreach (var kv in renderCache)
         {
-            // Average area per renderer; an empty list divides by zero and yields NaN or infinity.
+            // Average area per renderer.
             var space = GetUV2SpaceForMaterial(kv.Key) / kv.Value.Count;
             if (space > outputArea)
             {
@@ -316,13 +316,17 @@ public class FMaterialCache
         {
             foreach (Material mat in rend.sharedMaterials)
             {
-                // Assumes no null shared material, since a null key would throw in ContainsKey.
-                if (renderCache.ContainsKey(mat))
+                // Null shared materials are skipped, since a null key would throw in ContainsKey.
+                if (mat != null && renderCache.ContainsKey(mat))
                 {
                     var items = renderCache[mat];
                     if (items.Contains(rend))
                     {
                         items.Remove(rend);
+                    }
+                    if (items.Count == 0)
+                    {
+                        renderCache.Remove(mat);
                     }
                 }
             }
