@@ -311,12 +311,14 @@ public class FMesh : ScriptableObject {
 		
 		// Tangents are optional; a mesh built without them keeps a null tangent buffer.
 		bool hasTangents = this.tangents != null && this.tangents.Length > 0;
+		// Colours are optional too; CreateMesh never fills them.
+		bool hasColors = this.colors != null && this.colors.Length > 0;
 		
 		Vector3[] vertices = new Vector3[totalVertexCount];
 		Vector2[] uv = new Vector2[totalVertexCount];
 		Vector3[] normals = new Vector3[totalVertexCount];
 		Vector4[] tangents = hasTangents ? new Vector4[totalVertexCount] : null;
-		Color[] colors = new Color[totalVertexCount];
+		Color[] colors = hasColors ? new Color[totalVertexCount] : null;
 		
 		int[] newTriangles = new int[indexCount];
 
@@ -415,9 +417,11 @@ public class FMesh : ScriptableObject {
 					if (hasTangents) {
 						tangents[numVertices] = this.tangents[vId];
 					}
-					// Reads this.colors, which CreateMesh never fills, so it must be populated
-					// before this method is called.
-					colors[numVertices] = this.colors[vId];
+					// Reads this.colors only when it has been populated, since CreateMesh never
+					// fills it.
+					if (hasColors) {
+						colors[numVertices] = this.colors[vId];
+					}
 
 					numVertices++;
 				}
@@ -480,6 +484,8 @@ public class FMesh : ScriptableObject {
 		Vector3 thisNormalB = thisNormalA;
 		Vector3 leftToRightNormalBegin = thisNormalA;
 		Vector3 leftToRightNormalEnd = thisNormalA;
+		Vector3 rightNormalA = thisNormalA;
+		Vector3 rightNormalB = thisNormalA;
 		int superMeshResolutionX = ((int)superMeshResolution.x);
 		
 		// MergeSide is a bit mask, so several sides can be fixed in one pass.
@@ -577,19 +583,19 @@ public class FMesh : ScriptableObject {
 					quadZ = row % mergeFactorY;
 					if (quadZ == 0) {
 						quadIndex = (quadZSup + row / mergeFactorY) * superMeshResolutionX + quadXSup + col / mergeFactorX;
-						thisNormalA = superMesh.normals[quadIndex];
+						rightNormalA = superMesh.normals[quadIndex];
 						if (row < vertResYThisMinus1) {
-							thisNormalB = superMesh.normals[quadIndex + superMeshResolutionX];
+							rightNormalB = superMesh.normals[quadIndex + superMeshResolutionX];
 						} else {
-							thisNormalB = thisNormalA;
+							rightNormalB = rightNormalA;
 						}
-						newNormals[vId] = thisNormalA;
+						newNormals[vId] = rightNormalA;
 					} else {
 						int yDown = (row - quadZ) * vertResXThis + col;
 						int yUp = (row + (mergeFactorY - quadZ)) * vertResXThis + col;
 						t = (float)quadZ / mergeFactorY;
 						newVertices[vId] = Vector3.Lerp(newVertices[yDown], newVertices[yUp], t);
-						newNormals[vId] = Vector3.Lerp(thisNormalA, thisNormalB, t);
+						newNormals[vId] = Vector3.Lerp(rightNormalA, rightNormalB, t);
 					}
 				}
 			}
@@ -852,11 +858,10 @@ public class FMesh : ScriptableObject {
 		
 		Vector2 offset = new Vector2(-(size.x * 0.5f), -(size.z * 0.5f));
 		
-		// Rows loop to iResX and columns to iResY, with index r * iResX + c, so this is only
-		// correct for square resolutions.
-		for(r = 0; r < iResX; r++)
+		// Rows loop to iResY and columns to iResX, with index r * iResX + c.
+		for(r = 0; r < iResY; r++)
 		{
-			for(c = 0; c < iResY; c++)
+			for(c = 0; c < iResX; c++)
 			{
 				int index = r * iResX + c;
 				
@@ -910,9 +915,9 @@ public class FMesh : ScriptableObject {
 		
 		// Add triangles for every major grid square
 		int tris = 0;
-		for(r = 0; r < iResX - 1; r++)
+		for(r = 0; r < iResY - 1; r++)
 		{
-			for(c = 0; c < iResY - 1; c++)
+			for(c = 0; c < iResX - 1; c++)
 			{
 				triangles[tris++] = r * iResX + c;
 				triangles[tris++] = (r + 1) * iResX + c;
@@ -983,9 +988,8 @@ public class FMesh : ScriptableObject {
 		int floorY = Mathf.FloorToInt(gridY);
 		int baseIndex = floorX + resX * floorY;
 		Vector2 baseUv = uv[baseIndex];
-		// This compares against the whole-mesh uv of the base vertex, not per-cell fractions, so
-		// the half-split test is in mesh-uv units.
-		Vector2 localUv = posUv - baseUv;
+		// Per-cell fractions, so the half-split test is in cell units.
+		Vector2 localUv = new Vector2(gridX - floorX, gridY - floorY);
 		Triangle triangle = new Triangle();
 		if (localUv.x + localUv.y <= 1f) {
 			// short indices limit this to grids of at most 32767 vertices.
@@ -1076,22 +1080,22 @@ public class FMesh : ScriptableObject {
 		public Vector2 GetProjectedPointUv(Vector3 projected) {
 			Vector3 result = Vector2.zero;
 			
-			// Cramer's rule in the XY plane only; it divides by zero when the triangle's XY
-			// projection is degenerate, as it is for a flat XZ terrain triangle.
+			// Cramer's rule in the XZ plane only; it divides by zero when the triangle's XZ
+			// projection is degenerate, as it is for a vertical triangle.
 			result.x = 
-				(projected.x*v1.y-projected.x*v2.y  -  v1.x*projected.y+v1.x*v2.y + v2.x*projected.y-v2.x*v1.y)
-					/(v0.x*v1.y-v0.x*v2.y-v1.x*v0.y+v1.x*v2.y+v2.x*v0.y-v2.x*v1.y);
+				(projected.x*v1.z-projected.x*v2.z  -  v1.x*projected.z+v1.x*v2.z + v2.x*projected.z-v2.x*v1.z)
+					/(v0.x*v1.z-v0.x*v2.z-v1.x*v0.z+v1.x*v2.z+v2.x*v0.z-v2.x*v1.z);
 			
 			result.y = 
-				(v0.x*projected.y-v0.x*v2.y  -  projected.x*v0.y+projected.x*v2.y + v2.x*v0.y-v2.x*projected.y)
-					/(v0.x*v1.y-v0.x*v2.y-v1.x*v0.y+v1.x*v2.y+v2.x*v0.y-v2.x*v1.y);
+				(v0.x*projected.z-v0.x*v2.z  -  projected.x*v0.z+projected.x*v2.z + v2.x*v0.z-v2.x*projected.z)
+					/(v0.x*v1.z-v0.x*v2.z-v1.x*v0.z+v1.x*v2.z+v2.x*v0.z-v2.x*v1.z);
 			
 			return result;
 		}
 		
 		/// <summary>
 		/// Given a point in space, finds the closest point laying on the triangle's plane,
-		/// then gets its projected 2D coordinate, normalizes it, and gets the vertex that
+		/// then gets its projected 2D coordinate, clamps it into the triangle, and gets the vertex that
 		/// lays on that normalized 2D coordinate.
 		/// </summary>
 		public Vector3 ClosestPointOnTriangle(Vector3 point) {
@@ -1099,9 +1103,13 @@ public class FMesh : ScriptableObject {
 			Vector3 surface = ProjectPointOnTrianglePlane(point);
 			// convert to UV
 			Vector2 uv = GetProjectedPointUv(surface);
-			// Normalizing makes the weights unit length instead of summing to 1, so the result is
-			// not an exact barycentric interpolation.
-			uv.Normalize();
+			// Clamps the weights into the triangle, so the remaining weight stays non-negative
+			// and all three sum to 1.
+			uv.x = Mathf.Clamp01(uv.x);
+			uv.y = Mathf.Clamp01(uv.y);
+			if (uv.x + uv.y > 1f) {
+				uv /= (uv.x + uv.y);
+			}
 			// get the interpolated vertex from uv
 			return GetInterpolatedVertex(uv);
 		}
