@@ -53,8 +53,8 @@ public class FMonoTools : MonoBehaviour {
         {
             if (_instance == null)
             {
-                FMonoTools instance = FindObjectOfType<FMonoTools>();
-                if (instance == null)
+                _instance = FindObjectOfType<FMonoTools>();
+                if (_instance == null)
                 {
                    new GameObject("FMonoTools", typeof(HighlanderGameObject),typeof(FMonoTools));
                 }
