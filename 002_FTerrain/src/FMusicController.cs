@@ -201,11 +201,12 @@ public class FMusicController : MonoBehaviour {
             yield return StartCoroutine(LoadTrackAsync(playlist.playlist_songs[track_number]));
         }
         else {
-            // Every early exit before the finished check leaves play_lock set, so later PlayMusic
-            // calls return at once.
+            // Every early exit releases play_lock so later PlayMusic calls can run.
+            play_lock = false;
             yield break;
         }
         if (actual_track == null) {
+            play_lock = false;
             yield break;
         }
         if (track_number == -1) {
@@ -353,8 +354,8 @@ public class FMusicController : MonoBehaviour {
     }
 
     /// <summary>
-    /// Lerp only approaches the target, so in practice this loop runs until a timeScale of 0 stops
-    /// it; the final assignment snaps the volume to the target.
+    /// The volume moves toward the target at fade_in_speed per second, stopping early while
+    /// timeScale is 0; the final assignment snaps the volume to the target.
     /// </summary>
     public IEnumerator FadeIn() {
         if (actual_track == null) {
@@ -362,13 +363,13 @@ public class FMusicController : MonoBehaviour {
         }
         if (track_number != -1) {
             if (playlist.playlist_songs[track_number].fade_in_speed > 0) {
-                act_vol = audio_source.volume;
+                float target_vol = audio_source.volume;
                 audio_source.volume = 0f;
-                while (audio_source.volume < act_vol && Time.timeScale > 0) {
-                    audio_source.volume = MathS.Lerp(audio_source.volume, act_vol, playlist.playlist_songs[track_number].fade_in_speed * FMonoTools.realDeltaTime);
+                while (audio_source.volume < target_vol && Time.timeScale > 0) {
+                    audio_source.volume = Mathf.MoveTowards(audio_source.volume, target_vol, playlist.playlist_songs[track_number].fade_in_speed * FMonoTools.realDeltaTime);
                     yield return null;
                 }
-                audio_source.volume = act_vol;
+                audio_source.volume = target_vol;
             }
         }
     }
@@ -443,7 +444,7 @@ public class FMusicController : MonoBehaviour {
 
         if(playlist.playlist_songs == null || track_number < 0 || track_number >= playlist.playlist_songs.Length){
             Debug.LogError("MusicCOntroller !!! PlayTrackCO  track_number = " + track_number);
-            // This exit leaves play_lock set, so later PlayTrack calls return at once.
+            play_lock = false;
             yield break;
         }
 

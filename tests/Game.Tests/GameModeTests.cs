@@ -459,6 +459,13 @@ namespace Game.Tests
             Assert.Equal(2, Progress(RaceSave));
             UntilEndScreen();
             Assert.False(EndPanel.rightButton.gameObject.activeSelf);
+
+            // Back to the menu from the end panel: the menu's music plays again.
+            Click(EndPanel.centralButton.GetComponent<dfControl>());
+            Until(() => Application.loadedLevelName == GameHost.MenuScene);
+            EngineLoop.RunFor(3f);
+            Assert.True(FMusicController.instance.audio_source.isPlaying);
+            Assert.Equal(Prefabs.MenuTrack, FMusicController.instance.audio_source.clip.name);
         }
 
         [Fact]
