@@ -113,7 +113,9 @@ namespace FNetExtensions
                 Transform target = gameObject.transform.parent;
                 while(target != null)
                 {
-                    fnetview = target.GetComponent<FNetView>();
+                    FNetView found = target.GetComponent<FNetView>();
+                    if(found != null)
+                        fnetview = found;
                     target = target.parent;
                 }
             }
