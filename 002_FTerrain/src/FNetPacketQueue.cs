@@ -30,9 +30,8 @@ public class FNetPacketQueue : System.Collections.Generic.Queue<RawBuffer>
         // released.
         packet.Retain();
         base.Enqueue(packet);
-        // With the default constructor capacity is 0, so every enqueue drops the oldest packet
-        // straight away.
-        if( Count >= capacity )
+        // With the default constructor capacity is 0, so the queue is not bounded.
+        if( capacity > 0 && Count >= capacity )
         {
             if( m_queueTooBigWarning == false )
             {
