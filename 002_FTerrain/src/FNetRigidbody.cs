@@ -399,7 +399,7 @@ public class FNetRigidbody : FNetView
                     angle = ( angle * lerpConstant ) % 360;
                     // Example: a 10 degree turn with lerpConstant 1.5 rotates 15 degrees past the
                     // previous rotation.
-                    watchedRigidbody.rotation = Quaternion.AngleAxis(angle, axis) * (prevState.rot);     
+                    watchedRigidbody.rotation = (prevState.rot) * Quaternion.AngleAxis(angle, axis);     
                 }
             }   
         }
