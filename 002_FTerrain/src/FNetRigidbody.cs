@@ -155,28 +155,26 @@ public class FNetRigidbody : FNetView
     protected override int Internal_SerializedLength()
     {
         int length = base.Internal_SerializedLength() ;
-        if( watchedRigidbody != null)
+        // Counted with or without a watched rigidbody, as Internal_Serialize writes zeros then.
+        switch(synchronizationTarget)
         {
-            switch(synchronizationTarget)
-            {
-            case FNetView.SynchronizationTarget.Nothing:
-                break;
+        case FNetView.SynchronizationTarget.Nothing:
+            break;
 
-            case FNetView.SynchronizationTarget.Position:
-                // Two Vector3 of 12 bytes each.
-                length += 24;                                       // pos, vel
-                break;
+        case FNetView.SynchronizationTarget.Position:
+            // Two Vector3 of 12 bytes each.
+            length += 24;                                       // pos, vel
+            break;
 
-            case FNetView.SynchronizationTarget.Rotation:
-                // Vector3 of 12 bytes plus a Quaternion of 16 bytes.
-                length += 28;                                       // angvel,rot
-                break;
+        case FNetView.SynchronizationTarget.Rotation:
+            // Vector3 of 12 bytes plus a Quaternion of 16 bytes.
+            length += 28;                                       // angvel,rot
+            break;
 
-            case FNetView.SynchronizationTarget.PositionAndRotation:
-                // 24 + 28 bytes; this must match what Internal_Serialize writes.
-                length += 52;                                       // pos,vel,angvel,rot
-                break;
-            }
+        case FNetView.SynchronizationTarget.PositionAndRotation:
+            // 24 + 28 bytes; this must match what Internal_Serialize writes.
+            length += 52;                                       // pos,vel,angvel,rot
+            break;
         }
         return length;
     }

@@ -68,24 +68,23 @@ public class FNetTransform : FNetView {
 	
 	/// <summary>
 	/// Must match exactly what Internal_Serialize writes: 12 bytes for three position floats, 16
-	/// for four rotation floats, 28 for both. Nothing is added when no transform is watched.
+	/// for four rotation floats, 28 for both. The same is added when no transform is watched.
 	/// </summary>
 	protected override int Internal_SerializedLength () {
 		int length = base.Internal_SerializedLength();
-		if ( watchedTransform != null )
-			switch ( synchronizationTarget ) {
-				case SynchronizationTarget.Nothing:
-					break;
-				case SynchronizationTarget.Position:
-					length += 12;
-					break;
-				case SynchronizationTarget.Rotation:
-					length += 16;
-					break;
-				case SynchronizationTarget.PositionAndRotation:
-					length += 28;
-					break;
-			}
+		switch ( synchronizationTarget ) {
+			case SynchronizationTarget.Nothing:
+				break;
+			case SynchronizationTarget.Position:
+				length += 12;
+				break;
+			case SynchronizationTarget.Rotation:
+				length += 16;
+				break;
+			case SynchronizationTarget.PositionAndRotation:
+				length += 28;
+				break;
+		}
 		return length;
 	}
 	
@@ -173,7 +172,7 @@ public class FNetTransform : FNetView {
 			}
 			if ( synchronizationTarget == SynchronizationTarget.PositionAndRotation || synchronizationTarget == SynchronizationTarget.Rotation ) {
 				// Extrapolate the rotation by scaling the angle of the delta rotation around its axis
-				Quaternion deltaRotation = Quaternion.Inverse(statePtr.rot) * stateCur.rot;
+				Quaternion deltaRotation = stateCur.rot * Quaternion.Inverse(statePtr.rot);
 				Vector3 axis;
 				float angle;
 				deltaRotation.ToAngleAxis( out angle, out axis );
