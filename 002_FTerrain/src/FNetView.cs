@@ -401,7 +401,8 @@ public class FNetView : MonoBehaviour, IComparable<FNetView>
 		FNetView topView = null;
 		for ( Transform parentTransform = transform.parent; parentTransform != null; parentTransform = parentTransform.parent )
 		{
-			topView = parentTransform.GetComponent<FNetView>();
+			FNetView parentView = parentTransform.GetComponent<FNetView>();
+			if ( parentView != null ) topView = parentView;
 		}
 		return topView;
 	}
@@ -437,7 +438,7 @@ public class FNetView : MonoBehaviour, IComparable<FNetView>
 		}
 
 		//store the new root
-		if ( subViewId >= 0 ) // among other serialisation issues, serialised SubViews need to be unregistered first
+		if ( subViewId >= 0 || (root != null && root != this) ) // among other serialisation issues, serialised SubViews need to be unregistered first
 		{
 			UnregisterView();
 		}
