@@ -109,7 +109,8 @@ public class FNetworkController : MonoBehaviour {
             {
                 Debug.Log("[Network] TIMEOUT: WaitForPlayers pl: " + GameController.HumanPlayerCount + " netpl: " + FNetwork.players.Count);
                 FNetwork.Disconnect();
-                break;
+                MainController.persistantGUI.HideLoadingScreen();
+                yield break;
             }
         }
 
