@@ -121,6 +121,8 @@ public class FParachuteObj : MonoBehaviour {
 				closing = false;
 				Debug.Log("ParachuteClosed");
 				paraActive = false;
+				parachuteStatus = false;
+				thisRigidbody.drag = regularDrag;
 				if(hideParachuteOnceLanded)
 				{
 					// The parachute is hidden only after the delay; otherwise it stays visible
