@@ -14,6 +14,7 @@ public class FParticleEffectInfo {
 		this.targetTag = input.targetTag;
 		this.prototype = input.prototype;
 		this.maxValue = input.maxValue;
+		this.disableOnPlatforms = input.disableOnPlatforms;
 	}
 	
 	public bool CheckPlatform()
