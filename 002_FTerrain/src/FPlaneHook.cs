@@ -11,6 +11,7 @@ public class FPlaneHook : FVehicleObject
 	public SpringJoint joint;
 	public bool hooked;
 	private bool hooking;
+	private Coroutine hookRoutine;
 	public float hookDamp;
 	
 	private float hookForce=2;
@@ -40,7 +41,7 @@ public class FPlaneHook : FVehicleObject
 				Debug.Log("FPlaneHook   OnTriggerEnter other ="+other.gameObject.name);
 				
 				hooked=true;
-				StartCoroutine(HookCo());
+				hookRoutine = StartCoroutine(HookCo());
 				
 				currentCable.Hooked(controller, this);
 				
@@ -74,7 +75,7 @@ public class FPlaneHook : FVehicleObject
 		
 		if(hooking){
 			
-			StopCoroutine(HookCo());
+			StopCoroutine(hookRoutine);
 			hooking=false;
 		}
 		
