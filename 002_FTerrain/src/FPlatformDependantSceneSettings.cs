@@ -204,13 +204,17 @@ public class FPlatformDependantSceneSettings : MonoBehaviour {
 				LoadInfoQuality(MainController.actualPlatform,MainController.qualitySettingId);
 			}
 		}
+		if(reactToQualityChangeEventOnStandalone)
+		{
+			MainController.onQualitySet += QualitySet;
+		}
 	}
 	/// <summary>
 	/// Raises the destroy event.
 	/// </summary>
 	private void OnDestroy()
 	{
-		// Only unsubscribes; this component never subscribes to the event itself.
+		// Removes the handler added in Start.
 		if(reactToQualityChangeEventOnStandalone)
 		{
 			MainController.onQualitySet -= QualitySet;

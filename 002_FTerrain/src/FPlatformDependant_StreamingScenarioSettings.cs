@@ -20,10 +20,12 @@ public class FPlatformDependant_StreamingScenarioSettings : MonoBehaviour {
 	{
 		if(loadOnStart)
 			ProcessInfo();
+		if(reactToQualityChangeEventOnStandalone)
+			MainController.onQualitySet += OnQualitySet;
 	}
 
 	/// <summary>
-	/// Only removes the quality handler; nothing shown here adds it.
+	/// Removes the quality handler added in Start.
 	/// </summary>
 	void OnDestroy()
 	{
