@@ -201,12 +201,6 @@ public class FPlaylistManager : MonoBehaviour {
 	}
 
 	private void DayTimeChanged() {
-		// The whole day-time switch depends on stopOnPause; with it off, playlists never follow
-		// the time of day.
-		if(!this.stopOnPause) {
-			return;
-		}
-		
 		if(string.IsNullOrEmpty(this.actualPlaylist)) {
 			return;
 		}
@@ -217,8 +211,8 @@ public class FPlaylistManager : MonoBehaviour {
 			if(this.playlist[a].daytime.TimeInRange(FDaytime.TimeOfDay) && !this.playlist[a].ignore_daytime) {
 				if(this.playlist[a].playlist_name != this.actualPlaylist) {
 					if(this.musicController.audio.isPlaying) {
-						// stopOnPause is always true by this point, so this test always passes.
-						if(!gamePaused || this.stopOnPause) {
+						// While paused with stopOnPause set, the playlist is only cued, not started.
+						if(!gamePaused || !this.stopOnPause) {
 							this.Play(this.playlist[a].playlist_name);
 							continue;
 						}
