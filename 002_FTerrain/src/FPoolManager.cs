@@ -335,12 +335,13 @@ public class FPoolManager : MonoBehaviour
 	private int findFreePrototypeSlot()
 	{
 		int freeNdx = -1;
-		// The scan starts at freePrototypeID and never wraps, so free slots below it are not found
-		// here. On a hit the cursor moves forward by one from its old value, not to the slot after
+		// The scan starts at freePrototypeID and wraps around, so every slot is checked once.
+		// On a hit the cursor moves forward by one from its old value, not to the slot after
 		// the hit. Example: with cursor 2 and slot 5 the first free one, 5 is returned and the
 		// cursor becomes 3.
-		for (int i=freePrototypeID; i<maxPrototypes; i++)
+		for (int n=0; n<maxPrototypes; n++)
 		{
+			int i = (freePrototypeID+n) % maxPrototypes;
 			// Another free position ??
 			if (prototypes[i]==null)
 			{
