@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -15,6 +16,8 @@ public class FRandomSound : MonoBehaviour {
 	private bool isPlaying;
 
 	private FSound tmpSound;
+	private List<FSound> playingSounds = new List<FSound>();
+	private int playingCount;
 	
 	public FRandomSound() {
 	}
@@ -56,10 +59,13 @@ public class FRandomSound : MonoBehaviour {
 		// The clip is loaded by name on each play and written into the shared FSound entry, which
 		// Unload later nulls.
 		this.tmpSound.clip = this.resourceLibrary.Load(this.tmpSound.name) as AudioClip;
+		this.playingSounds.Add(this.tmpSound);
+		this.playingCount++;
 		
 		FMainAudioController.PlayClipAtPositionWithCustomProperties(new AudioSourceProps(this.tmpSound, gameObject.transform.position, FAudioLayer.Effects, 0, 1));
 
-		// Unload is scheduled for the clip length, so isPlaying stays set for exactly one play.
+		// Unload is scheduled for the clip length, so isPlaying stays set until the last
+		// overlapping play's Unload.
 		Invoke("Unload", this.tmpSound.clip.length);
 	}
 
@@ -79,6 +85,8 @@ public class FRandomSound : MonoBehaviour {
 		this.tmpSound = this.soundArray[num];
 
 		this.tmpSound.clip = this.resourceLibrary.Load(this.tmpSound.name) as AudioClip;
+		this.playingSounds.Add(this.tmpSound);
+		this.playingCount++;
 
 		FMainAudioController.PlayClipAtPositionWithCustomProperties(new AudioSourceProps(this.tmpSound, gameObject.transform.position, FAudioLayer.Effects, 0, 1));
 
@@ -86,6 +94,9 @@ public class FRandomSound : MonoBehaviour {
 	}
 
 	public virtual void OnDisable() {
+		// Releases every clip still loaded, however many plays overlap; their timed Unloads go too.
+		CancelInvoke("Unload");
+		this.playingCount = Math.Min(this.playingCount, 1);
 		this.Unload();
 	}
 
@@ -94,10 +105,16 @@ public class FRandomSound : MonoBehaviour {
 	/// </summary>
 	public virtual void Unload() {
 		if(this.isPlaying) {
+			this.playingCount--;
+			if(this.playingCount > 0) {
+				return;
+			}
 			this.isPlaying = false;
-			this.tmpSound.clip = null;
-			
-			this.resourceLibrary.Unload(this.tmpSound.name);
+			foreach(FSound sound in this.playingSounds) {
+				sound.clip = null;
+				this.resourceLibrary.Unload(sound.name);
+			}
+			this.playingSounds.Clear();
 			this.tmpSound = null;
 		}
 	}
