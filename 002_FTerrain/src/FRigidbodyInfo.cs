@@ -42,9 +42,9 @@ public class FRigidBodyInfo : MonoBehaviour {
 
         thisJoint.connectedBody = obj;
 
-        // The anchor is the attached body's position in this joint's local space, so the bodies
+        // The anchor is this joint's anchor position in the attached body's local space, so the bodies
         // stay at their current offset.
-        thisJoint.connectedAnchor = thisJoint.transform.InverseTransformPoint(obj.transform.position);
+        thisJoint.connectedAnchor = obj.transform.InverseTransformPoint(thisJoint.transform.TransformPoint(thisJoint.anchor));
 		return thisJoint;
 	}
 	
