@@ -89,7 +89,7 @@ public class FRigidbodyLerpBack : MonoBehaviour {
 			
 			rotDiff = Mathf.Clamp(Quaternion.Angle(thisRigidbody.rotation , tgtRotation) , 0 , maxRot);
 			dirDiff = Vector3.RotateTowards( transform.forward , startDir , 1f,1f) ;
-			rotStabVector = Quaternion.RotateTowards( thisRigidbody.rotation , tgtRotation, minRot);
+			rotStabVector = thisRigidbody.rotation * Quaternion.Inverse(tgtRotation);
 			// Euler angles are divided by 360 and folded to about -0.5..0.5, so 350 degrees
 			// becomes -10/360 and the push turns the short way.
 			normEulers = rotStabVector.eulerAngles / 360f ;
