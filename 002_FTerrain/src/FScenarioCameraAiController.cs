@@ -97,7 +97,10 @@ public class FScenarioCameraAiController : MonoBehaviour
             aiCnt.PlayerSetup(player);
             aiCnt.ResetPath();
         }
-        // This line is outside the null check above, unlike the earlier uses of vehicle.
-        vehicle.ToggleVehicle(true);
+        // This line has its own null check, like the earlier uses of vehicle.
+        if (vehicle != null)
+        {
+            vehicle.ToggleVehicle(true);
+        }
     }
 }
