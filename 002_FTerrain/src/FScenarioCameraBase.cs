@@ -155,7 +155,7 @@ public class FScenarioCameraBase : MonoBehaviour
         {
             thisCamera = base.camera;
         }
-        if (renderTextureCamera == null)
+        if (renderTextureCamera == null && thisCamera != null)
         {
             // The helper camera copies the main camera's settings at setup. Later changes to the
             // main camera are not mirrored.
@@ -249,7 +249,7 @@ public class FScenarioCameraBase : MonoBehaviour
     /// <param name="rt">New render Texture</param>
     public virtual void SetRenderTexture(RenderTexture rt)
     {
-        if (renderTexture != null)
+        if (renderTexture != null && renderTexture != rt)
         {
             // The previous texture is destroyed even if it came from outside through Toggle, so
             // passing a shared texture hands over its lifetime.
@@ -335,12 +335,12 @@ public class FScenarioCameraBase : MonoBehaviour
             // z holds the distance. x and y are viewport offsets from the centre, so -0.5..0.5
             // spans the full screen.
             targetRelativeInfo.z = Mathf.Abs(Vector3.Distance(thisTransform.position, actualTarget.position));
-            Vector2 v = thisCamera.WorldToViewportPoint(actualTarget.position);
+            Vector3 v = thisCamera.WorldToViewportPoint(actualTarget.position);
             targetRelativeInfo.x = v.x - 0.5f;
             targetRelativeInfo.y = v.y - 0.5f;
             // The target must be within maxDistance and inside both tolerance ranges before the
             // line-of-sight test. With the default ranges, the whole viewport qualifies.
-            if (targetRelativeInfo.z < maxDistance && targetRelativeInfo.x >= toleranceRangeX.x && targetRelativeInfo.x <= toleranceRangeX.y && targetRelativeInfo.y >= toleranceRangeY.x && targetRelativeInfo.y <= toleranceRangeY.y)
+            if (v.z > 0f && targetRelativeInfo.z < maxDistance && targetRelativeInfo.x >= toleranceRangeX.x && targetRelativeInfo.x <= toleranceRangeX.y && targetRelativeInfo.y >= toleranceRangeY.x && targetRelativeInfo.y <= toleranceRangeY.y)
             {
                 target_isInCameraSpace = true;
                 // CHEK IF YOU CAN SEE THE TARGET BY RAYCAST
