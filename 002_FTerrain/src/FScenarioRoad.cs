@@ -140,9 +140,9 @@ public class FScenarioRoad : MonoBehaviour {
 		if(roadInfo == null){
 			Debug.LogError (">>>>>>>>>>>>> road "+road.name+">>>>>>>>>> NO START ROAD FOUND !!!!");
 		}
-		// This runs Length-1 times, so with n segments at most n-1 are chained. If no next segment
+		// This runs Length times, so with n segments at most n are chained. If no next segment
 		// is found, the remaining iterations only log errors.
-		for(int i=0;i<road.info.roadSegments.Length-1;i++){
+		for(int i=0;i<road.info.roadSegments.Length;i++){
 			tmpRoad = roadInfo;
 			roadInfo = null;
 			if(tmpRoad == null){
@@ -166,7 +166,7 @@ public class FScenarioRoad : MonoBehaviour {
 						sn.transform.position = ((GameObject)node.splineNodes[0]).transform.position;
 						sn.transform.parent = newSplineObj.transform;
 					}else{
-						FSingleRoadInfo shared = GetSharedRoad(road.info.roadSegments, node);
+						FSingleRoadInfo shared = road.info.roadSegments.FirstOrDefault(s => !usedRoadInfos.Contains(s) && s.HasSameNode(node));
 						// A shared node also picks the next segment, but only one that is not
 						// already used.
 						if(shared != null && !usedRoadInfos.Contains(shared)){
@@ -201,17 +201,19 @@ public class FScenarioRoad : MonoBehaviour {
 				{
 					dist1 = GetNextSegmentByDistance_Dist(road.info.roadSegments, usedRoadInfos, tmpRoad.nodes[(tmpRoad.nodes.Length - 1)]);
 					dist2 = GetNextSegmentByDistance_Dist(road.info.roadSegments, usedRoadInfos, tmpRoad.nodes[0]);
+					FSingleRoadInfo next1 = GetNextSegmentByDistance(road.info.roadSegments, usedRoadInfos, tmpRoad.nodes[(tmpRoad.nodes.Length - 1)]);
+					FSingleRoadInfo next2 = GetNextSegmentByDistance(road.info.roadSegments, usedRoadInfos, tmpRoad.nodes[0]);
 
-					// A distance of zero stands for "nothing found". The end of the segment nearer
+					// A null segment stands for "nothing found". The end of the segment nearer
 					// to an unused segment wins, and leaving from the first node flips this
 					// spline.
-					if(dist1 != 0 && (dist2 == 0 || dist2 > dist1))
+					if(next1 != null && (next2 == null || dist2 > dist1))
 					{
-						roadInfo = GetNextSegmentByDistance(road.info.roadSegments, usedRoadInfos, tmpRoad.nodes[(tmpRoad.nodes.Length - 1)]);
+						roadInfo = next1;
 					}else{
-						if(dist2 != 0){
-							if(dist1 == 0 || dist1 > dist2){
-								roadInfo = GetNextSegmentByDistance(road.info.roadSegments, usedRoadInfos, tmpRoad.nodes[0]);
+						if(next2 != null){
+							if(next1 == null || dist1 > dist2){
+								roadInfo = next2;
 								newSpline.splineNodesArray.Reverse();
 							}
 						}
@@ -265,9 +267,8 @@ public class FScenarioRoad : MonoBehaviour {
 				Vector2d res = nextPos - nodeVec2;
 				res.x = Math.Abs(res.x);
 				res.y = Math.Abs(res.y);
-				// A zero minimum means nothing has been chosen yet. An exact coordinate match also
-				// resets to this state, so a coincident node can be replaced by a farther one.
-				if(curMin.sqrMagnitude == 0 || res.sqrMagnitude < curMin.sqrMagnitude)
+				// A null segment means nothing has been chosen yet.
+				if(curInfo == null || res.sqrMagnitude < curMin.sqrMagnitude)
 				{
 					if(!usedSegments.Contains(segments[i]))
 					{
@@ -291,7 +292,7 @@ public class FScenarioRoad : MonoBehaviour {
 				Vector2d res = nextPos - nodeVec2;
 				res.x = Math.Abs(res.x);
 				res.y = Math.Abs(res.y);
-				if(curMin.sqrMagnitude == 0 || res.sqrMagnitude < curMin.sqrMagnitude)
+				if(curInfo == null || res.sqrMagnitude < curMin.sqrMagnitude)
 				{
 					if(!usedSegments.Contains(segments[i]))
 					{
