@@ -126,5 +126,6 @@ public class FScenarioSettings
 		this.disableTimePause = or.disableTimePause;
 
 		this.requiresReloadOnVehicleChange = or.requiresReloadOnVehicleChange;
+		this.gameModeSetup = or.gameModeSetup;
 	}
 }
