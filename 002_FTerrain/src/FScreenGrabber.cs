@@ -156,8 +156,8 @@ public class FScreenGrabber : MonoBehaviour
     {
         string screenName = String.Format("{0}-{1}-{2}", FGameData.actualGameMode.name, FGameData.actualTrack.name, DateTime.Now.ToString().Replace("/", "-").Replace(":", "."));
         if (string.IsNullOrEmpty(SaveFolder)) SaveFolder = string.Empty;
-        // A backslash separator is used here, unlike the forward slash in FCameraCapture.
-        string completePath = string.Format("{0}\\{1}.png", SaveFolder, screenName);
+        // A backslash separator is used here when a folder is set.
+        string completePath = string.IsNullOrEmpty(SaveFolder) ? string.Format("{0}.png", screenName) : string.Format("{0}\\{1}.png", SaveFolder, screenName);
         GameController.sceneGUIController.ToggleGameGUI(false);
         yield return null;
         yield return new WaitForEndOfFrame();
