@@ -199,11 +199,14 @@ public class FSharedAssetsLoader : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Every material gets a shader from the associations, found by exact name.
+	/// Every material whose name has an entry in the associations gets that shader, found by exact name.
 	/// </summary>
 	private void reassignMaterialShader(Material mat) {
 		Shader ws = GetShaderForMaterial(mat.name);
 		mat.hideFlags = HideFlags.HideAndDontSave;
+		if (ws == null) {
+			return;
+		}
 		ws.hideFlags = HideFlags.HideAndDontSave;
 		
 		mat.shader = ws;
