@@ -138,6 +138,7 @@ public class FStartLightsController : MonoBehaviour
         // Stops a running sequence before the lights are cleared, so a stale coroutine cannot
         // relight them or fire the delegate afterwards.
         StopAllCoroutines();
+        startLock = false;
 
         SetAllLightsTo(FStartLightsController.StartLightsStatus.Off);
 
@@ -175,8 +176,8 @@ public class FStartLightsController : MonoBehaviour
 
     IEnumerator RedOnlyStartProcedureCoroutine()
     {
-        // Drops a second run while one is in progress. Because ResetLights stops coroutines, a
-        // restart can leave startLock set and block every later run.
+        // Drops a second run while one is in progress. ResetLights stops coroutines and clears
+        // startLock, so a restart begins a fresh run.
         if (startLock == true)
             yield break;
 
