@@ -106,17 +106,18 @@ public class FSuperImposeTrack : MonoBehaviour {
 		}
 		
 		// Target volume = track volume x ambient layer volume, e.g. 0.5 x 0.8 = 0.4.
-		this.tracks[this.actualclip +1].destinationVolume = this.tracks[this.actualclip +1].volume * this.GetVolume();
+		int clip = this.actualclip + 1;
+		this.tracks[clip].destinationVolume = this.tracks[clip].volume * this.GetVolume();
 		
-		while(this.sources[this.actualclip + 1].volume < this.tracks[this.actualclip + 1].destinationVolume) {
-			this.sources[this.actualclip +1].volume = Mathf.MoveTowards(this.sources[this.actualclip +1].volume , 
-			                                                        this.tracks[this.actualclip +1].destinationVolume , this.tracks[this.actualclip +1].FadeTime * Time.deltaTime);
+		while(this.sources[clip].volume < this.tracks[clip].destinationVolume) {
+			this.sources[clip].volume = Mathf.MoveTowards(this.sources[clip].volume , 
+			                                                        this.tracks[clip].destinationVolume , this.tracks[clip].FadeTime * Time.deltaTime);
 			this.FadeInStarted = true;
 			yield return null;
 		}
 
 		// actualclip only advances once the fade has finished.
-		this.actualclip++;
+		this.actualclip = clip;
 		this.FadeInStarted = false;
 	}
 	
