@@ -175,8 +175,9 @@ public class FTarget : MonoBehaviour
 			{
 				Register();	// first activation, register the target
 			}
-			// Subscribed on every call; OnDisable removes one subscription, so calling this twice
-			// before a disable leaves a handler attached.
+			// Unsubscribed first, so a repeated call before a disable keeps one subscription.
+			netView.OnNetViewRegister -= Register;
+			netView.OnNetViewUnregister -= Unregister;
 			netView.OnNetViewRegister += Register;
 			netView.OnNetViewUnregister += Unregister;
 		}
@@ -193,7 +194,7 @@ public class FTarget : MonoBehaviour
 
 	protected void OnEnable()
 	{
-		if (!registerOnlyWhenPlayerSet)
+		if (!registerOnlyWhenPlayerSet || owner != null)
 		{
 			FirstRegister();
 		}
