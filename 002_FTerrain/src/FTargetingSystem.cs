@@ -681,7 +681,20 @@ public class FTargetingSystem : MonoBehaviour
 			SetTargetStatus(ti, TargetInfoStatus.Unlocked);
 		}
 		TargetLost(ti);
+		ForgetReleasedInfo(ti);
 		FClassPool<TargetInfo>.sharedPool.Release(ti);
+	}
+
+	private void ForgetReleasedInfo(TargetInfo ti)
+	{
+		if (lastBest == ti)
+		{
+			lastBest = null;
+		}
+		if (m_lockedTarget == ti)
+		{
+			m_lockedTarget = null;
+		}
 	}
 
 	protected void TrimExcessTargets()
@@ -695,6 +708,7 @@ public class FTargetingSystem : MonoBehaviour
 			// locked target does not raise unlock events.
 			for (int i = maxTargets; i < n; i++)
 			{
+				ForgetReleasedInfo(actualTargets[i]);
 				FClassPool<TargetInfo>.sharedPool.Release(actualTargets[i]);
 			}
 			actualTargets.RemoveRange(maxTargets, n - maxTargets);
@@ -712,6 +726,8 @@ public class FTargetingSystem : MonoBehaviour
 		int n = actualTargets.Count;
 		for (int i = 0; i < n; i++)
 		{
+			SetTargetStatus(actualTargets[i], TargetInfoStatus.Unlocked);
+			ForgetReleasedInfo(actualTargets[i]);
 			FClassPool<TargetInfo>.sharedPool.Release(actualTargets[i]);
 		}
 		actualTargets.Clear();
