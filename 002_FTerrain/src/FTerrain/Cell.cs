@@ -711,7 +711,7 @@ namespace FTerrain
 								// Active cells get On and recurse, so their own subcells may lower
 								// this to Ghost or Mixed. Cells in the ring only get DataOnly.
 								c.wantedStatus = Status.On;
-								c.PrepareToUpdate(activeCells, viewPosition, LODRadii, int.MaxValue);
+								c.PrepareToUpdate(activeCells, viewPosition, LODRadii, depthLimit);
 
 								if(c.willHaveVisibleContents)
 									visibleCount++;
