@@ -103,7 +103,7 @@ namespace FTerrain{
 			localPosition = m_transform.position - _cell.center;
 			// Inverse of PositionInCell: for a cell center (100,0,50) and a transform at
 			// (103,2,50), localPosition becomes (3,2,0).
-			localRotation = Quaternion.Inverse(_cell.rotationToZero) * m_transform.rotation;
+			localRotation = m_transform.rotation * Quaternion.Inverse(_cell.rotationToZero);
 		}
 		
 		/// <summary>
