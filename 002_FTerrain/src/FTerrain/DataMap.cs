@@ -128,9 +128,9 @@ namespace FTerrain{
 				Debug.LogError("Cannot Reload() a map that has not been loaded.");
 				return;
 			}
-			// Forced unload, so a dirty map is still dropped; Load then refuses it unless
+			// A dirty map is kept by Unload and refused by Load unless
 			// ignoreDirty is true.
-			Unload(true);
+			Unload(ignoreDirty);
 			Load(lastLoadPath,lastLoadName,ignoreDirty);
 		}
 
