@@ -65,8 +65,8 @@ namespace FTerrain
                 Debug.LogError("Cannot ToHeightMap() if !isLoaded");
                 return null;
             }
-            // A flat map with equal min and max makes diff zero, and the division then gives no
-            // usable values.
+            // A flat map with equal min and max makes diff zero, and its pixels are then all
+            // zero.
             float diff = minmax.y - minmax.x;
             Vector2i res = (Vector2i)resolution;
             Texture2D result = new Texture2D(res.x, res.y, TextureFormat.RGBA32, false);
@@ -77,7 +77,7 @@ namespace FTerrain
                 {
                     // Elevation is scaled to 0..1 over the given range; with min 10 and max 30, 20
                     // becomes 0.5.
-                    col = (data[i + j * res.x] - minmax.x) / diff;
+                    col = diff != 0f ? (data[i + j * res.x] - minmax.x) / diff : 0f;
                     result.SetPixel(i, j, new Color(col, col, col, col));
                 }
             }
