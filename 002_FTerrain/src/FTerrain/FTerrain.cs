@@ -607,8 +607,8 @@ namespace FTerrain
         public void UnregisterTerrainLOD(TerrainLOD lod)
         {
             int n = lod.lodId;
-            // Only ids above 0 are cleared, so an object registered in slot 0 stays in the list.
-            if (n > 0)
+            // Ids start at 0, so slot 0 is cleared like any other.
+            if (n >= 0)
             {
                 lod.lodId = -1;
                 lodList[n] = null;
