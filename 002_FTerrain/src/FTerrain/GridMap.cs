@@ -94,10 +94,10 @@ namespace FTerrain
                     uvRect.yMax = UnityEngine.Mathf.Clamp01(uvRect.yMax);
                     break;
                 case TextureWrapMode.Repeat:
-                    uvRect.xMin = UnityEngine.Mathf.Repeat(uvRect.xMin, 1.0f);
-                    uvRect.yMin = UnityEngine.Mathf.Repeat(uvRect.yMin, 1.0f);
-                    uvRect.xMax = UnityEngine.Mathf.Repeat(uvRect.xMax, 1.0f);
-                    uvRect.yMax = UnityEngine.Mathf.Repeat(uvRect.yMax, 1.0f);
+                    uvRect.x = UnityEngine.Mathf.Repeat(uvRect.xMin, 1.0f);
+                    uvRect.y = UnityEngine.Mathf.Repeat(uvRect.yMin, 1.0f);
+                    uvRect.xMax = UnityEngine.Mathf.Min(uvRect.xMax, 1.0f);
+                    uvRect.yMax = UnityEngine.Mathf.Min(uvRect.yMax, 1.0f);
                     break;
             }
             int x, sx;
