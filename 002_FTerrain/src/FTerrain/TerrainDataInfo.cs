@@ -338,14 +338,14 @@ namespace FTerrain
 			//if range less than zero, convert to zero point - to make calculations correct
 			if (heightRange.x < 0)
 			{
-				// With a negative lower bound this shift is applied before subtracting that bound,
-				// so for x = -10 a height of 0 gives (10 + 10) / span.
+				// With a negative lower bound this shift already moves that bound to zero,
+				// so for x = -10 a height of 0 gives 10 / span.
 				vl += -heightRange.x;
 			}
 			
 			// Ratio of the height within the span; with range 0..100 a height of 25 gives 0.25,
 			// and the result is clamped to 0..1.
-			valN = (vl - heightRange.x) / totalHeightRange;
+			valN = (vl - Mathf.Max (heightRange.x, 0f)) / totalHeightRange;
 			
 			//make sure inside the range
 			if (valN > 1)
