@@ -82,7 +82,7 @@ namespace FTerrain
 		public Color ReturnColorMultiplier (int val){
 			tmpColor = Color.white;
 			
-			tmpColor2 = Color.black;
+			tmpColor2 = new Color(0f,0f,0f,0f);
 			// Ranges are processed lazily on first use; CustomTerrainSplatmap.ProcessRanges clears
 			// rangeProcessed so edits take effect.
 			if(!rangeProcessed){
