@@ -400,17 +400,7 @@ using System.IO;
 						pixels[i] = Color.Lerp(  pixels[i], usedCl, brushPixels[i].a * strength );           
 						break;
 					case TextureEditMode.Multiply:
-						Color cl2 = pixels[i];
-						cl2 *= usedCl * brushPixels[i].a * strength;
-					 
-						
-						Vector4 tmp2 = cl2;
-						// Multiply also scales the result to unit length, so the pixel's
-						// brightness does not build up over repeated strokes.
-						tmp2.Normalize();
-						
-						cl2 = tmp2;
-						
+						Color cl2 = Color.Lerp( pixels[i], pixels[i] * usedCl, brushPixels[i].a * strength );
 						pixels[i] = cl2;
 						break;
 					case TextureEditMode.Add:
@@ -516,12 +506,7 @@ using System.IO;
 						break;
 					
 					case TextureEditMode.Multiply:
-						tmp = texturePixels[i];
-
-						tmp = (Color)tmp * ( usedCl * usedStrength );
-						tmp.Normalize();
-
-						texturePixels[i] = (Color)tmp;
+						texturePixels[i] = Color.Lerp( texturePixels[i], texturePixels[i] * usedCl, usedStrength );
 						break;
 					
 					case TextureEditMode.Add:

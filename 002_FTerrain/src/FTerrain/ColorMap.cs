@@ -318,10 +318,7 @@ namespace FTerrain
 						rData[i] = Color.Lerp(rData[i], paintColNormalized, editAlpha);
 						break;
 					case TextureEditMode.Multiply:
-						v = (Vector4)rData[i];
-						v = (Vector4)((Color)v * (paintColNormalized * editAlpha));
-						v.Normalize();
-						rData[i] = (Color)v;
+						rData[i] = Color.Lerp(rData[i], rData[i] * paintColNormalized, editAlpha);
 						break;
 					case TextureEditMode.Add:
 						// Add and Subtract can push channels outside the 0 to 1 range.

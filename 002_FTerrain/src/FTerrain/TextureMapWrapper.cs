@@ -473,7 +473,7 @@ namespace FTerrain
             {
                 resA = width1;
                 resB = map.width;
-                edge = width1 * (height1 - 1);
+                edge = height1 - 1;
             }
             
             if (resA != resB) { Debug.LogError("GridMap:BlendMaps() wRes1:" + resA + " != wRes2:" + resB); return; }
@@ -483,15 +483,15 @@ namespace FTerrain
                 case CustomSide.Left:
                     for (int i = 0; i < resA; i++)
                     {
-                        m_Data.SetPixel(0, i * width1, data2.GetPixel(edge, i * width1));
-                        data2.SetPixel(edge, i * width1, m_Data.GetPixel(0, i * width1));
+                        m_Data.SetPixel(0, i, data2.GetPixel(edge, i));
+                        data2.SetPixel(edge, i, m_Data.GetPixel(0, i));
                     }
                     break;
                 case CustomSide.Right:
                     for (int i = 0; i < resA; i++)
                     {
-                        m_Data.SetPixel(edge, i * width1, data2.GetPixel(0, i * width1));
-                        data2.SetPixel(0, i * width1, m_Data.GetPixel(edge, i * width1));
+                        m_Data.SetPixel(edge, i, data2.GetPixel(0, i));
+                        data2.SetPixel(0, i, m_Data.GetPixel(edge, i));
                     }
                     break;
                 case CustomSide.Bottom:
@@ -608,8 +608,7 @@ namespace FTerrain
                         {
                             // Multiply
                             primaryColor = editData[i];
-                            primaryColor = primaryColor * (secondaryColor * brushTotalIntensity);
-                            primaryColor.Normalize();
+                            primaryColor = Color.Lerp(editData[i], editData[i] * secondaryColor, brushTotalIntensity);
                             editData[i] = primaryColor;
                             break;
                         }
