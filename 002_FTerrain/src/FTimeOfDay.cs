@@ -94,8 +94,8 @@ public class FTimeOfDay : MonoBehaviour
 					if(todTime != null ) {
 							// Sunrise and sunset times are multiplied by 60, from hours to
 							// minutes; e.g. 6.5 becomes 390.
-							sunriseTime = todSky.SunriseTime * 60 ;
-							sunsetTime = todSky.SunsetTime * 60 ;
+							sunriseTime = todSky.SunriseTime * 60 + (todSky.World.UTC * 60) ;
+							sunsetTime = todSky.SunsetTime * 60 + (todSky.World.UTC * 60) ;
 					}					
 						
 			SyncFDaytime() ;
@@ -119,7 +119,7 @@ public class FTimeOfDay : MonoBehaviour
 					if(todTime != null ) {
 					originalSunrise = todSky.SunriseTime* 60 ;
 					originalSunset = todSky.SunsetTime* 60 ;
-					// Here the UTC offset, also times 60, is added, which DayPass does not do;
+					// Here the UTC offset, also times 60, is added, as DayPass also does;
 					// e.g. sunrise 6 with UTC 2 gives 480.
 					sunriseTime = originalSunrise + (todSky.World.UTC * 60)  ;
 					sunsetTime = originalSunset + (todSky.World.UTC * 60) ;
@@ -145,8 +145,8 @@ public class FTimeOfDay : MonoBehaviour
 	public void SetDate(int in_day , int in_month , int in_year = 1984) {
 			day = in_day ;
 			month = in_month ;
-			// This checks the stored year, not in_year, so year is set unless it is already -1.
-			if(year != -1) year = in_year ;
+			// This checks in_year, so passing -1 keeps the current year.
+			if(in_year != -1) year = in_year ;
 			if(todSky != null ) {
 			todSky.Cycle.Day = day ;
 			todSky.Cycle.Month = month ;
