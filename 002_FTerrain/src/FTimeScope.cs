@@ -57,7 +57,7 @@ public class FTimeScope {
 			break;
 		case FDTTimeScope.PastMonth:
 			startDate 		= DateTime.UtcNow;
-			startDate 		= startDate.Value.AddDays(-startDate.Value.Day);
+			startDate 		= startDate.Value.AddDays(-startDate.Value.Day+1);
 			startDate 		= startDate.Value.AddMonths(-1);
 
 			endDate 		= DateTime.UtcNow;
@@ -65,11 +65,11 @@ public class FTimeScope {
 			break;
 		case FDTTimeScope.ThisDay:
 			startDate 		= DateTime.UtcNow;
-			startDate 		= startDate.Value.AddDays(-1);
 			startDate 		= startDate.Value.AddHours(-startDate.Value.Hour);
 			startDate 		= startDate.Value.AddMinutes(-startDate.Value.Minute);
 
 			endDate 		= DateTime.UtcNow;
+			endDate 		= endDate.Value.AddDays(1);
 			endDate 		= endDate.Value.AddHours(-endDate.Value.Hour);
 			endDate 		= endDate.Value.AddMinutes(-endDate.Value.Minute);
 			break;
