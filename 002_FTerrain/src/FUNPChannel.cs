@@ -131,6 +131,10 @@ public class FUNPChannel : MonoBehaviour {
 				}
 			}
 		}
+		else {
+			//	Queue drained below the limit, so it is no longer full
+			outQueueStatus = false;
+		}
 	}
 
 	/// <summary>
