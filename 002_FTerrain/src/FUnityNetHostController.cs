@@ -109,6 +109,7 @@ public class FUnityNetHostController : MonoBehaviour {
 		// waiting players
 		FUnityNetProtocol.onDisconnectedFromServer -= OnDisconnectedFromServer_InitHost;
         FUnityNetProtocol.onDisconnectedFromServer -= OnDisconnectedFromServer_GameHosted_Timedout_NoPlayers;
+        FUnityNetProtocol.onDisconnectedFromServer -= OnDisconnectedFromServer_GameHosted_Generic;
         FNetworkEvents.onPlayerJoin -= OnRemotePlayerJoin_GameHosted;
 		
 		// stop server if we're waiting for players
