@@ -295,7 +295,6 @@ public class FUnityNetTestProtocol : FNetProtocol {
 							
 							top    += 20f;
 							GUI.Label(new Rect(refPoint.x - 100, refPoint.y - guiTop + top, 200, 20), "No pass required.");
-							clientPassword = string.Empty;
 						}
 						
 						top        += 20f;
@@ -303,7 +302,7 @@ public class FUnityNetTestProtocol : FNetProtocol {
 						
 						top        += 40f;
 						if ( GUI.Button(new Rect(refPoint.x - 100, refPoint.y - guiTop + top, 200, 20), "CONNECT") ) {
-							ConnectToServer(servers[i], clientPassword);
+							ConnectToServer(servers[i], servers[i].passwordProtected ? clientPassword : string.Empty);
 						}
 					}
 				}
