@@ -400,7 +400,7 @@ public class FUnityTerrainCell : MonoBehaviour
 				{
 					for(int i = 0; i < lods.Length; i++)
 					{
-						if(wantedLodLevel != i)
+						if(wantedLodLevel != i && actualLodLevel == wantedLodLevel)
 						{
 							streamer = lods[i].streamer;
 							if(streamer != null && (streamer.m_isLoaded || streamer.m_isLoading)) 
@@ -409,6 +409,8 @@ public class FUnityTerrainCell : MonoBehaviour
 								// ends.
 								while(streamer.m_isLoading)
 									yield return null;
+								if(actualLodLevel != wantedLodLevel)
+									yield break;
 								Terrain terr = lods[i].terrain;
 								lods[i].terrain = null;
 								if(terr)
@@ -566,6 +568,8 @@ public class FUnityTerrainCell : MonoBehaviour
 
 	public void SetNeighborsAtLODLevel()
 	{
+		if(lods != null && lods.Length > 0 && isCulled)
+			return;
 		SetNeighborsAtLODLevel(actualLodLevel, GetTerrainAtActualLODLevel());
 	}
 	
