@@ -42,7 +42,7 @@ using UnityEngine;
 			
 			
 			// Out-of-bounds coordinates are only logged here; the lookup still runs and the range
-			// check below catches any resulting bad index.
+			// check below catches any resulting bad column or index.
 			if(inCoords.x> bottomLeftCorner.x + size.x || inCoords.x < bottomLeftCorner.x)
 			{
 				Debug.LogError("TerrainRoot ,LocalWorldPositionAtCoords > out of cell bounds " + inCoords.ToString() + " bottomLeft " + bottomLeftCorner.ToString());
@@ -61,9 +61,10 @@ using UnityEngine;
 			// Cells are row-major: index = column + row * cellGridWidth. With a 4x3 grid and uv
 			// (0.6, 0.5): column 2, row 1, id 6. A coordinate exactly on the top or right edge
 			// gives uv 1 and lands one column or row past the grid.
-			int cellId = Mathf.FloorToInt( (float) Mathf.FloorToInt((float) ( ( float) cellGridWidth * uvPos.x)) + (float) (Mathf.FloorToInt( (float) ( ( float)cellGridHeight * uvPos.y)) * cellGridWidth));
+			int cellIdX = Mathf.FloorToInt((float) ( ( float) cellGridWidth * uvPos.x));
+			int cellId = Mathf.FloorToInt( (float) cellIdX + (float) (Mathf.FloorToInt( (float) ( ( float)cellGridHeight * uvPos.y)) * cellGridWidth));
 			
-			if(cellId > cells.Length -1 || cellId < 0)
+			if(cellIdX < 0 || cellIdX >= cellGridWidth || cellId > cells.Length -1 || cellId < 0)
 			{
 				Debug.LogError ("Will GO OUT OF RANGE; uvPos " + uvPos + " cellId " + cellId);
 				return Vector3.zero;
@@ -98,11 +99,11 @@ using UnityEngine;
 			
 			int cellIdY = Mathf.FloorToInt((float) uvPos.y * cellGridHeight);
 			
-			// Same row-major index as the coords lookup. Points left of or below the terrain can
-			// still give an id inside the array and hit the wrong cell.
+			// Same row-major index as the coords lookup. A column outside the grid would wrap into
+			// a neighbouring row, so it is rejected along with ids outside the array.
 			int cellId =  Mathf.FloorToInt((float) (cellIdX + cellIdY * cellGridWidth));
 			
-			if(cellId >= 0 && cellId < cells.Length)
+			if(cellIdX >= 0 && cellIdX < cellGridWidth && cellId >= 0 && cellId < cells.Length)
 				cells[cellId].SetHeight(pos);
 			else
 				Debug.LogError ("FUnityTerrainRoot SetheightAtPosition on cell found, id would have been " + cellId);
