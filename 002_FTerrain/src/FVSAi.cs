@@ -311,7 +311,7 @@ public class FVSAi : MonoBehaviour
 				
 				
 				//SlowDownMod
-				float finalMod = (1 - diffVector3.x) * zxModifier;
+				float finalMod = (1 - Mathf.Abs (diffVector3.x)) * zxModifier;
 				
 				
 				if(actualSpeedLimit.z > -1 && velocity.z > actualSpeedLimit.z) {
