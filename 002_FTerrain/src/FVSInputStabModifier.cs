@@ -26,8 +26,8 @@ public struct FVSInputStabModifier
 		if (vl == 0f) {
 			return;}
 		switch (type) {
-		case FVSInputType.Stab: val += vl * stabMod * Mathf.Sign(modifier); break;
-		case FVSInputType.User: val += vl * inputMod * Mathf.Sign(modifier); break;
+		case FVSInputType.Stab: val += vl * stabMod * Math.Sign(modifier); break;
+		case FVSInputType.User: val += vl * inputMod * Math.Sign(modifier); break;
 
 				}
 	}
