@@ -380,6 +380,8 @@ public class FVehicleAddonController: MonoBehaviour
 					}
 					if(addons[id] == null){
 						Debug.LogError("FVehicleAddonController addons["+id+"] is null !!! ", this);
+						addonSlots[id].hasAddon = false;
+						return;
 					}
 					addons[id].Setup(controller);
 					
@@ -409,6 +411,8 @@ public class FVehicleAddonController: MonoBehaviour
 		for(int i = 0; i<addonSlots.Length;i++){
 			if(addonSlots[i].addon == add){
 				addonSlots[i].addon.CDestroy();
+				addonSlots[i].addon = null;
+				addonSlots[i].hasAddon = false;
 				addons[i] = null;
 			}
 		}
