@@ -13,9 +13,9 @@ public class FVehicleAddonElectric : FVehicleAddon {
 	
 	protected virtual void Update(){
 		
-		// energyDrainRate is requested every frame, so the drain per second depends on the frame
-		// rate. The battery is assigned in MainSetup, so Update must not run before MainSetup.
-		if(actualStatus && drainBattery && ! battery.GetEnergy(energyDrainRate)){
+		// energyDrainRate is the drain per second, scaled by the frame time each frame.
+		// The battery is assigned in MainSetup, so Update must not run before MainSetup.
+		if(actualStatus && drainBattery && ! battery.GetEnergy(energyDrainRate * Time.deltaTime)){
 			actualStatus = false;
 			Action();
 		}
