@@ -206,7 +206,7 @@ public class FVehicleAddonTrigger : FTrigger {
 	
 	public override void TriggerDisable (){
 		
-		if(toDisableRenderers != null || toDisableGOs != null){
+		if((toDisableRenderers != null && toDisableRenderers.Length > 0) || (toDisableGOs != null && toDisableGOs.Length > 0)){
 			
 			ToggleRenderers(false);
 			
