@@ -49,7 +49,15 @@ public class FVehicleDamageRange
 			}
 		}
 		if(spawnedHitEffect!=null){
-			GameObject.Destroy(spawnedHitEffect);
+			if(usePooledEffect){
+				if(poolInstance!=null){
+					poolInstance.PoolDisable();
+					poolInstance = null;
+				}
+				spawnedHitEffect = null;
+			}else{
+				GameObject.Destroy(spawnedHitEffect);
+			}
 		}
 		if(toDisableMono!=null){
 			for(int i = 0; i< toDisableMono.Length;i++){
