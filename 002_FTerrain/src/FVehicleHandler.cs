@@ -133,9 +133,9 @@ public class FVehicleHandler : MonoBehaviour {
             FVehicleInfo[] vh = MainController.gameData.vehicles;
             vh = MainVehicleSort(vh);
             int newVehicleCounter = 0;
-            for (int i = 0; i < vh.Length; i++) {
-                // With the ascending sort this takes the first newestVehicleListMaxLength enabled
-                // entries, the lowest creationDate values; disabled ones do not count toward the
+            for (int i = vh.Length - 1; i >= 0; i--) {
+                // With the ascending sort, walking from the end takes the last newestVehicleListMaxLength
+                // enabled entries, the highest creationDate values; disabled ones do not count toward the
                 // limit.
                 if (newVehicleCounter < newestVehicleListMaxLength) {
                     if (!vh[i].disabled && !result.Contains(vh[i])) {
@@ -154,9 +154,9 @@ public class FVehicleHandler : MonoBehaviour {
         public List<FVehicleInfo> GetAllMostPlayedVehicles() {
             List<FVehicleInfo> result = new List<FVehicleInfo>();
             FVehicleInfo[] vh = MainController.gameData.vehicles;
-            // Also sorts the shared array in place, ascending by usedTimes, so the least used come
+            // Also sorts the shared array in place, descending by usedTimes, so the most used come
             // first; this undoes the creationDate order for later readers.
-            Array.Sort(vh, delegate (FVehicleInfo t0, FVehicleInfo t1) { return t0.usedTimes.CompareTo(t1.usedTimes); });
+            Array.Sort(vh, delegate (FVehicleInfo t0, FVehicleInfo t1) { return t1.usedTimes.CompareTo(t0.usedTimes); });
             int newVehicleCounter = 0;
             for (int i = 0; i < vh.Length; i++) {
                 if (newVehicleCounter < mostPlayedVehiclesLength) {
