@@ -601,8 +601,8 @@ public class FVehicleStabilizer : FVehicleStabilizerBase
         if (actualSetting.intertiaStabProportialToSpeed)
         {
 			// Makes braking weaker as speed rises. At maxVelocityMagnitude it is 0, and above that
-			// it becomes negative. A max of zero divides by zero and gives infinity or NaN.
-			wantedInertiaMultiplier = 1 - (magnitude2d / actualSetting.maxVelocityMagnitude);
+			// it stays 0. A max of zero divides by zero and can give NaN.
+			wantedInertiaMultiplier = Mathf.Max(0f, 1 - (magnitude2d / actualSetting.maxVelocityMagnitude));
 		}
 
         if (pitchIn == 0)
