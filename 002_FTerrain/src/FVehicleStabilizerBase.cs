@@ -48,13 +48,20 @@ public class FVehicleStabilizerBase : FVehicleObject
     }
 
     /// <summary>
-    /// Reapplies the global difficulty, which also resets the subclass PIDs through
+    /// Reapplies the global difficulty (Pro for a remote player), which also resets the subclass PIDs through
     /// ApplyStabilizationSettings.
     /// </summary>
     public override void CReset()
     {
         base.CReset();    
-        SetDifficultyMode(MainController.actualDifficulty);
+        if (controller != null && controller.player != null && !controller.player.isLocal && !controller.player.isNetworkLocal)
+        {
+            SetDifficultyMode(FDifficultyMode.Pro);
+        }
+        else
+        {
+            SetDifficultyMode(MainController.actualDifficulty);
+        }
     }
     
     public void UpdateStabilizer()
