@@ -166,7 +166,7 @@ public class FWeaponBase : FVehicleObject
 				if ( burstShots<0 ) {
 					doingBurst = false;
 				}
-			} else if ( mainClip.isEmpty ) {
+			} else if ( mainClip == null || mainClip.isEmpty ) {
 				doingBurst = false;
 			}	
 		}
@@ -412,6 +412,7 @@ public class FWeaponBase : FVehicleObject
 				cl = clips[i];
 				if(cl!=mainClip && !cl.isOutOfAmmo) {
 					mainClip = cl;
+					cl.Reload();
 					switched = true;
 					break;
 				}
