@@ -258,7 +258,7 @@ public class FWeaponPointer : MonoBehaviour
 		
 		else
 		{
-			ready = true;
+			ready = (actualConfiguration != null) && (pointerObj != null);
 		}
 	}
 	
@@ -286,12 +286,16 @@ public class FWeaponPointer : MonoBehaviour
 	
 	public void OnEnable ()
 	{
+		if ((thisTransform != null) && advancedTargeting && (targetingSystem != null) && (targetGraphics == null))
+		{
+			SetupTargets();
+		}
 	}
 	
 	public void OnDisable ()
 	{
-		// Only pooled markers are released and the array is then dropped; unpooled markers are
-		// neither destroyed nor kept, so SetupTargets must run again to restore markers.
+		// Pooled markers are released and unpooled ones destroyed, then the array is dropped;
+		// OnEnable runs SetupTargets again to restore markers.
 		if (targetGraphics != null)
 		{
 			for (int i = 0 ; i < targetGraphics.Length ; i++)
@@ -300,6 +304,11 @@ public class FWeaponPointer : MonoBehaviour
 				    (targetGraphics[i].poolBehaviour != null))
 				{				
 					targetGraphics[i].poolBehaviour.PoolDisable(true);
+					targetGraphics[i] = null;
+				}
+				else if (targetGraphics[i] != null)
+				{
+					Destroy(targetGraphics[i].gameObject);
 					targetGraphics[i] = null;
 				}
 			}
@@ -390,9 +399,8 @@ public class FWeaponPointer : MonoBehaviour
 				}
 
 				// Pulled back by positionOffset toward the muzzle, e.g. a hit at 10 with offset
-				// 0.2 places it at 9.8 along pointerStart's forward axis, even when mainDir is a
-				// world direction.
-				pointerObj.position = actualConfiguration.pointerStart.TransformPoint(0, 0, hit.distance - positionOffset);
+				// 0.2 places it at 9.8 along mainDir.
+				pointerObj.position = actualConfiguration.pointerStart.position + mainDir.normalized * (hit.distance - positionOffset);
 				// Size grows with distance: a hit at 25 with range 100 gives 25% of the way from
 				// min to max size.
 				pointerObj.localScale = Vector3.Lerp(actualConfiguration.pointerMinSize, actualConfiguration.pointerMaxSize, hit.distance / actualConfiguration.pointerRange);
@@ -447,7 +455,7 @@ public class FWeaponPointer : MonoBehaviour
 					pointerObj.gameObject.SetActive(true);
 				}
 
-				pointerObj.position = actualConfiguration.pointerStart.TransformPoint(0, 0, hit.distance - positionOffset);
+				pointerObj.position = actualConfiguration.pointerStart.position + mainDir.normalized * (hit.distance - positionOffset);
 				pointerObj.localScale = Vector3.Lerp(actualConfiguration.pointerMinSize, actualConfiguration.pointerMaxSize, hit.distance / actualConfiguration.pointerRange);
 
 				switch (rotationMode)
