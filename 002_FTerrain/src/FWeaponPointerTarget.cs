@@ -19,6 +19,7 @@ public class FWeaponPointerTargetGraphics
 			{
 				pointer.transform.parent = root;
 				pointer.transform.localRotation = Quaternion.identity;
+				pointer.transform.localPosition = Vector3.zero;
 			}
 		}
 	}
