@@ -43,7 +43,7 @@ public class GeoGrid
 			gridRanges.y= -range.w+ range.z;
 			// Scales the grid size up to what a full 360° by 180° grid would need at the same cell
 			// size.
-			double _x= (1.0+ (360.0 -gridRanges.x) / 360.0) * this.size.x;
+			double _x= this.size.x / (1.0- (360.0 -gridRanges.x) / 360.0);
 			completeSize.x= (float)_x;
 			double _y= this.size.y / (1.0- (180.0- gridRanges.y) / 180.0);
 			completeSize.y= (float)_y;
@@ -56,8 +56,8 @@ public class GeoGrid
 			this.cellSizeInDegrees.y= 180.0f/ this.completeSize.y;
 			extents.x= Mathf.Floor(size.x * 0.5f);
 			extents.y= Mathf.Floor(size.y * 0.5f);
-			// Degrees between each range edge and the matching global edge; z is used to shift
-			// latitudes into grid rows.
+			// Degrees between each range edge and the matching global edge; x and w are used to shift
+			// longitudes and latitudes into grid columns and rows.
 			addedCoords= new Vector4(-180.0f- range.x,180.0f- range.y,90.0f- range.z,-90.0f- range.w);
 			this.sizeProcessed= true;
 		}
@@ -83,13 +83,13 @@ public class GeoGrid
 			this.ProcessSize();
 		}
 		Vector2 destination= Vector2.zero;		
-		destination.x= (float)((180.0d+ worldCoords.x)/ (double)cellSizeInDegrees.x);
-		destination.y= (float)((90.0d+ worldCoords.y - (double)addedCoords.z)/ (double)cellSizeInDegrees.y);
+		destination.x= (float)((180.0d+ worldCoords.x + (double)addedCoords.x)/ (double)cellSizeInDegrees.x);
+		destination.y= (float)((90.0d+ worldCoords.y + (double)addedCoords.w)/ (double)cellSizeInDegrees.y);
 		// Flips so row 0 is the top (north) row.
 		destination.y= (float)size.y- 1.0f - destination.y;
-		// Ceil rounds fractional positions up, so a point inside a cell maps to the next higher
-		// index.
-		destination.x = Mathf.Ceil(destination.x);
+		// Floor keeps a point in the column that contains it; after the flip, Ceil does the same
+		// for the row.
+		destination.x = Mathf.Floor(destination.x);
 		destination.y = Mathf.Ceil(destination.y);
 		return destination;
 	}
@@ -120,8 +120,8 @@ public class GeoGrid
 			this.ProcessSize();
 		}
 		Vector2d destination= new Vector2d(0.0, 0.0);
-		destination.x= (180.0d+ worldCoords.x)/ (double)cellSizeInDegrees.x;
-		destination.y= (90.0d+ worldCoords.y - (double)addedCoords.z)/ (double)cellSizeInDegrees.y;
+		destination.x= (180.0d+ worldCoords.x + (double)addedCoords.x)/ (double)cellSizeInDegrees.x;
+		destination.y= (90.0d+ worldCoords.y + (double)addedCoords.w)/ (double)cellSizeInDegrees.y;
 		destination.y= (float)size.y- 1.0f - destination.y;
 		destination.x/= (double)size.x;
 		destination.y/= (double)size.y;
@@ -156,7 +156,7 @@ public class GeoGrid
 		double x= -position.y / planetRadius;
 		double y = System.Math.Sqrt (1 - (x * x));
 		double z = -position.x / (planetRadius * y);
-		Vector2d worldCoords= new Vector2d (System.Math.Asin (z) * Mathf.Rad2Deg - 180.0, System.Math.Acos (x) * Mathf.Rad2Deg - 90.0);
+		Vector2d worldCoords= new Vector2d (System.Math.Atan2 (-z, -position.z / (planetRadius * y)) * Mathf.Rad2Deg, System.Math.Acos (x) * Mathf.Rad2Deg - 90.0);
 		return worldCoords;
 	}
 }
