@@ -227,8 +227,8 @@ public class LightmappedArea : MonoBehaviour {
                 while (ie.MoveNext()) yield return ie.Current;
             }
 
-            // A single LightmapData is reused for every map. A map whose texture request is null
-            // keeps the previous map's texture in that field.
+            // Each map gets its own LightmapData, so a map whose texture request is null leaves
+            // that field empty.
             LightmapData data = new LightmapData();
 
             FLightmapsManager.StartLightmapEditing();
@@ -243,6 +243,7 @@ public class LightmappedArea : MonoBehaviour {
                     continue;
                 }
 
+                data = new LightmapData();
                 ResourcesStreamer.AssetRequest asset = map.lightmapFarRequest;
                 ResourcesStreamer.Load<Texture2D>(map.lightmapFar, ref asset);
                 map.lightmapFarRequest = asset;
@@ -426,9 +427,9 @@ public class LightmappedArea : MonoBehaviour {
     }
 
     private IEnumerator UnloadProbesAsync(List<StreamedLightprobeData> probes) {
-        // Probes are freed only while the loaded data still covers the current time; once the time
-        // has moved past it, this step does nothing.
-        if (!isLoadedProbeDataValid) yield break;
+        // Probes are freed whenever probe data is loaded, even after the time has moved past its
+        // span; with no loaded data this step does nothing.
+        if (loadedProbes == null) yield break;
         if (m_UnloadingProbes) yield break;
         m_UnloadingProbes = true;
         while (m_LoadingProbes) yield return null;
@@ -439,6 +440,7 @@ public class LightmappedArea : MonoBehaviour {
             for (int x = 0; x < probes.Count; x++) {
                 probe = probes[x];
                 if (probe != null && probe.loadedProbes != null) {
+                    if (probe.loadedProbes == LightmapSettings.lightProbes) LightmapSettings.lightProbes = null;
                     ResourcesStreamer.UnloadAsset(ref probe.lightProbesRequest);
                 }
             }
