@@ -1665,6 +1665,7 @@ public class LorsaVexConnection
 				if (p >= 0) {
 					p = baseUrl.IndexOf('/', p + 1);
 					if (p < 0) {
+						baseUrl	= baseUrl + "/";
 						p	= baseUrl.Length;
 					} else {
 						p++;
@@ -1673,7 +1674,7 @@ public class LorsaVexConnection
 					// A path that already starts with "sandbox" is left alone, so repeated calls
 					// do not stack the segment.
 					if ((V == null) || (V.IndexOf(pattern) != 0)) {
-						baseUrl		= string.Format("{0}{1}/{2}", baseUrl.Substring(0, p), pattern, V);
+						baseUrl		= string.Format("{0}{1}{2}", baseUrl.Substring(0, p), pattern, string.IsNullOrEmpty(V) ? "" : "/" + V);
 					}
 				}
 			} else {
