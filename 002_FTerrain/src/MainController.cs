@@ -127,8 +127,8 @@ public static class MainController {
 
 
     /// <summary>
-    /// Sets arcade physics, persists it under "AcMd" and then notifies listeners; listeners see the
-    /// difficulty already forced to Advanced.
+    /// Sets arcade physics, persists it under "AcMd" and then notifies listeners; with arcade on,
+    /// listeners see the difficulty already forced to Advanced.
     /// </summary>
     public static void SetArcadePhysics(bool st){
         arcadePhysics = st;
@@ -136,7 +136,11 @@ public static class MainController {
         // Arcade mode resets difficulty to Advanced without saving it; OnDifficultyModeChange also
         // refuses to save while arcadePhysics is true, so the stored df_ value is kept for when
         // arcade mode is turned off.
-        OnDifficultyModeChange(FDifficultyMode.Advanced, false);
+        if(st) {
+            OnDifficultyModeChange(FDifficultyMode.Advanced, false);
+        } else {
+            OnDifficultyModeChange(actualDifficulty, false);
+        }
         FPlayerPrefs.SetBool("AcMd", st, true, GameDatumMergeCondition.Always);
         if(onArcadeModeSet != null){
             onArcadeModeSet(arcadePhysics);

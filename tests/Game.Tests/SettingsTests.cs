@@ -258,6 +258,12 @@ namespace Game.Tests
             Assert.Equal(modes.selectedDifficultyPresetsButtonsColor, (Color)modes.arcadeModeButton.NormalBackgroundColor);
             Assert.Equal(FDifficultyMode.Advanced, MainController.actualDifficulty);
             Assert.Equal(FDifficultyMode.Pro, (FDifficultyMode)FPlayerPrefs.GetInt("df_def"));
+
+            // Back to realistic and a restart: the Pro preset saved for it comes back.
+            Rig.Click(modes.realisticModeButton);
+            EngineLoop.Reset();
+            Rig.InMenu();
+            Assert.Equal(FDifficultyMode.Pro, MainController.actualDifficulty);
         }
 
         [Fact]
