@@ -217,8 +217,8 @@ public class MemoryScavenger : MonoBehaviour
 		      (logOnlyIfMemDeltaIs == LogIfMemDeltaIs.GraterThan && memDelta >= memDeltaCmpValue) ||
 	          (logOnlyIfMemDeltaIs == LogIfMemDeltaIs.LessThan && memDelta <= memDeltaCmpValue) || 
 	          (logOnlyIfMemDeltaIs == LogIfMemDeltaIs.EqualTo && memDelta == memDeltaCmpValue) || 
-	          (logOnlyIfMemDeltaIs == LogIfMemDeltaIs.GreaterThenAbs && memDelta >= (memDeltaCmpValue>0?memDeltaCmpValue:-memDeltaCmpValue)) || 
-	          (logOnlyIfMemDeltaIs == LogIfMemDeltaIs.LessThanAbs && memDelta <= (memDeltaCmpValue>0?memDeltaCmpValue:-memDeltaCmpValue)) 
+	          (logOnlyIfMemDeltaIs == LogIfMemDeltaIs.GreaterThenAbs && Math.Abs(memDelta) >= (memDeltaCmpValue>0?memDeltaCmpValue:-memDeltaCmpValue)) || 
+	          (logOnlyIfMemDeltaIs == LogIfMemDeltaIs.LessThanAbs && Math.Abs(memDelta) <= (memDeltaCmpValue>0?memDeltaCmpValue:-memDeltaCmpValue)) 
 	        )
         )
         {
@@ -247,8 +247,8 @@ public class MemoryScavenger : MonoBehaviour
 		      (logOnlyIfMemDeltaIs == LogIfMemDeltaIs.GraterThan && unityMemDelta >= memDeltaCmpValue) ||
 	          (logOnlyIfMemDeltaIs == LogIfMemDeltaIs.LessThan && unityMemDelta < memDeltaCmpValue) || 
 	          (logOnlyIfMemDeltaIs == LogIfMemDeltaIs.EqualTo && unityMemDelta == memDeltaCmpValue) || 
-	          (logOnlyIfMemDeltaIs == LogIfMemDeltaIs.GreaterThenAbs && unityMemDelta >= (memDeltaCmpValue>0?memDeltaCmpValue:-memDeltaCmpValue)) || 
-	          (logOnlyIfMemDeltaIs == LogIfMemDeltaIs.LessThanAbs && unityMemDelta < (memDeltaCmpValue>0?memDeltaCmpValue:-memDeltaCmpValue)) 
+	          (logOnlyIfMemDeltaIs == LogIfMemDeltaIs.GreaterThenAbs && Math.Abs(unityMemDelta) >= (memDeltaCmpValue>0?memDeltaCmpValue:-memDeltaCmpValue)) || 
+	          (logOnlyIfMemDeltaIs == LogIfMemDeltaIs.LessThanAbs && Math.Abs(unityMemDelta) < (memDeltaCmpValue>0?memDeltaCmpValue:-memDeltaCmpValue)) 
 	        )
         )
         {
