@@ -27,11 +27,13 @@ public class OSM_Data
 
     /// <summary>
     /// Every node goes into baseNodes whether or not it is in the area; the area test is only
-    /// recorded in inDefinedArea. Both nodes and ways must be non-null.
+    /// recorded in inDefinedArea. A null nodes or ways array is treated as empty.
     /// </summary>
     public void FilterNodes(Vector2d lonLimits, Vector2d latLimits)
     {
         UnityEngine.Debug.Log("FilterNodes lon" + lonLimits.ToString() + " lat " + latLimits.ToString());
+        if (nodes == null) nodes = new OSMNode_Base[0];
+        if (ways == null) ways = new OSMN_Way[0];
 
         List<OSMNode_Base> bNodeLs = new List<OSMNode_Base>();
         List<OSMNode_Base> pNodeLs = new List<OSMNode_Base>();
