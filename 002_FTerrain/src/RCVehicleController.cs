@@ -118,7 +118,8 @@ public class RCVehicleController : VehicleController {
 		
 		if(servos != null)
 			for(int i=0; i<servos.Length; i++)
-				servos[i].BatterySetup(battery);
+				if(servos[i] != null)
+					servos[i].BatterySetup(battery);
 	}
 	
 	public override void VehicleObjectsSetup()
