@@ -137,8 +137,8 @@ public partial struct RawBuffer : IDisposable
 	public void Release()
 	{
 		NullRefCheck();
-		// A new buffer has RefCounter 0, so one Release frees it with no Retain; after one Retain,
-		// two Releases are needed.
+		// RefCounter counts the holders that retained the buffer: a new one has none, and the
+		// Release that takes it back to 0 frees it, so one Retain is undone by one Release.
 		if (--RefCounter <= 0) Free();
 	}
 
@@ -490,7 +490,7 @@ public partial struct RawBuffer : IDisposable
 
 	public override int GetHashCode()
 	{
-		return realPtr.ToInt32();
+		return realPtr.GetHashCode();
 	}
 
 	public void Dispose()
