@@ -858,9 +858,8 @@ public sealed class ResourcesStreamer : MonoBehaviour
 
 	void OnDestroy()
 	{
-		bAppQuit = true;
-
 		if (m_sharedStreamer == this){
+			bAppQuit = true;
 			
 			m_sharedStreamer = null;
 			
@@ -1181,7 +1180,7 @@ public sealed class ResourcesStreamer : MonoBehaviour
 
 			state = asset.m_LoadState;
 	
-			if (asset.inUnloadQueue || !asset.IsLoading){
+			if (asset.inUnloadQueue || !asset.IsLoading || asset.Forgotten){
 				// asset has been requested but it was not.
 				if (state == AssetRef.kLoadStateUnloaded){
 					
