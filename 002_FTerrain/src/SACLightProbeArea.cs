@@ -323,7 +323,12 @@ public class SACLightProbeArea : MonoBehaviour
                         }
                         else
                         {
+                            int first = probes.Count;
                             ProcessCollider(c, ref probes);
+                            for (int p = first; p < probes.Count; p++)
+                            {
+                                probes[p] = g.transform.InverseTransformPoint(transform.TransformPoint(probes[p]));
+                            }
 
                         }
                     }
@@ -564,8 +569,8 @@ public class SACLightProbeArea : MonoBehaviour
                     curPos.x = start.x + x * cSize;
                     curPos.z = start.z + z * cSize;
                     curPos.y = start.y + y * cSize;
-                    // Positions are local to this object, even when a group on a LightmappedArea
-                    // receives them in SetupLMAs.
+                    // Positions are local to this object; SetupLMAs converts them to the space of
+                    // the group on the LightmappedArea.
                     results.Add(transform.InverseTransformPoint(curPos));
                 }
             }
