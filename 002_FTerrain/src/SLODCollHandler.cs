@@ -145,9 +145,10 @@ public class SLODCollHandler {
 	}
 
 	public void UnloadAssets (StreamableAsset.ComponentRef[] componentStreamers, CollInstance[] componentInstances) {
-		// This requests the unload but leaves state unchanged.
+		// This requests the unload and marks the handler as unloaded.
 		if (state != 0) {
 			RequestAssetsUnload(componentStreamers, componentInstances);
+			state = 0;
 		}
 	}
 

@@ -166,7 +166,11 @@ where TInstance : ComponentInstance, new()
 	
 	public void UnloadAssets(StreamableAsset.ComponentRef[] componentStreamers, TInstance[] componentInstances)
 	{
-		if(this.state != 0) RequestAssetsUnload(componentStreamers, componentInstances);
+		if(this.state != 0)
+		{
+			RequestAssetsUnload(componentStreamers, componentInstances);
+			this.state = 0;
+		}
 	}
 		
 	private void RequestAssetsUnload(StreamableAsset.ComponentRef[] componentStreamers, TInstance[] componentInstances)
