@@ -334,18 +334,18 @@ public class SceneControllerGame : SceneController
         }
         else
         {
-            Debug.Log("Scenario "+FGameData.actualScenario.name);
+            Debug.Log("Scenario "+(FGameData.actualScenario != null ? FGameData.actualScenario.name : "null"));
             Debug.Log(" game mode "+FGameData.actualGameMode.name);
             Debug.Log(" track "+FGameData.actualTrack.id);
 
-            if (FGameData.actualScenario == null)
+            if (FGameData.actualScenario != null)
             {
                 MainController.gameModeHandler.LoadGameMode(FGameData.actualScenario.scenarioScene,
                                                         FGameData.actualGameMode.name, FGameData.actualTrack.id);
-                Debug.LogError("SceneController Scenario is null");
             }
             else
             {
+                Debug.LogError("SceneController Scenario is null");
                 MainController.gameModeHandler.LoadGameModeForActualScene(FGameData.actualGameMode.name, FGameData.actualTrack.id);
                 
             }
