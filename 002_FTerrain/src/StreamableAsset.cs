@@ -143,6 +143,7 @@ public class StreamableAsset : MonoBehaviour
             int count = Length;
             if (count > 0)
             {
+                if (requests == null) { requests = new ResourcesStreamer.AssetRequest[count]; }
                 for (int i = 0; i < count; i++)
                 {
                     // Passed by ref so the streamer can store its handle in the array slot, where
@@ -365,8 +366,10 @@ public class StreamableAsset : MonoBehaviour
                 animator.clip = null;
             }
 
-            // Only loaded is cleared here. The retain count and loadingAsync are left as they are.
+            // loaded is cleared here. The retain count is left as it is, and loadingAsync is
+            // cleared only when no RequestLoadAssets call is outstanding.
             loaded = false;
+            if (loadRetainCount < 1) { loadingAsync = false; }
         }
         public void UnsetComponent()
         {
