@@ -910,9 +910,9 @@ public class StreamableLODGroup : MonoBehaviour
 		    // stays shown until the next LOD has loaded.
 		    if (cLOD != cLODCount && !nextLOD.isLoaded)
 			{
-				if ( nextLOD.state == MyLOD.State.Unloaded )
+				if ( nextLOD.state == MyLOD.State.Unloaded && this.loader == null )
 				{
-					// This replaces any running loader without finishing it.
+					// Only one loader runs at a time; other LODs wait for later frames.
 					this.loader = this.LoadLOD(nextLOD, cLOD);
 				}
 			}
