@@ -40,8 +40,12 @@ public class TerrainCell: MonoBehaviour {
 			grassCellYieldThreshold			= 32;
 			grassPrototypes					= new FDetailPrototype[4];
 		}
+		[System.NonSerialized]
+		private bool			initialized;
 		public void Initialize() {
-			// Scales radius and view distances by lodMultiplier; repeat calls scale again.
+			// Scales radius and view distances by lodMultiplier; repeat calls leave them as they are.
+			if (initialized) return;
+			initialized						= true;
 			grassLodRadius	*=	lodMultiplier;
 			grassMinViewDist*=	lodMultiplier;
 			grassMaxViewDist*=	lodMultiplier;
@@ -402,7 +406,7 @@ public class TerrainCell: MonoBehaviour {
 
 		// initialize quad lod grid
 		grassSetup				= grassSetups[grassSetupId];
-		// Initialize multiplies in place, so each call on the same GrassSetup compounds the
+		// Initialize multiplies in place, once per GrassSetup, so repeat calls do not compound the
 		// lodMultiplier.
 		grassSetup.Initialize();
 
