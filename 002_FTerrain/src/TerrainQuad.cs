@@ -168,16 +168,16 @@ public struct  TerrainQuad
 				Vector3 p3 = vertices [3];
 	      
 	      
-				Vector3 d1 = p0 - p1;
-				Vector3 d2 = p2 - p3;
+				Vector3 d1 = p2 - p0;
+				Vector3 d2 = p3 - p1;
 	       
 				// Projects each diagonal onto side 0 so that the later differences measure each
 				// triangle's height above that side.
-				Vector3 d1Proj = p1 + Vector3.Project (d1, s1);
-				Vector3 d2Proj = p3 + Vector3.Project (d2, s1);
+				Vector3 d1Proj = p0 + Vector3.Project (d1, s1);
+				Vector3 d2Proj = p1 + Vector3.Project (d2, s1);
 				 
-				Vector3 usefullD1 = p0 - d1Proj;
-				Vector3 usefullD2 = p1 - d2Proj;
+				Vector3 usefullD1 = p2 - d1Proj;
+				Vector3 usefullD2 = p3 - d2Proj;
 	      
 				// area of two triangles : 
 				area = s1.magnitude * (usefullD1.magnitude + usefullD2.magnitude) * 0.5f;
