@@ -198,7 +198,8 @@ public class FGameGUIControllerRC : FGameGUIController
 	/// <param name="st">St.</param>
 	public void NavArrow(bool st)
 	{
-		navArrow.active = st;
+		if(navArrow != null)
+			navArrow.active = st;
 	}
 
 	/// <summary>
@@ -457,7 +458,7 @@ public class FGameGUIControllerRC : FGameGUIController
 		if(!hiddenStatus)
 		{
 			gameGUIMainPanel.ShowPanel();
-			ToggleMap(true);
+			ToggleMap(GameController.sceneController.mapMode != FGameMapMode.None);
 		}else
 		{
 			ToggleMap(false);

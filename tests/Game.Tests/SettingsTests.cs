@@ -63,8 +63,8 @@ namespace Game.Tests
             Assert.Equal(new Color32[] { Color.green, Color.gray, Color.gray }, s.difficulty.difficultyPresetsButtons.Skip(1).Select(b => b.NormalBackgroundColor));
             Assert.True(s.difficulty.heliDifficultyPanel.IsVisible);
             FGUIDifficultySettingDisp[] info = { s.difficulty.stabInfoDisplay, s.difficulty.inertiaInfoDisplay, s.difficulty.throttleInfoDisplay };
-            Assert.Equal(new[] { "Throttle", "Speed damping", "Attitude hold" }, info.Select(d => d.topDispText.Text));
-            Assert.Equal(new[] { "The stick sets the rotor's power", "Light: it slows down a little by itself", "Strong: it levels itself slowly" }, info.Select(d => d.mainText.Text));
+            Assert.Equal(new[] { "Attitude hold", "Speed damping", "Throttle" }, info.Select(d => d.topDispText.Text));
+            Assert.Equal(new[] { "Strong: it levels itself slowly", "Light: it slows down a little by itself", "The stick sets the rotor's power" }, info.Select(d => d.mainText.Text));
             s.audio.masterVolumeSlider.Value = 40f;
             Rig.Click(s.close);
 
@@ -85,7 +85,8 @@ namespace Game.Tests
 
             Assert.Equal(0.4f, AudioListener.volume, 3);
             Assert.Equal(0.6f, FMainAudioController.GetLayerPrototype(FAudioLayer.Effects).layerVolume, 3);
-            Assert.Equal(0.6f, FMainAudioController.GetLayerPrototype(FAudioLayer.ServoMotors).layerVolume, 3);
+            // The servos have their own slider, which the effects slider leaves alone.
+            Assert.Equal(1f, FMainAudioController.GetLayerPrototype(FAudioLayer.ServoMotors).layerVolume, 3);
             Assert.Equal(0.3f, FMainAudioController.GetLayerPrototype(FAudioLayer.Music).layerVolume, 3);
             Assert.Equal(0.2f, FMainAudioController.GetLayerPrototype(FAudioLayer.Engines).layerVolume, 3);
             Assert.Equal("30", s.audio.musicLabel.Text);
@@ -97,9 +98,13 @@ namespace Game.Tests
 
             EngineLoop.Reset();
             AudioListener.volume = 1f;
-            Rig.InMenu();
+            s = Rig.InMenu();
             Assert.Equal(0.4f, AudioListener.volume, 3);
             Assert.Equal(0.3f, FMainAudioController.GetLayerPrototype(FAudioLayer.Music).layerVolume, 3);
+            // Opened again, the effects slider takes its saved value and leaves the engines' alone.
+            Rig.Click(s.MenuButton("SettingsButton"));
+            Assert.Equal(0.2f, FMainAudioController.GetLayerPrototype(FAudioLayer.Engines).layerVolume, 3);
+            Assert.Equal(20f, s.audio.engineSlider.Value, 3);
         }
 
         [Fact]
@@ -253,6 +258,12 @@ namespace Game.Tests
             Assert.Equal(modes.selectedDifficultyPresetsButtonsColor, (Color)modes.arcadeModeButton.NormalBackgroundColor);
             Assert.Equal(FDifficultyMode.Advanced, MainController.actualDifficulty);
             Assert.Equal(FDifficultyMode.Pro, (FDifficultyMode)FPlayerPrefs.GetInt("df_def"));
+
+            // Back to realistic and a restart: the Pro preset saved for it comes back.
+            Rig.Click(modes.realisticModeButton);
+            EngineLoop.Reset();
+            Rig.InMenu();
+            Assert.Equal(FDifficultyMode.Pro, MainController.actualDifficulty);
         }
 
         [Fact]
