@@ -242,6 +242,7 @@ public class FGUIPauseMenu : FGUIBasePanel
 		/// </summary>
 		private void ProcessGameData()
 		{
+				// allInfos starts empty on every call, with or without scene display info.
 				allInfos = new List<FSingleDataInfo>();
 				
 				if(GameController.sceneController != null && GameController.sceneController.displayInfo != null)
@@ -250,9 +251,6 @@ public class FGUIPauseMenu : FGUIBasePanel
 						{
 								gameInfoTitle.Text = string.Empty + GameController.sceneController.displayInfo.sceneName;
 						}
-						
-						// allInfos starts empty on every call, with or without scene display info.
-						allInfos = new List<FSingleDataInfo>();
 						
 						if(GameController.sceneController.displayInfo.data != null)
 						{

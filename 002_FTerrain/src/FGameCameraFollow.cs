@@ -504,8 +504,9 @@ public class FGameCameraFollow : FGameCamera
         {
             // Entering an orbit starts from the camera's current angles, so the view does not
             // jump.
-            x = (Quaternion.Inverse(actualTarget.targetTransform.rotation) * thisTransform.rotation).eulerAngles.y;
-            y = (Quaternion.Inverse(actualTarget.targetTransform.rotation) * thisTransform.rotation).eulerAngles.x;
+            Vector3 relativeAngles = (Quaternion.Inverse(actualTarget.targetTransform.rotation) * thisTransform.rotation).eulerAngles;
+            x = relativeAngles.y;
+            y = relativeAngles.x;
         }
         else
         {

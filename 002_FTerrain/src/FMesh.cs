@@ -987,7 +987,6 @@ public class FMesh : ScriptableObject {
 		int floorX = Mathf.FloorToInt(gridX);
 		int floorY = Mathf.FloorToInt(gridY);
 		int baseIndex = floorX + resX * floorY;
-		Vector2 baseUv = uv[baseIndex];
 		// Per-cell fractions, so the half-split test is in cell units.
 		Vector2 localUv = new Vector2(gridX - floorX, gridY - floorY);
 		Triangle triangle = new Triangle();

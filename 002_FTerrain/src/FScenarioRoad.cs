@@ -166,7 +166,7 @@ public class FScenarioRoad : MonoBehaviour {
 						sn.transform.position = ((GameObject)node.splineNodes[0]).transform.position;
 						sn.transform.parent = newSplineObj.transform;
 					}else{
-						FSingleRoadInfo shared = road.info.roadSegments.FirstOrDefault(s => !usedRoadInfos.Contains(s) && s.HasSameNode(node));
+						FSingleRoadInfo shared = GetSharedRoad(road.info.roadSegments, node, usedRoadInfos);
 						// A shared node also picks the next segment, but only one that is not
 						// already used.
 						if(shared != null && !usedRoadInfos.Contains(shared)){
@@ -306,11 +306,11 @@ public class FScenarioRoad : MonoBehaviour {
 		return curMin.sqrMagnitude;
 	}
 
-	public FSingleRoadInfo GetSharedRoad(FSingleRoadInfo[] segments, OSMNode_Base node)
+	public FSingleRoadInfo GetSharedRoad(FSingleRoadInfo[] segments, OSMNode_Base node, List<FSingleRoadInfo> skip = null)
 	{
 		if(segments != null){
 			for(int i=0;i<segments.Length;i++){
-				if(segments[i].HasSameNode(node)){
+				if(segments[i].HasSameNode(node) && (skip == null || !skip.Contains(segments[i]))){
 					return segments[i];
 				}
 			}

@@ -86,14 +86,12 @@ public class FSocialPlatformGameCenter_iOS : FSocialPlatform {
 	}
 	
 	/// <summary>
-	/// m_isLoggingIn is cleared on the immediate failure, so later Login calls run this block
+	/// m_isLoggingIn is not set on the immediate failure, so later Login calls run this block
 	/// again.
 	/// </summary>
 	protected override void Internal_Login() {
 		if(!m_isLoggingIn) {
-			m_isLoggingIn = true;
 			m_isLoggedIn = false;
-			m_isLoggingIn = false;
 			OnLoggedIn(false, "Unsupported Platform!");
 		}
 	}

@@ -607,9 +607,7 @@ namespace FTerrain
                     case TextureEditMode.Multiply:
                         {
                             // Multiply
-                            primaryColor = editData[i];
-                            primaryColor = Color.Lerp(editData[i], editData[i] * secondaryColor, brushTotalIntensity);
-                            editData[i] = primaryColor;
+                            editData[i] = Color.Lerp(editData[i], editData[i] * secondaryColor, brushTotalIntensity);
                             break;
                         }
                     case TextureEditMode.Add:
