@@ -511,8 +511,8 @@ public class TouchJoystickArea : MonoBehaviour
             }
             else
             {
-                aPositionOffset.x = wPs.x * tmpScreen.x + tmpScreen.x * touchAreaPercentages.width;
-                aPositionOffset.y = wPs.y * tmpScreen.y + tmpScreen.y * touchAreaPercentages.height;
+                aPositionOffset.x = wPs.x * tmpScreen.x;
+                aPositionOffset.y = wPs.y * tmpScreen.y;
             }
         }
         else
