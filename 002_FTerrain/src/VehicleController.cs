@@ -433,7 +433,10 @@ public class VehicleController : MonoBehaviour {
 		{
 			for(int i = 0; i < vehicleColliders.Length; i++)
 			{
-				tmpVehicleColliders.Add(vehicleColliders[i]);
+				if(vehicleColliders[i] != null)
+				{
+					tmpVehicleColliders.Add(vehicleColliders[i]);
+				}
 			}
 		}
 		
