@@ -27,7 +27,8 @@ public class VehicleHomesController : MonoBehaviour
             for (int i = 0; i < homes.Length; i++)
             {
                 // A home's id is its index in homes, so ids stay in step with array positions.
-                homes[i].homeId = i;
+                if (homes[i] != null)
+                    homes[i].homeId = i;
             }
         }
     }
