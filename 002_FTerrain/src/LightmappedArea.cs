@@ -229,7 +229,7 @@ public class LightmappedArea : MonoBehaviour {
 
             // Each map gets its own LightmapData, so a map whose texture request is null leaves
             // that field empty.
-            LightmapData data = new LightmapData();
+            LightmapData data;
 
             FLightmapsManager.StartLightmapEditing();
 
