@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Geo coordinates (issue 5): a longitude and latitude found in the planet database through its
+    /// Geo coordinates: a longitude and latitude found in the planet database through its
     /// GeoGrid, as the terrain reads its elevation.
     /// </summary>
     public class GeoTests : EngineTest
