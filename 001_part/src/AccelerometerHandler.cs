@@ -60,7 +60,7 @@ public class AccelerometerHandler : MonoBehaviour
 		{
 			// Processing can only be switched on when both are present; otherwise the flag stays
 			// as it was. Any value that is not a bool throws on the cast.
-			if (storedGravity != null && (UnityEngine.Object)gravityTransform != (UnityEngine.Object)null)
+			if (storedGravity != null && gravityTransform != null)
 			{
 				this.p_processAccelerometer = ((bool)(value));
 				
@@ -90,7 +90,7 @@ public class AccelerometerHandler : MonoBehaviour
 	
 	public virtual void Calibrate()
 	{
-		if ((this.p_processAccelerometer && storedGravity != null) && (UnityEngine.Object)gravityTransform != (UnityEngine.Object)null)
+		if ((this.p_processAccelerometer && storedGravity != null) && gravityTransform != null)
 		{
 			this.screenOrientation = UnityEngine.Screen.orientation;
 			this.UpdateGravity();
