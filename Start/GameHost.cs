@@ -110,8 +110,7 @@ namespace Start
 		/// </summary>
 		public static P Panel<P>(string name, Transform parent, Action<P> set = null) where P : FGUIBasePanel
 		{
-			dfPanel df = Control<dfPanel>(name, parent);
-			return Add(df.gameObject, set);
+			return Add(Control<dfPanel>(name, parent).gameObject, set);
 		}
 
 		/// <summary>
