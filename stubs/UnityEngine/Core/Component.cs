@@ -164,8 +164,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(string methodName, object value)
         {
-            object result = EngineLoop.InvokeWithResult(this, methodName, value);
-            IEnumerator routine = result as IEnumerator;
+            IEnumerator routine = EngineLoop.InvokeWithResult(this, methodName, value) as IEnumerator;
             if (routine == null)
             {
                 Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");

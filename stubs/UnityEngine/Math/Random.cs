@@ -77,8 +77,7 @@ namespace UnityEngine
         {
             get
             {
-                Vector3 v = onUnitSphere;
-                return v * (float)Math.Pow(value, 1.0 / 3.0);
+                return onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0);
             }
         }
 

@@ -379,8 +379,7 @@ namespace UnityEngine
             List<Action> messages = new List<Action>();
             foreach (var pair in now)
             {
-                string phase = before.ContainsKey(pair.Key) ? "Stay" : "Enter";
-                QueuePair(messages, pair.Value, phase);
+                QueuePair(messages, pair.Value, before.ContainsKey(pair.Key) ? "Stay" : "Enter");
             }
             foreach (var pair in before)
             {
@@ -486,8 +485,7 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                object r = EngineLoop.InvokeWithResult(c, method, arg);
-                IEnumerator routine = r as IEnumerator;
+                IEnumerator routine = EngineLoop.InvokeWithResult(c, method, arg) as IEnumerator;
                 if (routine != null)
                 {
                     EngineLoop.StartCoroutine((MonoBehaviour)c, routine, method);
