@@ -365,7 +365,7 @@ namespace UnityEngine
 
         static GameObject MakeInstance(GameObject prefab, Vector3 position, Quaternion rotation, int group, NetworkViewID[] ids, int sender)
         {
-            GameObject go = (GameObject)Object.Instantiate(prefab, position, rotation);
+            GameObject go = Object.Instantiate(prefab, position, rotation);
             NetworkView[] views = go.GetComponentsInChildren<NetworkView>(true);
             for (int i = 0; i < views.Length && i < ids.Length; i++)
             {
