@@ -16,7 +16,7 @@ namespace UnityEngine
         double filterCursor;
         float[] output = new float[FilterFrames * FilterChannels];
         MonoBehaviour[] filters;
-        int filtersOf;
+        int componentCountAtLookup;
         float volumeValue = 1f, pitchValue = 1f, panLevelValue = 1f;
         bool playing, paused;
         float playStart, startPos, pausedPos, pendingTime, oneShotEnd = -1f;
@@ -217,10 +217,10 @@ namespace UnityEngine
         // The scripts with OnAudioFilterRead, looked up again when the object's components change.
         MonoBehaviour[] Filters()
         {
-            if (filters == null || filtersOf != gameObject.components.Count)
+            if (filters == null || componentCountAtLookup != gameObject.components.Count)
             {
                 filters = GetComponents<MonoBehaviour>().Where(m => FilterMethod(m) != null).ToArray();
-                filtersOf = gameObject.components.Count;
+                componentCountAtLookup = gameObject.components.Count;
             }
             return filters.Where(m => m && m.enabled).ToArray();
         }
