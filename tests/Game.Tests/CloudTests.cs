@@ -12,7 +12,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The account and cloud jobs (accounts and login, progress, stats, scoreboards, news, codes, purchases, the offline save) through the program's managers and the
+    /// The account and cloud features (accounts and login, progress, stats, scoreboards, news, codes, purchases, the offline save) through the program's managers and the
     /// persistent GUI, against the server stand-in started for each test.
     /// </summary>
     public class CloudTests : EngineTest
@@ -170,7 +170,7 @@ namespace Game.Tests
         }
         #endregion
 
-        #region jobs
+        #region player flows
         [Fact]
         public void FirstStartCreatesTheAccountAndLogsInAndTheNextStartLogsItInAgain()
         {

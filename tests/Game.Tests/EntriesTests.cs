@@ -8,9 +8,9 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The entries a user clicks to reach the account panel (D4, D5), the leaderboards (D8), the
-    /// achievement pop-up (D9), the video step buttons and slider ranges (C3, C4), the start
-    /// location (B6), the menu camera's zoom (B1) and the web banner (G9), from the program's start.
+    /// The entries a user clicks to reach the account panel, the leaderboards, the
+    /// achievement pop-up, the video step buttons and slider ranges, the start
+    /// location, the menu camera's zoom and the web banner, from the program's start.
     /// </summary>
     public class EntriesTests : ProgramTest
     {

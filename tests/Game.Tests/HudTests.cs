@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The in-game HUD jobs on the game scene Start builds: the
+    /// The in-game HUD on the game scene Start builds: the
     /// cameras, the HUD and the out-of-scenario warning, the map, the vehicle switch.
     /// </summary>
     public class HudTests : EngineTest

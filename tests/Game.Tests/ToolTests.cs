@@ -10,7 +10,7 @@ namespace Game.Tests
 {
     public class ToolTests : ProgramTest
     {
-        // ---- H1: debug window ----
+        // ---- debug window ----
 
         [Fact]
         public void DebugWindowListsTheRegisteredTicket()
@@ -49,7 +49,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "throttle 0.5" }, GUI.drawnLabels);
         }
 
-        // ---- H2, H3 in a development build (Start's --development) ----
+        // ---- in a development build (Start's --development) ----
 
         [Fact]
         public void ADevelopmentBuildsSceneLauncherLoadsItsSceneThroughTheNeutralScene()
@@ -107,7 +107,7 @@ namespace Game.Tests
             }
         }
 
-        // ---- H3: memory profiling ----
+        // ---- memory profiling ----
 
         [Fact]
         public void MemorySnapshotIsWrittenAndALeakedObjectIsFound()
@@ -175,7 +175,7 @@ namespace Game.Tests
             Assert.All(finder.referencers, r => Assert.Equal(new[] { "mainCamera.SimpleVehicleSwitcher (UnityEngine.GameObject)" }, r.props));
         }
 
-        // ---- H7: collider replacement ----
+        // ---- collider replacement ----
 
         [Fact]
         public void CollReplacerToolReplacesAMeshColliderByABox()
@@ -209,7 +209,7 @@ namespace Game.Tests
             Assert.Null(shed.GetComponent<MeshCollider>());
         }
 
-        // ---- H6: screenshots ----
+        // ---- screenshots ----
 
         [Fact]
         public void HiResShotWritesAPngOfTheAskedSize()
@@ -249,7 +249,7 @@ namespace Game.Tests
             Assert.Equal((40, 30), PngSize(png));
         }
 
-        // ---- H5: local scoreboard tester ----
+        // ---- local scoreboard tester ----
 
         [Fact]
         public void LocalScoreboardTesterStoresAndRanksScores()
@@ -298,7 +298,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "1\t\tCid\t\t\t200", "2\t\tBob\t\t\t250", "3\t\tDee\t\t\t260", "4\t\tAnn\t\t\t300" }, GUI.drawnLabels);
         }
 
-        // ---- H8: OpenStreetMap road import ----
+        // ---- OpenStreetMap road import ----
 
         [Fact]
         public void OsmImportBuildsARoadSplineFromTheMapFile()
@@ -339,7 +339,7 @@ namespace Game.Tests
             Assert.True(data.GetNode("4").inDefinedArea);
         }
 
-        // ---- H4: RPC tester ----
+        // ---- RPC tester ----
 
         [Fact]
         public void RpcTesterCallReachesItsOwnPeer()

@@ -145,7 +145,7 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// The vehicle jobs (flight, stabilizer, crash and reset, battery, weapons and pickups) on the Start program's trainer in its game scene,
+    /// The vehicle's features (flight, stabilizer, crash and reset, battery, weapons and pickups) on the Start program's trainer in its game scene,
     /// and the rules they rest on.
     /// </summary>
     public class VehicleTests : EngineTest
@@ -375,7 +375,7 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// The vehicle jobs from the program's start: the vehicle, its colour and
+    /// The vehicle from the program's start: the vehicle, its colour and
     /// the physics chosen in the menu, flown from its home in the game scene the builders make.
     /// </summary>
     public class FlightFromTheMenuTests : ProgramTest

@@ -91,7 +91,7 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// World jobs in the game scene the program builds: the level's daytime with the
+    /// The world in the game scene the program builds: the level's daytime with the
     /// sun and sky, the wind with the sock and the fan, the sound layers, one-shots, ambience and
     /// music, and the device's and the scene's platform settings.
     /// </summary>
