@@ -269,9 +269,7 @@ namespace CloudServer
             }
             if (f["a"] == "cm")
             {
-                string mail = f["m"];
-                Reply r = SetMail(a, mail);
-                return r ?? Reply.Ok();
+                return SetMail(a, f["m"]) ?? Reply.Ok();
             }
             return Reply.Fail(Codes.BadRequest);
         }

@@ -107,8 +107,7 @@ namespace Game.Tests
             BootAndLogIn();
             DemoScript.ChooseAndPlay();
             Until(StartPanelShown);
-            FGUIPauseMenu start = GameController.sceneGUIController.pauseMenu;
-            Click(start.playButton);
+            Click(GameController.sceneGUIController.pauseMenu.playButton);
             Until(() => GameController.gameMode.gameStarted);
             return GameController.localPlayer.actualVehicle;
         }
