@@ -75,7 +75,7 @@ public class FGUIInputMapPanel : FGUIBasePanel
 
 		for(int i = 0; i < ids.Count; i++)
 		{
-			GameObject go = holder != null ? holder.AddPrefab(inputPrefab.gameObject, false).gameObject : (GameObject)Instantiate(inputPrefab.gameObject);
+			GameObject go = holder != null ? holder.AddPrefab(inputPrefab.gameObject, false).gameObject : Instantiate(inputPrefab.gameObject);
 			FGUI_SingleInputController row = go.GetComponent<FGUI_SingleInputController>();
 
 			row.inputId = ids[i];

@@ -136,7 +136,7 @@ public class FGUINavigationArrow : MonoBehaviour
 			return;
 		}
 
-		FGUINavigationArrow_Target ta = ((GameObject)Instantiate(targetArrowPrototype.gameObject)).GetComponent<FGUINavigationArrow_Target>();
+		FGUINavigationArrow_Target ta = Instantiate(targetArrowPrototype.gameObject).GetComponent<FGUINavigationArrow_Target>();
 		ta.transform.parent = targetArrowPrototype.transform.parent;
 		ta.transform.localPosition = targetArrowPrototype.transform.localPosition;
 		// Activated once so its Awake runs before it is given the target.

@@ -16,7 +16,7 @@ public class FGameModeAiRace : FGameModeSimpleRace
 	{
 		for(int i = 0; i < aiPilots.Length; i++)
 		{
-			FPlayer pilot = (FPlayer)Instantiate(aiPilots[i].player);
+			FPlayer pilot = Instantiate(aiPilots[i].player);
 			pilot.gameObject.SetActive(true);
 			// The autopilot drives its own copies of the input channels.
 			pilot.inputs = MainController.inputController.GetAllInputsCopy(false);

@@ -137,7 +137,7 @@ public class FGameModeHandler : MonoBehaviour
 		loadedResourceItem = item;
 		GameController.gameModeResource = sc.gameModeRootPath + "/" + item.mainResource.resourceName;
 
-		GameObject go = (GameObject)Instantiate(prefab);
+		GameObject go = Instantiate(prefab);
 		FGameMode mode = go.GetComponent<FGameMode>();
 
 		if(mode == null)

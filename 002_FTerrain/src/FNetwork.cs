@@ -684,7 +684,7 @@ public static class FNetwork
         s_spawning = spawnEvent;
         try
         {
-            GameObject go = UnityEngine.Object.Instantiate(prefab, spawnEvent.position, spawnEvent.rotation) as GameObject;
+            GameObject go = UnityEngine.Object.Instantiate(prefab, spawnEvent.position, spawnEvent.rotation);
             List<FNetView> views = RootViews(go);
             for(int i = 0; i < views.Count && i < ids.Length; i++)
             {
