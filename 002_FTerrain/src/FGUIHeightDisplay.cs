@@ -59,11 +59,11 @@ public class FGUIHeightDisplay : MonoBehaviour
 		}
 
 		int v = FPlayerPrefs.GetInt(kPrefKey, true);
-		if(v == 0)
+		if(v == (int)FGUIHeightDisplayType.Ground)
 		{
 			heightType = FGUIHeightDisplayType.Ground;
 		}
-		else if(v == 1)
+		else if(v == (int)FGUIHeightDisplayType.Sea)
 		{
 			heightType = FGUIHeightDisplayType.Sea;
 		}
