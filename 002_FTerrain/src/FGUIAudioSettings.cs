@@ -169,12 +169,12 @@ public class FGUIAudioSettings : FGUIGeneralSubPanel {
     public void SetSoundEffectsVolume(dfControl cnt, float value) {
         // The effects slider applies its value to every layer through SetAllLayersVolumes, except
         // the engine layer and, where the layout has its slider, the servo layer, which keep theirs.
-        float engines = FMainAudioController.GetLayerPrototype(FAudioLayer.Engines).layerVolume;
-        float servos = FMainAudioController.GetLayerPrototype(FAudioLayer.ServoMotors).layerVolume;
+        float engineVolume = FMainAudioController.GetLayerPrototype(FAudioLayer.Engines).layerVolume;
+        float servoVolume = FMainAudioController.GetLayerPrototype(FAudioLayer.ServoMotors).layerVolume;
         FMainAudioController.SetAllLayersVolumes(value / 100.0F);
-        FMainAudioController.SetVolume(FAudioLayer.Engines, engines);
+        FMainAudioController.SetVolume(FAudioLayer.Engines, engineVolume);
         if (servoMotorSlider != null) {
-            FMainAudioController.SetVolume(FAudioLayer.ServoMotors, servos);
+            FMainAudioController.SetVolume(FAudioLayer.ServoMotors, servoVolume);
         }
         UpdateSoundEffectsLabel();
     }
