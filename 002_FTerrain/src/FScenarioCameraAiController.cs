@@ -97,7 +97,6 @@ public class FScenarioCameraAiController : MonoBehaviour
             aiCnt.PlayerSetup(player);
             aiCnt.ResetPath();
         }
-        // This line has its own null check, like the earlier uses of vehicle.
         if (vehicle != null)
         {
             vehicle.ToggleVehicle(true);
