@@ -3,8 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    // Partial so that the Camera overload of CalculateFrustumPlanes can live with the object model.
-    public static partial class GeometryUtility
+    public static class GeometryUtility
     {
         // Planes from a world-to-projection matrix (Gribb-Hartmann), normals pointing inward,
         // in Unity's order: left, right, bottom, top, near, far.

@@ -74,8 +74,6 @@ namespace UnityEngine
             }
         }
 
-        // Height at a heightmap sample, in world units.
-
         // Bilinear height at normalized coordinates (0..1 across the terrain), in world units.
         public float GetInterpolatedHeight(float x, float y)
         {
