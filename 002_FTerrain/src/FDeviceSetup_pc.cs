@@ -12,6 +12,7 @@ public class FDeviceSetup_pc : FDeviceSetup {
 	const string kShadowDistKey = "FDS_pc_shadowDist";
 	const string kVSyncKey = "FDS_pc_vSync";
 	const string kLodBiasKey = "FDS_pc_lodBias";
+	const string kMaximumLODLevelKey = "FDS_pc_maxLod";
 	const string kMasterTextureLimitKey = "FDS_pc_texLimit";
 	const string kResolutionWidthKey = "FDS_pc_resW";
 	const string kResolutionHeightKey = "FDS_pc_resH";
@@ -31,6 +32,7 @@ public class FDeviceSetup_pc : FDeviceSetup {
 	public float customShadowDist;
 	public int customVSyncCount;
 	public float customLodBias;
+	public int customMaximumLODLevel;
 	public int customMasterTextureLimit;
 
 	public bool customFullScreen;
@@ -70,6 +72,7 @@ public class FDeviceSetup_pc : FDeviceSetup {
 		customShadowDist = PlayerPrefs.GetFloat(kShadowDistKey, QualitySettings.shadowDistance);
 		customVSyncCount = PlayerPrefs.GetInt(kVSyncKey, QualitySettings.vSyncCount);
 		customLodBias = PlayerPrefs.GetFloat(kLodBiasKey, QualitySettings.lodBias);
+		customMaximumLODLevel = PlayerPrefs.GetInt(kMaximumLODLevelKey, QualitySettings.maximumLODLevel);
 		customMasterTextureLimit = PlayerPrefs.GetInt(kMasterTextureLimitKey, QualitySettings.masterTextureLimit);
 
 		if (wantedQualityId == customQualityId)
@@ -99,6 +102,7 @@ public class FDeviceSetup_pc : FDeviceSetup {
 		QualitySettings.shadowDistance = customShadowDist;
 		QualitySettings.vSyncCount = customVSyncCount;
 		QualitySettings.lodBias = customLodBias;
+		QualitySettings.maximumLODLevel = customMaximumLODLevel;
 		QualitySettings.masterTextureLimit = customMasterTextureLimit;
 	}
 
@@ -107,6 +111,7 @@ public class FDeviceSetup_pc : FDeviceSetup {
 		PlayerPrefs.SetFloat(kShadowDistKey, customShadowDist);
 		PlayerPrefs.SetInt(kVSyncKey, customVSyncCount);
 		PlayerPrefs.SetFloat(kLodBiasKey, customLodBias);
+		PlayerPrefs.SetInt(kMaximumLODLevelKey, customMaximumLODLevel);
 		PlayerPrefs.SetInt(kMasterTextureLimitKey, customMasterTextureLimit);
 		PlayerPrefs.Save();
 	}

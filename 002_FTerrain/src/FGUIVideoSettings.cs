@@ -509,6 +509,7 @@ public class FGUIVideoSettings : FGUIGeneralSubPanel {
 			deviceInfoPc.customShadowDist = cached_shadowDistance;
 			deviceInfoPc.customVSyncCount = cached_vSyncCount;
 			deviceInfoPc.customLodBias = cached_lodBias;
+			deviceInfoPc.customMaximumLODLevel = cached_maximumLODLevel;
 			deviceInfoPc.customMasterTextureLimit = cached_masterTextureLimit;
 
 			deviceInfoPc.SaveCustomQualitySettings();
@@ -592,15 +593,18 @@ public class FGUIVideoSettings : FGUIGeneralSubPanel {
 	#region INITIALIZE
 	
 	/// <summary>
-	/// The cached resolution width and height are not reset here; they change only when a
-	/// resolution is picked in the dropdown.
+	/// The cached resolution is reset to the live screen size, so only a resolution picked in the
+	/// dropdown after this counts as a change.
 	/// </summary>
 	private void InitializeCachedVariables(int qualityLevel = -1) {
+		cached_resolution_width = FGVS_SCREEN_WIDTH;
+		cached_resolution_height = FGVS_SCREEN_HEIGHT;
 		cached_masterTextureLimit = deviceInfoPc.customMasterTextureLimit;
 		cached_antiAliasing = deviceInfoPc.customQualityAa;
 		cached_shadowDistance = deviceInfoPc.customShadowDist;
 		cached_vSyncCount = deviceInfoPc.customVSyncCount;
 		cached_lodBias = deviceInfoPc.customLodBias;
+		cached_maximumLODLevel = deviceInfoPc.customMaximumLODLevel;
 		cached_anisotropicFiltering = QualitySettings.anisotropicFiltering;
 		cached_shadowProjection = QualitySettings.shadowProjection;
 		cached_shadowCascades = QualitySettings.shadowCascades;

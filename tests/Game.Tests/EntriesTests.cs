@@ -219,6 +219,30 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void ADiscardedResolutionStaysOffWhenTheMaximumLodLevelIsApplied()
+        {
+            BootAndLogIn();
+            Click(Button(Menu + "GeneralButtons/SettingsButton"));
+            Click(Settings.Button_Video);
+            FGUIVideoSettings video = Settings.videoSettingsPanel;
+            int width = Screen.width;
+            try
+            {
+                video.resolutionDropdown.SelectedIndex = System.Array.FindIndex(Screen.resolutions, r => r.width != width);
+                Click(video.revertButton);
+                video.maximumLODLevel_slider.Value = 2f;
+                Click(video.applyButton);
+
+                Assert.Equal(width, Screen.width);
+                Assert.Equal(2, QualitySettings.maximumLODLevel);
+            }
+            finally
+            {
+                Screen.SetResolution(width, 720, false);
+            }
+        }
+
         static object[] Quality()
         {
             return new object[] { QualitySettings.masterTextureLimit, QualitySettings.anisotropicFiltering, QualitySettings.antiAliasing, QualitySettings.shadowProjection,
