@@ -91,7 +91,7 @@ public class FGUISpeedDisplay : MonoBehaviour {
 
             speedType = FUISpeedDisplayType.GroundSpeed;
 
-            FPlayerPrefs.SetInt("Sp_dis", 1, true, LorsaVex.GameDatumMergeCondition.Always);
+            FPlayerPrefs.SetInt("Sp_dis", 0, true, LorsaVex.GameDatumMergeCondition.Always);
         } else if (speedType == FUISpeedDisplayType.GroundSpeed) {
             if (infoLabel != null) {
                 CancelInvoke("HideInfoLabel");
@@ -102,7 +102,7 @@ public class FGUISpeedDisplay : MonoBehaviour {
 
             speedType = FUISpeedDisplayType.AirSpeed;
 
-            FPlayerPrefs.SetInt("Sp_dis", 0, true, LorsaVex.GameDatumMergeCondition.Always);
+            FPlayerPrefs.SetInt("Sp_dis", 1, true, LorsaVex.GameDatumMergeCondition.Always);
         }
     }
 

@@ -226,6 +226,20 @@ public class FGUITimePanel : FGUIGeneralSubPanel {
                 }
             }
         }
+
+        double dVal = 0.0;
+
+        if (lat_in != null && latChanged) {
+            if (double.TryParse(lat_in.Text, out dVal) && FTimeOfDay.instance != null) {
+                FTimeOfDay.instance.SetLatitude(dVal);
+            }
+        }
+
+        if (lon_in != null && lonChanged) {
+            if (double.TryParse(lon_in.Text, out dVal) && FTimeOfDay.instance != null) {
+                FTimeOfDay.instance.SetLongitude(dVal);
+            }
+        }
     }
 
     void HourUpdate(dfControl cnt, string dt) {

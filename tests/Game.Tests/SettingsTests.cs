@@ -332,6 +332,13 @@ namespace Game.Tests
             Assert.Equal(90f, FPlayerPrefs.GetFloat("FCamFpvFov"));
             Assert.True(FPlayerPrefs.GetBool("FCamBank"));
             Assert.True(FPlayerPrefs.GetBool("ASnnM_"));
+
+            // The speed display's mode is saved as the value it reads back (0 ground, 1 air).
+            for (int i = 0; i < 2; i++)
+            {
+                speed.SwitchMode();
+                Assert.Equal((int)speed.speedType, FPlayerPrefs.GetInt("Sp_dis", true));
+            }
         }
 
         [Fact]
@@ -345,6 +352,8 @@ namespace Game.Tests
 
             s.timePanel.hour_in.Text = "18";
             s.timePanel.month_in.Text = "9";
+            s.timePanel.lat_in.Text = "45";
+            s.timePanel.lon_in.Text = "-120";
             s.scenario.windStrengthSlider.Value = 50f;
             s.scenario.windDirectionSlider.Value = 25f;
             Assert.Equal(0.5f * WeatherController._instance.maxWindSpeedMs, WeatherController._instance.windSpeed_ms, 3);
@@ -353,6 +362,8 @@ namespace Game.Tests
 
             Assert.Equal(18, Mathf.FloorToInt(sky.Cycle.Hour));
             Assert.Equal(9, sky.Cycle.Month);
+            Assert.Equal(45f, sky.World.Latitude);
+            Assert.Equal(-120f, sky.World.Longitude);
         }
 
         [Fact]
