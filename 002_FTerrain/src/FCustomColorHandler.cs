@@ -52,12 +52,14 @@ public class FCustomColorHandler : MonoBehaviour
 		Renderer[] rend=GetComponentsInChildren<Renderer>();
 		int i=0;
 		int j=0;
-		// Copies must exist before the loop below, which swaps them onto matching renderers.
+		// Copies must exist before the loop below, which swaps them onto matching renderers. A copy
+		// made by an earlier call is kept, since the renderers already show it.
 		if(instanceMaterials)
 		{
 			for(i=0;i<handledMaterials.Length;i++)
 			{
-				handledMaterials[i].CreateMatInstance();
+				if(handledMaterials[i].matInstance==null)
+					handledMaterials[i].CreateMatInstance();
 			}
 		}
 		handledRenderers=new List<Renderer>();
@@ -66,9 +68,9 @@ public class FCustomColorHandler : MonoBehaviour
 		{
 			for(j=0;j<handledMaterials.Length;j++)
 			{
-				// Matching is against each entry's original material. The Contains check means
-				// only the first matching entry claims a renderer.
-				if(rend[i].sharedMaterial==handledMaterials[j].material && !handledRenderers.Contains(rend[i]))
+				// Matching is against each entry's original material or its copy. The Contains check
+				// means only the first matching entry claims a renderer.
+				if((rend[i].sharedMaterial==handledMaterials[j].material || rend[i].sharedMaterial==handledMaterials[j].GetMaterial()) && !handledRenderers.Contains(rend[i]))
 				{
 					if(instanceMaterials)
 					{

@@ -381,6 +381,11 @@ namespace Game.Tests
             colours.blueSlider.Value = 60f;
             Color custom = new Color(0.2f, 0.4f, 0.6f, 1f);
             Assert.Equal(custom, Paint(showroom));
+            // Set up again, the handler keeps tinting the paint the body shows.
+            showroom.actualVehicle.GetComponentInChildren<FCustomColorHandler>().SetupMaterialAndRenderers();
+            colours.redSlider.Value = 80f;
+            custom = new Color(0.8f, 0.4f, 0.6f, 1f);
+            Assert.Equal(custom, Paint(showroom));
             Assert.False(FPlayerPrefs.GetBool(GameCatalogue.Vehicle + "_cl_st", true));
 
             Click(MenuButton("VehicleSelectPanel/NextButton"));
