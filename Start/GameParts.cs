@@ -97,7 +97,7 @@ namespace Start
 		/// </summary>
 		static void TvCameras()
 		{
-			Transform tv = Make<FScenarioCameraController>("TvCameras", null, c => c.cameraSelType = FScenarioCameraController.BestCameraSelectionType.BestX).transform;
+			Transform tv = Make<FScenarioCameraController>("TvCameras", null, c => c.cameraSelType = FScenarioCameraController.BestCameraSelectionType.BestDist).transform;
 			for (float z = -ScenarioHalfSize - 500f; z < ScenarioHalfSize; z += 500f)
 			{
 				for (float x = 500f - ScenarioHalfSize; x < ScenarioHalfSize; x += 1000f)

@@ -278,7 +278,7 @@ public class FScenarioCameraController : MonoBehaviour {
 
 
 			float rangeX = 0f;
-			float bestDist = 0f;
+			float bestDist = 1000f;
 			FScenarioCameraBase bestCamera = null;
 			FScenarioCameraBase bestCameraDist = null;
 
@@ -310,10 +310,10 @@ public class FScenarioCameraController : MonoBehaviour {
 
 			switch (cameraSelType) {
 				case BestCameraSelectionType.BestDist:
-					SelectCamera(bestCamera);
+					SelectCamera(bestCameraDist);
 					break;
 				case BestCameraSelectionType.BestX:
-					SelectCamera(bestCameraDist);
+					SelectCamera(bestCamera);
 					break;
 			}
 		}
