@@ -28,11 +28,10 @@ public class AsyncActionQueue : Queue<AsyncAction>
 
 	public new void Enqueue(AsyncAction action)
 	{
-		// An action sharing no effect bit with those queued empties the queue and is itself
-		// dropped. For example, queued 0b011 and new 0b100.
+		// An action sharing no effect bit with those queued empties the queue and is then queued
+		// alone. For example, queued 0b011 and new 0b100.
 		if ((effect > 0) && ((effect & action.effect) == 0)) {
 			Clear();
-			return;
 		}
 		effect |= action.effect;
 		executeMask |= action.executeMask;

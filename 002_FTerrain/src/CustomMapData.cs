@@ -554,7 +554,9 @@ using System.IO;
 			
 			else if ( area.x < 0 )
 			{
+				brushArea.width += area.x;
 				brushArea.x +=  area.x * -1;
+				area.width += area.x;
 				area.x = 0;
 			}
 
@@ -566,16 +568,17 @@ using System.IO;
 			
 			else if ( area.y < 0 )
 			{
+				brushArea.height += area.y;
 				brushArea.y += area.y * -1;
+				area.height += area.y;
 				area.y = 0;
 			}
 
 			Debug.Log( "  brushArea =  " + brushArea + "  area = " + area );
 			
 			Color[] pixels = texture.GetPixels( (int)area.x, (int)area.y, (int)area.width, (int)area.height );       
-			// Brush pixels are always read from its corner, so clipping on the left or bottom does
-			// not offset the brush pattern.
-			Color[] brushPixels = brush.GetPixels( 0,0 , (int)area.width, (int)area.height ); 
+			// Brush pixels are read from the clipped part of the brush, so the pattern stays aligned.
+			Color[] brushPixels = brush.GetPixels( (int)brushArea.x, (int)brushArea.y, (int)brushArea.width, (int)brushArea.height ); 
 			
 			if ( pixels.Length != brushPixels.Length )
 			{

@@ -22,8 +22,8 @@ public class FAdPlatform_ChartBoost : FAdPlatformBase
     }
 
     /// <summary>
-    /// Both the cache and the display callbacks lead to InterstitialSuccess, so the base success
-    /// path can run twice for one ad.
+    /// Only the cache callback leads to InterstitialSuccess; the display callback is logged, so an
+    /// ad already shown is not reported as loaded again.
     /// </summary>
     public override void RegisterAdEvents()
     {
@@ -80,6 +80,5 @@ public class FAdPlatform_ChartBoost : FAdPlatformBase
     void InterstitialDisplaySuccess_ChartBoost(ChartboostSDK.CBLocation location)
     {
         Debug.Log("FaD " + name + " InterstitialDisplaySuccess_ChartBoost: " + location);
-        InterstitialSuccess();
     }
 }

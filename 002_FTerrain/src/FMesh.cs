@@ -991,10 +991,9 @@ public class FMesh : ScriptableObject {
 		Vector2 localUv = new Vector2(gridX - floorX, gridY - floorY);
 		Triangle triangle = new Triangle();
 		if (localUv.x + localUv.y <= 1f) {
-			// short indices limit this to grids of at most 32767 vertices.
-			triangle.SetIndices((short)baseIndex, (short)(ceilX + resX * floorY), (short)(floorX + resX * ceilY));
+			triangle.SetIndices(baseIndex, ceilX + resX * floorY, floorX + resX * ceilY);
 		} else {
-			triangle.SetIndices((short)(ceilX + resX * floorY), (short)(ceilX + resX * ceilY), (short)(floorX + resX * ceilY));
+			triangle.SetIndices(ceilX + resX * floorY, ceilX + resX * ceilY, floorX + resX * ceilY);
 		}
 		triangle.SetVertices(vertices);
 		triangle.SetNormals(normals);
@@ -1016,9 +1015,9 @@ public class FMesh : ScriptableObject {
 	/// internally, and makes working with individual triangles easier.
 	/// </summary>
 	private struct Triangle {
-		#region shortIndices
-		public short i0, i1, i2;
-		public void SetIndices(short a, short b, short c) {
+		#region indices
+		public int i0, i1, i2;
+		public void SetIndices(int a, int b, int c) {
 			i0 = a;
 			i1 = b;
 			i2 = c;

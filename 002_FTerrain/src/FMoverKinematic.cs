@@ -112,7 +112,7 @@ public class FMoverKinematic : FMoverBase {
 			//Apply Linear Movement
 			transformToMove.position += currentVelocity* Time.deltaTime;
 		} else {
-			this.currentVelocity = steering.linear * Time.deltaTime;
+			this.currentVelocity += steering.linear * Time.deltaTime;
 			//Apply Linear Movement
 			transformToMove.position += currentVelocity * Time.deltaTime;
 		}

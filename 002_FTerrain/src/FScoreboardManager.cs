@@ -527,8 +527,9 @@ public class FScoreboardManager : MonoBehaviour
 			MainController.onArcadeModeSet							-= OnArcadeModeSet;
 			sharedManager											= null;
 
-			// m_ActiveScoreboards is not reset here, so its cache outlives this manager.
+			// The cache of active scores is dropped with the boards, so a new manager builds its own.
 			Scoreboards												= null;
+			m_ActiveScoreboards										= null;
 
 
 		}

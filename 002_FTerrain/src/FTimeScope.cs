@@ -47,9 +47,7 @@ public class FTimeScope {
 			break;
 		case FDTTimeScope.ThisMonth:
 			startDate 		= DateTime.UtcNow;
-			// Subtracting Day lands on the last day of the previous month, not the first day of
-			// this one.
-			startDate 		= startDate.Value.AddDays(-startDate.Value.Day);
+			startDate 		= startDate.Value.AddDays(-startDate.Value.Day+1);
 
 			endDate 		= DateTime.UtcNow;
 			endDate 		= endDate.Value.AddMonths(1);

@@ -77,13 +77,13 @@ public class MemorySnapshooter : MonoBehaviour
 		{
 			using ( ObjectsMemorySnapshot obj_msnap = new ObjectsMemorySnapshot() )
 			{
-				// This unload happens before the readings below, so AfterSnapshot also frees
-				// memory before anything is measured.
-				if ( whenToUnloadUnused == UnloadUnused.AfterSnapshot || whenToUnloadUnused == UnloadUnused.BeforeAndAfterSnapshot )
-					UnloadUnusedAssetsSync();
-				
 				gen_msnap.SnapshotMemory();
 				obj_msnap.SnapshotMemoryFor<UnityEngine.Object>(searchResources);
+				
+				// This unload happens after the readings above, so AfterSnapshot records the state
+				// before anything is freed.
+				if ( whenToUnloadUnused == UnloadUnused.AfterSnapshot || whenToUnloadUnused == UnloadUnused.BeforeAndAfterSnapshot )
+					UnloadUnusedAssetsSync();
 				
 				string filePath = string.Format("{0}/memsnap", Application.persistentDataPath);
 				if ( !Directory.Exists(filePath) )

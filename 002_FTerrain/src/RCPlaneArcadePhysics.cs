@@ -195,7 +195,7 @@ public class RCPlaneArcadePhysics : VehicleArcadePhysics{
 		// The stabilizer's own rotation stabilization is stored and zeroed so it does not fight
 		// the arcade forces. DeActivate restores the stored value; a re-activation (difficulty
 		// change) first gives the settings zeroed last time their value back.
-		if(disableDefaultStabilization && stabilizer.CurrentSettings!=null)
+		if(disableDefaultStabilization && stabilizer!=null && stabilizer.CurrentSettings!=null)
 		{
 			RestoreStabilization();
 			defaultStabilizerStabValues=stabilizer.CurrentSettings.rotationStabilization;

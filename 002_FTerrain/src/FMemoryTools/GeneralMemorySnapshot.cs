@@ -12,12 +12,12 @@ namespace FMemoryTools
 		#region MEMBERS
 		
         public long			totalMonoMemory;
-        public uint			totalUnityMemory;
-        public uint			monoUsedMemory;
-        public uint			monoHeapSize;
-        public uint			totalAllocMem;
-        public uint			totalReservedMem;
-        public uint			totalUnusedReservedMem;
+        public long			totalUnityMemory;
+        public long			monoUsedMemory;
+        public long			monoHeapSize;
+        public long			totalAllocMem;
+        public long			totalReservedMem;
+        public long			totalUnusedReservedMem;
 		
 		private StringBuilder sb;		
 		
@@ -109,8 +109,8 @@ namespace FMemoryTools
 		#region PUBLIC_OPERATORS
 
         /// <summary>
-        /// Each field is subtracted on its own (lhs minus rhs), and the result is a new instance
-        /// that the caller owns and should dispose.
+        /// Each field is subtracted on its own (lhs minus rhs), so a drop in memory gives a negative
+        /// value; the result is a new instance that the caller owns and should dispose.
         /// </summary>
         public static GeneralMemorySnapshot operator -(GeneralMemorySnapshot lhs, GeneralMemorySnapshot rhs)
         {
