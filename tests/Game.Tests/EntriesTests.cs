@@ -189,13 +189,19 @@ namespace Game.Tests
             get { return Gui.fGUIGeneralSettingsPanel; }
         }
 
-        [Fact]
-        public void EachVideoStepButtonChangesItsSettingAndApplySetsTheQualityOnes()
+        /// <summary>The menu's settings button, then the video tab.</summary>
+        static FGUIVideoSettings OpenVideoSettings()
         {
             BootAndLogIn();
             Click(Button(Menu + "GeneralButtons/SettingsButton"));
             Click(Settings.Button_Video);
-            FGUIVideoSettings video = Settings.videoSettingsPanel;
+            return Settings.videoSettingsPanel;
+        }
+
+        [Fact]
+        public void EachVideoStepButtonChangesItsSettingAndApplySetsTheQualityOnes()
+        {
+            FGUIVideoSettings video = OpenVideoSettings();
             object[] before = Quality();
 
             foreach (string setting in new[] { "MasterTextureLimit", "AnisotropicFiltering", "AntiAliasing", "ShadowProjection", "ShadowCascade", "BlendWeights", "VSync" })
@@ -222,11 +228,9 @@ namespace Game.Tests
         [Fact]
         public void ADiscardedResolutionStaysOffWhenTheMaximumLodLevelIsApplied()
         {
-            BootAndLogIn();
-            Click(Button(Menu + "GeneralButtons/SettingsButton"));
-            Click(Settings.Button_Video);
-            FGUIVideoSettings video = Settings.videoSettingsPanel;
+            FGUIVideoSettings video = OpenVideoSettings();
             int width = Screen.width;
+            int height = Screen.height;
             try
             {
                 video.resolutionDropdown.SelectedIndex = System.Array.FindIndex(Screen.resolutions, r => r.width != width);
@@ -239,7 +243,7 @@ namespace Game.Tests
             }
             finally
             {
-                Screen.SetResolution(width, 720, false);
+                Screen.SetResolution(width, height, false);
             }
         }
 
