@@ -20,7 +20,8 @@ namespace Start
 		}
 
 		/// <summary>
-		/// A button on each side of each quality value: one step down, one step up.
+		/// A button on each side of each quality value and of the scenario detail: one step down,
+		/// one step up.
 		/// </summary>
 		static void VideoStepButtons(FGUIVideoSettings video)
 		{
@@ -40,6 +41,8 @@ namespace Start
 			video.blendWeights_incrementButton = Button("BlendWeightsIncrement", t, go, "IncrementBlendWeights");
 			video.vSync_decrementButton = Button("VSyncDecrement", t, go, "DecrementVSync");
 			video.vSync_incrementButton = Button("VSyncIncrement", t, go, "IncrementVSync");
+			Button("ScenarioDetailDecrement", t, go, "ScenarioDetailDecrease");
+			Button("ScenarioDetailIncrement", t, go, "ScenarioDetailIncrease");
 		}
 
 		/// <summary>

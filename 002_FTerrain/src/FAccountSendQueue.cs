@@ -67,7 +67,8 @@ public sealed class FAccountSendQueue
     private const int MaxSendBufferLength = 64;
 
     /// <summary>
-    /// Total data added since the last Sync, across all scopes.
+    /// Total data waiting to be sent, across all scopes: added since the last Sync, or left queued
+    /// by it.
     /// </summary>
     private int count;
 
@@ -92,8 +93,7 @@ public sealed class FAccountSendQueue
     public void Sync(Action<Error> callback)
     {
         Debug.Log(string.Format("<b>m_SendQueue.Sync() total count: {0}</b>", count));
-        // If nothing was added since the last Sync, no data is sent and the callback is not
-        // called.
+        // If nothing waits to be sent, no data is sent and the callback is not called.
         if (count > 0)
         {
             GameDatumScope scope;
@@ -101,11 +101,13 @@ public sealed class FAccountSendQueue
             // One send per scope; the callback runs once, after the last scope reports back.
             int queueCount = m_Queue.Count;
             Error result = Error.OperationSuccess;
+            int pending = 0;
             foreach (var kvp in m_Queue)
             {
                 scope = kvp.Key;
                 dataQueue = kvp.Value;
                 dataQueue.FillSendBuffer();
+                pending += dataQueue.Count;
                 Debug.Log(string.Format("<b>m_SendQueue.Sync() scope: {0} count: {1}</b>", scope, dataQueue.sendBuffer.Count));
                 var sentQueue = dataQueue;
                 m_Account.SendData(scope, sentQueue.sendBuffer, err =>
@@ -132,7 +134,7 @@ public sealed class FAccountSendQueue
                 });
             }
 
-            count = 0;
+            count = pending;
         }
     }
 }

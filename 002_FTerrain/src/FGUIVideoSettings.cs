@@ -1576,14 +1576,15 @@ public class FGUIVideoSettings : FGUIGeneralSubPanel {
 	#region SCENARIO DETAIL
 	
 	/// <summary>
-	/// Clamped to the last entry of scenarioDetailLevels. This does not set the pending flag, so on
-	/// its own it does not enable Apply, but it does require a restart once applied.
+	/// Clamped to the last entry of scenarioDetailLevels. Sets the pending flag, and the change
+	/// requires a restart once applied.
 	/// </summary>
 	public void ScenarioDetailIncrease() {
 		cachedScenarioDetail++;
 		if (cachedScenarioDetail >= scenarioDetailLevels.Length) {
 			cachedScenarioDetail = scenarioDetailLevels.Length - 1;
 		}
+		toApplyChanges = true;
 		applicationMustBeReboot = true;
 		UpdateScenarioDisplayLabel();
 	}
@@ -1597,6 +1598,7 @@ public class FGUIVideoSettings : FGUIGeneralSubPanel {
 		if (cachedScenarioDetail < 0) {
 			cachedScenarioDetail = 0;
 		}
+		toApplyChanges = true;
 		applicationMustBeReboot = true;
 		UpdateScenarioDisplayLabel();
 	}

@@ -276,6 +276,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ProgressBeyondOneUploadBatchIsSentOnTheNextPause()
+        {
+            RegisterAndLogIn("pilot1", "secret1");
+            string uid = Accounts.LoggedInAccount.UserID;
+
+            for (int i = 0; i < 70; i++)
+            {
+                FPlayerPrefs.SetInt("hangar" + i, i);
+            }
+            PauseAndResume();
+            Until(() => server.Live.StoredValue(uid, Game, "hangar0") == "0");
+            EngineLoop.RunFor(1f);
+            PauseAndResume();
+            Until(() => server.Live.StoredValue(uid, Game, "hangar69") == "69");
+        }
+
+        [Fact]
         public void EachStartCountsAnAnonymousStat()
         {
             string device = SystemInfo.graphicsDeviceName;

@@ -247,6 +247,19 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void AScenarioDetailChangeAloneIsAppliedAfterTheRestartPrompt()
+        {
+            FGUIVideoSettings video = OpenVideoSettings();
+            Click(video.transform.Find("ScenarioDetailIncrement").GetComponent<dfButton>());
+            Assert.Equal("Medium", video.scenarioDetail_label.Text);
+
+            Click(video.applyButton);
+            Until(() => Gui.acceptWindow.actualStatus);
+            Click(Gui.acceptWindow.acceptButton);
+            Assert.Equal(1, MainController.qualitySettingId);
+        }
+
         static object[] Quality()
         {
             return new object[] { QualitySettings.masterTextureLimit, QualitySettings.anisotropicFiltering, QualitySettings.antiAliasing, QualitySettings.shadowProjection,

@@ -162,10 +162,8 @@ namespace FTerrain
 			return n;
 		}
 		
-		public void AddDetailPrototype (DetailPrototype[] dt_p)
+		public void AddDetailPrototype (ref DetailPrototype[] dt_p)
 		{
-			// Array.Resize replaces the local reference only, so the caller's array does not
-			// receive the new element.
 			System.Array.Resize<DetailPrototype> (ref dt_p, dt_p.Length + 1);
 			dt_p [dt_p.Length - 1] = new DetailPrototype ();
 		}

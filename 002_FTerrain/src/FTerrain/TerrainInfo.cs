@@ -215,9 +215,8 @@ namespace FTerrain
 			unityTerrain_DP.bendFactor = bendFactor;
 			unityTerrain_DP.renderMode = renderMode;
 			
-			// Without a texture the log reads the prefab name, so prefab must be set in that case.
 			if(!texture){
-				Debug.Log("Returning DetailPrototype with name : "+unityTerrain_DP.prototype.name + " unityTerrain_DP.usePrototypeMesh = "+unityTerrain_DP.usePrototypeMesh);
+				Debug.Log("Returning DetailPrototype with name : "+name + " unityTerrain_DP.usePrototypeMesh = "+unityTerrain_DP.usePrototypeMesh);
 			}else{
 				Debug.Log("Returning DetailPrototype with texture : "+name + " unityTerrain_DP.usePrototypeMesh = "+unityTerrain_DP.usePrototypeMesh);
 			}
